@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no state or behaviour.
+/// </summary>
+public class BaseTask  {
+
+	public BaseTask()
+	{
+		
+	}
+}

@@ -1,0 +1,48 @@
+using UnityEngine;
+
+/// <summary>
+/// Tag that shows a percentage discount over a sprite.
+/// </summary>
+public class FindMatchDiscountTag : UISimpleSprite
+{
+	public FindMatchDiscountTag()
+	{
+	}
+
+	public void SetDiscount(float fDiscount)
+	{
+		this.Text = fDiscount.ToString("0%");
+	}
+
+	/// <summary>
+	/// A factor of 0.75 gives 1 - 0.75 = 0.25, shown as "25%". Factors are clamped to 0..1, so the
+	/// tag never goes negative or above 100%.
+	/// </summary>
+	public void SetPriceFactor(float fPriceFactor)
+	{
+		this.SetDiscount(1f - Mathf.Clamp01(fPriceFactor));
+	}
+
+	public void SetVisible(bool bVisible, bool bAnimate = false)
+	{
+		// Only animates when asked and when the visibility actually changes.
+		if ((!bAnimate ? false : base.gameObject.activeSelf != bVisible))
+		{
+			this.AnimateShow();
+		}
+		base.gameObject.SetActive(bVisible);
+	}
+
+	public void AnimateShow()
+	{
+		Component[] componentsInChildren = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
+		IColorable[] colorableArray = new IColorable[(int)componentsInChildren.Length];
+		for (int i = 0; i < (int)componentsInChildren.Length; i++)
+		{
+			colorableArray[i] = (IColorable)componentsInChildren[i];
+		}
+		float single = 0.2f;
+		VelsaniaFade.DoAlpha(colorableArray, EZAnimation.ANIM_MODE.By, 0f, 1f, EZAnimation.linear, single, 0f, null, null);
+		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.By, new Vector3(1.6f, 1.6f, 1f), Vector3.one, EZAnimation.backOut, single * 2f, 0f, null, null);
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no members of its own.
+/// </summary>
+public class GCLoginManagerTestEditor : MonoBehaviour {
+}

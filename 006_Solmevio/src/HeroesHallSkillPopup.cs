@@ -1,0 +1,733 @@
+using System;
+using System.Collections;
+using System.Text;
+using UnityEngine;
+
+public class HeroesHallSkillPopup : DorvenexPopupBase
+{
+	public const int MAX_ATTRIBUTES = 12;
+
+	[SerializeField]
+	private SpriteText m_lblWindowTitle;
+
+	[SerializeField]
+	private SpriteText m_lblSkillName;
+
+	[SerializeField]
+	private SpriteText m_lblSkillLevel;
+
+	[SerializeField]
+	private UIButton m_btnUpgrade;
+
+	[SerializeField]
+	private UIButton m_btnBack;
+
+	[SerializeField]
+	private UIContainer m_pAlignerDescription;
+
+	[SerializeField]
+	private SpriteText m_lblSkillDescription;
+
+	[SerializeField]
+	private SpriteText m_lblSkillProperties;
+
+	[SerializeField]
+	[Header("Skill Upgrade Info")]
+	private GameObject m_pUpgradeInfoObjs;
+
+	[SerializeField]
+	private SpriteText m_lblUpgradeCost;
+
+	[SerializeField]
+	private SpriteText m_lblUpgradeInfo;
+
+	[SerializeField]
+	protected SpriteText m_labelTotalSkillPoints;
+
+	[SerializeField]
+	[Header("Secondary Skill")]
+	protected UIButton m_buttonSecondarySkill;
+
+	[SerializeField]
+	protected SpriteText m_labelSecondarySkillName;
+
+	protected SkillIcon m_pSecondarySkillIcon;
+
+	protected CommonDefs.ParameterCommand m_delOnConfirmUpgrade;
+
+	protected int m_iLevel;
+
+	protected int m_iStartLevel;
+
+	protected SkillType m_eSkillType;
+
+	protected SkillType[] m_vSkillTypes;
+
+	protected int m_iSkillIndex;
+
+	protected SkillIcon m_pIcon;
+
+	protected SkillIcon m_pUpgradeIcon;
+
+	protected HeroType m_eHero;
+
+	protected object m_pSkillData;
+
+	protected bool m_bIsUpgrading;
+
+	private Vector3 SKILL_OFFSET = new Vector3(0f, 25f, 0f);
+
+	private Vector3 UPGRADE_ICON_OFFSET = new Vector3(-25f, 0f, 0f);
+
+	private Vector3 BACK_BUTTON_ALT_POS = new Vector3(-78f, -22.70961f, 0f);
+
+	private Vector3 BACK_BUTTON_INIT_POS = new Vector3(0f, -18f, 0f);
+
+	/// <summary>
+	/// Fields are all stored before Open() so the show path reads this call's hero, skill and mode.
+	/// InitSkill must run first because OnWake calls SetSkillIndex(0), which reads m_vSkillTypes.
+	/// </summary>
+	public void Open(HeroType eHero, SkillType eSkill, int iLvl, CommonDefs.ParameterCommand delOnConfirmUpgrade, object pReturnData, bool bUpgrade = false)
+	{
+		m_eHero = eHero;
+		m_iLevel = iLvl;
+		m_eSkillType = eSkill;
+		m_pSkillData = pReturnData;
+		m_bIsUpgrading = bUpgrade;
+		m_delOnConfirmUpgrade = delOnConfirmUpgrade;
+		InitSkill(eSkill);
+		// Stays 0 when there is no hero data or hero info, so the cost then counts from level 0.
+		m_iStartLevel = 0;
+		if (Player.GetInstance().GetHeroData() != null)
+		{
+			HeroInfo heroInfo = Player.GetInstance().GetHeroData().GetHeroInfo(eHero);
+			if (heroInfo != null)
+			{
+				m_iStartLevel = heroInfo.GetSkillLevel(eSkill);
+			}
+		}
+		Open();
+	}
+
+	/// <summary>
+	/// Input delegates are bound once here and removed in OnDestroy, so reopening the popup never
+	/// adds duplicate handlers.
+	/// </summary>
+	protected override void Awake()
+	{
+		base.Awake();
+		if (m_btnBack != null)
+		{
+			m_btnBack.SetInputDelegate(OnClickBackButton);
+		}
+		if (m_btnUpgrade != null)
+		{
+			m_btnUpgrade.SetInputDelegate(OnClickUpgradeButton);
+		}
+	}
+
+	protected override void OnWake()
+	{
+		base.OnWake();
+		// Always starts on the first variant, which is the type passed to Open unless InitSkill
+		// mapped it to a pair.
+		SetSkillIndex(0);
+		if (m_buttonSecondarySkill != null)
+		{
+			// Hidden here and shown in AfterWake only when a paired variant exists, so
+			// single-variant skills never flash the button.
+			m_buttonSecondarySkill.gameObject.SetActive(false);
+		}
+	}
+
+	protected override void AfterWake()
+	{
+		base.AfterWake();
+		if (!(m_buttonSecondarySkill != null) || !HasSecondarySkill())
+		{
+			return;
+		}
+		m_buttonSecondarySkill.gameObject.SetActive(true);
+		float duration = 0.5f;
+		Vector3 localPosition = m_buttonSecondarySkill.GetTransform().localPosition;
+		Vector3 localPosition2 = localPosition;
+		// The button starts one collider width to the right of its resting position and slides
+		// back into place. Without a collider it does not move.
+		if (m_buttonSecondarySkill.gameObject.collider != null)
+		{
+			Bounds bounds = m_buttonSecondarySkill.gameObject.collider.bounds;
+			localPosition.x += bounds.size.x;
+		}
+		AnimatePosition.Do(m_buttonSecondarySkill.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition2, EZAnimation.quadraticOut, duration, 0f, null, null);
+	}
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+		if (m_pIcon != null)
+		{
+			m_pIcon.Despawn();
+			m_pIcon = null;
+		}
+		if (m_pUpgradeIcon != null)
+		{
+			m_pUpgradeIcon.Despawn();
+			m_pUpgradeIcon = null;
+		}
+		// NOT_DEFINED only despawns the secondary icon and spawns nothing new.
+		SetSecondarySkill(SkillType.NOT_DEFINED);
+		m_btnBack.RemoveInputDelegate(OnClickBackButton);
+		m_btnUpgrade.RemoveInputDelegate(OnClickUpgradeButton);
+	}
+
+	/// <summary>
+	/// StanceSkill and StanceChange expand to two variants that the player can toggle between.
+	/// Every other skill gets a one-entry array, which makes HasSecondarySkill false.
+	/// </summary>
+	protected void InitSkill(SkillType eSkillType)
+	{
+		if (eSkillType == SkillType.StanceSkill)
+		{
+			m_vSkillTypes = new SkillType[2]
+			{
+				SkillType.SidedStrike,
+				SkillType.BlastWave
+			};
+		}
+		else if (eSkillType == SkillType.StanceChange)
+		{
+			m_vSkillTypes = new SkillType[2]
+			{
+				SkillType.StanceChange,
+				SkillType.StanceChange2
+			};
+		}
+		else
+		{
+			m_vSkillTypes = new SkillType[1] { eSkillType };
+		}
+	}
+
+	protected void SetVisibleSkillData(SkillType eSkillType)
+	{
+		// Cleared first so a non-upgrade view shows no leftover gain text from a previously shown
+		// variant.
+		m_lblUpgradeInfo.Text = string.Empty;
+		SetSkillName(DorvenexUtility.SkillTypeToString(eSkillType));
+		SetSkillDescription(eSkillType);
+		SetSkillIcon(eSkillType);
+		if (m_bIsUpgrading)
+		{
+			SetUpgrading(true);
+			SetSkillPropertiesBonus(m_iLevel, m_iStartLevel, eSkillType);
+			// The cost always comes from the levels given to Open, whichever variant is on screen.
+			int newValue = CalcCost(m_iStartLevel, m_iLevel);
+			SetUpgradeCost(newValue);
+		}
+		else
+		{
+			SetUpgrading(false);
+			SetSkillProperties(eSkillType);
+		}
+	}
+
+	protected override void DoShowAnimation()
+	{
+		Vector3 localPosition = base.transform.localPosition;
+		// The scale is set to almost zero before the tween starts, so nothing appears at full size
+		// for a frame. The popup also drops 10 units into place.
+		base.transform.localScale = CommonDefs.Vector3AlmostZero;
+		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition + new Vector3(0f, 10f), localPosition, EZAnimation.backOut, GetShowAnimDur(), 0f, null, OnShow);
+		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, CommonDefs.Vector3AlmostZero, Vector3.one, EZAnimation.linear, 0f, GetDefaultAnimDelay(), null, null);
+	}
+
+	protected override void DoHideAnimation()
+	{
+		// The hide tween is deferred through the Scheduler rather than started inside this call.
+		Scheduler.Execute(_DoHideAnimation);
+	}
+
+	private void _DoHideAnimation()
+	{
+		Vector3 localPosition = base.transform.localPosition;
+		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition + new Vector3(0f, 10f), EZAnimation.backIn, GetHideAnimDur(), 0f, null, OnHide);
+		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.one, CommonDefs.Vector3AlmostZero, EZAnimation.linear, 0f, GetDefaultAnimDelay(), null, null);
+	}
+
+	private void OnClickBackButton(ref POINTER_INFO ptr)
+	{
+		if (ptr.evt == Defs.GUI_PRESS_EVENT)
+		{
+			Close();
+		}
+	}
+
+	private void OnClickUpgradeButton(ref POINTER_INFO ptr)
+	{
+		if (ptr.evt == Defs.GUI_PRESS_EVENT)
+		{
+			VelsaniaAudioList.GetInstance().Play("Shop_OnBuyHC");
+			// With no delegate the press only plays the sound, and the popup stays open.
+			if (m_delOnConfirmUpgrade != null)
+			{
+				((Hashtable)m_pSkillData)["iNewLevel"] = m_iLevel;
+				((Hashtable)m_pSkillData)["iSpentPoints"] = CalcCost(m_iStartLevel, m_iLevel);
+				// m_pSkillData must be a Hashtable. It is filled with the target level and the
+				// spent points before it is handed back to the caller.
+				m_delOnConfirmUpgrade(m_pSkillData);
+				// Cleared before Close so a second press during the hide animation cannot confirm
+				// the upgrade again.
+				m_delOnConfirmUpgrade = null;
+				Close();
+			}
+		}
+	}
+
+	protected void OnClickSecondarySkill()
+	{
+		if (HasSecondarySkill())
+		{
+			VelsaniaAudioList.GetInstance().Play("Click_Positive");
+			// Wraps around. With two variants, index 0 goes to 1 and index 1 goes back to 0.
+			int iIndex = (m_iSkillIndex + 1) % m_vSkillTypes.Length;
+			SetSkillIndex(iIndex);
+		}
+	}
+
+	protected void SetSkillIcon(SkillType eType)
+	{
+		// The old icon is despawned before a new one is spawned, so toggling variants never leaves
+		// two icons stacked.
+		if (m_pIcon != null)
+		{
+			m_pIcon.Despawn();
+			m_pIcon = null;
+		}
+		// The level shown is m_iLevel, the target level, not the hero's current level.
+		m_lblSkillLevel.Text = Lokaki.GetText(809).Replace("<Value>", DorvenexUtility.ToLevelFormat(m_iLevel));
+		SkillIcon skillIcon = SkillIconFactory.GetInstance().SpawnSkillIcon(eType, 0, 0);
+		skillIcon.transform.parent = m_lblSkillLevel.transform.parent;
+		skillIcon.transform.localPosition = m_lblSkillLevel.transform.localPosition + SKILL_OFFSET;
+		skillIcon.transform.localScale = Vector3.one;
+		skillIcon.SetEnabled(true);
+		m_pIcon = skillIcon;
+	}
+
+	private void SetSkillDescription(SkillType eType)
+	{
+		if (m_lblSkillDescription != null)
+		{
+			m_lblSkillDescription.Text = DorvenexUtility.SkillTypeToDescription(eType);
+		}
+	}
+
+	private void SetSkillName(string sName)
+	{
+		if (m_lblSkillName != null)
+		{
+			m_lblSkillName.Text = sName;
+		}
+		if (m_lblWindowTitle != null)
+		{
+			m_lblWindowTitle.Text = sName;
+		}
+	}
+
+	private void SetUpgradeCost(int iCostValue)
+	{
+		HeroInfo heroInfo = Player.GetInstance().GetHeroInfo();
+		int num = 0;
+		if (heroInfo != null)
+		{
+			num = heroInfo.GetRemainingSkillPoints();
+		}
+		if (m_btnUpgrade != null)
+		{
+			// Example: with 3 points remaining, a cost of 3 leaves the button enabled and a cost
+			// of 4 disables it. With no hero info the remaining points count as 0.
+			if (num >= iCostValue)
+			{
+				m_btnUpgrade.SetControlState(UIButton.CONTROL_STATE.NORMAL);
+			}
+			else
+			{
+				m_btnUpgrade.SetControlState(UIButton.CONTROL_STATE.DISABLED);
+			}
+		}
+		if (m_lblUpgradeCost != null)
+		{
+			m_lblUpgradeCost.Text = Lokaki.GetText(1531).Replace("<Value>", UtilityScript.ThousandFormat(iCostValue));
+		}
+		if (m_labelTotalSkillPoints != null)
+		{
+			m_labelTotalSkillPoints.Text = Lokaki.GetText(1530).Replace("<SkillPoints>", Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormat(num) + "[#]");
+		}
+	}
+
+	private void SetSkillProperties(SkillType eType)
+	{
+		// Entry i of skillProperties matches slot i here: 0 cooldown, 1 attack, 2 duration, 3
+		// range, 4-8 attribute bonuses 1-5, 9 attack speed, 10 speed, 11 armor. An empty template
+		// hides that stat.
+		string[] skillProperties = DorvenexUtility.GetSkillProperties(eType);
+		StringBuilder stringBuilder = new StringBuilder(string.Empty);
+		UnitData? skillData = GameDataReader.GetSkillData(eType, m_iLevel);
+		string[] array = new string[MAX_ATTRIBUTES];
+		if (skillData.HasValue)
+		{
+			array[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown()) + "[#]";
+			array[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack()) + "[#]";
+			array[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration()) + "[#]";
+			// Range is shown divided by 5. For example, 50 displays as 10. This must match the
+			// bonus view and AppendToAttributes.
+			array[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f) + "[#]";
+			array[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01()) + "[#]";
+			array[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02()) + "[#]";
+			array[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03()) + "[#]";
+			array[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04()) + "[#]";
+			array[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05()) + "[#]";
+			array[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed()) + "[#]";
+			array[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed()) + "[#]";
+			// Armor is rounded to a whole number before it is formatted.
+			array[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor())) + "[#]";
+		}
+		for (int i = 0; i < skillProperties.Length; i++)
+		{
+			if (skillProperties[i] != string.Empty)
+			{
+				if (stringBuilder.Length > 0)
+				{
+					stringBuilder.Append('\n');
+				}
+				stringBuilder.Append(skillProperties[i].Replace("<Value>", array[i]));
+			}
+		}
+		m_lblSkillProperties.Text = stringBuilder.ToString();
+		// The plain view has no upgrade preview, so any upgrade icon left from an earlier upgrade
+		// view is removed.
+		if (m_pUpgradeIcon != null)
+		{
+			m_pUpgradeIcon.Despawn();
+			m_pUpgradeIcon = null;
+		}
+		if (m_pAlignerDescription != null)
+		{
+			m_pAlignerDescription.UpdatePosition();
+		}
+	}
+
+	private void SetSkillPropertiesBonus(int iLevel, int iStartLevel, SkillType eSkillType)
+	{
+		string[] skillProperties = DorvenexUtility.GetSkillProperties(eSkillType);
+		StringBuilder stringBuilder = new StringBuilder(string.Empty);
+		StringBuilder stringBuilder2 = new StringBuilder(string.Empty);
+		// Negative start levels are clamped to 0 before the data lookup.
+		iStartLevel = Mathf.Max(0, iStartLevel);
+		UnitData? skillData = GameDataReader.GetSkillData(eSkillType, iStartLevel);
+		UnitData? skillData2 = GameDataReader.GetSkillData(eSkillType, iLevel);
+		float[] array = new float[MAX_ATTRIBUTES];
+		float[] array2 = new float[MAX_ATTRIBUTES];
+		string[] array3 = new string[MAX_ATTRIBUTES];
+		// When the target level is above 0, the current stats are shown with the orange change
+		// appended. Example: attack 10 rising to 14 shows "10" followed by "+4".
+		if (m_iLevel > 0)
+		{
+			if (skillData.HasValue)
+			{
+				array3[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown());
+				array3[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack());
+				array3[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration());
+				array3[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f);
+				array3[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01());
+				array3[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02());
+				array3[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03());
+				array3[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04());
+				array3[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05());
+				array3[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed());
+				array3[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed());
+				array3[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor()));
+			}
+			if (skillData.HasValue && skillData2.HasValue)
+			{
+				array2[0] = skillData2.Value.GetCooldown() - skillData.Value.GetCooldown();
+				array2[1] = skillData2.Value.GetAttack() - skillData.Value.GetAttack();
+				array2[2] = skillData2.Value.GetDuration() - skillData.Value.GetDuration();
+				array2[3] = skillData2.Value.GetRange() / 5f - skillData.Value.GetRange() / 5f;
+				array2[4] = skillData2.Value.GetAttributeBonus01() - skillData.Value.GetAttributeBonus01();
+				array2[5] = skillData2.Value.GetAttributeBonus02() - skillData.Value.GetAttributeBonus02();
+				array2[6] = skillData2.Value.GetAttributeBonus03() - skillData.Value.GetAttributeBonus03();
+				array2[7] = skillData2.Value.GetAttributeBonus04() - skillData.Value.GetAttributeBonus04();
+				array2[8] = skillData2.Value.GetAttributeBonus05() - skillData.Value.GetAttributeBonus05();
+				array2[9] = skillData2.Value.GetAttackSpeed() - skillData.Value.GetAttackSpeed();
+				array2[10] = skillData2.Value.GetSpeed() - skillData.Value.GetSpeed();
+				// Both armor values are rounded before subtracting, so 9.6 to 10.4 gives a change
+				// of 0 and is not shown.
+				array2[11] = Mathf.RoundToInt(skillData2.Value.GetArmor()) - Mathf.RoundToInt(skillData.Value.GetArmor());
+				array[0] = skillData2.Value.GetCooldown();
+				array[1] = skillData2.Value.GetAttack();
+				array[2] = skillData2.Value.GetDuration();
+				array[3] = skillData2.Value.GetRange() / 5f;
+				array[4] = skillData2.Value.GetAttributeBonus01();
+				array[5] = skillData2.Value.GetAttributeBonus02();
+				array[6] = skillData2.Value.GetAttributeBonus03();
+				array[7] = skillData2.Value.GetAttributeBonus04();
+				array[8] = skillData2.Value.GetAttributeBonus05();
+				array[9] = skillData2.Value.GetAttackSpeed();
+				array[10] = skillData2.Value.GetSpeed();
+				array[11] = Mathf.RoundToInt(skillData2.Value.GetArmor());
+			}
+			for (int i = 0; i < array3.Length; i++)
+			{
+				// Changes smaller than 0.001 either way count as unchanged and get no suffix.
+				if (skillProperties[i] != string.Empty && !IsApproximatelyZero(array2[i]))
+				{
+					array3[i] += "[#FF771F] " + UtilityScript.ThousandFormatFloat(array2[i], true);
+				}
+			}
+		}
+		else if (skillData2.HasValue)
+		{
+			array3[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetCooldown());
+			array3[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttack());
+			array3[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetDuration());
+			array3[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetRange() / 5f);
+			array3[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus01());
+			array3[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus02());
+			array3[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus03());
+			array3[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus04());
+			array3[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus05());
+			array3[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttackSpeed());
+			array3[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetSpeed());
+			array3[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData2.Value.GetArmor()));
+			// The -1 fill makes array2 non-positive, so the level-0 branch below adds no gain
+			// lines.
+			for (int j = 0; j < array2.Length; j++)
+			{
+				array2[j] = -1f;
+				array[j] = -1f;
+			}
+		}
+		else if (skillData.HasValue)
+		{
+			array3[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown());
+			array3[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack());
+			array3[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration());
+			array3[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f);
+			array3[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01());
+			array3[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02());
+			array3[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03());
+			array3[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04());
+			array3[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05());
+			array3[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed());
+			array3[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed());
+			array3[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor()));
+			for (int k = 0; k < array2.Length; k++)
+			{
+				array2[k] = -1f;
+				array[k] = -1f;
+			}
+		}
+		else
+		{
+			for (int l = 0; l < array2.Length; l++)
+			{
+				array3[l] = string.Empty;
+				array2[l] = -1f;
+				array[l] = -1f;
+			}
+		}
+		for (int m = 0; m < skillProperties.Length; m++)
+		{
+			if (!(skillProperties[m] != string.Empty))
+			{
+				continue;
+			}
+			if (stringBuilder.Length > 0)
+			{
+				stringBuilder.Append('\n');
+			}
+			stringBuilder.Append("[#FFFFFF]").Append(skillProperties[m].Replace("<Value>", array3[m]));
+			string text = string.Empty;
+			if (m_iLevel > 0)
+			{
+				if (!IsApproximatelyZero(array2[m]))
+				{
+					// The upgrade info line shows the target value, not the change. Any change
+					// that is not near zero is listed, including drops.
+					text = "[#FF771F]" + skillProperties[m].Replace("<Value>", UtilityScript.ThousandFormatFloat(array[m]) + string.Empty) + "[#FFFFFF]";
+				}
+			}
+			else if (array2[m] > 0f)
+			{
+				text = "[#FF771F]" + skillProperties[m].Replace("<Value>", UtilityScript.ThousandFormatFloat(array[m]) + string.Empty) + "[#FFFFFF]";
+			}
+			if (text != string.Empty)
+			{
+				if (stringBuilder2.Length > 0)
+				{
+					stringBuilder2.Append('\n');
+				}
+				stringBuilder2.Append(text);
+			}
+		}
+		m_lblSkillProperties.Text = stringBuilder.ToString();
+		m_lblUpgradeInfo.Text = stringBuilder2.ToString();
+		if (m_pUpgradeIcon != null)
+		{
+			m_pUpgradeIcon.Despawn();
+			m_pUpgradeIcon = null;
+		}
+		if (skillData2.HasValue)
+		{
+			// The upgrade data names which icon to show. UPGRADE_SKILL_ICON means the skill's own
+			// icon is used.
+			SkillType skillType = DorvenexUtility.UpgradeStringToEnum(skillData2.Value.GetUpgradeType());
+			if (skillType == SkillType.UPGRADE_SKILL_ICON)
+			{
+				skillType = eSkillType;
+			}
+			m_pUpgradeIcon = SkillIconFactory.GetInstance().SpawnSkillIcon(skillType, 0, 0);
+			m_pUpgradeIcon.transform.parent = m_lblUpgradeInfo.transform.parent;
+			m_pUpgradeIcon.transform.localPosition = m_lblUpgradeInfo.transform.localPosition + UPGRADE_ICON_OFFSET;
+			m_pUpgradeIcon.transform.localScale = Vector3.one;
+			m_pUpgradeIcon.Value = 1f;
+		}
+		if (m_pAlignerDescription != null)
+		{
+			m_pAlignerDescription.UpdatePosition();
+		}
+	}
+
+	protected void AppendToAttributes(string sText, string[] vSource, float[] vValues)
+	{
+		for (int i = 0; i < MAX_ATTRIBUTES; i++)
+		{
+			// Slot 3 is range, and it is divided by 5 to match the display scale elsewhere.
+			if (i == 3)
+			{
+				vSource[i] = sText + (vValues[i] / 5f).ToString();
+			}
+			else
+			{
+				vSource[i] = sText + vValues[i];
+			}
+		}
+	}
+
+	/// <summary>
+	/// In view mode the back button moves to its alternate spot. In upgrade mode it sits at the
+	/// initial height, aligned on x with the upgrade button.
+	/// </summary>
+	private void SetUpgrading(bool bUpgrading)
+	{
+		if (!bUpgrading)
+		{
+			m_pUpgradeInfoObjs.SetActive(false);
+			m_btnBack.transform.localPosition = BACK_BUTTON_ALT_POS;
+			if (m_pUpgradeIcon != null)
+			{
+				m_pUpgradeIcon.Despawn();
+				m_pUpgradeIcon = null;
+			}
+			m_btnUpgrade.gameObject.SetActive(false);
+			m_btnBack.gameObject.SetActive(true);
+		}
+		else
+		{
+			m_pUpgradeInfoObjs.SetActive(true);
+			if (m_btnUpgrade != null)
+			{
+				Vector3 localPosition = BACK_BUTTON_INIT_POS;
+				localPosition.x = m_btnUpgrade.transform.localPosition.x;
+				m_btnBack.transform.localPosition = localPosition;
+			}
+			m_btnUpgrade.gameObject.SetActive(true);
+			m_btnBack.gameObject.SetActive(true);
+		}
+	}
+
+	protected int CalcCost(int iStartLevel, int iFinalLevel)
+	{
+		// There is a minimum of one point. Example: start 2 and final 5 cost 3, while final less
+		// than or equal to start costs 1.
+		int val = iFinalLevel - iStartLevel;
+		return Mathf.Max(1, val);
+	}
+
+	protected bool IsApproximatelyZero(float fValue)
+	{
+		// The bounds are exclusive, so 0.001 itself does not count as zero.
+		if (fValue < 0.001f && fValue > -0.001f)
+		{
+			return true;
+		}
+		return false;
+	}
+
+	public bool HasSecondarySkill()
+	{
+		bool result = false;
+		if (m_vSkillTypes != null && m_vSkillTypes.Length > 1)
+		{
+			result = true;
+		}
+		else
+		{
+			result = false;
+		}
+		return result;
+	}
+
+	protected void SetSkillIndex(int iIndex)
+	{
+		// Out-of-range indices are ignored, leaving the current view unchanged.
+		if (m_vSkillTypes != null && iIndex >= 0 && iIndex < m_vSkillTypes.Length)
+		{
+			m_iSkillIndex = iIndex;
+			SkillType skill = m_vSkillTypes[iIndex];
+			SetVisibleSkillData(skill);
+			if (HasSecondarySkill())
+			{
+				// The secondary button always shows the variant that the next click would switch
+				// to.
+				int iIndex2 = (iIndex + 1) % m_vSkillTypes.Length;
+				SkillType eSkillType = m_vSkillTypes[iIndex2];
+				SetSecondarySkill(eSkillType);
+			}
+		}
+	}
+
+	public void SetSecondarySkill(SkillType eSkillType)
+	{
+		if (m_pSecondarySkillIcon != null)
+		{
+			m_pSecondarySkillIcon.Despawn();
+			m_pSecondarySkillIcon = null;
+		}
+		if (eSkillType != SkillType.NOT_DEFINED)
+		{
+			Transform transform = null;
+			if (m_buttonSecondarySkill != null)
+			{
+				transform = m_buttonSecondarySkill.GetTransform();
+			}
+			if (transform != null)
+			{
+				SkillIcon skillIcon = SkillIconFactory.GetInstance().SpawnSkillIcon(eSkillType, 0, 0);
+				if (skillIcon != null)
+				{
+					skillIcon.GetTransform().parent = transform;
+					// z of -1 places the icon in front of the button face.
+					skillIcon.GetTransform().localPosition = new Vector3(0f, 0f, -1f);
+					skillIcon.GetTransform().localScale = Vector3.one;
+					skillIcon.SetEnabled(true);
+				}
+				m_pSecondarySkillIcon = skillIcon;
+			}
+			if (m_labelSecondarySkillName != null)
+			{
+				m_labelSecondarySkillName.Text = UtilityScript.GetEnumLokakiText(eSkillType);
+			}
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using UnityEngine;
+
+/// <summary>
+/// Applies a SlowAttack effect to the target on every hit. Defaults are 20% for 4 seconds.
+/// </summary>
+public class OffensiveSlowAttackBehaviour : OffensiveTowerBehaviour
+{
+    protected EncodedFloat m_fSlowPercentage = 0.2f;
+
+    protected EncodedFloat m_fSlowDuration = 4f;
+
+    public OffensiveSlowAttackBehaviour() : base()
+    {
+    }
+
+    public override void OnTowerDealDamage(ref float fDamageToDeal, BaseBullet.BULLET_HIT_INFO hitInfo, 
+                                            ref DamageType eDamageType)
+    {
+        base.OnTowerDealDamage(ref fDamageToDeal, hitInfo, ref eDamageType);
+    
+        if (hitInfo.m_pHitTarget == null) return;
+
+        hitInfo.m_pHitTarget.AddAttackEffect(GetEffect(hitInfo.m_pHitTarget));
+    }
+
+    public override bool RequiresUpdateTarget()
+    {
+        return true;
+    }
+
+    public void SetSlowPercentage(float fPercentage)
+    {
+        m_fSlowPercentage = fPercentage;
+    }
+
+    public void SetSlowDuration(float fDuration)
+    {
+        m_fSlowDuration = fDuration;
+    }
+
+    protected SlowAttack GetEffect(BaseUnity pTarget)
+    {
+        return new SlowAttack(pTarget, m_fSlowPercentage, m_fSlowDuration, m_pOwner);
+    }
+}

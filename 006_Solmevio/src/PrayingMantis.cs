@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to BaseEnemy.
+/// </summary>
+public class PrayingMantis : BaseEnemy
+{
+}

@@ -1,0 +1,43 @@
+using UnityEngine;
+
+/// <summary>
+/// Passive skill that raises the owner's attack range by a percentage of its base range.
+/// </summary>
+public class SkillIncreaseAttackRange : BaseSkill
+{
+	//Skill attributes
+	EncodedFloat m_fSkillAttackRangeBonus;
+	EncodedFloat m_initialRange;
+
+	#region implementation of parent
+	public override void Initialize (BaseUnity pOwner)
+	{
+		base.Initialize (pOwner);
+		SetUseMode (SkillUseMode.Passive);
+		GetOwner().SetAttackRange(m_initialRange + m_fSkillAttackRangeBonus);
+	}
+
+	public override RenrenorSkills.SkillType GetSkillType ()
+	{
+		return SkillType.INCREASE_ATTACKRANGE;
+	}
+	#endregion
+	#region virtual overrides
+
+	public override void LoadAttributes (RenrenorSkills.SkillType pType)
+	{
+		
+		base.LoadAttributes (pType);
+		
+		if (m_pData.HasValue) {
+			m_fSkillAttackRangeBonus = m_pData.Value.GetAttributeBonus01 () / 100;
+			// Example: a bonus of 20 and range 10 gives an added 2.
+			m_fSkillAttackRangeBonus = GetOwner ().GetAttackRange () * m_fSkillAttackRangeBonus;
+		}
+		// Read after the bonus is computed; Initialize then sets base plus bonus.
+		m_initialRange = GetOwner ().GetAttackRange ();
+	}
+	
+	#endregion
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no state or behaviour.
+/// </summary>
+public class TaskSystem 
+{
+
+}

@@ -1,0 +1,89 @@
+using UnityEngine;
+
+public class TeslaBullet : DirectShootBullet
+{
+    public BaseUnity m_Owner;
+    [SerializeField]
+    private BaseUnity m_Target;
+    public GameObject m_ExplosionPrefab;
+    private float m_Damage;
+
+    private ParticleEmitter m_particleEmmiter;
+
+    public override void Initialize(BaseUnity pOwner, BaseUnity target, Vector3 pPosition, float dam, float pSplashRadius = 0.0f)
+    {
+        m_Target = target;
+        m_Damage = dam;
+        m_Owner = pOwner;
+        m_SplashRadius = pSplashRadius;
+
+        if (!m_particleEmmiter)
+        {
+            m_particleEmmiter = gameObject.GetComponentInChildren<ParticleEmitter>();
+        }
+
+        if (m_particleEmmiter)
+        {
+            m_particleEmmiter.emit = true;
+        }
+    }
+
+    protected override void FixedUpdate()
+    {
+        base.FixedUpdate();
+        // The flag is dropped before Despawn so OnReachTarget cannot apply damage again.
+        if (m_bMoving && !m_vTargetPosition.HasValue)
+        {
+            m_bMoving = false;
+            Despawn();
+        }
+
+    }
+    
+    protected override void OnReachTarget()
+    {
+        // One damage pass per flight.
+        if (m_bMoving)
+        {
+            base.OnReachTarget();
+            
+            m_bMoving = false;
+            
+            if (m_particleEmmiter)
+            {
+                m_particleEmmiter.	ClearParticles();
+            }
+
+            // Missing references are logged, but the code still proceeds to ApplyDamage.
+            if (!m_Owner)
+            {
+                Debug.Log("Bullet has no OWNER!");
+            }
+            if (!m_Target)
+            {
+                Debug.Log("Bullet has no TARGET");
+            }
+            // Fake bullets are not filtered out. Splash damages every enemy-team collider in
+            // range, so multi-collider units are hit once per collider.
+            if (m_SplashRadius > 0.0f)
+            {
+                Collider[] hitColliders = Physics.OverlapSphere(GetTransform().position, m_SplashRadius);
+                for (int i = 0; i < hitColliders.Length; i++)
+                {
+                    BaseUnity hit = hitColliders[i].gameObject.GetComponent<BaseUnity>();
+                    if (hit != null && hit.GetUnityTeam() != m_Owner.GetUnityTeam())
+                    {
+                        // Apply damage
+                        m_Owner.ApplyDamage(hit, -m_Damage, GetTransform().position, DamageType.NORMAL, ATTACK_TYPE.BASIC_ATTACK);
+                    }
+                }
+            }
+            else
+            {
+                // Only m_Target is damaged, and no impact effect is spawned before despawning.
+                m_Owner.ApplyDamage(m_Target, -m_Damage, GetTransform().position, DamageType.NORMAL, ATTACK_TYPE.BASIC_ATTACK);
+            }
+            Despawn();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UI;
+
+/// <summary>
+/// Empty component with no members.
+/// </summary>
+public class Teste : MonoBehaviour {
+}
