@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Enum.Extensions;
+using Enums.Extensions;
 
 /// <summary>
 /// Process-wide registry of pools, keyed by pool name.

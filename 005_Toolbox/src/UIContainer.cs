@@ -1,8 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using ContainerAlignment;
-using Enum.Extensions;
+using static ContainerAlignment;
+using Enums.Extensions;
 
 [AddComponentMenu("Velsania/Controls/Container")]
 [ExecuteInEditMode]

@@ -107,7 +107,7 @@ public class VelsaniaAnimateSpriteTextFadeFlow : EZAnimation
 
 	//****** STATIC INTERFACE ******//
 
-	public static VelsaniaAnimateSpriteTextFadeFlow Do( SpriteText sub, float fCharacterFlow, Interpolator interp, float dur, float delay, CompletionDelegate startDel, CompletionDelegate del )
+	public static VelsaniaAnimateSpriteTextFadeFlow Do( SpriteText sub, float fCharacterFlow, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null )
 	{
 		VelsaniaAnimateSpriteTextFadeFlow a = (VelsaniaAnimateSpriteTextFadeFlow)EZAnimator.instance.GetAnimation( ANIM_TYPE.VelsaniaAnimateSpriteTextFadeFlow );
 		a.Start( sub, fCharacterFlow, interp, dur, delay, startDel, del );

@@ -77,7 +77,7 @@ public class VelsaniaSpriteText : SpriteTextBase
 
             SetTruncateString();
 
-            if (useBriromexText)
+            if (useLokakiText)
             {
                 UpdateText();
             }

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CommonDefs;
+using static CommonDefs;
 
 public class AnimationEvents : MonoBehaviour
 {

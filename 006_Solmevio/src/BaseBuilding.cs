@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Enum.Extensions;
+using Enums.Extensions;
 using Pathfinding;
 using UnityEngine;
 using System.Collections;

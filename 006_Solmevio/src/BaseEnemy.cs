@@ -6,7 +6,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Enum.Extensions;
+using Enums.Extensions;
 using Velsania.Tween;
 using Pathfinding;
 

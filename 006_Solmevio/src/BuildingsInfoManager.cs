@@ -474,7 +474,7 @@ public class BuildingsInfoManager {
     {
         // A camp contributes no capacity while it is under construction or on its first upgrade.
         // During later upgrades it counts only if its state is not DURING_UPGRADE.
-        if (pBuilding.GetBuildingState() == BaseBuilding.BUILDING_STATE.DURING_UPGRADE ||
+        if (pBuilding.GetBuildingState() == BuildingState.DURING_UPGRADE ||
             (pBuilding.IsUpgrading() && pBuilding.IsFirstUpgrade()))
         {
             return false;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Enum.Extensions;
+using Enums.Extensions;
 
 /// <summary>
 /// Popup showing one clan's details and ranked member list; the clan id must be set through

@@ -474,7 +474,7 @@ public class ClanManagement : MonoBehaviour
                 {
                     pActionMenu.SetPlayerTarget( new PlayerInfo( pItem.GetPlayerId(), pItem.GetPlayerName(), -1 ) );
                     pActionMenu.SetUITarget( pItem.gameObject );
-                    pActionMenu.SetActions( Enum.Extensions.EnumerationExtensions.Remove(Enum.Extensions.EnumerationExtensions.Remove(Enum.Extensions.EnumerationExtensions.Remove(Enum.Extensions.EnumerationExtensions.Remove(GenericPlayerActionPopup.ACTION.All, GenericPlayerActionPopup.ACTION.ClanDetail), GenericPlayerActionPopup.ACTION.ClanInvite), ( GenericPlayerActionPopup.ACTION.FriendAdd )), GenericPlayerActionPopup.ACTION.FriendRemove) );
+                    pActionMenu.SetActions( Enums.Extensions.EnumerationExtensions.Remove(Enums.Extensions.EnumerationExtensions.Remove(Enums.Extensions.EnumerationExtensions.Remove(Enums.Extensions.EnumerationExtensions.Remove(GenericPlayerActionPopup.ACTION.All, GenericPlayerActionPopup.ACTION.ClanDetail), GenericPlayerActionPopup.ACTION.ClanInvite), ( GenericPlayerActionPopup.ACTION.FriendAdd )), GenericPlayerActionPopup.ACTION.FriendRemove) );
                     pActionMenu.Open();
                 }
             }

@@ -45,7 +45,7 @@ public class ConsumableSkill : BaseSkill
 
 	#region implementation of parent
 
-	public override RenrenorSkills.SkillType GetSkillType ()
+	public override SkillType GetSkillType ()
 	{
 		return SkillType.NOT_DEFINED;
 	}

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RenrenorDirect;
+using static RenrenorDirect;
 using UnityEngine;
 
 public class FindMatchPopup : HeroesSkinPopup

@@ -208,7 +208,7 @@ public class GameEventsButton : ManagementMenuEventIcon, IContainerItem
     private void OnClick(ref POINTER_INFO ptr)
     {
         // Clicks are ignored while any tutorial is running.
-        if (TutorialBaseManagement.GetCurrentTutorial() != TUTORIAL.INVALID)
+        if (TutorialBaseManagement.GetCurrentTutorial() != TUTORIAL_TYPE.None)
         {
             return;
         }

@@ -4,7 +4,7 @@ using UnityEditor;
 #endif
 using System;
 using System.Collections.Generic;
-using CommonDefs;
+using static CommonDefs;
 using Optimization;
 
 public class GameWorld : BaseMonoBehaviour

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using RenrenorDirect;
+using static RenrenorDirect;
 
 public class HeroLevelUpPopup : BeltaroFullPopup
 {

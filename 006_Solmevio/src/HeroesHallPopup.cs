@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using RenrenorDirect;
+using static RenrenorDirect;
 
 public class HeroesHallPopup : BaseSelectHeroPopup
 {

@@ -9,7 +9,7 @@ using Sfs2X.Entities.Variables;
 using Sfs2X.Requests;
 using Sfs2X.Protocol;
 using Sfs2X.Exceptions;
-using Enum.Extensions;
+using Enums.Extensions;
 
 public class InGameChat : MonoBehaviour
 	{

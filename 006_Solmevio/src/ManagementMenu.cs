@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Solmevio.AdSystem;
-using Enum.Extensions;
+using Enums.Extensions;
 
 public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 {

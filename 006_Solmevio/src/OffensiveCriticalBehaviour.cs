@@ -1,5 +1,5 @@
 using UnityEngine;
-using Enum.Extensions;
+using Enums.Extensions;
 
 /// <summary>
 /// Randomly adds extra damage and tags the hit with CRITICAL.

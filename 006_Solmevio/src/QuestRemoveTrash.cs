@@ -170,7 +170,7 @@ public class QuestRemoveTrash : QuestDelegate
                 BaseBuilding pBuilding = vSortedMines[i];
                 if (pBuilding != null 
                     && pBuilding.IsUpgrading() == false 
-                    && pBuilding.GetBuildingState() != BUILDING_STATE.CONSTRUCTION)
+                    && pBuilding.GetBuildingState() != BuildingState.CONSTRUCTION)
                 {
                     // Keeps the cheapest selectable piece as a fallback when none is affordable.
                     if (pTarget == null)

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using EZAnimation;
+using static EZAnimation;
 
 
 /// <summary>

@@ -108,7 +108,7 @@ public class ResearchCenter : ResearchBase
             
             // Condition for idle
             if (
-                m_eBuildingState != BUILDING_STATE.onConstruct &&
+                m_eBuildingState != BuildingState.onConstruct &&
                 !IsRepairing() &&
                 !IsUpgrading() &&
                 IsResearching()

@@ -46,7 +46,7 @@ public class SkillBlastShot : BaseSkill
 		m_isLoaded = false;
 	}
 
-	public override RenrenorSkills.SkillType GetSkillType ()
+	public override SkillType GetSkillType ()
 	{
 		return SkillType.BLAST_SHOT;
 	}
@@ -82,7 +82,7 @@ public class SkillBlastShot : BaseSkill
 		AttachInParent(gameObject);
 	}
 	
-	public override void LoadAttributes (RenrenorSkills.SkillType pType)
+	public override void LoadAttributes (SkillType pType)
 	{
 		base.LoadAttributes (pType);
 		

@@ -37,7 +37,7 @@ public class SkillFury : ConsumableSkill
 		SetUseMode (SkillUseMode.Activation);
 	}
 
-	public override RenrenorSkills.SkillType GetSkillType ()
+	public override SkillType GetSkillType ()
 	{
 		return SkillType.FURY;
 	}
@@ -60,7 +60,7 @@ public class SkillFury : ConsumableSkill
 		AttachInParent(m_furyActivationEffectPool.gameObject);
 	}
 	
-	public override void LoadAttributes (RenrenorSkills.SkillType pType)
+	public override void LoadAttributes (SkillType pType)
 	{
 		
 		base.LoadAttributes (pType);

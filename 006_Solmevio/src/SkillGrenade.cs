@@ -36,7 +36,7 @@ public class SkillGrenade : ConsumableSkill
 		SetUseMode (SkillUseMode.Activation);
 	}
 
-	public override RenrenorSkills.SkillType GetSkillType ()
+	public override SkillType GetSkillType ()
 	{
 		return SkillType.GRENADE;
 	}
@@ -72,7 +72,7 @@ public class SkillGrenade : ConsumableSkill
 	
 	
 	
-	public override void LoadAttributes (RenrenorSkills.SkillType pType)
+	public override void LoadAttributes (SkillType pType)
 	{
 		
 		base.LoadAttributes (pType);

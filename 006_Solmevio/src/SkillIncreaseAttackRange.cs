@@ -17,14 +17,14 @@ public class SkillIncreaseAttackRange : BaseSkill
 		GetOwner().SetAttackRange(m_initialRange + m_fSkillAttackRangeBonus);
 	}
 
-	public override RenrenorSkills.SkillType GetSkillType ()
+	public override SkillType GetSkillType ()
 	{
 		return SkillType.INCREASE_ATTACKRANGE;
 	}
 	#endregion
 	#region virtual overrides
 
-	public override void LoadAttributes (RenrenorSkills.SkillType pType)
+	public override void LoadAttributes (SkillType pType)
 	{
 		
 		base.LoadAttributes (pType);

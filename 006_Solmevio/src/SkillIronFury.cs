@@ -46,7 +46,7 @@ public class SkillIronFury : ConsumableSkill
 		m_isEnable = false;
 	}
 
-	public override RenrenorSkills.SkillType GetSkillType ()
+	public override SkillType GetSkillType ()
 	{
 		return SkillType.IRON_FURY;
 	}
@@ -69,7 +69,7 @@ public class SkillIronFury : ConsumableSkill
 		AttachInParent(m_furyParticlePool.gameObject);
 	}
 	
-	public override void LoadAttributes (RenrenorSkills.SkillType pType)
+	public override void LoadAttributes (SkillType pType)
 	{
 		
 		base.LoadAttributes (pType);

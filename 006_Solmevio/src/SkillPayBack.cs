@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections;
-using Enum.Extensions;
+using Enums.Extensions;
 using UnityEngine;
 
 /// <summary>

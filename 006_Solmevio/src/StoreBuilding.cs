@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using Enum.Extensions;
+using Enums.Extensions;
 
 /// <summary>
 /// Holds two capped stores, one for Thorium at index 0 and one for Nano at index 1, whichever

@@ -1333,8 +1333,8 @@ public class TutorialBaseManagement
 		if (m_vManagementMenuDialogs == null && m_pManagementMenu != null)
 		{
 			bool bIsInGameEvent = false;
-			GameEventStatus eGameEventStatus = SingletonClass<GameEventsManager>.GetInstance().GetCurrentEventType();
-			if (eGameEventStatus != GameEventStatus.None)
+			GameEventsManager.EVENT_TYPE eGameEventStatus = SingletonClass<GameEventsManager>.GetInstance().GetCurrentEventType();
+			if (eGameEventStatus != GameEventsManager.EVENT_TYPE.NONE)
 			{
 				bIsInGameEvent = true;
 			}

@@ -79,7 +79,7 @@ public class TutorialManagementReconstruction : TutorialBattleBase
 
         bool bGameEvent = false;
 
-        if (SingletonClass<GameEventsManager>.GetInstance().GetCurrentEventType() != GameEventType.None)
+        if (SingletonClass<GameEventsManager>.GetInstance().GetCurrentEventType() != GameEventsManager.EVENT_TYPE.NONE)
         {
             bGameEvent = true;
         }

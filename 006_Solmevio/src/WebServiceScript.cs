@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using BestHTTP;
-using MiniJSON;
+using static MiniJSON;
 
 /// <summary>
 /// WebService Handler.

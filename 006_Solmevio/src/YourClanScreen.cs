@@ -752,7 +752,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				}
 				else
 				{
-					chatItemView.SetMaxWidth(m_scrollClanChat.viewableArea.x, bRemovejunior: false, pChatItem.GetHero() != Hero.Generic || pChatItem.IsDeveloper() || Enum.Extensions.EnumerationExtensions.Has(pChatItem.GetChatType(), CHAT_ITEM_TYPE.Events));
+					chatItemView.SetMaxWidth(m_scrollClanChat.viewableArea.x, bRemovejunior: false, pChatItem.GetHero() != HeroType.Generic || pChatItem.IsDeveloper() || Enums.Extensions.EnumerationExtensions.Has(pChatItem.GetChatType(), CHAT_ITEM_TYPE.Events));
 				}
 				chatItemView.SetSingleLineMessage(singleLine: false);
 				chatItemView.SetChatItemData(pChatItem);
@@ -854,7 +854,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			{
 				popup.SetPlayerTarget(new PlayerInfo(memberInfoItem.GetPlayerId(), memberInfoItem.GetPlayerName(), ClanInfoController.Instance.ClanId));
 				popup.SetUITarget(memberInfoItem.gameObject);
-				popup.SetActions(Enum.Extensions.EnumerationExtensions.Remove<GenericPlayerActionPopup.ACTION>((System.Enum)GenericPlayerActionPopup.ACTION.All, GenericPlayerActionPopup.ACTION.ClanDetail));
+				popup.SetActions(Enums.Extensions.EnumerationExtensions.Remove<GenericPlayerActionPopup.ACTION>((System.Enum)GenericPlayerActionPopup.ACTION.All, GenericPlayerActionPopup.ACTION.ClanDetail));
 				// When the action popup goes to sleep, the selection highlight is cleared and the
 				// event is cancelled.
 				RenrenorTriggerManager.AddEvent(RenrenorTriggerManager.EVENT.OnPopupOnSleep, delegate(RenrenorTriggerEvent pEvent)

@@ -388,6 +388,9 @@ public enum SkillType {
     INCREASE_EVASION,      //46 A habilidade do Guarda Assombrado
 	[LokakiID(1653, 1654)]
     StanceBoost,          //47 O drop de Estatua do Super Command
+    NULL_SKILL_TYPE = NOT_DEFINED,  // no skill
+    BASE_ATTACK = NOT_DEFINED,      // an undefined skill reference
+    SKILL_NONE = NOT_DEFINED,       // an empty skill slot
 }
 
 

@@ -1,0 +1,31 @@
+/// <summary>
+/// The heroes. Saves and the game data name them by member name; the compressed army save writes
+/// the number. NOT_DEFINED is -1, so an army entry without a hero reads back as "none", and every
+/// real hero compares greater than NONE. The "none" names are all aliases of NOT_DEFINED.
+/// HERO_INDEX_START is 0, the value of a hero field never set, and marks "no hero type set".
+/// MaximumValue names the game data entry that holds the maximum of each attribute.
+/// </summary>
+public enum HeroType
+{
+	NOT_DEFINED			= -1,
+	NONE				= NOT_DEFINED,
+	None				= NOT_DEFINED,
+	HERO_NONE			= NOT_DEFINED,
+	UNKNOWN				= NOT_DEFINED,
+	Undefined			= NOT_DEFINED,
+	NotUsed1			= NOT_DEFINED,
+	NotUsed8			= NOT_DEFINED,
+	Generic				= NOT_DEFINED,
+
+	HERO_INDEX_START	= 0,
+	HERO_MAXIMUS		= 1,
+	HERO_IRONLADY		= 2,
+	HERO_TESLA			= 3,
+	HERO_CHARGER		= 4,
+	HERO_STICKS			= 5,
+	HERO_BAD_TESLA		= 6,
+	HERO_StanceChanger	= 7,
+
+	AllHeroes			= 8,
+	MaximumValue		= 9,
+}

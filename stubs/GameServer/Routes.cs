@@ -1,0 +1,1290 @@
+// Stands in for the game's web service: the route table (route name -> handler) and the answers, in
+// the shape WebServiceBase.ParseResponse reads: {"passed":1|0,"result":...,"time":"<unix seconds>"}.
+// "result" is an object where the client reads resultJson.GetHastable("result") or
+// ToArray("result"), and a text (JSON written into a string, or a plain value) where it reads
+// resultJson.GetString("result") and parses that text again.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public class Reply
+	{
+		public int m_iPassed;
+		public JsonNode m_pResult;
+		/// <summary>Keys added next to "passed" and "result", for readers of the top level.</summary>
+		public JsonObject m_pExtra;
+	}
+
+	public class Routes
+	{
+		const string SUCCESS = "RES_OPERATION_SUCCESS";
+		const string NO_DATA = "ERROR_NO_DATA";
+		const int ROLE_MEMBER = 1;
+		const int ROLE_LEADER = 4;
+
+		ServerState m_pState;
+		GameData m_pData;
+		string m_sDefs;
+		Dictionary<string, Func<Request, Reply>> m_lTable;
+
+		public Routes(ServerState pState, GameData pData)
+		{
+			m_pState = pState;
+			m_pData = pData;
+			m_sDefs = GameData.ServerDefs().ToJsonString(Json.Options);
+			m_lTable = BuildTable();
+		}
+
+		#region Dispatch
+		/// <summary>
+		/// The route is the URL after the controller URL; a prefix in the server address (for example
+		/// "api/1.3.7/") is skipped by trying the last part, and the "act" field is the last resort.
+		/// </summary>
+		public string Answer(Request pRequest)
+		{
+			Func<Request, Reply> delHandler = Lookup(pRequest.m_sRoute);
+			if (delHandler == null && pRequest.m_sRoute.Contains('/'))
+				delHandler = Lookup(pRequest.m_sRoute.Substring(pRequest.m_sRoute.LastIndexOf('/') + 1));
+			if (delHandler == null)
+				delHandler = Lookup(pRequest.Get("act"));
+
+			Reply pReply;
+			lock (m_pState)
+			{
+				pReply = delHandler != null ? delHandler(pRequest) : Fail("ERROR_REQUEST_INVALID");
+			}
+
+			JsonObject pOut = new JsonObject
+			{
+				["passed"] = pReply.m_iPassed,
+				["result"] = pReply.m_pResult,
+				["time"] = ServerState.Now().ToString(),
+			};
+			if (pReply.m_pExtra != null)
+			{
+				foreach (KeyValuePair<string, JsonNode> kvp in pReply.m_pExtra.ToList())
+				{
+					pReply.m_pExtra.Remove(kvp.Key);
+					pOut[kvp.Key] = kvp.Value;
+				}
+			}
+
+			PlayerRecord pPlayer = Me(pRequest);
+			JsonObject pResultObject = pReply.m_pResult as JsonObject;
+			if (pPlayer == null && pResultObject != null && pResultObject.ContainsKey("player_id"))
+				pPlayer = m_pState.Find(Json.ToInt(pResultObject["player_id"], -1));
+			Console.WriteLine("[GameServer] " + pRequest.m_sRoute + (delHandler == null ? " (unknown route)" : string.Empty) +
+				" player[" + (pPlayer != null ? pPlayer.m_iId.ToString() : "-") + "] passed[" + pReply.m_iPassed + "]");
+			return pOut.ToJsonString(Json.Options);
+		}
+
+		/// <summary>
+		/// The old file download: GET &lt;server&gt;downloadConfig/&lt;ctag&gt;/&lt;file&gt;?ci=..., answered with
+		/// the file's text ("ERROR_NO_DATA" when there is none). Null for any other route.
+		/// </summary>
+		public string Download(Request pRequest)
+		{
+			int iAt = pRequest.m_sRoute.IndexOf("downloadConfig/", StringComparison.Ordinal);
+			if (iAt < 0)
+				return null;
+			string sFile = pRequest.m_sRoute.Substring(pRequest.m_sRoute.LastIndexOf('/') + 1);
+			Console.WriteLine("[GameServer] downloadConfig " + sFile);
+			return m_pData.ReadFile(sFile) ?? NO_DATA;
+		}
+
+		Func<Request, Reply> Lookup(string sRoute)
+		{
+			Func<Request, Reply> delHandler;
+			if (sRoute != null && m_lTable.TryGetValue(sRoute, out delHandler))
+				return delHandler;
+			return null;
+		}
+		#endregion
+
+		#region Reply helpers
+		static Reply Ok(JsonNode pResult, JsonObject pExtra = null)
+		{
+			return new Reply { m_iPassed = 1, m_pResult = pResult, m_pExtra = pExtra };
+		}
+
+		static Reply Fail(string sCode)
+		{
+			return new Reply { m_iPassed = 0, m_pResult = sCode };
+		}
+
+		/// <summary>A text result: the client reads it with GetString("result").</summary>
+		static Reply OkText(string sText)
+		{
+			return Ok(JsonValue.Create(sText));
+		}
+
+		/// <summary>JSON written into the text result, for readers that parse GetString("result").</summary>
+		static Reply OkJsonText(JsonNode pNode)
+		{
+			return OkText(pNode.ToJsonString(Json.Options));
+		}
+
+		static Reply OkMsg()
+		{
+			return Ok(new JsonObject { ["msg"] = SUCCESS });
+		}
+
+		static Reply OkList()
+		{
+			return Ok(new JsonArray());
+		}
+
+		static JsonObject Balance(PlayerRecord pPlayer, JsonObject pResult)
+		{
+			pResult["gold"] = pPlayer.GetInt("gold");
+			pResult["elixir"] = pPlayer.GetInt("elixir");
+			pResult["preemium"] = pPlayer.GetInt("preemium_coins");
+			return pResult;
+		}
+
+		static Reply OkBalance(PlayerRecord pPlayer)
+		{
+			return Ok(Balance(pPlayer, new JsonObject { ["msg"] = SUCCESS }));
+		}
+
+		/// <summary>
+		/// The calling player: "player_id" when it names a known player, otherwise the player the
+		/// request's ctag (handed out at login) belongs to.
+		/// </summary>
+		PlayerRecord Me(Request pRequest)
+		{
+			PlayerRecord pPlayer = m_pState.Find(pRequest.GetInt("player_id"));
+			if (pPlayer != null)
+				return pPlayer;
+			int iId;
+			string sCtag = pRequest.Get("ctag");
+			if (sCtag != null && m_pState.m_lCtags.TryGetValue(sCtag, out iId))
+				return m_pState.Find(iId);
+			return null;
+		}
+
+		PlayerRecord ByCtag(Request pRequest)
+		{
+			int iId;
+			string sCtag = pRequest.Get("ctag");
+			if (sCtag != null && m_pState.m_lCtags.TryGetValue(sCtag, out iId))
+				return m_pState.Find(iId);
+			return Me(pRequest);
+		}
+
+		static bool HasValue(string sValue)
+		{
+			return !string.IsNullOrEmpty(sValue) && sValue != "none";
+		}
+		#endregion
+
+		#region Table
+		Dictionary<string, Func<Request, Reply>> BuildTable()
+		{
+			Dictionary<string, Func<Request, Reply>> t = new Dictionary<string, Func<Request, Reply>>();
+
+			// Boot: server test, definitions, login, configuration files, the player's base.
+			t["testServer"] = r => Ok(new JsonObject { ["defs"] = m_sDefs, ["state"] = 1, ["files"] = m_pData.FileDates() });
+			t["testConnection"] = r => OkMsg();
+			t["requestServerDefs"] = r => OkText(m_sDefs);
+			t["session"] = Login;
+			t["createAccount"] = Login;
+			t["checkIn"] = r => WithMe(r, p => { p.m_pInfo["last_save"] = ServerState.Now(); p.SetInt("is_online", 1); return OkMsg(); });
+			t["RequestConfigFile"] = ConfigFile;
+			t["requestPlayerBaseData"] = r => WithMe(r, p => Ok(BaseData(p)));
+			t["requestPlayerSaveData"] = r => WithMe(r, p => OkText(PlayerSave(p)));
+			t["validadeLocalSaves"] = r => OkMsg();
+			t["prepare"] = r => OkText("OK");
+
+			// Saves pushed by the client.
+			t["savePlayerProgress"] = SaveProgress;
+			t["registerTask"] = r => WithMe(r, p => RegisterTaskReply(RegisterTask(p, r.Get("data"))));
+			t["removeTask"] = RemoveTask;
+			t["removeTasks"] = RemoveTasks;
+			t["updatePlayerName"] = r => WithMe(r, p => { p.m_pInfo["name"] = r.Get("name", p.Name); return OkText(p.Name); });
+			t["updateDailyBonusData"] = r => UpdateBonus(r, "daily_bonus");
+			t["updateTimeBonusData"] = r => UpdateBonus(r, "time_bonus");
+			t["requestDailyBonusData"] = r => WithMe(r, p => OkText(Json.ToText(p.m_pInfo["daily_bonus"]) ?? string.Empty));
+			t["ProcessRestHeroSpeedup"] = r => WithMe(r, p => { Keep(ref p.m_sHeroSave, r.Get("hero_save")); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave })); });
+			t["updateUserOffer"] = UpdateUserOffer;
+
+			// Spending and resources (the client keeps its own balances: DSSO 0).
+			t["purchaseItem"] = PurchaseItem;
+			t["convertHardToSoftCurrency"] = r => WithMe(r, p => { ApplyPending(r, p); return OkBalance(p); });
+			t["requestCrystal"] = r => WithMe(r, p => { p.SetInt("preemium_coins", p.GetInt("preemium_coins") + Math.Max(0, r.GetInt("amount", 0))); return OkBalance(p); });
+			t["speedUp"] = r => WithMe(r, p => Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["new_value"] = p.GetInt("preemium_coins") })));
+			t["addWorker"] = r => WithMe(r, p => { p.SetInt("worker_amount", p.GetInt("worker_amount") + 1); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["worker_amount"] = p.GetInt("worker_amount") })); });
+			t["disableShield"] = r => WithMe(r, p => { p.m_pInfo["shield_enabled"] = false; p.SetInt("shield_duration", 0); return OkBalance(p); });
+			t["requestLevelUpReward"] = r => WithMe(r, OkBalance);
+			t["redeemGiftCode"] = r => Fail("1");
+
+			// Stores and sign-in services: purchases are never verified, sign-in stays signed out.
+			foreach (string sRoute in new string[] { "googleVerifyPurchase", "samsungStoreVerifyPurchase", "windowsPhoneStoreVerifyPurchase", "nstoreVerifyPurchase", "ProcessVerifyFortumoPurchase", "ProcessVerifyAnyiPurchase", "createNewOrder", "virtualstore/createNewOrder", "ProcessPreOrder" })
+				t[sRoute] = r => Fail("ERROR_PURCHASE_NOT_VERIFIED");
+			foreach (string sRoute in new string[] { "googleCheckOwnedItems", "requestPurchases", "loginToFacebook", "recoverFacebookAccount", "syncWithGameCenter", "RequestRewardableAdsAttackBonusReward", "RequestRewardableAdsFreeCrystalReward" })
+				t[sRoute] = r => Fail(NO_DATA);
+
+			// Opponents, visits and battle logs.
+			t["requestOpponent"] = r => FindOpponent(r, true);
+			t["requestTestOpponent"] = r => FindOpponent(r, false);
+			t["requestOpponentForRevenge"] = r => TargetBase(r, r.GetInt("opponent_id"), true);
+			t["requestVisitingBaseData"] = r => TargetBase(r, r.GetInt("player_id"), false);
+			t["requestEnemyList"] = EnemyList;
+			t["saveAttackLog"] = SaveAttackLog;
+			t["updateAttackLog"] = SaveAttackLog;
+			t["processPostAttackLogUpdate"] = PostAttackLog;
+			t["updateAttackReplay"] = r => WithLog(r, r.GetInt("attack_id"), l => { l.m_sReplay = r.Get("replay"); return OkMsg(); });
+			t["RequestAttackReplay"] = r => WithLog(r, r.GetInt("attacklog_id"), l => HasValue(l.m_sReplay) ? OkText(l.m_sReplay) : Fail(NO_DATA));
+			t["requestAttackLog"] = AttackLogList;
+			t["requestAttackLogById"] = r => WithLog(r, r.GetInt("attack_id"), l => Ok(LogJson(l)));
+			t["updateAttackLogOpenStatus"] = r => WithLog(r, r.GetInt("attack_id"), l => { l.m_pLog["oppened"] = r.GetInt("status", 1) > 0; return OkMsg(); });
+			t["retrieveResourcesFromRevenge"] = r => WithMe(r, p => { RevengeDone(r.GetInt("attacklog_id")); return OkBalance(p); });
+			t["requestNumberOfDefenceSuccessfuly"] = r => WithMe(r, p => OkText(m_pState.m_lLogs.Values.Count(l => l.m_iDefenderId == p.m_iId && !Json.ToBool(l.m_pLog["attacker_won"])).ToString()));
+			t["informAboutPowerupDrop"] = r => OkMsg();
+			t["informAboutPowerupPickup"] = r => OkMsg();
+
+			// Single player missions.
+			t["requestSPSave"] = r => WithMe(r, p => OkText(HasValue(p.m_sSpSave) ? p.m_sSpSave : "[]"));
+			t["saveSPProgress"] = r => WithMe(r, p => { Keep(ref p.m_sSpSave, r.Get("sp_save")); return OkMsg(); });
+			t["saveSinglePlayerMission"] = r => { m_pState.m_lMissionBases[r.GetInt("level")] = r.Get("builds_save", "none"); return OkMsg(); };
+			t["requestSPMission"] = r => WithMe(r, p => MissionBase(p, r.GetInt("level")));
+
+			// Events, what's new, rewards, quests, offers: nothing running.
+			t["requestEventData"] = r => Fail(NO_DATA);
+			t["collectEventReward"] = r => Fail(NO_DATA);
+			t["updatePlayerEventScore"] = r => OkMsg();
+			t["requestEventLeaderboard"] = r => OkText("[]");
+			t["requestWhatsNew"] = r => WithMe(r, WhatsNew);
+			t["requestFriendLeaderboardForWhatsNew"] = r => OkList();
+			t["RequestDailyQuests"] = r => Ok(new JsonObject { ["quests"] = new JsonArray() });
+			t["ProcessUpdateQuestProgress"] = r => OkMsg();
+			t["ProcessCollectQuestReward"] = r => Fail("ERROR_ACTION_NOT_ALLOWED");
+			t["RequestOnlineRewardsData"] = r => Fail(NO_DATA);
+			t["ProcessUpdateOnlineRewardsProgress"] = r => OkMsg();
+			t["ProcessCollectOnlineReward"] = r => Fail(NO_DATA);
+			t["RequestPromotionEventData"] = r => OkList();
+			t["ProcessCollectPromotionEventReward"] = r => Fail("ACTION_NOT_ALLOWED");
+			t["ProcessCheatPromotionEvent"] = r => OkMsg();
+			t["RequestPlayerPedingRewards"] = r => OkList();
+			t["ProcessCollectReward"] = r => Fail(NO_DATA);
+			t["RequestShieldPurchasesDates"] = r => OkList();
+			t["RequestPlayerRole"] = r => OkText(string.Empty);
+
+			// Achievements.
+			t["achievementList"] = r => OkList();
+			t["playerAchivements"] = r => WithMe(r, Achievements);
+			t["updateAchievement"] = r => WithMe(r, p => { MergeAchievements(p, r.Get("json")); return OkMsg(); });
+			t["syncAchievements"] = r => WithMe(r, p => { MergeAchievements(p, r.Get("achieves")); return OkMsg(); });
+			t["collectAchievementReward"] = CollectAchievement;
+
+			// Friends, social reports, inbox, leaderboards.
+			t["socialPendingRequestsList"] = r => OkList();
+			t["loadFriendList"] = r => WithMe(r, FriendList);
+			t["loadFriendRequest"] = r => OkList();
+			t["addFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), true); return OkMsg(); });
+			t["removeFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), false); return OkMsg(); });
+			t["acceptFriend"] = r => OkMsg();
+			t["inviteFbFriends"] = r => OkMsg();
+			t["collectInviteReward"] = r => Fail(NO_DATA);
+			t["listMessages"] = r => OkText("[]");
+			t["listUnreadMessages"] = r => OkList();
+			t["requestMessageContent"] = r => Fail(NO_DATA);
+			t["deleteMessage"] = r => OkMsg();
+			t["sendMessage"] = r => OkMsg();
+			t["requestPlayerLeaderboard"] = r => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
+			t["requestFriendLeaderboard"] = r => WithMe(r, p => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o == p || p.m_lFriends.Contains(o.m_iId)), r.GetInt("offset", 0), r.GetInt("limit", 50))));
+			t["requestPlayerFromLeaderBoard"] = r => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o.Name.IndexOf(r.Get("player_name", string.Empty), StringComparison.OrdinalIgnoreCase) >= 0), 0, 50));
+			t["requestClanLeaderboard"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
+			t["requestClanFromLeaderBoard"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50));
+
+			// Clans.
+			t["createClan"] = CreateClan;
+			t["updateClan"] = UpdateClan;
+			t["clanInfo"] = ClanInfo;
+			t["clanMembers"] = r => WithClan(r, r.GetInt("clan_id"), c => OkJsonText(Members(c)));
+			t["joinClan"] = JoinClan;
+			t["leaveClan"] = r => WithMe(r, p => { LeaveClan(p); return OkJsonText(new JsonObject { ["clcd"] = p.m_lClanLeaveDate }); });
+			t["kickOutClan"] = r => { PlayerRecord pKicked = m_pState.Find(r.GetInt("kicked_id")); if (pKicked != null) LeaveClan(pKicked); return OkMsg(); };
+			t["promoteClanMember"] = r => OkMsg();
+			t["demoteClanMember"] = r => OkMsg();
+			t["clanJoinList"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
+			t["clanWarList"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values.Where(c => c.m_iId != r.GetInt("clan_id")), r.GetInt("offset", 0), r.GetInt("limit", 50)));
+			t["searchClan"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50));
+			t["joinRequestList"] = r => Fail(NO_DATA);
+			t["acceptJoinRequest"] = r => OkMsg();
+			t["inviteClanMember"] = r => OkMsg();
+			t["inviteClanRequests"] = r => OkList();
+			t["acceptInviteRequest"] = r => OkMsg();
+			t["clanBankInfo"] = r => WithClan(r, r.GetInt("clan_id"), BankInfo);
+			t["donateToClan"] = DonateToClan;
+			t["requestDonation"] = r => OkMsg();
+			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = p.m_lClanLeaveDate }));
+
+			// Clan wars and leagues: no war is ever running.
+			t["requestWarTabInfo"] = r => Ok(new JsonObject { ["state"] = "NO_WAR", ["war_id"] = -1, ["enemy_clan_id"] = -1, ["war_result"] = "NONE", ["prize_list"] = "[]" });
+			t["declareWar"] = r => Fail("NOT_ENOUGH_MEMBERS");
+			t["warRequestList"] = r => OkText("[]");
+			t["acceptWarRequest"] = r => Fail(NO_DATA);
+			t["requestWarBattleLog"] = r => OkText("[]");
+			t["requestWarScores"] = r => Fail(NO_DATA);
+			t["requestLastWarData"] = r => Fail(NO_DATA);
+			t["requestClanLeagueRange"] = r => Ok(new JsonObject { ["league_data"] = new JsonArray() });
+			t["searchClanAtLeague"] = r => Ok(new JsonObject { ["league_data"] = new JsonArray() });
+			t["requestLoserPrizeList"] = r => OkJsonText(new JsonObject { ["prize_list"] = new JsonArray() });
+			t["requestCollectWarReward"] = r => Fail(NO_DATA);
+			t["collectWarReward"] = r => Fail(NO_DATA);
+
+			// Clan troop donations: nothing requested.
+			t["createClanTroopDonationRequest"] = r => new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["msg"] = "ERROR_ACTION_NOT_ALLOWED", ["last_donation"] = -1, ["end_date"] = -1, ["type"] = -1 }.ToJsonString(Json.Options) };
+			t["validateClanTroopDonations"] = r => OkJsonText(new JsonObject { ["data"] = new JsonArray() });
+			t["makeClanTroopDonation"] = r => new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["msg"] = NO_DATA }.ToJsonString(Json.Options) };
+			t["getClanTroopDonationInfo"] = r => Fail(NO_DATA);
+			t["checkPlayerClanDonationRequests"] = r => OkJsonText(new JsonObject { ["data"] = new JsonArray() });
+			t["getPlayerDonationsSave"] = r => WithMe(r, p => Ok(new JsonObject { ["player_id"] = p.m_iId, ["clan_army_save"] = p.m_sClanArmySave, ["clan_defenders_save"] = p.m_sClanDefendersSave }));
+
+			// Veterans and recruits: no one to list.
+			foreach (string sRoute in new string[] { "RequestRecommededVeteranList", "RequestRecommededRecruitList", "ProcessSearchRecruit", "ProcessSearchVeteran", "RequestMyRecruits", "RequestRecruitProfilePageInfo", "RequestVeteranProfile" })
+				t[sRoute] = r => OkList();
+			t["RequestRecruitProgress"] = r => Ok(new JsonObject());
+			t["ProcessRecruitGraduation"] = r => Ok(JsonValue.Create(false));
+			t["ProcessCollectRecruitReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
+			t["ProcessCollectVeteranReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
+			foreach (string sRoute in new string[] { "ProcessVSRequest", "ProcessAcceptVSRequest", "ProcessCancelVSRequest", "ProcessRemoveRecruit", "ProcessCancelTrainning" })
+				t[sRoute] = r => OkMsg();
+
+			// Logs and reports the server only records.
+			foreach (string sRoute in new string[] { "storeLog", "storeUserLog", "registerRetention", "sendInstalledApplications", "collectReportData", "testLatency", "ProcessSaveActionMapped", "ProcessRegisterElvotorUser", "ProcessSetUserTag" })
+				t[sRoute] = r => OkMsg();
+
+			return t;
+		}
+
+		Reply WithMe(Request pRequest, Func<PlayerRecord, Reply> delHandler)
+		{
+			PlayerRecord pPlayer = Me(pRequest);
+			return pPlayer != null ? delHandler(pPlayer) : Fail("ERROR_PLAYER_NOT_FOUND");
+		}
+		#endregion
+
+		#region Login and configuration
+		/// <summary>
+		/// The login ("session"): the player named by player_id and uid, else by uid, else by the
+		/// device in "data"; a new player when none matches. The answer holds the server definitions,
+		/// the server time, a fresh ctag and the player's save (with "id" and "uid").
+		/// </summary>
+		Reply Login(Request pRequest)
+		{
+			int iId = pRequest.GetInt("player_id");
+			string sUid = pRequest.Get("uid");
+			string sDevice = DeviceKey(pRequest.Get("data"));
+
+			PlayerRecord pPlayer = m_pState.Find(iId);
+			if (pPlayer != null && !string.IsNullOrEmpty(sUid) && pPlayer.m_sUid != sUid)
+				pPlayer = null;
+			if (pPlayer == null)
+				pPlayer = m_pState.FindByUid(sUid);
+			if (pPlayer == null && iId <= 0)
+				pPlayer = m_pState.FindByDevice(sDevice);
+			bool bNew = pPlayer == null;
+			if (bNew)
+				pPlayer = m_pState.CreatePlayer(iId, sUid, sDevice);
+			if (pPlayer.m_sDeviceKey == null)
+				pPlayer.m_sDeviceKey = sDevice;
+
+			string sCtag = Guid.NewGuid().ToString("N");
+			m_pState.m_lCtags[sCtag] = pPlayer.m_iId;
+			pPlayer.m_pInfo["event_login"] = ServerState.Now();
+			pPlayer.SetInt("is_online", 1);
+			Console.WriteLine("[GameServer] login player[" + pPlayer.m_iId + "]" + (bNew ? " (new)" : string.Empty));
+
+			return Ok(new JsonObject
+			{
+				["player_id"] = pPlayer.m_iId,
+				["uid"] = pPlayer.m_sUid,
+				["defs"] = m_sDefs,
+				["server_time"] = ServerState.Now().ToString(),
+				["ctag"] = sCtag,
+				["under_attack"] = 0,
+				["time_left"] = 0,
+				["player_save"] = PlayerSave(pPlayer),
+				["files"] = m_pData.FileDates(),
+			});
+		}
+
+		/// <summary>
+		/// A device key out of the login's device data: one of the usual id fields when the data is
+		/// a JSON object, else the data itself.
+		/// </summary>
+		static string DeviceKey(string sData)
+		{
+			if (!HasValue(sData))
+				return null;
+			JsonObject pData = Json.Parse(sData) as JsonObject;
+			if (pData != null)
+			{
+				foreach (string sKey in new string[] { "device_id", "deviceUniqueIdentifier", "device_unique_identifier", "udid", "device_uid", "android_id", "uid", "id" })
+				{
+					string sValue = Json.ToText(pData[sKey]);
+					if (HasValue(sValue))
+						return sValue;
+				}
+			}
+			return sData;
+		}
+
+		/// <summary>
+		/// One data file by its full name ("BuildingConfigs.xml", "Lokakit.txt"). A file the server
+		/// does not have is answered "ERROR_NO_DATA", the client's empty reply; the request still
+		/// passes so the downloader's wait for it ends.
+		/// </summary>
+		Reply ConfigFile(Request pRequest)
+		{
+			string sFile = pRequest.Get("file", string.Empty);
+			string sContent = m_pData.ReadFile(sFile);
+			if (sContent == null)
+				Console.WriteLine("[GameServer] no data file " + sFile);
+			return Ok(new JsonObject { ["file"] = sFile, ["content"] = sContent ?? NO_DATA });
+		}
+		#endregion
+
+		#region Player saves
+		string PlayerSave(PlayerRecord pPlayer)
+		{
+			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
+			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
+			return pPlayer.m_pInfo.ToJsonString(Json.Options);
+		}
+
+		/// <summary>
+		/// The base data (requestPlayerBaseData, and the opponent and visit answers): every save of
+		/// the player under the name the client pushed it with, as the text it sent.
+		/// </summary>
+		JsonObject BaseData(PlayerRecord pPlayer)
+		{
+			JsonArray pTasks = new JsonArray();
+			foreach (JsonObject pTask in pPlayer.m_lTasks)
+				pTasks.Add(Json.Copy(pTask));
+
+			return new JsonObject
+			{
+				["player_id"] = pPlayer.m_iId,
+				["player_save"] = PlayerSave(pPlayer),
+				["hero_save"] = pPlayer.m_sHeroSave,
+				["building_save"] = pPlayer.m_sBuildingSave,
+				["army_save"] = pPlayer.m_sArmySave,
+				["research_save"] = pPlayer.m_sResearchSave,
+				["task_list"] = pTasks.ToJsonString(Json.Options),
+				["defenders_save"] = pPlayer.m_sDefendersSave,
+				["collectable_save"] = pPlayer.m_sCollectableSave,
+				["clan_army_save"] = pPlayer.m_sClanArmySave,
+				["clan_defenders_save"] = pPlayer.m_sClanDefendersSave,
+			};
+		}
+
+		static void Keep(ref string sSave, string sValue)
+		{
+			if (HasValue(sValue))
+				sSave = sValue;
+		}
+
+		Reply SaveProgress(Request pRequest)
+		{
+			PlayerRecord pPlayer = Me(pRequest);
+			if (pPlayer == null)
+				return Fail("ERROR_PLAYER_NOT_FOUND");
+
+			bool bHasGold = MergePlayer(pPlayer, pRequest.Get("player_save"));
+			Keep(ref pPlayer.m_sHeroSave, pRequest.Get("hero_save"));
+			Keep(ref pPlayer.m_sBuildingSave, pRequest.Get("building_save"));
+			Keep(ref pPlayer.m_sArmySave, pRequest.Get("army_save"));
+			Keep(ref pPlayer.m_sResearchSave, pRequest.Get("research_save"));
+			Keep(ref pPlayer.m_sDefendersSave, pRequest.Get("defenders_save"));
+			Keep(ref pPlayer.m_sClanArmySave, pRequest.Get("clan_army_save"));
+			Keep(ref pPlayer.m_sClanDefendersSave, pRequest.Get("clan_defenders_save"));
+			MergeAchievements(pPlayer, pRequest.Get("achievements"));
+			if (!bHasGold)
+				ApplyPending(pRequest, pPlayer);
+
+			JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
+			string[] vTask = RegisterTask(pPlayer, pRequest.Get("task_list"));
+			if (vTask != null)
+			{
+				pResult["iServerId"] = vTask[0];
+				pResult["sClientId"] = vTask[1];
+			}
+			return Ok(pResult);
+		}
+
+		/// <summary>
+		/// Takes the keys of a pushed player save into the record (the id and uid stay the server's).
+		/// The client writes the shield start and length in DateTime ticks and reads them back in
+		/// Unix seconds and seconds, so they are converted. True when the save carried resources.
+		/// </summary>
+		static bool MergePlayer(PlayerRecord pPlayer, string sSave)
+		{
+			JsonObject pSave = Json.Parse(sSave) as JsonObject;
+			if (pSave == null)
+				return false;
+			foreach (KeyValuePair<string, JsonNode> kvp in pSave)
+			{
+				if (kvp.Key == "id" || kvp.Key == "uid")
+					continue;
+				JsonNode pValue = Json.Copy(kvp.Value);
+				long lValue = Json.ToLong(kvp.Value, -1);
+				if (kvp.Key == "shield_since" && lValue > 100000000000000L)
+					pValue = (lValue - 621355968000000000L) / 10000000L;
+				else if (kvp.Key == "shield_duration" && lValue > 100000000L)
+					pValue = lValue / 10000000L;
+				pPlayer.m_pInfo[kvp.Key] = pValue;
+			}
+			pPlayer.m_pInfo["last_save"] = ServerState.Now();
+			return pSave.ContainsKey("gold");
+		}
+
+		/// <summary>Pending gold and elixir ("pg", "pe") that ride along with a request.</summary>
+		static void ApplyPending(Request pRequest, PlayerRecord pPlayer)
+		{
+			int iGold = pRequest.GetInt("pg", 0);
+			int iElixir = pRequest.GetInt("pe", 0);
+			if (iGold != 0)
+				pPlayer.SetInt("gold", Math.Max(0, pPlayer.GetInt("gold") + iGold));
+			if (iElixir != 0)
+				pPlayer.SetInt("elixir", Math.Max(0, pPlayer.GetInt("elixir") + iElixir));
+		}
+
+		/// <summary>
+		/// A task as the client pushes it (BuildingTask.ToJsonHashtable: sBuildingId, iRequestedTime
+		/// in ticks, eTaskType...) kept in the layout it reads back (BuildingTask.FromJsonObject:
+		/// building_id, requested_time as a date, e_task_type, id...). A task already known by its
+		/// server id or its client id is replaced. Returns {server id, client id}, or null.
+		/// </summary>
+		string[] RegisterTask(PlayerRecord pPlayer, string sTask)
+		{
+			JsonObject pTask = Json.Parse(sTask) as JsonObject;
+			if (pTask == null)
+				return null;
+
+			string sClientId = Json.ToText(pTask["sClientId"]) ?? "none";
+			string sBuildingId = Json.ToText(pTask["sBuildingId"]);
+			int iServerId = Json.ToInt(pTask["sServerId"], -1);
+
+			JsonObject pKnown = pPlayer.m_lTasks.FirstOrDefault(o => iServerId > 0 && Json.ToInt(o["id"]) == iServerId)
+				?? pPlayer.m_lTasks.FirstOrDefault(o => sClientId != "none" && Json.ToText(o["client_id"]) == sClientId && Json.ToText(o["building_id"]) == sBuildingId);
+			int iId = pKnown != null ? Json.ToInt(pKnown["id"]) : m_pState.NewTaskId();
+			if (pKnown != null)
+				pPlayer.m_lTasks.Remove(pKnown);
+
+			long lTicks = Json.ToLong(pTask["iRequestedTime"], 0);
+			DateTime pRequested = lTicks > 0 && lTicks < DateTime.MaxValue.Ticks ? new DateTime(lTicks) : DateTime.UtcNow;
+
+			pPlayer.m_lTasks.Add(new JsonObject
+			{
+				["id"] = iId,
+				["client_id"] = sClientId,
+				["building_id"] = sBuildingId,
+				["requested_time"] = pRequested.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+				["duration"] = Json.ToLong(pTask["iDuration"], 0),
+				["e_task_type"] = Json.ToText(pTask["eTaskType"]),
+				["spent_gold"] = Json.ToInt(pTask["iSpentGold"], 0),
+				["spent_elixir"] = Json.ToInt(pTask["iSpentElixir"], 0),
+				["running"] = Json.ToBool(pTask["bRunning"]),
+				["paused"] = Json.ToBool(pTask["bPaused"]),
+				["task_detail"] = Json.Copy(pTask["taskDetails"]) ?? new JsonArray(),
+			});
+			return new string[] { iId.ToString(), sClientId };
+		}
+
+		static Reply RegisterTaskReply(string[] vTask)
+		{
+			if (vTask == null)
+				return Fail("ERROR_PARAMETER_INVALID");
+			return Ok(new JsonObject { ["iServerId"] = vTask[0], ["sClientId"] = vTask[1] });
+		}
+
+		/// <summary>
+		/// A finished or cancelled task; "json" carries what it changed: the buildings for an
+		/// upgrade, the research for research, the army for training.
+		/// </summary>
+		Reply RemoveTask(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				int iTaskId = pRequest.GetInt("task_id");
+				p.m_lTasks.RemoveAll(o => Json.ToInt(o["id"]) == iTaskId);
+				KeepTaskResult(p, pRequest.Get("task_type"), pRequest.Get("json"));
+				MergeAchievements(p, pRequest.Get("achieves"));
+				ApplyPending(pRequest, p);
+				return OkBalance(p);
+			});
+		}
+
+		Reply RemoveTasks(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				JsonArray pIds = Json.Parse(pRequest.Get("tasks_json")) as JsonArray;
+				if (pIds != null)
+				{
+					foreach (JsonNode pId in pIds)
+					{
+						int iTaskId = Json.ToInt(pId, -1);
+						p.m_lTasks.RemoveAll(o => Json.ToInt(o["id"]) == iTaskId);
+					}
+				}
+				string sType = pRequest.Get("task_type");
+				string sJson = pRequest.Get("json");
+				if (sType == "Training")
+				{
+					// Training sends {"army": ..., "defenders": ...} (only defenders away from home).
+					JsonObject pSaves = Json.Parse(sJson) as JsonObject;
+					if (pSaves != null)
+					{
+						Keep(ref p.m_sArmySave, Json.ToText(pSaves["army"]));
+						Keep(ref p.m_sDefendersSave, Json.ToText(pSaves["defenders"]));
+					}
+				}
+				else
+				{
+					KeepTaskResult(p, sType, sJson);
+				}
+				MergeAchievements(p, pRequest.Get("achieves"));
+				ApplyPending(pRequest, p);
+				return OkBalance(p);
+			});
+		}
+
+		static void KeepTaskResult(PlayerRecord pPlayer, string sType, string sJson)
+		{
+			if (sType == "Upgrade")
+				Keep(ref pPlayer.m_sBuildingSave, sJson);
+			else if (sType == "Research")
+				Keep(ref pPlayer.m_sResearchSave, sJson);
+			else if (sType == "Training")
+				Keep(ref pPlayer.m_sArmySave, sJson);
+		}
+
+		Reply UpdateBonus(Request pRequest, string sKey)
+		{
+			return WithMe(pRequest, p =>
+			{
+				string sData = pRequest.Get("data", string.Empty);
+				p.m_pInfo[sKey] = sData;
+				ApplyPending(pRequest, p);
+				JsonObject pData = Json.Parse(sData) as JsonObject;
+				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				pResult["group"] = pData != null ? Json.ToInt(pData["gr"], -1) : -1;
+				return Ok(pResult);
+			});
+		}
+
+		Reply UpdateUserOffer(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				string sOffer = pRequest.Get("offer_id", "0");
+				int iCount;
+				p.m_lOfferCounters.TryGetValue(sOffer, out iCount);
+				p.m_lOfferCounters[sOffer] = ++iCount;
+				return Ok(new JsonObject { ["hc"] = iCount });
+			});
+		}
+
+		/// <summary>
+		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
+		/// balances the client last saved; prices stay the client's (DSSO 0).
+		/// </summary>
+		Reply PurchaseItem(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				string sClass = pRequest.Get("item_class", string.Empty);
+				int iLevel = pRequest.GetInt("item_level", 0);
+				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				if (sClass == "Worker")
+					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
+				if (sClass == "Shield")
+				{
+					p.m_pInfo["shield_enabled"] = true;
+					p.m_pInfo["shield_since"] = ServerState.Now();
+					p.SetInt("shield_duration", iLevel);
+				}
+				pResult["shield_time"] = sClass == "Shield" ? iLevel : 0;
+				pResult["worker_amount"] = p.GetInt("worker_amount");
+				pResult["bullet"] = p.GetInt("bullets");
+				pResult["hero_save"] = p.m_sHeroSave;
+				return Ok(pResult);
+			});
+		}
+		#endregion
+
+		#region Opponents and battle logs
+		/// <summary>
+		/// Another player with a base, not the caller and not in "ignore_list"; "opponent_id" asks
+		/// for one. Not found is a JSON text with "error", as the client reads it.
+		/// </summary>
+		Reply FindOpponent(Request pRequest, bool bUseIgnoreList)
+		{
+			PlayerRecord pMe = Me(pRequest);
+			int iWanted = pRequest.GetInt("opponent_id");
+			if (iWanted > 0)
+				return TargetBase(pRequest, iWanted, true);
+
+			HashSet<int> lIgnore = new HashSet<int>();
+			JsonArray pIgnore = bUseIgnoreList ? Json.Parse(pRequest.Get("ignore_list")) as JsonArray : null;
+			if (pIgnore != null)
+			{
+				foreach (JsonNode pId in pIgnore)
+					lIgnore.Add(Json.ToInt(pId, -1));
+			}
+
+			List<PlayerRecord> lCandidates = m_pState.m_lPlayers.Values
+				.Where(o => o != pMe && !lIgnore.Contains(o.m_iId) && HasValue(o.m_sBuildingSave))
+				.ToList();
+			if (lCandidates.Count == 0)
+				return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
+			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)]));
+		}
+
+		Reply TargetBase(Request pRequest, int iTarget, bool bOpponent)
+		{
+			PlayerRecord pTarget = m_pState.Find(iTarget);
+			if (pTarget == null)
+			{
+				if (bOpponent)
+					return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
+				return Fail(NO_DATA);
+			}
+			return Ok(bOpponent ? OpponentData(pTarget) : BaseData(pTarget));
+		}
+
+		JsonObject OpponentData(PlayerRecord pTarget)
+		{
+			JsonObject pData = BaseData(pTarget);
+			pData["war_battle"] = 0;
+			return pData;
+		}
+
+		Reply EnemyList(Request pRequest)
+		{
+			PlayerRecord pMe = Me(pRequest);
+			JsonArray pList = new JsonArray();
+			foreach (PlayerRecord pOther in m_pState.m_lPlayers.Values.Where(o => o != pMe).Skip(Math.Max(0, pRequest.GetInt("offset", 0))).Take(Math.Max(1, pRequest.GetInt("limit", 20))))
+			{
+				pList.Add(new JsonObject
+				{
+					["player_id"] = pOther.m_iId,
+					["player_name"] = pOther.Name,
+					["player_level"] = pOther.GetInt("level", 1),
+					["player_trophy"] = pOther.GetInt("throphies"),
+					["player_thorium"] = pOther.GetInt("gold"),
+					["player_nano"] = pOther.GetInt("elixir"),
+					["clan_name"] = Json.ToText(pOther.m_pInfo["clan_name"]) ?? string.Empty,
+					["guild_at_war"] = false,
+					["max_trophy"] = pOther.GetInt("throphies"),
+					["aux_time"] = 0,
+					["status"] = 0,
+				});
+			}
+			return OkJsonText(pList);
+		}
+
+		/// <summary>
+		/// A battle's save (saveAttackLog, updateAttackLog, sent again during the battle): the log
+		/// gets its id on the first save; each save moves the stolen increment from the defender to
+		/// the attacker and keeps the attacker's army and heroes and the defender's base; the
+		/// trophies change once, when the battle is finished. The answer holds the log id and the
+		/// attacker's player save, which the client takes over.
+		/// </summary>
+		Reply SaveAttackLog(Request pRequest)
+		{
+			PlayerRecord pAttacker = ByCtag(pRequest);
+			if (pAttacker == null)
+				return Fail("ERROR_PLAYER_NOT_FOUND");
+			JsonObject pLog = Json.Parse(pRequest.Get("attack_log")) as JsonObject ?? new JsonObject();
+
+			int iLogId = Json.ToInt(pLog["id"], -1);
+			AttackLogRecord pRecord;
+			if (iLogId <= 0 || !m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
+				pRecord = m_pState.CreateLog(pAttacker.m_iId, Json.ToInt(pLog["iDefenderPlayerId"], -1));
+			PlayerRecord pDefender = m_pState.Find(pRecord.m_iDefenderId);
+
+			int iGold = Math.Max(0, pRequest.GetInt("stolen_gold", 0));
+			int iElixir = Math.Max(0, pRequest.GetInt("stolen_elixir", 0));
+			int iMaxGold = pRequest.GetInt("max_gold", int.MaxValue);
+			int iMaxElixir = pRequest.GetInt("max_elixir", int.MaxValue);
+			pAttacker.SetInt("gold", Math.Min(pAttacker.GetInt("gold") + iGold, iMaxGold > 0 ? iMaxGold : int.MaxValue));
+			pAttacker.SetInt("elixir", Math.Min(pAttacker.GetInt("elixir") + iElixir, iMaxElixir > 0 ? iMaxElixir : int.MaxValue));
+			ApplyPending(pRequest, pAttacker);
+			Keep(ref pAttacker.m_sArmySave, pRequest.Get("army_json"));
+			Keep(ref pAttacker.m_sHeroSave, pRequest.Get("hero_json"));
+			Keep(ref pAttacker.m_sClanArmySave, pRequest.Get("clan_army_json"));
+			if (pDefender != null && pDefender != pAttacker)
+			{
+				pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
+				pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				Keep(ref pDefender.m_sBuildingSave, pRequest.Get("builds_json"));
+				Keep(ref pDefender.m_sDefendersSave, pRequest.Get("defenders_json"));
+				Keep(ref pDefender.m_sClanDefendersSave, pRequest.Get("clan_defenders_json"));
+			}
+
+			if (Json.ToBool(JsonValue.Create(pRequest.Get("battle_finished", "False"))) && !pRecord.m_bFinished)
+			{
+				pRecord.m_bFinished = true;
+				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + pRequest.GetInt("attacker_sugar", 0)));
+				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
+				if (pDefender != null && pDefender != pAttacker)
+					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") + pRequest.GetInt("defender_sugar", 0)));
+			}
+
+			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
+			return Ok(new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) });
+		}
+
+		/// <summary>
+		/// The client's log (BattleLog.ToJsonHashtable names) in the names it reads a log with
+		/// (BattleLog.FromJsonObject).
+		/// </summary>
+		static JsonObject ServerLog(AttackLogRecord pRecord, JsonObject pLog, PlayerRecord pAttacker, PlayerRecord pDefender)
+		{
+			JsonObject pOld = pRecord.m_pLog;
+			return new JsonObject
+			{
+				["id"] = pRecord.m_iId,
+				["attacker_id"] = pRecord.m_iAttackerId,
+				["defender_id"] = pRecord.m_iDefenderId,
+				["attack_date"] = pRecord.m_lDate,
+				["damage"] = Json.Copy(pLog["fDamagedPercentage"]),
+				["stars"] = Json.ToInt(pLog["iStars"], 0),
+				["duration"] = Json.Copy(pLog["fBattleDuration"]),
+				["attacker_won"] = Json.ToBool(pLog["bAttackerWon"]),
+				["stolen_gold"] = Json.ToInt(pLog["iStolenThorium"], 0),
+				["stolen_elixir"] = Json.ToInt(pLog["iStolenNano"], 0),
+				["stolen_gold_total"] = Json.ToInt(pLog["iStolenThoriumTotal"], 0),
+				["stolen_elixir_total"] = Json.ToInt(pLog["iStolenNanoTotal"], 0),
+				["spent_troops"] = Json.ToText(pLog["sArmy"]),
+				["spent_troops_defender"] = Json.ToText(pLog["sArmyDefender"]),
+				["trophies"] = Json.ToInt(pLog["iTrophy"], 0),
+				["war_attack"] = false,
+				["hero"] = Json.ToText(pLog["eHero"]),
+				["iSkin"] = Json.ToText(pLog["iSkin"]),
+				["attacker_clan"] = pAttacker.ClanId,
+				["defender_clan"] = pDefender != null ? pDefender.ClanId : -1,
+				["clan_name"] = Json.ToText(pAttacker.m_pInfo["clan_name"]) ?? string.Empty,
+				["attacker"] = Json.Copy(pAttacker.m_pInfo),
+				["replay_path"] = Json.ToText(pLog["sReplayDir"]) ?? "none",
+				["oppened"] = pOld.ContainsKey("oppened") && Json.ToBool(pOld["oppened"]),
+				["isRevenge"] = Json.ToBool(pLog["isRevenge"]),
+				["has_revenged"] = pOld.ContainsKey("has_revenged") && Json.ToBool(pOld["has_revenged"]),
+			};
+		}
+
+		JsonObject LogJson(AttackLogRecord pRecord)
+		{
+			JsonObject pLog = (JsonObject)Json.Copy(pRecord.m_pLog);
+			pLog["elapsed_time"] = ServerState.Now() - pRecord.m_lDate;
+			return pLog;
+		}
+
+		Reply WithLog(Request pRequest, int iLogId, Func<AttackLogRecord, Reply> delHandler)
+		{
+			AttackLogRecord pRecord;
+			return m_pState.m_lLogs.TryGetValue(iLogId, out pRecord) ? delHandler(pRecord) : Fail(NO_DATA);
+		}
+
+		Reply PostAttackLog(Request pRequest)
+		{
+			return WithLog(pRequest, pRequest.GetInt("attack_id"), l =>
+			{
+				if (HasValue(pRequest.Get("replay")))
+					l.m_pLog["replay_path"] = pRequest.Get("replay");
+				RevengeDone(pRequest.GetInt("revenge_id"));
+				return OkMsg();
+			});
+		}
+
+		void RevengeDone(int iLogId)
+		{
+			AttackLogRecord pRecord;
+			if (m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
+				pRecord.m_pLog["has_revenged"] = true;
+		}
+
+		/// <summary>The attacks the player received, newest first.</summary>
+		Reply AttackLogList(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				JsonArray pList = new JsonArray();
+				foreach (AttackLogRecord pRecord in m_pState.m_lLogs.Values.Where(l => l.m_iDefenderId == p.m_iId).OrderByDescending(l => l.m_iId).Take(Math.Max(1, pRequest.GetInt("limit", 50))))
+					pList.Add(LogJson(pRecord));
+				return OkJsonText(pList);
+			});
+		}
+
+		Reply MissionBase(PlayerRecord pPlayer, int iLevel)
+		{
+			string sBase;
+			m_pState.m_lMissionBases.TryGetValue(iLevel, out sBase);
+			return Ok(new JsonObject { ["mission_info"] = pPlayer.m_sSpSave, ["base_save"] = sBase ?? "none" });
+		}
+		#endregion
+
+		#region What's new, achievements, friends, leaderboards
+		Reply WhatsNew(PlayerRecord pPlayer)
+		{
+			int iAttacks = m_pState.m_lLogs.Values.Count(l => l.m_iDefenderId == pPlayer.m_iId && !Json.ToBool(l.m_pLog["oppened"]));
+			JsonObject pResult = new JsonObject
+			{
+				["attacks_received"] = iAttacks,
+				["league_data"] = new JsonArray(),
+				["whatshot"] = new JsonArray(),
+			};
+			string sDaily = Json.ToText(pPlayer.m_pInfo["daily_bonus"]);
+			if (!string.IsNullOrEmpty(sDaily))
+				pResult["daily_bonus"] = sDaily;
+			return Ok(pResult);
+		}
+
+		/// <summary>Achievement progress arrives as {"&lt;id&gt;": progress}.</summary>
+		static void MergeAchievements(PlayerRecord pPlayer, string sJson)
+		{
+			JsonObject pProgress = Json.Parse(sJson) as JsonObject;
+			if (pProgress == null)
+				return;
+			foreach (KeyValuePair<string, JsonNode> kvp in pProgress)
+				pPlayer.m_lAchievements[kvp.Key] = Json.ToInt(kvp.Value, 0);
+		}
+
+		Reply Achievements(PlayerRecord pPlayer)
+		{
+			if (pPlayer.m_lAchievements.Count == 0)
+				return Fail(NO_DATA);
+			JsonArray pList = new JsonArray();
+			foreach (KeyValuePair<string, int> kvp in pPlayer.m_lAchievements)
+			{
+				bool bCollected = pPlayer.m_lCollectedAchievements.Contains(kvp.Key);
+				pList.Add(new JsonObject
+				{
+					["id"] = kvp.Key,
+					["progress"] = kvp.Value,
+					["complete"] = bCollected ? "True" : "False",
+					["collected"] = bCollected ? "1" : "0",
+				});
+			}
+			return Ok(pList);
+		}
+
+		Reply CollectAchievement(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				string sId = pRequest.Get("achieve_id", "-1");
+				MergeAchievements(p, pRequest.Get("achieves"));
+				p.m_lCollectedAchievements.Add(sId);
+				ApplyPending(pRequest, p);
+				return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["achieve_id"] = sId }));
+			});
+		}
+
+		void Befriend(PlayerRecord pPlayer, int iFriend, bool bAdd)
+		{
+			PlayerRecord pFriend = m_pState.Find(iFriend);
+			if (pFriend == null || pFriend == pPlayer)
+				return;
+			if (bAdd)
+			{
+				pPlayer.m_lFriends.Add(iFriend);
+				pFriend.m_lFriends.Add(pPlayer.m_iId);
+			}
+			else
+			{
+				pPlayer.m_lFriends.Remove(iFriend);
+				pFriend.m_lFriends.Remove(pPlayer.m_iId);
+			}
+		}
+
+		Reply FriendList(PlayerRecord pPlayer)
+		{
+			JsonArray pList = new JsonArray();
+			foreach (int iFriend in pPlayer.m_lFriends)
+			{
+				PlayerRecord pFriend = m_pState.Find(iFriend);
+				if (pFriend != null)
+					pList.Add(new JsonObject { ["id"] = iFriend, ["friend"] = Json.Copy(pFriend.m_pInfo) });
+			}
+			return Ok(pList);
+		}
+
+		static JsonArray PlayerBoard(IEnumerable<PlayerRecord> lPlayers, int iOffset, int iLimit)
+		{
+			JsonArray pList = new JsonArray();
+			int iRank = 0;
+			foreach (PlayerRecord pPlayer in lPlayers.OrderByDescending(o => o.GetInt("throphies")).ThenBy(o => o.m_iId))
+			{
+				iRank++;
+				if (iRank <= iOffset || pList.Count >= Math.Max(1, iLimit))
+					continue;
+				pList.Add(new JsonObject
+				{
+					["rank"] = iRank,
+					["id"] = pPlayer.m_iId,
+					["player_id"] = pPlayer.m_iId,
+					["player_name"] = pPlayer.Name,
+					["name"] = pPlayer.Name,
+					["level"] = pPlayer.GetInt("level", 1),
+					["trophies"] = pPlayer.GetInt("throphies"),
+					["throphies"] = pPlayer.GetInt("throphies"),
+					["clan_id"] = pPlayer.ClanId,
+					["clan_name"] = Json.ToText(pPlayer.m_pInfo["clan_name"]) ?? string.Empty,
+					["clan_logo_path"] = Json.ToText(pPlayer.m_pInfo["clan_logo_path"]) ?? string.Empty,
+				});
+			}
+			return pList;
+		}
+		#endregion
+
+		#region Clans
+		Reply WithClan(Request pRequest, int iClanId, Func<ClanRecord, Reply> delHandler)
+		{
+			ClanRecord pClan;
+			if (iClanId <= 0)
+			{
+				PlayerRecord pMe = Me(pRequest);
+				iClanId = pMe != null ? pMe.ClanId : -1;
+			}
+			return m_pState.m_lClans.TryGetValue(iClanId, out pClan) ? delHandler(pClan) : Fail(NO_DATA);
+		}
+
+		IEnumerable<ClanRecord> ClansNamed(string sName)
+		{
+			sName = sName ?? string.Empty;
+			return m_pState.m_lClans.Values.Where(c => (Json.ToText(c.m_pInfo["name"]) ?? string.Empty).IndexOf(sName, StringComparison.OrdinalIgnoreCase) >= 0);
+		}
+
+		int ClanTrophies(ClanRecord pClan)
+		{
+			return pClan.m_lMembers.Sum(i => m_pState.Find(i) != null ? m_pState.Find(i).GetInt("throphies") : 0);
+		}
+
+		/// <summary>The clan in the names ClanInfoController.OnGetClanInfoFinish reads.</summary>
+		JsonObject ClanJson(ClanRecord pClan, PlayerRecord pViewer)
+		{
+			PlayerRecord pLeader = m_pState.Find(pClan.m_iLeaderId);
+			int iRole = pViewer == null || !pClan.m_lMembers.Contains(pViewer.m_iId) ? -1 : (pViewer.m_iId == pClan.m_iLeaderId ? ROLE_LEADER : ROLE_MEMBER);
+			string sName = Json.ToText(pClan.m_pInfo["name"]) ?? string.Empty;
+			return new JsonObject
+			{
+				["id"] = pClan.m_iId,
+				["clan_id"] = pClan.m_iId,
+				["name"] = sName,
+				["clan_name"] = sName,
+				["description"] = Json.ToText(pClan.m_pInfo["description"]) ?? string.Empty,
+				["join_type"] = Json.ToInt(pClan.m_pInfo["join_type"], 0),
+				["required_trophy"] = Json.ToInt(pClan.m_pInfo["required_trophy"], 0),
+				["logo_path"] = Json.ToText(pClan.m_pInfo["logo_path"]) ?? string.Empty,
+				["total_trophies"] = ClanTrophies(pClan),
+				["trophies"] = ClanTrophies(pClan),
+				["current_balance"] = pClan.m_iFunds,
+				["members_count"] = pClan.m_lMembers.Count,
+				["league_level"] = 0,
+				["victories"] = 0,
+				["defeats"] = 0,
+				["war_clan_id"] = -1,
+				["war_clan_name"] = string.Empty,
+				["war_clan_logo"] = string.Empty,
+				["active_war"] = -1,
+				["war_state"] = "NO_WAR",
+				["time_left"] = 0,
+				["is_war_participant"] = false,
+				["pl_role"] = iRole,
+				["cp_cnt"] = 0,
+				["join_request_count"] = 0,
+				["war_request"] = 0,
+				["donation_request"] = 0,
+				["leader"] = new JsonObject { ["id"] = pClan.m_iLeaderId, ["name"] = pLeader != null ? pLeader.Name : string.Empty },
+			};
+		}
+
+		JsonArray ClanList(IEnumerable<ClanRecord> lClans, int iOffset, int iLimit)
+		{
+			JsonArray pList = new JsonArray();
+			int iRank = 0;
+			foreach (ClanRecord pClan in lClans.OrderByDescending(ClanTrophies).ThenBy(c => c.m_iId))
+			{
+				iRank++;
+				if (iRank <= iOffset || pList.Count >= Math.Max(1, iLimit))
+					continue;
+				JsonObject pItem = ClanJson(pClan, null);
+				pItem["rank"] = iRank;
+				pList.Add(pItem);
+			}
+			return pList;
+		}
+
+		JsonArray Members(ClanRecord pClan)
+		{
+			JsonArray pList = new JsonArray();
+			foreach (int iMember in pClan.m_lMembers)
+			{
+				PlayerRecord pMember = m_pState.Find(iMember);
+				if (pMember == null)
+					continue;
+				long lJoined;
+				pClan.m_lJoinDates.TryGetValue(iMember, out lJoined);
+				pList.Add(new JsonObject
+				{
+					["player"] = Json.Copy(pMember.m_pInfo),
+					["join_date"] = lJoined,
+					["day_donation"] = 0,
+					["role"] = iMember == pClan.m_iLeaderId ? ROLE_LEADER : ROLE_MEMBER,
+				});
+			}
+			return pList;
+		}
+
+		static void SetMembership(PlayerRecord pPlayer, ClanRecord pClan)
+		{
+			pPlayer.m_pInfo["clan_id"] = pClan != null ? pClan.m_iId : -1;
+			pPlayer.m_pInfo["clan_name"] = pClan != null ? Json.ToText(pClan.m_pInfo["name"]) ?? string.Empty : string.Empty;
+			pPlayer.m_pInfo["clan_logo_path"] = pClan != null ? Json.ToText(pClan.m_pInfo["logo_path"]) ?? string.Empty : string.Empty;
+		}
+
+		void AddMember(ClanRecord pClan, PlayerRecord pPlayer)
+		{
+			if (!pClan.m_lMembers.Contains(pPlayer.m_iId))
+				pClan.m_lMembers.Add(pPlayer.m_iId);
+			pClan.m_lJoinDates[pPlayer.m_iId] = ServerState.Now();
+			SetMembership(pPlayer, pClan);
+		}
+
+		void LeaveClan(PlayerRecord pPlayer)
+		{
+			ClanRecord pClan;
+			if (m_pState.m_lClans.TryGetValue(pPlayer.ClanId, out pClan))
+			{
+				pClan.m_lMembers.Remove(pPlayer.m_iId);
+				if (pClan.m_lMembers.Count == 0)
+					m_pState.m_lClans.Remove(pClan.m_iId);
+				else if (pClan.m_iLeaderId == pPlayer.m_iId)
+					pClan.m_iLeaderId = pClan.m_lMembers[0];
+			}
+			SetMembership(pPlayer, null);
+			pPlayer.m_lClanLeaveDate = ServerState.Now();
+			pPlayer.m_pInfo["clan_cooldown"] = pPlayer.m_lClanLeaveDate;
+		}
+
+		/// <summary>A new clan led by the caller; its fee (CCF) comes out of the caller's gold.</summary>
+		Reply CreateClan(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				int iFee = Json.ToInt(GameData.ServerDefs()["CCF"], 0);
+				if (p.GetInt("gold") < iFee)
+					return Fail("ERROR_NOT_ENOUGH_FUNDS");
+				if (p.ClanId > 0)
+					LeaveClan(p);
+				p.SetInt("gold", p.GetInt("gold") - iFee);
+				ClanRecord pClan = m_pState.CreateClan(p, Json.Parse(pRequest.Get("clan_json")) as JsonObject);
+				AddMember(pClan, p);
+				return ClanSaved(p, pClan);
+			});
+		}
+
+		Reply UpdateClan(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ClanRecord pClan;
+				if (!m_pState.m_lClans.TryGetValue(p.ClanId, out pClan))
+					return Fail(NO_DATA);
+				JsonObject pInfo = Json.Parse(pRequest.Get("clan_json")) as JsonObject;
+				if (pInfo != null)
+				{
+					foreach (KeyValuePair<string, JsonNode> kvp in pInfo)
+						pClan.m_pInfo[kvp.Key] = Json.Copy(kvp.Value);
+				}
+				foreach (int iMember in pClan.m_lMembers)
+				{
+					PlayerRecord pMember = m_pState.Find(iMember);
+					if (pMember != null)
+						SetMembership(pMember, pClan);
+				}
+				return ClanSaved(p, pClan);
+			});
+		}
+
+		static Reply ClanSaved(PlayerRecord pPlayer, ClanRecord pClan)
+		{
+			JsonObject pResult = Balance(pPlayer, new JsonObject { ["msg"] = SUCCESS, ["clan_id"] = pClan.m_iId, ["league_level"] = 0 });
+			return Ok(pResult, new JsonObject { ["clan_id"] = pClan.m_iId });
+		}
+
+		/// <summary>
+		/// The clan as JSON text holding "clan" as JSON text again (the client parses both levels
+		/// from strings), with "members" alongside.
+		/// </summary>
+		Reply ClanInfo(Request pRequest)
+		{
+			return WithClan(pRequest, pRequest.GetInt("clan_id"), c => OkJsonText(new JsonObject
+			{
+				["clan"] = ClanJson(c, Me(pRequest)).ToJsonString(Json.Options),
+				["members"] = Members(c).ToJsonString(Json.Options),
+			}));
+		}
+
+		/// <summary>Joins straight away; the answer is the clan id as text.</summary>
+		Reply JoinClan(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ClanRecord pClan;
+				if (!m_pState.m_lClans.TryGetValue(pRequest.GetInt("clan_id"), out pClan))
+					return Fail(NO_DATA);
+				if (pClan.m_lMembers.Count >= Json.ToInt(GameData.ServerDefs()["CMML"], 50))
+					return Fail("ERROR_CLAN_IS_FULL");
+				if (p.GetInt("throphies") < Json.ToInt(pClan.m_pInfo["required_trophy"], 0))
+					return Fail("ERROR_NOT_ENOUGH_SUGAR");
+				if (p.ClanId > 0 && p.ClanId != pClan.m_iId)
+					LeaveClan(p);
+				AddMember(pClan, p);
+				return OkText(pClan.m_iId.ToString());
+			});
+		}
+
+		Reply BankInfo(ClanRecord pClan)
+		{
+			return OkJsonText(new JsonObject
+			{
+				["clan_funds"] = pClan.m_iFunds,
+				["bank_capacity"] = 1000000,
+				["league_level"] = 0,
+				["donation"] = 0,
+				["day_donation"] = 0,
+				["donation_cap"] = 100000,
+				["reputation"] = 0,
+				["sugar"] = ClanTrophies(pClan),
+				["next_donation"] = 0,
+			});
+		}
+
+		Reply DonateToClan(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ClanRecord pClan;
+				if (!m_pState.m_lClans.TryGetValue(p.ClanId, out pClan))
+					return Fail(NO_DATA);
+				int iDonation = Math.Min(Math.Max(0, pRequest.GetInt("donation", 0)), p.GetInt("gold"));
+				p.SetInt("gold", p.GetInt("gold") - iDonation);
+				pClan.m_iFunds += iDonation;
+				return OkJsonText(new JsonObject { ["donation"] = iDonation });
+			});
+		}
+		#endregion
+	}
+}

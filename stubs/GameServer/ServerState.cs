@@ -1,0 +1,292 @@
+// Stands in for the game's web service: its players, clans and battle logs, kept in memory for the
+// life of the process (nothing is written to disk).
+using System;
+using System.Collections.Generic;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	/// <summary>
+	/// One player: the record the client reads as player_save, and every save the client pushed, as
+	/// the text it sent ("none" where nothing was saved yet).
+	/// </summary>
+	public class PlayerRecord
+	{
+		public int m_iId;
+		public string m_sUid;
+		public string m_sDeviceKey;
+		public JsonObject m_pInfo;
+
+		public string m_sHeroSave = "none";
+		public string m_sBuildingSave = "none";
+		public string m_sArmySave = "none";
+		public string m_sResearchSave = "none";
+		public string m_sDefendersSave = "none";
+		public string m_sClanArmySave = "none";
+		public string m_sClanDefendersSave = "none";
+		public string m_sCollectableSave = "none";
+		public string m_sSpSave = "none";
+
+		/// <summary>Tasks in the layout SceneBuildingInfo.LoadAllTasksFromJson reads.</summary>
+		public List<JsonObject> m_lTasks = new List<JsonObject>();
+		public Dictionary<string, int> m_lAchievements = new Dictionary<string, int>();
+		public HashSet<string> m_lCollectedAchievements = new HashSet<string>();
+		public Dictionary<string, int> m_lOfferCounters = new Dictionary<string, int>();
+		public HashSet<int> m_lFriends = new HashSet<int>();
+		public long m_lClanLeaveDate = -1;
+
+		public int GetInt(string sKey, int iDefault = 0)
+		{
+			return Json.ToInt(m_pInfo[sKey], iDefault);
+		}
+
+		public void SetInt(string sKey, int iValue)
+		{
+			m_pInfo[sKey] = iValue;
+		}
+
+		public string Name
+		{
+			get { return Json.ToText(m_pInfo["name"]) ?? string.Empty; }
+		}
+
+		public int ClanId
+		{
+			get { return GetInt("clan_id", -1); }
+		}
+	}
+
+	public class ClanRecord
+	{
+		public int m_iId;
+		public int m_iLeaderId;
+		public JsonObject m_pInfo = new JsonObject();
+		public List<int> m_lMembers = new List<int>();
+		public Dictionary<int, long> m_lJoinDates = new Dictionary<int, long>();
+		public int m_iFunds;
+	}
+
+	public class AttackLogRecord
+	{
+		public int m_iId;
+		public int m_iAttackerId;
+		public int m_iDefenderId;
+		public long m_lDate;
+		public JsonObject m_pLog = new JsonObject();
+		public string m_sReplay;
+		public bool m_bFinished;
+	}
+
+	public class ServerState
+	{
+		public Dictionary<int, PlayerRecord> m_lPlayers = new Dictionary<int, PlayerRecord>();
+		public Dictionary<string, int> m_lCtags = new Dictionary<string, int>();
+		public Dictionary<int, ClanRecord> m_lClans = new Dictionary<int, ClanRecord>();
+		public Dictionary<int, AttackLogRecord> m_lLogs = new Dictionary<int, AttackLogRecord>();
+		public Dictionary<int, string> m_lMissionBases = new Dictionary<int, string>();
+
+		int m_iNextPlayerId = 1000;
+		int m_iNextTaskId = 1;
+		int m_iNextClanId = 1;
+		int m_iNextLogId = 1;
+
+		public static long Now()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		}
+
+		public PlayerRecord Find(int iId)
+		{
+			PlayerRecord pPlayer;
+			return m_lPlayers.TryGetValue(iId, out pPlayer) ? pPlayer : null;
+		}
+
+		public PlayerRecord FindByUid(string sUid)
+		{
+			if (string.IsNullOrEmpty(sUid))
+				return null;
+			foreach (PlayerRecord pPlayer in m_lPlayers.Values)
+			{
+				if (pPlayer.m_sUid == sUid)
+					return pPlayer;
+			}
+			return null;
+		}
+
+		public PlayerRecord FindByDevice(string sDeviceKey)
+		{
+			if (string.IsNullOrEmpty(sDeviceKey))
+				return null;
+			foreach (PlayerRecord pPlayer in m_lPlayers.Values)
+			{
+				if (pPlayer.m_sDeviceKey == sDeviceKey)
+					return pPlayer;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A new player's base: the main hall alone, at its first level (0, as
+		/// SceneBuildingInfo.CreateMainHall makes it) in the middle of the grid, in the buildings
+		/// layout the game's own sample base uses (TutUnities: "_version" 2, long key names). A
+		/// client that cannot read it falls back to CreateMainHall, the same base.
+		/// </summary>
+		public const string STARTING_BASE = "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[0,0,0],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"},\"_version\":2,\"_iBuildCount\":1}";
+
+		/// <summary>
+		/// A new player: the record a first login expects (resources, one level, no tutorial step
+		/// recorded yet, "tutodata" empty), the starting base, and no other save yet ("none").
+		/// iId above 0 keeps an id the client already holds (a restarted server).
+		/// </summary>
+		public PlayerRecord CreatePlayer(int iId, string sUid, string sDeviceKey)
+		{
+			if (iId <= 0 || m_lPlayers.ContainsKey(iId))
+				iId = m_iNextPlayerId;
+			m_iNextPlayerId = Math.Max(m_iNextPlayerId, iId + 1);
+
+			long lNow = Now();
+			PlayerRecord pPlayer = new PlayerRecord();
+			pPlayer.m_iId = iId;
+			pPlayer.m_sUid = string.IsNullOrEmpty(sUid) ? Guid.NewGuid().ToString("N") : sUid;
+			pPlayer.m_sDeviceKey = sDeviceKey;
+			pPlayer.m_sBuildingSave = STARTING_BASE;
+			pPlayer.m_pInfo = new JsonObject
+			{
+				["id"] = iId,
+				["uid"] = pPlayer.m_sUid,
+				["name"] = "Player" + iId,
+				["image"] = "none",
+				["tutodata"] = string.Empty,
+				["level"] = 1,
+				["xp"] = 0,
+				["gold"] = 1000,
+				["elixir"] = 1000,
+				["preemium_coins"] = 250,
+				["worker_amount"] = 2,
+				["throphies"] = 0,
+				["dharma_points"] = 0,
+				["m_iBattleAmount"] = 0,
+				["bullets"] = 0,
+				["fb_account"] = "none",
+				["tw_account"] = "none",
+				["clan_id"] = -1,
+				["clan_name"] = string.Empty,
+				["clan_logo_path"] = string.Empty,
+				["shield_enabled"] = false,
+				["shield_since"] = lNow,
+				["shield_duration"] = 0,
+				["daily_bonus"] = string.Empty,
+				["time_bonus"] = string.Empty,
+				["first_login"] = lNow,
+				["event_login"] = lNow,
+				["last_save"] = lNow,
+				["is_online"] = 1,
+				["vip_level"] = 0,
+				["spendings"] = 0,
+				["clan_cooldown"] = -1,
+			};
+			m_lPlayers[iId] = pPlayer;
+			return pPlayer;
+		}
+
+		public int NewTaskId()
+		{
+			return m_iNextTaskId++;
+		}
+
+		public ClanRecord CreateClan(PlayerRecord pLeader, JsonObject pInfo)
+		{
+			ClanRecord pClan = new ClanRecord();
+			pClan.m_iId = m_iNextClanId++;
+			pClan.m_iLeaderId = pLeader.m_iId;
+			pClan.m_pInfo = pInfo ?? new JsonObject();
+			m_lClans[pClan.m_iId] = pClan;
+			return pClan;
+		}
+
+		public AttackLogRecord CreateLog(int iAttackerId, int iDefenderId)
+		{
+			AttackLogRecord pLog = new AttackLogRecord();
+			pLog.m_iId = m_iNextLogId++;
+			pLog.m_iAttackerId = iAttackerId;
+			pLog.m_iDefenderId = iDefenderId;
+			pLog.m_lDate = Now();
+			m_lLogs[pLog.m_iId] = pLog;
+			return pLog;
+		}
+	}
+
+	/// <summary>
+	/// Lenient readers for values the client sends: numbers may come as JSON numbers or as text,
+	/// booleans as true/false or "True"/"False".
+	/// </summary>
+	public static class Json
+	{
+		/// <summary>Quotes as \" and non-ASCII text as it is, not as \u escapes.</summary>
+		public static readonly JsonSerializerOptions Options = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+		public static JsonNode Parse(string sText)
+		{
+			if (string.IsNullOrEmpty(sText) || sText == "none")
+				return null;
+			try
+			{
+				return JsonNode.Parse(sText);
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		public static string ToText(JsonNode pNode)
+		{
+			if (pNode == null)
+				return null;
+			if (pNode is JsonValue)
+			{
+				string sText;
+				if (pNode.AsValue().TryGetValue(out sText))
+					return sText;
+			}
+			return pNode.ToJsonString(Json.Options);
+		}
+
+		public static long ToLong(JsonNode pNode, long lDefault = 0)
+		{
+			string sText = ToText(pNode);
+			if (sText == null)
+				return lDefault;
+			long lValue;
+			if (long.TryParse(sText, out lValue))
+				return lValue;
+			double dValue;
+			if (double.TryParse(sText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dValue))
+				return (long)dValue;
+			return lDefault;
+		}
+
+		public static int ToInt(JsonNode pNode, int iDefault = 0)
+		{
+			return (int)ToLong(pNode, iDefault);
+		}
+
+		public static bool ToBool(JsonNode pNode, bool bDefault = false)
+		{
+			string sText = ToText(pNode);
+			if (sText == null)
+				return bDefault;
+			bool bValue;
+			if (bool.TryParse(sText, out bValue))
+				return bValue;
+			return sText == "1";
+		}
+
+		public static JsonNode Copy(JsonNode pNode)
+		{
+			return pNode == null ? null : JsonNode.Parse(pNode.ToJsonString(Json.Options));
+		}
+	}
+}

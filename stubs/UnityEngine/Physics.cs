@@ -1,0 +1,262 @@
+// Stand-in for the Unity engine (UnityEngine): colliders, rigidbodies, layers and Physics. There is no physics
+// simulation: parts hold what is set on them, and Physics queries hit nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	#region Layers
+
+	public struct LayerMask
+	{
+		private static readonly List<string> s_vLayerNames = new List<string>
+		{
+			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+		};
+
+		private int m_iMask;
+
+		public int value { get { return m_iMask; } set { m_iMask = value; } }
+
+		public static implicit operator int(LayerMask pMask) { return pMask.m_iMask; }
+
+		public static implicit operator LayerMask(int iMask)
+		{
+			LayerMask pMask = new LayerMask();
+			pMask.m_iMask = iMask;
+			return pMask;
+		}
+
+		/// <summary>
+		/// The engine's own layers keep their numbers; a project layer gets the next free number (8 up to
+		/// 31) the first time its name is asked for, since the project settings are not here.
+		/// </summary>
+		public static int NameToLayer(string sLayerName)
+		{
+			int iLayer = s_vLayerNames.IndexOf(sLayerName);
+			if (iLayer >= 0 && sLayerName.Length > 0) return iLayer;
+			if (s_vLayerNames.Count >= 32) return -1;
+			s_vLayerNames.Add(sLayerName);
+			return s_vLayerNames.Count - 1;
+		}
+
+		public static string LayerToName(int iLayer)
+		{
+			return iLayer >= 0 && iLayer < s_vLayerNames.Count ? s_vLayerNames[iLayer] : "";
+		}
+	}
+
+	#endregion
+
+	#region Colliders
+
+	public class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+		public bool isTrigger { get; set; }
+
+		public Rigidbody attachedRigidbody { get { return GetComponent<Rigidbody>(); } }
+
+		/// <summary>
+		/// World box of the collider's shape.
+		/// </summary>
+		public Bounds bounds
+		{
+			get
+			{
+				Bounds pLocal = LocalBounds();
+				Vector3 vMin = pLocal.min, vMax = pLocal.max;
+				Bounds pWorld = new Bounds(transform.TransformPoint(vMin), Vector3.zero);
+				for (int i = 1; i < 8; i++)
+				{
+					Vector3 vCorner = new Vector3((i & 1) != 0 ? vMax.x : vMin.x, (i & 2) != 0 ? vMax.y : vMin.y, (i & 4) != 0 ? vMax.z : vMin.z);
+					pWorld.Encapsulate(transform.TransformPoint(vCorner));
+				}
+				return pWorld;
+			}
+		}
+
+		internal virtual Bounds LocalBounds() { return new Bounds(Vector3.zero, Vector3.zero); }
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+
+		internal override Bounds LocalBounds() { return new Bounds(center, size); }
+	}
+
+	public class SphereCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+
+		internal override Bounds LocalBounds() { return new Bounds(center, Vector3.one * radius * 2f); }
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
+		public float height { get; set; } = 2f;
+		public int direction { get; set; } = 1;
+
+		internal override Bounds LocalBounds()
+		{
+			Vector3 vSize = Vector3.one * radius * 2f;
+			vSize[direction] = Math.Max(height, radius * 2f);
+			return new Bounds(center, vSize);
+		}
+	}
+
+	public class MeshCollider : Collider
+	{
+		public Mesh sharedMesh { get; set; }
+
+		internal override Bounds LocalBounds() { return sharedMesh == null ? new Bounds() : sharedMesh.bounds; }
+	}
+
+	public class Collider2D : Behaviour
+	{
+		public bool isTrigger { get; set; }
+	}
+
+	/// <summary>
+	/// A contact between two bodies (never made here: nothing collides).
+	/// </summary>
+	public class Collision
+	{
+		public Collider collider { get; internal set; }
+		public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		public Vector3 relativeVelocity { get; internal set; }
+	}
+
+	#endregion
+
+	#region Bodies
+
+	public enum ForceMode
+	{
+		Force = 0,
+		Acceleration = 5,
+		Impulse = 1,
+		VelocityChange = 2,
+	}
+
+	public class Rigidbody : Component
+	{
+		public bool isKinematic { get; set; }
+		public bool useGravity { get; set; } = true;
+		public bool detectCollisions { get; set; } = true;
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public Vector3 velocity { get; set; }
+		public Vector3 angularVelocity { get; set; }
+
+		/// <summary>
+		/// The body's position is its object's position (no simulation moves it).
+		/// </summary>
+		public Vector3 position
+		{
+			get { return transform.position; }
+			set { transform.position = value; }
+		}
+
+		public Quaternion rotation
+		{
+			get { return transform.rotation; }
+			set { transform.rotation = value; }
+		}
+
+		public void MovePosition(Vector3 vPosition) { transform.position = vPosition; }
+		public void MoveRotation(Quaternion qRotation) { transform.rotation = qRotation; }
+	}
+
+	public class Rigidbody2D : Component
+	{
+		public bool isKinematic { get; set; }
+	}
+
+	public class ConstantForce : Behaviour
+	{
+		public Vector3 force { get; set; }
+	}
+
+	public class Joint : Component
+	{
+		public Rigidbody connectedBody { get; set; }
+	}
+
+	public class HingeJoint : Joint
+	{
+	}
+
+	#endregion
+
+	#region Queries
+
+	public struct RaycastHit
+	{
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider { get; set; }
+		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
+	}
+
+	/// <summary>
+	/// Physics queries: nothing is simulated, so a ray or a sphere hits nothing.
+	/// </summary>
+	public static class Physics
+	{
+		public const int DefaultRaycastLayers = -5;
+
+		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+		public static bool Raycast(Ray pRay, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { pHit = new RaycastHit(); return false; }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
+		public static bool Raycast(Ray pRay, float fDistance) { return false; }
+		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { return false; }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { return false; }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { return false; }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
+
+		public static RaycastHit[] RaycastAll(Ray pRay, float fDistance, int iLayerMask) { return new RaycastHit[0]; }
+
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { return false; }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { return false; }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit, int iLayerMask) { pHit = new RaycastHit(); return false; }
+
+		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius) { return new Collider[0]; }
+		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return new Collider[0]; }
+
+		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return false; }
+		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return false; }
+	}
+
+	#endregion
+
+	#region Navigation
+
+	/// <summary>
+	/// A navigation mesh agent: it keeps its destination; no navigation mesh moves it.
+	/// </summary>
+	public sealed class NavMeshAgent : Behaviour
+	{
+		public Vector3 destination { get; set; }
+		public float speed { get; set; } = 3.5f;
+
+		public bool SetDestination(Vector3 vTarget)
+		{
+			destination = vTarget;
+			return true;
+		}
+	}
+
+	#endregion
+}
