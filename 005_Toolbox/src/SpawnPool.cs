@@ -276,7 +276,7 @@ public class SpawnPool : MonoBehaviour, IPool
 	/// <summary> Reset this pool. </summary>
 	/// <param name="bMaintainSpawned">True - check if items are spawned.
 	///							       False - kill all.</param>
-	public void Reset(bool bMaintainSpawned)
+	public void Reset(bool bMaintainSpawned = true)
 	{
 		Start();
 
@@ -305,7 +305,7 @@ public class SpawnPool : MonoBehaviour, IPool
 	}
 
 	/// <summary> Works as Reset(), but only if instance is maintained. </summary>
-	public void Clear(bool bMaintainSpawned)
+	public void Clear(bool bMaintainSpawned = true)
 	{
 		Start();
 		// Walks backwards because RemoveInstance shrinks the list.
@@ -334,7 +334,7 @@ public class SpawnPool : MonoBehaviour, IPool
 	/// Spawned instances are maintained by default.  If set to false, spawned
 	/// instances will also be eliminated if necessary until the preload amount is reached.
 	/// </summary>
-	public void ClearExcess(bool bMaintainSpawned)
+	public void ClearExcess(bool bMaintainSpawned = true)
 	{
 		Start();
 		if (IsFree()) { return; }
@@ -735,9 +735,10 @@ public class SpawnPool : MonoBehaviour, IPool
 	/// </summary>
 	public static T Create<T>(GameObject prefab,
 							 string sName,
-							 bool bPreload,
-							 int iPreloadAmount,
-							 int iLimitInstances)
+							 bool bPreload = true,
+							 int iPreloadAmount = 0,
+							 int iLimitInstances = 0,
+							 bool destroyOnLoad = true)
 		where T : SpawnPool
 	{
 		GameObject go = new GameObject(sName);
@@ -747,15 +748,16 @@ public class SpawnPool : MonoBehaviour, IPool
 		component.m_PreloadInstances = bPreload;
 		component.m_PreloadAmount = iPreloadAmount;
 		component.m_LimitInstances = iLimitInstances;
+		component.m_Persistent = !destroyOnLoad;
 		return component;
 	}
 
 	/// <summary> Static Pool Construction. </summary>
 	public static SpawnPool Create(GameObject prefab,
 							 string sName,
-							 bool bPreload,
-							 int iPreloadAmount,
-							 int iLimitInstances)
+							 bool bPreload = true,
+							 int iPreloadAmount = 0,
+							 int iLimitInstances = 0)
 	{
 		return Create<SpawnPool>(prefab, sName, bPreload, iPreloadAmount, iLimitInstances);
 	}
@@ -769,7 +771,7 @@ public class SpawnPool : MonoBehaviour, IPool
 	}
 
 	/// <summary> Static Pool Construction. </summary>
-	public static SpawnPool Create(GameObject prefab, int iPreloadAmount)
+	public static SpawnPool Create(GameObject prefab, int iPreloadAmount = 0)
 	{
 		// A limit of 0 means the pool is unlimited.
 		return Create(prefab, prefab.name + "Pool", iPreloadAmount > 0, iPreloadAmount, 0);

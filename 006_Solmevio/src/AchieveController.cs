@@ -802,7 +802,7 @@ public class AchieveController
 				continue;
 			}
 
-			if(achievement.Type != AchievementDefs.ACHIEVEMENT_TYPE.ONE_TIME)
+			if(achievement.Type != AchievementDefs.ACHIEVEMENT_TYPE.QUEST)
 			{
 				continue;
 			}

@@ -483,7 +483,7 @@ public class AchievementsPopup : DorvenexPopupBase
 			{
 				AchievementDefs.GROUP_TYPE key2 = enumerator.Current;
 				// Each group adds a title row, then a separator, then its items.
-				GameObject gameObject = m_pAchievementsGroupPool.Spawn(m_pGroupTitleItem, m_ScrollListView.contentPivot).gameObject;
+				GameObject gameObject = m_pAchievementsGroupPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
 				AchievementTitleItem component = gameObject.GetComponent<AchievementTitleItem>();
 				if (m_eCurrentView == AchievementsView.Achievements)
 				{
@@ -508,7 +508,7 @@ public class AchievementsPopup : DorvenexPopupBase
 						}
 					}
 				}
-				gameObject = m_pAchievementsSeparatorPool.Spawn(m_pSeparatorItem, m_ScrollListView.contentPivot).gameObject;
+				gameObject = m_pAchievementsSeparatorPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
 				gameObject.SetActiveRecursively(true);
 				// The separator is activated recursively and then its root is switched off. It
 				// still takes a slot in the list.
@@ -517,7 +517,7 @@ public class AchievementsPopup : DorvenexPopupBase
 				m_ScrollListView.Refresh();
 				for (int i = 0; i < group_list[key2].Count; i++)
 				{
-					gameObject = m_pAchievementsPool.Spawn(m_pAchievementItem, m_ScrollListView.contentPivot).gameObject;
+					gameObject = m_pAchievementsPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
 					AchievementItem component3 = gameObject.GetComponent<AchievementItem>();
 					gameObject.SetActive(true);
 					component3.SetQuestGoal(group_list[key2][i].Goal);

@@ -32,7 +32,7 @@ public static class AdEventsHelper
     {
         // Shows the rewarded ad under the "TrainUnits" placement and forwards the finished result
         // to the caller's callback.
-        RenrenorDirect.Ads.ShowAd("TrainUnits",OnAdFinished);
+        RenrenorDirect.Ads.ShowAd("TrainUnits",eResult => OnAdFinished(eResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.FINISHED));
     }
 
     //AdType:BoostXPRecused

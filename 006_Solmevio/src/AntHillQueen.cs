@@ -765,12 +765,12 @@ public class AntHillQueen : BaseUnity, IBulletShooter, IProgressObject
 				}
 
 
-				for(int i = 0 ; i < m_pModel.childCount ; i++){
-					string[] sNameSplited = m_pModel.GetChild(i).name.ToLower().Split('_');
+				for(int i = 0 ; i < m_unityModel.childCount ; i++){
+					string[] sNameSplited = m_unityModel.GetChild(i).name.ToLower().Split('_');
 					for(int j = 0 ; j < sNameSplited.Length ; j++){
 						string s = sNameSplited[j];
 						if(s.Contains("body_01")){
-							m_pUpgradingParticle.GetTransform().parent = m_pModel.GetChild(i);
+							m_pUpgradingParticle.GetTransform().parent = m_unityModel.GetChild(i);
 							break;
 						}
 					}

@@ -36,7 +36,7 @@ public class ApplicationCallback : MonoBehaviour
 				if( StoreManager.IsDownloadingItens() )
 					StoreManager.m_pOnDownloadComplete += OnRequestProductCallback;
 				else
-					StoreManager.SynchronizePurchase();
+					StoreManager.SynchronizePurchase(null);
 			}
 
 			if(!StoreManager.IsBuyingItem())
@@ -81,7 +81,7 @@ public class ApplicationCallback : MonoBehaviour
 	private void OnRequestProductCallback()
 	{
 		if( StoreManager.HasPendentPurchase() )
-			StoreManager.SynchronizePendendPurchase();
+			StoreManager.SynchronizePendendPurchase(null);
 	}
 
 	protected void Update()

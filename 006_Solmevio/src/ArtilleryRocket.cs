@@ -45,7 +45,7 @@ public class ArtilleryRocket : DirectShootBullet
     }
 
     private void DestroyObject() {
-        Despawn(destroy: false);
+        Despawn(false);
     }
 
 }

@@ -8,6 +8,18 @@ using System.Collections;
 [System.Diagnostics.DebuggerDisplay("{DebuggerDisplay}")]
 public abstract class BaseBuilding : BaseUnity, IJsonObject, IPoolObject, IProgressObject
 {
+	/// <summary>
+	/// Save format versions of the building data (the "version" of a base save);
+	/// ToJsonHashtable writes SERIALIZABLE_CURRENT.
+	/// </summary>
+	public enum SERIALIZABLE
+	{
+		VER1 = 1,
+		VER2 = 2,
+		VER3 = 3
+	}
+	public const SERIALIZABLE SERIALIZABLE_CURRENT = SERIALIZABLE.VER3;
+
 	private static int? m_iInvalidLayers;
 
 	private string m_sBuildingId;

@@ -141,7 +141,7 @@ public class BaseCharacter : BaseAIPath
 		}
 	}
 
-	public override void SetAnimation(string pName, bool bInvokeOnComplete, bool bSmooth, bool bRandomTime = false)
+	public override void SetAnimation(string pName, bool bInvokeOnComplete = false, bool bSmooth = true, bool bRandomTime = false)
 	{
 		if (m_bLockAnimation || GetAnimation() == null || !GetAnimation().GetClip(pName))
 			return;

@@ -443,7 +443,7 @@ public class BaseEnemy : BaseCharacter, IPoolObject, IControllerInputReceiver
 
     #endregion
 
-    public override void SetAnimation(string pName, bool bInvokeOnComplete, bool bSmooth, bool bRandomTime = false)
+    public override void SetAnimation(string pName, bool bInvokeOnComplete = false, bool bSmooth = true, bool bRandomTime = false)
     {
         // Returns at once when the clip is missing, which means the null-clip branch below is
         // never reached.
@@ -564,7 +564,7 @@ public class BaseEnemy : BaseCharacter, IPoolObject, IControllerInputReceiver
             List<BaseUnity> pBuildings = TargetSeekerList.m_pBuidingsList;
             foreach (UnitConfig.DefenderBonus pBonus in pConfig.GetDefenderBonus())
             {
-                if (pBonus.eBuilding != BuildID.NONE)
+                if (pBonus.eBuilding != BUILDING_TYPE.None)
                 {
                     foreach (BaseUnity pBuilding in pBuildings)
                     {

@@ -313,7 +313,7 @@ public abstract class BaseHero : BaseEnemy, IBulletShooter, IProgressObject
 
     public override void SetVisualModel()
     {
-        UnitConfig pConfig = GameDataReader.GetHeroConfig( GetHeroType(), IsPlayersUnit() ? UnitConfig.Side.Attacker : UnitConfig.Side.Defender );
+        UnitConfig pConfig = GameDataReader.GetHeroConfig( GetHeroType(), IsPlayersUnit() ? UnitConfig.Side.Player : UnitConfig.Side.Defender );
 
         if( pConfig != null )
         {
@@ -353,7 +353,7 @@ public abstract class BaseHero : BaseEnemy, IBulletShooter, IProgressObject
 
     protected override UnitConfig GetUnitConfig()
     {
-        return GameDataReader.GetHeroConfig( GetHeroType(), IsPlayersUnit() ? UnitConfig.Side.Attacker : UnitConfig.Side.Defender );
+        return GameDataReader.GetHeroConfig( GetHeroType(), IsPlayersUnit() ? UnitConfig.Side.Player : UnitConfig.Side.Defender );
     }
 
     /// <summary>
@@ -456,7 +456,7 @@ public abstract class BaseHero : BaseEnemy, IBulletShooter, IProgressObject
         base.Update();
     }
 
-    public override void SetAnimation( string pName, bool bInvokeOnComplete, bool bSmooth, bool bRandomTime = false )
+    public override void SetAnimation( string pName, bool bInvokeOnComplete = false, bool bSmooth = true, bool bRandomTime = false )
     {
        // The smooth flag is always forced to true for heroes, whatever the caller passes.
        base.SetAnimation( pName, bInvokeOnComplete, true, bRandomTime );
@@ -626,7 +626,7 @@ public abstract class BaseHero : BaseEnemy, IBulletShooter, IProgressObject
 
     private void DofindAction()
     {
-        FINDAction( null );
+        FINDAction();
     }
 
     public override void OnFinishSearchAction()
@@ -656,7 +656,7 @@ public abstract class BaseHero : BaseEnemy, IBulletShooter, IProgressObject
         }
         else
         {
-            FINDAction( null );
+            FINDAction();
         }
     }
 

@@ -23,6 +23,13 @@ public class BaseTrap : BaseBuilding
     protected string m_sAudioHoldLoop;
     protected AudioSource m_pAudioHoldLoop;
 
+    // The trigger of the traps that react to a unit entering it (TrapCage, TrapGlue, TrapMine), and
+    // the objects and animations they show when they go off.
+    protected SphereCollider m_trigger;
+    protected float m_triggerRadius;
+    public GameObject[] m_objectRender;
+    public Animation[] m_objectAnimation;
+
     //////////////////////////////////////////////////////////////////////////
     //
     //  Unity methods
@@ -185,7 +192,7 @@ public class BaseTrap : BaseBuilding
         if (bForceIdle == true && GetBuildingModel() is BuildingModelTrap)
         {
             BuildingModelTrap pTrap = (BuildingModelTrap)GetBuildingModel();
-            pTrap.Play(BuildingModelAnimated.ANIMATIONTYPE.Idle, false);
+            pTrap.Play("Idle", false);
         }
     }
 
@@ -308,7 +315,7 @@ public class BaseTrap : BaseBuilding
             ApplyEffect();
 
             // Destroy Trap
-            Kill();
+            Kill(null);
         }
         else
         {
@@ -322,7 +329,7 @@ public class BaseTrap : BaseBuilding
         if (GetBuildingModel() is BuildingModelAnimated)
         {
             BuildingModelAnimated pAnimated = (BuildingModelAnimated)GetBuildingModel();
-            pAnimated.Play(BuildingModelAnimated.ANIMATIONTYPE.Attack);
+            pAnimated.Play("Attack");
         }
     }
     public bool MayActivate()

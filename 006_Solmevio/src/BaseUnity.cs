@@ -345,7 +345,7 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
             this.m_pOnChangedStateCallBack -= pDelegate;
     }
 
-    public virtual void SetAnimation(string pName, bool bInvokeOnComplete, bool bSmooth, bool bRandomTime = false)
+    public virtual void SetAnimation(string pName, bool bInvokeOnComplete = false, bool bSmooth = true, bool bRandomTime = false)
     {
         m_pOnCompleteAnimationCallback = null;
     }
@@ -832,7 +832,7 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
     /// Runs at most once per frame. Later calls in the same frame are ignored, even with a
     /// different point.
     /// </summary>
-    public void LookAtPoint(Vector3 pPoint, bool bSmooth)
+    public void LookAtPoint(Vector3 pPoint, bool bSmooth = true)
     {
 
         if (m_LastLookAt == Time.frameCount)
@@ -1371,7 +1371,7 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
 	{
 		bool bCanSee = false;
 
-		if (m_eVisionType == VISION_TYPE.NOTHING)
+		if (m_eVisionType == VISION_TYPE.None)
 		{
 			bCanSee = false;
 		}
@@ -1571,7 +1571,7 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
     /// </summary>
     protected AttackEffect MergeEffects()
     {
-        AttackEffect pMergedEffect = new AttackEffect(null, DamageType.NORMAL);
+        AttackEffect pMergedEffect = new AttackEffect(null, DamageType.NORMAL, false, null);
 
         if (m_pAttackEffects != null)
         {
@@ -1985,7 +1985,7 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
             if (pBuilding.IsTower() || pBuilding.IsMainHall())
                 return true;
         }
-        else if (GetUnityType() == UnityType.Hero || GetUnityType() == UnityType.Enemy || GetUnityType() == UnityType.Player)
+        else if (GetUnityType() == UnityType.Enemy || GetUnityType() == UnityType.Player)
         {
             return true; 
         }

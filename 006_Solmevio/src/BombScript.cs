@@ -112,7 +112,7 @@ public class BombScript : BaseMonoBehaviour, IPoolObject
 					
 					if(GetExplosionLoopPool())
 					{
-						ParticlePoolObject pFx = GetExplosionLoopPool().Spawn(vFxPos,Quaternion.identity);
+						ParticlePoolObject pFx = GetExplosionLoopPool().Spawn<ParticlePoolObject>(vFxPos,Quaternion.identity);
 						if(pFx != null)
 						{
 							// The loop effect lasts one second per explosion plus 3 seconds, for
@@ -122,7 +122,7 @@ public class BombScript : BaseMonoBehaviour, IPoolObject
 						}
 					}
 					
-					ParticlePoolObject pFxSingle = GetExplosionPool().Spawn(vFxPos,Quaternion.identity);
+					ParticlePoolObject pFxSingle = GetExplosionPool().Spawn<ParticlePoolObject>(vFxPos,Quaternion.identity);
 					if(pFxSingle != null)
 					{
 						pFxSingle.SetSize(m_damageRadius);

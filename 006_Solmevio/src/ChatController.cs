@@ -308,7 +308,7 @@ public class ChatController
 	{
 		var lReceivers = new List<IChatEventReceiver>();
 
-		var pPopup = PanelControllerBase.GetPanel<ManagementMenu>();
+		BaseViewer pPopup = PanelControllerBase.GetPanel<ManagementMenu>();
 
 		if(pPopup is IChatEventReceiver)
 		{
@@ -536,7 +536,7 @@ public class ChatController
 					this.GetPlayerName()
 				);
 
-				if(Defs.CLAN_PATENTS.NONE == patent || Defs.CLAN_PATENTS.MEMBER == patent)
+				if(Defs.CLAN_PATENTS.NONE == patent)
 				{
 					return Lokaki.GetText(441)
 						.Replace("<PlayerName>" , this.GetPlayerName());

@@ -542,11 +542,11 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 			GenericPopup genericPopup = GenericPopup.Spawn();
 			if (result == "ERROR_CLAN_IS_FULL")
 			{
-				genericPopup.ShowConfirm(Lokaki.GetText(409), null);
+				genericPopup.ShowConfirm(Lokaki.GetText(409));
 			}
 			else
 			{
-				genericPopup.ShowConfirm(Lokaki.GetText(456), null);
+				genericPopup.ShowConfirm(Lokaki.GetText(456));
 			}
 			return;
 		}

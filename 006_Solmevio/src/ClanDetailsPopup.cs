@@ -208,7 +208,7 @@ public class ClanDetailsPopup : BeltaroFullPopup {
 			m_pClanICon.Despawn();
 		}
 
-		m_pClanICon = ClanIconFactory.GetInstance().SpawnClanIcon(ClanIconFactory.ClanIconType.E_CLAN_ICON, jsonClanResult.GetString("logo_path"));
+		m_pClanICon = ClanIconFactory.GetInstance().SpawnClanIcon(0, jsonClanResult.GetString("logo_path"));
 		if (m_pClanICon != null) {
 			// The placeholder sprite is briefly activated so the spawned icon can copy its parent,
 			// position and size, then hidden again.
@@ -227,7 +227,7 @@ public class ClanDetailsPopup : BeltaroFullPopup {
 				m_pEnemyWarIcon.Despawn();
             }
 			
-			m_pEnemyWarIcon = ClanIconFactory.GetInstance().SpawnClanIcon(ClanIconFactory.ClanIconType.E_TRIANGLE_ICON, jsonClanResult.GetString("war_clan_logo"));
+			m_pEnemyWarIcon = ClanIconFactory.GetInstance().SpawnClanIcon(1, jsonClanResult.GetString("war_clan_logo"));
 
 			if (m_pEnemyWarIcon != null) {
 				m_spriteAtWarClanIcon.gameObject.SetActive(true);

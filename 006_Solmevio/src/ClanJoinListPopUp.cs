@@ -206,11 +206,11 @@ public class ClanJoinListPopup : BeltaroFullPopup
             // else a generic failure.
             if (result == "ERROR_CLAN_IS_FULL")
             {
-                pPopUp.ShowConfirm(Lokaki.GetText(409), null); 
+                pPopUp.ShowConfirm(Lokaki.GetText(409)); 
             }
             else
             {
-				pPopUp.ShowConfirm(Lokaki.GetText(456), null); 
+				pPopUp.ShowConfirm(Lokaki.GetText(456)); 
             }
             return;
 		}

@@ -691,11 +691,11 @@ public class ClanManagement : MonoBehaviour
             GenericPopup pPopup = GenericPopup.Spawn();
             if (result == "ERROR_CLAN_IS_FULL")
             { 
-                pPopup.ShowConfirm(Lokaki.GetText(409), null); 
+                pPopup.ShowConfirm(Lokaki.GetText(409)); 
             }
             else
             { 
-                pPopup.ShowConfirm(Lokaki.GetText(456), null);
+                pPopup.ShowConfirm(Lokaki.GetText(456));
             }
             return;
         }

@@ -704,7 +704,7 @@ public class ClanTroopDonationsController : SingletonClass<ClanTroopDonationsCon
 	void OpenErrorWindow()
 	{
 		string sMessage = Lokaki.GetText ("str_clan_message_donate_fail");
-		GenericPopup.Spawn().ShowConfirm(sMessage, null);
+		GenericPopup.Spawn().ShowConfirm(sMessage);
 	}
 
 	void OpenFullErrorWindow()

@@ -288,7 +288,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 			}
 			// Any older icon is despawned first, even if the new spawn returns null, so the spot
 			// can end up empty.
-			ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(ClanIcon.IconType.BIG, sPath);
+			ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(0, sPath);
 			if (clanIcon != null)
 			{
 				clanIcon.Start();
@@ -348,7 +348,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 	{
 		// This spawns before despawning the old icon, the reverse order of SetClanIcon. A null
 		// spawn leaves no league icon shown.
-		ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnLeagueIcon(ClanIcon.IconType.NORMAL, sIconName);
+		ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnLeagueIcon(1, sIconName);
 		if (m_pLeagueIcon != null)
 		{
 			m_pLeagueIcon.Despawn();
@@ -401,7 +401,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 
 	private void SetNextLeagueIcon(string sIconName)
 	{
-		ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnLeagueIcon(ClanIcon.IconType.BIG, sIconName);
+		ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnLeagueIcon(0, sIconName);
 		if (m_pNextLeagueIcon != null)
 		{
 			m_pNextLeagueIcon.Despawn();

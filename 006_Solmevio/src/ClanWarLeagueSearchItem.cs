@@ -312,7 +312,7 @@ public class ClanWarLeagueSearchItem : UIListItemContainer, IPoolObject
         this.m_dCallbackOnEnable = dCallback;
     }
 
-    public void HighlightMe(bool bHighlight)
+    public void HighlightMe(bool bHighlight = true)
     {
         this.m_imgMyselfSelector.gameObject.SetActive(bHighlight);
     }
@@ -327,7 +327,7 @@ public class ClanWarLeagueSearchItem : UIListItemContainer, IPoolObject
         this.m_imgBackground.SetInputDelegate(dOnClickMe);
     }
 
-    public void Select(bool bSelect)
+    public void Select(bool bSelect = true)
     {
         this.m_imgSelector.gameObject.SetActive(bSelect);
     }

@@ -123,7 +123,7 @@ public class ClanWarProgress : MonoBehaviour
         if( m_pPlayerClanIcon != null )
             m_pPlayerClanIcon.Despawn( );
 
-        m_pPlayerClanIcon = ClanIconFactory.GetInstance( ).SpawnClanIcon( ClanIconFactory.PATH_TYPE.PATH_BY_FILENAME, sPath, m_imgPlayerClanIcon );
+        m_pPlayerClanIcon = ClanIconFactory.GetInstance( ).SpawnClanIcon( 1, sPath, m_imgPlayerClanIcon );
     }
 
     /// <summary>
@@ -149,7 +149,7 @@ public class ClanWarProgress : MonoBehaviour
         if( m_pEnemyClanIcon != null )
             m_pEnemyClanIcon.Despawn( );
 
-        m_pEnemyClanIcon = ClanIconFactory.GetInstance( ).SpawnClanIcon( ClanIconFactory.PATH_TYPE.PATH_BY_FILENAME, sPath, m_imgEnemyClanIcon );
+        m_pEnemyClanIcon = ClanIconFactory.GetInstance( ).SpawnClanIcon( 1, sPath, m_imgEnemyClanIcon );
     }
 
     /// <summary>

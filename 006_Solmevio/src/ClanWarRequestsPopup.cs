@@ -97,7 +97,7 @@ public class ClanWarRequestsPopup : BeltaroFullPopup
 		ClanMenuPopup popup = UIPopupManager.GetPopup<ClanMenuPopup>(true);
 		
 		if(popup != null)
-			popup.Open(ClanMenuPopup.ClanMenuPopup_STATES.WAR_OVERVIEW);
+			popup.Open(2);
 		
 		this.Close();
 	}
@@ -109,13 +109,13 @@ public class ClanWarRequestsPopup : BeltaroFullPopup
 			ClanMenuPopup popup = UIPopupManager.GetPopup<ClanMenuPopup>(true);
 		
 			if(popup != null)
-				popup.Open(ClanMenuPopup.ClanMenuPopup_STATES.WAR_OVERVIEW);
+				popup.Open(2);
 		}
 		else
 		{
 			this.Close();
 			GenericPopup pPopup = GenericPopup.Spawn();
-			pPopup.ShowMessage(Lokaki.GetText("LK_MESSAGE_FIELD"), null);
+			pPopup.ShowMessage(Lokaki.GetText("LK_MESSAGE_FIELD"));
 			pPopup.Open();
 		}
 	}
@@ -260,7 +260,7 @@ public class ClanWarRequestsPopup : BeltaroFullPopup
 		{
 			ShowAlreadyAtWarMessage();
 		}
-		else if(ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_NONE)
+		else if(ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.NO_WAR)
 		{
 			LoadWarRequests();
 		}

@@ -26,7 +26,7 @@ public class CollectResourceBalloon : BaseSceneIcon
     /// UPDATE_INTERVAL.
     /// </summary>
     protected readonly VelsaniaTimingChecker m_pTimer = new VelsaniaTimingChecker(10);
-    protected RESOURCE_TYPE m_eResourceType = RESOURCE_TYPE.None;
+    protected RESOURCE_TYPE m_eResourceType = RESOURCE_TYPE.Undefined;
     protected bool m_bVisible = false;
 
     protected virtual void Awake()
@@ -228,7 +228,7 @@ public class CollectResourceBalloon : BaseSceneIcon
                 fEnd = 0.0f;
             }
             const float DURATION = 0.5f;
-            VelsaniaFade.DoAlpha(new IColorable[]{m_imgBackground, m_imgResource, m_labelFull}, EZAnimation.ANIM_MODE.FromTo, fBegin, fEnd, EZAnimation.linear, DURATION, callback:OnFadeBalloon);
+            VelsaniaFade.DoAlpha(new IColorable[]{m_imgBackground, m_imgResource, m_labelFull}, EZAnimation.ANIM_MODE.FromTo, fBegin, fEnd, EZAnimation.linear, DURATION, del:OnFadeBalloon);
             if (bVisible)
             {
                 // Objects are turned on right after the fade starts so the fade in shows;
@@ -296,7 +296,7 @@ public class CollectResourceBalloon : BaseSceneIcon
         // Full means stored amount at or above capacity; the tint depends on the type and falls
         // back to normal when not full.
         bool bFull = true;
-        if (m_eResourceType == RESOURCE_TYPE.None)
+        if (m_eResourceType == RESOURCE_TYPE.Undefined)
         {
             bFull = false;
         }
@@ -458,7 +458,7 @@ public class CollectResourceBalloon : BaseSceneIcon
             vFinal.z += -1f;
 
             const float DURATION = 0.7F;
-            VelsaniaAnimatePositionBezier.Do(pImg.gameObject, EZAnimation.ANIM_MODE.To, vFinal, new Vector3(Random.Range(-120f, 120f), -20f), EZAnimation.linear, DURATION, callback:OnSpriteAnimateEnd);
+            VelsaniaAnimatePositionBezier.Do(pImg.gameObject, EZAnimation.ANIM_MODE.To, vFinal, new Vector3(Random.Range(-120f, 120f), -20f), EZAnimation.linear, DURATION, 0f, null, OnSpriteAnimateEnd);
 
             AnimateScale.Do(pImg.gameObject, EZAnimation.ANIM_MODE.FromTo, GetCurrentScale(), 0.4f * GetCurrentScale(), EZAnimation.bounceOut, 0.5F);
 

@@ -56,7 +56,7 @@ public class DayRewardIcon : UIListItemContainer
                 {
                     // A Coin reward paid in Cash uses the Crystal background; any other coin
                     // resource keeps the Coin background through the -1 fallback.
-                    case LoginRewardData.TYPE.Coin:
+                    case LoginRewardData.TYPE.Fixed:
                         LoginRewardInfo[] vRewards = pRewardData.GetRewards();
                         if (vRewards != null && vRewards.Length > 0 && vRewards[0] != null)
                         {

@@ -773,7 +773,7 @@ public class DefensorFactory : NanoBotsFactory , IDonationCamp
                 pUnity.PlaySound(ENEMIES_SOUND_LIST.BORN);
 
                 // Starts the unit's action search so it moves right after spawning.
-                pUnity.FINDAction(null);
+                pUnity.FINDAction();
 
                 pUnity.SetDieDelegate(OnDefenderDie);
 

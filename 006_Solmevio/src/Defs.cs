@@ -33,7 +33,8 @@ public abstract class Defs : CommonDefs
 		GB = 3,
 		RENRENOR_MT = 4,
 		DDG_MT = 5,
-		TREXMT = 6
+		TREXMT = 6,
+		ELLAVAN = 7
 	}
 	
     // Game Info

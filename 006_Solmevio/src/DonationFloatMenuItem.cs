@@ -179,7 +179,7 @@ public class DonationFloatMenuItem : MonoBehaviour, IContainerItem, IPoolObject
         {
             return this.m_imgTroop.GetAlignment(axis);
         }
-        return ContainerAlignment.Alignment_Type.k_center;
+        return ContainerAlignment.Alignment_Type.Center;
     }
     public Vector3 GetSize()
     {

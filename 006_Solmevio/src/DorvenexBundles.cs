@@ -25,6 +25,15 @@ public class DorvenexBundles : GameBundles
 		LoginReward
 	}
 	
+	/// <summary>
+	/// The render variants of a troop picture; the name ends the asset name
+	/// (DorvenexUtility.GetEnemyPath).
+	/// </summary>
+	public enum RENDER_MODE
+	{
+		RENDER_BUSTO
+	}
+
 	private static	DorvenexBundles	m_instance;
 	protected		string[]		m_vAllBundles;
 

@@ -709,6 +709,14 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
+	/// The chat portrait of a line sent by no player (the system, a developer).
+	/// </summary>
+	public static Texture2D GetTextureForChatPortrait(ChatPortraitType eType, bool bSmall)
+	{
+		return LoadTexture("Textures/GUI/ChatPortraits/" + eType + (bSmall ? "_Small" : string.Empty));
+	}
+
+	/// <summary>
 	/// The icon of a chat role (by its name).
 	/// </summary>
 	public static Texture2D GetTextureForChatRole(string sRole)

@@ -75,7 +75,7 @@ public class EventPromotionController : SingletonComponent<EventPromotionControl
 
     protected void OnStateResponse(int passed, string act, string result, JsonObjectHelper resultJson)
     {
-        if (passed == (int)WebServiceScript.RESULT.SUCCESS)
+        if (passed == (int)EServiceResponseFlag.Success)
         {
             EventPromotionData pData = ProcessResultResponse(resultJson);
             SetData(pData);
@@ -101,7 +101,7 @@ public class EventPromotionController : SingletonComponent<EventPromotionControl
 
     protected void OnCollectResponse(int passed, string act, string result, JsonObjectHelper resultJson)
     {
-        if (passed == (int)WebServiceScript.RESULT.SUCCESS)
+        if (passed == (int)EServiceResponseFlag.Success)
         {
             EventPromotionData pData = ProcessResultResponse(resultJson);
             SetData(pData);
@@ -116,7 +116,7 @@ public class EventPromotionController : SingletonComponent<EventPromotionControl
         // The callback runs once on success or failure and is then cleared.
         if (m_delOnRequestFinish != null)
         {
-            m_delOnRequestFinish(passed == (int)WebServiceScript.RESULT.SUCCESS);
+            m_delOnRequestFinish(passed == (int)EServiceResponseFlag.Success);
             m_delOnRequestFinish = null;
         }
     }

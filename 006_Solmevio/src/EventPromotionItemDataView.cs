@@ -250,7 +250,7 @@ public class EventPromotionItemDataView : AutoReferenceMonoBehaviour
 
             // A cached image needs no tracking, so the reference is dropped and the renderer shown
             // directly.
-            if(eResult == UtilityWWW.ADD_RESULT.EXIST_IN_CACHE)
+            if(eResult == UtilityWWW.ADD_RESULT.LoadedFromCache)
             {
                 m_pLatestDownload = null;
                 m_textureBanner.renderer.enabled = true;

@@ -296,16 +296,16 @@ public class GameDataDownloaderClass
 			bAllFilesDone		= true;
 			for(int i=0;i<vXmlsToDownload.Count;++i)
 			{
-				if(vXmlsToDownload[i].m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.LOAD_STATE_LOADING)
+				if(vXmlsToDownload[i].m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.Loading)
 				{
 					bAllFilesDone	= false;
 					break;
 				}
-				else if(vXmlsToDownload[i].m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.LOAD_STATE_FAIL)
+				else if(vXmlsToDownload[i].m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.DoneError)
 				{
 					OnFailDownload(vXmlsToDownload[i].m_dlText);
 				}
-				else if(vXmlsToDownload[i].m_dlText.GetLoadState()!=UtilityWWW.LOAD_STATE.LOAD_STATE_SUCCESS)
+				else if(vXmlsToDownload[i].m_dlText.GetLoadState()!=UtilityWWW.LOAD_STATE.DoneSuccess)
 				{
 					bAllFilesDone	= false;
 					break;
@@ -411,7 +411,7 @@ public class GameDataDownloaderClass
 		{
 			DynamicFile df	= vXmlsToDownload[i];
 			bool bLoaded	= false;
-			if(df.m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.LOAD_STATE_SUCCESS)
+			if(df.m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.DoneSuccess)
 			{
 				string sData = (string)df.m_dlText.GetTarget();
 				if(sData.EndsWith("ERROR_NO_DATA"))

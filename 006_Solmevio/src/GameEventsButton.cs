@@ -147,7 +147,7 @@ public class GameEventsButton : ManagementMenuEventIcon, IContainerItem
 
     private void OnLoadDone(IObjectToLoad loadedImage)
     {
-        if (loadedImage != null && (loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.LS_LOAD_SUCCESS || loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.LS_LOADED_FROM_CACHE))
+        if (loadedImage != null && (loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.DoneSuccess || loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.DoneSuccessCache))
         {
             Texture2D pTexture = m_imgEventIcon.GetTexture();
             // A downloaded texture that arrives clamped is switched to repeat before it is used.
@@ -321,7 +321,7 @@ public class GameEventsButton : ManagementMenuEventIcon, IContainerItem
         }
 
         // With no background, the button reports START alignment and zero size to the container.
-        return ContainerAlignment.Alignment_Type.START;
+        return ContainerAlignment.Alignment_Type.Left;
     }
 
     public Vector3 GetSize()

@@ -1084,7 +1084,7 @@ public class GameModeChanger : MonoBehaviour
 		FriendsManager.Instance.GetFriendsList();
 		if ( Player.GetInstance().GetData().GetClanId() > 0 )
 		{
-			ClanInfoController.Instance.RequestClanInfo( Player.GetInstance().GetData().GetClanId() );
+			ClanInfoController.Instance.RequestClanInfo( Player.GetInstance().GetData().GetClanId(), null );
 			ClanInfoController.Instance.LoadWarRequests();
 			ClanInfoController.Instance.CheckWarEnd();
 			AchieveController.GetInstance().UpdateAchievement( AchievementDefs.EVENT_TYPE.CLAN_JOINED, 1, false );

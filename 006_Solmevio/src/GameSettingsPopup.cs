@@ -810,7 +810,7 @@ public class GameSettingsPopup : DorvenexPopupBase
             }
             else
             {
-                InGameChat.GetInstance().JoinRoom(eType);
+                InGameChat.GetInstance().JoinRoom(eType, null);
             }
         }
 

@@ -479,7 +479,7 @@ public class GameWorld : BaseMonoBehaviour
 		InitializeMusics();
         InitializeCamera();
         InitializeInput();
-        TargetSeekerList.InitializeClearInfo();
+        TargetSeekerList.ClearInfo();
         Scheduler.Execute(InitializeTowers);
         
         if(string.IsNullOrEmpty(m_GUIName) == false)

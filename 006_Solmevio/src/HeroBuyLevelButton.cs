@@ -57,7 +57,7 @@ public class HeroBuyLevelButton : MonoBehaviour, IContainerItem
 			return m_buttonPurchase.GetAlignment(axis);
 		}
 
-		return ContainerAlignment.Alignment_Type.Max_Limit;
+		return ContainerAlignment.Alignment_Type.Right;
 	}
 
 

@@ -52,7 +52,7 @@ public class HeroManagement : UnitManagement
 		{
 			// The config depends on ownership, so the same hero type reads player-side or
 			// enemy-side values.
-			return GameDataReader.GetHeroConfig(m_HeroType, IsPlayersUnit() ? UnitConfig.Side.SIDE_PLAYER : UnitConfig.Side.SIDE_ENEMY);
+			return GameDataReader.GetHeroConfig(m_HeroType, IsPlayersUnit() ? UnitConfig.Side.Player : UnitConfig.Side.Defender);
 		}
 	}
 

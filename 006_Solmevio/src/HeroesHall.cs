@@ -499,7 +499,7 @@ public class HeroesHall : BaseBuilding
 			
 			
 			// Fin todos
-			pHero.FINDAction(null);
+			pHero.FINDAction();
 		}
 	}
 

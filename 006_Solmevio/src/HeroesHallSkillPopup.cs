@@ -87,7 +87,7 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 	/// Fields are all stored before Open() so the show path reads this call's hero, skill and mode.
 	/// InitSkill must run first because OnWake calls SetSkillIndex(0), which reads m_vSkillTypes.
 	/// </summary>
-	public void Open(HeroType eHero, SkillType eSkill, int iLvl, CommonDefs.ParameterCommand delOnConfirmUpgrade, object pReturnData, bool bUpgrade = false)
+	public void Open(HeroType eHero, SkillType eSkill, int iLvl, CommonDefs.ParameterCommand delOnConfirmUpgrade = null, object pReturnData = null, bool bUpgrade = false)
 	{
 		m_eHero = eHero;
 		m_iLevel = iLvl;

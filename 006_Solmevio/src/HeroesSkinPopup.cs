@@ -764,7 +764,7 @@ public class HeroesSkinPopup : BaseSelectHeroPopup
 					else {
 						m_imgResourceIcon.gameObject.SetActive(true);
 						// A resource type of None is shown with the Cash icon.
-						if(eResourceType == RESOURCE_TYPE.None) {
+						if(eResourceType == RESOURCE_TYPE.Undefined) {
 							m_imgResourceIcon.SetResourceState(RESOURCE_TYPE.Cash);
 						}
 						else {

@@ -59,7 +59,7 @@ public class InboxPlayerItem : UIListItemContainer
 	{
 		// The icon is spawned in place of the spot object, copying its parent and local position,
 		// and the spot is hidden again afterwards; the icon is then made a child of this item.
-		ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnClanIcon( ClanIconFactory.IconSize.ClanIconSize32x32, sPath );
+		ClanIcon clanIcon = ClanIconFactory.GetInstance().SpawnClanIcon( 1, sPath );
 		if( clanIcon != null )
 		{
 			clanIcon.Start();

@@ -159,7 +159,7 @@ public class LoginDailyRewardPopup : BaseLoginRewardPopup
         // guards against a closed popup.
         switch (m_pRewardData.GetRewardType())
         {
-            case LoginRewardData.TYPE.Normal:
+            case LoginRewardData.TYPE.Fixed:
             case LoginRewardData.TYPE.Hero:
                 RequestRewards(m_pRewardData);
                 break;
@@ -339,7 +339,7 @@ public class LoginDailyRewardPopup : BaseLoginRewardPopup
         }
         switch (pRewardData.GetRewardType())
         {
-            case LoginRewardData.TYPE.Normal:
+            case LoginRewardData.TYPE.Fixed:
             case LoginRewardData.TYPE.Box:
             case LoginRewardData.TYPE.Hero:
                 bConfirmable = true;
@@ -396,7 +396,7 @@ public class LoginDailyRewardPopup : BaseLoginRewardPopup
             return;
         switch (pRewardData.GetRewardType())
         {
-            case LoginRewardData.TYPE.Normal:
+            case LoginRewardData.TYPE.Fixed:
             {
                 m_pRewardItemSingle.SetTitleDay(pRewardData.GetId());
                 LoginRewardInfo[] pRewards = pRewardData.GetRewards();

@@ -30,6 +30,9 @@ public class LoginRewardData
         Choice = 1,
         Box = 2,
         Hero = 3,
+        // Background states of a day icon (DayRewardIcon) that are no reward type.
+        Crystal = 4,
+        Completed = 5,
     }
 
     public LoginRewardData()

@@ -640,7 +640,7 @@ public class ManagementInputReceiver : BaseInputReceiver
                         BaseBuilding pBuilding = GetSelectedBuildingAll()[i];
                         if (pBuilding != null)
                         {
-                            pBuilding.SetShadowStatic();
+                            pBuilding.SetShadowStatic(true);
                         }
                     }
 
@@ -1988,7 +1988,7 @@ public class ManagementInputReceiver : BaseInputReceiver
         {
             RenrenorDirect.Ads.ShowAd(sZone, delegate (Solmevio.AdSystem.RenrenorAdSystem.AdResult eAdResult)
             {
-                if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.DONE)
+                if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.FINISHED)
                 {
                     DoSpeedUpBuilding();
                 }

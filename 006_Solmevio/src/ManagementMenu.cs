@@ -216,7 +216,7 @@ public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 				{
 					if (m_pAlignerVip != null)
 					{
-						m_pAlignerVip.RemoveItem(m_buttonVip.gameObject);
+						m_pAlignerVip.RemoveItem(m_buttonVip.gameObject, false, true);
 					}
 					Destroy(m_buttonVip.gameObject);
 					m_buttonVip = null;
@@ -687,7 +687,7 @@ public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 		}
 		VelsaniaAudioList.GetInstance().Play("Click_Positive");
 
-		ClanInfoController.Instance.OpenClanMenuPopup();
+		ClanInfoController.Instance.OpenClanMenuPopup(0);
 
 		FlurryEventClick("Clan");
 	}
@@ -2951,7 +2951,7 @@ public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 			pButton.blockInput = false;
 		}
 
-		if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.SUCCESS)
+		if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.FINISHED)
 		{
 			ResourceColletor pResourceCollector = (ResourceColletor)ManagementInputReceiver.GetInstance().GetSelectedBuilding();
 			// When the building already has a boost, the reward is not applied a second time.
@@ -3063,7 +3063,7 @@ public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 
 		for (int i = 0; i < vBadge.Length; i++)
 		{
-			if (vBadge[i] != WelcomeScreenPopup.BADGES.NONE)
+			if (vBadge[i] != WelcomeScreenPopup.BADGES.None)
 			{
 				if (eBadge.Has(vBadge[i]))
 				{
@@ -3203,7 +3203,7 @@ public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 			if (LoginDailyReward.GetInstance().HasReward())
 			{
 				LoginDailyRewardPopup pLoginDailyRewardPopup = UIPopupManager.GetPopup<LoginDailyRewardPopup>();
-				pLoginDailyRewardPopup.Queue(allowDuplicatedPopup: true);
+				pLoginDailyRewardPopup.Queue();
 			}
 			else
 			{

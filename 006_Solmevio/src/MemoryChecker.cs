@@ -111,7 +111,7 @@ public class MemoryChecker : MonoBehaviour {
         {
             uScriptAct_ConfigEnemyPool pAct = new uScriptAct_ConfigEnemyPool();
             EnemyType[] vEnemies = { EnemyType.ENEMY_TICK };
-            pAct.In(CONFIG_POOL_ACTIONS.CREATE_EXTRA, 5, vEnemies);
+            pAct.In(5, 5, vEnemies);
         }
 
         if (GUI.Button(m_pRects[iRect++], "LoadNew1"))

@@ -213,7 +213,7 @@ public class NanoBotsFactory : BaseBuilding
 					//BETA - Forçar o Save do Game
 					if (m_pTrainingTask != null && GameModeChanger.IsManaging())
 					{
-						WebServiceScript inst = WebServiceHandler.GetInstance();
+						WebServiceHandler inst = WebServiceHandler.GetInstance();
 						inst.PushSave(WebServiceHandler.SaveType_e.Task,m_pTrainingTask.ToJson());
 						inst.SyncServer();
 					}
@@ -1086,7 +1086,7 @@ public class NanoBotsFactory : BaseBuilding
    	
    		if (task != null)
    		{
-			WebServiceScript webInstance = WebServiceHandler.GetInstance();
+			WebServiceHandler webInstance = WebServiceHandler.GetInstance();
 			webInstance.m_ServerDefs.GetSSO();
 			webInstance.PushSave(WebServiceHandler.SaveType_e.Task, task.ToJson());
 			// Task data that was pushed is sent right away. When no task exists, the pending task

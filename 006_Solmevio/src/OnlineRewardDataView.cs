@@ -131,7 +131,7 @@ public class OnlineRewardDataView : AutoReferenceMonoBehaviour, IContainerItem
         }
 
         // CENTRE when there is no background to take the alignment from.
-        return ContainerAlignment.Alignment_Type.CENTRE;
+        return ContainerAlignment.Alignment_Type.Center;
     }
 
     //-------------------------------------------------------------------------

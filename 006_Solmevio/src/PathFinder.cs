@@ -98,7 +98,7 @@ public class PathFinder
                                             MonoBehaviour pThis)
     {
         m_pPathRestults = new PathRestults();
-        this.FindNearestMultiple(pStartPos, pUnits, null);
+        this.FindNearestMultiple(pStartPos, pUnits);
         while(true)
         {
             // The results holder is cleared if another coroutine-based search finishes first, and

@@ -115,8 +115,8 @@ public class PromotionEventsButton : ManagementMenuEventIcon, IContainerItem
     private void OnLoadDone(IObjectToLoad loadedImage)
     {
         // A missing file counts as loaded here, keeping whatever texture the sprite already has.
-        if(loadedImage != null && (loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.LOAD_OK || 
-            loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.LOAD_NO_FILE))
+        if(loadedImage != null && (loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.DoneSuccess || 
+            loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.DoneError))
         {
             Texture2D _tex = m_imgEventIcon.GetTexture();
             // Switches clamped textures to repeat before reassigning them to the sprite.
@@ -174,7 +174,7 @@ public class PromotionEventsButton : ManagementMenuEventIcon, IContainerItem
     private void OnClick(ref POINTER_INFO ptr)
     {
         // Clicks are ignored until the tutorial is completed.
-        if (TutorialBaseManagement.GetCurrentTutorial() != TutorialBaseManagement.Tutorial.Completed)
+        if (TutorialBaseManagement.GetCurrentTutorial() != TUTORIAL_TYPE.None)
             return;
 
         if (ptr.evt == Defs.GUI_PRESS_EVENT)
@@ -251,7 +251,7 @@ public class PromotionEventsButton : ManagementMenuEventIcon, IContainerItem
             return m_imgBackground.GetAlignment(axis);
         }
         // Without a background the icon is centered and reports zero size.
-        return ContainerAlignment.Alignment_Type.CENTER;
+        return ContainerAlignment.Alignment_Type.Center;
     }
 
     public Vector3 GetSize()

@@ -20,6 +20,13 @@ public partial class PromotionsManager : SingletonClass<PromotionsManager>
         NONE//an invalid action
     }
 
+    /// <summary>
+    /// The kind of a sales promotion (ABSales.Type).
+    /// </summary>
+    public enum PromoType_e
+    {
+    }
+
     const string AB_SALES = "SALES";
     const string AB_PROMOTION = "PROMOTION";
     const string AB_BALANCE = "BALANCE";

@@ -131,7 +131,7 @@ public class QuestDataView : AutoReferenceMonoBehaviour, IContainerItem, IPoolOb
                 bChanged = true;
             }
 
-            string sTitle = pQuestData.GetDescription();
+            string sTitle = pQuestData.GetDescription(true);
             int iProgress = pQuestData.GetProgress();
             int iGoal = pQuestData.GetGoal();
             bool bCompleted = pQuestData.IsCompleted();
@@ -364,7 +364,7 @@ public class QuestDataView : AutoReferenceMonoBehaviour, IContainerItem, IPoolOb
             return m_labelOverall.GetAlignment(axis);
         }
 
-        return ContainerAlignment.Alignment_Type.ALIGN_MAX_TO_MAX;
+        return ContainerAlignment.Alignment_Type.Right;
     }
 
     public Vector3 GetSize()

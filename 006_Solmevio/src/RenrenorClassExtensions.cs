@@ -50,7 +50,7 @@ public static class RenrenorClassExtensions
         }
     }
 
-    public static void AddItemFading(this UIScrollList list, UIListItemContainer item, float fade, float delay, bool getInactive)
+    public static void AddItemFading(this UIScrollList list, UIListItemContainer item, float fade = 0.15f, float delay = 0f, bool getInactive = false)
     {
         if (item != null)
         {

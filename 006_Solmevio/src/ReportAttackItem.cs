@@ -223,7 +223,7 @@ public class ReportAttackItem : UIListItemContainer, IAutoReference
                 if ( pTexture )
                 {
                     m_imgHeroUsed.gameObject.SetActive(true);
-                    m_imgHeroUsed.material.SetTexture(0, pTexture);
+                    m_imgHeroUsed.material.SetTexture("_MainTex", pTexture);
 
                     SimpleSprite pSprite = m_imgHeroUsed.GetComponent<SimpleSprite>();
                     if ( pSprite )

@@ -397,13 +397,13 @@ public class ReportSocialItem : UIListItemContainer {
     
     public void OnClickItem()
     {
-        PlayerInfo pPlayerInfo = new PlayerInfo(m_iInviterId, m_sInviterName);
+        PlayerInfo pPlayerInfo = new PlayerInfo(m_iInviterId, m_sInviterName, -1);
         GenericPlayerActionPopup pGenericPopup = UIPopupManager.GetPopup<GenericPlayerActionPopup>(false);
         if (pGenericPopup != null)
         {
             pGenericPopup.SetPlayerTarget(pPlayerInfo);
             pGenericPopup.SetUITarget(gameObject);
-            pGenericPopup.SetActions(GenericPlayerActionPopup.ACTION.FRIENDS | GenericPlayerActionPopup.ACTION.COPY_ID);
+            pGenericPopup.SetActions(GenericPlayerActionPopup.ACTION.FriendAdd | GenericPlayerActionPopup.ACTION.FriendRemove);
             pGenericPopup.Open();
         }
     }

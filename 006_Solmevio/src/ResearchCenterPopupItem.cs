@@ -94,7 +94,7 @@ public class ResearchCenterPopupItem : UIListItemContainer
     if (m_spriteOilIcon)
     {
       // NONE hides the resource icon; any other type shows it and switches its state.
-      if(eType == RESOURCE_TYPE.NONE)
+      if(eType == RESOURCE_TYPE.Undefined)
       {
         m_spriteOilIcon.gameObject.SetActive(false);
       }

@@ -221,7 +221,7 @@ public class RewardInfoView : AutoReferenceMonoBehaviour, IContainerItem {
             return m_textureEnemy.GetAlignment(axis);
         }
 
-        return ContainerAlignment.Alignment_Type.ALIGN_MAX_TO_MAX;
+        return ContainerAlignment.Alignment_Type.Right;
     }
 
     /// <summary>

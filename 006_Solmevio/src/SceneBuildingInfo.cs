@@ -603,7 +603,7 @@ public class SceneBuildingInfo
 				pBuilding.SetPosition( vSize );
 				// The team is set only for bases that are not our own; the default team is taken
 				// as OWN.
-				if(m_eLoadedTeam != TeamType.OWN)
+				if(m_eLoadedTeam != TeamType.TEAM_1)
 					pBuilding.SetCurrentTeam(m_eLoadedTeam);
 				
 				// Passing true to StartUpgrade brings the new hall up to its first level.

@@ -155,7 +155,7 @@ public class ShoppingCoffeeView : AutoReferenceMonoBehaviour, IContainerItem
             return m_imgItemImage.GetAlignment(axis);            
         }
 
-        return ContainerAlignment.Alignment_Type.ANY;
+        return ContainerAlignment.Alignment_Type.Center;
     }
 
     public Vector3 GetSize()

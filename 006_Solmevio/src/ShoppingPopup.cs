@@ -1551,7 +1551,7 @@ public class ShoppingPopup : BeltaroFullPopup
             {
                 if (m_pNewTagPool != null)
                 {
-                    Transform pNewTag = m_pNewTagPool.Spawn();
+                    Transform pNewTag = m_pNewTagPool.Spawn<Transform>();
 					if (pNewTag != null)
 					{
 						Vector3 vFinalPosition = m_vNEW_TAG_POSITION_SECTION;
@@ -2219,7 +2219,7 @@ public class ShoppingPopup : BeltaroFullPopup
 	{
 		if (bannerCmd != PromotionsManager.ActionType_e.NONE)
 		{
-			if (bannerCmd == PromotionsManager.ActionType_e.OPEN_WEBSITE)
+			if (bannerCmd == PromotionsManager.ActionType_e.OPEN_URL)
 			{
 				String sURL = PromotionsManager.GetInstance().SalesActionParam;
 				Application.OpenURL(sURL);

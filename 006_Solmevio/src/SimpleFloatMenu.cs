@@ -39,13 +39,13 @@ public class SimpleFloatMenu : MonoBehaviour
 	{
 		return m_pData;
 	}
-	public void SetInputDelegates(EZInputDelegate delButton01, EZInputDelegate delButton02, EZInputDelegate delButton03)
+	public void SetInputDelegates(EZInputDelegate delButton01, EZInputDelegate delButton02, EZInputDelegate delButton03 = null)
 	{
 		m_btn01.SetInputDelegate(delButton01);
 		m_btn02.SetInputDelegate(delButton02);
 		m_btn03.SetInputDelegate(delButton03);
 	}
-	public void Init(string sFirstBtnLbl, string sSecondBtnLbl, string sThirdBtnLbl, bool bFirstEnable, bool bSecondEnable, bool bThirdEnable)
+	public void Init(string sFirstBtnLbl, string sSecondBtnLbl, string sThirdBtnLbl, bool bFirstEnable, bool bSecondEnable, bool bThirdEnable = false)
 	{
 		SetButtonLabel(1, sFirstBtnLbl);
 		SetButtonLabel(2, sSecondBtnLbl);

@@ -123,8 +123,8 @@ public class SkillFury : ConsumableSkill
 			pPool.GetTransform ().localPosition = Vector3.zero;
 		}
 		// The attack speed bonus is negated into a slow modifier, so it raises attack speed.
-		m_attackSpeedModifier = new SlowAttack (GetHero (), -m_fSkillAttackSpeedBonus, true);
-		m_damageModifier = new IncreaseDamageEffect (GetHero (), m_fSkillDamageBonus, true);
+		m_attackSpeedModifier = new SlowAttack (GetHero (), -m_fSkillAttackSpeedBonus, true, GetHero ());
+		m_damageModifier = new IncreaseDamageEffect (GetHero (), m_fSkillDamageBonus, true, GetHero ());
 		// Owner attributes are refreshed after modifiers change so the bonuses take effect.
 		GetOwner().OnUnityAttrUpdated();
 	}

@@ -88,7 +88,7 @@ public class SkillGroundShake : ConsumableSkill
     protected virtual void OnUse()
     {
         GetHero().USESKILLAction(GetAnimationName());
-        GetHero().SetAnimation(GetAnimationName(), bForce: false, bLock: true, bCleanHit: false);
+        GetHero().SetAnimation(GetAnimationName(), false, true, false);
 
         PlaySound(ACTIVATION_SOUND);
       

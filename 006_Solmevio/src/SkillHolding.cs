@@ -299,7 +299,7 @@ public class SkillHolding : ConsumableSkill {
 						fDamageToDeal = Mathf.Min(fDamageToDeal, pTarget.GetHealth());
 						fDamageDealt += fDamageToDeal;
 						// The amount is passed as a negative value to ApplyDamage.
-						GetOwner().ApplyDamage(pTarget, -fDamageToDeal, pTarget.GetTransform().position, DamageType.MAGIC);
+						GetOwner().ApplyDamage(pTarget, -fDamageToDeal, pTarget.GetTransform().position, DamageType.MAGIC, ATTACK_TYPE.SKILL_ATTACK);
 					}
 				}
 

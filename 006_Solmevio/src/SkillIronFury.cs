@@ -138,8 +138,8 @@ public class SkillIronFury : ConsumableSkill
 		}
 		// The bonuses are passed negated to the slow modifiers, so a negative slow acts as a speed
 		// increase.
-		m_movementSpeedModifier = new SlowEffect(GetHero(), -m_fSkillSpeedBonus, true);
-		m_attackSpeedModifier = new SlowAttack(GetHero(), -m_fSkillAttackSpeedBonus, true);
+		m_movementSpeedModifier = new SlowEffect(GetHero(), -m_fSkillSpeedBonus, true, GetHero());
+		m_attackSpeedModifier = new SlowAttack(GetHero(), -m_fSkillAttackSpeedBonus, true, GetHero());
 		// Owner attributes are refreshed after modifiers change so the new speeds take effect.
 		GetOwner().OnUnityAttrUpdated();
 		

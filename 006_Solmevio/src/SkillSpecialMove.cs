@@ -118,7 +118,7 @@ public class SkillSpecialMove : BaseSkill
         GetOwner().GetAnimation()[sAnimName].speed = fSpeed;
 
         GetHero().USESKILLAction(sAnimName);
-        GetHero().SetAnimation(sAnimName, bForce: false, bLock: true, bCleanHit: false);
+        GetHero().SetAnimation(sAnimName, false, true, false);
     }
     /// <summary>
     /// Called from the animation at the moment of impact; damage and stun apply only to a living

@@ -296,7 +296,7 @@ public class SkillStanceChange : ConsumableSkill
 
 			AttackEffect pAttackEffect;
 
-			pAttackEffect = new IncreaseDamageEffect(pOwner, m_fBonusDamage, fDuration);
+			pAttackEffect = new IncreaseDamageEffect(pOwner, m_fBonusDamage, fDuration, pOwner);
 			m_lStanceEffects.Add(pAttackEffect);
 			
 			// Effects named Slow are given negated values so they speed up instead.

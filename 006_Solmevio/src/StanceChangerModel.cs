@@ -258,7 +258,7 @@ public class StanceChangerModel : BaseUnityModel
 				SpawnPool pPoolFx = DorvenexPools.GetPoolParticle(FX_MENTAL_HAND);
 				if(pPoolFx != null)
 				{
-					ParticlePoolObject pFx = pPoolFx.Spawn();
+					ParticlePoolObject pFx = pPoolFx.Spawn<ParticlePoolObject>();
 					
 					if(pFx != null)
 					{
@@ -296,7 +296,7 @@ public class StanceChangerModel : BaseUnityModel
 				SpawnPool pPoolFx = DorvenexPools.GetPoolParticle(FX_MENTAL_WEAPON);
 				if(pPoolFx != null)
 				{
-					ParticlePoolObject pFx = pPoolFx.Spawn();
+					ParticlePoolObject pFx = pPoolFx.Spawn<ParticlePoolObject>();
 					
 					if(pFx != null)
 					{
@@ -329,7 +329,7 @@ public class StanceChangerModel : BaseUnityModel
 		
 		if(pPoolFx != null)
 		{
-			ParticlePoolObject pFx = pPoolFx.Spawn();
+			ParticlePoolObject pFx = pPoolFx.Spawn<ParticlePoolObject>();
 			
 			if(pFx != null)
 			{

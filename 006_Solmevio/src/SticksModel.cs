@@ -30,7 +30,7 @@ public class SticksModel : BaseUnityModel
 			m_vWeaponParticles = new ParticlePoolObject[m_vWeaponHands.Length];
 			for(int i =0;i< m_vWeaponHands.Length; ++i)
 			{
-				ParticlePoolObject pFx = pPool.Spawn();
+				ParticlePoolObject pFx = pPool.Spawn<ParticlePoolObject>();
 				if(pFx != null)
 				{
 					// Passing false keeps local values, so the effect sits at the dummy's local

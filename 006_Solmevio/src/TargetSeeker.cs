@@ -523,7 +523,7 @@ public class TargetSeeker : MonoBehaviour
             AddDebug("Found NearestRangeAttackArea!");
 
             // Check path size
-            yield return StartCoroutine(m_pPathFinder.FindNearestSingle(GetOwner().GetPosition(), new SeekUnityInfo(pTargetNode.GetPosition())));
+            yield return StartCoroutine(m_pPathFinder.FindNearestSingle(GetOwner().GetPosition(), new SeekUnityInfo(pTargetNode.GetPosition(), 0f)));
             if (m_pPathFinder.GetLastSeekUnitInfo() != null)
             {
                 // Copying path 

@@ -122,7 +122,7 @@ public class TopPlayersListItem : UIListItemContainer, IPoolObject
 			{
 				m_pClanIcon.Despawn();
 			}
-			m_pClanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(ClanIcon.Size.Small_26x26, sPath);
+			m_pClanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(1, sPath);
 			if ((bool)m_pClanIcon)
 			{
 				m_pClanIcon.Start();

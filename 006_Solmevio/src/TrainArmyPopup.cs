@@ -571,7 +571,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     // Only FINISH grants the speed-up. An aborted ad and any other result each show their own
     // message and change nothing.
-    if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.FINISH)
+    if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.FINISHED)
     {
       int iCashPrice = 0;
       int iTotalTimeLeft;

@@ -201,7 +201,7 @@ public class TrainPopupItemClan : UIListItemContainer
 				GameObject objItem = (GameObject)Object.Instantiate(m_pItemSample.gameObject);
 				WelcomeScreenArmyItemView pItem = objItem.GetComponent<WelcomeScreenArmyItemView>();
 				
-				pItem.SetIcon(type);
+				pItem.SetIcon(type, AvailableSkin.Default);
 				
 				pItem.gameObject.SetActive(true);
 				m_vAlignerHorizontal[i].AddItem(pItem);

@@ -63,6 +63,14 @@ public class TrapGlue : BaseTrap
         }
     }
 
+    /// <summary>
+    /// Shows or hides the glue.
+    /// </summary>
+    private void EnableRender(bool bEnable)
+    {
+        m_glueRender.SetActive(bEnable);
+    }
+
     public void PlayGlueAnimation()
     {
         for (int i = 0; i < m_objectAnimation.Length; i++)

@@ -1246,7 +1246,7 @@ public class TroopsManager : BaseMonoBehaviour, IControllerInputReceiver, ITrigg
             // including ones that are not enemies.
             if ( pUnity is BaseEnemy ) {
                 GetUnitsInOilEffectPool().Spawn<ParticlePoolObject>( pUnity.GetTransform().position, Quaternion.identity );
-                pUnity.Kill();
+                pUnity.Kill(null);
                 pUnity.IgnoreAnalytics( true );
             }
         }

@@ -100,7 +100,7 @@ public class TutUnities : MonoBehaviour
 
         for (int i = 0; i < vUnity.Count; i++)
         {
-            vUnity[i].SetSpecificTarget(pMainHall);
+            ((BaseEnemy)vUnity[i]).SetSpecificTarget(pMainHall);
             Debug.Log(vUnity[i].name + " is setted as specific target");
         }
     }
@@ -123,7 +123,7 @@ public class TutUnities : MonoBehaviour
 
         for (int i = 0; i < vUnity.Count; i++)
         {
-            vUnity[i].SetSpecificTarget(pMinion);
+            ((BaseEnemy)vUnity[i]).SetSpecificTarget(pMinion);
         }
     }
 
@@ -147,7 +147,7 @@ public class TutUnities : MonoBehaviour
 
         for(int i = 0; i < vUnity.Count; i++)
         {
-            vUnity[i].StopBehaviours();
+            ((BaseEnemy)vUnity[i]).StopBehaviours();
         }
     }
 }

@@ -73,7 +73,7 @@ internal class TutorialBattleHeroes : TutorialBattleBase
         // Every dialogue step closes by itself after 9 seconds if the player does not dismiss it.
         var fAutoFinishWaiting = 9f;
 
-        TutorialSettings[] TutorialSettings = new TutorialSettings[]{
+        TutorialSettings[] vTutorialSettings = new TutorialSettings[]{
         new TutorialSettingsFade("BattleHeroes_FinishFade")
             .SetFadeOut(null)
             .SetZoomPercent(0f,0f),
@@ -210,7 +210,7 @@ internal class TutorialBattleHeroes : TutorialBattleBase
         new TutorialSettingsWait("BattleHeroes_Finish")
         .SetWait(1f)};
 
-        return TutorialSettings;
+        return vTutorialSettings;
 
     }
 

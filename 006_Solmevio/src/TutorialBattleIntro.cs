@@ -102,7 +102,7 @@ public class TutorialBattleIntro : TutorialBattleBase
         var strObjective = Lokaki.GetText(1448); //Primary Objective
         var fAutoFinishWaiting = 9f;
 
-        TutorialSettings[] TutorialSettings = new TutorialSettings[]{
+        TutorialSettings[] vTutorialSettings = new TutorialSettings[]{
 
         new TutorialSettings("BattleIntro_Camera_Intro")
 		            .SetCameraAnimation(PlayerTutorialCamera.CameraAnimation.Intro)
@@ -128,7 +128,7 @@ public class TutorialBattleIntro : TutorialBattleBase
             .SetFadeIn(null)
         };
 
-        return TutorialSettings;
+        return vTutorialSettings;
 
     }
 

@@ -786,7 +786,7 @@ public class TutorialFirstSteps
 			{
 				pEnemy.InitializeOnBattle();
 				pEnemy.GetTransform().LookAt(m_pHero.GetTransform());
-				pEnemy.GetCollider().radius = 1;
+				((CapsuleCollider)pEnemy.GetCollider()).radius = 1;
 				yield return new WaitForFixedUpdate();
 				
 				yield return new WaitForSeconds(SPAWN_DEFENDER_INTERVAL);
@@ -1274,7 +1274,7 @@ public class TutorialFirstSteps
 			pEnemy.StopBehaviours(true);
 			// The collider radius is enlarged for spawned minions. The tower defenders later
 			// shrink it back to 1.
-			pEnemy.GetCollider().radius = 4f;
+			((CapsuleCollider)pEnemy.GetCollider()).radius = 4f;
 		}
 		else
 		{

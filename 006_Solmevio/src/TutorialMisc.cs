@@ -386,7 +386,7 @@ public class TutorialMisc
                 // The hero and the drop share the same tile position.
                 pHero.SetSpecificPosition(vPos, 10);
 
-                DropSystem.IDrop<PowerUpDrop.IEffect> pDrop = GameWorld.GetInstance().PowerUpDropEngine.CreatePowerUp(new PowerUpDrop.Effects.CrystalBonus(10), vPos);
+                DropSystem.IDrop<PowerUpDrop.IEffect> pDrop = GameWorld.GetInstance().PowerUpDropEngine.CreatePowerUp(new PowerUpDrop.Effects.CrystalBonus(10, -1), vPos);
                 if (pDrop != null)
                 {
                     yield return new WaitForSeconds(0.3f); //Delay to start the effect on camera

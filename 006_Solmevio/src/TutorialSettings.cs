@@ -89,7 +89,7 @@ public class TutorialSettings
 	protected ANALYTIC_TYPE[] m_vAnalyticType;
 
 	// CINEMATIC -------------------------------------------------
-	public PlayerTutorialCamera.CameraAnimation m_eCameraAnimation = PlayerTutorialCamera.CameraAnimation.NONE;
+	public PlayerTutorialCamera.CameraAnimation m_eCameraAnimation = PlayerTutorialCamera.CameraAnimation.None;
 
 	// LOCK/UNLOCK BEHAVIORS
 	private float m_fZoomPercentValue;

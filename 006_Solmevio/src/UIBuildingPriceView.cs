@@ -96,7 +96,7 @@ public class UIBuildingPriceView : AutoReferenceMonoBehaviour, IContainerItem
 			return this.m_pContainer.GetAlignment(axis);
 		}
 		// Without a container the tag is treated as centered and zero-sized.
-		return ContainerAlignment.Alignment_Type.CENTER;
+		return ContainerAlignment.Alignment_Type.Center;
 	}
 
 	public Vector3 GetSize()

@@ -161,7 +161,7 @@ public class UnitModel : MonoBehaviour
 		ArrayOfTransform meshes = m_vLevelMesh[iIndex];
 		if (meshes != null)
 		{
-			for (int j = 0; j < meshes.Length; j++)
+			for (int j = 0; j < meshes.m_vArray.Length; j++)
 			{
 				if (meshes[j] != null)
 				{

@@ -488,7 +488,7 @@ public class UnitsSkinManager : SingletonClass<UnitsSkinManager>
             }
 
             Material pMaterial = aSkinnedMesh.sharedMaterial;
-            Texture mainTexture = pMaterial.GetTexture(0);
+            Texture mainTexture = pMaterial.GetTexture("_MainTex");
             // Textures are reloaded only when the main texture's name differs from the target skin
             // name, so reapplying the same skin costs nothing.
             if (mainTexture == null || mainTexture.name != sSkinName)

@@ -36,7 +36,7 @@ public class VeteranInfoView : AutoReferenceMonoBehaviour, IContainerItem
 	
 	public ContainerAlignment.Alignment_Type GetAlignment(int axis)
 	{
-		return ContainerAlignment.Alignment_Type.TOP;
+		return ContainerAlignment.Alignment_Type.Upper;
 	}
 	
 	public Vector3 GetSize()

@@ -62,7 +62,7 @@ public class VeteranPopupSectionBase : AutoReferenceMonoBehaviour
 				string sMessageOut = Lokaki.GetText( "Profile_NameRequirement" )
 					.Replace( "<MinSize>" , UtilityScript.ThousandFormat(NameValidator.GetCharactersMin()) )
 						.Replace( "<MaxSize>" , UtilityScript.ThousandFormat(NameValidator.GetCharactersMax()) );
-				pGenericPopup.ShowConfirm ( sMessageOut , null );
+				pGenericPopup.ShowConfirm ( sMessageOut );
 			}
 		}
 	}
@@ -143,7 +143,7 @@ public class VeteranPopupSectionBase : AutoReferenceMonoBehaviour
 					pPopup.SetUITarget( pDataView.gameObject );
 
 					// All actions except profile editing.
-					pPopup.SetActions( GenericPlayerActionPopup.ACTION.ALL ^ GenericPlayerActionPopup.ACTION.EDIT_PROFILE );
+					pPopup.SetActions( GenericPlayerActionPopup.ACTION.All );
 
 					pPopup.Open();
 				}

@@ -226,7 +226,7 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 			// The container is cleared with its items destroyed before the quest rows are rebuilt.
 			// m_vQuestInfoView[i] matches quest i of GetVeteranQuestInfoAll, and the progress
 			// flags are later applied by that same index.
-			m_pAlignQuests.Clear(destroyItem: true);
+			m_pAlignQuests.Clear(true);
 			Transform transform = m_pAlignQuests.transform;
 			m_vQuestInfoView = new VeteranQuestInfoView[l_array.Length];
 			for (int i = 0; i < l_array.Length; i++)
@@ -349,27 +349,27 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 		{
 		case 0:
 			SetActionLabel(Lokaki.GetText("o_x_message_as_y_button"));
-			SetTextFieldVisible(isVisible: true);
-			SetScrollListVisible(isVisible: true);
-			SetRequestVisible(isVisible: true);
+			SetTextFieldVisible(true);
+			SetScrollListVisible(true);
+			SetRequestVisible(true);
 			SetProgressDetailVisible(bVisible: false);
 			SetPlayerStatusContentVisible(bVisible: false);
-			SetProgressVisible(isVisible: false);
+			SetProgressVisible(false);
 			break;
 		case 1:
 			SetActionLabel(Lokaki.GetText("uppercase_chat"));
-			SetScrollListVisible(isVisible: true);
+			SetScrollListVisible(true);
 			SetPlayerStatusContentVisible(bVisible: false);
 			// This reapplies any open progress detail, which switches between the list and the
 			// detail view.
 			SetPlayerProgressData(m_pPlayerProgressData);
-			SetProgressVisible(isVisible: true);
-			SetRemoveVisible(isVisible: true);
+			SetProgressVisible(true);
+			SetRemoveVisible(true);
 			break;
 		case 2:
-			SetRecruitVisible(isVisible: true);
+			SetRecruitVisible(true);
 			SetProgressDetailVisible(bVisible: false);
-			SetProgressVisible(isVisible: false);
+			SetProgressVisible(false);
 			// Outside play mode the status panel is shown directly for layout in the editor. In
 			// play mode it waits for OnVeteranPlayerDetailReceive.
 			if (!Application.isPlaying)
@@ -438,12 +438,12 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 		if (pPlayerData == null)
 		{
 			SetProgressDetailVisible(bVisible: false);
-			SetScrollListVisible(isVisible: true);
+			SetScrollListVisible(true);
 			SetColumnNamesIndexPosition(m_iCurrentTab);
 		}
 		else
 		{
-			SetScrollListVisible(isVisible: false);
+			SetScrollListVisible(false);
 			SetProgressDetailVisible(bVisible: true);
 			// The detail view uses column layout 2 whatever the current tab is.
 			SetColumnNamesIndexPosition(2);

@@ -386,7 +386,7 @@ public class VipDataView : AutoReferenceMonoBehaviour, IContainerItem
 	{
 		if (m_spriteBackground != null)
 			return m_spriteBackground.GetAlignment(axis);
-		return ContainerAlignment.Alignment_Type.MIDDLE;
+		return ContainerAlignment.Alignment_Type.Center;
 	}
 	public Vector3 GetSize()
 	{

@@ -7,6 +7,9 @@ using UnityEngine;
 /// </summary>
 public class WallConnectBehaviour : BaseViewBehaviour
 {
+    // The distance between the centres of two neighbouring tiles (BuildingsTileManager).
+    protected const float TRUE_TILE_SIZE = 5f;
+
     protected bool[] m_vHasConnection;
     protected string m_sName;
     protected BaseBuilding[] m_vAllNeighbors = new BaseBuilding[4];
@@ -97,7 +100,7 @@ public class WallConnectBehaviour : BaseViewBehaviour
     {
         if (m_pOwner != null)
         {
-            RenrenorPoint2 pPoint = BuildingsTileManager.TilePoint.GetPoint(m_pOwner.GetTransform().position);
+            RenrenorPoint2 pPoint = BuildingsTileManager.TilePoint.GetPoint(m_pOwner.GetTransform().position, m_pOwner.GetTileSize());
             BaseBuilding[] vNeighbors = BuildingsTileManager.GetInstance().GetBuildingNeighbors(pPoint, m_pOwner.GetBuildingType());
             m_vAllNeighbors = vNeighbors;
             // Slot 1 maps to the right side and slot 3 to the top side, matching

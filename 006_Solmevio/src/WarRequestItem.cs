@@ -125,7 +125,7 @@ public class WarRequestItem : UIListItemContainer
 			m_pClanIcon.Despawn();
 		}
 		
-		m_pClanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(ClanIconFactory.ICON_TYPE_REQUEST, sPath);
+		m_pClanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(1, sPath);
 		
 		if(m_pClanIcon != null)
 		{

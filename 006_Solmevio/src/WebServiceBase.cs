@@ -61,7 +61,7 @@ public class WebServiceBase : MonoBehaviour, IWebService {
 	private Dictionary<string, ResultAction_st> 	m_CachedRequest = new Dictionary<string, ResultAction_st>();
 	private ResultAction_st							m_DefaultCachedRequest = new ResultAction_st();
 
-	private WebServiceEngine 					m_eWSEngine = WebServiceEngine.None;
+	private WebServiceEngine 					m_eWSEngine = WebServiceEngine.NONE;
 	#endregion
 
 	#region Delegates

@@ -16,6 +16,16 @@ public class WebServiceScript: MonoBehaviour
 	public delegate void ResultHandler(int passed, string act, string result, JsonObjectHelper resultJson);
 
 	/// <summary>
+	/// The values of the server's DSSO setting (ServerDefs.GetSSO): under AUTHORITY_R1 the server's
+	/// reply makes a cash payment final, under SIMPLE_HC2SC the client applies it at once.
+	/// </summary>
+	public enum ServerSerciveOption
+	{
+		AUTHORITY_R1 = 1,
+		SIMPLE_HC2SC = 2
+	}
+
+	/// <summary>
 	/// Lazily builds the singleton. It reuses a scene component of the engine type stored in
 	/// PlayerPrefs, or else adds one to a new GameObject. The engine is read only on this first
 	/// call, so a later SetWSEngine applies only after Clear.

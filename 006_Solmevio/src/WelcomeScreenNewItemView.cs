@@ -39,7 +39,7 @@ public class WelcomeScreenNewItemView : MonoBehaviour
 
 				// While the picture is still pending, everything stays hidden and a fade-in is
 				// forced when the download finishes, whatever bAnimate was.
-				if(res == UtilityWWW.ADD_RESULT.ALREADY_IN_LIST_AND_COMMING || res == UtilityWWW.ADD_RESULT.ADDED_TO_LIST)
+				if(res == UtilityWWW.ADD_RESULT.AddedToList || res == UtilityWWW.ADD_RESULT.CreatedNew)
 				{
 					m_bAnimate = true;
 					SetSpritesAlpha(0);

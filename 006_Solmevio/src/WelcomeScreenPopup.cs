@@ -857,7 +857,7 @@ public class WelcomeScreenPopup : DorvenexPopupBase
         WelcomeScreenNewInfo pData = m_pNewsData.GetInfo(m_pNewsData.GetCurrentIndex());
         if (pData != null)
         {
-            if (pData.GetActionType() == WelcomeScreenNewInfo.ACTION.None)
+            if (pData.GetActionType() == WelcomeScreenNewInfo.ACTION.DoNothing)
             {
                 return;
             }
@@ -955,7 +955,7 @@ public class WelcomeScreenPopup : DorvenexPopupBase
                 pColorables[i] = (IColorable)pChildren[i];
             }
             
-            VelsaniaFade.DoAlpha(pColorables, EZAnimation.ANIM_MODE.FromTo, fAlphaFrom, fAlphaTo, duration: 0.2f, onCompleteEnd: OnEndAnimDetailsContent);
+            VelsaniaFade.DoAlpha(pColorables, EZAnimation.ANIM_MODE.FromTo, fAlphaFrom, fAlphaTo, EZAnimation.linear, 0.2f, del: OnEndAnimDetailsContent);
         }
         else if (bVisible)
         {
@@ -1373,7 +1373,7 @@ public class WelcomeScreenPopup : DorvenexPopupBase
                         m_pRankingLoadingSprite.GetTransform().localPosition= Vector3.zero;
                         m_pRankingLoadingSprite.PlayAnim(m_pRankingLoadingSprite.defaultAnim);
 
-                        VelsaniaFade.DoAlpha(m_pRankingLoadingSprite, EZAnimation.ANIM_MODE.FromTo, 0f, 1f, duration: fDuration);
+                        VelsaniaFade.DoAlpha(m_pRankingLoadingSprite, EZAnimation.ANIM_MODE.FromTo, 0f, 1f, EZAnimation.linear, fDuration);
                     }
                 }
             }
@@ -1387,7 +1387,7 @@ public class WelcomeScreenPopup : DorvenexPopupBase
                 // returns to the pool.
                 pPool.Despawn(m_pRankingLoadingSprite.gameObject, fDuration, true);
 
-                VelsaniaFade.DoAlpha(m_pRankingLoadingSprite, EZAnimation.ANIM_MODE.To, 0f, duration: fDuration);
+                VelsaniaFade.DoAlpha(m_pRankingLoadingSprite, EZAnimation.ANIM_MODE.To, 0f, EZAnimation.linear, fDuration);
             }
             else
             {

@@ -98,7 +98,7 @@ public class WinBattlePopup : SummaryPopup
             // shows a message.
             bAdStarted = RenrenorDirect.Ads.ShowAd(sAdSpotName, (Solmevio.AdSystem.RenrenorAdSystem.AdResult eAdResult) =>
             {
-                if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.WATCHED)
+                if (eAdResult == Solmevio.AdSystem.RenrenorAdSystem.AdResult.FINISHED)
                 {
                     m_bAdsWatched = true;
                     RequestBonus();

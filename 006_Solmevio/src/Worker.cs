@@ -36,8 +36,8 @@ public class Worker : UnitManagement
     {
         base.LoadSounds();
 
-        LoadSound(ENEMIES_SOUND_LIST.BUILDCOMPLETED);
-        LoadSound(ENEMIES_SOUND_LIST.CONSTRUCTING);
+        LoadSound(ENEMIES_SOUND_LIST.BUILDCOMPLETED, 1);
+        LoadSound(ENEMIES_SOUND_LIST.CONSTRUCTING, 1);
     }
 
     public override void GOTOAction()

@@ -240,7 +240,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		if (jsonObjectHelper2.GetInt("join_request_count", -1) > 0 && ClanPermissionsController.Instance.CanAcceptToClan)
 		{
 			m_spriteNotification.gameObject.SetActive(true);
-			m_pMenuReference.SetTabNotifications(0, show: true);
+			m_pMenuReference.SetTabNotifications(0, true);
 		}
 		else
 		{
@@ -248,11 +248,11 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		}
 		if (jsonObjectHelper2.GetInt("war_request", -1) > 0 && ClanInfoController.Instance.IsClanLeader(Player.GetInstance().GetData().GetId()))
 		{
-			m_pMenuReference.SetTabNotifications(1, show: true);
+			m_pMenuReference.SetTabNotifications(1, true);
 		}
 		if (jsonObjectHelper2.GetInt("donation_request", -1) > 0)
 		{
-			m_pMenuReference.SetTabNotifications(2, show: true);
+			m_pMenuReference.SetTabNotifications(2, true);
 		}
 		SetSugar(m_iClanSugar);
 		// The war start popup is shown at most once per device. The flag is stored only when the
@@ -579,7 +579,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			{
 				component.SetFrameColor(Defs.GUI_LIST_DARK_COLOR);
 			}
-			m_scrollMembersInfo.AddItemFading(component, 0.075f, 0.075f * (float)i, fadeIn: true);
+			m_scrollMembersInfo.AddItemFading(component, 0.075f, 0.075f * (float)i);
 		}
 		SetCaptainsAmount(ClanInfoController.Instance.CaptainCount);
 		yield return null;
@@ -630,7 +630,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		{
 			if ((UnityEngine.Object)m_pMemberItemPool != (UnityEngine.Object)null)
 			{
-				m_pMemberItemPool.Clear(destroyPrefab: false);
+				m_pMemberItemPool.Clear();
 			}
 			m_scrollMembersInfo.ClearList(true);
 			m_scrollMembersInfo.ScrollListTo(0f);
@@ -700,7 +700,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 	{
 		m_delOnClickMember = null;
 		m_scrollClanChat.ClearList(bDestroyObjects: true);
-		m_pMemberItemPool.Clear(destroyPrefab: false);
+		m_pMemberItemPool.Clear();
 		m_scrollMembersInfo.ClearList(bDestroyObjects: true);
 		m_pPlayerList = null;
 		m_delOnClickMember = null;
@@ -727,16 +727,16 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				if ((UnityEngine.Object)clanChatItemView != (UnityEngine.Object)null)
 				{
 					// Any donation type other than DonateTroop is treated as a hero donation.
-					clanChatItemView.DonationType = ((pChatItem.GetContent().GetChatItemType() != CHAT_ITEM_TYPE.DonateTroop) ? TroopDonationType.Hero : TroopDonationType.Unit);
+					clanChatItemView.DonationType = ((pChatItem.GetContent().GetChatItemType() != CHAT_ITEM_TYPE.DonateTroop) ? TroopDonationType.DEFENDER : TroopDonationType.UNIT);
 					int donationID = pChatItem.GetContent().GetDonationID();
 					if (!SingletonClass<ClanTroopDonationsController>.GetInstance().IsItemValid(donationID))
 					{
-						clanChatItemView.SetDonationBtnEnabled(enabled: false);
+						clanChatItemView.SetDonationBtnEnabled(false);
 						SingletonClass<ClanTroopDonationsController>.GetInstance().AddItemToBeChecked(pChatItem.GetContent().GetDonationID());
 					}
 					else
 					{
-						clanChatItemView.SetDonationBtnEnabled(enabled: true);
+						clanChatItemView.SetDonationBtnEnabled(true);
 					}
 				}
 			}
@@ -752,9 +752,9 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				}
 				else
 				{
-					chatItemView.SetMaxWidth(m_scrollClanChat.viewableArea.x, bRemovejunior: false, pChatItem.GetHero() != HeroType.Generic || pChatItem.IsDeveloper() || Enums.Extensions.EnumerationExtensions.Has(pChatItem.GetChatType(), CHAT_ITEM_TYPE.Events));
+					chatItemView.SetMaxWidth(m_scrollClanChat.viewableArea.x, false, pChatItem.GetHero() != HeroType.Generic || pChatItem.IsDeveloper() || Enums.Extensions.EnumerationExtensions.Has(pChatItem.GetChatType(), CHAT_ITEM_TYPE.Events));
 				}
-				chatItemView.SetSingleLineMessage(singleLine: false);
+				chatItemView.SetSingleLineMessage(false);
 				chatItemView.SetChatItemData(pChatItem);
 				// New items go to index 0, and the list scrolls to the top so the newest message
 				// shows.
@@ -1063,12 +1063,12 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 					int[] array = SingletonClass<ClanTroopDonationsController>.GetInstance().CheckRequestInHistory(donationID);
 					if (array != null && array[0] >= WebServiceHandler.ServerDefs.GetClanMaxTroopDonation(clanChatItemView.DonationType))
 					{
-						clanChatItemView.SetDonationBtnEnabled(enabled: false);
+						clanChatItemView.SetDonationBtnEnabled(false);
 						SingletonClass<ClanTroopDonationsController>.GetInstance().RemoveValidItem(donationID);
 					}
 					else
 					{
-						clanChatItemView.SetDonationBtnEnabled(enabled: true);
+						clanChatItemView.SetDonationBtnEnabled(true);
 					}
 				}
 			}
@@ -1153,6 +1153,6 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			};
 			list.Add(playerAction);
 		}
-		popup.AddAction(list.ToArray());
+		popup.AddAction(list.ToArray(), true);
 	}
 }

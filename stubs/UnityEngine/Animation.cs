@@ -6,15 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum WrapMode
-	{
-		Default = 0,
-		Once = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8,
-	}
-
 	public enum PlayMode
 	{
 		StopSameLayer = 0,
@@ -33,15 +24,9 @@ namespace UnityEngine
 		Additive = 1,
 	}
 
-	public class Motion : Object
-	{
-	}
-
-	public sealed class AnimationClip : Motion
+	public sealed class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public float frameRate { get; set; } = 30f;
-		public WrapMode wrapMode { get; set; }
 	}
 
 	/// <summary>
@@ -49,11 +34,8 @@ namespace UnityEngine
 	/// </summary>
 	public sealed class AnimationEvent
 	{
-		public string functionName { get; set; }
 		public float time { get; set; }
 		public string stringParameter { get; set; }
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
 		public Object objectReferenceParameter { get; set; }
 	}
 
@@ -83,7 +65,6 @@ namespace UnityEngine
 		public float weight { get; set; }
 		public int layer { get; set; }
 		public AnimationBlendMode blendMode { get; set; }
-		public WrapMode wrapMode { get; set; }
 
 		public float speed
 		{
@@ -102,23 +83,8 @@ namespace UnityEngine
 			set { m_fStartTime = m_fSpeed == 0f ? Time.time : Time.time - value / m_fSpeed; }
 		}
 
-		public float normalizedTime
-		{
-			get { return length == 0f ? 0f : time / length; }
-			set { time = value * length; }
-		}
-
-		private bool IsLooping
-		{
-			get
-			{
-				WrapMode eMode = wrapMode != WrapMode.Default ? wrapMode : (clip == null ? WrapMode.Default : clip.wrapMode);
-				return eMode == WrapMode.Loop || eMode == WrapMode.PingPong || eMode == WrapMode.ClampForever;
-			}
-		}
-
 		/// <summary>
-		/// Playing while enabled, started, and (unless it loops) not past the clip's length.
+		/// Playing while enabled and not past the clip's length.
 		/// </summary>
 		public bool enabled
 		{
@@ -127,7 +93,7 @@ namespace UnityEngine
 				if (!m_bEnabled) return false;
 				float fTime = time;
 				if (fTime < 0f) return true;
-				return IsLooping || Math.Abs(fTime) < length;
+				return Math.Abs(fTime) < length;
 			}
 			set { m_bEnabled = value; }
 		}
@@ -135,9 +101,9 @@ namespace UnityEngine
 		internal bool IsStarted { get { return m_bEnabled && time >= 0f; } }
 
 		/// <summary>
-		/// Game time when a non-looping state ends (the current time for a looping one).
+		/// Game time when the state ends.
 		/// </summary>
-		internal float EndTime { get { return IsLooping || m_fSpeed == 0f ? Time.time : m_fStartTime + length / Math.Abs(m_fSpeed); } }
+		internal float EndTime { get { return m_fSpeed == 0f ? Time.time : m_fStartTime + length / Math.Abs(m_fSpeed); } }
 
 		internal void StartAt(float fGameTime)
 		{
@@ -156,7 +122,6 @@ namespace UnityEngine
 
 		public bool playAutomatically { get; set; } = true;
 		public AnimationClip clip { get; set; }
-		public WrapMode wrapMode { get; set; }
 
 		internal override void AfterShallowCopy()
 		{
@@ -168,15 +133,6 @@ namespace UnityEngine
 		#region Clips
 
 		public AnimationState this[string sName] { get { return Find(sName); } }
-
-		public void AddClip(AnimationClip pClip, string sName)
-		{
-			RemoveClip(sName);
-			m_vStates.Add(new AnimationState(sName, pClip));
-		}
-
-		public void RemoveClip(string sName) { m_vStates.RemoveAll(s => s.name == sName); }
-		public int GetClipCount() { return m_vStates.Count; }
 
 		public AnimationClip GetClip(string sName)
 		{
@@ -270,7 +226,6 @@ namespace UnityEngine
 			}
 			AnimationState pQueued = new AnimationState(sName, pSource.clip);
 			pQueued.layer = pSource.layer;
-			pQueued.wrapMode = pSource.wrapMode;
 			pQueued.StartAt(fStart);
 			m_vStates.RemoveAll(s => s.name == sName && s != pSource && !s.enabled);
 			m_vStates.Add(pQueued);

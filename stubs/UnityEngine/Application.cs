@@ -43,7 +43,6 @@ namespace UnityEngine
 		public bool isDone { get { return m_bIsDone; } }
 		public float progress { get { return m_bIsDone ? 1f : 0f; } }
 		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 
 		internal void Complete() { m_bIsDone = true; }
 	}
@@ -91,7 +90,6 @@ namespace UnityEngine
 		#region Levels
 
 		public static string loadedLevelName { get { return s_sLoadedLevelName; } }
-		public static int loadedLevel { get { return s_iLoadedLevel; } }
 
 		/// <summary>
 		/// Ends the current level at the end of this frame; see EnginePlayer.BuildLevel.

@@ -14,12 +14,8 @@ namespace UnityEngine
 	{
 	}
 
-	public class PropertyAttribute : Attribute
-	{
-	}
-
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public class HeaderAttribute : PropertyAttribute
+	public class HeaderAttribute : Attribute
 	{
 		public readonly string header;
 
@@ -27,7 +23,7 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public class TooltipAttribute : PropertyAttribute
+	public class TooltipAttribute : Attribute
 	{
 		public readonly string tooltip;
 
@@ -35,7 +31,7 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class RangeAttribute : PropertyAttribute
+	public sealed class RangeAttribute : Attribute
 	{
 		public readonly float min;
 		public readonly float max;

@@ -19,7 +19,6 @@ namespace UnityEngine
 		public int samples { get; private set; }
 		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
-		public bool isReadyToPlay { get { return true; } }
 
 		/// <summary>
 		/// The blank clip that stands for a missing sound.
@@ -74,7 +73,6 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 
@@ -101,14 +99,6 @@ namespace UnityEngine
 
 		public void Play(ulong uDelay) { Play(); }
 
-		/// <summary>
-		/// Plays after fDelay seconds of game time.
-		/// </summary>
-		public void PlayDelayed(float fDelay)
-		{
-			m_bPlaying = true;
-			m_fStartTime = Time.time + fDelay;
-		}
 		public void Stop() { m_bPlaying = false; }
 		public void Pause() { m_bPlaying = false; }
 		public void PlayOneShot(AudioClip pClip) { }

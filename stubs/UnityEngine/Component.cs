@@ -22,7 +22,6 @@ namespace UnityEngine
 		internal override string GetName() { return m_pGameObject == null ? "" : m_pGameObject.name; }
 		internal override void SetName(string sName) { if (m_pGameObject != null) m_pGameObject.name = sName; }
 
-		public bool CompareTag(string sTag) { return m_pGameObject.tag == sTag; }
 
 		#endregion
 
@@ -31,7 +30,6 @@ namespace UnityEngine
 		public T GetComponent<T>() { return m_pGameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_pGameObject.GetComponent(type); }
 		public Component GetComponent(string sType) { return m_pGameObject.GetComponent(sType); }
-		public T[] GetComponents<T>() { return m_pGameObject.GetComponents<T>(); }
 		public Component[] GetComponents(Type type) { return m_pGameObject.GetComponents(type); }
 		public T GetComponentInChildren<T>() { return m_pGameObject.GetComponentInChildren<T>(); }
 		public Component GetComponentInChildren(Type type) { return m_pGameObject.GetComponentInChildren(type); }
@@ -39,7 +37,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool bIncludeInactive) { return m_pGameObject.GetComponentsInChildren<T>(bIncludeInactive); }
 		public Component[] GetComponentsInChildren(Type type) { return m_pGameObject.GetComponentsInChildren(type, false); }
 		public Component[] GetComponentsInChildren(Type type, bool bIncludeInactive) { return m_pGameObject.GetComponentsInChildren(type, bIncludeInactive); }
-		public T GetComponentInParent<T>() { return m_pGameObject.GetComponentInParent<T>(); }
 
 		#endregion
 

@@ -15,8 +15,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
-
 		public static void Log(object message) { Write(LogType.Log, "", message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, "", message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, "Warning: ", message); }
@@ -32,11 +30,7 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 vStart, Vector3 vEnd) { }
 		public static void DrawLine(Vector3 vStart, Vector3 vEnd, Color color) { }
 		public static void DrawLine(Vector3 vStart, Vector3 vEnd, Color color, float fDuration) { }
-		public static void DrawRay(Vector3 vStart, Vector3 vDirection) { }
-		public static void DrawRay(Vector3 vStart, Vector3 vDirection, Color color) { }
-		public static void DrawRay(Vector3 vStart, Vector3 vDirection, Color color, float fDuration) { }
 
-		public static void Break() { }
 
 		private static void Write(LogType eType, string sPrefix, object message)
 		{

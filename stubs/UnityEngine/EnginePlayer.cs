@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		#region Settings
 
-		private const int DONT_SAVE = 4;
 
 		private static float s_fFrameTime = 1f / 30f;
 		private static string s_sResourcesPath;
@@ -622,13 +621,6 @@ namespace UnityEngine
 				if (ReferenceEquals(pEntry.m_pOwner, pOwner) && (sMethodName == null || pEntry.m_sMethodName == sMethodName)) pEntry.m_bCancelled = true;
 		}
 
-		internal static bool IsInvoking(MonoBehaviour pOwner, string sMethodName)
-		{
-			foreach (InvokeEntry pEntry in s_vInvokes)
-				if (!pEntry.m_bCancelled && ReferenceEquals(pEntry.m_pOwner, pOwner) && (sMethodName == null || pEntry.m_sMethodName == sMethodName)) return true;
-			return false;
-		}
-
 		private static void RunInvokes()
 		{
 			foreach (InvokeEntry pEntry in s_vInvokes.ToArray())
@@ -688,7 +680,6 @@ namespace UnityEngine
 			foreach (GameObject pObject in s_vObjects.ToArray())
 			{
 				if (pObject.m_bDestroyed || pObject.m_pTransform.m_pParent != null || pObject.m_bDontDestroyOnLoad) continue;
-				if (((int)pObject.hideFlags & DONT_SAVE) != 0) continue;
 				DestroyGameObject(pObject);
 			}
 			int iIndex = LevelIndex(sLevel);

@@ -4,21 +4,6 @@ using System;
 
 namespace UnityEngine
 {
-	public class GUIContent
-	{
-		public string text { get; set; }
-
-		public GUIContent(string sText) { text = sText; }
-	}
-
-	public class GUIStyle
-	{
-	}
-
-	public sealed class GUILayoutOption
-	{
-	}
-
 	public static class GUI
 	{
 		public delegate void WindowFunction(int id);
@@ -41,38 +26,29 @@ namespace UnityEngine
 
 	public static class GUILayout
 	{
-		public static bool Button(string sText, params GUILayoutOption[] vOptions) { return false; }
-		public static void Label(string sText, params GUILayoutOption[] vOptions) { }
-		public static void Box(string sText, params GUILayoutOption[] vOptions) { }
+		public static bool Button(string sText) { return false; }
+		public static void Label(string sText) { }
+		public static void Box(string sText) { }
 		public static void Space(float fPixels) { }
-		public static void BeginVertical(params GUILayoutOption[] vOptions) { }
+		public static void BeginVertical() { }
 		public static void EndVertical() { }
-		public static void BeginHorizontal(params GUILayoutOption[] vOptions) { }
-		public static void EndHorizontal() { }
 		public static void BeginArea(Rect pScreenRect) { }
 		public static void EndArea() { }
-		public static Rect Window(int iId, Rect pScreenRect, GUI.WindowFunction pFunction, string sText, params GUILayoutOption[] vOptions) { return pScreenRect; }
-		public static GUILayoutOption Width(float fWidth) { return new GUILayoutOption(); }
-		public static GUILayoutOption Height(float fHeight) { return new GUILayoutOption(); }
+		public static Rect Window(int iId, Rect pScreenRect, GUI.WindowFunction pFunction, string sText) { return pScreenRect; }
 	}
 
 	public static class GUIUtility
 	{
 		public static int hotControl { get; set; }
-		public static int keyboardControl { get; set; }
 	}
 
-	public class GUIElement : Behaviour
-	{
-	}
-
-	public sealed class GUIText : GUIElement
+	public sealed class GUIText : Behaviour
 	{
 		public string text { get; set; }
 		public Color color { get; set; } = Color.white;
 	}
 
-	public sealed class GUITexture : GUIElement
+	public sealed class GUITexture : Behaviour
 	{
 		public Texture texture { get; set; }
 		public Color color { get; set; } = Color.gray;
@@ -88,7 +64,5 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 vFrom, Vector3 vTo) { }
 		public static void DrawSphere(Vector3 vCenter, float fRadius) { }
 		public static void DrawWireSphere(Vector3 vCenter, float fRadius) { }
-		public static void DrawCube(Vector3 vCenter, Vector3 vSize) { }
-		public static void DrawWireCube(Vector3 vCenter, Vector3 vSize) { }
 	}
 }

@@ -121,8 +121,6 @@ namespace UnityEngine
 			EnginePlayer.RefreshActive(this);
 		}
 
-		public bool CompareTag(string sTag) { return tag == sTag; }
-
 		/// <summary>
 		/// Poses the object as the clip is at that time; nothing is animated here.
 		/// </summary>
@@ -242,17 +240,6 @@ namespace UnityEngine
 			return vFound.ToArray();
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = m_pTransform; t != null; t = t.m_pParent)
-			{
-				if (!t.m_pGameObject.activeInHierarchy) continue;
-				T tFound = t.m_pGameObject.GetComponent<T>();
-				if (tFound != null) return tFound;
-			}
-			return default(T);
-		}
-
 		#endregion
 
 		#region Shortcut properties
@@ -341,8 +328,6 @@ namespace UnityEngine
 			GameObject[] vFound = FindGameObjectsWithTag(sTag);
 			return vFound.Length > 0 ? vFound[0] : null;
 		}
-
-		public static GameObject FindWithTag(string sTag) { return FindGameObjectWithTag(sTag); }
 
 		public static GameObject[] FindGameObjectsWithTag(string sTag)
 		{

@@ -27,9 +27,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -38,22 +35,13 @@ namespace UnityEngine
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool anyKey { get { return false; } }
-		public static bool multiTouchEnabled { get; set; } = true;
 
 		public static Touch GetTouch(int iIndex) { throw new ArgumentException("Index out of bounds."); }
 		public static bool GetKey(KeyCode eKey) { return false; }
 		public static bool GetKeyDown(KeyCode eKey) { return false; }
 		public static bool GetKeyUp(KeyCode eKey) { return false; }
-		public static bool GetMouseButton(int iButton) { return false; }
 		public static bool GetMouseButtonDown(int iButton) { return false; }
-		public static bool GetMouseButtonUp(int iButton) { return false; }
 		public static float GetAxis(string sAxisName) { return 0f; }
-	}
-
-	public enum TouchScreenKeyboardType
-	{
-		Default = 0,
 	}
 
 	/// <summary>
@@ -78,7 +66,5 @@ namespace UnityEngine
 			s_pOpen = pKeyboard;
 			return pKeyboard;
 		}
-
-		public static TouchScreenKeyboard Open(string sText, TouchScreenKeyboardType eType) { return Open(sText); }
 	}
 }

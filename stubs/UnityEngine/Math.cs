@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
 		public const float Epsilon = float.Epsilon;
@@ -81,8 +80,6 @@ namespace UnityEngine
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Tan(float f) { return (float)Math.Tan(f); }
-		public static float Asin(float f) { return (float)Math.Asin(f); }
-		public static float Acos(float f) { return (float)Math.Acos(f); }
 		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
@@ -90,15 +87,6 @@ namespace UnityEngine
 		public static bool Approximately(float a, float b)
 		{
 			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-		}
-
-		public static float Repeat(float t, float fLength) { return t - Floor(t / fLength) * fLength; }
-
-		public static float DeltaAngle(float fCurrent, float fTarget)
-		{
-			float fDelta = Repeat(fTarget - fCurrent, 360f);
-			if (fDelta > 180f) fDelta -= 360f;
-			return fDelta;
 		}
 	}
 
@@ -204,7 +192,6 @@ namespace UnityEngine
 		public void Set(float fX, float fY, float fZ) { x = fX; y = fY; z = fZ; }
 		public void Scale(Vector3 v) { x *= v.x; y *= v.y; z *= v.z; }
 
-		public static float Magnitude(Vector3 v) { return v.magnitude; }
 		public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
 		public static Vector3 Normalize(Vector3 v) { return v.normalized; }
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
@@ -236,11 +223,6 @@ namespace UnityEngine
 		{
 			float fSqr = Dot(vNormal, vNormal);
 			return fSqr < Mathf.Epsilon ? zero : vNormal * Dot(v, vNormal) / fSqr;
-		}
-
-		public static Vector3 ClampMagnitude(Vector3 v, float fMaxLength)
-		{
-			return v.sqrMagnitude > fMaxLength * fMaxLength ? v.normalized * fMaxLength : v;
 		}
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -746,18 +728,10 @@ namespace UnityEngine
 			Encapsulate(pBounds.max);
 		}
 
-		public void Expand(float fAmount) { m_vExtents += new Vector3(fAmount, fAmount, fAmount) * 0.5f; }
-
 		public bool Contains(Vector3 vPoint)
 		{
 			Vector3 vMin = min, vMax = max;
 			return vPoint.x >= vMin.x && vPoint.x <= vMax.x && vPoint.y >= vMin.y && vPoint.y <= vMax.y && vPoint.z >= vMin.z && vPoint.z <= vMax.z;
-		}
-
-		public bool Intersects(Bounds pBounds)
-		{
-			Vector3 vMin = min, vMax = max, vOMin = pBounds.min, vOMax = pBounds.max;
-			return vMin.x <= vOMax.x && vMax.x >= vOMin.x && vMin.y <= vOMax.y && vMax.y >= vOMin.y && vMin.z <= vOMax.z && vMax.z >= vOMin.z;
 		}
 
 		public override string ToString() { return "Center: " + m_vCenter + ", Extents: " + m_vExtents; }

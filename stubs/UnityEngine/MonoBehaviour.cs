@@ -56,9 +56,7 @@ namespace UnityEngine
 		internal bool m_bAwoken;
 		internal bool m_bStarted;
 
-		public bool useGUILayout = true;
 
-		public static void print(object message) { Debug.Log(message); }
 
 		#region Coroutines
 
@@ -90,7 +88,6 @@ namespace UnityEngine
 			return EnginePlayer.StartCoroutine(this, pRoutine, methodName);
 		}
 
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
 		public void StopCoroutine(string methodName) { EnginePlayer.StopCoroutines(this, methodName, null, null); }
 		public void StopCoroutine(IEnumerator routine) { EnginePlayer.StopCoroutines(this, null, routine, null); }
@@ -105,8 +102,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { EnginePlayer.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { EnginePlayer.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { EnginePlayer.CancelInvoke(this, methodName); }
-		public bool IsInvoking() { return EnginePlayer.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return EnginePlayer.IsInvoking(this, methodName); }
 
 		#endregion
 	}

@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	[Flags]
-	public enum HideFlags
-	{
-		HideAndDontSave = 13,
-	}
-
 	public class Object
 	{
 		private static int s_iNextInstanceId = 1;
@@ -40,11 +34,6 @@ namespace UnityEngine
 		internal virtual void SetName(string sName) { m_sName = sName; }
 
 		public int GetInstanceID() { return m_iInstanceId; }
-
-		/// <summary>
-		/// With DontSave (part of HideAndDontSave) a root object is kept through Application.LoadLevel.
-		/// </summary>
-		public HideFlags hideFlags { get; set; }
 
 		/// <summary>
 		/// A copy of this object with its own id (used by Instantiate of assets and components).

@@ -13,14 +13,9 @@ namespace UnityEngine
 		public bool loop { get; set; } = true;
 		public bool playOnAwake { get; set; } = true;
 		public bool enableEmission { get; set; } = true;
-		public float emissionRate { get; set; } = 10f;
 		public float startSize { get; set; } = 1f;
 		public float startSpeed { get; set; } = 5f;
-		public float startLifetime { get; set; } = 5f;
-		public float startDelay { get; set; }
 		public Color startColor { get; set; } = Color.white;
-		public float playbackSpeed { get; set; } = 1f;
-		public int particleCount { get { return 0; } }
 
 		/// <summary>
 		/// Seconds since Play (game time), up to the duration.
@@ -32,7 +27,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying { get { return m_bPlaying && (loop || Time.time - m_fStartTime < duration); } }
-		public bool isStopped { get { return !isPlaying; } }
 
 		public void Play() { Play(true); }
 
@@ -95,7 +89,6 @@ namespace UnityEngine
 	{
 		public bool emit { get; set; } = true;
 		public bool enabled { get; set; } = true;
-		public int particleCount { get { return 0; } }
 
 		public void Emit() { }
 		public void Emit(int iCount) { }

@@ -55,8 +55,6 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 
-		public Rigidbody attachedRigidbody { get { return GetComponent<Rigidbody>(); } }
-
 		/// <summary>
 		/// World box of the collider's shape.
 		/// </summary>
@@ -110,13 +108,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class MeshCollider : Collider
-	{
-		public Mesh sharedMesh { get; set; }
-
-		internal override Bounds LocalBounds() { return sharedMesh == null ? new Bounds() : sharedMesh.bounds; }
-	}
-
 	public class Collider2D : Behaviour
 	{
 		public bool isTrigger { get; set; }
@@ -130,28 +121,17 @@ namespace UnityEngine
 		public Collider collider { get; internal set; }
 		public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	#endregion
 
 	#region Bodies
 
-	public enum ForceMode
-	{
-		Force = 0,
-		Acceleration = 5,
-		Impulse = 1,
-		VelocityChange = 2,
-	}
-
 	public class Rigidbody : Component
 	{
 		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
 		public bool detectCollisions { get; set; } = true;
-		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 
@@ -171,7 +151,6 @@ namespace UnityEngine
 		}
 
 		public void MovePosition(Vector3 vPosition) { transform.position = vPosition; }
-		public void MoveRotation(Quaternion qRotation) { transform.rotation = qRotation; }
 	}
 
 	public class Rigidbody2D : Component
@@ -184,12 +163,7 @@ namespace UnityEngine
 		public Vector3 force { get; set; }
 	}
 
-	public class Joint : Component
-	{
-		public Rigidbody connectedBody { get; set; }
-	}
-
-	public class HingeJoint : Joint
+	public class HingeJoint : Component
 	{
 	}
 
@@ -204,7 +178,6 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Collider collider { get; set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	/// <summary>
@@ -212,10 +185,6 @@ namespace UnityEngine
 	/// </summary>
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
 		public static bool Raycast(Ray pRay, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
 		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { pHit = new RaycastHit(); return false; }
 		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
@@ -224,8 +193,6 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { return false; }
 		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { return false; }
 		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
-
-		public static RaycastHit[] RaycastAll(Ray pRay, float fDistance, int iLayerMask) { return new RaycastHit[0]; }
 
 		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { return false; }
 		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { return false; }

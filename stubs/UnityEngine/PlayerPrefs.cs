@@ -57,12 +57,6 @@ namespace UnityEngine
 			if (Values().Remove(sKey)) s_bDirty = true;
 		}
 
-		public static void DeleteAll()
-		{
-			Values().Clear();
-			s_bDirty = true;
-		}
-
 		/// <summary>
 		/// Writes the values to the file now (the frame loop also writes changed values after each frame).
 		/// </summary>

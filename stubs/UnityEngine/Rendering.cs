@@ -13,8 +13,6 @@ namespace UnityEngine
 	{
 		private static readonly Dictionary<string, Shader> s_vShaders = new Dictionary<string, Shader>();
 
-		public bool isSupported { get { return true; } }
-
 		/// <summary>
 		/// The shader of that name (one object per name).
 		/// </summary>
@@ -83,8 +81,6 @@ namespace UnityEngine
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
 		public string[] shaderKeywords
 		{
@@ -95,9 +91,6 @@ namespace UnityEngine
 		public void SetTexture(string sProperty, Texture pTexture) { m_vTextures[sProperty] = pTexture; }
 		public Texture GetTexture(string sProperty) { Texture pTexture; return m_vTextures.TryGetValue(sProperty, out pTexture) ? pTexture : null; }
 		public void SetTextureOffset(string sProperty, Vector2 vOffset) { m_vOffsets[sProperty] = vOffset; }
-		public Vector2 GetTextureOffset(string sProperty) { Vector2 v; return m_vOffsets.TryGetValue(sProperty, out v) ? v : Vector2.zero; }
-		public void SetTextureScale(string sProperty, Vector2 vScale) { m_vScales[sProperty] = vScale; }
-		public Vector2 GetTextureScale(string sProperty) { Vector2 v; return m_vScales.TryGetValue(sProperty, out v) ? v : Vector2.one; }
 		public void SetColor(string sProperty, Color color) { m_vColors[sProperty] = color; }
 		public Color GetColor(string sProperty) { Color c; return m_vColors.TryGetValue(sProperty, out c) ? c : Color.white; }
 		public void SetFloat(string sProperty, float fValue) { m_vFloats[sProperty] = fValue; }
@@ -147,7 +140,6 @@ namespace UnityEngine
 		public Vector2[] uv { get { return (Vector2[])m_vUv.Clone(); } set { m_vUv = value == null ? new Vector2[0] : (Vector2[])value.Clone(); } }
 		public Color[] colors { get { return (Color[])m_vColors.Clone(); } set { m_vColors = value == null ? new Color[0] : (Color[])value.Clone(); } }
 		public int[] triangles { get { return (int[])m_vTriangles.Clone(); } set { m_vTriangles = value == null ? new int[0] : (int[])value.Clone(); } }
-		public int vertexCount { get { return m_vVertices.Length; } }
 		public Bounds bounds { get { return m_pBounds; } set { m_pBounds = value; } }
 
 		public void Clear()
@@ -225,7 +217,6 @@ namespace UnityEngine
 	public struct CombineInstance
 	{
 		public Mesh mesh { get; set; }
-		public int subMeshIndex { get; set; }
 		public Matrix4x4 transform { get; set; }
 	}
 
@@ -268,7 +259,6 @@ namespace UnityEngine
 		public bool castShadows { get; set; } = true;
 		public bool receiveShadows { get; set; } = true;
 		public bool useLightProbes { get; set; }
-		public int sortingOrder { get; set; }
 		public bool isVisible { get { return false; } }
 
 		internal override void AfterShallowCopy()
@@ -383,14 +373,6 @@ namespace UnityEngine
 		public float time { get; set; } = 5f;
 	}
 
-	public class LineRenderer : Renderer
-	{
-		public void SetPosition(int iIndex, Vector3 vPosition) { }
-		public void SetVertexCount(int iCount) { }
-		public void SetWidth(float fStart, float fEnd) { }
-		public void SetColors(Color start, Color end) { }
-	}
-
 	public class SpriteRenderer : Renderer
 	{
 		public Color color { get; set; } = Color.white;
@@ -416,8 +398,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
-		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 
 		/// <summary>
 		/// Old name of farClipPlane.
@@ -426,8 +406,6 @@ namespace UnityEngine
 
 		public float aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
 		public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } set { } }
-		public float pixelWidth { get { return Screen.width; } }
-		public float pixelHeight { get { return Screen.height; } }
 
 		public float GetScreenWidth() { return Screen.width; }
 		public float GetScreenHeight() { return Screen.height; }
@@ -527,16 +505,8 @@ namespace UnityEngine
 		#endregion
 	}
 
-	public enum LightType
-	{
-		Spot = 0,
-		Directional = 1,
-		Point = 2,
-	}
-
 	public sealed class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
 		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
 		public float range { get; set; } = 10f;
@@ -631,7 +601,6 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
 	}
 
 	/// <summary>
@@ -641,8 +610,6 @@ namespace UnityEngine
 	{
 		public static int width { get { return 1280; } }
 		public static int height { get { return 720; } }
-		public static float dpi { get { return 320f; } }
-		public static int sleepTimeout { get; set; }
 
 		public static Resolution currentResolution
 		{
@@ -651,7 +618,6 @@ namespace UnityEngine
 				Resolution pResolution = new Resolution();
 				pResolution.width = width;
 				pResolution.height = height;
-				pResolution.refreshRate = 60;
 				return pResolution;
 			}
 		}

@@ -21,13 +21,6 @@ namespace UnityEngine
 		Clamp = 1,
 	}
 
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2,
-	}
-
 	public class Texture : Object
 	{
 		protected int m_iWidth;
@@ -36,8 +29,6 @@ namespace UnityEngine
 		public virtual int width { get { return m_iWidth; } set { m_iWidth = value; } }
 		public virtual int height { get { return m_iHeight; } set { m_iHeight = value; } }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class Texture2D : Texture
@@ -94,20 +85,6 @@ namespace UnityEngine
 			Color[] vPixels = Pixels();
 			if (vColors.Length != vPixels.Length) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data.");
 			Array.Copy(vColors, vPixels, vPixels.Length);
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			if (m_iWidth <= 0 || m_iHeight <= 0) return Color.white;
-			x = Mathf.Clamp(x, 0, m_iWidth - 1);
-			y = Mathf.Clamp(y, 0, m_iHeight - 1);
-			return Pixels()[y * m_iWidth + x];
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x < 0 || y < 0 || x >= m_iWidth || y >= m_iHeight) return;
-			Pixels()[y * m_iWidth + x] = color;
 		}
 
 		/// <summary>

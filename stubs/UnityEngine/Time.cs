@@ -30,8 +30,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return s_bInFixedStep ? s_fFixedDeltaTime * s_fTimeScale : s_fDeltaTime; } }
 
 		public static float unscaledDeltaTime { get { return s_fUnscaledDeltaTime; } }
-		public static float unscaledTime { get { return s_fUnscaledTime; } }
-		public static float fixedTime { get { return s_fFixedTime; } }
 		public static int frameCount { get { return s_iFrameCount; } }
 		public static float timeSinceLevelLoad { get { return s_fTime - s_fLevelLoadTime; } }
 

@@ -114,8 +114,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
 		public Vector3 TransformPoint(Vector3 vPoint)
 		{
 			Vector3 vLocal = m_vLocalPosition + m_qLocalRotation * Vector3.Scale(m_vLocalScale, vPoint);
@@ -284,25 +282,6 @@ namespace UnityEngine
 		public void DetachChildren()
 		{
 			foreach (Transform pChild in m_vChildren.ToArray()) pChild.SetParent(null, true);
-		}
-
-		public bool IsChildOf(Transform pParent)
-		{
-			for (Transform t = this; t != null; t = t.m_pParent)
-				if (ReferenceEquals(t, pParent)) return true;
-			return false;
-		}
-
-		public int GetSiblingIndex() { return m_pParent == null ? 0 : m_pParent.m_vChildren.IndexOf(this); }
-
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { if (m_pParent != null) SetSiblingIndex(m_pParent.m_vChildren.Count - 1); }
-
-		public void SetSiblingIndex(int iIndex)
-		{
-			if (m_pParent == null) return;
-			m_pParent.m_vChildren.Remove(this);
-			m_pParent.m_vChildren.Insert(Mathf.Clamp(iIndex, 0, m_pParent.m_vChildren.Count), this);
 		}
 
 		/// <summary>

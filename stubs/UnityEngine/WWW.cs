@@ -114,7 +114,6 @@ namespace UnityEngine
 		public string url { get { return m_sUrl; } }
 		public bool isDone { get { return m_bIsDone; } }
 		public float progress { get { return m_bIsDone ? 1f : 0f; } }
-		public float uploadProgress { get { return m_bIsDone ? 1f : 0f; } }
 
 		/// <summary>
 		/// Null while in progress and after a success; the reason of a failure.
@@ -122,7 +121,6 @@ namespace UnityEngine
 		public string error { get { return m_bIsDone ? m_sError : null; } }
 
 		public byte[] bytes { get { return m_bIsDone ? m_vBytes : new byte[0]; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
 		public string text { get { return m_bIsDone ? Encoding.UTF8.GetString(m_vBytes) : ""; } }
 		public Dictionary<string, string> responseHeaders { get { return m_bIsDone ? m_vResponseHeaders : new Dictionary<string, string>(); } }
 
@@ -168,7 +166,6 @@ namespace UnityEngine
 		/// Escapes text for an url (spaces become '+').
 		/// </summary>
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
 
 		#endregion
 	}

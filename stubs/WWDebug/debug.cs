@@ -30,7 +30,7 @@ namespace WW
 		}
 
 		/// <summary>Writes "[category] message" to the console.</summary>
-		public static void log(cat category, string message, int priority = 1)
+		public static void log(cat category, object message, int priority = 1)
 		{
 			UnityEngine.Debug.Log("[" + category + "] " + message);
 		}

@@ -513,7 +513,7 @@ namespace DropSystem
 
 	public interface IAssembler<T>
 	{
-		IDropProvider<T> DropProvider { get; set; }
+		IDropProvider<T> PackageProvider { get; set; }
 		IContentProvider<T> ContentProvider { get; set; }
 
 		IDrop<T> MakeInstance();

@@ -106,7 +106,7 @@ namespace Optimization {
 
     public void Update ( Bounds? pNewBounds, params BaseBuilding [] vBaseBuildings ) {
       SetSubMeshDictionary ( vBaseBuildings );
-      m_pSubMeshArray.RegenerateSubMeshes ( m_pSubMeshDictinary );
+      m_pSubMeshArray.RegenerateSubMeshes ( m_pSubMeshDictinary, null );
     }
 
     /// <summary>

@@ -456,7 +456,11 @@ public enum RESOURCE_TYPE
     CarrierBilling = 7,
 	[LokakiID(167)]
 	Trophy = 8,
-	Coffee = 9
+	Coffee = 9,
+	// Codes that begin the data of a shop item.
+	CashStarterPack = 10,
+	CarrierBillingStarterWorker = 11,
+	HeroesInjuryTemporary_MWC2015 = 12
 }
 
 /// <summary>

@@ -71,7 +71,7 @@ namespace PowerUpDrop
 			SpawnPool pPoolFx = GetPoolFx();
 			if(pPoolFx != null)
 			{
-				m_pParticleFX = pPoolFx.Spawn();
+				m_pParticleFX = pPoolFx.Spawn<ParticlePoolObject>();
 				if(m_pParticleFX != null)
 				{
 					m_pParticleFX.GetTransform().parent = m_pTarget.gameObject.transform;

@@ -33,7 +33,7 @@ namespace PowerUpDrop {
         public static void ShowEffectFeedbackText(Transform tTarget, string sText, Nullable<Vector3> vOffset = null) {
             Color fColor = Color.white;
 
-            GameTextInfo.Spawn(tTarget, sText, Duration: ANIM_FLOAT_TEXT_DURATION, FontSize: 0.4f, TextColor: fColor, Offset: vOffset);
+            GameTextInfo.Spawn(tTarget, sText, fDuration: ANIM_FLOAT_TEXT_DURATION, cColor: fColor, vOffset: vOffset);
         }
 
         /// <summary>

@@ -4,7 +4,7 @@ namespace PowerUpDrop{
     public static class Helper {
         [Conditional("VERBOSE_ON")] 
         public static void verbose(string msg) {
-            Debug.Log(msg);
+            UnityEngine.Debug.Log(msg);
         }
 
         /// <summary>

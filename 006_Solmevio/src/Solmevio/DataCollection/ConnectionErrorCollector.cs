@@ -64,7 +64,7 @@ namespace Solmevio.DataCollection
 
         public override int GetDataCollectorType()
         {
-            return (int)RenrenorDataCollectType.ConnectionErrors;
+            return (int)RenrenorDataCollectType.ERROR_CONNECTION;
         }
 
         public override bool IsEnabled()

@@ -41,7 +41,7 @@ namespace Solmevio.DataCollection
 
         public override int GetDataCollectorType()
         {
-            return (int)RenrenorDataCollectType.ExceptionCount;
+            return (int)RenrenorDataCollectType.EXCEPTIONS;
         }
 
         public override Hashtable SerializeData()

@@ -195,7 +195,7 @@ namespace Dorvenex.GUI.Leaderboards
 				if(int.Parse(result) > 0)
 				{
 					ClanInfoController.Instance.OnEnterClan(int.Parse(result));
-					ClanInfoController.Instance.OpenClanMenuPopup(ClanMenuPopupController.GetBackButtonState.disabled);
+					ClanInfoController.Instance.OpenClanMenuPopup(0);
 					UIPopupManager.GetPopup<LeaderboardPopup>().Close();
 				}
 			}
@@ -561,8 +561,8 @@ namespace Dorvenex.GUI.Leaderboards
 			bool bIsLeader = ClanInfoController.Instance.ClanWarId < 0 && ClanInfoController.Instance.IsClanLeader(Player.GetInstance().GetData().GetId());
 			m_FloatMenu.Init(Lokaki.GetText("LocKey_190"), Lokaki.GetText("LocKey_455"), Lokaki.GetText("LocKey_187"), true, bIsLeader, false);
 			m_FloatMenu.SetInputDelegates(OnClickVisit, OnClickWar, OnClickJoin);			
-			m_FloatMenu.SetButtonColor(SimpleFloatMenu.BUTTON_MODE.VISIT, Defs.GUI_BUTTON_RED);			
-			m_FloatMenu.SetButtonColor(SimpleFloatMenu.BUTTON_MODE.WAR, Defs.GUI_BUTTON_PURPLE);
+			m_FloatMenu.SetButtonColor(1, Defs.GUI_BUTTON_RED);			
+			m_FloatMenu.SetButtonColor(2, Defs.GUI_BUTTON_PURPLE);
 				
 			
 			// Offsets are reset on every call, but the list is reloaded only when the screen items

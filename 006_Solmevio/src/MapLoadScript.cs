@@ -1,0 +1,89 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Boot behaviour of the first scene (Loadmap). It holds the publisher and the server list as the
+/// scene sets them, hands the servers to the web service, loads the server definitions and the game
+/// data, logs the device in, and goes on to the player's base, or to the first tutorial for a player
+/// who has not cleared it.
+/// </summary>
+public class MapLoadScript : MonoBehaviour
+{
+	public Defs.Publisher_e m_Publisher = Defs.Publisher_e.RENRENOR;
+
+	/// <summary>
+	/// Controller urls, tried in this order when one fails.
+	/// </summary>
+	public string[] m_vServerList = new string[0];
+
+	public string m_sVersionInfo = "v.1.3.7.3";
+
+	/// <summary>
+	/// The publisher whose builds carry the Cyvoria branding.
+	/// </summary>
+	public static bool IsCyvoria()
+	{
+		MapLoadScript pMap = FindObjectOfType(typeof(MapLoadScript)) as MapLoadScript;
+		Defs.Publisher_e ePublisher = (pMap != null) ? pMap.m_Publisher : RenrenorConfigReader.GetPublisher();
+		return ePublisher == Defs.Publisher_e.ELLAVAN;
+	}
+
+	/// <summary>
+	/// The device description sent with the login, as JSON.
+	/// </summary>
+	public static string GetDeviceData()
+	{
+		Hashtable pData = new Hashtable();
+		pData["device_id"] = SystemInfo.deviceUniqueIdentifier;
+		pData["device_model"] = SystemInfo.deviceModel;
+		pData["os"] = SystemInfo.operatingSystem;
+		pData["platform"] = DorvenexUtility.GetPlatform();
+		return MiniJSON.JsonEncode(pData);
+	}
+
+	protected IEnumerator Start()
+	{
+		DontDestroyOnLoad(gameObject);
+
+		WebServiceScript.GetInstance().Publisher = m_Publisher;
+		WebServiceScript.GetInstance().VersionInfo = m_sVersionInfo;
+		for (int i = 0; i < m_vServerList.Length; ++i)
+			WebServiceScript.GetInstance().AddServer(m_vServerList[i], i == 0);
+		WebServiceScript.GetInstance().ResetServerList();
+
+		// The server definitions come first: the login reads their time out.
+		bool bDone = false;
+		WebServiceHandler.GetInstance().TestServer((passed, act, result, resultJson) => { bDone = true; });
+		while (!bDone)
+			yield return null;
+
+		yield return StartCoroutine(GameDataDownloader.GetInstance().InitDownloadCoroutine(this));
+
+		WebServiceHandler.GetInstance().LoadUserSession();
+		bDone = false;
+		Hashtable pLogin = null;
+		WebServiceHandler.GetInstance().Login(GetDeviceData(), (passed, act, result, resultJson) =>
+		{
+			if (passed == 1)
+				pLogin = resultJson.GetHastable("result");
+			bDone = true;
+		});
+		while (!bDone)
+			yield return null;
+
+		if (pLogin == null)
+		{
+			Debug.LogError("MapLoadScript: the login failed");
+			yield break;
+		}
+
+		JsonObjectHelper pPlayer = new JsonObjectHelper(pLogin["player_save"].ToString());
+		Player.GetInstance().GetData().FromJsonObject(pPlayer);
+		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
+
+		if (TutorialBattle.ShouldStart())
+			TutorialFirstSteps.GetInstance().Init();
+		else
+			GameModeChanger.GetInstance().LoadMyBase();
+	}
+}
