@@ -64,6 +64,11 @@ namespace UnityEngine
 		/// </summary>
 		public static Action<string> BuildLevel;
 
+		/// <summary>
+		/// When set, Run waits out each frame's time, so frames follow the real clock (the host's start).
+		/// </summary>
+		public static bool RealTime;
+
 		private static string FindResourcesFolder()
 		{
 			string sRelative = Path.Combine("006_Solmevio", "Resources");
@@ -158,10 +163,17 @@ namespace UnityEngine
 		public static int Run(int iMaxFrames)
 		{
 			int iFrames = 0;
+			System.Diagnostics.Stopwatch pClock = System.Diagnostics.Stopwatch.StartNew();
 			while (iFrames < iMaxFrames && !Application.s_bQuitRequested)
 			{
 				Step();
 				iFrames++;
+				// Paced frames keep the simulated clock beside the real one, as a device would.
+				if (RealTime)
+				{
+					int iAhead = (int)(iFrames * s_fFrameTime * 1000f - pClock.ElapsedMilliseconds);
+					if (iAhead > 0) System.Threading.Thread.Sleep(iAhead);
+				}
 			}
 			if (Application.s_bQuitRequested && !s_bQuitNotified)
 			{
