@@ -1145,11 +1145,11 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// A shield's length in seconds (its shop data).
+	/// A shield's length in seconds: of its shop data "id;seconds", the part after the ';'.
 	/// </summary>
 	public static int GetShieldDuration(string sData)
 	{
-		return sData.ToInt();
+		return sData.Substring(sData.IndexOf(';') + 1).ToInt();
 	}
 
 	/// <summary>

@@ -58,6 +58,7 @@ public class MapLoadScript : MonoBehaviour
 			yield return null;
 
 		yield return StartCoroutine(GameDataDownloader.GetInstance().InitDownloadCoroutine(this));
+		Debug.Log("MapLoadScript: game data loaded");
 
 		WebServiceHandler.GetInstance().LoadUserSession();
 		bDone = false;
@@ -80,10 +81,17 @@ public class MapLoadScript : MonoBehaviour
 		JsonObjectHelper pPlayer = new JsonObjectHelper(pLogin["player_save"].ToString());
 		Player.GetInstance().GetData().FromJsonObject(pPlayer);
 		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
+		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
 
 		if (TutorialBattle.ShouldStart())
+		{
+			Debug.Log("MapLoadScript: to the first tutorial");
 			TutorialFirstSteps.GetInstance().Init();
+		}
 		else
+		{
+			Debug.Log("MapLoadScript: to the player's base");
 			GameModeChanger.GetInstance().LoadMyBase();
+		}
 	}
 }

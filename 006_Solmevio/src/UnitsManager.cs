@@ -61,17 +61,25 @@ public class UnitsManager : MonoBehaviour
 
 	#region Buildings
 
+	/// <summary>
+	/// A building joins the scene's units and the base's building lists (BuildingsInfoManager), by
+	/// its type.
+	/// </summary>
 	public void AddBuilding(BaseBuilding pBuilding)
 	{
 		if (pBuilding != null && !m_pBuildings.Contains(pBuilding))
 		{
 			m_pBuildings.Add(pBuilding);
+			BuildingsInfoManager.GetInstance().AddBuilding(pBuilding);
 		}
 	}
 
 	public void RemoveBuilding(BaseBuilding pBuilding)
 	{
-		m_pBuildings.Remove(pBuilding);
+		if (m_pBuildings.Remove(pBuilding))
+		{
+			BuildingsInfoManager.GetInstance().RemoveBuilding(pBuilding);
+		}
 	}
 
 	/// <summary>

@@ -37,25 +37,29 @@ namespace GameServer
 		public const int DEFAULT_PORT = 5055;
 
 		/// <summary>
-		/// usage: GameServer [port] [resources folder]. The resources folder is the game's
+		/// usage: GameServer [port] [resources folder] [--tutorial]. The resources folder is the game's
 		/// 006_Solmevio/Resources (holding GameSettings/ and Lokaki/); without it, it is looked for
-		/// from the current and the base directory upwards.
+		/// from the current and the base directory upwards. New players have the tutorial cleared (they
+		/// go to their base), or with --tutorial start it, as a first install does.
 		/// </summary>
 		public static int Main(string[] args)
 		{
 			int iPort = DEFAULT_PORT;
 			string sResources = null;
+			ServerState pState = new ServerState();
 			foreach (string sArg in args)
 			{
 				int iValue;
-				if (int.TryParse(sArg, out iValue))
+				if (sArg == "--tutorial")
+					pState.m_bNewPlayersStartTutorial = true;
+				else if (int.TryParse(sArg, out iValue))
 					iPort = iValue;
 				else
 					sResources = sArg;
 			}
 
 			GameData pData = new GameData(sResources ?? GameData.FindResources());
-			Routes pRoutes = new Routes(new ServerState(), pData);
+			Routes pRoutes = new Routes(pState, pData);
 
 			HttpListener pListener = new HttpListener();
 			pListener.Prefixes.Add("http://127.0.0.1:" + iPort + "/");

@@ -23,6 +23,8 @@ namespace GameServer
 	{
 		const string SUCCESS = "RES_OPERATION_SUCCESS";
 		const string NO_DATA = "ERROR_NO_DATA";
+		/// <summary>A new clan's league: the lowest of the game's data (LeagueDataConfig, level 1 the top).</summary>
+		const int LOWEST_LEAGUE = 10;
 		const int ROLE_MEMBER = 1;
 		const int ROLE_LEADER = 4;
 
@@ -1091,7 +1093,7 @@ namespace GameServer
 				["trophies"] = ClanTrophies(pClan),
 				["current_balance"] = pClan.m_iFunds,
 				["members_count"] = pClan.m_lMembers.Count,
-				["league_level"] = 0,
+				["league_level"] = LOWEST_LEAGUE,
 				["victories"] = 0,
 				["defeats"] = 0,
 				["war_clan_id"] = -1,
@@ -1220,7 +1222,7 @@ namespace GameServer
 
 		static Reply ClanSaved(PlayerRecord pPlayer, ClanRecord pClan)
 		{
-			JsonObject pResult = Balance(pPlayer, new JsonObject { ["msg"] = SUCCESS, ["clan_id"] = pClan.m_iId, ["league_level"] = 0 });
+			JsonObject pResult = Balance(pPlayer, new JsonObject { ["msg"] = SUCCESS, ["clan_id"] = pClan.m_iId, ["league_level"] = LOWEST_LEAGUE });
 			return Ok(pResult, new JsonObject { ["clan_id"] = pClan.m_iId });
 		}
 
@@ -1262,7 +1264,7 @@ namespace GameServer
 			{
 				["clan_funds"] = pClan.m_iFunds,
 				["bank_capacity"] = 1000000,
-				["league_level"] = 0,
+				["league_level"] = LOWEST_LEAGUE,
 				["donation"] = 0,
 				["day_donation"] = 0,
 				["donation_cap"] = 100000,

@@ -128,17 +128,43 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A new player's base: the main hall alone, at its first level (0, as
-		/// SceneBuildingInfo.CreateMainHall makes it) in the middle of the grid, in the buildings
-		/// layout the game's own sample base uses (TutUnities: "_version" 2, long key names). A
-		/// client that cannot read it falls back to CreateMainHall, the same base.
+		/// The base of a new player who starts the tutorial: the main hall alone, at its first level (0,
+		/// as SceneBuildingInfo.CreateMainHall makes it) in the middle of the grid, in the buildings
+		/// layout the game's own sample base uses (TutUnities: "_version" 2, long key names). A client
+		/// that cannot read it falls back to CreateMainHall, the same base. The tutorial's last part
+		/// (TutorialManagementReconstruction) places the other first buildings itself.
 		/// </summary>
 		public const string STARTING_BASE = "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[0,0,0],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"},\"_version\":2,\"_iBuildCount\":1}";
 
 		/// <summary>
-		/// A new player: the record a first login expects (resources, one level, no tutorial step
-		/// recorded yet, "tutodata" empty), the starting base, and no other save yet ("none").
-		/// iId above 0 keeps an id the client already holds (a restarted server).
+		/// The base of a new player whose tutorial is cleared: the base the tutorial leaves
+		/// (TutorialManagementReconstruction's rebuild: main hall, the two extractors, the bots
+		/// factory and camp, the heroes hall, at their first level and places), same layout as above.
+		/// </summary>
+		public const string TUTORIAL_BASE = "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[10,0,-5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"}"
+			+ ",\"BuildingExtractorNano1\":{\"classType\":\"ResourceColletor\",\"sBuildingId\":\"BuildingExtractorNano1\",\"vPos\":[-20,0,-15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"ExtractorNano\"}"
+			+ ",\"BuildingExtractorThorium2\":{\"classType\":\"ResourceColletor\",\"sBuildingId\":\"BuildingExtractorThorium2\",\"vPos\":[-20,0,5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"ExtractorThorium\"}"
+			+ ",\"BuildingNanoBotsFactory3\":{\"classType\":\"NanoBotsFactory\",\"sBuildingId\":\"BuildingNanoBotsFactory3\",\"vPos\":[10,0,20],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"NanoBotsFactory\"}"
+			+ ",\"BuildingNanoBotsCamp4\":{\"classType\":\"NanoBotsCamp\",\"sBuildingId\":\"BuildingNanoBotsCamp4\",\"vPos\":[40,0,20],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"NanoBotsCamp\"}"
+			+ ",\"BuildingHeroesHall5\":{\"classType\":\"HeroesHall\",\"sBuildingId\":\"BuildingHeroesHall5\",\"vPos\":[10,0,-35],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"HeroesHall\"}"
+			+ ",\"_version\":2,\"_iBuildCount\":6}";
+
+		/// <summary>
+		/// The tutorial state the game gives a player who finished it (Defs.TUTORIAL_CLEAR).
+		/// </summary>
+		public const string TUTORIAL_CLEAR = "ManagementTutorialFinished";
+
+		/// <summary>
+		/// Whether a new player starts the tutorial ("tutodata" empty, the main hall alone) or has it
+		/// cleared (TUTORIAL_CLEAR, the base the tutorial leaves). The tutorial is played by a person;
+		/// the server's command line chooses (see Program).
+		/// </summary>
+		public bool m_bNewPlayersStartTutorial = false;
+
+		/// <summary>
+		/// A new player: the record a first login expects (resources, one level, the tutorial state
+		/// above), its base, and no other save yet ("none"). iId above 0 keeps an id the client
+		/// already holds (a restarted server).
 		/// </summary>
 		public PlayerRecord CreatePlayer(int iId, string sUid, string sDeviceKey)
 		{
@@ -151,14 +177,14 @@ namespace GameServer
 			pPlayer.m_iId = iId;
 			pPlayer.m_sUid = string.IsNullOrEmpty(sUid) ? Guid.NewGuid().ToString("N") : sUid;
 			pPlayer.m_sDeviceKey = sDeviceKey;
-			pPlayer.m_sBuildingSave = STARTING_BASE;
+			pPlayer.m_sBuildingSave = m_bNewPlayersStartTutorial ? STARTING_BASE : TUTORIAL_BASE;
 			pPlayer.m_pInfo = new JsonObject
 			{
 				["id"] = iId,
 				["uid"] = pPlayer.m_sUid,
 				["name"] = "Player" + iId,
 				["image"] = "none",
-				["tutodata"] = string.Empty,
+				["tutodata"] = m_bNewPlayersStartTutorial ? string.Empty : TUTORIAL_CLEAR,
 				["level"] = 1,
 				["xp"] = 0,
 				["gold"] = 1000,

@@ -717,6 +717,12 @@ namespace UnityEngine
 		{
 			if (type == typeof(Renderer)) return typeof(MeshRenderer);
 			if (type == typeof(Collider)) return typeof(BoxCollider);
+			// An abstract "XBase" (the game's SpriteTextBase) is held in prefabs by its class "X".
+			if (type.IsAbstract && type.Name.EndsWith("Base"))
+			{
+				Type derived = type.Assembly.GetType(type.Name.Substring(0, type.Name.Length - 4), false);
+				if (derived != null && !derived.IsAbstract && type.IsAssignableFrom(derived)) return derived;
+			}
 			if (type.IsAbstract || type.IsInterface || type.ContainsGenericParameters || !typeof(Component).IsAssignableFrom(type)) return null;
 			return type;
 		}
@@ -864,10 +870,21 @@ namespace UnityEngine
 				return vCopy;
 			}
 			if (iDepth >= 7) return null;
-			object pCopy = Activator.CreateInstance(type, true);
+			object pCopy = NewSerializable(type);
 			foreach (FieldInfo pField in SerializableClassFields(type))
 				pField.SetValue(pCopy, CopyValue(pField.GetValue(pValue), pField.FieldType, vMap, iDepth + 1));
 			return pCopy;
+		}
+
+		/// <summary>
+		/// A serializable class's object as the engine makes it: by its parameterless constructor, or
+		/// with no constructor run when it has none.
+		/// </summary>
+		private static object NewSerializable(Type type)
+		{
+			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				return Activator.CreateInstance(type, true);
+			return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
 		}
 
 		private static List<FieldInfo> SerializableClassFields(Type type)
@@ -902,6 +919,12 @@ namespace UnityEngine
 				Component pScript = pPrefab.AddComponent(scriptType);
 				if (pScript != null) FillPlaceholderFields(pScript, true);
 			}
+			else
+			{
+				// A prefab with no script of its name is art: a blank model (mesh and renderer).
+				((MeshFilter)pPrefab.AddComponent(typeof(MeshFilter))).sharedMesh = new Mesh();
+				((MeshRenderer)pPrefab.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(sName);
+			}
 			return pPrefab;
 		}
 
@@ -911,9 +934,14 @@ namespace UnityEngine
 		/// </summary>
 		private static void FillPlaceholderFields(Component pScript, bool bWithChildren)
 		{
-			foreach (FieldInfo pField in SerializedFields(pScript.GetType()))
+			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, bWithChildren, 0);
+		}
+
+		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, bool bWithChildren, int iDepth)
+		{
+			foreach (FieldInfo pField in vFields)
 			{
-				if (pField.GetValue(pScript) != null) continue;
+				if (pField.GetValue(pTarget) != null) continue;
 				Type type = pField.FieldType;
 				object pValue = null;
 				if (type == typeof(string)) pValue = "";
@@ -928,7 +956,13 @@ namespace UnityEngine
 					Type concrete = ConcreteComponentType(type);
 					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete);
 				}
-				if (pValue != null) pField.SetValue(pScript, pValue);
+				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) && iDepth < 3)
+				{
+					// The engine always makes a serializable class field's object, its own fields filled alike.
+					pValue = NewSerializable(type);
+					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, bWithChildren, iDepth + 1);
+				}
+				if (pValue != null) pField.SetValue(pTarget, pValue);
 			}
 		}
 

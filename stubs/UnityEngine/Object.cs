@@ -150,7 +150,11 @@ namespace UnityEngine
 				foreach (Component pComponent in pObject.m_vComponents)
 					if (!pComponent.m_bDestroyed && type.IsInstanceOfType(pComponent)) vFound.Add(pComponent);
 			}
-			return vFound.ToArray();
+			// As the engine does, the array is of the asked type, so "as BaseBuilding[]" works.
+			if (!typeof(Object).IsAssignableFrom(type)) return vFound.ToArray();
+			Object[] vTyped = (Object[])Array.CreateInstance(type, vFound.Count);
+			vFound.CopyTo(vTyped);
+			return vTyped;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object

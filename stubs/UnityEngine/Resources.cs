@@ -91,7 +91,15 @@ namespace UnityEngine
 				return AudioClip.FromFile(sName, vBytes);
 			}
 
-			if (bAny) return PrefabAs(sPath, sName, typeof(GameObject));
+			if (bAny)
+			{
+				// A plain Load gives the asset the path holds: blank art where the folder holds art
+				// (the game's "Materials" and "Textures" folders), else a prefab.
+				string sFolder = "/" + sPath.Substring(0, sPath.Length - sName.Length);
+				if (sFolder.Contains("/Materials/")) return new Material(sName);
+				if (sFolder.Contains("/Textures/")) return Texture2D.Blank(sName);
+				return PrefabAs(sPath, sName, typeof(GameObject));
+			}
 			if (type == typeof(Texture2D) || type == typeof(Texture)) return Texture2D.Blank(sName);
 			if (type == typeof(AudioClip)) return AudioClip.Blank(sName);
 			if (type == typeof(Material)) return new Material(sName);
