@@ -28,7 +28,9 @@ public static class Scenes
 				BuildLoadmap();
 				break;
 			case "Restart":
-				// An empty scene: the restarter clears the game in it, then loads the first scene.
+				// The restarter clears the game in this scene, then loads the first scene; the
+				// loading screen it shows meanwhile needs the scene's UI camera.
+				BuildCommon(false);
 				break;
 			case "Base Management":
 				BuildCommon(true);

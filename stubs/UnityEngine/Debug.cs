@@ -52,8 +52,10 @@ namespace UnityEngine
 			if (exception == null) { Write(LogType.Exception, "Exception: ", "null"); return; }
 			string sText = exception.GetType().Name + ": " + exception.Message;
 			string sStack = exception.StackTrace ?? "";
-			string sFirstFrame = sStack.Split('\n')[0].Trim();
-			Console.WriteLine("Exception: " + OneLine(sText) + (sFirstFrame.Length > 0 ? " | " + sFirstFrame : ""));
+			// The first frames, as Unity's log gives the stack under the message.
+			string[] vFrames = System.Array.ConvertAll(sStack.Split('\n'), f => f.Trim());
+			string sFrames = string.Join(" | ", vFrames, 0, Math.Min(vFrames.Length, 6));
+			Console.WriteLine("Exception: " + OneLine(sText) + (sFrames.Length > 0 ? " | " + sFrames : ""));
 			Application.ForwardLog(sText, sStack, LogType.Exception);
 		}
 	}

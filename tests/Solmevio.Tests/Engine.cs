@@ -36,3 +36,80 @@ namespace Solmevio.Tests
 		}
 	}
 }
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// The game server stand-in, started once in this process on a free port of 127.0.0.1.
+	/// </summary>
+	public static class TestServer
+	{
+		private static string s_sUrl;
+
+		public static string Url
+		{
+			get
+			{
+				if (s_sUrl == null)
+				{
+					System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+					pProbe.Start();
+					int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
+					pProbe.Stop();
+					System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(new[] { iPort.ToString() }));
+					pThread.IsBackground = true;
+					pThread.Start();
+					s_sUrl = "http://127.0.0.1:" + iPort + "/";
+					System.Threading.Thread.Sleep(300);
+				}
+				return s_sUrl;
+			}
+		}
+	}
+
+	/// <summary>
+	/// A test that starts the game as the host does, against the game server stand-in.
+	/// </summary>
+	public abstract class GameTest : EngineTest
+	{
+		protected GameTest()
+		{
+			EnginePlayer.RealTime = false;
+			Scenes.ServerList = new string[] { TestServer.Url };
+			EnginePlayer.BuildLevel = Scenes.BuildLevel;
+		}
+
+		/// <summary>
+		/// Boots the game from its first scene until the player's base is built in management.
+		/// </summary>
+		protected void BootToBase()
+		{
+			Scenes.BuildLevel("Loadmap");
+			RunUntilReal(() => Application.loadedLevelName == "Base Management"
+				&& BuildingsInfoManager.GetInstance() != null
+				&& BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall) != null
+				&& GameModeChanger.GetInstance() != null && !GameModeChanger.GetInstance().IsLoadingLevel());
+		}
+
+		/// <summary>
+		/// Runs frames until bDone holds, letting real time pass for the server's answers; fails
+		/// after fSeconds of real time.
+		/// </summary>
+		protected static void RunUntilReal(Func<bool> bDone, float fSeconds = 60f)
+		{
+			System.Diagnostics.Stopwatch pClock = System.Diagnostics.Stopwatch.StartNew();
+			while (!bDone() && pClock.Elapsed.TotalSeconds < fSeconds)
+			{
+				EnginePlayer.Step();
+				System.Threading.Thread.Sleep(2);
+			}
+			Assert.True(bDone(), "condition not reached in " + fSeconds + " s");
+		}
+
+		public override void Dispose()
+		{
+			EnginePlayer.BuildLevel = null;
+			base.Dispose();
+		}
+	}
+}

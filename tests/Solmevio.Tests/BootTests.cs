@@ -1,0 +1,33 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	public class BootTests : GameTest
+	{
+		static string[] Buildings()
+		{
+			// Trash is spawned anew on each visit; the rest is the saved base.
+			return GameWorld.GetUnitsManager().GetBuildings().Where(b => b.GetBuildingType() != BUILDING_TYPE.Trash)
+				.Select(b => b.GetBuildingType() + "@" + b.transform.position).OrderBy(s => s).ToArray();
+		}
+
+		[Fact]
+		public void BootReachesThePlayersBaseAndTheSameDeviceGetsItBackAfterARestart()
+		{
+			BootToBase();
+			int iPlayer = Player.GetInstance().GetData().GetId();
+			Assert.True(iPlayer >= 1000, "player id from the server");
+			Assert.NotNull(PanelControllerBase.GetPanel<ManagementMenu>());
+			string[] vFirst = Buildings();
+			Assert.Contains(vFirst, s => s.StartsWith("MainHall@"));
+
+			GameRestarter.Restart();
+			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			BootToBase();
+			Assert.Equal(iPlayer, Player.GetInstance().GetData().GetId());
+			Assert.Equal(vFirst, Buildings());
+		}
+	}
+}
