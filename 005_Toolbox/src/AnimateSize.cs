@@ -28,13 +28,13 @@ public class AnimateSize : EZAnimation
 		return m_pSprite;
 	}
 
-	protected Vector2 GetValue()
+	protected virtual Vector2 GetValue()
 	{
 		Vector3 vSize = m_pSprite.GetSize();
 		return new Vector2( vSize.x, vSize.y );
 	}
 
-	protected void SetValue( Vector2 v )
+	protected virtual void SetValue( Vector2 v )
 	{
 		m_pSprite.SetSize( v.x, v.y );
 	}

@@ -4,135 +4,26 @@ using UnityEngine;
 /// Animates the size scale of a sprite (SpriteRoot.SetSizeScale), e.g. to pulse an icon.
 /// By adds to the value, To goes from the current value, FromTo from the first value given.
 /// </summary>
-public class AnimateSpriteSizeScale : EZAnimation
+public class AnimateSpriteSizeScale : AnimateSize
 {
-	protected SpriteRoot m_pSprite;
-	protected Vector2 m_vStart;
-	protected Vector2 m_vDelta;
-	protected Vector2 m_vEnd;
-	protected Vector2 m_vTemp;
-
 	public AnimateSpriteSizeScale()
 	{
 		type = ANIM_TYPE.AnimateSpriteSizeScale;
 	}
 
-	public override void Clear()
-	{
-		base.Clear();
-		m_pSprite = null;
-	}
-
-	public override object GetSubject()
-	{
-		return m_pSprite;
-	}
-
-	protected Vector2 GetValue()
+	protected override Vector2 GetValue()
 	{
 		return m_pSprite.GetSizeScale();
 	}
 
-	protected void SetValue( Vector2 v )
+	protected override void SetValue( Vector2 v )
 	{
 		m_pSprite.SetSizeScale( v );
 	}
 
-	public override void _end()
-	{
-		if ( m_pSprite != null )
-		{
-			SetValue( m_vEnd );
-		}
-		base._end();
-	}
-
-	protected override void LoopReset()
-	{
-		if ( Mode == ANIM_MODE.By && restartOnRepeat == false )
-		{
-			m_vStart = m_vEnd;
-			m_vEnd = m_vStart + m_vDelta;
-		}
-	}
-
-	protected override void WaitDone()
-	{
-		base.WaitDone();
-		if ( ( Mode == ANIM_MODE.By || Mode == ANIM_MODE.To ) && m_pSprite != null )
-		{
-			m_vStart = GetValue();
-			m_vEnd = m_vStart + m_vDelta;
-		}
-	}
-
-	protected override void DoAnim()
-	{
-		if ( m_pSprite == null )
-		{
-			_stop();
-			return;
-		}
-		m_vTemp.x = interpolator( timeElapsed, m_vStart.x, m_vDelta.x, interval );
-		m_vTemp.y = interpolator( timeElapsed, m_vStart.y, m_vDelta.y, interval );
-		SetValue( m_vTemp );
-	}
-
-	/// <summary>
-	/// From transition parameters: the sprite on the object goes to vec (FromTo: vec to vec2).
-	/// </summary>
-	public override bool Start( GameObject sub, AnimParams parms )
-	{
-		if ( sub == null )
-		{
-			return false;
-		}
-		SpriteRoot pSprite = sub.GetComponent<SpriteRoot>();
-		if ( pSprite == null )
-		{
-			return false;
-		}
-		pingPong = parms.pingPong;
-		restartOnRepeat = parms.restartOnRepeat;
-		repeatDelay = parms.repeatDelay;
-		m_pSprite = pSprite;
-		Vector2 vBegin = parms.mode == ANIM_MODE.FromTo ? (Vector2)parms.vec : GetValue();
-		Vector2 vDest = parms.mode == ANIM_MODE.FromTo ? (Vector2)parms.vec2 : (Vector2)parms.vec;
-		Start( pSprite, parms.mode, vBegin, vDest, GetInterpolator( parms.easing ), parms.duration, parms.delay, null, parms.transition != null ? (CompletionDelegate)parms.transition.OnAnimEnd : null );
-		return true;
-	}
-
-	public void Start( SpriteRoot sprite, ANIM_MODE mode, Vector2 vBegin, Vector2 vDest, Interpolator interp, float dur, float delay, CompletionDelegate startDel, CompletionDelegate del )
-	{
-		m_pSprite = sprite;
-		m_vStart = vBegin;
-		m_mode = mode;
-		m_vDelta = mode == ANIM_MODE.By ? vDest : vDest - vBegin;
-		m_vEnd = m_vStart + m_vDelta;
-		m_vTemp = m_vStart;
-		interpolator = interp;
-		duration = dur;
-		m_wait = delay;
-		completedDelegate = del;
-		startDelegate = startDel;
-		StartCommon();
-
-		if ( m_pSprite != null )
-		{
-			// One animation of this kind per sprite: a By one first ends so the deltas add up.
-			EZAnimator.instance.Stop( m_pSprite, type, mode == ANIM_MODE.By );
-		}
-
-		if ( mode == ANIM_MODE.FromTo && delay == 0f && m_pSprite != null )
-		{
-			SetValue( m_vStart );
-		}
-		EZAnimator.instance.AddAnimation( this );
-	}
-
 	//****** STATIC INTERFACE ******//
 
-	public static AnimateSpriteSizeScale Do( SpriteRoot sprite, ANIM_MODE mode, Vector2 vDest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null )
+	public new static AnimateSpriteSizeScale Do( SpriteRoot sprite, ANIM_MODE mode, Vector2 vDest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null )
 	{
 		AnimateSpriteSizeScale a = (AnimateSpriteSizeScale)EZAnimator.instance.GetAnimation( ANIM_TYPE.AnimateSpriteSizeScale );
 		a.m_pSprite = sprite;
@@ -140,7 +31,7 @@ public class AnimateSpriteSizeScale : EZAnimation
 		return a;
 	}
 
-	public static AnimateSpriteSizeScale Do( SpriteRoot sprite, ANIM_MODE mode, Vector2 vBegin, Vector2 vDest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null )
+	public new static AnimateSpriteSizeScale Do( SpriteRoot sprite, ANIM_MODE mode, Vector2 vBegin, Vector2 vDest, Interpolator interp, float dur, float delay = 0f, CompletionDelegate startDel = null, CompletionDelegate del = null )
 	{
 		AnimateSpriteSizeScale a = (AnimateSpriteSizeScale)EZAnimator.instance.GetAnimation( ANIM_TYPE.AnimateSpriteSizeScale );
 		a.Start( sprite, mode, vBegin, vDest, interp, dur, delay, startDel, del );
