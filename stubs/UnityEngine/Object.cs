@@ -145,7 +145,7 @@ namespace UnityEngine
 			List<Object> vFound = new List<Object>();
 			foreach (GameObject pObject in EnginePlayer.SceneObjects())
 			{
-				if (!pObject.activeInHierarchy) continue;
+				if (!pObject.activeInHierarchy || pObject.m_bBeingDestroyed) continue;
 				if (type.IsInstanceOfType(pObject)) vFound.Add(pObject);
 				foreach (Component pComponent in pObject.m_vComponents)
 					if (!pComponent.m_bDestroyed && type.IsInstanceOfType(pComponent)) vFound.Add(pComponent);
