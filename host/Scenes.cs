@@ -6,7 +6,7 @@ using UnityEngine;
 /// would hold and that the code looks for there rather than creating them itself. As a scene load
 /// does, every object is set up first and wakes (Awake, OnEnable) once the whole level is built.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	private static readonly List<GameObject> s_vRoots = new List<GameObject>();
 
@@ -35,6 +35,7 @@ public static class Scenes
 			case "Base Management":
 				BuildCommon(true);
 				BuildWorld(true);
+				BuildPopupPrefabs();
 				break;
 			default:
 				BuildCommon(false);
@@ -64,6 +65,7 @@ public static class Scenes
 
 		Root("GameWebServiceSetup").AddComponent<GameWebServiceSetup>();
 		Root("GameRestarter").AddComponent<GameRestarter>();
+		BuildAchievementUnlockManager();
 	}
 
 	/// <summary>

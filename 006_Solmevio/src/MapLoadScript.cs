@@ -60,6 +60,9 @@ public class MapLoadScript : MonoBehaviour
 		yield return StartCoroutine(GameDataDownloader.GetInstance().InitDownloadCoroutine(this));
 		Debug.Log("MapLoadScript: game data loaded");
 
+		// The store's products (the game data's IAPInfo) are asked of the store for their details.
+		StoreManager.DownloadStoreInfo(null);
+
 		WebServiceHandler.GetInstance().LoadUserSession();
 		bDone = false;
 		Hashtable pLogin = null;
@@ -82,6 +85,13 @@ public class MapLoadScript : MonoBehaviour
 		Player.GetInstance().GetData().FromJsonObject(pPlayer);
 		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
 		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
+
+		// The achievements, and the player's progress in them, before the base reviews them.
+		AchieveController.GetInstance().DownloadAchievements(null);
+		bDone = false;
+		AchieveController.GetInstance().SyncPlayerAchievements(Player.GetInstance().GetData().GetId(), () => { bDone = true; });
+		while (!bDone)
+			yield return null;
 
 		if (TutorialBattle.ShouldStart())
 		{

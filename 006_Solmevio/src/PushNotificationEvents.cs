@@ -183,7 +183,7 @@ public static class PushNotificationEvents
 	}
 
 	/// <summary>
-	/// The next time reward of the day.
+	/// The next time reward: when its window opens (on its day of the week).
 	/// </summary>
 	public static void UpdateLoginTimeReward()
 	{
@@ -191,7 +191,7 @@ public static class PushNotificationEvents
 		LoginRewardData pNext = LoginTimeReward.GetInstance().GetNextEvent();
 		if (pNext != null)
 		{
-			iRemaining = pNext.GetRemainingTimeToStart().Ticks;
+			iRemaining = (pNext.GetTimeStartLocal() - DateTime.Now).Ticks;
 		}
 
 		Schedule(KEY_TIME_REWARD, iRemaining, "Your time reward is waiting");

@@ -478,11 +478,11 @@ public class ResourceColletor : BaseBuilding, IStealableBuilding, IBoostable, IC
 
 			if(m_eResourceType == RESOURCE_TYPE.Thorium)
 			{
-				AchieveController.GetInstance().UpdateAchievement(AchievementDefs.EVENT_TYPE.THORIUM_COLLECTED, iCollectedResource);
+				AchieveController.GetInstance().UpdateAchievement(AchievementDefs.EVENT_TYPE.THORIUM_COLLECTED, iCollectedResource, false);
 			}
 			if(m_eResourceType == RESOURCE_TYPE.Nano)
 			{
-				AchieveController.GetInstance().UpdateAchievement(AchievementDefs.EVENT_TYPE.OIL_COLLECTED, iCollectedResource);
+				AchieveController.GetInstance().UpdateAchievement(AchievementDefs.EVENT_TYPE.OIL_COLLECTED, iCollectedResource, false);
 			}
 		}
 		else

@@ -19,7 +19,7 @@ namespace GameServer
 		public JsonObject m_pExtra;
 	}
 
-	public class Routes
+	public partial class Routes
 	{
 		const string SUCCESS = "RES_OPERATION_SUCCESS";
 		const string NO_DATA = "ERROR_NO_DATA";
@@ -210,7 +210,7 @@ namespace GameServer
 			t["updatePlayerName"] = r => WithMe(r, p => { p.m_pInfo["name"] = r.Get("name", p.Name); return OkText(p.Name); });
 			t["updateDailyBonusData"] = r => UpdateBonus(r, "daily_bonus");
 			t["updateTimeBonusData"] = r => UpdateBonus(r, "time_bonus");
-			t["requestDailyBonusData"] = r => WithMe(r, p => OkText(Json.ToText(p.m_pInfo["daily_bonus"]) ?? string.Empty));
+			t["requestDailyBonusData"] = r => WithMe(r, p => { RollDailyBonus(p); return OkText(Json.ToText(p.m_pInfo["daily_bonus"]) ?? string.Empty); });
 			t["ProcessRestHeroSpeedup"] = r => WithMe(r, p => { Keep(ref p.m_sHeroSave, r.Get("hero_save")); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave })); });
 			t["updateUserOffer"] = UpdateUserOffer;
 
@@ -255,19 +255,19 @@ namespace GameServer
 			t["saveSinglePlayerMission"] = r => { m_pState.m_lMissionBases[r.GetInt("level")] = r.Get("builds_save", "none"); return OkMsg(); };
 			t["requestSPMission"] = r => WithMe(r, p => MissionBase(p, r.GetInt("level")));
 
-			// Events, what's new, rewards, quests, offers: nothing running.
+			// Events, what's new, rewards, quests, offers (events: none running).
 			t["requestEventData"] = r => Fail(NO_DATA);
 			t["collectEventReward"] = r => Fail(NO_DATA);
 			t["updatePlayerEventScore"] = r => OkMsg();
 			t["requestEventLeaderboard"] = r => OkText("[]");
 			t["requestWhatsNew"] = r => WithMe(r, WhatsNew);
 			t["requestFriendLeaderboardForWhatsNew"] = r => OkList();
-			t["RequestDailyQuests"] = r => Ok(new JsonObject { ["quests"] = new JsonArray() });
-			t["ProcessUpdateQuestProgress"] = r => OkMsg();
-			t["ProcessCollectQuestReward"] = r => Fail("ERROR_ACTION_NOT_ALLOWED");
-			t["RequestOnlineRewardsData"] = r => Fail(NO_DATA);
-			t["ProcessUpdateOnlineRewardsProgress"] = r => OkMsg();
-			t["ProcessCollectOnlineReward"] = r => Fail(NO_DATA);
+			t["RequestDailyQuests"] = r => WithMe(r, DailyQuests);
+			t["ProcessUpdateQuestProgress"] = UpdateQuestProgress;
+			t["ProcessCollectQuestReward"] = CollectQuest;
+			t["RequestOnlineRewardsData"] = r => WithMe(r, p => Ok(OnlineState(p)));
+			t["ProcessUpdateOnlineRewardsProgress"] = UpdateOnlineProgress;
+			t["ProcessCollectOnlineReward"] = CollectOnlineReward;
 			t["RequestPromotionEventData"] = r => OkList();
 			t["ProcessCollectPromotionEventReward"] = r => Fail("ACTION_NOT_ALLOWED");
 			t["ProcessCheatPromotionEvent"] = r => OkMsg();
@@ -400,6 +400,7 @@ namespace GameServer
 			string sCtag = Guid.NewGuid().ToString("N");
 			m_pState.m_lCtags[sCtag] = pPlayer.m_iId;
 			pPlayer.m_pInfo["event_login"] = ServerState.Now();
+			RollDailyBonus(pPlayer);
 			pPlayer.SetInt("is_online", 1);
 			Console.WriteLine("[GameServer] login player[" + pPlayer.m_iId + "]" + (bNew ? " (new)" : string.Empty));
 
@@ -522,7 +523,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Takes the keys of a pushed player save into the record (the id and uid stay the server's).
+		/// Takes the keys of a pushed player save into the record (the id, the uid and the login rewards
+		/// stay the server's).
 		/// The client writes the shield start and length in DateTime ticks and reads them back in
 		/// Unix seconds and seconds, so they are converted. True when the save carried resources.
 		/// </summary>
@@ -533,7 +535,8 @@ namespace GameServer
 				return false;
 			foreach (KeyValuePair<string, JsonNode> kvp in pSave)
 			{
-				if (kvp.Key == "id" || kvp.Key == "uid")
+				// The login rewards collected are the server's to keep.
+				if (kvp.Key == "id" || kvp.Key == "uid" || kvp.Key == "daily_bonus" || kvp.Key == "time_bonus")
 					continue;
 				JsonNode pValue = Json.Copy(kvp.Value);
 				long lValue = Json.ToLong(kvp.Value, -1);
@@ -667,20 +670,6 @@ namespace GameServer
 				Keep(ref pPlayer.m_sResearchSave, sJson);
 			else if (sType == "Training")
 				Keep(ref pPlayer.m_sArmySave, sJson);
-		}
-
-		Reply UpdateBonus(Request pRequest, string sKey)
-		{
-			return WithMe(pRequest, p =>
-			{
-				string sData = pRequest.Get("data", string.Empty);
-				p.m_pInfo[sKey] = sData;
-				ApplyPending(pRequest, p);
-				JsonObject pData = Json.Parse(sData) as JsonObject;
-				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
-				pResult["group"] = pData != null ? Json.ToInt(pData["gr"], -1) : -1;
-				return Ok(pResult);
-			});
 		}
 
 		Reply UpdateUserOffer(Request pRequest)
@@ -962,36 +951,6 @@ namespace GameServer
 				pPlayer.m_lAchievements[kvp.Key] = Json.ToInt(kvp.Value, 0);
 		}
 
-		Reply Achievements(PlayerRecord pPlayer)
-		{
-			if (pPlayer.m_lAchievements.Count == 0)
-				return Fail(NO_DATA);
-			JsonArray pList = new JsonArray();
-			foreach (KeyValuePair<string, int> kvp in pPlayer.m_lAchievements)
-			{
-				bool bCollected = pPlayer.m_lCollectedAchievements.Contains(kvp.Key);
-				pList.Add(new JsonObject
-				{
-					["id"] = kvp.Key,
-					["progress"] = kvp.Value,
-					["complete"] = bCollected ? "True" : "False",
-					["collected"] = bCollected ? "1" : "0",
-				});
-			}
-			return Ok(pList);
-		}
-
-		Reply CollectAchievement(Request pRequest)
-		{
-			return WithMe(pRequest, p =>
-			{
-				string sId = pRequest.Get("achieve_id", "-1");
-				MergeAchievements(p, pRequest.Get("achieves"));
-				p.m_lCollectedAchievements.Add(sId);
-				ApplyPending(pRequest, p);
-				return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["achieve_id"] = sId }));
-			});
-		}
 
 		void Befriend(PlayerRecord pPlayer, int iFriend, bool bAdd)
 		{

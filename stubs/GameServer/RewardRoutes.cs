@@ -1,0 +1,408 @@
+// Stands in for the game's web service: achievements, daily quests, login and online rewards,
+// promotions and the reward center, kept per player from the game's own data files.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Xml;
+
+namespace GameServer
+{
+	/// <summary>
+	/// A player's rewards that live on the server only: the day's quests, the day the current
+	/// daily login reward was handed out, the online reward reached and its seconds online.
+	/// </summary>
+	public class PlayerRewards
+	{
+		public long m_lQuestDay = -1;
+		public List<JsonObject> m_lQuests = new List<JsonObject>();
+		public long m_lDailyBonusDay = -1;
+		public long m_lOnlineDay = -1;
+		public int m_iOnlineLevel;
+		public float m_fOnlineProgress;
+	}
+
+	public partial class Routes
+	{
+		readonly Dictionary<int, PlayerRewards> m_lRewards = new Dictionary<int, PlayerRewards>();
+
+		PlayerRewards RewardsOf(PlayerRecord pPlayer)
+		{
+			PlayerRewards pRewards;
+			if (!m_lRewards.TryGetValue(pPlayer.m_iId, out pRewards))
+				m_lRewards[pPlayer.m_iId] = pRewards = new PlayerRewards();
+			return pRewards;
+		}
+
+		/// <summary>The UTC day number of a Unix time.</summary>
+		static long Day(long lUnix)
+		{
+			return lUnix / 86400L;
+		}
+
+		#region Reward data
+		/// <summary>
+		/// The &lt;Reward name amount/&gt; children of a node: a resource (Thorium, Nano, Cash), a unit
+		/// or a hero name with its amount.
+		/// </summary>
+		static List<KeyValuePair<string, int>> XmlRewards(XmlNode pNode)
+		{
+			List<KeyValuePair<string, int>> lRewards = new List<KeyValuePair<string, int>>();
+			foreach (XmlNode pChild in pNode.ChildNodes)
+			{
+				if (pChild.NodeType != XmlNodeType.Element || pChild.Attributes["name"] == null)
+					continue;
+				int iAmount;
+				int.TryParse(pChild.Attributes["amount"] != null ? pChild.Attributes["amount"].Value : "0", out iAmount);
+				lRewards.Add(new KeyValuePair<string, int>(pChild.Attributes["name"].Value, iAmount));
+			}
+			return lRewards;
+		}
+
+		/// <summary>The element children of a data file's root, null when the file is missing.</summary>
+		List<XmlNode> XmlEntries(string sFile)
+		{
+			string sXml = m_pData.ReadFile(sFile);
+			if (string.IsNullOrEmpty(sXml))
+				return null;
+			XmlDocument pDoc = new XmlDocument();
+			pDoc.LoadXml(sXml.TrimStart('\uFEFF'));
+			return pDoc.DocumentElement.ChildNodes.Cast<XmlNode>().Where(n => n.NodeType == XmlNodeType.Element).ToList();
+		}
+
+		static string Attribute(XmlNode pNode, string sName)
+		{
+			return pNode.Attributes[sName] != null ? pNode.Attributes[sName].Value : null;
+		}
+
+		/// <summary>
+		/// Adds the resource rewards to the balances (Thorium to gold, Nano to elixir, Cash to
+		/// preemium_coins); units and heroes are the client's to add.
+		/// </summary>
+		static void GrantRewards(PlayerRecord pPlayer, IEnumerable<KeyValuePair<string, int>> lRewards)
+		{
+			foreach (KeyValuePair<string, int> kvp in lRewards)
+				GrantResource(pPlayer, kvp.Key == "Cash" ? 0 : kvp.Key == "Thorium" ? 1 : kvp.Key == "Nano" ? 2 : -1, kvp.Value, null);
+		}
+		#endregion
+
+		#region Achievements
+		/// <summary>
+		/// An achievement's definition from AchievementConfig (a JSON list: id, total, reward_type
+		/// 0 gems, 1 thorium, 2 oil, reward_value); null for an unknown id.
+		/// </summary>
+		JsonObject AchievementDef(string sId)
+		{
+			JsonArray pList = Json.Parse(m_pData.ReadFile("AchievementConfig.xml")) as JsonArray;
+			if (pList == null)
+				return null;
+			foreach (JsonNode pNode in pList)
+			{
+				if (pNode is JsonObject pDef && Json.ToText(pDef["id"]) == sId)
+					return pDef;
+			}
+			return null;
+		}
+
+		bool IsAchievementComplete(PlayerRecord pPlayer, string sId)
+		{
+			JsonObject pDef = AchievementDef(sId);
+			int iProgress;
+			return pDef != null && pPlayer.m_lAchievements.TryGetValue(sId, out iProgress) && iProgress >= Json.ToInt(pDef["total"], int.MaxValue);
+		}
+
+		Reply Achievements(PlayerRecord pPlayer)
+		{
+			if (pPlayer.m_lAchievements.Count == 0)
+				return Fail(NO_DATA);
+			JsonArray pList = new JsonArray();
+			foreach (KeyValuePair<string, int> kvp in pPlayer.m_lAchievements)
+			{
+				bool bCollected = pPlayer.m_lCollectedAchievements.Contains(kvp.Key);
+				pList.Add(new JsonObject
+				{
+					["id"] = kvp.Key,
+					["progress"] = kvp.Value,
+					["complete"] = IsAchievementComplete(pPlayer, kvp.Key) ? "True" : "False",
+					["collected"] = bCollected ? "1" : "0",
+				});
+			}
+			return Ok(pList);
+		}
+
+		/// <summary>
+		/// Grants a completed achievement's reward once: gems, or thorium and oil up to the storage
+		/// the client sends in "data" (mg, me).
+		/// </summary>
+		Reply CollectAchievement(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				string sId = pRequest.Get("achieve_id", "-1");
+				MergeAchievements(p, pRequest.Get("achieves"));
+				ApplyPending(pRequest, p);
+				if (!IsAchievementComplete(p, sId) || p.m_lCollectedAchievements.Contains(sId))
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				JsonObject pDef = AchievementDef(sId);
+				JsonObject pCaps = Json.Parse(pRequest.Get("data")) as JsonObject;
+				GrantResource(p, Json.ToInt(pDef["reward_type"], -1), Json.ToInt(pDef["reward_value"], 0), pCaps);
+				p.m_lCollectedAchievements.Add(sId);
+				return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["achieve_id"] = sId }));
+			});
+		}
+
+		/// <summary>
+		/// Adds an amount of 0 gems (preemium_coins), 1 thorium (gold, capped by "mg") or 2 oil
+		/// (elixir, capped by "me").
+		/// </summary>
+		static void GrantResource(PlayerRecord pPlayer, int iType, int iAmount, JsonObject pCaps)
+		{
+			string sKey = iType == 0 ? "preemium_coins" : iType == 1 ? "gold" : iType == 2 ? "elixir" : null;
+			if (sKey == null)
+				return;
+			int iValue = pPlayer.GetInt(sKey) + iAmount;
+			string sCap = iType == 1 ? "mg" : iType == 2 ? "me" : null;
+			if (sCap != null && pCaps != null && pCaps.ContainsKey(sCap))
+				iValue = Math.Min(iValue, Math.Max(pPlayer.GetInt(sKey), Json.ToInt(pCaps[sCap], iValue)));
+			pPlayer.SetInt(sKey, iValue);
+		}
+		#endregion
+
+		#region Login rewards
+		/// <summary>
+		/// At login, on a new UTC day, hands out the next daily login reward (DailyReward's days in
+		/// turn, back to the first after the last): {"id": day, "co": false}. A day not collected is
+		/// handed out again.
+		/// </summary>
+		void RollDailyBonus(PlayerRecord pPlayer)
+		{
+			PlayerRewards pRewards = RewardsOf(pPlayer);
+			long lToday = Day(ServerState.Now());
+			if (pRewards.m_lDailyBonusDay == lToday)
+				return;
+			List<XmlNode> lDays = XmlEntries("DailyReward.xml");
+			if (lDays == null || lDays.Count == 0)
+				return;
+			JsonObject pBonus = Json.Parse(Json.ToText(pPlayer.m_pInfo["daily_bonus"])) as JsonObject;
+			int iDay = 1;
+			if (pBonus != null)
+			{
+				iDay = Math.Max(1, Json.ToInt(pBonus["id"], 0));
+				if (Json.ToBool(pBonus["co"]))
+					iDay = iDay % lDays.Count + 1;
+			}
+			pRewards.m_lDailyBonusDay = lToday;
+			pPlayer.m_pInfo["daily_bonus"] = new JsonObject { ["id"] = iDay, ["co"] = false }.ToJsonString(Json.Options);
+		}
+
+		/// <summary>
+		/// A login reward collected ("data": {"id", "co": true, "gr"}): the daily reward handed out
+		/// at login, or the time reward whose window is open now, each once; its resources are
+		/// added to the balances.
+		/// </summary>
+		Reply UpdateBonus(Request pRequest, string sKey)
+		{
+			return WithMe(pRequest, p =>
+			{
+				string sData = pRequest.Get("data", string.Empty);
+				JsonObject pData = Json.Parse(sData) as JsonObject;
+				JsonObject pOld = Json.Parse(Json.ToText(p.m_pInfo[sKey])) as JsonObject;
+				int iId = pData != null ? Json.ToInt(pData["id"], -1) : -1;
+				bool bClaimed = pOld != null && Json.ToInt(pOld["id"], -1) == iId && Json.ToBool(pOld["co"]);
+				XmlNode pReward = null;
+				if (sKey == "daily_bonus")
+				{
+					if (pOld != null && Json.ToInt(pOld["id"], -1) == iId)
+						pReward = (XmlEntries("DailyReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString());
+				}
+				else
+				{
+					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTime.UtcNow));
+				}
+				ApplyPending(pRequest, p);
+				if (pReward == null || bClaimed || pData == null || !Json.ToBool(pData["co"]))
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				GrantRewards(p, XmlRewards(pReward));
+				p.m_pInfo[sKey] = sData;
+				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				pResult["group"] = Json.ToInt(pData["gr"], -1);
+				return Ok(pResult);
+			});
+		}
+
+		/// <summary>A time reward's window (day of the week, start and end H:M:S) holds the time.</summary>
+		static bool IsTimeRewardOpen(XmlNode pEvent, DateTime pNow)
+		{
+			DayOfWeek eDay;
+			TimeSpan pStart, pEnd;
+			if (!Enum.TryParse(Attribute(pEvent, "day"), out eDay) || !TimeSpan.TryParse(Attribute(pEvent, "start"), out pStart) || !TimeSpan.TryParse(Attribute(pEvent, "end"), out pEnd))
+				return false;
+			TimeSpan pTime = new TimeSpan(pNow.Hour, pNow.Minute, pNow.Second);
+			return pNow.DayOfWeek == eDay && pTime >= pStart && pTime <= pEnd;
+		}
+		#endregion
+
+		#region Daily quests
+		/// <summary>
+		/// The quests the server hands out each UTC day: the quest's delegate class, its parameter,
+		/// its goal and its reward ({"type", "data"} as LoginRewardInfo reads it). The last one
+		/// asks to finish the others.
+		/// </summary>
+		static readonly object[][] QUESTS =
+		{
+			new object[] { "QuestResourceCollect", "Thorium", 500, "crystal", "5" },
+			new object[] { "QuestTrainArmy", "ENEMY_BEETLE", 10, "gold", "500" },
+			new object[] { "QuestUpgradeBuilding", "ExtractorThorium", 1, "elixir", "500" },
+			new object[] { "QuestFinishQuest", null, 3, "crystal", "10" },
+		};
+
+		/// <summary>The player's quests of today, made anew on a new day.</summary>
+		List<JsonObject> TodaysQuests(PlayerRecord pPlayer)
+		{
+			PlayerRewards pRewards = RewardsOf(pPlayer);
+			long lToday = Day(ServerState.Now());
+			if (pRewards.m_lQuestDay != lToday)
+			{
+				pRewards.m_lQuestDay = lToday;
+				pRewards.m_lQuests.Clear();
+				for (int i = 0; i < QUESTS.Length; i++)
+				{
+					JsonObject pQuest = new JsonObject
+					{
+						["quest_type"] = (string)QUESTS[i][0],
+						["id"] = lToday * 10 + i,
+						["quest_id"] = i + 1,
+						["goal"] = (int)QUESTS[i][2],
+						["progress"] = 0,
+						["collected"] = false,
+						["expiration"] = (lToday + 1) * 86400L,
+						["rewards"] = new JsonArray(new JsonObject { ["type"] = (string)QUESTS[i][3], ["data"] = (string)QUESTS[i][4] }),
+					};
+					if (QUESTS[i][1] != null)
+						pQuest["quest_param"] = (string)QUESTS[i][1];
+					pRewards.m_lQuests.Add(pQuest);
+				}
+			}
+			return pRewards.m_lQuests;
+		}
+
+		JsonObject Quest(PlayerRecord pPlayer, int iId)
+		{
+			return TodaysQuests(pPlayer).FirstOrDefault(q => Json.ToInt(q["id"], -1) == iId);
+		}
+
+		/// <summary>
+		/// A quest's goal is reached; the finish-all quest's progress is the server's: the other
+		/// quests reached.
+		/// </summary>
+		bool IsQuestComplete(PlayerRecord pPlayer, JsonObject pQuest)
+		{
+			if (Json.ToText(pQuest["quest_type"]) == "QuestFinishQuest")
+				pQuest["progress"] = TodaysQuests(pPlayer).Count(q => q != pQuest && IsQuestComplete(pPlayer, q));
+			return Json.ToInt(pQuest["progress"], 0) >= Json.ToInt(pQuest["goal"], 0);
+		}
+
+		Reply DailyQuests(PlayerRecord pPlayer)
+		{
+			JsonArray pList = new JsonArray();
+			foreach (JsonObject pQuest in TodaysQuests(pPlayer))
+			{
+				IsQuestComplete(pPlayer, pQuest);
+				pList.Add(Json.Copy(pQuest));
+			}
+			return Ok(new JsonObject { ["quests"] = pList });
+		}
+
+		Reply UpdateQuestProgress(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				JsonObject pQuest = Quest(p, pRequest.GetInt("quest_id"));
+				if (pQuest == null)
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				pQuest["progress"] = Math.Max(Json.ToInt(pQuest["progress"], 0), pRequest.GetInt("progress", 0));
+				return OkMsg();
+			});
+		}
+
+		/// <summary>A reached quest's reward, once.</summary>
+		Reply CollectQuest(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				JsonObject pQuest = Quest(p, pRequest.GetInt("quest_id"));
+				if (pQuest == null || Json.ToBool(pQuest["collected"]) || !IsQuestComplete(p, pQuest))
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				foreach (JsonNode pReward in (JsonArray)pQuest["rewards"])
+				{
+					string sType = Json.ToText(pReward["type"]);
+					GrantResource(p, sType == "crystal" ? 0 : sType == "gold" ? 1 : sType == "elixir" ? 2 : -1, Json.ToInt(pReward["data"], 0), null);
+				}
+				pQuest["collected"] = true;
+				return OkBalance(p);
+			});
+		}
+		#endregion
+
+		#region Online rewards
+		/// <summary>
+		/// The player's online reward of today (OnlineRewardsConfig's levels in turn, from the first
+		/// each UTC day): {"level", "progress": seconds online counted for it}.
+		/// </summary>
+		JsonObject OnlineState(PlayerRecord pPlayer)
+		{
+			PlayerRewards pRewards = RewardsOf(pPlayer);
+			long lToday = Day(ServerState.Now());
+			if (pRewards.m_lOnlineDay != lToday)
+			{
+				pRewards.m_lOnlineDay = lToday;
+				pRewards.m_iOnlineLevel = 0;
+				pRewards.m_fOnlineProgress = 0f;
+			}
+			return new JsonObject { ["level"] = pRewards.m_iOnlineLevel, ["progress"] = pRewards.m_fOnlineProgress };
+		}
+
+		XmlNode OnlineReward(int iLevel)
+		{
+			return (XmlEntries("OnlineRewardsConfig.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "level") == iLevel.ToString());
+		}
+
+		Reply UpdateOnlineProgress(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				OnlineState(p);
+				float fProgress;
+				if (float.TryParse(pRequest.Get("progress", "0"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fProgress))
+					RewardsOf(p).m_fOnlineProgress = Math.Max(RewardsOf(p).m_fOnlineProgress, fProgress);
+				return Ok(OnlineState(p));
+			});
+		}
+
+		/// <summary>
+		/// The current online reward once its time is reached: its resources, then the next level
+		/// from no time.
+		/// </summary>
+		Reply CollectOnlineReward(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				OnlineState(p);
+				PlayerRewards pRewards = RewardsOf(p);
+				XmlNode pReward = OnlineReward(pRewards.m_iOnlineLevel);
+				float fTime;
+				if (pReward == null || !float.TryParse(Attribute(pReward, "time"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fTime) || pRewards.m_fOnlineProgress < fTime)
+					return Fail("ACTION_NOT_ALLOWED");
+				GrantRewards(p, XmlRewards(pReward));
+				pRewards.m_iOnlineLevel++;
+				pRewards.m_fOnlineProgress = 0f;
+				JsonObject pResult = Balance(p, OnlineState(p));
+				pResult["msg"] = SUCCESS;
+				return Ok(pResult);
+			});
+		}
+		#endregion
+	}
+}
