@@ -1,0 +1,389 @@
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// Achievements, daily quests, login, time and online rewards, offers and the push notifications
+	/// the base schedules, driven through the game's screens against the server stand-in.
+	/// </summary>
+	public class RewardsTests : GameTest
+	{
+		#region Helpers
+		static T Get<T>(object pTarget, string sField)
+		{
+			System.Type type = pTarget.GetType();
+			FieldInfo pField = null;
+			for (; pField == null && type != null; type = type.BaseType)
+				pField = type.GetField(sField, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		/// <summary>A finger's press and tap on a control.</summary>
+		static void Tap(AutoSpriteControlBase pControl)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pControl.OnInput(ref ptr);
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			pControl.OnInput(ref ptr);
+		}
+
+		static void Frames(int iFrames)
+		{
+			for (int i = 0; i < iFrames; i++)
+			{
+				EnginePlayer.Step();
+				System.Threading.Thread.Sleep(2);
+			}
+		}
+
+		static PlayerInfo Data
+		{
+			get { return Player.GetInstance().GetData(); }
+		}
+
+		static ManagementMenu Menu
+		{
+			get { return PanelControllerBase.GetPanel<ManagementMenu>(); }
+		}
+
+		/// <summary>
+		/// The popups queued at the base's start, in the order they show; each is answered by
+		/// pAnswer (true when it was answered), else closed.
+		/// </summary>
+		static string[] ClosePopups(System.Func<UIPopup, bool> pAnswer = null)
+		{
+			System.Collections.Generic.List<string> vShown = new System.Collections.Generic.List<string>();
+			for (int i = 0; i < 12 && UIPopupManager.GetInstance().GetCurrentPopup() != null; i++)
+			{
+				UIPopup pPopup = UIPopupManager.GetInstance().GetCurrentPopup();
+				vShown.Add(pPopup.GetType().Name);
+				if (pAnswer == null || !pAnswer(pPopup))
+					pPopup.Close();
+				RunUntilReal(() => UIPopupManager.GetInstance().GetCurrentPopup() != pPopup, 10f);
+				Frames(20);
+			}
+			return vShown.ToArray();
+		}
+
+		void Restart()
+		{
+			GameRestarter.Restart();
+			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			BootToBase();
+			Frames(60);
+		}
+
+		/// <summary>Collects the thorium extractor's stock as the collect button of the menu does.</summary>
+		static int CollectThorium()
+		{
+			ResourceColletor pExtractor = (ResourceColletor)BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium);
+			int iBefore = Data.GetThorium();
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pExtractor);
+			Menu.SendMessage("OnClickCollect");
+			return Data.GetThorium() - iBefore;
+		}
+
+		/// <summary>A request as a tap sends it; the answer's passed flag.</summary>
+		static int Answer(System.Action<WebServiceScript.ResultHandler> pRequest)
+		{
+			int iPassed = -1;
+			pRequest((passed, act, result, resultJson) => iPassed = passed);
+			RunUntilReal(() => iPassed >= 0, 20f);
+			return iPassed;
+		}
+
+		/// <summary>
+		/// The reward singletons the game's restart keeps are dropped with their quests' listeners,
+		/// so the next test boots a fresh game; listeners of the ended scene's objects are dropped
+		/// with them.
+		/// </summary>
+		public override void Dispose()
+		{
+			if (SingletonClass<DailyQuestController>.HasInstance())
+			{
+				DailyQuestController.GetInstance().Clear();
+				RenrenorTriggerManager.RemoveEvent(DailyQuestController.GetInstance());
+			}
+			SingletonClass<DailyQuestController>.m_pInstance = null;
+			SingletonClass<OffersManager>.m_pInstance = null;
+			EnginePlayer.FrameTime = 1f / 30f;
+			base.Dispose();
+			IDictionary vEvents = (IDictionary)typeof(RenrenorTriggerManager).GetField("m_dEvents", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			foreach (IList vList in vEvents.Values)
+			{
+				for (int i = vList.Count - 1; i >= 0; i--)
+				{
+					if (Get<System.Delegate>(vList[i], "m_delEvent").Target is Object)
+						vList.RemoveAt(i);
+				}
+			}
+		}
+		#endregion
+
+		#region Achievements
+		[Fact]
+		public void AnAchievementTheBaseUnlocksIsCollectedFromItsPopupOnce()
+		{
+			BootToBase();
+			Frames(60);
+			Achievement pFactory = AchieveController.GetInstance().AchievementList[1];
+			Assert.Equal((int)AchievementDefs.EVENT_TYPE.BOTS_FACTORY_BUILT, pFactory.Event);
+			Assert.True(pFactory.Unlocked);
+			Assert.False(pFactory.IsCollected);
+			ClosePopups();
+
+			Menu.SendMessage("OnClickAchievement");
+			Frames(30);
+			AchievementsPopup pPopup = UIPopupManager.GetPopup<AchievementsPopup>(true);
+			Assert.True(pPopup.IsOpen());
+			Tap(Get<UITiledSprite[]>(pPopup, "m_Tabs")[1]);
+			Frames(30);
+			AchievementItem pRow = Object.FindObjectsOfType<AchievementItem>().Single(r => r.GetId() == 1 && !(r is RecommendedItem));
+			int iCash = Data.GetCash();
+			Get<UIButton>(pRow, "m_btnCollect").InvokeAction();
+			RunUntilReal(() => pFactory.IsCollected);
+			Assert.Equal(iCash + pFactory.RewardValue, Data.GetCash());
+
+			// A second collect of it is refused by the server and gives nothing.
+			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().CollectAchievementReward(1, h)));
+			Assert.Equal(iCash + pFactory.RewardValue, Data.GetCash());
+
+			Restart();
+			Achievement pAgain = AchieveController.GetInstance().AchievementList[1];
+			Assert.True(pAgain.Unlocked && pAgain.IsCollected);
+			Assert.Equal(iCash + pFactory.RewardValue, Data.GetCash());
+		}
+
+		[Fact]
+		public void CollectingThoriumMovesItsAchievementWhichStaysLockedUntilItsGoal()
+		{
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+			Achievement pThorium = AchieveController.GetInstance().AchievementList[3];
+			Assert.Equal((int)AchievementDefs.EVENT_TYPE.THORIUM_COLLECTED, pThorium.Event);
+			int iCollected = CollectThorium();
+			Assert.True(iCollected > 0);
+			Assert.Equal(iCollected, pThorium.Progress);
+			Assert.False(pThorium.Unlocked);
+
+			// Not reached: its reward is refused.
+			int iThorium = Data.GetThorium();
+			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().CollectAchievementReward(3, h)));
+			Assert.False(pThorium.IsCollected);
+
+			// The progress is the server's after a save, and comes back on the next start.
+			BaseBuilding.ScheduledSaveScene(0f);
+			Frames(120);
+			Restart();
+			Assert.Equal(iCollected, AchieveController.GetInstance().AchievementList[3].Progress);
+			Assert.False(AchieveController.GetInstance().AchievementList[3].Unlocked);
+		}
+		#endregion
+
+		#region Daily quests
+		[Fact]
+		public void ADailyQuestReachedByCollectingIsCollectedFromItsPopup()
+		{
+			BootToBase();
+			// The quests' progress goes to the server no more often than its cooldown.
+			Frames(200);
+			ClosePopups();
+			QuestData[] vQuests = DailyQuestController.GetInstance().GetQuests();
+			Assert.Equal(4, vQuests.Length);
+			QuestData pCollect = vQuests.Single(q => q.IsQuestType<QuestResourceCollect>());
+			QuestData pFinishAll = vQuests.Single(q => q.IsQuestType<QuestFinishQuest>());
+			QuestData pTrain = vQuests.Single(q => q.IsQuestType<QuestTrainArmy>());
+
+			CollectThorium();
+			Assert.True(pCollect.IsCompleted());
+			Assert.Equal(1, pFinishAll.GetProgress());
+			Frames(30);
+
+			Menu.SendMessage("OnClickDailyQuest");
+			Frames(30);
+			Assert.True(UIPopupManager.GetPopup<DailyQuestPopup>(true).IsOpen());
+			QuestDataView pRow = Object.FindObjectsOfType<QuestDataView>().Single(v => v.GetQuestData() == pCollect);
+			int iCash = Data.GetCash();
+			pRow.SendMessage("OnClickAction");
+			RunUntilReal(() => pCollect.IsCollected());
+			Assert.Equal(iCash + pCollect.GetRewards()[0].GetAmount(), Data.GetCash());
+
+			// A quest not reached is refused, and the list is asked again.
+			bool? bPassed = null;
+			pTrain.RequestCollect(b => bPassed = b);
+			RunUntilReal(() => bPassed.HasValue);
+			Assert.False(bPassed.Value);
+			Assert.False(pTrain.IsCollected());
+			Assert.Equal(iCash + pCollect.GetRewards()[0].GetAmount(), Data.GetCash());
+			RunUntilReal(() => DailyQuestController.GetInstance().GetQuestCount() == 4 && DailyQuestController.GetInstance().GetQuests()[0] != pFinishAll);
+			Assert.True(DailyQuestController.GetInstance().GetQuests().Single(q => q.IsQuestType<QuestResourceCollect>()).IsCollected());
+		}
+		#endregion
+
+		#region Login, time and online rewards
+		[Fact]
+		public void TheDailyAndTimeRewardsOfTheLoginAreGivenOncePerDay()
+		{
+			BootToBase();
+			Frames(60);
+			Assert.True(LoginDailyReward.GetInstance().HasReward());
+			LoginRewardData pDay = GameDataReader.GetDailyReward(1);
+			LoginRewardData pTime = LoginTimeReward.GetInstance().GetCurrentEvent();
+			Assert.NotNull(pTime);
+			int iThorium = Data.GetThorium(), iNano = Data.GetNano(), iCash = Data.GetCash();
+
+			string[] vShown = ClosePopups(p =>
+			{
+				if (!(p is BaseLoginRewardPopup))
+					return false;
+				p.SendMessage("OnClickConfirm");
+				return true;
+			});
+			Assert.Contains("LoginDailyRewardPopup", vShown);
+			Assert.Contains("LoginTimeRewardPopup", vShown);
+			int[] vGiven = new int[3];
+			foreach (LoginRewardInfo pReward in pDay.GetRewards().Concat(pTime.GetRewards()))
+				vGiven[pReward.GetRewardEnum<RESOURCE_TYPE>() == RESOURCE_TYPE.Thorium ? 0 : pReward.GetRewardEnum<RESOURCE_TYPE>() == RESOURCE_TYPE.Nano ? 1 : 2] += pReward.GetAmount();
+			Assert.Equal(new[] { iThorium + vGiven[0], iNano + vGiven[1], iCash + vGiven[2] }, new[] { Data.GetThorium(), Data.GetNano(), Data.GetCash() });
+			Assert.False(LoginDailyReward.GetInstance().HasReward());
+
+			// The same day again: no popup, and the server refuses a second claim.
+			Restart();
+			Assert.False(LoginDailyReward.GetInstance().HasReward());
+			Assert.False(LoginTimeReward.GetInstance().HasReward());
+			Assert.DoesNotContain("LoginDailyRewardPopup", ClosePopups());
+			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().UpdateDailyBonusData(DorvenexUtility.GetLoginRewardJson(1, true, null), h)));
+			Assert.Equal(iThorium + vGiven[0], Data.GetThorium());
+		}
+
+		[Fact]
+		public void TheOnlineRewardIsCollectedOnceItsTimeOnlineIsReached()
+		{
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+			OnlineRewardController pOnline = OnlineRewardController.GetInstance();
+			RunUntilReal(() => pOnline.GetRewardData() != null);
+			Assert.Equal(0, pOnline.GetRewardData().GetLevel());
+			Assert.False(pOnline.GetRewardData().IsCompleted());
+
+			// Too early: refused, and the reward asked again.
+			OnlineRewardData pData = pOnline.GetRewardData();
+			bool? bPassed = null;
+			pOnline.RequestCollect(b => bPassed = b);
+			RunUntilReal(() => bPassed.HasValue && pOnline.GetRewardData() != pData);
+			Assert.False(bPassed.Value);
+			Assert.Equal(0, pOnline.GetRewardData().GetLevel());
+
+			// Ten minutes online, in five-second frames.
+			EnginePlayer.FrameTime = 5f;
+			Time.fixedDeltaTime = 5f;
+			Frames(130);
+			EnginePlayer.FrameTime = 1f / 30f;
+			Time.fixedDeltaTime = 0.02f;
+			RunUntilReal(() => pOnline.GetRewardData().IsCompleted(), 10f);
+
+			Menu.SendMessage("OnClickOnlineReward");
+			Frames(30);
+			OnlineRewardInfoView pRow = Object.FindObjectsOfType<OnlineRewardInfoView>().Single(v => v.GetRewardInfo() != null && v.GetRewardInfo().GetLevel() == 0);
+			Assert.True(Get<UIButton>(pRow, "m_buttonCollect").controlIsEnabled);
+			int iThorium = Data.GetThorium();
+			pRow.SendMessage("OnClickCollect");
+			RunUntilReal(() => pOnline.GetRewardData().GetLevel() == 1);
+			Assert.Equal(iThorium + 200, Data.GetThorium());
+			Assert.False(pOnline.GetRewardData().IsCompleted());
+
+			Restart();
+			RunUntilReal(() => OnlineRewardController.GetInstance() != null && OnlineRewardController.GetInstance().GetRewardData() != null);
+			Assert.Equal(1, OnlineRewardController.GetInstance().GetRewardData().GetLevel());
+		}
+		#endregion
+
+		#region Offers and promotions
+		[Fact]
+		public void AnOfferOpensOnItsTriggerOncePerSessionAndItsPurchaseFailsUnpaid()
+		{
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+			// No sale running: the promotions button stays hidden.
+			Assert.False(Menu.GetDialogPromotionEvents().activeSelf);
+
+			// The offer's product is not sold by the store: closing its trigger's popup shows nothing.
+			Menu.SendMessage("OnClickDailyQuest");
+			Frames(30);
+			Assert.Equal(new[] { "DailyQuestPopup" }, ClosePopups());
+
+			// The store lists it (the test's own answer): the offer shows, once this session.
+			QuabeBex.StoreProduct pProduct = QuabeBex.QuabeBexManager.GetInstance().GetProducts().Single(p => p.Name == "crystal_pack_1");
+			pProduct.SetProductBody("80 crystals", string.Empty, "0.99", "$", "USD", "$0.99");
+			OfferItemData pOffer = OffersManager.GetInstance().Offers.Single(o => o.GetData() == "crystal_pack_1");
+			Menu.SendMessage("OnClickDailyQuest");
+			Frames(30);
+			UIPopupManager.GetInstance().GetCurrentPopup().Close();
+			RunUntilReal(() => UIPopupManager.GetInstance().GetCurrentPopup() is OfferPopup);
+			RunUntilReal(() => pOffer.GetFrequencyCount() == 1);
+
+			// Bought: the store takes no payment, the purchase fails and gives nothing.
+			int iCash = Data.GetCash();
+			((OfferPopup)UIPopupManager.GetInstance().GetCurrentPopup()).OnClickBuy();
+			Frames(60);
+			Assert.Equal(iCash, Data.GetCash());
+			Assert.Contains("OfferPopup", ClosePopups());
+
+			Menu.SendMessage("OnClickDailyQuest");
+			Frames(30);
+			Assert.Equal(new[] { "DailyQuestPopup" }, ClosePopups());
+			Assert.Equal(1, pOffer.GetFrequencyCount());
+		}
+		#endregion
+
+		#region Push notifications
+		[Fact]
+		public void PushNotificationsFollowTheBaseUpgradesAndTheSettings()
+		{
+			IDictionary vScheduled = (IDictionary)typeof(PushNotificationEvents).GetField("m_dScheduled", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			vScheduled.Clear();
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+			long lNow = DorvenexUtility.GetServerTime();
+			foreach (int iDays in new[] { 1, 3, 7 })
+				Assert.InRange(Get<long>(vScheduled["Inactivity_" + iDays], "m_iFireTime") - lNow, System.TimeSpan.FromDays(iDays).Ticks - System.TimeSpan.TicksPerMinute, System.TimeSpan.FromDays(iDays).Ticks);
+			Assert.True(vScheduled.Contains("TimeReward"));
+			Assert.InRange(Get<long>(vScheduled["TimeReward"], "m_iFireTime") - lNow, 1L, System.TimeSpan.FromDays(7).Ticks);
+
+			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			string sKey = "Building_" + pHall.GetBuildingId();
+			Assert.False(vScheduled.Contains(sKey));
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pHall);
+			ManagementInputReceiver.GetInstance().UpgradeBuildingConfirmed();
+			RunUntilReal(() => vScheduled.Contains(sKey));
+			Assert.True(pHall.IsUpgrading());
+			Assert.InRange(Get<long>(vScheduled[sKey], "m_iFireTime") - DorvenexUtility.GetServerTime(), 1L, pHall.GetUpgradeRemainingTicks());
+
+			// The upgrade done: its notification is cancelled.
+			long lUpgrade = pHall.GetUpgradeRemainingTicks();
+			EnginePlayer.FrameTime = 1f;
+			Time.fixedDeltaTime = 1f;
+			Frames((int)(lUpgrade / System.TimeSpan.TicksPerSecond) + 5);
+			EnginePlayer.FrameTime = 1f / 30f;
+			Time.fixedDeltaTime = 0.02f;
+			RunUntilReal(() => !pHall.IsUpgrading(), 10f);
+			Assert.Equal(1, pHall.GetLevel());
+			Assert.False(vScheduled.Contains(sKey));
+
+			// Turned off in the saved options: the next start schedules nothing.
+			DorvenexGameSaver.SetOptionEnabled(DorvenexGameSaver.SAVE_LIST.Notification, false);
+			PushNotificationEvents.UpdatePlayerInactivity();
+			Assert.False(vScheduled.Contains("Inactivity_1"));
+		}
+		#endregion
+	}
+}
