@@ -285,9 +285,10 @@ namespace Solmevio.Tests
 			EnginePlayer.FrameTime = 5f;
 			Time.fixedDeltaTime = 5f;
 			Frames(130);
+			// Online time keeps passing while the last progress report is answered.
+			RunUntilReal(() => pOnline.GetRewardData().IsCompleted(), 10f);
 			EnginePlayer.FrameTime = 1f / 30f;
 			Time.fixedDeltaTime = 0.02f;
-			RunUntilReal(() => pOnline.GetRewardData().IsCompleted(), 10f);
 
 			Menu.SendMessage("OnClickOnlineReward");
 			Frames(30);
