@@ -3,6 +3,10 @@
 // scale, truncation, hidden state, camera) and keeps its SpriteMesh in step; nothing is drawn.
 using UnityEngine;
 
+/// <summary>
+/// A sprite is a mesh drawn by its renderer.
+/// </summary>
+[RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public class SpriteRoot : MonoBehaviour, IColorable, IContainerItem, IUseCamera
 {
 	/// <summary>

@@ -68,6 +68,12 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	protected virtual void Awake()
 	{
 		GetContentPivot();
+		// The list takes its touches (drags) on a collider over its viewable area.
+		if ( collider == null )
+		{
+			BoxCollider pBox = gameObject.AddComponent<BoxCollider>();
+			pBox.size = new Vector3( viewableArea.x, viewableArea.y, 0f );
+		}
 	}
 
 	/// <summary>

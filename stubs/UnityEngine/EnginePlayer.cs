@@ -65,6 +65,12 @@ namespace UnityEngine
 		public static Action<string> BuildLevel;
 
 		/// <summary>
+		/// The script a prefab carries where the prefab is not named after it (set by the host, as the
+		/// project's prefabs hold it): prefab name to the script's type, for the blank placeholders.
+		/// </summary>
+		public static readonly Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
+
+		/// <summary>
 		/// When set, Run waits out each frame's time, so frames follow the real clock (the host's start).
 		/// </summary>
 		public static bool RealTime;
@@ -908,37 +914,52 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A blank prefab: a template object (not in the scene) named sName, carrying the game's script of
-		/// that name if there is one, its empty serialized references filled with blank children.
+		/// that name if there is one (or the one PrefabScripts gives), its empty serialized references
+		/// filled with blank children.
 		/// </summary>
 		internal static GameObject MakePlaceholderPrefab(string sName)
 		{
 			GameObject pPrefab = new GameObject(sName, true);
-			Type scriptType = typeof(GameObject).Assembly.GetType(sName, false);
+			Type scriptType;
+			if (!PrefabScripts.TryGetValue(sName, out scriptType)) scriptType = typeof(GameObject).Assembly.GetType(sName, false);
 			if (scriptType != null && typeof(MonoBehaviour).IsAssignableFrom(scriptType) && !scriptType.IsAbstract && !scriptType.ContainsGenericParameters)
 			{
 				Component pScript = pPrefab.AddComponent(scriptType);
-				if (pScript != null) FillPlaceholderFields(pScript, true);
+				if (pScript != null) FillPlaceholderFields(pScript, PLACEHOLDER_LEVELS);
 			}
 			else
 			{
 				// A prefab with no script of its name is art: a blank model (mesh and renderer).
-				((MeshFilter)pPrefab.AddComponent(typeof(MeshFilter))).sharedMesh = new Mesh();
-				((MeshRenderer)pPrefab.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(sName);
+				MakeBlankModel(pPrefab);
 			}
 			return pPrefab;
 		}
 
-		/// <summary>
-		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, arrays and
-		/// lists empty, art blank, and (when bWithChildren) game objects and components as blank children.
-		/// </summary>
-		private static void FillPlaceholderFields(Component pScript, bool bWithChildren)
+		private static void MakeBlankModel(GameObject pObject)
 		{
-			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, bWithChildren, 0);
+			((MeshFilter)pObject.AddComponent(typeof(MeshFilter))).sharedMesh = new Mesh();
+			((MeshRenderer)pObject.AddComponent(typeof(MeshRenderer))).sharedMaterial = new Material(pObject.name);
 		}
 
-		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, bool bWithChildren, int iDepth)
+		/// <summary>
+		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, arrays and
+		/// lists empty, art blank, and (iLevels above 0) game objects and components as blank children,
+		/// whose own scripts are filled alike with one level less.
+		/// </summary>
+		private static void FillPlaceholderFields(Component pScript, int iLevels)
 		{
+			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, iLevels, 0);
+		}
+
+		/// <summary>
+		/// How deep a placeholder prefab's blank children go at most: the prefab's script's
+		/// references, theirs (a prefab's button and the labels the button holds), and so on.
+		/// </summary>
+		private const int PLACEHOLDER_LEVELS = 6;
+
+		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, int iLevels, int iDepth)
+		{
+			bool bWithChildren = iLevels > 0;
 			foreach (FieldInfo pField in vFields)
 			{
 				if (pField.GetValue(pTarget) != null) continue;
@@ -951,30 +972,54 @@ namespace UnityEngine
 				else if (type == typeof(Material)) pValue = new Material(pField.Name);
 				else if (type == typeof(AudioClip)) pValue = AudioClip.Blank(pField.Name);
 				else if (bWithChildren && type == typeof(GameObject)) pValue = MakePlaceholderChild(pScript, pField.Name, null);
+				else if (bWithChildren && typeof(MonoBehaviour).IsAssignableFrom(type) && OwnerScript(pScript, type) != null)
+				{
+					// A reference to a script its owners carry is to that owner (a unit's parts
+					// point back at the unit).
+					pValue = OwnerScript(pScript, type);
+				}
 				else if (bWithChildren && typeof(Component).IsAssignableFrom(type))
 				{
 					Type concrete = ConcreteComponentType(type);
-					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete);
+					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete, iLevels - 1);
 				}
 				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) && iDepth < 3)
 				{
 					// The engine always makes a serializable class field's object, its own fields filled alike.
 					pValue = NewSerializable(type);
-					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, bWithChildren, iDepth + 1);
+					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, iLevels, iDepth + 1);
 				}
 				if (pValue != null) pField.SetValue(pTarget, pValue);
 			}
 		}
 
-		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType)
+		/// <summary>
+		/// The nearest script of the type on the parents of the script's object.
+		/// </summary>
+		private static Component OwnerScript(Component pScript, Type type)
+		{
+			for (Transform t = pScript.transform.m_pParent; t != null; t = t.m_pParent)
+			{
+				Component pFound = t.GetComponent(type);
+				if (pFound != null) return pFound;
+			}
+			return null;
+		}
+
+		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType, int iLevels = 0)
 		{
 			GameObject pChild = new GameObject(sName, true);
 			pChild.m_pTransform.m_pParent = pOwner.transform;
 			pOwner.transform.m_vChildren.Add(pChild.m_pTransform);
-			if (componentType == null) return pChild;
+			if (componentType == null)
+			{
+				// A game object a script holds with no script of its own is art, as above.
+				MakeBlankModel(pChild);
+				return pChild;
+			}
 			if (componentType == typeof(Transform)) return pChild.m_pTransform;
 			Component pComponent = pChild.AddComponent(componentType);
-			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, false);
+			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, iLevels);
 			return pComponent;
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): colliders, rigidbodies, layers and Physics. There is no physics
-// simulation: parts hold what is set on them, and Physics queries hit nothing.
+// simulation: parts hold what is set on them; a ray hits the colliders' boxes, other queries hit nothing.
 using System;
 using System.Collections.Generic;
 
@@ -181,18 +181,60 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Physics queries: nothing is simulated, so a ray or a sphere hits nothing.
+	/// Physics queries: nothing is simulated. A ray hits the colliders of the scene (the nearest, by
+	/// the world box of its shape); a line or a sphere hits nothing.
 	/// </summary>
 	public static class Physics
 	{
-		public static bool Raycast(Ray pRay, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { pHit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray pRay, float fDistance) { return false; }
-		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { return false; }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { return false; }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { return false; }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
+		public const int DefaultRaycastLayers = ~(1 << 2);
+
+		public static bool Raycast(Ray pRay, out RaycastHit pHit) { return Raycast(pRay, out pHit, float.PositiveInfinity, DefaultRaycastLayers); }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { return Raycast(pRay, out pHit, fDistance, DefaultRaycastLayers); }
+		public static bool Raycast(Ray pRay, float fDistance) { RaycastHit pHit; return Raycast(pRay, out pHit, fDistance, DefaultRaycastLayers); }
+		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { RaycastHit pHit; return Raycast(pRay, out pHit, fDistance, iLayerMask); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { RaycastHit pHit; return Raycast(new Ray(vOrigin, vDirection), out pHit, fDistance, DefaultRaycastLayers); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { RaycastHit pHit; return Raycast(new Ray(vOrigin, vDirection), out pHit, fDistance, iLayerMask); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { return Raycast(new Ray(vOrigin, vDirection), out pHit, fDistance, iLayerMask); }
+
+		/// <summary>
+		/// The nearest enabled collider of an active object on a layer of the mask that the ray enters
+		/// within fDistance (slab test on the collider's world box).
+		/// </summary>
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask)
+		{
+			pHit = new RaycastHit();
+			bool bHit = false;
+			Vector3 vOrigin = pRay.origin, vDirection = pRay.direction;
+			foreach (Collider pCollider in Object.FindObjectsOfType<Collider>())
+			{
+				if (!pCollider.enabled || (iLayerMask & (1 << pCollider.gameObject.layer)) == 0) continue;
+				Bounds pBounds = pCollider.bounds;
+				Vector3 vMin = pBounds.min, vMax = pBounds.max;
+				float fEnter = 0f, fExit = float.PositiveInfinity;
+				int iAxis = -1;
+				bool bMiss = false;
+				for (int i = 0; i < 3 && !bMiss; i++)
+				{
+					if (Math.Abs(vDirection[i]) < 1e-8f)
+					{
+						bMiss = vOrigin[i] < vMin[i] || vOrigin[i] > vMax[i];
+						continue;
+					}
+					float fNear = (vMin[i] - vOrigin[i]) / vDirection[i];
+					float fFar = (vMax[i] - vOrigin[i]) / vDirection[i];
+					if (fNear > fFar) { float f = fNear; fNear = fFar; fFar = f; }
+					if (fNear > fEnter) { fEnter = fNear; iAxis = i; }
+					fExit = Math.Min(fExit, fFar);
+					bMiss = fEnter > fExit;
+				}
+				if (bMiss || fEnter > fDistance || (bHit && fEnter >= pHit.distance)) continue;
+				Vector3 vNormal = Vector3.zero;
+				if (iAxis >= 0) vNormal[iAxis] = vDirection[iAxis] > 0f ? -1f : 1f;
+				pHit = new RaycastHit { point = vOrigin + vDirection * fEnter, normal = vNormal, distance = fEnter, collider = pCollider };
+				bHit = true;
+			}
+			return bHit;
+		}
 
 		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { return false; }
 		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { return false; }
