@@ -70,7 +70,8 @@ public static class Scenes
 	/// A level with a world (the base, a battle): the game world with the camera's target under it
 	/// (the input receiver GameWorld looks for among its children: the base's one in management, the
 	/// camera's in a battle), the camera rig that follows that target with the world camera under it,
-	/// the pathfinding grid and the workers' spawn point.
+	/// the terrain, the pathfinding grid, the workers' spawn point, the world texts' pool and (in
+	/// management) the selection's range ring pool.
 	/// </summary>
 	private static void BuildWorld(bool bManagement)
 	{
@@ -99,9 +100,33 @@ public static class Scenes
 		pMain.transform.localPosition = new Vector3(0f, 200f, -200f);
 		pMain.transform.localRotation = Quaternion.Euler(45f, 0f, 0f);
 
+		// The ground the camera and the taps cast their rays on, a little wider than the base's
+		// area (BuildingsTileManager: ±100).
+		GameObject pTerrain = Root("Terrain");
+		pTerrain.layer = LayerMask.NameToLayer("Terrain");
+		BoxCollider pGround = pTerrain.AddComponent<BoxCollider>();
+		pGround.center = new Vector3(0f, -0.5f, 0f);
+		pGround.size = new Vector3(400f, 1f, 400f);
+
 		Root("AstarPath").AddComponent<AstarPath>();
 		Root("SpawnPoint");
+		// The texts that rise over the world's units (GameTextInfo).
+		ScenePool("TextInfoPool", (GameObject)Resources.Load("Prefabs/GameTextInfo", typeof(GameObject)));
+		if (bManagement)
+		{
+			// The ring that shows the selected building's range.
+			ScenePool("TemporaryAreaViewPool", (GameObject)Resources.Load("Prefabs/TemporaryAreaView", typeof(GameObject)));
+		}
 		BuildBuildingPools();
+		// The workers' prefab carries the worker's class, the body it moves and its model's
+		// animations (the game makes its pool).
+		EnginePlayer.PrefabScripts[ResourceDefs.GetEnemyPrefabPath(EnemyType.ENEMY_WORKER)] = typeof(Worker);
+		GameObject pWorker = ResourceDefs.GetEnemyPrefab(EnemyType.ENEMY_WORKER);
+		if (pWorker.GetComponent<Rigidbody>() == null)
+		{
+			pWorker.AddComponent<Rigidbody>().isKinematic = true;
+			pWorker.AddComponent<Animation>();
+		}
 	}
 
 	/// <summary>
@@ -145,8 +170,9 @@ public static class Scenes
 
 	/// <summary>
 	/// What every scene holds: the UI camera that EZ GUI's UIManager casts its rays from (found by
-	/// name as "GUI Camera"), the panel manager under it that popups and panels are put in, and the
-	/// sound registry (VelsaniaAudioList: its Awake makes it the instance; the code never makes one).
+	/// name as "GUI Camera"), the panel manager under it that popups and panels are put in, the
+	/// sound registry (VelsaniaAudioList: its Awake makes it the instance; the code never makes one)
+	/// and the info texts' pool.
 	/// The management scene's panel manager is the game's DorvenexPanelManager with the two base
 	/// menus it brings in by index.
 	/// </summary>
@@ -166,6 +192,7 @@ public static class Scenes
 		{
 			DorvenexPanelManager pManager = pPanels.AddComponent<DorvenexPanelManager>();
 			SetField(pManager, "m_vPanels", new UIPanelBase[] { Panel<ManagementMenu>(pPanels), Panel<VisitingMenu>(pPanels) });
+			ShoppingPopupPools();
 		}
 		else
 		{
@@ -173,6 +200,49 @@ public static class Scenes
 		}
 
 		Root("VelsaniaAudioList").AddComponent<VelsaniaAudioList>();
+
+		// The info texts shown on top of the screen (GlobalTextInfo).
+		ScenePool("GlobalTextInfoPool", ((SpriteText)Resources.Load("Prefabs/GlobalTextInfoText", typeof(SpriteText))).gameObject);
+	}
+
+	/// <summary>
+	/// A pool of the scene, found by its name (PoolManager), with its prefab.
+	/// </summary>
+	private static void ScenePool(string sPoolName, GameObject pPrefab)
+	{
+		SpawnPool pPool = Root(sPoolName).AddComponent<SpawnPool>();
+		pPool.m_PoolName = sPoolName;
+		pPool.m_PreloadInstances = false;
+		SetField(pPool, "m_Prefab", pPrefab);
+	}
+
+	/// <summary>
+	/// The shop popup's prefab holds its pools, each with its prefab: the item lists' list item
+	/// (ShoppingItemViewContainer) with its item views, one, or two in the bank's double view; the
+	/// discount and new tags.
+	/// </summary>
+	private static void ShoppingPopupPools()
+	{
+		GameObject pPopup = UIPopupManager.GetPopupPrefab(typeof(ShoppingPopup));
+		string[] vPools = { "m_pSingleItemViewPool", "m_pSingleItemBigViewPool", "m_pDoubleItemViewPool" };
+		for (int i = 0; i < vPools.Length; i++)
+		{
+			// One template per path: the item and each of its views are their own prefabs.
+			string sPath = "Prefabs/Popup/Shopping/" + vPools[i] + "/";
+			GameObject pItem = Resources.Load(sPath + typeof(ShoppingItemViewContainer).Name, typeof(GameObject)) as GameObject;
+			ShoppingItemView[] vViews = new ShoppingItemView[i == 2 ? 2 : 1];
+			for (int j = 0; j < vViews.Length; j++)
+			{
+				vViews[j] = Resources.Load(sPath + j + "/" + typeof(ShoppingItemView).Name, typeof(ShoppingItemView)) as ShoppingItemView;
+				vViews[j].transform.parent = pItem.transform;
+			}
+			SetField(pItem.GetComponent<ShoppingItemViewContainer>(), "m_vShoppingItemView", vViews);
+			SpawnPool pPool = (SpawnPool)GetField(pPopup.GetComponent<ShoppingPopup>(), vPools[i]);
+			SetField(pPool, "m_Prefab", pItem);
+		}
+		UISimpleSprite pDiscountTag = Resources.Load("Prefabs/Popup/Shopping/DiscountTag", typeof(UISimpleSprite)) as UISimpleSprite;
+		SetField(GetField(pPopup.GetComponent<ShoppingPopup>(), "m_pDiscountTagPool"), "m_Prefab", pDiscountTag.gameObject);
+		SetField(GetField(pPopup.GetComponent<ShoppingPopup>(), "m_pNewTagPool"), "m_Prefab", Resources.Load("Prefabs/Popup/Shopping/NewTag", typeof(GameObject)));
 	}
 
 	/// <summary>
@@ -211,11 +281,21 @@ public static class Scenes
 
 	private static void SetField(object pTarget, string sField, object pValue)
 	{
+		FindField(pTarget, sField).SetValue(pTarget, pValue);
+	}
+
+	private static object GetField(object pTarget, string sField)
+	{
+		return FindField(pTarget, sField).GetValue(pTarget);
+	}
+
+	private static System.Reflection.FieldInfo FindField(object pTarget, string sField)
+	{
 		System.Type type = pTarget.GetType();
 		System.Reflection.FieldInfo pField = null;
 		for (; pField == null && type != null; type = type.BaseType)
 			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-		pField.SetValue(pTarget, pValue);
+		return pField;
 	}
 
 	/// <summary>
