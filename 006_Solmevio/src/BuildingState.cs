@@ -1,12 +1,12 @@
 /// <summary>
-/// The life state of a building. Saves name it by member name ("READY"). BUILDING is the state
-/// while it is under construction; CONSTRUCTION and onConstruct are its aliases.
+/// The life state of a building. Saves name it by member name ("READY"). INEXISTENT is the state
+/// of a new building not placed yet (BaseBuilding.IsTryingToPlace), NOT_PLACED its alias; BUILDING
+/// is the state while it is under construction, CONSTRUCTION and onConstruct its aliases.
 /// </summary>
 public enum BuildingState
 {
 	NOT_INITIALIZED,
 	INEXISTENT,
-	NOT_PLACED,
 	PLACING,
 	BUILDING,
 	READY,
@@ -15,6 +15,7 @@ public enum BuildingState
 	Inactive,
 	DURING_UPGRADE,
 
+	NOT_PLACED		= INEXISTENT,
 	CONSTRUCTION	= BUILDING,
 	onConstruct		= BUILDING,
 }

@@ -1345,8 +1345,9 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// The resource and the total price of upgrading the buildings to their next level; with a
-	/// main hall level (0 or above), only the buildings that level lets upgrade count.
+	/// The resource and the total price of upgrading the buildings to their next level (trash: of
+	/// removing it, its own level's price, as the menu shows it); with a main hall level (0 or
+	/// above), only the buildings that level lets upgrade count.
 	/// </summary>
 	public static void GetUpgradeCost(BaseBuilding[] vBuildings, out RESOURCE_TYPE eType, out int iCost, int iMainHallLevel = -1)
 	{
@@ -1361,15 +1362,18 @@ public static class DorvenexUtility
 			if (iMainHallLevel >= 0 && pBuilding.m_pBuildingSettings.GetRequiredMainHallLevel() > iMainHallLevel)
 				continue;
 			BuildingSettings pSettings = pBuilding.m_pBuildingSettings;
-			if (pSettings.GetPriceThoriumUpgrade() > 0)
+			bool bTrash = pBuilding.IsTrash();
+			int iThorium = bTrash ? pSettings.GetPriceThorium() : pSettings.GetPriceThoriumUpgrade();
+			int iNano = bTrash ? pSettings.GetPriceNano() : pSettings.GetPriceNanoUpgrade();
+			if (iThorium > 0)
 			{
 				eType = RESOURCE_TYPE.Thorium;
-				iCost += pSettings.GetPriceThoriumUpgrade();
+				iCost += iThorium;
 			}
-			else if (pSettings.GetPriceNanoUpgrade() > 0)
+			else if (iNano > 0)
 			{
 				eType = RESOURCE_TYPE.Nano;
-				iCost += pSettings.GetPriceNanoUpgrade();
+				iCost += iNano;
 			}
 		}
 	}
