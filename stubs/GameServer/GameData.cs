@@ -180,6 +180,7 @@ namespace GameServer
 				["TLWR"] = 5,
 				["RRPC"] = 0.2,
 				["VGPC"] = 0.1,
+				["SB"] = string.Empty,
 			};
 		}
 

@@ -620,6 +620,7 @@ namespace GameServer
 				KeepTaskResult(p, pRequest.Get("task_type"), pRequest.Get("json"));
 				MergeAchievements(p, pRequest.Get("achieves"));
 				ApplyPending(pRequest, p);
+				ChargeSpeedUps(p, pRequest.Get("speedup"));
 				return OkBalance(p);
 			});
 		}
@@ -655,8 +656,39 @@ namespace GameServer
 				}
 				MergeAchievements(p, pRequest.Get("achieves"));
 				ApplyPending(pRequest, p);
+				ChargeSpeedUps(p, pRequest.Get("speedup"));
 				return OkBalance(p);
 			});
+		}
+
+		/// <summary>
+		/// The tasks finished now for crystals ride along with a task's removal as the seconds each
+		/// had left ("speedup", a JSON array); each costs the crystals of its time, by the server
+		/// definitions' time conversion (GTR seconds to GTG crystals, between two points in
+		/// proportion, rounded up, at least 1), as ServerDefs.ConvertTimeToHC prices it.
+		/// </summary>
+		static void ChargeSpeedUps(PlayerRecord pPlayer, string sSpeedUps)
+		{
+			JsonArray pTimes = Json.Parse(sSpeedUps) as JsonArray;
+			if (pTimes == null)
+				return;
+			JsonObject pDefs = GameData.ServerDefs();
+			int[] vRange = ((JsonArray)pDefs["GTR"]).Select(n => Json.ToInt(n)).ToArray();
+			int[] vGems = ((JsonArray)pDefs["GTG"]).Select(n => Json.ToInt(n)).ToArray();
+			int iCrystals = 0;
+			foreach (JsonNode pTime in pTimes)
+			{
+				int iSeconds = Json.ToInt(pTime, 0);
+				if (iSeconds <= 0)
+					continue;
+				int i = 0;
+				while (i < vRange.Length - 2 && iSeconds > vRange[i + 1])
+					++i;
+				double dSpan = Math.Max(1, vRange[i + 1] - vRange[i]);
+				double dGems = vGems[i] + (iSeconds - vRange[i]) * (vGems[i + 1] - vGems[i]) / dSpan;
+				iCrystals += Math.Max(1, (int)Math.Ceiling(dGems));
+			}
+			pPlayer.SetInt("preemium_coins", Math.Max(0, pPlayer.GetInt("preemium_coins") - iCrystals));
 		}
 
 		static void KeepTaskResult(PlayerRecord pPlayer, string sType, string sJson)
@@ -697,7 +729,9 @@ namespace GameServer
 
 		/// <summary>
 		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
-		/// balances the client last saved; prices stay the client's (DSSO 0).
+		/// balances the client last saved; prices stay the client's (DSSO 0), but for a shield or
+		/// a worker, which such an account buys here: their crystals are taken (the shop's price),
+		/// and without enough the purchase fails with the balances.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
@@ -706,6 +740,10 @@ namespace GameServer
 				ApplyPending(pRequest, p);
 				string sClass = pRequest.Get("item_class", string.Empty);
 				int iLevel = pRequest.GetInt("item_level", 0);
+				int iPrice = CrystalPrice(sClass, iLevel, p.GetInt("worker_amount"));
+				if (iPrice > p.GetInt("preemium_coins"))
+					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_NOT_ENOUGH_CASH" }) };
+				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iPrice);
 				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
@@ -721,6 +759,35 @@ namespace GameServer
 				pResult["hero_save"] = p.m_sHeroSave;
 				return Ok(pResult);
 			});
+		}
+
+		/// <summary>
+		/// The crystals a shield (of iLevel seconds) or the next worker (after iWorkers) costs, from
+		/// the shop's data (ShoppingInfo.xml: a shield's data is "id;seconds" with its price, a
+		/// worker's the price of each next worker, as DorvenexUtility.GetWorkerPrice reads it); 0 for
+		/// anything else.
+		/// </summary>
+		int CrystalPrice(string sClass, int iLevel, int iWorkers)
+		{
+			if (sClass != "Shield" && sClass != "Worker")
+				return 0;
+			string sXml = m_pData.ReadFile("ShoppingInfo.xml");
+			if (sXml == null)
+				return 0;
+			foreach (System.Xml.Linq.XElement pItem in System.Xml.Linq.XDocument.Parse(sXml).Descendants("Item"))
+			{
+				if ((string)pItem.Attribute("enum") != "SHOPPING_MISC" || (string)pItem.Attribute("type") != sClass)
+					continue;
+				string sData = (string)pItem.Attribute("data") ?? string.Empty;
+				if (sClass == "Worker")
+				{
+					string[] vPrices = sData.Split(',');
+					return Json.ToInt(JsonValue.Create(vPrices[Math.Clamp(iWorkers - 1, 0, vPrices.Length - 1)]), 0);
+				}
+				if (sData.Substring(sData.IndexOf(';') + 1) == iLevel.ToString())
+					return Json.ToInt(JsonValue.Create((string)pItem.Attribute("price")), 0);
+			}
+			return 0;
 		}
 		#endregion
 
@@ -840,11 +907,34 @@ namespace GameServer
 				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + pRequest.GetInt("attacker_sugar", 0)));
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
 				if (pDefender != null && pDefender != pAttacker)
+				{
 					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") + pRequest.GetInt("defender_sugar", 0)));
+					GiveDefeatShield(pDefender, Json.ToInt(pLog["iStars"], 0));
+				}
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
 			return Ok(new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) });
+		}
+
+		/// <summary>
+		/// The shield a defender gets after an attack that took stars: the server definitions' length
+		/// for that many stars (DST, as ServerDefs.GetShieldTime reads it), from now; a longer shield
+		/// that is still on is kept.
+		/// </summary>
+		static void GiveDefeatShield(PlayerRecord pDefender, int iStars)
+		{
+			JsonArray pTimes = GameData.ServerDefs()["DST"] as JsonArray;
+			if (iStars <= 0 || pTimes == null || pTimes.Count == 0)
+				return;
+			int iSeconds = Json.ToInt(pTimes[Math.Min(iStars, pTimes.Count - 1)], 0);
+			long lNow = ServerState.Now();
+			long lLeft = Json.ToBool(pDefender.m_pInfo["shield_enabled"]) ? Json.ToLong(pDefender.m_pInfo["shield_since"]) + pDefender.GetInt("shield_duration") - lNow : 0;
+			if (iSeconds <= 0 || lLeft >= iSeconds)
+				return;
+			pDefender.m_pInfo["shield_enabled"] = true;
+			pDefender.m_pInfo["shield_since"] = lNow;
+			pDefender.SetInt("shield_duration", iSeconds);
 		}
 
 		/// <summary>
