@@ -1,0 +1,513 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// The player's base: building from the shop, upgrading and finishing now, collecting resources,
+	/// workers and trash, shields; driven from the boot through the menus' handlers as taps would.
+	/// </summary>
+	public class BaseTests : GameTest
+	{
+		#region Taps
+
+		/// <summary>
+		/// A tap on a button: the handler it is wired to.
+		/// </summary>
+		static void Tap(object pTarget, string sHandler)
+		{
+			MethodInfo pMethod = null;
+			for (System.Type type = pTarget.GetType(); pMethod == null && type != null; type = type.BaseType)
+				pMethod = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(m => m.Name == sHandler && m.GetParameters().Length == 0);
+			Assert.NotNull(pMethod);
+			pMethod.Invoke(pTarget, null);
+		}
+
+		static void Frames(int iFrames)
+		{
+			for (int i = 0; i < iFrames; i++)
+				EnginePlayer.Step();
+		}
+
+		static ManagementMenu Menu()
+		{
+			return PanelControllerBase.GetPanel<ManagementMenu>();
+		}
+
+		static PlayerInfo Data()
+		{
+			return Player.GetInstance().GetData();
+		}
+
+		static UIPopup CurrentPopup()
+		{
+			return UIPopupManager.GetInstance().GetCurrentPopup();
+		}
+
+		/// <summary>
+		/// The popup on top once it has opened (input is held while it animates in).
+		/// </summary>
+		static T Popup<T>() where T : UIPopup
+		{
+			RunUntil(() => CurrentPopup() is T && CurrentPopup().IsOpen() && !CurrentPopup().IsAnimating() && !UIManager.instance.IsInputLocked(), 200);
+			return (T)CurrentPopup();
+		}
+
+		static int Busy()
+		{
+			return BuildingsInfoManager.GetInstance().GetBusyWorkersAmount();
+		}
+
+		/// <summary>
+		/// Boots to the base and closes what opens on arrival (notice, rewards) with their close
+		/// buttons.
+		/// </summary>
+		void Arrive()
+		{
+			BootToBase();
+			for (int i = 0; i < 300; i++)
+			{
+				UIPopup pPopup = CurrentPopup();
+				if (pPopup != null && pPopup.IsOpen() && !pPopup.IsAnimating())
+					Tap(pPopup, "OnClickCloseButton");
+				EnginePlayer.Step();
+			}
+			Assert.Null(CurrentPopup());
+		}
+
+		/// <summary>
+		/// The player leaves the game (it pauses and saves: Leave), then starts it again (Return): the
+		/// same device comes back to its base, read from the server.
+		/// </summary>
+		void Restart()
+		{
+			Leave();
+			Return();
+		}
+
+		static void Leave()
+		{
+			foreach (GameObject pObject in Object.FindObjectsOfType<GameObject>())
+				if (pObject.transform.parent == null)
+					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
+			System.Diagnostics.Stopwatch pClock = System.Diagnostics.Stopwatch.StartNew();
+			while (pClock.Elapsed.TotalSeconds < 1)
+			{
+				EnginePlayer.Step();
+				System.Threading.Thread.Sleep(2);
+			}
+		}
+
+		void Return()
+		{
+			GameRestarter.Restart();
+			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			Arrive();
+		}
+
+		/// <summary>
+		/// A tap on a building: the one selected before is let go first (a tap on the ground).
+		/// </summary>
+		static void Select(BaseBuilding pBuilding)
+		{
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(null);
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pBuilding);
+			EnginePlayer.Step();
+		}
+
+		/// <summary>
+		/// The shop opened from the management menu's button, then the section's button; the item
+		/// view of eItem once the section's list is built.
+		/// </summary>
+		static ShoppingItemView OpenShopAt(string sMenuButton, string sSectionButton, System.Enum eItem)
+		{
+			Tap(Menu(), sMenuButton);
+			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
+			RunUntil(() => pShop.IsOpen() && !pShop.IsAnimating());
+			if (sSectionButton != null)
+				Tap(pShop, sSectionButton);
+			ShoppingItemView pView = null;
+			RunUntil(() => !LoadingScreen.IsShowing() && (pView = Object.FindObjectsOfType<ShoppingItemView>()
+				.FirstOrDefault(v => v.GetShoppingInfo() != null && v.GetShoppingInfo().GetEnumType().Equals(eItem))) != null, 300);
+			return pView;
+		}
+
+		/// <summary>
+		/// Buys a building in the shop's production section: the shop closes and the building is
+		/// placed, new, on a free spot of the terrain, waiting for the confirmation.
+		/// </summary>
+		static BaseBuilding ChooseInShop(BUILDING_TYPE eType)
+		{
+			Tap(OpenShopAt("OnClickShop", "OnClickProduction", eType), "OnClickBuy");
+			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
+			RunUntil(() => !pShop.IsOpen() && ManagementInputReceiver.GetInstance().IsNewTower(), 200);
+			// The player looks at where it stands before tapping.
+			Frames(5);
+			BaseBuilding pBuilding = ManagementInputReceiver.GetInstance().GetSelectedBuilding();
+			Assert.Equal(eType, pBuilding.GetBuildingType());
+			Assert.True(ManagementInputReceiver.GetInstance().MayPlace());
+			return pBuilding;
+		}
+
+		static Worker WorkerOn(BaseBuilding pBuilding)
+		{
+			return Object.FindObjectsOfType<Worker>().FirstOrDefault(w => w.IsWorking() && ReferenceEquals(w.TargetUnity, pBuilding));
+		}
+
+		static int Price(BUILDING_TYPE eType, int iLevel, RESOURCE_TYPE eResource)
+		{
+			UnitData pData = GameDataReader.GetBuildingData(eType, iLevel).Value;
+			return eResource == RESOURCE_TYPE.Thorium ? pData.GetPriceThorium() : pData.GetPriceNano();
+		}
+
+		/// <summary>
+		/// Each test starts from the game's statics cleared as its restart clears them (earlier tests
+		/// of the process leave them set).
+		/// </summary>
+		public BaseTests()
+		{
+			// In the restart's scene, as the restarter does it there.
+			Scenes.BuildLevel("Restart");
+			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
+			EnginePlayer.Reset();
+		}
+
+		/// <summary>
+		/// And ends clearing them, so the next test boots afresh.
+		/// </summary>
+		public override void Dispose()
+		{
+			GameRestarter pRestarter = Object.FindObjectOfType<GameRestarter>();
+			if (pRestarter != null)
+			{
+				RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnGameRestart);
+				pRestarter.ClearStatics();
+			}
+			base.Dispose();
+		}
+
+		#endregion
+
+		[Fact]
+		public void ABuildingChosenInTheShopIsPlacedPaidBuiltByAWorkerAndKeptByTheServer()
+		{
+			Arrive();
+			int iNano = Data().GetNano();
+			int iExtractors = BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.ExtractorThorium);
+
+			BaseBuilding pBuilding = ChooseInShop(BUILDING_TYPE.ExtractorThorium);
+			Assert.Equal(iNano, Data().GetNano());
+			Vector3 vPlace = pBuilding.transform.position;
+
+			Tap(Menu(), "OnClickConfirm");
+			Assert.False(ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.Equal(iNano - Price(BUILDING_TYPE.ExtractorThorium, 0, RESOURCE_TYPE.Nano), Data().GetNano());
+			Assert.True(pBuilding.IsUpgrading());
+			Assert.Equal(1, Busy());
+			Assert.NotNull(WorkerOn(pBuilding));
+
+			// Under construction for its build time (10 s), then done and the worker free again.
+			Frames(150);
+			Assert.True(pBuilding.IsUpgrading());
+			RunUntil(() => !pBuilding.IsUpgrading(), 1800);
+			Assert.Equal(BuildingState.READY, pBuilding.GetBuildingState());
+			Assert.Equal(0, Busy());
+			Assert.Null(WorkerOn(pBuilding));
+			Assert.Equal(iExtractors + 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.ExtractorThorium));
+
+			Restart();
+			Assert.Equal(iExtractors + 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.ExtractorThorium));
+			BaseBuilding pBack = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.ExtractorThorium)
+				.FirstOrDefault(b => b.transform.position == vPlace);
+			Assert.NotNull(pBack);
+			Assert.False(pBack.IsUpgrading());
+			Assert.Equal(iNano - Price(BUILDING_TYPE.ExtractorThorium, 0, RESOURCE_TYPE.Nano), Data().GetNano());
+		}
+
+		[Fact]
+		public void ABuildingNeedsAFreeWorkerAndItsPriceAndCancellingItReturnsPartOfIt()
+		{
+			Arrive();
+			int iNano = Data().GetNano();
+			BaseBuilding pExtractor = ChooseInShop(BUILDING_TYPE.ExtractorThorium);
+			Tap(Menu(), "OnClickConfirm");
+			BaseBuilding pWarehouse = ChooseInShop(BUILDING_TYPE.WarehouseThorium);
+			Tap(Menu(), "OnClickConfirm");
+			Assert.Equal(2, Busy());
+			Assert.Equal(Data().GetWorkerAmount(), Busy());
+			int iSpent = Price(BUILDING_TYPE.ExtractorThorium, 0, RESOURCE_TYPE.Nano) + Price(BUILDING_TYPE.WarehouseThorium, 0, RESOURCE_TYPE.Nano);
+			Assert.Equal(iNano - iSpent, Data().GetNano());
+
+			// Every worker is busy: the third building is not paid, the worker offer opens instead.
+			int iThorium = Data().GetThorium();
+			int iNanoExtractors = BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.ExtractorNano);
+			ChooseInShop(BUILDING_TYPE.ExtractorNano);
+			Tap(Menu(), "OnClickConfirm");
+			UpgradePurchasePopup pOffer = Popup<UpgradePurchasePopup>();
+			Assert.True(ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.Equal(iThorium, Data().GetThorium());
+			Tap(pOffer, "OnClickCloseButton");
+			RunUntil(() => CurrentPopup() == null);
+			Tap(Menu(), "OnClickCancel");
+			Frames(2);
+			Assert.False(ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.Equal(iNanoExtractors, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.ExtractorNano));
+			Assert.Equal(iThorium, Data().GetThorium());
+
+			// Cancelling a construction (confirmed in its popup) gives back the server's share of the
+			// price (CBR 0.5) and frees its worker.
+			Select(pWarehouse);
+			Tap(Menu(), "OnClickCancel");
+			Tap(Popup<GenericPopup>(), "OnClickConfirm");
+			Frames(30);
+			Assert.Equal(iNano - iSpent + Price(BUILDING_TYPE.WarehouseThorium, 0, RESOURCE_TYPE.Nano) / 2, Data().GetNano());
+			Assert.False(pWarehouse.gameObject.activeInHierarchy);
+			Assert.Equal(1, Busy());
+			Assert.NotNull(WorkerOn(pExtractor));
+
+			// A worker is free but the resource is short: the purchase of what is missing opens.
+			RunUntil(() => CurrentPopup() == null);
+			Data().SetThorium(Price(BUILDING_TYPE.ExtractorNano, 0, RESOURCE_TYPE.Thorium) - 1);
+			ChooseInShop(BUILDING_TYPE.ExtractorNano);
+			Tap(Menu(), "OnClickConfirm");
+			Popup<ResourcePurchasePopup>();
+			Assert.True(ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.Equal(Price(BUILDING_TYPE.ExtractorNano, 0, RESOURCE_TYPE.Thorium) - 1, Data().GetThorium());
+			Assert.Equal(1, Busy());
+		}
+
+		[Fact]
+		public void AnUpgradeStartsFromItsPopupAndFinishNowCompletesItForCrystals()
+		{
+			Arrive();
+			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			int iThorium = Data().GetThorium();
+			int iCash = Data().GetCash();
+
+			Select(pHall);
+			Tap(Menu(), "OnClickUpgrade");
+			BuildUpgradePopup pPopup = UIPopupManager.GetPopup<BuildUpgradePopup>();
+			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating());
+			Tap(pPopup, "OnClickUpgrade");
+			RunUntil(() => pHall.IsUpgrading() && !UIManager.instance.IsInputLocked(), 200);
+			Assert.Equal(iThorium - Price(BUILDING_TYPE.MainHall, 1, RESOURCE_TYPE.Thorium), Data().GetThorium());
+			Assert.Equal(0, pHall.GetLevel());
+			Assert.Equal(1, Busy());
+			Assert.NotNull(WorkerOn(pHall));
+
+			int iSeconds = DorvenexUtility.TicksToSeconds(pHall.GetUpgradeRemainingTicks());
+			int iCrystals = WebServiceHandler.GetInstance().m_ServerDefs.ConvertTimeToHC(iSeconds);
+			Assert.True(iCrystals > 0);
+			Tap(Menu(), "OnClickSpeedup");
+			Frames(30);
+			Assert.False(pHall.IsUpgrading());
+			Assert.Equal(1, pHall.GetLevel());
+			Assert.Equal(iCash - iCrystals, Data().GetCash());
+			Assert.Equal(0, Busy());
+
+			Restart();
+			pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			Assert.Equal(1, pHall.GetLevel());
+			Assert.False(pHall.IsUpgrading());
+			Assert.Equal(iCash - iCrystals, Data().GetCash());
+		}
+
+		[Fact]
+		public void UpgradesAndFinishNowAreRefusedWithoutWhatTheyNeed()
+		{
+			Arrive();
+			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			BaseBuilding pExtractor = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium);
+			BuildUpgradePopup pPopup = UIPopupManager.GetPopup<BuildUpgradePopup>();
+
+			// The extractor's next level needs a main hall of level 1.
+			Select(pExtractor);
+			Tap(Menu(), "OnClickUpgrade");
+			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating());
+			Tap(pPopup, "OnClickUpgrade");
+			Frames(60);
+			Assert.False(pExtractor.IsUpgrading());
+			Assert.Equal(0, Busy());
+
+			// Short of thorium: the purchase of what is missing opens instead.
+			int iPrice = Price(BUILDING_TYPE.MainHall, 1, RESOURCE_TYPE.Thorium);
+			Data().SetThorium(iPrice - 1);
+			Select(pHall);
+			Tap(Menu(), "OnClickUpgrade");
+			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating());
+			Tap(pPopup, "OnClickUpgrade");
+			ResourcePurchasePopup pPurchase = Popup<ResourcePurchasePopup>();
+			Assert.False(pHall.IsUpgrading());
+			Assert.Equal(iPrice - 1, Data().GetThorium());
+			Tap(pPurchase, "OnClickCloseButton");
+			RunUntil(() => CurrentPopup() == null);
+
+			// Finishing now without the crystals: nothing is taken and the way to the bank opens.
+			Data().SetThorium(iPrice);
+			Tap(Menu(), "OnClickUpgrade");
+			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating());
+			Tap(pPopup, "OnClickUpgrade");
+			RunUntil(() => pHall.IsUpgrading() && !UIManager.instance.IsInputLocked(), 200);
+			Data().SetCash(1);
+			Tap(Menu(), "OnClickSpeedup");
+			Frames(30);
+			Assert.True(pHall.IsUpgrading());
+			Assert.Equal(0, pHall.GetLevel());
+			Assert.Equal(1, Data().GetCash());
+			Popup<GenericPopup>();
+		}
+
+		[Fact]
+		public void ExtractorsProduceAndCollectingMovesTheirStockIntoStorageUpToItsCapacity()
+		{
+			Arrive();
+			ResourceColletor pNano = (ResourceColletor)BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorNano);
+			ResourceColletor pThorium = (ResourceColletor)BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium);
+			// A new player's extractors have stood long enough to be full.
+			Assert.Equal(pNano.GetResourceCapacity(), pNano.GetResourceCount());
+			int iStock = pNano.GetResourceCount();
+			int iNano = Data().GetNano();
+			Assert.True(iNano + iStock <= Data().GetMaximumNano());
+
+			Select(pNano);
+			Tap(Menu(), "OnClickCollect");
+			Assert.Equal(iNano + iStock, Data().GetNano());
+			Assert.Equal(0, pNano.GetResourceCount());
+
+			// It produces again at its rate (per hour): 40 s give about two units.
+			Frames(1200);
+			int iExpected = Mathf.FloorToInt(40f * pNano.GetProductionRate() / 3600f);
+			Assert.InRange(pNano.GetResourceCount(), iExpected - 1, iExpected + 1);
+			Assert.True(pNano.GetResourceCount() > 0);
+
+			// The storage holds only up to its capacity; the rest stays in the extractor.
+			int iFree = 200;
+			Data().SetThorium(Data().GetMaximumThorium() - iFree);
+			iStock = pThorium.GetResourceCount();
+			Assert.True(iStock > iFree);
+			Select(pThorium);
+			Tap(Menu(), "OnClickCollect");
+			Assert.Equal(Data().GetMaximumThorium(), Data().GetThorium());
+			Assert.Equal(iStock - iFree, pThorium.GetResourceCount());
+
+			// Full storage: nothing moves.
+			Frames(60);
+			iStock = pThorium.GetResourceCount();
+			Tap(Menu(), "OnClickCollect");
+			Assert.Equal(iStock, pThorium.GetResourceCount());
+			Assert.Equal(Data().GetMaximumThorium(), Data().GetThorium());
+
+			int iNanoNow = Data().GetNano();
+			Restart();
+			Assert.Equal(iNanoNow, Data().GetNano());
+		}
+
+		[Fact]
+		public void RemovingTrashCostsItsPriceTakesAWorkerForItsTimeAndClearsIt()
+		{
+			Arrive();
+			EncodedList<BaseBuilding> vTrash = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash);
+			int iTrash = vTrash.Count;
+			Assert.True(iTrash > 0);
+			BaseBuilding pTrash = vTrash.OrderByDescending(b => b.GetLevel()).First();
+			int iPrice = Price(BUILDING_TYPE.Trash, pTrash.GetLevel(), RESOURCE_TYPE.Thorium);
+			int iThorium = Data().GetThorium();
+			int iCash = Data().GetCash();
+
+			Select(pTrash);
+			Tap(Menu(), "OnClickRemoveTrash");
+			Frames(2);
+			Assert.True(pTrash.IsUpgrading());
+			Assert.Equal(iThorium - iPrice, Data().GetThorium());
+			Assert.Equal(1, Busy());
+			Assert.NotNull(WorkerOn(pTrash));
+
+			int iSeconds = GameDataReader.GetBuildingData(BUILDING_TYPE.Trash, pTrash.GetLevel()).Value.GetBuildTime();
+			RunUntil(() => !pTrash.gameObject.activeInHierarchy, (iSeconds + 20) * 30);
+			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+			Assert.Equal(0, Busy());
+			Assert.True(Data().GetCash() >= iCash);
+
+			// Short of thorium, the next one stays.
+			BaseBuilding pNext = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash).First();
+			Data().SetThorium(Price(BUILDING_TYPE.Trash, pNext.GetLevel(), RESOURCE_TYPE.Thorium) - 1);
+			Select(pNext);
+			Tap(Menu(), "OnClickRemoveTrash");
+			Frames(2);
+			Assert.False(pNext.IsUpgrading());
+			Popup<ResourcePurchasePopup>();
+		}
+
+		[Fact]
+		public void AShieldFromTheShopCostsItsCrystalsAndLastsItsTime()
+		{
+			Arrive();
+			int iCash = Data().GetCash();
+			Assert.False(Data().IsShieldEnabled());
+
+			ShoppingItemView pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
+			ShoppingInfo pInfo = pView.GetShoppingInfo();
+			int iSeconds = DorvenexUtility.GetShieldDuration(pInfo.GetData());
+			int iPrice = pInfo.GetItemPrice();
+			Tap(pView, "OnClickBuy");
+			Tap(Popup<GenericPopup>(), "OnClickConfirm");
+			RunUntilReal(() => Data().IsShieldEnabled(), 10f);
+			Assert.Equal(iCash - iPrice, Data().GetCash());
+			long lLeft = Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond;
+			Assert.InRange(lLeft, iSeconds - 60, iSeconds);
+
+			// Its time runs down with the clock.
+			Frames(300);
+			Assert.True(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond < lLeft);
+
+			// Kept by the server.
+			Restart();
+			Assert.True(Data().IsShieldEnabled());
+			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 120, iSeconds);
+			Assert.Equal(iCash - iPrice, Data().GetCash());
+
+			// Without the crystals the shield is refused: the way to the bank opens.
+			Data().SetCash(iPrice - 1);
+			pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
+			long lBefore = Data().GetShieldDuration();
+			Tap(pView, "OnClickBuy");
+			Frames(30);
+			Assert.Equal(iPrice - 1, Data().GetCash());
+			Assert.Equal(lBefore, Data().GetShieldDuration());
+		}
+
+		[Fact]
+		public void AfterADefeatThePlayerFindsAShieldOfTheServersLengthForTheStarsLost()
+		{
+			Arrive();
+			int iMe = Data().GetId();
+			Assert.False(Data().IsShieldEnabled());
+
+			// The player is away when another player ends an attack on this base with two stars.
+			Leave();
+			using (System.Net.Http.HttpClient pHttp = new System.Net.Http.HttpClient())
+			{
+				string sLogin = pHttp.PostAsync(TestServer.Url + "session", new System.Net.Http.FormUrlEncodedContent(new[]
+				{
+					new System.Collections.Generic.KeyValuePair<string, string>("data", "{\"device_id\":\"attacker-" + System.Guid.NewGuid().ToString("N") + "\"}"),
+				})).Result.Content.ReadAsStringAsync().Result;
+				string sCtag = System.Text.Json.JsonDocument.Parse(sLogin).RootElement.GetProperty("result").GetProperty("ctag").GetString();
+				string sLog = pHttp.PostAsync(TestServer.Url + "saveAttackLog", new System.Net.Http.FormUrlEncodedContent(new[]
+				{
+					new System.Collections.Generic.KeyValuePair<string, string>("ctag", sCtag),
+					new System.Collections.Generic.KeyValuePair<string, string>("attack_log", "{\"iDefenderPlayerId\":" + iMe + ",\"iStars\":2,\"bAttackerWon\":true}"),
+					new System.Collections.Generic.KeyValuePair<string, string>("battle_finished", "True"),
+				})).Result.Content.ReadAsStringAsync().Result;
+				Assert.Equal(1, System.Text.Json.JsonDocument.Parse(sLog).RootElement.GetProperty("passed").GetInt32());
+			}
+
+			Return();
+			Assert.True(Data().IsShieldEnabled());
+			int iSeconds = WebServiceHandler.GetInstance().m_ServerDefs.GetShieldTime(2);
+			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 120, iSeconds);
+		}
+	}
+}
