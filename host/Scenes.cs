@@ -35,6 +35,7 @@ public static class Scenes
 			case "Base Management":
 				BuildCommon(true);
 				BuildWorld(true);
+				BuildShopPrefabs();
 				break;
 			default:
 				BuildCommon(false);
@@ -141,6 +142,68 @@ public static class Scenes
 			pPool.m_PreloadInstances = false;
 			SetField(pPool, "m_Prefab", pPrefab);
 		}
+	}
+
+	/// <summary>
+	/// The shop popup's prefab holds its list items' prefabs in its pools, as the item prefabs are
+	/// made: a container (ShoppingItemViewContainer) of one item view, or of two for the bank's
+	/// double view; the discount tag (a sprite with text) and the new tag. Like the buildings'
+	/// prefabs, they are inactive objects of the level.
+	/// </summary>
+	private static void BuildShopPrefabs()
+	{
+		GameObject pPrefabs = new GameObject("ShopItemPrefabs");
+		pPrefabs.SetActive(false);
+		ShoppingPopup pShop = Resources.Load(UIPopupManager.GetPopupsDir() + typeof(ShoppingPopup).Name, typeof(ShoppingPopup)) as ShoppingPopup;
+		SetPoolPrefab(pShop, "m_pSingleItemViewPool", ShopItemContainer(pPrefabs, 1));
+		SetPoolPrefab(pShop, "m_pSingleItemBigViewPool", ShopItemContainer(pPrefabs, 1));
+		SetPoolPrefab(pShop, "m_pDoubleItemViewPool", ShopItemContainer(pPrefabs, 2));
+		GameObject pDiscountTag = Child(pPrefabs, "DiscountTag");
+		pDiscountTag.AddComponent<UISimpleSprite>();
+		SetPoolPrefab(pShop, "m_pDiscountTagPool", pDiscountTag);
+		SetPoolPrefab(pShop, "m_pNewTagPool", Child(pPrefabs, "NewTag"));
+	}
+
+	private static GameObject ShopItemContainer(GameObject pParent, int iViews)
+	{
+		GameObject pPrefab = Child(pParent, typeof(ShoppingItemViewContainer).Name + iViews);
+		ShoppingItemViewContainer pContainer = pPrefab.AddComponent<ShoppingItemViewContainer>();
+		GameObject pView = Resources.Load("Prefabs/Shopping/" + typeof(ShoppingItemView).Name, typeof(GameObject)) as GameObject;
+		ShoppingItemView[] vViews = new ShoppingItemView[iViews];
+		for (int i = 0; i < iViews; i++)
+		{
+			vViews[i] = Copy(pPrefab, pView).GetComponent<ShoppingItemView>();
+			// The view's buy button is a prefab of its own, its labels set in it.
+			Object.DestroyImmediate(vViews[i].transform.Find("m_btnBuyButton").gameObject);
+			ShoppingBuyButton pBuy = Copy(vViews[i].gameObject, Resources.Load("Prefabs/Shopping/" + typeof(ShoppingBuyButton).Name, typeof(GameObject)) as GameObject).GetComponent<ShoppingBuyButton>();
+			pBuy.scriptWithMethodToInvoke = vViews[i];
+			pBuy.methodToInvoke = "OnClickBuy";
+			SetField(vViews[i], "m_btnBuyButton", pBuy);
+		}
+		SetField(pContainer, "m_vShoppingItemView", vViews);
+		return pPrefab;
+	}
+
+	/// <summary>
+	/// A copy of a prefab under pParent, made asleep as the objects of a prefab are.
+	/// </summary>
+	private static GameObject Copy(GameObject pParent, GameObject pPrefab)
+	{
+		pPrefab.SetActive(false);
+		GameObject pCopy = (GameObject)Object.Instantiate(pPrefab);
+		pPrefab.SetActive(true);
+		pCopy.name = pPrefab.name;
+		pCopy.transform.parent = pParent.transform;
+		pCopy.SetActive(true);
+		return pCopy;
+	}
+
+	private static void SetPoolPrefab(ShoppingPopup pShop, string sPool, GameObject pPrefab)
+	{
+		System.Reflection.FieldInfo pField = typeof(ShoppingPopup).GetField(sPool, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		SpawnPool pPool = (SpawnPool)pField.GetValue(pShop);
+		if (pPool.GetPrefab() == null)
+			SetField(pPool, "m_Prefab", pPrefab);
 	}
 
 	/// <summary>

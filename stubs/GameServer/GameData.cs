@@ -103,7 +103,7 @@ namespace GameServer
 		/// The server definitions, read by ServerDefs (short keys). DSSO 0 leaves resources to the
 		/// client (it sends them in player_save); CSS 0 turns the response cache off; CRS 0 keeps
 		/// requests uncompressed; DCH 0 turns cheat handling off; LS 0 keeps the server save
-		/// authoritative over the local one.
+		/// authoritative over the local one; SB, the shop's banner address, is empty (no sale art).
 		/// </summary>
 		public static JsonObject ServerDefs()
 		{
@@ -160,6 +160,7 @@ namespace GameServer
 				["GTG"] = Ints(1, 20, 260, 1000),
 				["RAFC"] = 3,
 				["DCD"] = "none",
+				["SB"] = string.Empty,
 				["CCF"] = 40000,
 				["MIN_CWM"] = 10,
 				["CMML"] = 50,

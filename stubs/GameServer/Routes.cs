@@ -23,6 +23,7 @@ namespace GameServer
 	{
 		const string SUCCESS = "RES_OPERATION_SUCCESS";
 		const string NO_DATA = "ERROR_NO_DATA";
+		const string NOT_ENOUGH_CRYSTALS = "ERROR_NOT_ENOUGH_CASH";
 		/// <summary>A new clan's league: the lowest of the game's data (LeagueDataConfig, level 1 the top).</summary>
 		const int LOWEST_LEAGUE = 10;
 		const int ROLE_MEMBER = 1;
@@ -216,7 +217,7 @@ namespace GameServer
 
 			// Spending and resources (the client keeps its own balances: DSSO 0).
 			t["purchaseItem"] = PurchaseItem;
-			t["convertHardToSoftCurrency"] = r => WithMe(r, p => { ApplyPending(r, p); return OkBalance(p); });
+			t["convertHardToSoftCurrency"] = ConvertHardToSoftCurrency;
 			t["requestCrystal"] = r => WithMe(r, p => { p.SetInt("preemium_coins", p.GetInt("preemium_coins") + Math.Max(0, r.GetInt("amount", 0))); return OkBalance(p); });
 			t["speedUp"] = r => WithMe(r, p => Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["new_value"] = p.GetInt("preemium_coins") })));
 			t["addWorker"] = r => WithMe(r, p => { p.SetInt("worker_amount", p.GetInt("worker_amount") + 1); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["worker_amount"] = p.GetInt("worker_amount") })); });
@@ -697,7 +698,9 @@ namespace GameServer
 
 		/// <summary>
 		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
-		/// balances the client last saved; prices stay the client's (DSSO 0).
+		/// balances the client last saved; a shield or a worker bought in the shop is paid here in
+		/// crystals at the shop's price (other prices stay the client's, DSSO 0), refused when the
+		/// crystals are short.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
@@ -706,6 +709,10 @@ namespace GameServer
 				ApplyPending(pRequest, p);
 				string sClass = pRequest.Get("item_class", string.Empty);
 				int iLevel = pRequest.GetInt("item_level", 0);
+				int iPrice = ShopPrice(sClass, iLevel);
+				if (iPrice > p.GetInt("preemium_coins"))
+					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
+				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iPrice);
 				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
@@ -721,6 +728,70 @@ namespace GameServer
 				pResult["hero_save"] = p.m_sHeroSave;
 				return Ok(pResult);
 			});
+		}
+
+		/// <summary>
+		/// The crystal price of a shop item (ShoppingInfo.xml): a shield by its length in seconds
+		/// (data "id;seconds", price), a worker by the workers owned (data: one price per count);
+		/// 0 for anything else.
+		/// </summary>
+		int ShopPrice(string sClass, int iLevel)
+		{
+			if (sClass != "Shield" && sClass != "Worker")
+				return 0;
+			System.Xml.Linq.XElement pShop = System.Xml.Linq.XElement.Parse(m_pData.ReadFile("ShoppingInfo.xml"));
+			foreach (System.Xml.Linq.XElement pItem in pShop.Elements("Item"))
+			{
+				if ((string)pItem.Attribute("type") != sClass)
+					continue;
+				string sData = (string)pItem.Attribute("data") ?? string.Empty;
+				if (sClass == "Worker")
+				{
+					string[] vPrices = sData.Split(',');
+					return int.Parse(vPrices[Math.Clamp(iLevel - 1, 0, vPrices.Length - 1)], CultureInfo.InvariantCulture);
+				}
+				if (sData.Substring(sData.IndexOf(';') + 1) == iLevel.ToString(CultureInfo.InvariantCulture))
+					return int.Parse((string)pItem.Attribute("price") ?? "0", CultureInfo.InvariantCulture);
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Crystals to gold ("GOLD") or elixir ("ELIXIR"): sc_amount of the resource for the crystals
+		/// the server definitions' conversion table gives that amount (GCR/GCG, GER/GEG: crystals
+		/// interpolated between the two points around the amount, rounded up, at least 1), as the
+		/// shop prices it. Refused when the crystals are short.
+		/// </summary>
+		Reply ConvertHardToSoftCurrency(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				string sCurrency = pRequest.Get("soft_currency");
+				int iAmount = pRequest.GetInt("sc_amount", 0);
+				string sKey = sCurrency == "GOLD" ? "gold" : sCurrency == "ELIXIR" ? "elixir" : null;
+				if (sKey == null || iAmount <= 0)
+					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_REQUEST_INVALID" }) };
+				JsonObject pDefs = GameData.ServerDefs();
+				int iCost = GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
+				if (iCost > p.GetInt("preemium_coins"))
+					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
+				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iCost);
+				p.SetInt(sKey, p.GetInt(sKey) + iAmount);
+				return OkBalance(p);
+			});
+		}
+
+		static int GemsFor(int iAmount, JsonArray pRange, JsonArray pGems)
+		{
+			int iPoints = Math.Min(pRange.Count, pGems.Count);
+			int i = 0;
+			while (i < iPoints - 2 && iAmount > Json.ToInt(pRange[i + 1]))
+				++i;
+			float fFrom = Json.ToInt(pRange[i]), fTo = Json.ToInt(pRange[i + 1]);
+			float fGemsFrom = Json.ToInt(pGems[i]), fGemsTo = Json.ToInt(pGems[i + 1]);
+			float fGems = fGemsFrom + (iAmount - fFrom) * (fGemsTo - fGemsFrom) / Math.Max(1f, fTo - fFrom);
+			return Math.Max(1, (int)Math.Ceiling(fGems));
 		}
 		#endregion
 
