@@ -4,7 +4,7 @@ using System.Collections;
 /// <summary>
 /// Boot behaviour of the first scene (Loadmap). It holds the publisher and the server list as the
 /// scene sets them, hands the servers to the web service, loads the server definitions and the game
-/// data, logs the device in, and goes on to the player's base, or to the first tutorial for a player
+/// data, asks the store for its products, logs the device in, and goes on to the player's base, or to the first tutorial for a player
 /// who has not cleared it.
 /// </summary>
 public class MapLoadScript : MonoBehaviour
@@ -59,6 +59,9 @@ public class MapLoadScript : MonoBehaviour
 
 		yield return StartCoroutine(GameDataDownloader.GetInstance().InitDownloadCoroutine(this));
 		Debug.Log("MapLoadScript: game data loaded");
+
+		// The store's products (the game data's IAPInfo) are asked of the store for their details.
+		StoreManager.DownloadStoreInfo(null);
 
 		WebServiceHandler.GetInstance().LoadUserSession();
 		bDone = false;

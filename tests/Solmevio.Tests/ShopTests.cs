@@ -9,7 +9,23 @@ namespace Solmevio.Tests
 	public class ShopTests : GameTest
 	{
 		readonly ITestOutputHelper m_pOut;
-		public ShopTests(ITestOutputHelper pOut) { m_pOut = pOut; }
+		/// <summary>
+		/// The game's singletons outlive the engine's reset: they are cleared as the game's restart
+		/// clears them, so each test starts as a fresh start on a new device (a new player).
+		/// </summary>
+		public ShopTests(ITestOutputHelper pOut)
+		{
+			m_pOut = pOut;
+			Scenes.BuildLevel("Restart");
+			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
+			EnginePlayer.Reset();
+		}
+
+		public override void Dispose()
+		{
+			GoogleIAB.ResetAnswers();
+			base.Dispose();
+		}
 
 		/// <summary>A tap on a button wired in a prefab: the handler method it sends.</summary>
 		static object Tap(object pTarget, string sMethod, params object[] vArgs)
@@ -95,17 +111,16 @@ namespace Solmevio.Tests
 			Assert.Equal(iThorium + iAmount, pData.GetThorium());
 			Assert.Equal(iCash - iPrice, pData.GetCash());
 			iCash = pData.GetCash();
-			RunUntil(() => OpenPopup() != null);
-			Tap(OpenPopup(), "OnClickConfirm");
+			Assert.Equal(Lokaki.GetText("Shop_ResourceBought_Title"), PopupTexts()[0]);
+			ConfirmPopup();
 
 			// The shield section: the one-day shield, confirmed, is paid and switched on.
 			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
 			Tap(pShop, "OnClickBack");
-			RunUntil(() => OpenPopup() == null && !LoadingScreen.IsShowing());
 			Tap(pShop, "OnClickShield");
 			RunUntil(() => !LoadingScreen.IsShowing() && Items().Any(v => v.GetShoppingInfo().GetEnumType().Equals(SHOPPING_MISC.Shield)));
 			BuyButton(SHOPPING_MISC.Shield, "0;86400").InvokeAction();
-			RunUntil(() => OpenPopup() != null);
+			PopupTexts();
 			Tap(OpenPopup(), "OnClickConfirm");
 			RunUntilReal(() => pData.GetCash() != iCash, 10);
 			Assert.Equal(iCash - 100, pData.GetCash());
@@ -120,6 +135,78 @@ namespace Solmevio.Tests
 			Assert.Equal(iThoriumNow, pData.GetThorium());
 			Assert.Equal(iCashNow, pData.GetCash());
 			Assert.True(pData.IsShieldEnabled());
+		}
+
+		[Fact]
+		public void ACrystalPackBoughtThroughTheStoreEndsUnpaidThroughTheFailurePopup()
+		{
+			// The store lists the game's first pack (a test's own answer; the stand-in lists none).
+			GoogleIAB.ListedProducts.Add(new GoogleSkuInfo { productId = "crystal_pack_1", title = "80 crystals", description = "A few crystals", price = "$0.99", priceCurrencyCode = "USD" });
+			BootToBase();
+			CloseStartPopups();
+			var pData = Player.GetInstance().GetData();
+			int iCash = pData.GetCash();
+
+			OpenShop("OnClickCash");
+			// Only the pack the store lists is offered.
+			Assert.Equal(new[] { "1" }, Items().Where(v => v.GetShoppingInfo().GetEnumType().Equals(RESOURCE_TYPE.Cash)).Select(v => v.GetShoppingInfo().GetData()).ToArray());
+			BuyButton(RESOURCE_TYPE.Cash, "1").InvokeAction();
+			string[] vTexts = PopupTexts();
+			Assert.Equal(Lokaki.GetText("payment_failed_title"), vTexts[0]);
+			Assert.StartsWith(Lokaki.GetText("payment_failed").Replace("<Error>", GoogleIAB.PurchaseError), vTexts[1]);
+			ConfirmPopup();
+			Assert.False(StoreManager.IsBuyingItem());
+			Assert.False(StoreManager.HasPendentPurchase());
+			Assert.Equal(iCash, pData.GetCash());
+		}
+
+		/// <summary>The texts of the generic popup on screen, once it is there.</summary>
+		string[] PopupTexts()
+		{
+			RunUntilReal(() => OpenPopup() != null && !OpenPopup().IsAnimating(), 10);
+			GenericPopup pPopup = OpenPopup();
+			return new[] { Field<SpriteText>(pPopup, "m_labelTitle").Text, Field<SpriteTextBase>(pPopup, "m_labelDescription").Text };
+		}
+
+		void ConfirmPopup()
+		{
+			Tap(OpenPopup(), "OnClickConfirm");
+			RunUntil(() => OpenPopup() == null && !LoadingScreen.IsShowing() && !UIManager.instance.IsInputLocked());
+		}
+
+		[Fact]
+		public void StorePurchasesThatAreNotPaidCreditNothing()
+		{
+			GoogleIAB.ListedProducts.Add(new GoogleSkuInfo { productId = "crystal_pack_1", title = "80 crystals", price = "$0.99", priceCurrencyCode = "USD" });
+			BootToBase();
+			CloseStartPopups();
+			var pData = Player.GetInstance().GetData();
+			int iCash = pData.GetCash();
+			ShoppingPopup pShop = OpenShop("OnClickCash");
+
+			// A pack the store does not list is not offered; bought anyway (the bank's buy handler,
+			// as from a list shown before), it fails through the failure popup.
+			Assert.DoesNotContain(Items(), v => v.GetShoppingInfo().GetEnumType().Equals(RESOURCE_TYPE.Cash) && v.GetShoppingInfo().GetData() == "2");
+			pShop.OnClickBuy(GameDataReader.GetShoppingInfo(RESOURCE_TYPE.Cash, 2));
+			Assert.Equal(Lokaki.GetText("payment_failed_title"), PopupTexts()[0]);
+			ConfirmPopup();
+			Assert.False(StoreManager.IsBuyingItem());
+
+			// The player cancels in the store: the cancel popup.
+			GoogleIAB.PurchaseError = "User canceled";
+			BuyButton(RESOURCE_TYPE.Cash, "1").InvokeAction();
+			Assert.StartsWith(Lokaki.GetText("payment_canceled").Replace("<Error>", "User canceled"), PopupTexts()[1]);
+			ConfirmPopup();
+
+			// A store that says it was paid: the server does not verify the receipt, so nothing is
+			// credited and the kept transaction is dropped.
+			GoogleIAB.PaidPurchase = new GooglePurchase { productId = "crystal_pack_1", orderId = "order-1", purchaseToken = "token-1", signature = "sig", originalJson = "{}", purchaseState = GooglePurchase.GooglePurchaseState.Purchased };
+			BuyButton(RESOURCE_TYPE.Cash, "1").InvokeAction();
+			Assert.Equal(Lokaki.GetText("STORE_PURCHASE_ERROR").Replace("<Error>", "ERROR_PURCHASE_NOT_VERIFIED"), PopupTexts()[1]);
+			ConfirmPopup();
+			Assert.False(StoreManager.HasPendentPurchase());
+			Assert.False(StoreManager.IsBuyingItem());
+			Assert.Equal(iCash, pData.GetCash());
 		}
 	}
 }

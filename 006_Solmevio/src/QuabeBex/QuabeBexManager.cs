@@ -279,10 +279,10 @@ namespace QuabeBex {
 
       if( prod != null ) { Log( "prod != null [" + prod.Name + "]" ); }
 
-      // A product that exists but is disabled still resolves a store here, while prod stays null
-      // and is passed on as null.
+      // A product that exists but is disabled (the store gave no details of it) still resolves a
+      // store here, while prod stays null: it is not bought, and fails as a product with no store.
       QuabeBex pStore = GetStoreByProductName( sName );
-      if( pStore ) {
+      if( pStore && prod != null ) {
         pStore.SetCallbacks( pPurchaseSuccess , pPurchaseCancelled , pPurchaseFailed );
         pStore.PurchaiseProduct( prod , 1 );
         m_pLastStore = pStore;
