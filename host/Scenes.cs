@@ -54,7 +54,12 @@ public static class Scenes
 	{
 		GameObject pBoot = Root("MapLoadScript");
 		pBoot.AddComponent<MapLoadScript>().m_vServerList = ServerList;
-		Child(pBoot, "RenrenorAdSystem").AddComponent<Solmevio.AdSystem.RenrenorAdSystem>();
+		GameObject pAds = Child(pBoot, "RenrenorAdSystem");
+		pAds.AddComponent<Solmevio.AdSystem.RenrenorAdSystem>();
+		// The ad networks the ad system collects from its children: Fyber (rewarded videos and
+		// interstitials) and AdMob (interstitials).
+		Child(pAds, "RenrenorFyber").AddComponent<RenrenorFyber>();
+		Child(pAds, "TalmeBex").AddComponent<TalmeBex>();
 		Child(pBoot, "RenrenorFacebook").AddComponent<RenrenorFacebook>();
 		GameObject pAnalytics = Child(pBoot, "RenrenorAnalyticsManager");
 		pAnalytics.AddComponent<RenrenorAnalyticsManager>();
@@ -148,7 +153,7 @@ public static class Scenes
 	/// The shop popup's prefab holds its list items' prefabs in its pools, as the item prefabs are
 	/// made: a container (ShoppingItemViewContainer) of one item view, or of two for the bank's
 	/// double view; the discount tag (a sprite with text) and the new tag. Like the buildings'
-	/// prefabs, they are inactive objects of the level.
+	/// prefabs, they are inactive objects of the level. Its list has its collider.
 	/// </summary>
 	private static void BuildShopPrefabs()
 	{
@@ -162,6 +167,10 @@ public static class Scenes
 		pDiscountTag.AddComponent<UISimpleSprite>();
 		SetPoolPrefab(pShop, "m_pDiscountTagPool", pDiscountTag);
 		SetPoolPrefab(pShop, "m_pNewTagPool", Child(pPrefabs, "NewTag"));
+		// The shop's list takes its taps and drags on its collider.
+		UIScrollList pList = (UIScrollList)typeof(ShoppingPopup).GetField("m_listShoppingItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pShop);
+		if (pList.collider == null)
+			pList.gameObject.AddComponent<BoxCollider>();
 	}
 
 	private static GameObject ShopItemContainer(GameObject pParent, int iViews)

@@ -168,10 +168,12 @@ namespace Solmevio.Tests
 			return new[] { Field<SpriteText>(pPopup, "m_labelTitle").Text, Field<SpriteTextBase>(pPopup, "m_labelDescription").Text };
 		}
 
+		/// <summary>OK on the generic popup; runs until it closed and the screen takes taps again.</summary>
 		void ConfirmPopup()
 		{
-			Tap(OpenPopup(), "OnClickConfirm");
-			RunUntil(() => OpenPopup() == null && !LoadingScreen.IsShowing() && !UIManager.instance.IsInputLocked());
+			GenericPopup pPopup = OpenPopup();
+			Tap(pPopup, "OnClickConfirm");
+			RunUntilReal(() => !pPopup.IsAnimating() && !LoadingScreen.IsShowing() && !UIManager.instance.IsInputLocked(), 10);
 		}
 
 		[Fact]
@@ -207,6 +209,38 @@ namespace Solmevio.Tests
 			Assert.False(StoreManager.HasPendentPurchase());
 			Assert.False(StoreManager.IsBuyingItem());
 			Assert.Equal(iCash, pData.GetCash());
+		}
+
+		[Fact]
+		public void RewardedAdButtonsReportNoAdAvailable()
+		{
+			BootToBase();
+			CloseStartPopups();
+			var pData = Player.GetInstance().GetData();
+			int iCash = pData.GetCash();
+
+			// The bank's free crystals: a video is asked of the ad networks, which never fill.
+			OpenShop("OnClickCash");
+			BuyButton(RESOURCE_TYPE.AdCash, "0").InvokeAction();
+			string[] vTexts = PopupTexts();
+			Assert.Equal(Lokaki.GetText(CommonStrings.AD_SYSTEM_NO_ADS_AVAILABLE_1637), vTexts[1]);
+			ConfirmPopup();
+			Assert.Equal(iCash, pData.GetCash());
+			Tap(UIPopupManager.GetPopup<ShoppingPopup>(), "OnClickCloseButton");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() == null && !UIManager.instance.IsInputLocked());
+
+			// An extractor's boost for a video: the offer, then no video.
+			ResourceColletor pExtractor = (ResourceColletor)BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium);
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pExtractor);
+			RunUntil(() => !UIManager.instance.IsInputLocked());
+			ManagementMenu pMenu = PanelControllerBase.GetPanel<ManagementMenu>();
+			Tap(pMenu, "OnClickBoostWithAds");
+			Assert.Equal(Lokaki.GetText("ingui_1217").Replace("<Amount>", WebServiceHandler.GetInstance().m_ServerDefs.GetResourceBoosterWithAdsFactor().ToString("g")), PopupTexts()[0]);
+			ConfirmPopup();
+			vTexts = PopupTexts();
+			Assert.Equal(Lokaki.GetText(CommonStrings.AD_SYSTEM_NO_ADS_AVAILABLE_1637), vTexts[1]);
+			ConfirmPopup();
+			Assert.False(pExtractor.HasBoost());
 		}
 	}
 }
