@@ -3,9 +3,9 @@ using System.Collections;
 
 /// <summary>
 /// Boot behaviour of the first scene (Loadmap). It holds the publisher and the server list as the
-/// scene sets them, hands the servers to the web service, loads the server definitions and the game
-/// data, asks the store for its products, logs the device in, and goes on to the player's base, or to the first tutorial for a player
-/// who has not cleared it.
+/// scene sets them, applies the saved options, hands the servers to the web service, loads the
+/// server definitions and the game data, asks the store for its products, logs the device in, and
+/// goes on to the player's base, or to the first tutorial for a player who has not cleared it.
 /// </summary>
 public class MapLoadScript : MonoBehaviour
 {
@@ -44,6 +44,8 @@ public class MapLoadScript : MonoBehaviour
 	protected IEnumerator Start()
 	{
 		DontDestroyOnLoad(gameObject);
+		// The player's options: the saved language (or the device's) is the one the texts use.
+		DorvenexGameSaver.InitOptions();
 
 		WebServiceScript.GetInstance().Publisher = m_Publisher;
 		WebServiceScript.GetInstance().VersionInfo = m_sVersionInfo;

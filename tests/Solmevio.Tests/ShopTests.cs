@@ -24,6 +24,7 @@ namespace Solmevio.Tests
 		public override void Dispose()
 		{
 			GoogleIAB.ResetAnswers();
+			Lokaki.SetCurrentLanguage(Lokaki.LANGUAGES.English);
 			base.Dispose();
 		}
 
@@ -241,6 +242,114 @@ namespace Solmevio.Tests
 			Assert.Equal(Lokaki.GetText(CommonStrings.AD_SYSTEM_NO_ADS_AVAILABLE_1637), vTexts[1]);
 			ConfirmPopup();
 			Assert.False(pExtractor.HasBoost());
+		}
+
+		GameSettingsPopup OpenSettings()
+		{
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickSettings");
+			GameSettingsPopup pSettings = UIPopupManager.GetPopup<GameSettingsPopup>();
+			RunUntil(() => pSettings.IsOpen() && !pSettings.IsAnimating() && !UIManager.instance.IsInputLocked());
+			return pSettings;
+		}
+
+		/// <summary>The settings' change name button, a name typed and confirmed.</summary>
+		ChooseNickPopup ChangeName(GameSettingsPopup pSettings, string sName)
+		{
+			Tap(pSettings, "OnClickChangeName");
+			ChooseNickPopup pNick = UIPopupManager.GetPopup<ChooseNickPopup>();
+			RunUntil(() => pNick.IsOpen() && !pNick.IsAnimating() && !UIManager.instance.IsInputLocked());
+			Field<UITextField>(pNick, "m_fieldName").Text = sName;
+			Tap(pNick, "OnClickChoose");
+			RunUntilReal(() => !pNick.IsOpen() || Field<SpriteText>(pNick, "m_labelError").gameObject.activeSelf, 10);
+			RunUntil(() => !pNick.IsAnimating() && !UIManager.instance.IsInputLocked());
+			return pNick;
+		}
+
+		void Restart()
+		{
+			GameRestarter.Restart();
+			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			BootToBase();
+			CloseStartPopups();
+		}
+
+		[Fact]
+		public void SoundAndNameSetInTheSettingsAreSavedAndApplied()
+		{
+			BootToBase();
+			CloseStartPopups();
+
+			// The sliders: effects off, music at 40%.
+			GameSettingsPopup pSettings = OpenSettings();
+			Field<UISlider>(pSettings, "m_sliderAudioSfx").Value = 0f;
+			Field<UISlider>(pSettings, "m_sliderAudioMusic").Value = 0.4f;
+			Assert.False(VelsaniaSound.IsSoundGroupEnabled(SOUND_GROUP.SFX));
+			Assert.Equal(0f, VelsaniaSound.GetGroupFactor(SOUND_GROUP.SFX));
+			Assert.Equal(0.4f, VelsaniaSound.GetGroupFactor(SOUND_GROUP.MUSIC), 3);
+
+			// The new name is the player's and the server's.
+			Assert.False(ChangeName(pSettings, "Commander").IsOpen());
+			Assert.Equal("Commander", Player.GetInstance().GetData().GetName());
+
+			// The next start: the same sounds and name, and the sliders show them.
+			Restart();
+			Assert.Equal("Commander", Player.GetInstance().GetData().GetName());
+			Assert.Equal(0f, VelsaniaSound.GetGroupFactor(SOUND_GROUP.SFX));
+			Assert.Equal(0.4f, VelsaniaSound.GetGroupFactor(SOUND_GROUP.MUSIC), 3);
+			pSettings = OpenSettings();
+			Assert.Equal(0f, Field<UISlider>(pSettings, "m_sliderAudioSfx").Value);
+			Assert.Equal(0.4f, Field<UISlider>(pSettings, "m_sliderAudioMusic").Value, 3);
+		}
+
+		/// <summary>The next start is the first of a new run of the program (options and graphics are applied once a run).</summary>
+		static void NewRun()
+		{
+			typeof(DorvenexGameSaver).GetField("m_bIsInitiated", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, false);
+			typeof(GraphicSettings).GetField("m_bStarted", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		}
+
+		[Fact]
+		public void NameRulesLanguageAndGraphicsOfTheSettings()
+		{
+			// A device set to Portuguese.
+			PlayerPrefs.SetString("Language", Lokaki.LANGUAGES.BR.ToString());
+			NewRun();
+			BootToBase();
+			CloseStartPopups();
+
+			// The saved language is the game's; the texts are in English, the only language the
+			// game's text table has.
+			Assert.Equal(Lokaki.LANGUAGES.BR, Lokaki.GetCurrentLanguage());
+			Assert.Equal(Lokaki.LANGUAGES.English, Lokaki.GetUsingLanguage());
+			Assert.Equal("OK", Lokaki.GetText(15));
+
+			// A name too short is refused; a second change in the same week is refused.
+			GameSettingsPopup pSettings = OpenSettings();
+			string sName = Player.GetInstance().GetData().GetName();
+			ChooseNickPopup pNick = ChangeName(pSettings, "A");
+			Assert.True(pNick.IsOpen());
+			Assert.Equal(Lokaki.GetText(12).Replace("<MinSize>", NameValidator.GetCharactersMin().ToString()).Replace("<MaxSize>", NameValidator.GetCharactersMax().ToString()), Field<SpriteText>(pNick, "m_labelError").Text);
+			Assert.Equal(sName, Player.GetInstance().GetData().GetName());
+			Tap(pNick, "OnClickCloseButton");
+			RunUntil(() => !pNick.IsAnimating() && !UIManager.instance.IsInputLocked());
+			Assert.False(ChangeName(pSettings, "Commander").IsOpen());
+			pNick = ChangeName(pSettings, "General");
+			Assert.Equal(Lokaki.GetText(89).Replace("<DayAmount>", "7").Replace("<RemainingDay>", "7"), Field<SpriteText>(pNick, "m_labelError").Text);
+			Assert.Equal("Commander", Player.GetInstance().GetData().GetName());
+			Tap(pNick, "OnClickCloseButton");
+			RunUntil(() => !pNick.IsAnimating() && !UIManager.instance.IsInputLocked());
+
+			// Graphics: the first start picked the level of the device rule (2) and keeps it; a
+			// level set since (the debug console's quality command) is the one the next run uses.
+			Assert.Equal(2, RenrenorQualitySettings.QualityLevel);
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+			GraphicSettings.SetQualityLevel(0);
+			Assert.Equal(0, QualitySettings.GetQualityLevel());
+			NewRun();
+			Restart();
+			Assert.Equal(0, RenrenorQualitySettings.QualityLevel);
+			Assert.Equal(0, QualitySettings.GetQualityLevel());
+			Assert.Equal(Lokaki.LANGUAGES.BR, Lokaki.GetCurrentLanguage());
 		}
 	}
 }
