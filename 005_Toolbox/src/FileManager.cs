@@ -65,10 +65,13 @@ public class FileManager
 	}
 
 	/// <summary>
-	/// Writes vBytes to the file; false when it cannot be written.
+	/// Writes vBytes to the file; false when it cannot be written or there is nothing to write (a
+	/// download that failed serializes to null).
 	/// </summary>
 	public static bool SaveFile(string sName, byte[] vBytes)
 	{
+		if (vBytes == null)
+			return false;
 		string sPath = GetFullPath(sName);
 		try
 		{

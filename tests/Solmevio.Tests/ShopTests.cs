@@ -351,5 +351,177 @@ namespace Solmevio.Tests
 			Assert.Equal(0, QualitySettings.GetQualityLevel());
 			Assert.Equal(Lokaki.LANGUAGES.BR, Lokaki.GetCurrentLanguage());
 		}
+
+		/// <summary>A generic popup queued with a priority, as the game queues its messages.</summary>
+		static GenericPopup QueueMessage(string sTitle, int iPriority)
+		{
+			return GenericPopup.SpawnForQueue(p => ((GenericPopup)p).ShowConfirm(sTitle, sTitle, null), iPriority);
+		}
+
+		[Fact]
+		public void TheShopsListComesFromItsPoolsAndQueuedPopupsWaitTheirTurn()
+		{
+			BootToBase();
+			CloseStartPopups();
+			ShoppingPopup pShop = OpenShop("OnClickCash");
+			SpawnPool[] vPools = { Field<SpawnPool>(pShop, "m_pSingleItemViewPool"), Field<SpawnPool>(pShop, "m_pDoubleItemViewPool") };
+			int[] vCount = vPools.Select(p => p.Count).ToArray(), vActive = vPools.Select(p => p.ActiveCount).ToArray();
+			m_pOut.WriteLine("counts " + string.Join(",", vCount) + " active " + string.Join(",", vActive));
+			Assert.True(vActive.Sum() > 0);
+
+			// Back to the sections: the bank's items go back to their pools, kept for the next time.
+			Tap(pShop, "OnClickBack");
+			RunUntil(() => vPools.All(p => p.ActiveCount == 0));
+			Assert.Equal(vCount, vPools.Select(p => p.Count).ToArray());
+			Tap(pShop, "OnClickBank");
+			RunUntil(() => !LoadingScreen.IsShowing() && Items().Length > 0);
+			Assert.Equal(vActive, vPools.Select(p => p.ActiveCount).ToArray());
+			Assert.Equal(vCount, vPools.Select(p => p.Count).ToArray());
+
+			// Messages queued while the shop is open wait; when it closes they open one at a time,
+			// the highest priority first.
+			GenericPopup pLow = QueueMessage("low", 1);
+			GenericPopup pHigh = QueueMessage("high", 5);
+			RunUntil(() => !UIManager.instance.IsInputLocked());
+			Assert.False(pLow.IsOpen() || pHigh.IsOpen());
+			Assert.True(UIPopupManager.GetInstance().HasQueuePopup());
+			Tap(pShop, "OnClickCloseButton");
+			Assert.Equal("high", PopupTexts()[0]);
+			Assert.False(pLow.IsOpen());
+			ConfirmPopup();
+			Assert.Equal("low", PopupTexts()[0]);
+			ConfirmPopup();
+			Assert.True(UIPopupManager.GetInstance().IsFreePopup());
+		}
+
+		static uint Crc32(byte[] vData)
+		{
+			uint iCrc = 0xFFFFFFFF;
+			foreach (byte b in vData)
+			{
+				iCrc ^= b;
+				for (int k = 0; k < 8; k++)
+					iCrc = (iCrc & 1) != 0 ? (iCrc >> 1) ^ 0xEDB88320 : iCrc >> 1;
+			}
+			return ~iCrc;
+		}
+
+		/// <summary>A 3x2 PNG image file, written with .NET's zlib.</summary>
+		static string WritePng(string sName)
+		{
+			System.IO.MemoryStream pRaw = new System.IO.MemoryStream();
+			for (int y = 0; y < 2; y++)
+			{
+				pRaw.WriteByte(0);
+				for (int x = 0; x < 3; x++) { pRaw.WriteByte(255); pRaw.WriteByte(0); pRaw.WriteByte(0); }
+			}
+			System.IO.MemoryStream pZip = new System.IO.MemoryStream();
+			using (System.IO.Compression.ZLibStream z = new System.IO.Compression.ZLibStream(pZip, System.IO.Compression.CompressionLevel.Optimal, true))
+				z.Write(pRaw.ToArray());
+			System.IO.MemoryStream pPng = new System.IO.MemoryStream();
+			pPng.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+			void Chunk(string sType, byte[] vData)
+			{
+				byte[] vLength = System.BitConverter.GetBytes(vData.Length); System.Array.Reverse(vLength);
+				pPng.Write(vLength);
+				byte[] vTyped = System.Text.Encoding.ASCII.GetBytes(sType).Concat(vData).ToArray();
+				pPng.Write(vTyped);
+				byte[] vCrc = System.BitConverter.GetBytes(Crc32(vTyped)); System.Array.Reverse(vCrc);
+				pPng.Write(vCrc);
+			}
+			Chunk("IHDR", new byte[] { 0, 0, 0, 3, 0, 0, 0, 2, 8, 2, 0, 0, 0 });
+			Chunk("IDAT", pZip.ToArray());
+			Chunk("IEND", new byte[0]);
+			string sFile = System.IO.Path.Combine(EnginePlayer.PersistentDataPath, sName);
+			System.IO.File.WriteAllBytes(sFile, pPng.ToArray());
+			return sFile;
+		}
+
+		[Fact]
+		public void ToolkitContainersTextFadesSoundsAndDownloads()
+		{
+			BootToBase();
+			CloseStartPopups();
+
+			// A container (as its prefab wakes: items and settings set) lays its items out along x,
+			// centred, 2 apart; an item hidden since takes no room.
+			GameObject pPrices = new GameObject("Prices");
+			pPrices.SetActive(false);
+			UIContainer pContainer = pPrices.AddComponent<UIContainer>();
+			pContainer.m_AlignSettings = new AlignSetting();
+			pContainer.m_AlignSettings.alignX.enabled = true;
+			pContainer.m_AlignSettings.alignX.alignment = ContainerAlignment.Alignment_Type.Center;
+			pContainer.m_AlignSettings.alignX.spacing = 2f;
+			UISimpleSprite[] vItems = new[] { 10f, 20f, 30f }.Select(w =>
+			{
+				UISimpleSprite pItem = new GameObject("Item" + w).AddComponent<UISimpleSprite>();
+				pItem.transform.parent = pPrices.transform;
+				pItem.SetSize(w, 10f);
+				return pItem;
+			}).ToArray();
+			pContainer.m_uiObjects = vItems.Select(i => i.gameObject).ToArray();
+			pPrices.SetActive(true);
+			Assert.Equal(new[] { -27f, -10f, 17f }, vItems.Select(i => i.transform.localPosition.x).ToArray());
+			vItems[1].gameObject.SetActive(false);
+			pContainer.UpdatePosition();
+			Assert.Equal(new[] { -16f, 6f }, new[] { vItems[0], vItems[2] }.Select(i => i.transform.localPosition.x).ToArray());
+
+			// A formatted label: its value through its format, big values abbreviated.
+			FormatedSpriteText pLabel = new GameObject("Discount").AddComponent<FormatedSpriteText>();
+			pLabel.SetDatas("{0:0%} off", 0.25f);
+			Assert.Equal("25% off", pLabel.Text);
+			pLabel.AddDefaultAbbreviator();
+			pLabel.SetDatas("{0} crystals", 12345f);
+			Assert.Equal("12.3K crystals", pLabel.Text);
+
+			// A fade: the sprites' alpha goes from 0 to 1 over its time, then its end is called once.
+			int iEnds = 0;
+			VelsaniaFade.DoAlpha(new IColorable[] { vItems[0], vItems[2] }, EZAnimation.ANIM_MODE.FromTo, 0f, 1f, EZAnimation.linear, 0.5f, 0f, null, a => iEnds++);
+			EnginePlayer.Step();
+			Assert.True(vItems[0].Color.a < 0.5f);
+			RunUntil(() => iEnds > 0, 60);
+			Assert.Equal(1f, vItems[0].Color.a);
+			Assert.Equal(1f, vItems[2].Color.a);
+			for (int i = 0; i < 30; i++) EnginePlayer.Step();
+			Assert.Equal(1, iEnds);
+
+			// A sound added to the audio list (pooled, as the game adds its sounds) plays by name
+			// at its group's volume; with the effects turned off it plays silent.
+			VelsaniaAudioList.GetInstance().AddAudioItem(Resources.Load("Sounds/Coin", typeof(AudioClip)) as AudioClip, 1, 0);
+			AudioSource pSound = VelsaniaAudioList.GetInstance().Play("Coin");
+			Assert.Equal("Coin", pSound.clip.name);
+			Assert.Equal(1f, pSound.volume);
+			VelsaniaSound.SetSoundGroupEnabled(SOUND_GROUP.Sfx, false);
+			Assert.Equal(0f, VelsaniaAudioList.GetInstance().Play("Coin").volume);
+
+			// A download: the image lands on its sprite, which shows; the same address again comes
+			// from the cache; a file that is not there leaves its sprite hidden.
+			string sUrl = "file://" + WritePng("banner.png");
+			System.Func<string, SimpleSprite> Sprite = sName =>
+			{
+				GameObject pObject = new GameObject(sName);
+				pObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Transparent"));
+				return pObject.AddComponent<SimpleSprite>();
+			};
+			SimpleSprite pBanner = Sprite("Banner");
+			int iLoaded = 0;
+			UtilityWWW.AddToList(new ImageToDownload(pBanner.gameObject, sUrl, o => iLoaded++, false));
+			RunUntilReal(() => iLoaded > 0, 10);
+			Assert.Equal(3, pBanner.GetTexture().width);
+			Assert.True(pBanner.renderer.enabled);
+			SimpleSprite pCopy = Sprite("Banner2");
+			Assert.Equal(UtilityWWW.ADD_RESULT.LoadedFromCache, UtilityWWW.AddToList(new ImageToDownload(pCopy.gameObject, sUrl, null, false)));
+			Assert.Equal(3, pCopy.GetTexture().width);
+			SimpleSprite pMissing = Sprite("Banner3");
+			SimpleSprite pAfter = Sprite("Banner4");
+			ImageToDownload pFailed = new ImageToDownload(pMissing.gameObject, "file://" + System.IO.Path.Combine(EnginePlayer.PersistentDataPath, "none.png"), null, false);
+			ImageToDownload pNext = new ImageToDownload(pAfter.gameObject, "file://" + WritePng("banner2.png"), null, false);
+			UtilityWWW.AddToList(pFailed);
+			UtilityWWW.AddToList(pNext);
+			RunUntilReal(() => pFailed.GetLoadState() == UtilityWWW.LOAD_STATE.DoneError && pNext.GetLoadState() == UtilityWWW.LOAD_STATE.DoneSuccess, 10);
+			Assert.False(pMissing.renderer.enabled);
+			Assert.Null(pMissing.GetTexture());
+			Assert.Equal(3, pAfter.GetTexture().width);
+		}
 	}
 }
