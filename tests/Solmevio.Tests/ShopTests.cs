@@ -2,30 +2,34 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Solmevio.Tests
 {
 	public class ShopTests : GameTest
 	{
-		readonly ITestOutputHelper m_pOut;
 		/// <summary>
 		/// The game's singletons outlive the engine's reset: they are cleared as the game's restart
-		/// clears them, so each test starts as a fresh start on a new device (a new player).
+		/// clears them, before and after each test, so each test starts as a fresh start on a new
+		/// device (a new player) and leaves none of its game behind.
 		/// </summary>
-		public ShopTests(ITestOutputHelper pOut)
+		public ShopTests()
 		{
-			m_pOut = pOut;
-			Scenes.BuildLevel("Restart");
-			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
-			EnginePlayer.Reset();
+			ClearGame();
 		}
 
 		public override void Dispose()
 		{
 			GoogleIAB.ResetAnswers();
 			Lokaki.SetCurrentLanguage(Lokaki.LANGUAGES.English);
+			ClearGame();
 			base.Dispose();
+		}
+
+		static void ClearGame()
+		{
+			Scenes.BuildLevel("Restart");
+			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
+			EnginePlayer.Reset();
 		}
 
 		/// <summary>A tap on a button wired in a prefab: the handler method it sends.</summary>
@@ -54,15 +58,10 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>The shop opened on a section from the base's menu, once its list is built.</summary>
-		ShoppingPopup OpenShop(string sMenuButton, string sSection = null)
+		ShoppingPopup OpenShop(string sMenuButton)
 		{
 			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), sMenuButton);
 			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
-			if (sSection != null)
-			{
-				RunUntil(() => pShop.IsOpen() && !pShop.IsAnimating());
-				Tap(pShop, sSection);
-			}
 			RunUntil(() => pShop.IsOpen() && !pShop.IsAnimating() && !LoadingScreen.IsShowing() && Items().Length > 0);
 			return pShop;
 		}
@@ -122,16 +121,14 @@ namespace Solmevio.Tests
 			RunUntil(() => !LoadingScreen.IsShowing() && Items().Any(v => v.GetShoppingInfo().GetEnumType().Equals(SHOPPING_MISC.Shield)));
 			BuyButton(SHOPPING_MISC.Shield, "0;86400").InvokeAction();
 			PopupTexts();
-			Tap(OpenPopup(), "OnClickConfirm");
+			ConfirmPopup();
 			RunUntilReal(() => pData.GetCash() != iCash, 10);
 			Assert.Equal(iCash - 100, pData.GetCash());
 			Assert.True(pData.IsShieldEnabled());
 
 			// The server kept both: the next start gets the same balances and the shield.
 			int iThoriumNow = pData.GetThorium(), iCashNow = pData.GetCash();
-			GameRestarter.Restart();
-			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
-			BootToBase();
+			Restart();
 			pData = Player.GetInstance().GetData();
 			Assert.Equal(iThoriumNow, pData.GetThorium());
 			Assert.Equal(iCashNow, pData.GetCash());
@@ -161,6 +158,28 @@ namespace Solmevio.Tests
 			Assert.Equal(iCash, pData.GetCash());
 		}
 
+		[Fact]
+		public void AnItemTheCrystalsDoNotCoverSendsThePlayerToTheBank()
+		{
+			BootToBase();
+			CloseStartPopups();
+			var pData = Player.GetInstance().GetData();
+			int iCash = pData.GetCash(), iWorkers = pData.GetWorkerAmount();
+
+			// The next worker costs more than the player's crystals: no purchase, an offer to go to
+			// the bank, which opens on yes.
+			ShoppingPopup pShop = OpenShop("OnClickWorker");
+			ShoppingInfo pWorker = Items().First(v => v.GetShoppingInfo().GetEnumType().Equals(SHOPPING_MISC.Worker)).GetShoppingInfo();
+			int iPrice = DorvenexUtility.GetWorkerPrice(pWorker.GetData(), iWorkers);
+			Assert.True(iPrice > iCash);
+			BuyButton(SHOPPING_MISC.Worker, pWorker.GetData()).InvokeAction();
+			Assert.Equal(Lokaki.GetText("str_not_enough_crystals").Replace("<Amount>", UtilityScript.ThousandFormat(iPrice)), PopupTexts()[1]);
+			ConfirmPopup();
+			RunUntil(() => pShop.GetSection() == SHOPPING_SECTION.Bank && !LoadingScreen.IsShowing());
+			Assert.Equal(iWorkers, pData.GetWorkerAmount());
+			Assert.Equal(iCash, pData.GetCash());
+		}
+
 		/// <summary>The texts of the generic popup on screen, once it is there.</summary>
 		string[] PopupTexts()
 		{
@@ -169,11 +188,15 @@ namespace Solmevio.Tests
 			return new[] { Field<SpriteText>(pPopup, "m_labelTitle").Text, Field<SpriteTextBase>(pPopup, "m_labelDescription").Text };
 		}
 
-		/// <summary>OK on the generic popup; runs until it closed and the screen takes taps again.</summary>
+		/// <summary>
+		/// A tap on the generic popup's confirm button, or on its close button when it shows a
+		/// message only; runs until it closed and the screen takes taps again.
+		/// </summary>
 		void ConfirmPopup()
 		{
 			GenericPopup pPopup = OpenPopup();
-			Tap(pPopup, "OnClickConfirm");
+			UIButton pConfirm = Field<UIButton>(pPopup, "m_btnConfirm");
+			(pConfirm.TakesInput() ? pConfirm : Field<UIButton>(pPopup, "m_btnClose")).InvokeAction();
 			RunUntilReal(() => !pPopup.IsAnimating() && !LoadingScreen.IsShowing() && !UIManager.instance.IsInputLocked(), 10);
 		}
 
@@ -366,7 +389,6 @@ namespace Solmevio.Tests
 			ShoppingPopup pShop = OpenShop("OnClickCash");
 			SpawnPool[] vPools = { Field<SpawnPool>(pShop, "m_pSingleItemViewPool"), Field<SpawnPool>(pShop, "m_pDoubleItemViewPool") };
 			int[] vCount = vPools.Select(p => p.Count).ToArray(), vActive = vPools.Select(p => p.ActiveCount).ToArray();
-			m_pOut.WriteLine("counts " + string.Join(",", vCount) + " active " + string.Join(",", vActive));
 			Assert.True(vActive.Sum() > 0);
 
 			// Back to the sections: the bank's items go back to their pools, kept for the next time.
