@@ -210,9 +210,7 @@ public static class Scenes
 	private static void SetPoolPrefab(ShoppingPopup pShop, string sPool, GameObject pPrefab)
 	{
 		System.Reflection.FieldInfo pField = typeof(ShoppingPopup).GetField(sPool, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		SpawnPool pPool = (SpawnPool)pField.GetValue(pShop);
-		if (pPool.GetPrefab() == null)
-			SetField(pPool, "m_Prefab", pPrefab);
+		SetField(pField.GetValue(pShop), "m_Prefab", pPrefab);
 	}
 
 	/// <summary>
