@@ -36,6 +36,7 @@ public static partial class Scenes
 				BuildCommon(true);
 				BuildWorld(true);
 				BuildPopupPrefabs();
+				BuildShopPrefabs();
 				break;
 			default:
 				BuildCommon(false);
@@ -54,7 +55,12 @@ public static partial class Scenes
 	{
 		GameObject pBoot = Root("MapLoadScript");
 		pBoot.AddComponent<MapLoadScript>().m_vServerList = ServerList;
-		Child(pBoot, "RenrenorAdSystem").AddComponent<Solmevio.AdSystem.RenrenorAdSystem>();
+		GameObject pAds = Child(pBoot, "RenrenorAdSystem");
+		pAds.AddComponent<Solmevio.AdSystem.RenrenorAdSystem>();
+		// The ad networks the ad system collects from its children: Fyber (rewarded videos and
+		// interstitials) and AdMob (interstitials).
+		Child(pAds, "RenrenorFyber").AddComponent<RenrenorFyber>();
+		Child(pAds, "TalmeBex").AddComponent<TalmeBex>();
 		Child(pBoot, "RenrenorFacebook").AddComponent<RenrenorFacebook>();
 		GameObject pAnalytics = Child(pBoot, "RenrenorAnalyticsManager");
 		pAnalytics.AddComponent<RenrenorAnalyticsManager>();
@@ -171,6 +177,70 @@ public static partial class Scenes
 	}
 
 	/// <summary>
+	/// The shop popup's prefab holds its list items' prefabs in its pools, as the item prefabs are
+	/// made: a container (ShoppingItemViewContainer) of one item view, or of two for the bank's
+	/// double view; the discount tag (a sprite with text) and the new tag. Like the buildings'
+	/// prefabs, they are inactive objects of the level. Its list has its collider.
+	/// </summary>
+	private static void BuildShopPrefabs()
+	{
+		GameObject pPrefabs = new GameObject("ShopItemPrefabs");
+		pPrefabs.SetActive(false);
+		ShoppingPopup pShop = Resources.Load(UIPopupManager.GetPopupsDir() + typeof(ShoppingPopup).Name, typeof(ShoppingPopup)) as ShoppingPopup;
+		SetPoolPrefab(pShop, "m_pSingleItemViewPool", ShopItemContainer(pPrefabs, 1));
+		SetPoolPrefab(pShop, "m_pSingleItemBigViewPool", ShopItemContainer(pPrefabs, 1));
+		SetPoolPrefab(pShop, "m_pDoubleItemViewPool", ShopItemContainer(pPrefabs, 2));
+		GameObject pDiscountTag = Child(pPrefabs, "DiscountTag");
+		pDiscountTag.AddComponent<UISimpleSprite>();
+		SetPoolPrefab(pShop, "m_pDiscountTagPool", pDiscountTag);
+		SetPoolPrefab(pShop, "m_pNewTagPool", Child(pPrefabs, "NewTag"));
+		// The shop's list takes its taps and drags on its collider.
+		UIScrollList pList = (UIScrollList)typeof(ShoppingPopup).GetField("m_listShoppingItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pShop);
+		if (pList.collider == null)
+			pList.gameObject.AddComponent<BoxCollider>();
+	}
+
+	private static GameObject ShopItemContainer(GameObject pParent, int iViews)
+	{
+		GameObject pPrefab = Child(pParent, typeof(ShoppingItemViewContainer).Name + iViews);
+		ShoppingItemViewContainer pContainer = pPrefab.AddComponent<ShoppingItemViewContainer>();
+		GameObject pView = Resources.Load("Prefabs/Shopping/" + typeof(ShoppingItemView).Name, typeof(GameObject)) as GameObject;
+		ShoppingItemView[] vViews = new ShoppingItemView[iViews];
+		for (int i = 0; i < iViews; i++)
+		{
+			vViews[i] = Copy(pPrefab, pView).GetComponent<ShoppingItemView>();
+			// The view's buy button is a prefab of its own, its labels set in it.
+			Object.DestroyImmediate(vViews[i].transform.Find("m_btnBuyButton").gameObject);
+			ShoppingBuyButton pBuy = Copy(vViews[i].gameObject, Resources.Load("Prefabs/Shopping/" + typeof(ShoppingBuyButton).Name, typeof(GameObject)) as GameObject).GetComponent<ShoppingBuyButton>();
+			pBuy.scriptWithMethodToInvoke = vViews[i];
+			pBuy.methodToInvoke = "OnClickBuy";
+			SetField(vViews[i], "m_btnBuyButton", pBuy);
+		}
+		SetField(pContainer, "m_vShoppingItemView", vViews);
+		return pPrefab;
+	}
+
+	/// <summary>
+	/// A copy of a prefab under pParent, made asleep as the objects of a prefab are.
+	/// </summary>
+	private static GameObject Copy(GameObject pParent, GameObject pPrefab)
+	{
+		pPrefab.SetActive(false);
+		GameObject pCopy = (GameObject)Object.Instantiate(pPrefab);
+		pPrefab.SetActive(true);
+		pCopy.name = pPrefab.name;
+		pCopy.transform.parent = pParent.transform;
+		pCopy.SetActive(true);
+		return pCopy;
+	}
+
+	private static void SetPoolPrefab(ShoppingPopup pShop, string sPool, GameObject pPrefab)
+	{
+		System.Reflection.FieldInfo pField = typeof(ShoppingPopup).GetField(sPool, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		SetField(pField.GetValue(pShop), "m_Prefab", pPrefab);
+	}
+
+	/// <summary>
 	/// What every scene holds: the UI camera that EZ GUI's UIManager casts its rays from (found by
 	/// name as "GUI Camera"), the panel manager under it that popups and panels are put in, the
 	/// sound registry (VelsaniaAudioList: its Awake makes it the instance; the code never makes one)
@@ -194,7 +264,6 @@ public static partial class Scenes
 		{
 			DorvenexPanelManager pManager = pPanels.AddComponent<DorvenexPanelManager>();
 			SetField(pManager, "m_vPanels", new UIPanelBase[] { Panel<ManagementMenu>(pPanels), Panel<VisitingMenu>(pPanels) });
-			ShoppingPopupPools();
 		}
 		else
 		{
@@ -216,35 +285,6 @@ public static partial class Scenes
 		pPool.m_PoolName = sPoolName;
 		pPool.m_PreloadInstances = false;
 		SetField(pPool, "m_Prefab", pPrefab);
-	}
-
-	/// <summary>
-	/// The shop popup's prefab holds its pools, each with its prefab: the item lists' list item
-	/// (ShoppingItemViewContainer) with its item views, one, or two in the bank's double view; the
-	/// discount and new tags.
-	/// </summary>
-	private static void ShoppingPopupPools()
-	{
-		GameObject pPopup = UIPopupManager.GetPopupPrefab(typeof(ShoppingPopup));
-		string[] vPools = { "m_pSingleItemViewPool", "m_pSingleItemBigViewPool", "m_pDoubleItemViewPool" };
-		for (int i = 0; i < vPools.Length; i++)
-		{
-			// One template per path: the item and each of its views are their own prefabs.
-			string sPath = "Prefabs/Popup/Shopping/" + vPools[i] + "/";
-			GameObject pItem = Resources.Load(sPath + typeof(ShoppingItemViewContainer).Name, typeof(GameObject)) as GameObject;
-			ShoppingItemView[] vViews = new ShoppingItemView[i == 2 ? 2 : 1];
-			for (int j = 0; j < vViews.Length; j++)
-			{
-				vViews[j] = Resources.Load(sPath + j + "/" + typeof(ShoppingItemView).Name, typeof(ShoppingItemView)) as ShoppingItemView;
-				vViews[j].transform.parent = pItem.transform;
-			}
-			SetField(pItem.GetComponent<ShoppingItemViewContainer>(), "m_vShoppingItemView", vViews);
-			SpawnPool pPool = (SpawnPool)GetField(pPopup.GetComponent<ShoppingPopup>(), vPools[i]);
-			SetField(pPool, "m_Prefab", pItem);
-		}
-		UISimpleSprite pDiscountTag = Resources.Load("Prefabs/Popup/Shopping/DiscountTag", typeof(UISimpleSprite)) as UISimpleSprite;
-		SetField(GetField(pPopup.GetComponent<ShoppingPopup>(), "m_pDiscountTagPool"), "m_Prefab", pDiscountTag.gameObject);
-		SetField(GetField(pPopup.GetComponent<ShoppingPopup>(), "m_pNewTagPool"), "m_Prefab", Resources.Load("Prefabs/Popup/Shopping/NewTag", typeof(GameObject)));
 	}
 
 	/// <summary>
