@@ -35,6 +35,7 @@ public static class Scenes
 			case "Base Management":
 				BuildCommon(true);
 				BuildWorld(true);
+				LeaderboardPopupParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -173,6 +174,53 @@ public static class Scenes
 		}
 
 		Root("VelsaniaAudioList").AddComponent<VelsaniaAudioList>();
+	}
+
+	/// <summary>
+	/// The leaderboard popup's prefab holds its four tabs (tournament, clans, players, friends, in
+	/// that order); in its players' and friends' screens, the pool of the lists' rows; in its
+	/// tournament screen (the tab it opens on), the pool of the leagues' icons and the three
+	/// winners' places.
+	/// </summary>
+	private static void LeaderboardPopupParts()
+	{
+		LeaderboardPopup pPopup = UIPopupManager.GetPopupPrefab(typeof(LeaderboardPopup)).GetComponent<LeaderboardPopup>();
+		if (((UITiledSprite[])FieldValue(pPopup, "m_Tabs")).Length > 0)
+			return;
+		UITiledSprite[] vTabs = new UITiledSprite[4];
+		for (int i = 0; i < vTabs.Length; i++)
+		{
+			vTabs[i] = ((GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/m_Tabs" + i + "/UITiledSprite", typeof(GameObject))).GetComponent<UITiledSprite>();
+			vTabs[i].transform.parent = pPopup.transform;
+		}
+		SetField(pPopup, "m_Tabs", vTabs);
+		GameObject pRow = (GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/TopPlayersListItem", typeof(GameObject));
+		foreach (string sScreen in new string[] { "m_TopPlayers", "m_TopFriends" })
+		{
+			SpawnPool pPool = (SpawnPool)FieldValue(FieldValue(pPopup, sScreen), "m_ItensPool");
+			pPool.m_PoolName = sScreen + "Pool";
+			SetField(pPool, "m_Prefab", pRow);
+		}
+		object pTournament = FieldValue(pPopup, "m_pTournamentScreen");
+		SpawnPool pIcons = (SpawnPool)FieldValue(pTournament, "m_pTopClansLeagueIconItemPool");
+		pIcons.m_PoolName = "TopClansLeagueIconItemPool";
+		SetField(pIcons, "m_Prefab", Resources.Load("Prefabs/Parts/LeaderboardPopup/TopClansLeagueIconItem", typeof(GameObject)));
+		TournamentWinnerItem[] vWinners = new TournamentWinnerItem[3];
+		for (int i = 0; i < vWinners.Length; i++)
+		{
+			vWinners[i] = ((GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/m_vWinners" + i + "/TournamentWinnerItem", typeof(GameObject))).GetComponent<TournamentWinnerItem>();
+			vWinners[i].transform.parent = ((Component)pTournament).transform;
+		}
+		SetField(pTournament, "m_vWinners", vWinners);
+	}
+
+	private static object FieldValue(object pTarget, string sField)
+	{
+		System.Type type = pTarget.GetType();
+		System.Reflection.FieldInfo pField = null;
+		for (; pField == null && type != null; type = type.BaseType)
+			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+		return pField.GetValue(pTarget);
 	}
 
 	/// <summary>

@@ -82,9 +82,28 @@ public class MapLoadScript : MonoBehaviour
 		Player.GetInstance().GetData().FromJsonObject(pPlayer);
 		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
 		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
+		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnLogin);
 
 		if (TutorialBattle.ShouldStart())
 		{
+			// The tutorial's battle plays the player's hero (its HUD reads Player.GetHeroInfo), so
+			// the hero data comes first, from the base data as the base's load reads it.
+			bDone = false;
+			Hashtable pBase = null;
+			WebServiceHandler.GetInstance().RequestMyBaseData((passed, act, result, resultJson) =>
+			{
+				if (passed == 1)
+					pBase = resultJson.GetHastable("result");
+				bDone = true;
+			});
+			while (!bDone)
+				yield return null;
+			BaseData pBaseData = new BaseData();
+			pBaseData.ParseResponse(pBase);
+			HeroData pHeroData = new HeroData();
+			pHeroData.FromJson(new CompressUtility(CompressUtility.COMPRESS_TYPE.HERO).DecompressJson(pBaseData.HeroSave));
+			Player.GetInstance().SetHeroData(pHeroData);
+
 			Debug.Log("MapLoadScript: to the first tutorial");
 			TutorialFirstSteps.GetInstance().Init();
 		}

@@ -44,7 +44,8 @@ public class UnitsManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Forgets every unit (the scene is closing).
+	/// Forgets every unit (the scene is closing); the base's building lists, which its buildings
+	/// joined, start anew with the next scene's.
 	/// </summary>
 	public void Clear()
 	{
@@ -55,6 +56,8 @@ public class UnitsManager : MonoBehaviour
 		m_pCompanions.Clear();
 		m_pHeroesInScene.Clear();
 		m_dFightingUnits.Clear();
+		if (BuildingsInfoManager.HasInstance())
+			BuildingsInfoManager.GetInstance().Clear();
 	}
 
 	#endregion

@@ -150,6 +150,14 @@ namespace GameServer
 			+ ",\"_version\":2,\"_iBuildCount\":6}";
 
 		/// <summary>
+		/// The hero of a new player who starts the tutorial, in the hero save's layout
+		/// (HeroInfo.ToJsonHashtable): Maximus, the hero the tutorial's battle plays, as
+		/// HeroInfo.CreateDefaultHero makes him (level 1, the first skill at 0, the others locked).
+		/// A player whose tutorial is cleared gets him from the heroes hall instead.
+		/// </summary>
+		public const string STARTING_HEROES = "[{\"eHeroType\":\"HERO_MAXIMUS\",\"iExp\":0,\"iLevel\":1,\"iSkin\":0,\"bss\":\"0\",\"bsd\":\"0\",\"bsf\":1,\"vSkills\":[{\"eSkillType\":\"GROUND_SHAKE\",\"iLevel\":0},{\"eSkillType\":\"FURY\",\"iLevel\":-1},{\"eSkillType\":\"INCREASE_ARMOR\",\"iLevel\":-1},{\"eSkillType\":\"SPECIAL_MOVE\",\"iLevel\":-1}]}]";
+
+		/// <summary>
 		/// The tutorial state the game gives a player who finished it (Defs.TUTORIAL_CLEAR).
 		/// </summary>
 		public const string TUTORIAL_CLEAR = "ManagementTutorialFinished";
@@ -178,6 +186,8 @@ namespace GameServer
 			pPlayer.m_sUid = string.IsNullOrEmpty(sUid) ? Guid.NewGuid().ToString("N") : sUid;
 			pPlayer.m_sDeviceKey = sDeviceKey;
 			pPlayer.m_sBuildingSave = m_bNewPlayersStartTutorial ? STARTING_BASE : TUTORIAL_BASE;
+			if (m_bNewPlayersStartTutorial)
+				pPlayer.m_sHeroSave = STARTING_HEROES;
 			pPlayer.m_pInfo = new JsonObject
 			{
 				["id"] = iId,

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	public class PlayTests : GameTest
+	{
+		static void Log(string s) { File.AppendAllText("/tmp/play-test.log", s + "\n"); }
+		public PlayTests() { Application.RegisterLogCallback((c, st, t) => { if (t != LogType.Log && !c.Contains("RenrenorAdSystem")) Log(t + ": " + c + " " + st); }); }
+
+		/// <summary>A tap: the handler the button is wired to.</summary>
+		static object Tap(object pTarget, string sMethod, params object[] vArgs)
+		{
+			Type type = pTarget.GetType();
+			MethodInfo pMethod = null;
+			for (; pMethod == null && type != null; type = type.BaseType)
+				pMethod = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.FirstOrDefault(m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
+			return pMethod.Invoke(pTarget, vArgs);
+		}
+
+		static T Field<T>(object pTarget, string sField)
+		{
+			Type type = pTarget.GetType();
+			FieldInfo pField = null;
+			for (; pField == null && type != null; type = type.BaseType)
+				pField = type.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		/// <summary>Boots a new device (its own saved-data folder) to its base; returns its player id.</summary>
+		int BootNewDevice()
+		{
+			if (Application.loadedLevelName != null && Application.loadedLevelName != "")
+			{
+				GameRestarter.Restart();
+				RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			}
+			EnginePlayer.PersistentDataPath = Path.Combine(Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(EnginePlayer.PersistentDataPath);
+			BootToBase();
+			return Player.GetInstance().GetData().GetId();
+		}
+
+		/// <summary>Another player: a new device's login on the server.</summary>
+		static int NewPlayerOnServer()
+		{
+			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
+			{
+				System.Net.Http.FormUrlEncodedContent pForm = new System.Net.Http.FormUrlEncodedContent(new[] {
+					new System.Collections.Generic.KeyValuePair<string, string>("data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}") });
+				string sAnswer = pClient.PostAsync(TestServer.Url + "session", pForm).Result.Content.ReadAsStringAsync().Result;
+				return System.Text.Json.JsonDocument.Parse(sAnswer).RootElement.GetProperty("result").GetProperty("player_id").GetInt32();
+			}
+		}
+
+		/// <summary>A finger's tap on a control: press, then tap.</summary>
+		static void TapControl(IUIObject pControl)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pControl.OnInput(ref ptr);
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			pControl.OnInput(ref ptr);
+		}
+
+		static void Run(int iFrames)
+		{
+			for (int i = 0; i < iFrames; i++) { EnginePlayer.Step(); System.Threading.Thread.Sleep(5); }
+		}
+
+		/// <summary>The rows of a leaderboard list (players or friends), by player id.</summary>
+		static TopPlayersListItem[] Rows(TopPlayersScreen pScreen)
+		{
+			UIScrollList pList = Field<UIScrollList>(pScreen, "m_scrollList");
+			return Enumerable.Range(0, pList.Count).Select(i => pList.GetItem(i) as TopPlayersListItem).Where(r => r != null).ToArray();
+		}
+
+		/// <summary>Closes the popups the base shows on its own (news notices), with their close buttons.</summary>
+		static void DismissPopups()
+		{
+			for (UIPopup pOpen = UIPopupManager.GetInstance().GetCurrentPopup(); pOpen != null; pOpen = UIPopupManager.GetInstance().GetCurrentPopup())
+			{
+				UIPopup pClosing = pOpen;
+				RunUntil(() => !pClosing.IsAnimating(), 120);
+				Field<UIButton>(pClosing, "m_btnClose").InvokeAction();
+				RunUntil(() => !pClosing.IsOpen() && !pClosing.IsAnimating(), 120);
+			}
+		}
+
+		/// <summary>Opens the leaderboard from the base's menu and taps the tab (2 players, 3 friends).</summary>
+		static LeaderboardPopup OpenLeaderboardTab(int iTab)
+		{
+			DismissPopups();
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickLeaderBoard");
+			LeaderboardPopup pPopup = UIPopupManager.GetPopup<LeaderboardPopup>(false);
+			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating(), 120);
+			TapControl(Field<UITiledSprite[]>(pPopup, "m_Tabs")[iTab]);
+			return pPopup;
+		}
+
+		/// <summary>Taps a player's row, then the action popup's button of that action.</summary>
+		static void TapRowAction(TopPlayersListItem pRow, GenericPlayerActionPopup.ACTION eAction)
+		{
+			TapControl(Field<AutoSpriteControlBase>(pRow, "m_spriteBackground"));
+			GenericPlayerActionPopup pActions = UIPopupManager.GetPopup<GenericPlayerActionPopup>(false);
+			Assert.True(pActions.IsOpen());
+			int iText = pActions.GetAction(eAction).m_iLokakiId;
+			UIButton pButton = Field<UIContainer>(pActions, "m_pAlignerButtons").GetComponentsInChildren<UIButton>(true)
+				.FirstOrDefault(b => b.gameObject.activeSelf && b.Data is GenericPlayerActionPopup.PlayerAction && ((GenericPlayerActionPopup.PlayerAction)b.Data).m_iLokakiId == iText);
+			Assert.True(pButton != null, eAction + " is not offered");
+			TapControl(pButton);
+		}
+
+		/// <summary>The level's load has ended: the loading doors have opened again.</summary>
+		static bool Loaded()
+		{
+			SceneChangingPopup pDoors = UIPopupManager.GetPopup<SceneChangingPopup>(false);
+			return !GameModeChanger.GetInstance().IsLoadingLevel() && (pDoors == null || (!pDoors.IsOpen() && !pDoors.IsAnimating()));
+		}
+
+		static bool AtHome()
+		{
+			return Application.loadedLevelName == "Base Management" && GameModeChanger.IsManaging() && Loaded()
+				&& BuildingsInfoManager.GetInstance() != null && BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall) != null;
+		}
+
+		[Fact]
+		public void APlayerFoundOnTheLeaderboardIsBefriendedVisitedFromTheFriendsListAndRemoved()
+		{
+			int iOther = NewPlayerOnServer();
+			BootToBase();
+			RunUntilReal(AtHome);
+			int iMe = Player.GetInstance().GetData().GetId();
+			Assert.NotEqual(iOther, iMe);
+
+			// The leaderboard's players list, searched by name; the row's popup adds the friend.
+			LeaderboardPopup pBoard = OpenLeaderboardTab(2);
+			TopPlayersScreen pPlayers = Field<TopPlayersScreen>(pBoard, "m_TopPlayers");
+			RunUntilReal(() => Rows(pPlayers).Length > 0);
+			Field<UITextField>(pPlayers, "m_txtFieldSearch").Text = "Player" + iOther;
+			TapControl(Field<UIButton>(pPlayers, "m_btnSearch"));
+			RunUntilReal(() => Rows(pPlayers).Any(r => r.m_iId == iOther));
+			bool bAdded = false;
+			RenrenorTriggerManager.AddEvent(RenrenorTriggerManager.EVENT.OnFriendAdd, e => bAdded = true);
+			TapRowAction(Rows(pPlayers).First(r => r.m_iId == iOther), GenericPlayerActionPopup.ACTION.FriendAdd);
+			RunUntilReal(() => bAdded);
+			GenericPopup pConfirm = UIPopupManager.GetInstance().GetCurrentPopup() as GenericPopup;
+			RunUntil(() => pConfirm.IsOpen() && !pConfirm.IsAnimating(), 120);
+			Field<UIButton>(pConfirm, "m_btnConfirm").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() == pBoard, 120);
+
+			// The friends list (the server's) holds the new friend; its popup visits the friend's base.
+			Field<UIButton>(pBoard, "m_btnClose").InvokeAction();
+			RunUntil(() => !pBoard.IsOpen() && !pBoard.IsAnimating(), 120);
+			pBoard = OpenLeaderboardTab(3);
+			TopFriendsScreen pFriends = Field<TopFriendsScreen>(pBoard, "m_TopFriends");
+			RunUntilReal(() => Rows(pFriends).Any(r => r.m_iId == iOther));
+			TapRowAction(Rows(pFriends).First(r => r.m_iId == iOther), GenericPlayerActionPopup.ACTION.Visit);
+			RunUntilReal(() => Application.loadedLevelName == "Base Management" && GameModeChanger.IsVisiting() && Loaded());
+			Assert.Equal(iOther, SceneBuildingInfo.GetOwnerPlayer().GetId());
+			Assert.True(PanelControllerBase.GetPanel<VisitingMenu>().IsOpen());
+			Assert.NotNull(BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.HeroesHall));
+
+			// Home again: the friend list the base loads knows the friend; removing it from the
+			// friends list takes it off the list and off the server's.
+			Tap(PanelControllerBase.GetPanel<VisitingMenu>(), "OnClickReturn");
+			RunUntilReal(AtHome);
+			Assert.Equal(iMe, SceneBuildingInfo.GetOwnerPlayer().GetId());
+			RunUntilReal(() => FriendsManager.Instance.IsFriend(iOther));
+			pBoard = OpenLeaderboardTab(3);
+			pFriends = Field<TopFriendsScreen>(pBoard, "m_TopFriends");
+			RunUntilReal(() => Rows(pFriends).Any(r => r.m_iId == iOther));
+			TapRowAction(Rows(pFriends).First(r => r.m_iId == iOther), GenericPlayerActionPopup.ACTION.FriendRemove);
+			RunUntilReal(() => !FriendsManager.Instance.IsFriend(iOther) && !Rows(pFriends).Any(r => r.m_iId == iOther));
+			Field<UIButton>(pBoard, "m_btnClose").InvokeAction();
+			RunUntil(() => !pBoard.IsOpen() && !pBoard.IsAnimating(), 120);
+			pBoard = OpenLeaderboardTab(3);
+			RunUntilReal(() => Rows(pFriends).Any(r => r.m_iId == iMe));
+			Assert.DoesNotContain(Rows(pFriends), r => r.m_iId == iOther);
+		}
+	}
+}
