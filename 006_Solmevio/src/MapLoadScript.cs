@@ -5,7 +5,7 @@ using System.Collections;
 /// Boot behaviour of the first scene (Loadmap). It holds the publisher and the server list as the
 /// scene sets them, hands the servers to the web service, loads the server definitions and the game
 /// data, logs the device in, and goes on to the player's base, or to the first tutorial for a player
-/// who has not cleared it.
+/// who has not played it (the base's tutorials, which follow it, resume in the base).
 /// </summary>
 public class MapLoadScript : MonoBehaviour
 {
@@ -84,7 +84,10 @@ public class MapLoadScript : MonoBehaviour
 		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
 		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnLogin);
 
-		if (TutorialBattle.ShouldStart())
+		// A player who left during the base's tutorials resumes them in the base, where each one
+		// saved the next to play on login.
+		string sTutorial = Player.GetInstance().GetData().TutoData;
+		if (TutorialBattle.ShouldStart() && !TutorialBaseManagement.HasTutorialToShow(ref sTutorial))
 		{
 			// The tutorial's battle plays the player's hero (its HUD reads Player.GetHeroInfo), so
 			// the hero data comes first, from the base data as the base's load reads it.

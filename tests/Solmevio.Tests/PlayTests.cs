@@ -183,5 +183,65 @@ namespace Solmevio.Tests
 			RunUntilReal(() => Rows(pFriends).Any(r => r.m_iId == iMe));
 			Assert.DoesNotContain(Rows(pFriends), r => r.m_iId == iOther);
 		}
+
+		private static string s_sTutorialServer;
+
+		/// <summary>
+		/// A second server stand-in in this process whose new players start the tutorial, as on a
+		/// first install (GameServer --tutorial).
+		/// </summary>
+		static string TutorialServerUrl
+		{
+			get
+			{
+				if (s_sTutorialServer == null)
+				{
+					System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+					pProbe.Start();
+					int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
+					pProbe.Stop();
+					System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(new[] { iPort.ToString(), "--tutorial" }));
+					pThread.IsBackground = true;
+					pThread.Start();
+					s_sTutorialServer = "http://127.0.0.1:" + iPort + "/";
+					System.Threading.Thread.Sleep(300);
+				}
+				return s_sTutorialServer;
+			}
+		}
+
+		[Fact]
+		public void ANewPlayerStartsTheFirstTutorialWithItsHeroThenTheBaseTutorialsWhichResumeAfterARestart()
+		{
+			Scenes.ServerList = new string[] { TutorialServerUrl };
+			Scenes.BuildLevel("Loadmap");
+			RunUntilReal(() => TutorialFirstSteps.HasInstance() && Application.loadedLevelName == "PrototypeScene");
+			Assert.Equal(TUTORIAL_TYPE.FirstAttack.ToString(), Player.GetInstance().GetData().TutoData);
+			Assert.Equal(HeroType.HERO_MAXIMUS, Player.GetInstance().GetHeroInfo().GetHeroType());
+			int iMe = Player.GetInstance().GetData().GetId();
+
+			// The first tutorial's end takes the player to the base, where the base's tutorials
+			// begin with the choice of a name.
+			TutorialFirstSteps.GetInstance().EndTutorial();
+			RunUntilReal(AtHome);
+			ChooseNickPopup pNick = UIPopupManager.GetPopup<ChooseNickPopup>(false);
+			RunUntilReal(() => pNick.IsOpen() && !pNick.IsAnimating());
+			Assert.Equal(TUTORIAL_TYPE.Login, TutorialBaseManagement.GetCurrentTutorial());
+			Field<UITextField>(pNick, "m_fieldName").Text = "Newcomer";
+			Tap(pNick, "OnClickChoose");
+			RunUntilReal(() => TutorialBaseManagement.GetCurrentTutorial() == TUTORIAL_TYPE.CollectResources);
+			Assert.Equal("Newcomer", Player.GetInstance().GetData().GetName());
+			Assert.Equal(TUTORIAL_TYPE.CollectResources.ToString(), Player.GetInstance().GetData().TutoData);
+
+			// Back after a restart: the same player goes to the base, not to the first tutorial,
+			// and the base's tutorial goes on where it stopped.
+			RunUntilReal(() => true);
+			GameRestarter.Restart();
+			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			RunUntilReal(AtHome);
+			Assert.Equal(iMe, Player.GetInstance().GetData().GetId());
+			Assert.Equal("Newcomer", Player.GetInstance().GetData().GetName());
+			RunUntilReal(() => TutorialBaseManagement.GetCurrentTutorial() == TUTORIAL_TYPE.CollectResources);
+		}
 	}
 }
