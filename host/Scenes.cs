@@ -36,6 +36,7 @@ public static class Scenes
 				BuildCommon(true);
 				BuildWorld(true);
 				LeaderboardPopupParts();
+				SocialReportPopupParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -212,6 +213,23 @@ public static class Scenes
 			vWinners[i].transform.parent = ((Component)pTournament).transform;
 		}
 		SetField(pTournament, "m_vWinners", vWinners);
+	}
+
+	/// <summary>
+	/// The reports popup's prefab holds the pools of its attacks' and visits' rows.
+	/// </summary>
+	private static void SocialReportPopupParts()
+	{
+		SocialReportPopup pPopup = UIPopupManager.GetPopupPrefab(typeof(SocialReportPopup)).GetComponent<SocialReportPopup>();
+		foreach (string sPool in new string[] { "m_pReportAttackPool", "m_pReportVisitPool" })
+		{
+			SpawnPool pPool = (SpawnPool)FieldValue(pPopup, sPool);
+			System.Type itemType = sPool == "m_pReportAttackPool" ? typeof(ReportAttackItem) : typeof(ReportSocialItem);
+			if (pPool.GetPrefab() != null && pPool.GetPrefab().GetComponent(itemType) != null)
+				continue;
+			pPool.m_PoolName = sPool.Substring(3);
+			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Parts/SocialReportPopup/" + itemType.Name, typeof(GameObject)));
+		}
 	}
 
 	private static object FieldValue(object pTarget, string sField)

@@ -9,8 +9,20 @@ namespace Solmevio.Tests
 {
 	public class PlayTests : GameTest
 	{
-		static void Log(string s) { File.AppendAllText("/tmp/play-test.log", s + "\n"); }
-		public PlayTests() { Application.RegisterLogCallback((c, st, t) => { if (t != LogType.Log && !c.Contains("RenrenorAdSystem")) Log(t + ": " + c + " " + st); }); }
+		/// <summary>
+		/// The game's own restart clears its statics (player, popups, tutorials, friends), so the
+		/// next test boots anew.
+		/// </summary>
+		public override void Dispose()
+		{
+			if (UnityEngine.Object.FindObjectOfType<GameRestarter>() != null)
+			{
+				GameRestarter.Restart();
+				RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			}
+			base.Dispose();
+		}
+
 
 		/// <summary>A tap: the handler the button is wired to.</summary>
 		static object Tap(object pTarget, string sMethod, params object[] vArgs)
@@ -46,16 +58,23 @@ namespace Solmevio.Tests
 			return Player.GetInstance().GetData().GetId();
 		}
 
-		/// <summary>Another player: a new device's login on the server.</summary>
-		static int NewPlayerOnServer()
+		/// <summary>Another device's request to the server; the answer's "result".</summary>
+		static System.Text.Json.JsonElement Post(string sRoute, params string[] vForm)
 		{
 			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
 			{
-				System.Net.Http.FormUrlEncodedContent pForm = new System.Net.Http.FormUrlEncodedContent(new[] {
-					new System.Collections.Generic.KeyValuePair<string, string>("data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}") });
-				string sAnswer = pClient.PostAsync(TestServer.Url + "session", pForm).Result.Content.ReadAsStringAsync().Result;
-				return System.Text.Json.JsonDocument.Parse(sAnswer).RootElement.GetProperty("result").GetProperty("player_id").GetInt32();
+				System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> lForm = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
+				for (int i = 0; i < vForm.Length; i += 2)
+					lForm.Add(new System.Collections.Generic.KeyValuePair<string, string>(vForm[i], vForm[i + 1]));
+				string sAnswer = pClient.PostAsync(TestServer.Url + sRoute, new System.Net.Http.FormUrlEncodedContent(lForm)).Result.Content.ReadAsStringAsync().Result;
+				return System.Text.Json.JsonDocument.Parse(sAnswer).RootElement.GetProperty("result");
 			}
+		}
+
+		/// <summary>Another player: a new device's login on the server.</summary>
+		static int NewPlayerOnServer()
+		{
+			return Post("session", "data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}").GetProperty("player_id").GetInt32();
 		}
 
 		/// <summary>A finger's tap on a control: press, then tap.</summary>
@@ -242,6 +261,48 @@ namespace Solmevio.Tests
 			Assert.Equal(iMe, Player.GetInstance().GetData().GetId());
 			Assert.Equal("Newcomer", Player.GetInstance().GetData().GetName());
 			RunUntilReal(() => TutorialBaseManagement.GetCurrentTutorial() == TUTORIAL_TYPE.CollectResources);
+		}
+
+		[Fact]
+		public void AnAttackOnThePlayerIsInItsAttackLogWithItsReplayWhichLoadsForWatching()
+		{
+			BootToBase();
+			RunUntilReal(AtHome);
+			int iMe = Player.GetInstance().GetData().GetId();
+
+			// Another player attacked this one: the battle's log (saved with the replay's place,
+			// as the battle saves it) and its recording, made by the game's recorder.
+			System.Text.Json.JsonElement pAttacker = Post("session", "data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}");
+			string sCtag = pAttacker.GetProperty("ctag").GetString();
+			int iLog = Post("saveAttackLog", "ctag", sCtag, "battle_finished", "True", "attack_log",
+				"{\"iDefenderPlayerId\":" + iMe + ",\"bAttackerWon\":true,\"iStars\":2,\"fDamagedPercentage\":60,\"sReplayDir\":\"native.v3\"}").GetProperty("id").GetInt32();
+			ReplayVCR pRecorder = ReplaySystem.Instance.ReplayRecorder;
+			pRecorder.StartRecording();
+			pRecorder.RecordBattleId(iLog);
+			pRecorder.RecordAction(ReplayBattleActionType.SPAWN_TROOP, 1.5f, EnemyType.ENEMY_BEETLE, 1, new Vector3(10f, 0f, 20f), 1);
+			pRecorder.StopRecording(30f);
+			Post("updateAttackReplay", "ctag", sCtag, "attack_id", iLog.ToString(), "replay_type", "native.v3", "replay", GameModeChanger.GetInstance().m_pCurrentRecording.ToCompressedJson());
+			GameModeChanger.GetInstance().m_pCurrentRecording = null;
+
+			// The reports' attacks tab lists the attack with its replay to watch.
+			DismissPopups();
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
+			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
+			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
+			TapControl(Field<AutoSpriteControlBase>(pReports, "m_spriteAttackTab"));
+			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
+			Func<ReportAttackItem> delRow = () => Enumerable.Range(0, pList.Count).Select(i => pList.GetItem(i) as ReportAttackItem).FirstOrDefault(r => r != null && Field<int>(r, "m_iLogId") == iLog);
+			RunUntilReal(() => delRow() != null);
+			ReportAttackItem pRow = delRow();
+			Assert.True(Field<UIButton>(pRow, "m_btnWatchReplay").controlIsEnabled);
+
+			// Watching it loads its recording and the battle scene in replay mode.
+			Tap(pRow, "OnClickWatchReplay");
+			RunUntilReal(() => GameModeChanger.IsReplay() && Application.loadedLevelName == "PrototypeScene");
+			ReplayRecording pRecording = GameModeChanger.GetInstance().m_pCurrentRecording;
+			Assert.Equal(iLog, pRecording.m_iBattleId);
+			Assert.Equal(30f, pRecording.m_fEndTime);
+			Assert.True(pRecording.ContainsEvent(ReplayBattleActionType.SPAWN_TROOP));
 		}
 	}
 }
