@@ -37,6 +37,8 @@ public static partial class Scenes
 				BuildWorld(true);
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
+				LeaderboardPopupParts();
+				SocialReportPopupParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -285,6 +287,70 @@ public static partial class Scenes
 		pPool.m_PoolName = sPoolName;
 		pPool.m_PreloadInstances = false;
 		SetField(pPool, "m_Prefab", pPrefab);
+	}
+
+	/// <summary>
+	/// The leaderboard popup's prefab holds its four tabs (tournament, clans, players, friends, in
+	/// that order); in its players' and friends' screens, the pool of the lists' rows; in its
+	/// tournament screen (the tab it opens on), the pool of the leagues' icons and the three
+	/// winners' places.
+	/// </summary>
+	private static void LeaderboardPopupParts()
+	{
+		LeaderboardPopup pPopup = UIPopupManager.GetPopupPrefab(typeof(LeaderboardPopup)).GetComponent<LeaderboardPopup>();
+		if (((UITiledSprite[])FieldValue(pPopup, "m_Tabs")).Length > 0)
+			return;
+		UITiledSprite[] vTabs = new UITiledSprite[4];
+		for (int i = 0; i < vTabs.Length; i++)
+		{
+			vTabs[i] = ((GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/m_Tabs" + i + "/UITiledSprite", typeof(GameObject))).GetComponent<UITiledSprite>();
+			vTabs[i].transform.parent = pPopup.transform;
+		}
+		SetField(pPopup, "m_Tabs", vTabs);
+		GameObject pRow = (GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/TopPlayersListItem", typeof(GameObject));
+		foreach (string sScreen in new string[] { "m_TopPlayers", "m_TopFriends" })
+		{
+			SpawnPool pPool = (SpawnPool)FieldValue(FieldValue(pPopup, sScreen), "m_ItensPool");
+			pPool.m_PoolName = sScreen + "Pool";
+			SetField(pPool, "m_Prefab", pRow);
+		}
+		object pTournament = FieldValue(pPopup, "m_pTournamentScreen");
+		SpawnPool pIcons = (SpawnPool)FieldValue(pTournament, "m_pTopClansLeagueIconItemPool");
+		pIcons.m_PoolName = "TopClansLeagueIconItemPool";
+		SetField(pIcons, "m_Prefab", Resources.Load("Prefabs/Parts/LeaderboardPopup/TopClansLeagueIconItem", typeof(GameObject)));
+		TournamentWinnerItem[] vWinners = new TournamentWinnerItem[3];
+		for (int i = 0; i < vWinners.Length; i++)
+		{
+			vWinners[i] = ((GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/m_vWinners" + i + "/TournamentWinnerItem", typeof(GameObject))).GetComponent<TournamentWinnerItem>();
+			vWinners[i].transform.parent = ((Component)pTournament).transform;
+		}
+		SetField(pTournament, "m_vWinners", vWinners);
+	}
+
+	/// <summary>
+	/// The reports popup's prefab holds the pools of its attacks' and visits' rows.
+	/// </summary>
+	private static void SocialReportPopupParts()
+	{
+		SocialReportPopup pPopup = UIPopupManager.GetPopupPrefab(typeof(SocialReportPopup)).GetComponent<SocialReportPopup>();
+		foreach (string sPool in new string[] { "m_pReportAttackPool", "m_pReportVisitPool" })
+		{
+			SpawnPool pPool = (SpawnPool)FieldValue(pPopup, sPool);
+			System.Type itemType = sPool == "m_pReportAttackPool" ? typeof(ReportAttackItem) : typeof(ReportSocialItem);
+			if (pPool.GetPrefab() != null && pPool.GetPrefab().GetComponent(itemType) != null)
+				continue;
+			pPool.m_PoolName = sPool.Substring(3);
+			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Parts/SocialReportPopup/" + itemType.Name, typeof(GameObject)));
+		}
+	}
+
+	private static object FieldValue(object pTarget, string sField)
+	{
+		System.Type type = pTarget.GetType();
+		System.Reflection.FieldInfo pField = null;
+		for (; pField == null && type != null; type = type.BaseType)
+			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+		return pField.GetValue(pTarget);
 	}
 
 	/// <summary>

@@ -5,7 +5,8 @@ using System.Collections;
 /// Boot behaviour of the first scene (Loadmap). It holds the publisher and the server list as the
 /// scene sets them, applies the saved options, hands the servers to the web service, loads the
 /// server definitions and the game data, asks the store for its products, logs the device in, and
-/// goes on to the player's base, or to the first tutorial for a player who has not cleared it.
+/// goes on to the player's base, or to the first tutorial for a player who has not played it (the
+/// base's tutorials, which follow it, resume in the base).
 /// </summary>
 public class MapLoadScript : MonoBehaviour
 {
@@ -87,6 +88,7 @@ public class MapLoadScript : MonoBehaviour
 		Player.GetInstance().GetData().FromJsonObject(pPlayer);
 		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
 		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
+		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnLogin);
 
 		// The achievements, and the player's progress in them, before the base reviews them.
 		AchieveController.GetInstance().DownloadAchievements(null);
@@ -95,8 +97,29 @@ public class MapLoadScript : MonoBehaviour
 		while (!bDone)
 			yield return null;
 
-		if (TutorialBattle.ShouldStart())
+		// A player who left during the base's tutorials resumes them in the base, where each one
+		// saved the next to play on login.
+		string sTutorial = Player.GetInstance().GetData().TutoData;
+		if (TutorialBattle.ShouldStart() && !TutorialBaseManagement.HasTutorialToShow(ref sTutorial))
 		{
+			// The tutorial's battle plays the player's hero (its HUD reads Player.GetHeroInfo), so
+			// the hero data comes first, from the base data as the base's load reads it.
+			bDone = false;
+			Hashtable pBase = null;
+			WebServiceHandler.GetInstance().RequestMyBaseData((passed, act, result, resultJson) =>
+			{
+				if (passed == 1)
+					pBase = resultJson.GetHastable("result");
+				bDone = true;
+			});
+			while (!bDone)
+				yield return null;
+			BaseData pBaseData = new BaseData();
+			pBaseData.ParseResponse(pBase);
+			HeroData pHeroData = new HeroData();
+			pHeroData.FromJson(new CompressUtility(CompressUtility.COMPRESS_TYPE.HERO).DecompressJson(pBaseData.HeroSave));
+			Player.GetInstance().SetHeroData(pHeroData);
+
 			Debug.Log("MapLoadScript: to the first tutorial");
 			TutorialFirstSteps.GetInstance().Init();
 		}
