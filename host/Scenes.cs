@@ -166,6 +166,7 @@ public static class Scenes
 		{
 			DorvenexPanelManager pManager = pPanels.AddComponent<DorvenexPanelManager>();
 			SetField(pManager, "m_vPanels", new UIPanelBase[] { Panel<ManagementMenu>(pPanels), Panel<VisitingMenu>(pPanels) });
+			ClanPopupParts();
 		}
 		else
 		{
@@ -173,6 +174,85 @@ public static class Scenes
 		}
 
 		Root("VelsaniaAudioList").AddComponent<VelsaniaAudioList>();
+	}
+
+	/// <summary>
+	/// The clan menu's prefab and its war tutorial's hold their tabs (Clan, Bank and War, in that
+	/// order); the clan menu's prefab holds its management
+	/// screen's join types (anyone, by request, closed) and the pool of its members list; the clan
+	/// icons' prefabs (HD and SD) carry the icon's script. The scene holds the chat views' pools.
+	/// </summary>
+	private static void ClanPopupParts()
+	{
+		ClanMenuPopup pClanMenu = UIPopupManager.GetPopupPrefab(typeof(ClanMenuPopup)).GetComponent<ClanMenuPopup>();
+		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 3);
+		PrefabParts<UITiledSprite>(UIPopupManager.GetPopupPrefab(typeof(ClanTutorialScreen)).GetComponent<ClanTutorialScreen>(), "m_Tabs", 3);
+		PrefabParts<ClanCheckBoxItem>((ClanManagement)GetField(pClanMenu, "m_ClanManagement"), "m_CheckItems", 3);
+		YourClanScreen pYourClan = (YourClanScreen)GetField(pClanMenu, "m_YourClan");
+		if (PrefabPool<ManagedSpawnPool, MemberInfoItem>(pYourClan, "m_pMemberItemPool", "MemberInfoPool"))
+			SetField(pYourClan, "m_ClanMemberItem", ((SpawnPool)GetField(pYourClan, "m_pMemberItemPool")).GetPrefab());
+		PrefabPool<SpawnPool, ClanSearchInfoItem>(UIPopupManager.GetPopupPrefab(typeof(ClanJoinListPopup)).GetComponent<ClanJoinListPopup>(), "m_pClanItemPool", "ClanSearchInfoItemPool");
+		foreach (string sIcon in new string[] { "ClanIconHD", "ClanIconSD" })
+		{
+			GameObject pIcon = (GameObject)Resources.Load("Prefabs/IngameIcons/Clan/" + sIcon, typeof(GameObject));
+			if (pIcon.GetComponent<ClanIcon>() == null)
+				pIcon.AddComponent<ClanIcon>();
+		}
+		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
+		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
+	}
+
+	/// <summary>
+	/// A blank prefab of the part's class (at its own path under Prefabs/Parts/), put under the
+	/// script's object when pOwner is given.
+	/// </summary>
+	private static T Part<T>(Component pOwner, string sPath) where T : Component
+	{
+		GameObject pPart = (GameObject)Resources.Load("Prefabs/Parts/" + sPath + "/" + typeof(T).Name, typeof(GameObject));
+		if (pOwner != null)
+			pPart.transform.parent = pOwner.transform;
+		return pPart.GetComponent<T>();
+	}
+
+	/// <summary>
+	/// Fills an empty array field of a prefab's script with iCount parts under the script's object.
+	/// </summary>
+	private static void PrefabParts<T>(Component pOwner, string sField, int iCount) where T : Component
+	{
+		if (((System.Array)GetField(pOwner, sField)).Length > 0)
+			return;
+		T[] vParts = new T[iCount];
+		for (int i = 0; i < iCount; i++)
+			vParts[i] = Part<T>(pOwner, pOwner.GetType().Name + "/" + sField + i);
+		SetField(pOwner, sField, vParts);
+	}
+
+	/// <summary>
+	/// Sets the pool field of a prefab's script, unless it already has an item prefab, to a pool
+	/// (named sPoolName, under the script's object) of a blank prefab of the item's class. True when
+	/// it was set.
+	/// </summary>
+	private static bool PrefabPool<TPool, TItem>(Component pOwner, string sField, string sPoolName) where TPool : SpawnPool where TItem : Component
+	{
+		TPool pPool = GetField(pOwner, sField) as TPool;
+		if (pPool != null && pPool.GetPrefab() != null)
+			return false;
+		pPool = Part<TPool>(pOwner, pOwner.GetType().Name + "/" + sPoolName);
+		pPool.m_PoolName = sPoolName;
+		SetField(pPool, "m_Prefab", Part<TItem>(null, pOwner.GetType().Name + "/" + sPoolName + "Item").gameObject);
+		SetField(pOwner, sField, pPool);
+		return true;
+	}
+
+	/// <summary>
+	/// A pool of the scene, named sPoolName, of its item prefab.
+	/// </summary>
+	private static void ScenePool(string sPoolName, GameObject pItem)
+	{
+		SpawnPool pPool = Root(sPoolName).AddComponent<SpawnPool>();
+		pPool.m_PoolName = sPoolName;
+		pPool.m_PreloadInstances = false;
+		SetField(pPool, "m_Prefab", pItem);
 	}
 
 	/// <summary>
@@ -211,11 +291,21 @@ public static class Scenes
 
 	private static void SetField(object pTarget, string sField, object pValue)
 	{
+		FindField(pTarget, sField).SetValue(pTarget, pValue);
+	}
+
+	private static object GetField(object pTarget, string sField)
+	{
+		return FindField(pTarget, sField).GetValue(pTarget);
+	}
+
+	private static System.Reflection.FieldInfo FindField(object pTarget, string sField)
+	{
 		System.Type type = pTarget.GetType();
 		System.Reflection.FieldInfo pField = null;
 		for (; pField == null && type != null; type = type.BaseType)
 			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-		pField.SetValue(pTarget, pValue);
+		return pField;
 	}
 
 	/// <summary>

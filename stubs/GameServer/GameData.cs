@@ -160,7 +160,7 @@ namespace GameServer
 				["GTG"] = Ints(1, 20, 260, 1000),
 				["RAFC"] = 3,
 				["DCD"] = "none",
-				["CCF"] = 40000,
+				["CCF"] = 5000,
 				["MIN_CWM"] = 10,
 				["CMML"] = 50,
 				["HR"] = pHallRequirement,

@@ -106,8 +106,15 @@ namespace Solmevio.Tests
 			Assert.True(bDone(), "condition not reached in " + fSeconds + " s");
 		}
 
+		/// <summary>
+		/// The game's singletons are cleared as the game's own restart clears them, so the next test
+		/// boots a fresh game.
+		/// </summary>
 		public override void Dispose()
 		{
+			GameRestarter pRestarter = UnityEngine.Object.FindObjectOfType<GameRestarter>();
+			if (pRestarter != null)
+				pRestarter.ClearStatics();
 			EnginePlayer.BuildLevel = null;
 			base.Dispose();
 		}

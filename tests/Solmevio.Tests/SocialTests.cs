@@ -1,0 +1,208 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// Clans, clan wars, chat, inbox and leaderboards, driven through the game's screens against the
+	/// server stand-in; other players are other devices on the same server, played by direct calls.
+	/// </summary>
+	public class SocialTests : GameTest
+	{
+		#region Other players
+		/// <summary>
+		/// Another device's player on the server stand-in, played by direct calls of its routes.
+		/// </summary>
+		class OtherPlayer
+		{
+			static readonly HttpClient s_pHttp = new HttpClient();
+			public int m_iId;
+			string m_sCtag;
+
+			public OtherPlayer(string sName)
+			{
+				JsonObject pLogin = (JsonObject)Call("session", "player_id", "-1", "uid", "", "data", System.Guid.NewGuid().ToString("N"));
+				m_iId = (int)pLogin["player_id"];
+				m_sCtag = (string)pLogin["ctag"];
+				Call("updatePlayerName", "name", sName);
+			}
+
+			/// <summary>The route's "result"; fails the test when the route does not pass.</summary>
+			public JsonNode Call(string sRoute, params string[] vFields)
+			{
+				JsonObject pReply = Send(sRoute, vFields);
+				Assert.True((int)pReply["passed"] == 1, sRoute + ": " + pReply["result"]);
+				return pReply["result"];
+			}
+
+			/// <summary>A route's whole reply.</summary>
+			public JsonObject Send(string sRoute, params string[] vFields)
+			{
+				Dictionary<string, string> lForm = new Dictionary<string, string> { { "act", sRoute }, { "ctag", m_sCtag ?? "" } };
+				if (m_iId > 0)
+					lForm["player_id"] = m_iId.ToString();
+				for (int i = 0; i < vFields.Length; i += 2)
+					lForm[vFields[i]] = vFields[i + 1];
+				HttpResponseMessage pResponse = s_pHttp.PostAsync(TestServer.Url + sRoute, new FormUrlEncodedContent(lForm)).Result;
+				return (JsonObject)JsonNode.Parse(pResponse.Content.ReadAsStringAsync().Result);
+			}
+
+			/// <summary>A result the route writes as JSON text.</summary>
+			public JsonNode CallJson(string sRoute, params string[] vFields)
+			{
+				return JsonNode.Parse((string)Call(sRoute, vFields));
+			}
+
+			public int CreateClan(string sName, int iRequiredTrophies = 0)
+			{
+				Call("savePlayerProgress", "player_save", "{\"gold\":10000}");
+				JsonObject pClan = new JsonObject { ["name"] = sName, ["description"] = "", ["join_type"] = 1, ["required_trophy"] = iRequiredTrophies, ["logo_path"] = "clan_icon02" };
+				return (int)Call("createClan", "clan_json", pClan.ToJsonString())["clan_id"];
+			}
+		}
+
+		/// <summary>The clan as the server has it (its "clan" and "members").</summary>
+		static JsonObject ServerClan(int iClanId)
+		{
+			JsonObject pInfo = (JsonObject)new OtherPlayer("Reader").CallJson("clanInfo", "clan_id", iClanId.ToString());
+			JsonObject pClan = (JsonObject)JsonNode.Parse((string)pInfo["clan"]);
+			pClan["members"] = JsonNode.Parse((string)pInfo["members"]);
+			return pClan;
+		}
+		#endregion
+
+		#region Taps
+		static object Call(object pTarget, string sMethod, params object[] vArgs)
+		{
+			MethodInfo pMethod = null;
+			for (System.Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
+				pMethod = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
+			return pMethod.Invoke(pTarget, vArgs);
+		}
+
+		static T Field<T>(object pTarget, string sField)
+		{
+			FieldInfo pField = null;
+			for (System.Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
+				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		static void Frames(int iFrames)
+		{
+			for (int i = 0; i < iFrames; i++)
+			{
+				EnginePlayer.Step();
+				System.Threading.Thread.Sleep(2);
+			}
+		}
+
+		/// <summary>A tap on the button, then frames for what it starts (and the server's answer).</summary>
+		static void Tap(UIButton pButton, int iFrames = 30)
+		{
+			pButton.InvokeAction();
+			Frames(iFrames);
+		}
+
+		static void Tap(object pScreen, string sButton, int iFrames = 30)
+		{
+			Tap(Field<UIButton>(pScreen, sButton), iFrames);
+		}
+
+		static bool IsOpen<T>() where T : UIPopup
+		{
+			T pPopup = UIPopupManager.GetPopup<T>(true);
+			return pPopup != null && pPopup.IsOpen();
+		}
+
+		/// <summary>Closes what the base shows over the menu (notices), as a player does.</summary>
+		static void CloseNotices()
+		{
+			for (int i = 0; i < 10 && UIPopupManager.GetInstance().GetCurrentPopup() != null; i++)
+			{
+				UIPopupManager.GetInstance().GetCurrentPopup().Close();
+				Frames(20);
+			}
+		}
+
+		static ClanMenuPopup OpenClanMenu()
+		{
+			CloseNotices();
+			Call(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickClan");
+			RunUntilReal(() => IsOpen<ClanMenuPopup>(), 10f);
+			Frames(30);
+			return UIPopupManager.GetPopup<ClanMenuPopup>(true);
+		}
+
+		/// <summary>Taps through the clan war tutorial shown on entering a clan, back to the clan menu.</summary>
+		static void PassClanTutorial()
+		{
+			RunUntilReal(() => IsOpen<ClanTutorialScreen>(), 10f);
+			for (int i = 0; i < 40 && IsOpen<ClanTutorialScreen>(); i++)
+			{
+				POINTER_INFO ptr = new POINTER_INFO();
+				ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+				Call(UIPopupManager.GetPopup<TutorialPopup>(true), "OnInputShadow", ptr);
+				Frames(40);
+			}
+			RunUntilReal(() => IsOpen<ClanMenuPopup>(), 10f);
+		}
+		#endregion
+
+		/// <summary>
+		/// A base that may found a clan: the main hall at the level the server asks for (RAFC) and
+		/// the fee in thorium, saved to the server.
+		/// </summary>
+		static void GrowBaseForAClan()
+		{
+			BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).SetLevel(WebServiceHandler.GetInstance().m_ServerDefs.GetRequiredAnthillLevelForClanCreation());
+			Player.UpdateMaxCapacity();
+			Player.EarnThorium(WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee() + 1000);
+			WebServiceHandler.GetInstance().SyncServer();
+			Frames(30);
+		}
+
+		static ClanMenuPopup CreateClan(string sName, string sDescription)
+		{
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnCreateClan");
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Management, pMenu.CurrentView);
+			ClanManagement pManagement = pMenu.GetManagementScreenItem();
+			Field<UITextField>(pManagement, "m_txtfieldClanName").Text = sName;
+			Field<UITextField>(pManagement, "m_txtfieldClanDescription").Text = sDescription;
+			Tap(pManagement, "m_btnSave");
+			PassClanTutorial();
+			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
+			return pMenu;
+		}
+
+		[Fact]
+		public void APlayerFoundsAClanFromTheClanMenuPayingItsFee()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			int iThorium = Player.GetInstance().GetData().GetThorium();
+
+			ClanMenuPopup pMenu = CreateClan("Alpha", "Our clan");
+
+			int iClanId = Player.GetInstance().GetData().GetClanId();
+			Assert.True(iClanId > 0);
+			Assert.Equal(iClanId, ClanInfoController.Instance.ClanId);
+			Assert.Equal("Alpha", ClanInfoController.Instance.ClanName);
+			Assert.True(ClanInfoController.Instance.IsClanLeader(Player.ID));
+			Assert.Equal(iThorium - WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee(), Player.GetInstance().GetData().GetThorium());
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Clan, pMenu.CurrentView);
+
+			JsonObject pClan = ServerClan(iClanId);
+			Assert.Equal("Alpha", (string)pClan["name"]);
+			Assert.Equal("Our clan", (string)pClan["description"]);
+			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
+			Assert.Single(pClan["members"].AsArray());
+		}
+	}
+}
