@@ -47,7 +47,7 @@ public static class Scenes
 	/// <summary>
 	/// The first scene: the boot, set with the server list, with the SDK objects under it (the boot
 	/// keeps its object across loads, and the game finds each SDK once and keeps it); the web service
-	/// setup; the restarter.
+	/// setup; the chat manager (the game finds it by name and keeps it across loads); the restarter.
 	/// </summary>
 	private static void BuildLoadmap()
 	{
@@ -63,6 +63,7 @@ public static class Scenes
 		Child(pStore, "RenrenorGoogleIAB").AddComponent<QuabeBex.RenrenorGoogleIAB>();
 
 		Root("GameWebServiceSetup").AddComponent<GameWebServiceSetup>();
+		Root("Chat Manager").AddComponent<InGameChat>();
 		Root("GameRestarter").AddComponent<GameRestarter>();
 	}
 
@@ -228,14 +229,14 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// Sets the pool field of a prefab's script, unless it already has an item prefab, to a pool
+	/// Sets the pool field of a prefab's script, unless its item prefab has the item's class, to a pool
 	/// (named sPoolName, under the script's object) of a blank prefab of the item's class. True when
 	/// it was set.
 	/// </summary>
 	private static bool PrefabPool<TPool, TItem>(Component pOwner, string sField, string sPoolName) where TPool : SpawnPool where TItem : Component
 	{
 		TPool pPool = GetField(pOwner, sField) as TPool;
-		if (pPool != null && pPool.GetPrefab() != null)
+		if (pPool != null && pPool.GetPrefab() != null && pPool.GetPrefab().GetComponent<TItem>() != null)
 			return false;
 		pPool = Part<TPool>(pOwner, pOwner.GetType().Name + "/" + sPoolName);
 		pPool.m_PoolName = sPoolName;

@@ -161,6 +161,7 @@ namespace GameServer
 				["RAFC"] = 3,
 				["DCD"] = "none",
 				["CCF"] = 5000,
+				["CZ-NAME"] = "chat",
 				["MIN_CWM"] = 10,
 				["CMML"] = 50,
 				["HR"] = pHallRequirement,

@@ -139,10 +139,27 @@ namespace Solmevio.Tests
 			return UIPopupManager.GetPopup<ClanMenuPopup>(true);
 		}
 
+		/// <summary>
+		/// Runs until the popup T shows, closing what the game shows before it (the notices and
+		/// rewards queued at the start), as a player taps them away.
+		/// </summary>
+		static T WaitForPopup<T>(float fSeconds = 10f) where T : UIPopup
+		{
+			RunUntilReal(() =>
+			{
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent != null && !(pCurrent is T) && !(pCurrent is TutorialPopup) && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<T>();
+			}, fSeconds);
+			Frames(5);
+			return UIPopupManager.GetPopup<T>(true);
+		}
+
 		/// <summary>Taps through the clan war tutorial shown on entering a clan, back to the clan menu.</summary>
 		static void PassClanTutorial()
 		{
-			RunUntilReal(() => IsOpen<ClanTutorialScreen>(), 10f);
+			WaitForPopup<ClanTutorialScreen>();
 			for (int i = 0; i < 40 && IsOpen<ClanTutorialScreen>(); i++)
 			{
 				POINTER_INFO ptr = new POINTER_INFO();
@@ -150,7 +167,7 @@ namespace Solmevio.Tests
 				Call(UIPopupManager.GetPopup<TutorialPopup>(true), "OnInputShadow", ptr);
 				Frames(40);
 			}
-			RunUntilReal(() => IsOpen<ClanMenuPopup>(), 10f);
+			WaitForPopup<ClanMenuPopup>();
 		}
 		#endregion
 
@@ -203,6 +220,93 @@ namespace Solmevio.Tests
 			Assert.Equal("Our clan", (string)pClan["description"]);
 			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
 			Assert.Single(pClan["members"].AsArray());
+		}
+
+		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
+		class OtherChatClient
+		{
+			public Sfs2X.SmartFox m_pClient = new Sfs2X.SmartFox();
+			public List<string> m_lReceived = new List<string>();
+			string m_sRoom;
+
+			public OtherChatClient(string sName, string sRoom)
+			{
+				m_sRoom = sRoom;
+				m_pClient.AddEventListener(Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, e => m_lReceived.Add(new InGameChatMessage((string)e.Params["message"]).GetMessage()));
+				m_pClient.Connect("127.0.0.1", 9339);
+				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", WebServiceHandler.GetInstance().m_ServerDefs.GetChatServerZone()));
+				m_pClient.Send(new Sfs2X.Requests.SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("clan", "") }));
+				m_pClient.Send(new Sfs2X.Requests.JoinRoomRequest(sRoom));
+				m_pClient.ProcessEvents();
+			}
+
+			public List<string> Received()
+			{
+				m_pClient.ProcessEvents();
+				return m_lReceived;
+			}
+
+			public void Say(string sMessage)
+			{
+				m_pClient.Send(new Sfs2X.Requests.PublicMessageRequest(new InGameChatMessage(sMessage, "Other").ToRaw(), null, m_pClient.GetRoomByName(m_sRoom)));
+			}
+
+			public void Leave()
+			{
+				m_pClient.Disconnect();
+			}
+		}
+
+		static string[] ChatMessages(CHAT_ITEM_TYPE eType)
+		{
+			return ChatController.GetInstance().GetChatItems(eType).Select(i => i.GetContent().GetMessage()).ToArray();
+		}
+
+		[Fact]
+		public void AChatMessageReachesTheOtherClientsOfItsRoomGlobalAndClanAndTheirAnswersShow()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			int iClan = pLeader.CreateClan("Chatters");
+			BootToBase();
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Public) != null, 10f);
+			OtherChatClient pGlobal = new OtherChatClient("Other" + iClan, "global");
+
+			// The global room, in the chat the mini chat opens.
+			CloseNotices();
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			Field<AutoSpriteControlBase>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_spriteMiniChatInput").OnInput(ref ptr);
+			ChatPopup pChat = WaitForPopup<ChatPopup>();
+			Tap(pChat, "m_btnPublic");
+			Field<UITextField>(pChat, "m_txtMessage").Text = "Hello all";
+			Tap(pChat, "m_btnSend");
+			Assert.Contains("Hello all", pGlobal.Received());
+			pGlobal.Say("Hi there");
+			Frames(10);
+			Assert.Contains("Hi there", ChatMessages(CHAT_ITEM_TYPE.Public));
+			Assert.Equal(ChatMessages(CHAT_ITEM_TYPE.Public).Length, Field<UIScrollList>(pChat, "m_scrollChat").Count);
+			pChat.Close();
+
+			// The clan's room, in the clan menu of the clan just joined; the global room's client
+			// does not hear it.
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			RunUntilReal(() => Field<UIScrollList>(pList, "m_scrollClanList").Count > 0, 10f);
+			Tap(Field<UIScrollList>(pList, "m_scrollClanList").GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction");
+			PassClanTutorial();
+			OtherChatClient pClan = new OtherChatClient("Leader" + iClan, iClan.ToString());
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Frames(40);
+			Field<UITextField>(pMenu.GetClanScreenItem(), "m_txtFieldChat").Text = "Hello clan";
+			Tap(pMenu.GetClanScreenItem(), "m_btnSendMessage");
+			Assert.Contains("Hello clan", pClan.Received());
+			Assert.DoesNotContain("Hello clan", pGlobal.Received());
+			pClan.Say("Welcome");
+			Frames(10);
+			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
+			pGlobal.Leave();
+			pClan.Leave();
 		}
 	}
 }
