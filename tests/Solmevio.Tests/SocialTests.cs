@@ -198,6 +198,32 @@ namespace Solmevio.Tests
 			return pMenu;
 		}
 
+		static string UniqueName(string sName)
+		{
+			return sName + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+		}
+
+		/// <summary>
+		/// Joins the clan from the clan menu: the join list, searched by the clan's name, and the
+		/// clan's join button; then the clan war tutorial, back to the clan menu.
+		/// </summary>
+		static ClanMenuPopup JoinClan(int iClan, string sName)
+		{
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			Field<UITextField>(pList, "m_txtFieldSearch").Text = sName;
+			pList.OnClickSearch();
+			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			ClanSearchInfoItem pItem = pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>();
+			Assert.Equal(iClan, pItem.GetClanId());
+			Tap(pItem, "m_btnAction");
+			PassClanTutorial();
+			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
+			return pMenu;
+		}
+
 		[Fact]
 		public void APlayerFoundsAClanFromTheClanMenuPayingItsFee()
 		{
@@ -266,7 +292,8 @@ namespace Solmevio.Tests
 		public void AChatMessageReachesTheOtherClientsOfItsRoomGlobalAndClanAndTheirAnswersShow()
 		{
 			OtherPlayer pLeader = new OtherPlayer("Leader");
-			int iClan = pLeader.CreateClan("Chatters");
+			string sClan = UniqueName("Chatters");
+			int iClan = pLeader.CreateClan(sClan);
 			BootToBase();
 			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Public) != null, 10f);
 			OtherChatClient pGlobal = new OtherChatClient("Other" + iClan, "global");
@@ -289,12 +316,7 @@ namespace Solmevio.Tests
 
 			// The clan's room, in the clan menu of the clan just joined; the global room's client
 			// does not hear it.
-			ClanMenuPopup pMenu = OpenClanMenu();
-			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
-			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
-			RunUntilReal(() => Field<UIScrollList>(pList, "m_scrollClanList").Count > 0, 10f);
-			Tap(Field<UIScrollList>(pList, "m_scrollClanList").GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction");
-			PassClanTutorial();
+			ClanMenuPopup pMenu = JoinClan(iClan, sClan);
 			OtherChatClient pClan = new OtherChatClient("Leader" + iClan, iClan.ToString());
 			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
 			Frames(40);
