@@ -181,10 +181,15 @@ public static class Scenes
 	/// The clan menu's prefab and its war tutorial's hold their tabs (Clan, Bank and War, in that
 	/// order); the clan menu's prefab holds its management
 	/// screen's join types (anyone, by request, closed) and the pool of its members list; the clan
-	/// icons' prefabs (HD and SD) carry the icon's script. The scene holds the chat views' pools.
+	/// icons' prefabs (HD and SD) carry the icon's script, the bank's and war's tabs theirs. The
+	/// scene holds the chat views' pools.
 	/// </summary>
 	private static void ClanPopupParts()
 	{
+		EnginePlayer.PrefabScripts["ClanIconHD"] = typeof(ClanIcon);
+		EnginePlayer.PrefabScripts["ClanIconSD"] = typeof(ClanIcon);
+		EnginePlayer.PrefabScripts["ClanBankTab"] = typeof(ClanBank);
+		EnginePlayer.PrefabScripts["ClanWarTab"] = typeof(ClanWarScreen);
 		ClanMenuPopup pClanMenu = UIPopupManager.GetPopupPrefab(typeof(ClanMenuPopup)).GetComponent<ClanMenuPopup>();
 		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 3);
 		PrefabParts<UITiledSprite>(UIPopupManager.GetPopupPrefab(typeof(ClanTutorialScreen)).GetComponent<ClanTutorialScreen>(), "m_Tabs", 3);
@@ -193,12 +198,6 @@ public static class Scenes
 		if (PrefabPool<ManagedSpawnPool, MemberInfoItem>(pYourClan, "m_pMemberItemPool", "MemberInfoPool"))
 			SetField(pYourClan, "m_ClanMemberItem", ((SpawnPool)GetField(pYourClan, "m_pMemberItemPool")).GetPrefab());
 		PrefabPool<SpawnPool, ClanSearchInfoItem>(UIPopupManager.GetPopupPrefab(typeof(ClanJoinListPopup)).GetComponent<ClanJoinListPopup>(), "m_pClanItemPool", "ClanSearchInfoItemPool");
-		foreach (string sIcon in new string[] { "ClanIconHD", "ClanIconSD" })
-		{
-			GameObject pIcon = (GameObject)Resources.Load("Prefabs/IngameIcons/Clan/" + sIcon, typeof(GameObject));
-			if (pIcon.GetComponent<ClanIcon>() == null)
-				pIcon.AddComponent<ClanIcon>();
-		}
 		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
 		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
 	}

@@ -4,7 +4,7 @@
 // reaches it through OnInput, which calls the input delegates as a touch does.
 using UnityEngine;
 
-public class AutoSpriteControlBase : AutoSpriteBase, IControl, IUIObject
+public class AutoSpriteControlBase : AutoSpriteBase, IControl, IUIObject, IEZControl
 {
 	#region Fields
 	/// <summary>

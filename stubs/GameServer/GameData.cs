@@ -175,7 +175,7 @@ namespace GameServer
 				["EVTWPW"] = 3600,
 				["EVTWCD"] = 86400,
 				["EVTWL"] = 86400,
-				["CLCD"] = 0,
+				["CLCD"] = 3600,
 				["CMDD"] = 5,
 				["CMUD"] = 20,
 				["TLWR"] = 5,

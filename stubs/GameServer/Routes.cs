@@ -19,14 +19,12 @@ namespace GameServer
 		public JsonObject m_pExtra;
 	}
 
-	public class Routes
+	public partial class Routes
 	{
 		const string SUCCESS = "RES_OPERATION_SUCCESS";
 		const string NO_DATA = "ERROR_NO_DATA";
 		/// <summary>A new clan's league: the lowest of the game's data (LeagueDataConfig, level 1 the top).</summary>
 		const int LOWEST_LEAGUE = 10;
-		const int ROLE_MEMBER = 1;
-		const int ROLE_LEADER = 4;
 
 		ServerState m_pState;
 		GameData m_pData;
@@ -292,16 +290,16 @@ namespace GameServer
 			t["acceptFriend"] = r => OkMsg();
 			t["inviteFbFriends"] = r => OkMsg();
 			t["collectInviteReward"] = r => Fail(NO_DATA);
-			t["listMessages"] = r => OkText("[]");
-			t["listUnreadMessages"] = r => OkList();
-			t["requestMessageContent"] = r => Fail(NO_DATA);
-			t["deleteMessage"] = r => OkMsg();
-			t["sendMessage"] = r => OkMsg();
+			t["listMessages"] = r => WithMe(r, p => OkJsonText(MessageList(p)));
+			t["listUnreadMessages"] = r => WithMe(r, p => Ok(MessageList(p, true)));
+			t["requestMessageContent"] = r => WithMe(r, p => MessageContent(p, r.GetInt("message_id")));
+			t["deleteMessage"] = r => WithMe(r, p => DeleteMessage(p, r.GetInt("message_id")));
+			t["sendMessage"] = SendMessage;
 			t["requestPlayerLeaderboard"] = r => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
 			t["requestFriendLeaderboard"] = r => WithMe(r, p => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o == p || p.m_lFriends.Contains(o.m_iId)), r.GetInt("offset", 0), r.GetInt("limit", 50))));
 			t["requestPlayerFromLeaderBoard"] = r => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o.Name.IndexOf(r.Get("player_name", string.Empty), StringComparison.OrdinalIgnoreCase) >= 0), 0, 50));
-			t["requestClanLeaderboard"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
-			t["requestClanFromLeaderBoard"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50));
+			t["requestClanLeaderboard"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50), null));
+			t["requestClanFromLeaderBoard"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50, null));
 
 			// Clans.
 			t["createClan"] = CreateClan;
@@ -309,28 +307,28 @@ namespace GameServer
 			t["clanInfo"] = ClanInfo;
 			t["clanMembers"] = r => WithClan(r, r.GetInt("clan_id"), c => OkJsonText(Members(c)));
 			t["joinClan"] = JoinClan;
-			t["leaveClan"] = r => WithMe(r, p => { LeaveClan(p); return OkJsonText(new JsonObject { ["clcd"] = p.m_lClanLeaveDate }); });
-			t["kickOutClan"] = r => { PlayerRecord pKicked = m_pState.Find(r.GetInt("kicked_id")); if (pKicked != null) LeaveClan(pKicked); return OkMsg(); };
-			t["promoteClanMember"] = r => OkMsg();
-			t["demoteClanMember"] = r => OkMsg();
-			t["clanJoinList"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
-			t["clanWarList"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values.Where(c => c.m_iId != r.GetInt("clan_id")), r.GetInt("offset", 0), r.GetInt("limit", 50)));
-			t["searchClan"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50));
-			t["joinRequestList"] = r => Fail(NO_DATA);
-			t["acceptJoinRequest"] = r => OkMsg();
+			t["leaveClan"] = r => WithMe(r, p => { LeaveClan(p); return OkJsonText(new JsonObject { ["clcd"] = ClanCooldown(p) }); });
+			t["kickOutClan"] = KickOut;
+			t["promoteClanMember"] = r => ChangeRank(r, -1);
+			t["demoteClanMember"] = r => ChangeRank(r, 1);
+			t["clanJoinList"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50), ByCtag(r)));
+			t["clanWarList"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values.Where(c => c.m_iId != r.GetInt("clan_id")), r.GetInt("offset", 0), r.GetInt("limit", 50), ByCtag(r)));
+			t["searchClan"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50, ByCtag(r)));
+			t["joinRequestList"] = JoinRequestList;
+			t["acceptJoinRequest"] = AcceptJoinRequest;
 			t["inviteClanMember"] = r => OkMsg();
 			t["inviteClanRequests"] = r => OkList();
 			t["acceptInviteRequest"] = r => OkMsg();
-			t["clanBankInfo"] = r => WithClan(r, r.GetInt("clan_id"), BankInfo);
+			t["clanBankInfo"] = r => WithClan(r, r.GetInt("clan_id"), c => BankInfo(c, Me(r)));
 			t["donateToClan"] = DonateToClan;
 			t["requestDonation"] = r => OkMsg();
-			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = p.m_lClanLeaveDate }));
+			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = ClanCooldown(p) }));
 
-			// Clan wars and leagues: no war is ever running.
-			t["requestWarTabInfo"] = r => Ok(new JsonObject { ["state"] = "NO_WAR", ["war_id"] = -1, ["enemy_clan_id"] = -1, ["war_result"] = "NONE", ["prize_list"] = "[]" });
-			t["declareWar"] = r => Fail("NOT_ENOUGH_MEMBERS");
-			t["warRequestList"] = r => OkText("[]");
-			t["acceptWarRequest"] = r => Fail(NO_DATA);
+			// Clan wars (declared, accepted, fought for the defs' war length) and leagues.
+			t["requestWarTabInfo"] = r => WithMe(r, p => Ok(WarTab(p)));
+			t["declareWar"] = DeclareWar;
+			t["warRequestList"] = r => OkJsonText(WarRequestList(r.GetInt("clan_id")));
+			t["acceptWarRequest"] = AcceptWarRequest;
 			t["requestWarBattleLog"] = r => OkText("[]");
 			t["requestWarScores"] = r => Fail(NO_DATA);
 			t["requestLastWarData"] = r => Fail(NO_DATA);
@@ -340,12 +338,12 @@ namespace GameServer
 			t["requestCollectWarReward"] = r => Fail(NO_DATA);
 			t["collectWarReward"] = r => Fail(NO_DATA);
 
-			// Clan troop donations: nothing requested.
-			t["createClanTroopDonationRequest"] = r => new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["msg"] = "ERROR_ACTION_NOT_ALLOWED", ["last_donation"] = -1, ["end_date"] = -1, ["type"] = -1 }.ToJsonString(Json.Options) };
-			t["validateClanTroopDonations"] = r => OkJsonText(new JsonObject { ["data"] = new JsonArray() });
-			t["makeClanTroopDonation"] = r => new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["msg"] = NO_DATA }.ToJsonString(Json.Options) };
-			t["getClanTroopDonationInfo"] = r => Fail(NO_DATA);
-			t["checkPlayerClanDonationRequests"] = r => OkJsonText(new JsonObject { ["data"] = new JsonArray() });
+			// Clan troop donations: requests of members, filled by the others.
+			t["createClanTroopDonationRequest"] = CreateTroopRequest;
+			t["validateClanTroopDonations"] = ValidateTroopRequests;
+			t["makeClanTroopDonation"] = MakeTroopDonation;
+			t["getClanTroopDonationInfo"] = TroopRequestInfo;
+			t["checkPlayerClanDonationRequests"] = r => WithMe(r, MyTroopRequests);
 			t["getPlayerDonationsSave"] = r => WithMe(r, p => Ok(new JsonObject { ["player_id"] = p.m_iId, ["clan_army_save"] = p.m_sClanArmySave, ["clan_defenders_save"] = p.m_sClanDefendersSave }));
 
 			// Veterans and recruits: no one to list.
@@ -458,6 +456,7 @@ namespace GameServer
 		{
 			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
 			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
+			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
 			return pPlayer.m_pInfo.ToJsonString(Json.Options);
 		}
 
@@ -1077,9 +1076,9 @@ namespace GameServer
 		JsonObject ClanJson(ClanRecord pClan, PlayerRecord pViewer)
 		{
 			PlayerRecord pLeader = m_pState.Find(pClan.m_iLeaderId);
-			int iRole = pViewer == null || !pClan.m_lMembers.Contains(pViewer.m_iId) ? -1 : (pViewer.m_iId == pClan.m_iLeaderId ? ROLE_LEADER : ROLE_MEMBER);
+			int iRole = pViewer == null || !pClan.m_lMembers.Contains(pViewer.m_iId) ? -1 : Role(pClan, pViewer.m_iId);
 			string sName = Json.ToText(pClan.m_pInfo["name"]) ?? string.Empty;
-			return new JsonObject
+			JsonObject pResult = new JsonObject
 			{
 				["id"] = pClan.m_iId,
 				["clan_id"] = pClan.m_iId,
@@ -1094,8 +1093,8 @@ namespace GameServer
 				["current_balance"] = pClan.m_iFunds,
 				["members_count"] = pClan.m_lMembers.Count,
 				["league_level"] = LOWEST_LEAGUE,
-				["victories"] = 0,
-				["defeats"] = 0,
+				["victories"] = pClan.m_iVictories,
+				["defeats"] = pClan.m_iDefeats,
 				["war_clan_id"] = -1,
 				["war_clan_name"] = string.Empty,
 				["war_clan_logo"] = string.Empty,
@@ -1104,15 +1103,18 @@ namespace GameServer
 				["time_left"] = 0,
 				["is_war_participant"] = false,
 				["pl_role"] = iRole,
-				["cp_cnt"] = 0,
-				["join_request_count"] = 0,
-				["war_request"] = 0,
+				["cp_cnt"] = pClan.m_lRoles.Values.Count(i => i == ROLE_CAPTAIN),
+				["join_request_count"] = pClan.m_lJoinRequests.Count,
+				["war_request"] = m_lWarRequests.Count(w => w.m_iClan2 == pClan.m_iId),
 				["donation_request"] = 0,
 				["leader"] = new JsonObject { ["id"] = pClan.m_iLeaderId, ["name"] = pLeader != null ? pLeader.Name : string.Empty },
 			};
+			WarFields(pClan, pResult);
+			return pResult;
 		}
 
-		JsonArray ClanList(IEnumerable<ClanRecord> lClans, int iOffset, int iLimit)
+		/// <summary>The clans from iOffset, with the viewer's pending join or war request marked ("pending").</summary>
+		JsonArray ClanList(IEnumerable<ClanRecord> lClans, int iOffset, int iLimit, PlayerRecord pViewer)
 		{
 			JsonArray pList = new JsonArray();
 			int iRank = 0;
@@ -1123,6 +1125,7 @@ namespace GameServer
 					continue;
 				JsonObject pItem = ClanJson(pClan, null);
 				pItem["rank"] = iRank;
+				pItem["pending"] = Pending(pClan, pViewer) ? 1 : 0;
 				pList.Add(pItem);
 			}
 			return pList;
@@ -1143,7 +1146,7 @@ namespace GameServer
 					["player"] = Json.Copy(pMember.m_pInfo),
 					["join_date"] = lJoined,
 					["day_donation"] = 0,
-					["role"] = iMember == pClan.m_iLeaderId ? ROLE_LEADER : ROLE_MEMBER,
+					["role"] = Role(pClan, iMember),
 				});
 			}
 			return pList;
@@ -1161,6 +1164,9 @@ namespace GameServer
 			if (!pClan.m_lMembers.Contains(pPlayer.m_iId))
 				pClan.m_lMembers.Add(pPlayer.m_iId);
 			pClan.m_lJoinDates[pPlayer.m_iId] = ServerState.Now();
+			pClan.m_lRoles[pPlayer.m_iId] = pPlayer.m_iId == pClan.m_iLeaderId ? ROLE_GENERAL : ROLE_MEMBER;
+			foreach (int iRequest in pClan.m_lJoinRequests.Where(kvp => kvp.Value == pPlayer.m_iId).Select(kvp => kvp.Key).ToList())
+				pClan.m_lJoinRequests.Remove(iRequest);
 			SetMembership(pPlayer, pClan);
 		}
 
@@ -1170,14 +1176,19 @@ namespace GameServer
 			if (m_pState.m_lClans.TryGetValue(pPlayer.ClanId, out pClan))
 			{
 				pClan.m_lMembers.Remove(pPlayer.m_iId);
+				pClan.m_lRoles.Remove(pPlayer.m_iId);
 				if (pClan.m_lMembers.Count == 0)
 					m_pState.m_lClans.Remove(pClan.m_iId);
 				else if (pClan.m_iLeaderId == pPlayer.m_iId)
-					pClan.m_iLeaderId = pClan.m_lMembers[0];
+				{
+					// The highest ranked member, the longest in the clan first, leads.
+					pClan.m_iLeaderId = pClan.m_lMembers.OrderBy(i => Role(pClan, i)).First();
+					pClan.m_lRoles[pClan.m_iLeaderId] = ROLE_GENERAL;
+				}
 			}
 			SetMembership(pPlayer, null);
 			pPlayer.m_lClanLeaveDate = ServerState.Now();
-			pPlayer.m_pInfo["clan_cooldown"] = pPlayer.m_lClanLeaveDate;
+			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
 		}
 
 		/// <summary>A new clan led by the caller; its fee (CCF) comes out of the caller's gold.</summary>
@@ -1239,7 +1250,11 @@ namespace GameServer
 			}));
 		}
 
-		/// <summary>Joins straight away; the answer is the clan id as text.</summary>
+		/// <summary>
+		/// Joins an open clan straight away (the answer is the clan id as text), asks to join a clan
+		/// by request ("0"); a closed clan, a member of a clan or a player in his leave cooldown is
+		/// refused.
+		/// </summary>
 		Reply JoinClan(Request pRequest)
 		{
 			return WithMe(pRequest, p =>
@@ -1251,42 +1266,20 @@ namespace GameServer
 					return Fail("ERROR_CLAN_IS_FULL");
 				if (p.GetInt("throphies") < Json.ToInt(pClan.m_pInfo["required_trophy"], 0))
 					return Fail("ERROR_NOT_ENOUGH_SUGAR");
-				if (p.ClanId > 0 && p.ClanId != pClan.m_iId)
-					LeaveClan(p);
+				if (p.ClanId > 0 || ClanCooldown(p) > 0 || Json.ToInt(pClan.m_pInfo["join_type"], JOIN_ANYONE) == JOIN_CLOSED)
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				if (Json.ToInt(pClan.m_pInfo["join_type"], JOIN_ANYONE) == JOIN_BY_REQUEST)
+				{
+					// The request waits for a member who may accept it; the answer is no clan yet.
+					if (!pClan.m_lJoinRequests.ContainsValue(p.m_iId))
+						pClan.m_lJoinRequests[m_iNextRequestId++] = p.m_iId;
+					return OkText("0");
+				}
 				AddMember(pClan, p);
 				return OkText(pClan.m_iId.ToString());
 			});
 		}
 
-		Reply BankInfo(ClanRecord pClan)
-		{
-			return OkJsonText(new JsonObject
-			{
-				["clan_funds"] = pClan.m_iFunds,
-				["bank_capacity"] = 1000000,
-				["league_level"] = LOWEST_LEAGUE,
-				["donation"] = 0,
-				["day_donation"] = 0,
-				["donation_cap"] = 100000,
-				["reputation"] = 0,
-				["sugar"] = ClanTrophies(pClan),
-				["next_donation"] = 0,
-			});
-		}
-
-		Reply DonateToClan(Request pRequest)
-		{
-			return WithMe(pRequest, p =>
-			{
-				ClanRecord pClan;
-				if (!m_pState.m_lClans.TryGetValue(p.ClanId, out pClan))
-					return Fail(NO_DATA);
-				int iDonation = Math.Min(Math.Max(0, pRequest.GetInt("donation", 0)), p.GetInt("gold"));
-				p.SetInt("gold", p.GetInt("gold") - iDonation);
-				pClan.m_iFunds += iDonation;
-				return OkJsonText(new JsonObject { ["donation"] = iDonation });
-			});
-		}
 		#endregion
 	}
 }

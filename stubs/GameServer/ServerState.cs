@@ -66,6 +66,18 @@ namespace GameServer
 		public List<int> m_lMembers = new List<int>();
 		public Dictionary<int, long> m_lJoinDates = new Dictionary<int, long>();
 		public int m_iFunds;
+		/// <summary>Member to rank (1 general, 2 captain, 3 sergeant, 4 member, the client's CLAN_PATENTS).</summary>
+		public Dictionary<int, int> m_lRoles = new Dictionary<int, int>();
+		/// <summary>Requests to join: request id to the asking player.</summary>
+		public Dictionary<int, int> m_lJoinRequests = new Dictionary<int, int>();
+		/// <summary>Each member's reputation from trophy donations, and the day's donations.</summary>
+		public Dictionary<int, int> m_lReputation = new Dictionary<int, int>();
+		public Dictionary<int, int> m_lDayDonations = new Dictionary<int, int>();
+		public long m_lDonationDay = -1;
+		public int m_iVictories;
+		public int m_iDefeats;
+		/// <summary>The war the clan is in (or whose result it shows), -1 when none.</summary>
+		public int m_iWarId = -1;
 	}
 
 	public class AttackLogRecord

@@ -65,6 +65,12 @@ namespace UnityEngine
 		public static Action<string> BuildLevel;
 
 		/// <summary>
+		/// The script a prefab carries where the prefab is not named after it (set by the host, as the
+		/// project's prefabs hold it): prefab name to the script's type, for the blank placeholders.
+		/// </summary>
+		public static readonly Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
+
+		/// <summary>
 		/// When set, Run waits out each frame's time, so frames follow the real clock (the host's start).
 		/// </summary>
 		public static bool RealTime;
@@ -908,12 +914,14 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A blank prefab: a template object (not in the scene) named sName, carrying the game's script of
-		/// that name if there is one, its empty serialized references filled with blank children.
+		/// that name if there is one (or the one PrefabScripts gives), its empty serialized references
+		/// filled with blank children.
 		/// </summary>
 		internal static GameObject MakePlaceholderPrefab(string sName)
 		{
 			GameObject pPrefab = new GameObject(sName, true);
-			Type scriptType = typeof(GameObject).Assembly.GetType(sName, false);
+			Type scriptType;
+			if (!PrefabScripts.TryGetValue(sName, out scriptType)) scriptType = typeof(GameObject).Assembly.GetType(sName, false);
 			if (scriptType != null && typeof(MonoBehaviour).IsAssignableFrom(scriptType) && !scriptType.IsAbstract && !scriptType.ContainsGenericParameters)
 			{
 				Component pScript = pPrefab.AddComponent(scriptType);

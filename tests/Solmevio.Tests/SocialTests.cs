@@ -24,12 +24,14 @@ namespace Solmevio.Tests
 			public int m_iId;
 			string m_sCtag;
 
-			public OtherPlayer(string sName)
+			/// <summary>A new player of that name and trophies.</summary>
+			public OtherPlayer(string sName, int iTrophies = 1000)
 			{
 				JsonObject pLogin = (JsonObject)Call("session", "player_id", "-1", "uid", "", "data", System.Guid.NewGuid().ToString("N"));
 				m_iId = (int)pLogin["player_id"];
 				m_sCtag = (string)pLogin["ctag"];
 				Call("updatePlayerName", "name", sName);
+				Call("savePlayerProgress", "player_save", new JsonObject { ["throphies"] = iTrophies }.ToJsonString());
 			}
 
 			/// <summary>The route's "result"; fails the test when the route does not pass.</summary>
@@ -130,11 +132,18 @@ namespace Solmevio.Tests
 			}
 		}
 
+		/// <summary>Taps the menu's clan button once the notices shown before are closed.</summary>
 		static ClanMenuPopup OpenClanMenu()
 		{
-			CloseNotices();
-			Call(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickClan");
-			RunUntilReal(() => IsOpen<ClanMenuPopup>(), 10f);
+			RunUntilReal(() =>
+			{
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent == null)
+					Call(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickClan");
+				else if (!(pCurrent is ClanMenuPopup) && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<ClanMenuPopup>();
+			}, 10f);
 			Frames(30);
 			return UIPopupManager.GetPopup<ClanMenuPopup>(true);
 		}
@@ -154,6 +163,14 @@ namespace Solmevio.Tests
 			}, fSeconds);
 			Frames(5);
 			return UIPopupManager.GetPopup<T>(true);
+		}
+
+		/// <summary>Taps the yes of the confirmation the game shows (a GenericPopup of its pool).</summary>
+		static void Confirm()
+		{
+			RunUntilReal(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && UIPopupManager.GetInstance().GetCurrentPopup().GetType() == typeof(GenericPopup), 10f);
+			Frames(5);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnConfirm", 60);
 		}
 
 		/// <summary>Taps through the clan war tutorial shown on entering a clan, back to the clan menu.</summary>
@@ -212,13 +229,12 @@ namespace Solmevio.Tests
 			ClanMenuPopup pMenu = OpenClanMenu();
 			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
 			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
-			Field<UITextField>(pList, "m_txtFieldSearch").Text = sName;
-			pList.OnClickSearch();
 			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
 			RunUntilReal(() => pClans.Count > 0, 10f);
-			ClanSearchInfoItem pItem = pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>();
-			Assert.Equal(iClan, pItem.GetClanId());
-			Tap(pItem, "m_btnAction");
+			Field<UITextField>(pList, "m_txtFieldSearch").Text = sName;
+			pList.OnClickSearch();
+			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
+			Tap(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction");
 			PassClanTutorial();
 			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
 			return pMenu;
@@ -246,6 +262,55 @@ namespace Solmevio.Tests
 			Assert.Equal("Our clan", (string)pClan["description"]);
 			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
 			Assert.Single(pClan["members"].AsArray());
+		}
+
+		static MemberInfoItem MemberRow(ClanMenuPopup pMenu, int iPlayerId)
+		{
+			UIScrollList pList = Field<UIScrollList>(pMenu.GetClanScreenItem(), "m_scrollMembersInfo");
+			for (int i = 0; i < pList.Count; i++)
+			{
+				MemberInfoItem pRow = pList.GetItem(i).gameObject.GetComponent<MemberInfoItem>();
+				if (pRow.GetPlayerId() == iPlayerId)
+					return pRow;
+			}
+			return null;
+		}
+
+		/// <summary>Taps the member's row, then the action (its text id) of the menu it opens.</summary>
+		static void MemberAction(ClanMenuPopup pMenu, int iPlayerId, int iActionText)
+		{
+			Tap(MemberRow(pMenu, iPlayerId), "m_btnSelectItem");
+			GenericPlayerActionPopup pActions = WaitForPopup<GenericPlayerActionPopup>();
+			UIButton pAction = pActions.GetComponentsInChildren<UIButton>(true).First(b => b.Data is GenericPlayerActionPopup.PlayerAction && ((GenericPlayerActionPopup.PlayerAction)b.Data).m_iLokakiId == iActionText);
+			Tap(pAction, 60);
+		}
+
+		[Fact]
+		public void TheLeaderPromotesAMemberAndKicksOutAnotherFromTheMembersList()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Leaders"), string.Empty);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			OtherPlayer pAnn = new OtherPlayer("Ann");
+			OtherPlayer pBob = new OtherPlayer("Bob");
+			pAnn.Call("joinClan", "clan_id", iClan.ToString());
+			pBob.Call("joinClan", "clan_id", iClan.ToString());
+			pMenu.Close();
+			RunUntilReal(() => !IsOpen<ClanMenuPopup>(), 10f);
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => MemberRow(pMenu, pBob.m_iId) != null, 10f);
+
+			MemberAction(pMenu, pAnn.m_iId, 250);
+			RunUntilReal(() => MemberRow(pMenu, pAnn.m_iId).ClanPatent == Defs.CLAN_PATENTS.SERGEANT, 10f);
+			MemberAction(pMenu, pBob.m_iId, 252);
+			Confirm();
+			RunUntilReal(() => MemberRow(pMenu, pBob.m_iId) == null, 10f);
+
+			JsonArray pMembers = ServerClan(iClan)["members"].AsArray();
+			Assert.Equal(new[] { Player.ID, pAnn.m_iId }.OrderBy(i => i), pMembers.Select(m => (int)m["player"]["id"]).OrderBy(i => i));
+			Assert.Equal((int)Defs.CLAN_PATENTS.SERGEANT, (int)pMembers.First(m => (int)m["player"]["id"] == pAnn.m_iId)["role"]);
+			Assert.Equal(-1, (int)pBob.CallJson("requestPlayerSaveData")["clan_id"]);
 		}
 
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
