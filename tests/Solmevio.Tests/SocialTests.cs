@@ -34,6 +34,12 @@ namespace Solmevio.Tests
 				Call("savePlayerProgress", "player_save", new JsonObject { ["throphies"] = iTrophies }.ToJsonString());
 			}
 
+			/// <summary>A player known by id, played as the server knows him by id.</summary>
+			public OtherPlayer(int iId)
+			{
+				m_iId = iId;
+			}
+
 			/// <summary>The route's "result"; fails the test when the route does not pass.</summary>
 			public JsonNode Call(string sRoute, params string[] vFields)
 			{
@@ -66,6 +72,12 @@ namespace Solmevio.Tests
 				JsonObject pClan = new JsonObject { ["name"] = sName, ["description"] = "", ["join_type"] = 1, ["required_trophy"] = iRequiredTrophies, ["logo_path"] = "clan_icon02" };
 				return (int)Call("createClan", "clan_json", pClan.ToJsonString())["clan_id"];
 			}
+		}
+
+		/// <summary>The player's record as the server has it.</summary>
+		static JsonObject ServerPlayer(int iPlayerId)
+		{
+			return (JsonObject)new OtherPlayer(iPlayerId).CallJson("requestPlayerSaveData");
 		}
 
 		/// <summary>The clan as the server has it (its "clan" and "members").</summary>
@@ -201,6 +213,15 @@ namespace Solmevio.Tests
 			Frames(30);
 		}
 
+		/// <summary>The player's trophies (won in battles elsewhere), saved to the server.</summary>
+		static void SetTrophies(int iTrophies)
+		{
+			Player.GetInstance().GetData().SetTrophies(iTrophies);
+			Player.SerializePlayer();
+			WebServiceHandler.GetInstance().SyncServer();
+			Frames(30);
+		}
+
 		static ClanMenuPopup CreateClan(string sName, string sDescription)
 		{
 			ClanMenuPopup pMenu = OpenClanMenu();
@@ -310,7 +331,38 @@ namespace Solmevio.Tests
 			JsonArray pMembers = ServerClan(iClan)["members"].AsArray();
 			Assert.Equal(new[] { Player.ID, pAnn.m_iId }.OrderBy(i => i), pMembers.Select(m => (int)m["player"]["id"]).OrderBy(i => i));
 			Assert.Equal((int)Defs.CLAN_PATENTS.SERGEANT, (int)pMembers.First(m => (int)m["player"]["id"] == pAnn.m_iId)["role"]);
-			Assert.Equal(-1, (int)pBob.CallJson("requestPlayerSaveData")["clan_id"]);
+			Assert.Equal(-1, (int)ServerPlayer(pBob.m_iId)["clan_id"]);
+		}
+
+		/// <summary>Taps a tab of the clan menu (0 clan, 1 bank, 2 war).</summary>
+		static void ClanTab(ClanMenuPopup pMenu, int iTab)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			Field<UITiledSprite[]>(pMenu, "m_Tabs")[iTab].OnInput(ref ptr);
+			Frames(30);
+		}
+
+		[Fact]
+		public void AMemberGivesTrophiesToTheClanBank()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Bankers");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			SetTrophies(500);
+			ClanMenuPopup pMenu = JoinClan(iClan, sClan);
+
+			ClanTab(pMenu, 1);
+			ClanBank pBank = pMenu.GetComponentInChildren<ClanBank>();
+			RunUntilReal(() => Field<UIButton>(pBank, "m_btnDonate").controlIsEnabled, 10f);
+			Tap(pBank, "m_btnDonate");
+			RunUntilReal(() => Player.GetInstance().GetData().GetTrophies() < 500, 10f);
+
+			Assert.Equal(400, Player.GetInstance().GetData().GetTrophies());
+			Assert.Equal(100, (int)ServerClan(iClan)["current_balance"]);
+			Assert.Equal(400, (int)ServerPlayer(Player.ID)["throphies"]);
+			Assert.Equal("100/3000", Field<SpriteText>(pBank, "m_lblProgressValue").Text);
 		}
 
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
