@@ -66,10 +66,11 @@ namespace Solmevio.Tests
 				return JsonNode.Parse((string)Call(sRoute, vFields));
 			}
 
-			public int CreateClan(string sName, int iRequiredTrophies = 0)
+			/// <summary>A clan he leads; join type 1 lets anyone in, 2 by request.</summary>
+			public int CreateClan(string sName, int iJoinType = 1)
 			{
 				Call("savePlayerProgress", "player_save", "{\"gold\":10000}");
-				JsonObject pClan = new JsonObject { ["name"] = sName, ["description"] = "", ["join_type"] = 1, ["required_trophy"] = iRequiredTrophies, ["logo_path"] = "clan_icon02" };
+				JsonObject pClan = new JsonObject { ["name"] = sName, ["description"] = "", ["join_type"] = iJoinType, ["required_trophy"] = 0, ["logo_path"] = "clan_icon02" };
 				return (int)Call("createClan", "clan_json", pClan.ToJsonString())["clan_id"];
 			}
 		}
@@ -247,6 +248,15 @@ namespace Solmevio.Tests
 		/// </summary>
 		static ClanMenuPopup JoinClan(int iClan, string sName)
 		{
+			ClanMenuPopup pMenu = TapJoin(iClan, sName);
+			PassClanTutorial();
+			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
+			return pMenu;
+		}
+
+		/// <summary>The clan's join button in the join list searched by the clan's name.</summary>
+		static ClanMenuPopup TapJoin(int iClan, string sName)
+		{
 			ClanMenuPopup pMenu = OpenClanMenu();
 			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
 			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
@@ -255,9 +265,7 @@ namespace Solmevio.Tests
 			Field<UITextField>(pList, "m_txtFieldSearch").Text = sName;
 			pList.OnClickSearch();
 			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
-			Tap(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction");
-			PassClanTutorial();
-			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
+			Tap(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction", 60);
 			return pMenu;
 		}
 
@@ -283,6 +291,59 @@ namespace Solmevio.Tests
 			Assert.Equal("Our clan", (string)pClan["description"]);
 			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
 			Assert.Single(pClan["members"].AsArray());
+		}
+
+		[Fact]
+		public void FoundingAClanNeedsTheMainHallLevelAndTheFeeInThorium()
+		{
+			BootToBase();
+			ClanMenuPopup pMenu = OpenClanMenu();
+			UIButton pCreate = Field<UIButton>(pMenu.GetNotInClanScreenItem(), "m_btnCreateClan");
+			Assert.False(pCreate.controlIsEnabled);
+			Tap(pCreate);
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Clan, pMenu.CurrentView);
+
+			// At the main hall level asked, the fee short: the resource shop opens instead.
+			BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).SetLevel(WebServiceHandler.GetInstance().m_ServerDefs.GetRequiredAnthillLevelForClanCreation());
+			Assert.True(Player.GetInstance().GetData().GetThorium() < WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee());
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			Assert.True(pCreate.controlIsEnabled);
+			Tap(pCreate);
+			Assert.True(IsOpen<ResourcePurchasePopup>());
+			Assert.NotEqual(ClanMenuPopup.ClanMenuView.Management, pMenu.CurrentView);
+			Assert.Equal(-1, (int)ServerPlayer(Player.ID)["clan_id"]);
+		}
+
+		[Fact]
+		public void AClanByRequestTakesThePlayerOnceAcceptedAndLeavingItStartsACooldown()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Closed");
+			int iClan = pLeader.CreateClan(sClan, 2);
+			string sOpen = UniqueName("Open");
+			int iOpen = new OtherPlayer("OpenLeader").CreateClan(sOpen);
+			BootToBase();
+
+			// Asking: the request waits, the player is in no clan yet.
+			TapJoin(iClan, sClan);
+			Assert.Equal(-1, Player.GetInstance().GetData().GetClanId());
+			JsonArray pRequests = pLeader.CallJson("joinRequestList", "clan_id", iClan.ToString()).AsArray();
+			Assert.Equal(Player.ID, (int)Assert.Single(pRequests)["player"]["id"]);
+			pLeader.Call("acceptJoinRequest", "request_id", ((int)pRequests[0]["id"]).ToString(), "accepted", "1");
+			UIPopupManager.GetInstance().CloseAllPopups();
+			ClanMenuPopup pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.ClanId == iClan && ClanInfoController.Instance.MembersAmount == 2, 10f);
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Clan, pMenu.CurrentView);
+
+			// Leaving: the clan menu shows the cooldown, and no clan takes the player meanwhile.
+			Tap(pMenu.GetClanScreenItem(), "m_btnLeaveClan");
+			Confirm();
+			RunUntilReal(() => Player.GetInstance().GetData().GetClanId() == -1 && ClanInfoController.Instance.HasCooldown(), 10f);
+			Assert.False(ClanInfoController.Instance.CanJoinClan());
+			Assert.False(Field<UIButton>(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan").controlIsEnabled);
+			Assert.DoesNotContain(ServerClan(iClan)["members"].AsArray(), m => (int)m["player"]["id"] == Player.ID);
+			Assert.Equal(0, (int)new OtherPlayer(Player.ID).Send("joinClan", "clan_id", iOpen.ToString())["passed"]);
 		}
 
 		static MemberInfoItem MemberRow(ClanMenuPopup pMenu, int iPlayerId)
