@@ -198,8 +198,26 @@ public static class Scenes
 		if (PrefabPool<ManagedSpawnPool, MemberInfoItem>(pYourClan, "m_pMemberItemPool", "MemberInfoPool"))
 			SetField(pYourClan, "m_ClanMemberItem", ((SpawnPool)GetField(pYourClan, "m_pMemberItemPool")).GetPrefab());
 		PrefabPool<SpawnPool, ClanSearchInfoItem>(UIPopupManager.GetPopupPrefab(typeof(ClanJoinListPopup)).GetComponent<ClanJoinListPopup>(), "m_pClanItemPool", "ClanSearchInfoItemPool");
+		InboxParts();
 		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
 		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
+	}
+
+	/// <summary>
+	/// The social report popup's inbox: its screens work for the popup's inbox manager, the list
+	/// of messages is the popup's list; the pools of message, receiver and player rows.
+	/// </summary>
+	private static void InboxParts()
+	{
+		SocialReportPopup pReport = UIPopupManager.GetPopupPrefab(typeof(SocialReportPopup)).GetComponent<SocialReportPopup>();
+		InboxManager pInbox = (InboxManager)GetField(pReport, "m_pInboxTab");
+		foreach (string sScreen in new string[] { "m_pInboxMain", "m_pInboxReader", "m_pInboxCompose", "m_pInboxSearch" })
+			Wire(GetField(pInbox, sScreen), "m_pInboxManager", pInbox);
+		InboxMain pMain = (InboxMain)GetField(pInbox, "m_pInboxMain");
+		Wire(pMain, "m_pScrollList", (Component)GetField(pReport, "m_pScrollList"));
+		PrefabPool<SpawnPool, InboxMessageItem>(pMain, "m_pInboxLogPool", "InboxLogPool");
+		PrefabPool<SpawnPool, InboxReceiverItem>((Component)GetField(pInbox, "m_pInboxCompose"), "m_pInboxReceiverItemPool", "InboxReceiverItemPool");
+		PrefabPool<SpawnPool, InboxPlayerItem>((Component)GetField(pInbox, "m_pInboxSearch"), "m_pInboxPlayerItemPool", "InboxPlayerItemPool");
 	}
 
 	/// <summary>
@@ -212,6 +230,18 @@ public static class Scenes
 		if (pOwner != null)
 			pPart.transform.parent = pOwner.transform;
 		return pPart.GetComponent<T>();
+	}
+
+	/// <summary>
+	/// Points a prefab script's reference at the object of the prefab it stands for; the blank
+	/// child the placeholder made for it is left inactive, out of the way.
+	/// </summary>
+	private static void Wire(object pOwner, string sField, Component pTarget)
+	{
+		Component pBlank = GetField(pOwner, sField) as Component;
+		if (pBlank != null && pBlank != pTarget)
+			pBlank.gameObject.SetActive(false);
+		SetField(pOwner, sField, pTarget);
 	}
 
 	/// <summary>

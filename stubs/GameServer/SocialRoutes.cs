@@ -655,7 +655,7 @@ namespace GameServer
 					["player_id"] = pMessage.m_iFrom,
 					["player_name"] = pFrom != null ? pFrom.Name : string.Empty,
 					["title"] = pMessage.m_sTitle,
-					["date"] = DateTimeOffset.FromUnixTimeSeconds(pMessage.m_lDate).UtcDateTime.ToString("yyyy-MM-dd HH:mm"),
+					["date"] = DateTimeOffset.FromUnixTimeSeconds(pMessage.m_lDate).UtcDateTime.ToString("yyyy-MM-dd HH:mm:ss"),
 					["opened"] = pMessage.m_bOpened,
 					["msg_type"] = pMessage.m_iType,
 				});

@@ -950,7 +950,7 @@ namespace UnityEngine
 		/// How deep a blank prefab's scripts get blank children: the prefab's script, the screens and
 		/// controls it holds, and theirs.
 		/// </summary>
-		private const int PLACEHOLDER_LEVELS = 3;
+		private const int PLACEHOLDER_LEVELS = 4;
 
 		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, int iLevels, int iDepth)
 		{
@@ -990,6 +990,8 @@ namespace UnityEngine
 			if (componentType == typeof(Transform)) return pChild.m_pTransform;
 			Component pComponent = pChild.AddComponent(componentType);
 			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, iLevels - 1);
+			// A prefab's text mesh has its font.
+			if (pComponent is TextMesh pText) pText.font = new Font();
 			return pComponent;
 		}
 

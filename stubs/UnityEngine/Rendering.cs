@@ -554,6 +554,7 @@ namespace UnityEngine
 		public void RequestCharactersInTexture(string sCharacters, int iSize, FontStyle eStyle) { }
 	}
 
+	[RequireComponent(typeof(MeshRenderer))]
 	public sealed class TextMesh : Component
 	{
 		private const int DEFAULT_FONT_SIZE = 16;

@@ -426,6 +426,57 @@ namespace Solmevio.Tests
 			Assert.Equal("100/3000", Field<SpriteText>(pBank, "m_lblProgressValue").Text);
 		}
 
+		/// <summary>Opens the popup with the menu's button (its handler), once the notices are closed.</summary>
+		static T OpenFromMenu<T>(string sHandler) where T : UIPopup
+		{
+			RunUntilReal(() =>
+			{
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent == null)
+					Call(PanelControllerBase.GetPanel<ManagementMenu>(), sHandler);
+				else if (!(pCurrent is T) && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<T>();
+			}, 10f);
+			Frames(10);
+			return UIPopupManager.GetPopup<T>(true);
+		}
+
+		[Fact]
+		public void AMessageOfAnotherPlayerIsListedInTheInboxReadAndAnswered()
+		{
+			BootToBase();
+			OtherPlayer pWriter = new OtherPlayer("Writer");
+			pWriter.Call("sendMessage", "msg_type", "1", "title", "Hello", "message", "Come to our clan", "recipient_list", "[" + Player.ID + "]");
+
+			SocialReportPopup pReport = OpenFromMenu<SocialReportPopup>("OnClickReport");
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pReport.m_spriteInboxTab.OnInput(ref ptr);
+			UIScrollList pList = Field<UIScrollList>(pReport, "m_pScrollList");
+			RunUntilReal(() => pList.Count == 1, 10f);
+			Frames(10);
+			InboxMessageItem pItem = pList.GetItem(0).gameObject.GetComponent<InboxMessageItem>();
+			Assert.Equal("Writer", Field<SpriteText>(pItem, "m_labelSenderName").Text);
+			Assert.Equal("Hello", Field<SpriteText>(pItem, "m_labelSubject").Text);
+
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			pItem.OnInput(ref ptr);
+			InboxManager pInbox = Field<InboxManager>(pReport, "m_pInboxTab");
+			RunUntilReal(() => pInbox.GetCurrentScreen() == InboxManager.InboxScreen.READER, 10f);
+			Assert.Equal("Come to our clan", Field<VelsaniaSpriteText>(pInbox.GetReader(), "m_labelMessage").Text);
+			Assert.True((bool)new OtherPlayer(Player.ID).CallJson("listMessages")[0]["opened"]);
+
+			Call(pInbox.GetReader(), "OnClickReplyButton");
+			InboxCompose pCompose = (InboxCompose)pInbox.GetInboxCompose();
+			Field<UITextField>(pCompose, "m_textfieldBodyMessage").Text = "On my way";
+			Call(pCompose, "OnClickSend");
+			RunUntilReal(() => pWriter.CallJson("listMessages").AsArray().Count == 1, 10f);
+			JsonNode pAnswer = pWriter.CallJson("listMessages")[0];
+			Assert.Equal(Player.ID, (int)pAnswer["player_id"]);
+			Assert.Equal("On my way", (string)pWriter.Call("requestMessageContent", "message_id", ((int)pAnswer["id"]).ToString())["message"]);
+		}
+
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
 		class OtherChatClient
 		{
