@@ -199,6 +199,7 @@ public static class Scenes
 			SetField(pYourClan, "m_ClanMemberItem", ((SpawnPool)GetField(pYourClan, "m_pMemberItemPool")).GetPrefab());
 		PrefabPool<SpawnPool, ClanSearchInfoItem>(UIPopupManager.GetPopupPrefab(typeof(ClanJoinListPopup)).GetComponent<ClanJoinListPopup>(), "m_pClanItemPool", "ClanSearchInfoItemPool");
 		InboxParts();
+		LeaderboardParts();
 		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
 		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
 	}
@@ -230,6 +231,25 @@ public static class Scenes
 		if (pOwner != null)
 			pPart.transform.parent = pOwner.transform;
 		return pPart.GetComponent<T>();
+	}
+
+	/// <summary>
+	/// The leaderboards' prefab holds its four tabs (tournament, clans, players, friends) and the
+	/// pools of their rows; the tournament shows its three winners.
+	/// </summary>
+	private static void LeaderboardParts()
+	{
+		LeaderboardPopup pBoard = UIPopupManager.GetPopupPrefab(typeof(LeaderboardPopup)).GetComponent<LeaderboardPopup>();
+		PrefabParts<UITiledSprite>(pBoard, "m_Tabs", 4);
+		PrefabPool<SpawnPool, TopPlayersListItem>((Component)GetField(pBoard, "m_TopPlayers"), "m_ItensPool", "TopPlayersItemPool");
+		PrefabPool<SpawnPool, TopPlayersListItem>((Component)GetField(pBoard, "m_TopFriends"), "m_ItensPool", "TopFriendsItemPool");
+		Component pClans = (Component)GetField(pBoard, "m_TopClans");
+		PrefabPool<SpawnPool, TopClansItem>(pClans, "m_pTopClansItemPool", "TopClansItemPool");
+		PrefabPool<SpawnPool, ClanWarLeagueTopBadgeItem>(pClans, "m_pTopClansBadgeItemPool", "TopClansBadgeItemPool");
+		PrefabPool<SpawnPool, TopClansLeagueIconItem>(pClans, "m_pTopClansLeagueIconItemPool", "TopClansLeagueIconItemPool");
+		Component pTournament = (Component)GetField(pBoard, "m_pTournamentScreen");
+		PrefabPool<SpawnPool, TopClansLeagueIconItem>(pTournament, "m_pTopClansLeagueIconItemPool", "TournamentLeagueIconItemPool");
+		PrefabParts<TournamentWinnerItem>(pTournament, "m_vWinners", 3);
 	}
 
 	/// <summary>

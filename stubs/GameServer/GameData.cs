@@ -168,7 +168,7 @@ namespace GameServer
 				["PH"] = pUnlockMode,
 				["HXM"] = 1,
 				["DDET"] = 600,
-				["EVT_TC"] = new JsonArray(Ints(500, 300, 100), Ints(400, 200, 80), Ints(300, 150, 60), Ints(200, 100, 40)),
+				["EVT_TC"] = new JsonArray(Ints(500, 300, 100), Ints(400, 200, 80), Ints(300, 150, 60), Ints(200, 100, 40), Ints(150, 80, 30), Ints(120, 60, 25), Ints(100, 50, 20), Ints(80, 40, 15), Ints(60, 30, 10), Ints(40, 20, 5)),
 				["EVT_TC_MAX_MEMB"] = 10,
 				["EVTWMULT"] = 2,
 				["EVTWD"] = 86400,

@@ -332,8 +332,8 @@ namespace GameServer
 			t["requestWarBattleLog"] = r => OkText("[]");
 			t["requestWarScores"] = r => Fail(NO_DATA);
 			t["requestLastWarData"] = r => Fail(NO_DATA);
-			t["requestClanLeagueRange"] = r => Ok(new JsonObject { ["league_data"] = new JsonArray() });
-			t["searchClanAtLeague"] = r => Ok(new JsonObject { ["league_data"] = new JsonArray() });
+			t["requestClanLeagueRange"] = r => Ok(new JsonObject { ["league_data"] = LeagueRange(r.GetInt("league_level", LOWEST_LEAGUE), r.GetInt("clan_id"), r.GetInt("offset", 0), r.GetInt("limit", 50)) });
+			t["searchClanAtLeague"] = r => Ok(new JsonObject { ["league_data"] = LeagueSearch(r.GetInt("league_level", LOWEST_LEAGUE), r.Get("search_param")) });
 			t["requestLoserPrizeList"] = r => OkJsonText(new JsonObject { ["prize_list"] = new JsonArray() });
 			t["requestCollectWarReward"] = r => Fail(NO_DATA);
 			t["collectWarReward"] = r => Fail(NO_DATA);

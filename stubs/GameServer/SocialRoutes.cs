@@ -326,6 +326,38 @@ namespace GameServer
 		}
 		#endregion
 
+		#region Leagues
+		/// <summary>
+		/// The clans of a league (every clan is in the lowest, where a new clan starts), ranked by
+		/// their trophies: from iOffset, or from the clan iClanId when it is given.
+		/// </summary>
+		JsonArray LeagueRange(int iLeague, int iClanId, int iOffset, int iLimit)
+		{
+			List<ClanRecord> lClans = iLeague == LOWEST_LEAGUE ? m_pState.m_lClans.Values.OrderByDescending(ClanTrophies).ThenBy(c => c.m_iId).ToList() : new List<ClanRecord>();
+			int iAt = lClans.FindIndex(c => c.m_iId == iClanId);
+			if (iClanId > 0)
+				iOffset = Math.Max(0, iAt);
+			if (iClanId > 0 && iAt < 0)
+				return new JsonArray();
+			JsonArray pList = ClanList(lClans, iOffset, iLimit, null);
+			foreach (JsonNode pClan in pList)
+				pClan["league_level"] = iLeague;
+			return pList;
+		}
+
+		/// <summary>The clans of the league whose name holds the text, with their league rank.</summary>
+		JsonArray LeagueSearch(int iLeague, string sName)
+		{
+			JsonArray pList = new JsonArray();
+			foreach (JsonNode pClan in LeagueRange(iLeague, -1, 0, int.MaxValue))
+			{
+				if ((Json.ToText(pClan["name"]) ?? string.Empty).IndexOf(sName ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0)
+					pList.Add(Json.Copy(pClan));
+			}
+			return pList;
+		}
+		#endregion
+
 		#region Wars
 		/// <summary>The clan's war while it is fought, or null.</summary>
 		WarRecord ActiveWar(ClanRecord pClan)

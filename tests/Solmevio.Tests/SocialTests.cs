@@ -477,6 +477,84 @@ namespace Solmevio.Tests
 			Assert.Equal("On my way", (string)pWriter.Call("requestMessageContent", "message_id", ((int)pAnswer["id"]).ToString())["message"]);
 		}
 
+		static void Press(AutoSpriteControlBase pControl, int iFrames = 30)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pControl.OnInput(ref ptr);
+			Frames(iFrames);
+		}
+
+		/// <summary>The label of each row of the list that is a T (badges and headers left out).</summary>
+		static string[] Rows<T>(UIScrollList pList, string sLabel) where T : Component
+		{
+			List<string> lRows = new List<string>();
+			for (int i = 0; i < pList.Count; i++)
+			{
+				T pRow = pList.GetItem(i).gameObject.GetComponent<T>();
+				if (pRow != null)
+					lRows.Add(Field<SpriteText>(pRow, sLabel).Text);
+			}
+			return lRows.ToArray();
+		}
+
+		/// <summary>Touches the league's icon in the list of leagues.</summary>
+		static void PickLeague(UIScrollList pLeagues, int iLevel, POINTER_INFO.INPUT_EVENT eEvent)
+		{
+			for (int i = 0; i < pLeagues.Count; i++)
+			{
+				TopClansLeagueIconItem pIcon = pLeagues.GetItem(i).gameObject.GetComponent<TopClansLeagueIconItem>();
+				if (pIcon.LeagueLevel != iLevel)
+					continue;
+				POINTER_INFO ptr = new POINTER_INFO();
+				ptr.evt = eEvent;
+				pIcon.OnInput(ref ptr);
+				Frames(30);
+				return;
+			}
+			Assert.Fail("no league " + iLevel);
+		}
+
+		[Fact]
+		public void TheLeaderboardsRankPlayersFriendsAndClansByTrophiesAndTheTournamentShowsTheLeaders()
+		{
+			OtherPlayer pTop = new OtherPlayer("Topper", 90000);
+			OtherPlayer pFriend = new OtherPlayer("Buddy", 700);
+			string sClan = UniqueName("Topclan");
+			pTop.CreateClan(sClan);
+			BootToBase();
+			pFriend.Call("addFriend", "friend_id", Player.ID.ToString());
+
+			LeaderboardPopup pBoard = OpenFromMenu<LeaderboardPopup>("OnClickLeaderBoard");
+			UITiledSprite[] vTabs = Field<UITiledSprite[]>(pBoard, "m_Tabs");
+			Press(vTabs[2]);
+			UIScrollList pPlayers = Field<UIScrollList>(Field<TopPlayersScreen>(pBoard, "m_TopPlayers"), "m_scrollList");
+			RunUntilReal(() => pPlayers.Count > 2, 10f);
+			string[] vPlayers = Rows<TopPlayersListItem>(pPlayers, "m_lblName");
+			Assert.Equal("Topper", vPlayers[0]);
+			Assert.True(System.Array.IndexOf(vPlayers, "Buddy") < System.Array.IndexOf(vPlayers, Player.GetInstance().GetData().GetName()));
+
+			Press(vTabs[3]);
+			UIScrollList pFriends = Field<UIScrollList>(Field<TopPlayersScreen>(pBoard, "m_TopFriends"), "m_scrollList");
+			RunUntilReal(() => pFriends.Count == 2, 10f);
+			Assert.Equal(new[] { "Buddy", Player.GetInstance().GetData().GetName() }, Rows<TopPlayersListItem>(pFriends, "m_lblName"));
+
+			// New clans start in the lowest league: its icon is tapped.
+			Press(vTabs[1]);
+			TopClansLeaderboard pTopClans = Field<TopClansLeaderboard>(pBoard, "m_TopClans");
+			PickLeague(Field<UIScrollList>(pTopClans, "m_scrollLeagueList"), 10, POINTER_INFO.INPUT_EVENT.RELEASE);
+			UIScrollList pClans = Field<UIScrollList>(pTopClans, "m_scrollTopClansList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Assert.Equal(sClan, Rows<TopClansItem>(pClans, "m_lblClanName")[0]);
+
+			Press(vTabs[0]);
+			TournamentScreen pTournament = Field<TournamentScreen>(pBoard, "m_pTournamentScreen");
+			PickLeague(Field<UIScrollList>(pTournament, "m_scrollAvaiableLeagues"), 10, POINTER_INFO.INPUT_EVENT.TAP);
+			TournamentWinnerItem[] vWinners = Field<TournamentWinnerItem[]>(pTournament, "m_vWinners");
+			RunUntilReal(() => vWinners[0].gameObject.activeSelf, 10f);
+			Assert.Equal(sClan, Field<SpriteText>(vWinners[0], "m_lblClanName").Text);
+		}
+
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
 		class OtherChatClient
 		{
