@@ -181,8 +181,8 @@ public static class Scenes
 	/// The clan menu's prefab and its war tutorial's hold their tabs (Clan, Bank and War, in that
 	/// order); the clan menu's prefab holds its management
 	/// screen's join types (anyone, by request, closed) and the pool of its members list; the clan
-	/// icons' prefabs (HD and SD) carry the icon's script, the bank's and war's tabs theirs. The
-	/// scene holds the chat views' pools.
+	/// icons' prefabs (HD and SD) carry the icon's script, the bank's and war's tabs theirs; the
+	/// war's league search has its rows' prefabs. The scene holds the chat views' pools.
 	/// </summary>
 	private static void ClanPopupParts()
 	{
@@ -198,6 +198,9 @@ public static class Scenes
 		if (PrefabPool<ManagedSpawnPool, MemberInfoItem>(pYourClan, "m_pMemberItemPool", "MemberInfoPool"))
 			SetField(pYourClan, "m_ClanMemberItem", ((SpawnPool)GetField(pYourClan, "m_pMemberItemPool")).GetPrefab());
 		PrefabPool<SpawnPool, ClanSearchInfoItem>(UIPopupManager.GetPopupPrefab(typeof(ClanJoinListPopup)).GetComponent<ClanJoinListPopup>(), "m_pClanItemPool", "ClanSearchInfoItemPool");
+		ClanWarLeagueSearch pWarSearch = ((GameObject)Resources.Load("Prefabs/Popup/" + typeof(ClanWarLeagueSearch).Name, typeof(GameObject))).GetComponent<ClanWarLeagueSearch>();
+		SetField(pWarSearch, "m_pClanWarLeagueItem", Part<ClanWarLeagueSearchItem>(null, "ClanWarLeagueSearchItem").gameObject);
+		SetField(pWarSearch, "m_pClanTopBadgeItem", Part<ClanWarLeagueTopBadgeItem>(null, "ClanWarLeagueSearch/TopBadge").gameObject);
 		InboxParts();
 		LeaderboardParts();
 		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);

@@ -341,7 +341,12 @@ namespace GameServer
 				return new JsonArray();
 			JsonArray pList = ClanList(lClans, iOffset, iLimit, null);
 			foreach (JsonNode pClan in pList)
+			{
+				// A league's clan (LeagueClanDatas) tells whether it is at war and its members' count.
 				pClan["league_level"] = iLeague;
+				pClan["active_war"] = ActiveWar(Clan((int)pClan["id"])) != null;
+				pClan["members"] = pClan["members_count"].DeepClone();
+			}
 			return pList;
 		}
 

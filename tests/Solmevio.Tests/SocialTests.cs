@@ -555,6 +555,80 @@ namespace Solmevio.Tests
 			Assert.Equal(sClan, Field<SpriteText>(vWinners[0], "m_lblClanName").Text);
 		}
 
+		/// <summary>
+		/// As many other players as a war needs members join the clan, each giving the day's most
+		/// trophies to its bank: then the bank of the lowest league is full.
+		/// </summary>
+		static void ReadyForWar(int iClan)
+		{
+			int iMinMembers = Json(GameServerDefs(), "MIN_CWM");
+			for (int i = 0; i < iMinMembers; i++)
+			{
+				OtherPlayer pMember = new OtherPlayer("Soldier" + i);
+				pMember.Call("joinClan", "clan_id", iClan.ToString());
+				pMember.Call("donateToClan", "donation", "300");
+			}
+		}
+
+		static JsonObject GameServerDefs()
+		{
+			return (JsonObject)JsonNode.Parse((string)new OtherPlayer(-1).Send("requestServerDefs")["result"]);
+		}
+
+		static int Json(JsonObject pObject, string sKey)
+		{
+			return int.Parse(pObject[sKey].ToString());
+		}
+
+		[Fact]
+		public void AClanReadyForWarDeclaresWarOnAnotherAndItsAcceptanceStartsTheWar()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Raiders"), string.Empty);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			string sEnemy = UniqueName("Defenders");
+			int iEnemy = pEnemyLeader.CreateClan(sEnemy);
+			ReadyForWar(iEnemy);
+
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarReady, 10f);
+			ClanTab(pMenu, 2);
+			ClanWarLeagueSearch pSearch = pMenu.GetComponentInChildren<ClanWarLeagueSearch>();
+			UIScrollList pClans = Field<UIScrollList>(pSearch, "m_scrollList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Frames(10);
+			ClanWarLeagueSearchItem pEnemyRow = null;
+			for (int i = 0; i < pClans.Count; i++)
+			{
+				ClanWarLeagueSearchItem pRow = pClans.GetItem(i).gameObject.GetComponent<ClanWarLeagueSearchItem>();
+				if (pRow != null && pRow.ClanID == iEnemy)
+					pEnemyRow = pRow;
+			}
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			Field<AutoSpriteControlBase>(pEnemyRow, "m_imgBackground").OnInput(ref ptr);
+			Frames(10);
+			Tap(Field<SimpleFloatMenu>(pSearch, "m_pFloatMenu"), "m_btn02", 60);
+
+			JsonArray pRequests = pEnemyLeader.CallJson("warRequestList", "clan_id", iEnemy.ToString()).AsArray();
+			Assert.Equal(iClan, (int)Assert.Single(pRequests)["clan1_id"]);
+			pEnemyLeader.Call("acceptWarRequest", "request_id", ((int)pRequests[0]["id"]).ToString(), "accepted", "1");
+
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE, 10f);
+			Assert.Equal(iEnemy, ClanInfoController.Instance.ClanWarTargetId);
+			Assert.True(Field<UIButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_btnClanWar").gameObject.activeSelf);
+			JsonObject pWar = (JsonObject)new OtherPlayer(Player.ID).Call("requestWarTabInfo");
+			Assert.Equal(sEnemy, (string)pWar["enemy_clan_name"]);
+			Assert.Equal(6000, (int)pWar["start_sugar"]);
+			Assert.Equal(0, (int)ServerClan(iClan)["current_balance"]);
+		}
+
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
 		class OtherChatClient
 		{
