@@ -33,7 +33,7 @@ namespace GameServer
 		public bool m_bScored;
 	}
 
-	/// <summary>A member's request for troops (type 0) or defenders (1) of the given space.</summary>
+	/// <summary>A member's request for units (type 2) or defenders (1) of the given space.</summary>
 	public class TroopRequestRecord
 	{
 		public int m_iId;
@@ -79,7 +79,8 @@ namespace GameServer
 		const long WAR_SECONDS = 86400;
 		const long WAR_RESULT_SECONDS = 86400;
 
-		const int TROOP_REQUEST_UNIT = 0;
+		/// <summary>The client's TroopDonationType: a request for units (the other, 1, is for defenders).</summary>
+		const int TROOP_REQUEST_UNIT = 2;
 
 		int m_iNextRequestId = 1;
 		int m_iNextWarId = 1;

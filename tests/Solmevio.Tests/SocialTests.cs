@@ -634,12 +634,18 @@ namespace Solmevio.Tests
 		{
 			public Sfs2X.SmartFox m_pClient = new Sfs2X.SmartFox();
 			public List<string> m_lReceived = new List<string>();
+			/// <summary>The messages as the chat server carried them.</summary>
+			public List<string> m_lRaw = new List<string>();
 			string m_sRoom;
 
 			public OtherChatClient(string sName, string sRoom)
 			{
 				m_sRoom = sRoom;
-				m_pClient.AddEventListener(Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, e => m_lReceived.Add(new InGameChatMessage((string)e.Params["message"]).GetMessage()));
+				m_pClient.AddEventListener(Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, e =>
+				{
+					m_lRaw.Add((string)e.Params["message"]);
+					m_lReceived.Add(new InGameChatMessage((string)e.Params["message"]).GetMessage());
+				});
 				m_pClient.Connect("127.0.0.1", 9339);
 				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", WebServiceHandler.GetInstance().m_ServerDefs.GetChatServerZone()));
 				m_pClient.Send(new Sfs2X.Requests.SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("clan", "") }));
@@ -710,6 +716,44 @@ namespace Solmevio.Tests
 			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			pGlobal.Leave();
 			pClan.Leave();
+		}
+
+		[Fact]
+		public void AMemberAsksTheClanForTroopsAndTheTroopsAnotherSendsJoinHisClanArmy()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Givers");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			JoinClan(iClan, sClan);
+			OtherChatClient pLeaderChat = new OtherChatClient("Leader" + iClan, iClan.ToString());
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Frames(40);
+
+			// The camp's request button (TrainPopupItemClan.OnClickRequest) asks for its free space.
+			int iSpace = DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp);
+			Assert.True(iSpace > 0);
+			Assert.True(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+			Frames(30);
+			pLeaderChat.m_pClient.ProcessEvents();
+			Assert.False(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+
+			// The request reached the clan's room with its id and space; the leader fills it.
+			InGameChatMessage pRequest = pLeaderChat.m_lRaw.Select(m => new InGameChatMessage(m)).Last(m => m.IsDonationMessage());
+			Assert.Equal(iSpace, pRequest.GetDonationAvailableSpaces());
+			EnemyType eUnit = DorvenexUtility.GetEnemyTypesList()[0];
+			ArmyData pTroops = new ArmyData();
+			pTroops.AddTroop(eUnit, 0, 2, AvailableSkin.Default, HeroType.NOT_DEFINED);
+			int iUsed = DorvenexUtility.GetEnemySize(eUnit) * 2;
+			JsonObject pSent = (JsonObject)pLeader.CallJson("makeClanTroopDonation", "donation_id", pRequest.GetDonationID().ToString(), "amount", iUsed.ToString(), "troop_json", pTroops.ToJson());
+			Assert.Equal(iSpace - iUsed, (int)pSent["space_remaining"]);
+			pLeaderChat.Say(ClanChatSystemMessagesController.CLAN_SYSTEM_MESSAGE_TAG + "<msglkk>1340<msglkk><tg_PlayerName>Leader<tg_PlayerName><tg_Value>2<tg_Value><tg_TargetPlayer>"
+				+ Player.GetInstance().GetData().GetName() + "<tg_TargetPlayer><tg_DonateTgtId>" + Player.ID + "<tg_DonateTgtId>");
+
+			RunUntilReal(() => Player.GetInstance().GetArmyDataClan() != null && Player.GetInstance().GetArmyDataClan().GetTotalArmyCount() == 2, 10f);
+			Assert.True(Player.GetInstance().GetArmyDataClan().HasTroop(eUnit));
+			Assert.Equal(iSpace - iUsed, DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp));
+			pLeaderChat.Leave();
 		}
 	}
 }
