@@ -148,17 +148,9 @@ namespace Solmevio.Tests
 		/// <summary>Taps the menu's clan button once the notices shown before are closed.</summary>
 		static ClanMenuPopup OpenClanMenu()
 		{
-			RunUntilReal(() =>
-			{
-				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
-				if (pCurrent == null)
-					Call(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickClan");
-				else if (!(pCurrent is ClanMenuPopup) && !pCurrent.IsAnimating())
-					pCurrent.Close();
-				return IsOpen<ClanMenuPopup>();
-			}, 10f);
-			Frames(30);
-			return UIPopupManager.GetPopup<ClanMenuPopup>(true);
+			ClanMenuPopup pMenu = OpenFromMenu<ClanMenuPopup>("OnClickClan");
+			Frames(20);
+			return pMenu;
 		}
 
 		/// <summary>
