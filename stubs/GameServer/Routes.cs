@@ -1109,7 +1109,7 @@ namespace GameServer
 				["donation_request"] = 0,
 				["leader"] = new JsonObject { ["id"] = pClan.m_iLeaderId, ["name"] = pLeader != null ? pLeader.Name : string.Empty },
 			};
-			WarFields(pClan, pResult);
+			WarFields(pClan, pViewer, pResult);
 			return pResult;
 		}
 

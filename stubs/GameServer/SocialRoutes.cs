@@ -421,8 +421,11 @@ namespace GameServer
 			return pClan != null ? Json.ToText(pClan.m_pInfo["logo_path"]) ?? string.Empty : string.Empty;
 		}
 
-		/// <summary>The war's fields of the clan info (ClanInfoController.OnGetClanInfoFinish).</summary>
-		void WarFields(ClanRecord pClan, JsonObject pResult)
+		/// <summary>
+		/// The war's fields of the clan info (ClanInfoController.OnGetClanInfoFinish); the viewer
+		/// takes part when he was in the clan as the war started.
+		/// </summary>
+		void WarFields(ClanRecord pClan, PlayerRecord pViewer, JsonObject pResult)
 		{
 			WarRecord pWar = War(pClan);
 			if (pWar == null)
@@ -436,6 +439,7 @@ namespace GameServer
 			pResult["active_war"] = pWar.m_iId;
 			pResult["war_state"] = bActive ? "WAR_ACTIVE" : "WAR_RESULT";
 			pResult["time_left"] = bActive ? pWar.m_lEnd - ServerState.Now() : pWar.m_lEnd + WAR_RESULT_SECONDS - ServerState.Now();
+			pResult["is_war_participant"] = pViewer != null && pWar.m_lParticipants.Contains(pViewer.m_iId);
 		}
 
 		/// <summary>The war tab of the player's clan (ClanWarScreen, ClanInfoController.OnGetWarInfo).</summary>

@@ -614,6 +614,7 @@ namespace Solmevio.Tests
 			pMenu = OpenClanMenu();
 			RunUntilReal(() => ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE, 10f);
 			Assert.Equal(iEnemy, ClanInfoController.Instance.ClanWarTargetId);
+			Assert.True(ClanInfoController.Instance.WarParticipant);
 			Assert.True(Field<UIButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_btnClanWar").gameObject.activeSelf);
 			JsonObject pWar = (JsonObject)new OtherPlayer(Player.ID).Call("requestWarTabInfo");
 			Assert.Equal(sEnemy, (string)pWar["enemy_clan_name"]);
