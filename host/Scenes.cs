@@ -51,7 +51,7 @@ public static partial class Scenes
 	/// <summary>
 	/// The first scene: the boot, set with the server list, with the SDK objects under it (the boot
 	/// keeps its object across loads, and the game finds each SDK once and keeps it); the web service
-	/// setup; the restarter.
+	/// setup; the chat manager (the game finds it by name and keeps it across loads); the restarter.
 	/// </summary>
 	private static void BuildLoadmap()
 	{
@@ -72,6 +72,7 @@ public static partial class Scenes
 		Child(pStore, "RenrenorGoogleIAB").AddComponent<QuabeBex.RenrenorGoogleIAB>();
 
 		Root("GameWebServiceSetup").AddComponent<GameWebServiceSetup>();
+		Root("Chat Manager").AddComponent<InGameChat>();
 		Root("GameRestarter").AddComponent<GameRestarter>();
 		BuildAchievementUnlockManager();
 	}
@@ -266,6 +267,7 @@ public static partial class Scenes
 		{
 			DorvenexPanelManager pManager = pPanels.AddComponent<DorvenexPanelManager>();
 			SetField(pManager, "m_vPanels", new UIPanelBase[] { Panel<ManagementMenu>(pPanels), Panel<VisitingMenu>(pPanels) });
+			ClanPopupParts();
 		}
 		else
 		{
@@ -351,6 +353,137 @@ public static partial class Scenes
 		for (; pField == null && type != null; type = type.BaseType)
 			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
 		return pField.GetValue(pTarget);
+	}
+
+	/// <summary>
+	/// The clan menu's prefab and its war tutorial's hold their tabs (Clan, Bank and War, in that
+	/// order); the clan menu's prefab holds its management
+	/// screen's join types (anyone, by request, closed) and the pool of its members list; the clan
+	/// icons' prefabs (HD and SD) carry the icon's script, the bank's and war's tabs theirs; the
+	/// war's league search has its rows' prefabs. The scene holds the chat views' pools.
+	/// </summary>
+	private static void ClanPopupParts()
+	{
+		EnginePlayer.PrefabScripts["ClanIconHD"] = typeof(ClanIcon);
+		EnginePlayer.PrefabScripts["ClanIconSD"] = typeof(ClanIcon);
+		EnginePlayer.PrefabScripts["ClanBankTab"] = typeof(ClanBank);
+		EnginePlayer.PrefabScripts["ClanWarTab"] = typeof(ClanWarScreen);
+		ClanMenuPopup pClanMenu = UIPopupManager.GetPopupPrefab(typeof(ClanMenuPopup)).GetComponent<ClanMenuPopup>();
+		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 3);
+		PrefabParts<UITiledSprite>(UIPopupManager.GetPopupPrefab(typeof(ClanTutorialScreen)).GetComponent<ClanTutorialScreen>(), "m_Tabs", 3);
+		PrefabParts<ClanCheckBoxItem>((ClanManagement)GetField(pClanMenu, "m_ClanManagement"), "m_CheckItems", 3);
+		YourClanScreen pYourClan = (YourClanScreen)GetField(pClanMenu, "m_YourClan");
+		if (PrefabPool<ManagedSpawnPool, MemberInfoItem>(pYourClan, "m_pMemberItemPool", "MemberInfoPool"))
+			SetField(pYourClan, "m_ClanMemberItem", ((SpawnPool)GetField(pYourClan, "m_pMemberItemPool")).GetPrefab());
+		PrefabPool<SpawnPool, ClanSearchInfoItem>(UIPopupManager.GetPopupPrefab(typeof(ClanJoinListPopup)).GetComponent<ClanJoinListPopup>(), "m_pClanItemPool", "ClanSearchInfoItemPool");
+		ClanWarLeagueSearch pWarSearch = ((GameObject)Resources.Load("Prefabs/Popup/" + typeof(ClanWarLeagueSearch).Name, typeof(GameObject))).GetComponent<ClanWarLeagueSearch>();
+		SetField(pWarSearch, "m_pClanWarLeagueItem", Part<ClanWarLeagueSearchItem>(null, "ClanWarLeagueSearchItem").gameObject);
+		SetField(pWarSearch, "m_pClanTopBadgeItem", Part<ClanWarLeagueTopBadgeItem>(null, "ClanWarLeagueSearch/TopBadge").gameObject);
+		InboxParts();
+		LeaderboardParts();
+		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
+		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
+	}
+
+	/// <summary>
+	/// The social report popup's inbox: its screens work for the popup's inbox manager, the list
+	/// of messages is the popup's list; the pools of message, receiver and player rows.
+	/// </summary>
+	private static void InboxParts()
+	{
+		SocialReportPopup pReport = UIPopupManager.GetPopupPrefab(typeof(SocialReportPopup)).GetComponent<SocialReportPopup>();
+		InboxManager pInbox = (InboxManager)GetField(pReport, "m_pInboxTab");
+		foreach (string sScreen in new string[] { "m_pInboxMain", "m_pInboxReader", "m_pInboxCompose", "m_pInboxSearch" })
+			Wire(GetField(pInbox, sScreen), "m_pInboxManager", pInbox);
+		InboxMain pMain = (InboxMain)GetField(pInbox, "m_pInboxMain");
+		Wire(pMain, "m_pScrollList", (Component)GetField(pReport, "m_pScrollList"));
+		PrefabPool<SpawnPool, InboxMessageItem>(pMain, "m_pInboxLogPool", "InboxLogPool");
+		PrefabPool<SpawnPool, InboxReceiverItem>((Component)GetField(pInbox, "m_pInboxCompose"), "m_pInboxReceiverItemPool", "InboxReceiverItemPool");
+		PrefabPool<SpawnPool, InboxPlayerItem>((Component)GetField(pInbox, "m_pInboxSearch"), "m_pInboxPlayerItemPool", "InboxPlayerItemPool");
+	}
+
+	/// <summary>
+	/// A blank prefab of the part's class (at its own path under Prefabs/Parts/), put under the
+	/// script's object when pOwner is given.
+	/// </summary>
+	private static T Part<T>(Component pOwner, string sPath) where T : Component
+	{
+		GameObject pPart = (GameObject)Resources.Load("Prefabs/Parts/" + sPath + "/" + typeof(T).Name, typeof(GameObject));
+		if (pOwner != null)
+			pPart.transform.parent = pOwner.transform;
+		return pPart.GetComponent<T>();
+	}
+
+	/// <summary>
+	/// The leaderboards' prefab holds its four tabs (tournament, clans, players, friends) and the
+	/// pools of their rows; the tournament shows its three winners.
+	/// </summary>
+	private static void LeaderboardParts()
+	{
+		LeaderboardPopup pBoard = UIPopupManager.GetPopupPrefab(typeof(LeaderboardPopup)).GetComponent<LeaderboardPopup>();
+		PrefabParts<UITiledSprite>(pBoard, "m_Tabs", 4);
+		PrefabPool<SpawnPool, TopPlayersListItem>((Component)GetField(pBoard, "m_TopPlayers"), "m_ItensPool", "TopPlayersItemPool");
+		PrefabPool<SpawnPool, TopPlayersListItem>((Component)GetField(pBoard, "m_TopFriends"), "m_ItensPool", "TopFriendsItemPool");
+		Component pClans = (Component)GetField(pBoard, "m_TopClans");
+		PrefabPool<SpawnPool, TopClansItem>(pClans, "m_pTopClansItemPool", "TopClansItemPool");
+		PrefabPool<SpawnPool, ClanWarLeagueTopBadgeItem>(pClans, "m_pTopClansBadgeItemPool", "TopClansBadgeItemPool");
+		PrefabPool<SpawnPool, TopClansLeagueIconItem>(pClans, "m_pTopClansLeagueIconItemPool", "TopClansLeagueIconItemPool");
+		Component pTournament = (Component)GetField(pBoard, "m_pTournamentScreen");
+		PrefabPool<SpawnPool, TopClansLeagueIconItem>(pTournament, "m_pTopClansLeagueIconItemPool", "TournamentLeagueIconItemPool");
+		PrefabParts<TournamentWinnerItem>(pTournament, "m_vWinners", 3);
+	}
+
+	/// <summary>
+	/// Points a prefab script's reference at the object of the prefab it stands for; the blank
+	/// child the placeholder made for it is left inactive, out of the way.
+	/// </summary>
+	private static void Wire(object pOwner, string sField, Component pTarget)
+	{
+		Component pBlank = GetField(pOwner, sField) as Component;
+		if (pBlank != null && pBlank != pTarget)
+			pBlank.gameObject.SetActive(false);
+		SetField(pOwner, sField, pTarget);
+	}
+
+	/// <summary>
+	/// Fills an empty array field of a prefab's script with iCount parts under the script's object.
+	/// </summary>
+	private static void PrefabParts<T>(Component pOwner, string sField, int iCount) where T : Component
+	{
+		if (((System.Array)GetField(pOwner, sField)).Length > 0)
+			return;
+		T[] vParts = new T[iCount];
+		for (int i = 0; i < iCount; i++)
+			vParts[i] = Part<T>(pOwner, pOwner.GetType().Name + "/" + sField + i);
+		SetField(pOwner, sField, vParts);
+	}
+
+	/// <summary>
+	/// Sets the pool field of a prefab's script, unless its item prefab has the item's class, to a pool
+	/// (named sPoolName, under the script's object) of a blank prefab of the item's class. True when
+	/// it was set.
+	/// </summary>
+	private static bool PrefabPool<TPool, TItem>(Component pOwner, string sField, string sPoolName) where TPool : SpawnPool where TItem : Component
+	{
+		TPool pPool = GetField(pOwner, sField) as TPool;
+		if (pPool != null && pPool.GetPrefab() != null && pPool.GetPrefab().GetComponent<TItem>() != null)
+			return false;
+		pPool = Part<TPool>(pOwner, pOwner.GetType().Name + "/" + sPoolName);
+		pPool.m_PoolName = sPoolName;
+		SetField(pPool, "m_Prefab", Part<TItem>(null, pOwner.GetType().Name + "/" + sPoolName + "Item").gameObject);
+		SetField(pOwner, sField, pPool);
+		return true;
+	}
+
+	/// <summary>
+	/// A pool of the scene, named sPoolName, of its item prefab.
+	/// </summary>
+	private static void ScenePool(string sPoolName, GameObject pItem)
+	{
+		SpawnPool pPool = Root(sPoolName).AddComponent<SpawnPool>();
+		pPool.m_PoolName = sPoolName;
+		pPool.m_PreloadInstances = false;
+		SetField(pPool, "m_Prefab", pItem);
 	}
 
 	/// <summary>

@@ -1020,6 +1020,8 @@ namespace UnityEngine
 			if (componentType == typeof(Transform)) return pChild.m_pTransform;
 			Component pComponent = pChild.AddComponent(componentType);
 			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, iLevels);
+			// A prefab's text mesh has its font.
+			if (pComponent is TextMesh pText) pText.font = new Font();
 			return pComponent;
 		}
 

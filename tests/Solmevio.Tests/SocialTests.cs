@@ -1,0 +1,752 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// Clans, clan wars, chat, inbox and leaderboards, driven through the game's screens against the
+	/// server stand-in; other players are other devices on the same server, played by direct calls.
+	/// </summary>
+	public class SocialTests : GameTest
+	{
+		#region Other players
+		/// <summary>
+		/// Another device's player on the server stand-in, played by direct calls of its routes.
+		/// </summary>
+		class OtherPlayer
+		{
+			static readonly HttpClient s_pHttp = new HttpClient();
+			public int m_iId;
+			string m_sCtag;
+
+			/// <summary>A new player of that name and trophies.</summary>
+			public OtherPlayer(string sName, int iTrophies = 1000)
+			{
+				JsonObject pLogin = (JsonObject)Call("session", "player_id", "-1", "uid", "", "data", System.Guid.NewGuid().ToString("N"));
+				m_iId = (int)pLogin["player_id"];
+				m_sCtag = (string)pLogin["ctag"];
+				Call("updatePlayerName", "name", sName);
+				Call("savePlayerProgress", "player_save", new JsonObject { ["throphies"] = iTrophies }.ToJsonString());
+			}
+
+			/// <summary>A player known by id, played as the server knows him by id.</summary>
+			public OtherPlayer(int iId)
+			{
+				m_iId = iId;
+			}
+
+			/// <summary>The route's "result"; fails the test when the route does not pass.</summary>
+			public JsonNode Call(string sRoute, params string[] vFields)
+			{
+				JsonObject pReply = Send(sRoute, vFields);
+				Assert.True((int)pReply["passed"] == 1, sRoute + ": " + pReply["result"]);
+				return pReply["result"];
+			}
+
+			/// <summary>A route's whole reply.</summary>
+			public JsonObject Send(string sRoute, params string[] vFields)
+			{
+				Dictionary<string, string> lForm = new Dictionary<string, string> { { "act", sRoute }, { "ctag", m_sCtag ?? "" } };
+				if (m_iId > 0)
+					lForm["player_id"] = m_iId.ToString();
+				for (int i = 0; i < vFields.Length; i += 2)
+					lForm[vFields[i]] = vFields[i + 1];
+				HttpResponseMessage pResponse = s_pHttp.PostAsync(TestServer.Url + sRoute, new FormUrlEncodedContent(lForm)).Result;
+				return (JsonObject)JsonNode.Parse(pResponse.Content.ReadAsStringAsync().Result);
+			}
+
+			/// <summary>A result the route writes as JSON text.</summary>
+			public JsonNode CallJson(string sRoute, params string[] vFields)
+			{
+				return JsonNode.Parse((string)Call(sRoute, vFields));
+			}
+
+			/// <summary>A clan he leads; join type 1 lets anyone in, 2 by request.</summary>
+			public int CreateClan(string sName, int iJoinType = 1)
+			{
+				Call("savePlayerProgress", "player_save", "{\"gold\":10000}");
+				JsonObject pClan = new JsonObject { ["name"] = sName, ["description"] = "", ["join_type"] = iJoinType, ["required_trophy"] = 0, ["logo_path"] = "clan_icon02" };
+				return (int)Call("createClan", "clan_json", pClan.ToJsonString())["clan_id"];
+			}
+		}
+
+		/// <summary>The player's record as the server has it.</summary>
+		static JsonObject ServerPlayer(int iPlayerId)
+		{
+			return (JsonObject)new OtherPlayer(iPlayerId).CallJson("requestPlayerSaveData");
+		}
+
+		/// <summary>The clan as the server has it (its "clan" and "members").</summary>
+		static JsonObject ServerClan(int iClanId)
+		{
+			JsonObject pInfo = (JsonObject)new OtherPlayer("Reader").CallJson("clanInfo", "clan_id", iClanId.ToString());
+			JsonObject pClan = (JsonObject)JsonNode.Parse((string)pInfo["clan"]);
+			pClan["members"] = JsonNode.Parse((string)pInfo["members"]);
+			return pClan;
+		}
+		#endregion
+
+		#region Taps
+		static object Call(object pTarget, string sMethod, params object[] vArgs)
+		{
+			MethodInfo pMethod = null;
+			for (System.Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
+				pMethod = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
+			return pMethod.Invoke(pTarget, vArgs);
+		}
+
+		static T Field<T>(object pTarget, string sField)
+		{
+			FieldInfo pField = null;
+			for (System.Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
+				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		static void Frames(int iFrames)
+		{
+			for (int i = 0; i < iFrames; i++)
+			{
+				EnginePlayer.Step();
+				System.Threading.Thread.Sleep(2);
+			}
+		}
+
+		/// <summary>A tap on the button, then frames for what it starts (and the server's answer).</summary>
+		static void Tap(UIButton pButton, int iFrames = 30)
+		{
+			pButton.InvokeAction();
+			Frames(iFrames);
+		}
+
+		static void Tap(object pScreen, string sButton, int iFrames = 30)
+		{
+			Tap(Field<UIButton>(pScreen, sButton), iFrames);
+		}
+
+		static bool IsOpen<T>() where T : UIPopup
+		{
+			T pPopup = UIPopupManager.GetPopup<T>(true);
+			return pPopup != null && pPopup.IsOpen();
+		}
+
+		/// <summary>Closes what the base shows over the menu (notices), as a player does.</summary>
+		static void CloseNotices()
+		{
+			for (int i = 0; i < 10 && UIPopupManager.GetInstance().GetCurrentPopup() != null; i++)
+			{
+				UIPopupManager.GetInstance().GetCurrentPopup().Close();
+				Frames(20);
+			}
+		}
+
+		/// <summary>Taps the menu's clan button once the notices shown before are closed.</summary>
+		static ClanMenuPopup OpenClanMenu()
+		{
+			ClanMenuPopup pMenu = OpenFromMenu<ClanMenuPopup>("OnClickClan");
+			Frames(20);
+			return pMenu;
+		}
+
+		/// <summary>
+		/// Runs until the popup T shows, closing what the game shows before it (the notices and
+		/// rewards queued at the start), as a player taps them away.
+		/// </summary>
+		static T WaitForPopup<T>(float fSeconds = 10f) where T : UIPopup
+		{
+			RunUntilReal(() =>
+			{
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent != null && !(pCurrent is T) && !(pCurrent is TutorialPopup) && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<T>();
+			}, fSeconds);
+			Frames(5);
+			return UIPopupManager.GetPopup<T>(true);
+		}
+
+		/// <summary>Taps the yes of the confirmation the game shows (a GenericPopup of its pool).</summary>
+		static void Confirm()
+		{
+			RunUntilReal(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && UIPopupManager.GetInstance().GetCurrentPopup().GetType() == typeof(GenericPopup), 10f);
+			Frames(5);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnConfirm", 60);
+		}
+
+		/// <summary>Taps through the clan war tutorial shown on entering a clan, back to the clan menu.</summary>
+		static void PassClanTutorial()
+		{
+			WaitForPopup<ClanTutorialScreen>();
+			for (int i = 0; i < 40 && IsOpen<ClanTutorialScreen>(); i++)
+			{
+				POINTER_INFO ptr = new POINTER_INFO();
+				ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+				Call(UIPopupManager.GetPopup<TutorialPopup>(true), "OnInputShadow", ptr);
+				Frames(40);
+			}
+			WaitForPopup<ClanMenuPopup>();
+		}
+		#endregion
+
+		/// <summary>
+		/// A base that may found a clan: the main hall at the level the server asks for (RAFC) and
+		/// the fee in thorium, saved to the server.
+		/// </summary>
+		static void GrowBaseForAClan()
+		{
+			BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).SetLevel(WebServiceHandler.GetInstance().m_ServerDefs.GetRequiredAnthillLevelForClanCreation());
+			Player.UpdateMaxCapacity();
+			Player.EarnThorium(WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee() + 1000);
+			WebServiceHandler.GetInstance().SyncServer();
+			Frames(30);
+		}
+
+		/// <summary>The player's trophies (won in battles elsewhere), saved to the server.</summary>
+		static void SetTrophies(int iTrophies)
+		{
+			Player.GetInstance().GetData().SetTrophies(iTrophies);
+			Player.SerializePlayer();
+			WebServiceHandler.GetInstance().SyncServer();
+			Frames(30);
+		}
+
+		static ClanMenuPopup CreateClan(string sName, string sDescription)
+		{
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnCreateClan");
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Management, pMenu.CurrentView);
+			ClanManagement pManagement = pMenu.GetManagementScreenItem();
+			Field<UITextField>(pManagement, "m_txtfieldClanName").Text = sName;
+			Field<UITextField>(pManagement, "m_txtfieldClanDescription").Text = sDescription;
+			Tap(pManagement, "m_btnSave");
+			PassClanTutorial();
+			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
+			return pMenu;
+		}
+
+		static string UniqueName(string sName)
+		{
+			return sName + System.Guid.NewGuid().ToString("N").Substring(0, 6);
+		}
+
+		/// <summary>
+		/// Joins the clan from the clan menu: the join list, searched by the clan's name, and the
+		/// clan's join button; then the clan war tutorial, back to the clan menu.
+		/// </summary>
+		static ClanMenuPopup JoinClan(int iClan, string sName)
+		{
+			ClanMenuPopup pMenu = TapJoin(iClan, sName);
+			PassClanTutorial();
+			RunUntilReal(() => ClanInfoController.Instance.IsInitialized && ClanInfoController.Instance.MembersAmount > 0, 10f);
+			return pMenu;
+		}
+
+		/// <summary>The clan's join button in the join list searched by the clan's name.</summary>
+		static ClanMenuPopup TapJoin(int iClan, string sName)
+		{
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Field<UITextField>(pList, "m_txtFieldSearch").Text = sName;
+			pList.OnClickSearch();
+			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
+			Tap(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction", 60);
+			return pMenu;
+		}
+
+		[Fact]
+		public void APlayerFoundsAClanFromTheClanMenuPayingItsFee()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			int iThorium = Player.GetInstance().GetData().GetThorium();
+
+			ClanMenuPopup pMenu = CreateClan("Alpha", "Our clan");
+
+			int iClanId = Player.GetInstance().GetData().GetClanId();
+			Assert.True(iClanId > 0);
+			Assert.Equal(iClanId, ClanInfoController.Instance.ClanId);
+			Assert.Equal("Alpha", ClanInfoController.Instance.ClanName);
+			Assert.True(ClanInfoController.Instance.IsClanLeader(Player.ID));
+			Assert.Equal(iThorium - WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee(), Player.GetInstance().GetData().GetThorium());
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Clan, pMenu.CurrentView);
+
+			JsonObject pClan = ServerClan(iClanId);
+			Assert.Equal("Alpha", (string)pClan["name"]);
+			Assert.Equal("Our clan", (string)pClan["description"]);
+			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
+			Assert.Single(pClan["members"].AsArray());
+		}
+
+		[Fact]
+		public void FoundingAClanNeedsTheMainHallLevelAndTheFeeInThorium()
+		{
+			BootToBase();
+			ClanMenuPopup pMenu = OpenClanMenu();
+			UIButton pCreate = Field<UIButton>(pMenu.GetNotInClanScreenItem(), "m_btnCreateClan");
+			Assert.False(pCreate.controlIsEnabled);
+			Tap(pCreate);
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Clan, pMenu.CurrentView);
+
+			// At the main hall level asked, the fee short: the resource shop opens instead.
+			BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).SetLevel(WebServiceHandler.GetInstance().m_ServerDefs.GetRequiredAnthillLevelForClanCreation());
+			Assert.True(Player.GetInstance().GetData().GetThorium() < WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee());
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			Assert.True(pCreate.controlIsEnabled);
+			Tap(pCreate);
+			Assert.True(IsOpen<ResourcePurchasePopup>());
+			Assert.NotEqual(ClanMenuPopup.ClanMenuView.Management, pMenu.CurrentView);
+			Assert.Equal(-1, (int)ServerPlayer(Player.ID)["clan_id"]);
+		}
+
+		[Fact]
+		public void AClanByRequestTakesThePlayerOnceAcceptedAndLeavingItStartsACooldown()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Closed");
+			int iClan = pLeader.CreateClan(sClan, 2);
+			string sOpen = UniqueName("Open");
+			int iOpen = new OtherPlayer("OpenLeader").CreateClan(sOpen);
+			BootToBase();
+
+			// Asking: the request waits, the player is in no clan yet.
+			TapJoin(iClan, sClan);
+			Assert.Equal(-1, Player.GetInstance().GetData().GetClanId());
+			JsonArray pRequests = pLeader.CallJson("joinRequestList", "clan_id", iClan.ToString()).AsArray();
+			Assert.Equal(Player.ID, (int)Assert.Single(pRequests)["player"]["id"]);
+			pLeader.Call("acceptJoinRequest", "request_id", ((int)pRequests[0]["id"]).ToString(), "accepted", "1");
+			UIPopupManager.GetInstance().CloseAllPopups();
+			ClanMenuPopup pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.ClanId == iClan && ClanInfoController.Instance.MembersAmount == 2, 10f);
+			Assert.Equal(ClanMenuPopup.ClanMenuView.Clan, pMenu.CurrentView);
+
+			// Leaving: the clan menu shows the cooldown, and no clan takes the player meanwhile.
+			Tap(pMenu.GetClanScreenItem(), "m_btnLeaveClan");
+			Confirm();
+			RunUntilReal(() => Player.GetInstance().GetData().GetClanId() == -1 && ClanInfoController.Instance.HasCooldown(), 10f);
+			Assert.False(ClanInfoController.Instance.CanJoinClan());
+			Assert.False(Field<UIButton>(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan").controlIsEnabled);
+			Assert.DoesNotContain(ServerClan(iClan)["members"].AsArray(), m => (int)m["player"]["id"] == Player.ID);
+			Assert.Equal(0, (int)new OtherPlayer(Player.ID).Send("joinClan", "clan_id", iOpen.ToString())["passed"]);
+		}
+
+		static MemberInfoItem MemberRow(ClanMenuPopup pMenu, int iPlayerId)
+		{
+			UIScrollList pList = Field<UIScrollList>(pMenu.GetClanScreenItem(), "m_scrollMembersInfo");
+			for (int i = 0; i < pList.Count; i++)
+			{
+				MemberInfoItem pRow = pList.GetItem(i).gameObject.GetComponent<MemberInfoItem>();
+				if (pRow.GetPlayerId() == iPlayerId)
+					return pRow;
+			}
+			return null;
+		}
+
+		/// <summary>Taps the member's row, then the action (its text id) of the menu it opens.</summary>
+		static void MemberAction(ClanMenuPopup pMenu, int iPlayerId, int iActionText)
+		{
+			Tap(MemberRow(pMenu, iPlayerId), "m_btnSelectItem");
+			GenericPlayerActionPopup pActions = WaitForPopup<GenericPlayerActionPopup>();
+			UIButton pAction = pActions.GetComponentsInChildren<UIButton>(true).First(b => b.Data is GenericPlayerActionPopup.PlayerAction && ((GenericPlayerActionPopup.PlayerAction)b.Data).m_iLokakiId == iActionText);
+			Tap(pAction, 60);
+		}
+
+		[Fact]
+		public void TheLeaderPromotesAMemberAndKicksOutAnotherFromTheMembersList()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Leaders"), string.Empty);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			OtherPlayer pAnn = new OtherPlayer("Ann");
+			OtherPlayer pBob = new OtherPlayer("Bob");
+			pAnn.Call("joinClan", "clan_id", iClan.ToString());
+			pBob.Call("joinClan", "clan_id", iClan.ToString());
+			pMenu.Close();
+			RunUntilReal(() => !IsOpen<ClanMenuPopup>(), 10f);
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => MemberRow(pMenu, pBob.m_iId) != null, 10f);
+
+			MemberAction(pMenu, pAnn.m_iId, 250);
+			RunUntilReal(() => MemberRow(pMenu, pAnn.m_iId).ClanPatent == Defs.CLAN_PATENTS.SERGEANT, 10f);
+			MemberAction(pMenu, pBob.m_iId, 252);
+			Confirm();
+			RunUntilReal(() => MemberRow(pMenu, pBob.m_iId) == null, 10f);
+
+			JsonArray pMembers = ServerClan(iClan)["members"].AsArray();
+			Assert.Equal(new[] { Player.ID, pAnn.m_iId }.OrderBy(i => i), pMembers.Select(m => (int)m["player"]["id"]).OrderBy(i => i));
+			Assert.Equal((int)Defs.CLAN_PATENTS.SERGEANT, (int)pMembers.First(m => (int)m["player"]["id"] == pAnn.m_iId)["role"]);
+			Assert.Equal(-1, (int)ServerPlayer(pBob.m_iId)["clan_id"]);
+		}
+
+		/// <summary>Taps a tab of the clan menu (0 clan, 1 bank, 2 war).</summary>
+		static void ClanTab(ClanMenuPopup pMenu, int iTab)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			Field<UITiledSprite[]>(pMenu, "m_Tabs")[iTab].OnInput(ref ptr);
+			Frames(30);
+		}
+
+		[Fact]
+		public void AMemberGivesTrophiesToTheClanBank()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Bankers");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			SetTrophies(500);
+			ClanMenuPopup pMenu = JoinClan(iClan, sClan);
+
+			ClanTab(pMenu, 1);
+			ClanBank pBank = pMenu.GetComponentInChildren<ClanBank>();
+			RunUntilReal(() => Field<UIButton>(pBank, "m_btnDonate").controlIsEnabled, 10f);
+			Tap(pBank, "m_btnDonate");
+			RunUntilReal(() => Player.GetInstance().GetData().GetTrophies() < 500, 10f);
+
+			Assert.Equal(400, Player.GetInstance().GetData().GetTrophies());
+			Assert.Equal(100, (int)ServerClan(iClan)["current_balance"]);
+			Assert.Equal(400, (int)ServerPlayer(Player.ID)["throphies"]);
+			Assert.Equal("100/3000", Field<SpriteText>(pBank, "m_lblProgressValue").Text);
+		}
+
+		/// <summary>Opens the popup with the menu's button (its handler), once the notices are closed.</summary>
+		static T OpenFromMenu<T>(string sHandler) where T : UIPopup
+		{
+			RunUntilReal(() =>
+			{
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent == null)
+					Call(PanelControllerBase.GetPanel<ManagementMenu>(), sHandler);
+				else if (!(pCurrent is T) && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<T>();
+			}, 10f);
+			Frames(10);
+			return UIPopupManager.GetPopup<T>(true);
+		}
+
+		[Fact]
+		public void AMessageOfAnotherPlayerIsListedInTheInboxReadAndAnswered()
+		{
+			BootToBase();
+			OtherPlayer pWriter = new OtherPlayer("Writer");
+			pWriter.Call("sendMessage", "msg_type", "1", "title", "Hello", "message", "Come to our clan", "recipient_list", "[" + Player.ID + "]");
+
+			SocialReportPopup pReport = OpenFromMenu<SocialReportPopup>("OnClickReport");
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pReport.m_spriteInboxTab.OnInput(ref ptr);
+			UIScrollList pList = Field<UIScrollList>(pReport, "m_pScrollList");
+			RunUntilReal(() => pList.Count == 1, 10f);
+			Frames(10);
+			InboxMessageItem pItem = pList.GetItem(0).gameObject.GetComponent<InboxMessageItem>();
+			Assert.Equal("Writer", Field<SpriteText>(pItem, "m_labelSenderName").Text);
+			Assert.Equal("Hello", Field<SpriteText>(pItem, "m_labelSubject").Text);
+
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			pItem.OnInput(ref ptr);
+			InboxManager pInbox = Field<InboxManager>(pReport, "m_pInboxTab");
+			RunUntilReal(() => pInbox.GetCurrentScreen() == InboxManager.InboxScreen.READER, 10f);
+			Assert.Equal("Come to our clan", Field<VelsaniaSpriteText>(pInbox.GetReader(), "m_labelMessage").Text);
+			Assert.True((bool)new OtherPlayer(Player.ID).CallJson("listMessages")[0]["opened"]);
+
+			Call(pInbox.GetReader(), "OnClickReplyButton");
+			InboxCompose pCompose = (InboxCompose)pInbox.GetInboxCompose();
+			Field<UITextField>(pCompose, "m_textfieldBodyMessage").Text = "On my way";
+			Call(pCompose, "OnClickSend");
+			RunUntilReal(() => pWriter.CallJson("listMessages").AsArray().Count == 1, 10f);
+			JsonNode pAnswer = pWriter.CallJson("listMessages")[0];
+			Assert.Equal(Player.ID, (int)pAnswer["player_id"]);
+			Assert.Equal("On my way", (string)pWriter.Call("requestMessageContent", "message_id", ((int)pAnswer["id"]).ToString())["message"]);
+		}
+
+		static void Press(AutoSpriteControlBase pControl, int iFrames = 30)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pControl.OnInput(ref ptr);
+			Frames(iFrames);
+		}
+
+		/// <summary>The label of each row of the list that is a T (badges and headers left out).</summary>
+		static string[] Rows<T>(UIScrollList pList, string sLabel) where T : Component
+		{
+			List<string> lRows = new List<string>();
+			for (int i = 0; i < pList.Count; i++)
+			{
+				T pRow = pList.GetItem(i).gameObject.GetComponent<T>();
+				if (pRow != null)
+					lRows.Add(Field<SpriteText>(pRow, sLabel).Text);
+			}
+			return lRows.ToArray();
+		}
+
+		/// <summary>Touches the league's icon in the list of leagues.</summary>
+		static void PickLeague(UIScrollList pLeagues, int iLevel, POINTER_INFO.INPUT_EVENT eEvent)
+		{
+			for (int i = 0; i < pLeagues.Count; i++)
+			{
+				TopClansLeagueIconItem pIcon = pLeagues.GetItem(i).gameObject.GetComponent<TopClansLeagueIconItem>();
+				if (pIcon.LeagueLevel != iLevel)
+					continue;
+				POINTER_INFO ptr = new POINTER_INFO();
+				ptr.evt = eEvent;
+				pIcon.OnInput(ref ptr);
+				Frames(30);
+				return;
+			}
+			Assert.Fail("no league " + iLevel);
+		}
+
+		[Fact]
+		public void TheLeaderboardsRankPlayersFriendsAndClansByTrophiesAndTheTournamentShowsTheLeaders()
+		{
+			OtherPlayer pTop = new OtherPlayer("Topper", 90000);
+			OtherPlayer pFriend = new OtherPlayer("Buddy", 700);
+			string sClan = UniqueName("Topclan");
+			pTop.CreateClan(sClan);
+			BootToBase();
+			pFriend.Call("addFriend", "friend_id", Player.ID.ToString());
+
+			LeaderboardPopup pBoard = OpenFromMenu<LeaderboardPopup>("OnClickLeaderBoard");
+			UITiledSprite[] vTabs = Field<UITiledSprite[]>(pBoard, "m_Tabs");
+			Press(vTabs[2]);
+			UIScrollList pPlayers = Field<UIScrollList>(Field<TopPlayersScreen>(pBoard, "m_TopPlayers"), "m_scrollList");
+			RunUntilReal(() => pPlayers.Count > 2, 10f);
+			string[] vPlayers = Rows<TopPlayersListItem>(pPlayers, "m_lblName");
+			Assert.Equal("Topper", vPlayers[0]);
+			Assert.True(System.Array.IndexOf(vPlayers, "Buddy") < System.Array.IndexOf(vPlayers, Player.GetInstance().GetData().GetName()));
+
+			Press(vTabs[3]);
+			UIScrollList pFriends = Field<UIScrollList>(Field<TopPlayersScreen>(pBoard, "m_TopFriends"), "m_scrollList");
+			RunUntilReal(() => pFriends.Count == 2, 10f);
+			Assert.Equal(new[] { "Buddy", Player.GetInstance().GetData().GetName() }, Rows<TopPlayersListItem>(pFriends, "m_lblName"));
+
+			// New clans start in the lowest league: its icon is tapped.
+			Press(vTabs[1]);
+			TopClansLeaderboard pTopClans = Field<TopClansLeaderboard>(pBoard, "m_TopClans");
+			PickLeague(Field<UIScrollList>(pTopClans, "m_scrollLeagueList"), 10, POINTER_INFO.INPUT_EVENT.RELEASE);
+			UIScrollList pClans = Field<UIScrollList>(pTopClans, "m_scrollTopClansList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Assert.Equal(sClan, Rows<TopClansItem>(pClans, "m_lblClanName")[0]);
+
+			Press(vTabs[0]);
+			TournamentScreen pTournament = Field<TournamentScreen>(pBoard, "m_pTournamentScreen");
+			PickLeague(Field<UIScrollList>(pTournament, "m_scrollAvaiableLeagues"), 10, POINTER_INFO.INPUT_EVENT.TAP);
+			TournamentWinnerItem[] vWinners = Field<TournamentWinnerItem[]>(pTournament, "m_vWinners");
+			RunUntilReal(() => vWinners[0].gameObject.activeSelf, 10f);
+			Assert.Equal(sClan, Field<SpriteText>(vWinners[0], "m_lblClanName").Text);
+		}
+
+		/// <summary>
+		/// As many other players as a war needs members join the clan, each giving the day's most
+		/// trophies to its bank: then the bank of the lowest league is full.
+		/// </summary>
+		static void ReadyForWar(int iClan)
+		{
+			int iMinMembers = Json(GameServerDefs(), "MIN_CWM");
+			for (int i = 0; i < iMinMembers; i++)
+			{
+				OtherPlayer pMember = new OtherPlayer("Soldier" + i);
+				pMember.Call("joinClan", "clan_id", iClan.ToString());
+				pMember.Call("donateToClan", "donation", "300");
+			}
+		}
+
+		static JsonObject GameServerDefs()
+		{
+			return (JsonObject)JsonNode.Parse((string)new OtherPlayer(-1).Send("requestServerDefs")["result"]);
+		}
+
+		static int Json(JsonObject pObject, string sKey)
+		{
+			return int.Parse(pObject[sKey].ToString());
+		}
+
+		[Fact]
+		public void AClanReadyForWarDeclaresWarOnAnotherAndItsAcceptanceStartsTheWar()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Raiders"), string.Empty);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			string sEnemy = UniqueName("Defenders");
+			int iEnemy = pEnemyLeader.CreateClan(sEnemy);
+			ReadyForWar(iEnemy);
+
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarReady, 10f);
+			ClanTab(pMenu, 2);
+			ClanWarLeagueSearch pSearch = pMenu.GetComponentInChildren<ClanWarLeagueSearch>();
+			UIScrollList pClans = Field<UIScrollList>(pSearch, "m_scrollList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Frames(10);
+			ClanWarLeagueSearchItem pEnemyRow = null;
+			for (int i = 0; i < pClans.Count; i++)
+			{
+				ClanWarLeagueSearchItem pRow = pClans.GetItem(i).gameObject.GetComponent<ClanWarLeagueSearchItem>();
+				if (pRow != null && pRow.ClanID == iEnemy)
+					pEnemyRow = pRow;
+			}
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			Field<AutoSpriteControlBase>(pEnemyRow, "m_imgBackground").OnInput(ref ptr);
+			Frames(10);
+			Tap(Field<SimpleFloatMenu>(pSearch, "m_pFloatMenu"), "m_btn02", 60);
+
+			JsonArray pRequests = pEnemyLeader.CallJson("warRequestList", "clan_id", iEnemy.ToString()).AsArray();
+			Assert.Equal(iClan, (int)Assert.Single(pRequests)["clan1_id"]);
+			pEnemyLeader.Call("acceptWarRequest", "request_id", ((int)pRequests[0]["id"]).ToString(), "accepted", "1");
+
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE, 10f);
+			Assert.Equal(iEnemy, ClanInfoController.Instance.ClanWarTargetId);
+			Assert.True(ClanInfoController.Instance.WarParticipant);
+			Assert.True(Field<UIButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_btnClanWar").gameObject.activeSelf);
+			JsonObject pWar = (JsonObject)new OtherPlayer(Player.ID).Call("requestWarTabInfo");
+			Assert.Equal(sEnemy, (string)pWar["enemy_clan_name"]);
+			Assert.Equal(6000, (int)pWar["start_sugar"]);
+			Assert.Equal(0, (int)ServerClan(iClan)["current_balance"]);
+		}
+
+		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
+		class OtherChatClient
+		{
+			public Sfs2X.SmartFox m_pClient = new Sfs2X.SmartFox();
+			public List<string> m_lReceived = new List<string>();
+			/// <summary>The messages as the chat server carried them.</summary>
+			public List<string> m_lRaw = new List<string>();
+			string m_sRoom;
+
+			public OtherChatClient(string sName, string sRoom)
+			{
+				m_sRoom = sRoom;
+				m_pClient.AddEventListener(Sfs2X.Core.SFSEvent.PUBLIC_MESSAGE, e =>
+				{
+					m_lRaw.Add((string)e.Params["message"]);
+					m_lReceived.Add(new InGameChatMessage((string)e.Params["message"]).GetMessage());
+				});
+				m_pClient.Connect("127.0.0.1", 9339);
+				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", WebServiceHandler.GetInstance().m_ServerDefs.GetChatServerZone()));
+				m_pClient.Send(new Sfs2X.Requests.SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("clan", "") }));
+				m_pClient.Send(new Sfs2X.Requests.JoinRoomRequest(sRoom));
+				m_pClient.ProcessEvents();
+			}
+
+			public List<string> Received()
+			{
+				m_pClient.ProcessEvents();
+				return m_lReceived;
+			}
+
+			public void Say(string sMessage)
+			{
+				m_pClient.Send(new Sfs2X.Requests.PublicMessageRequest(new InGameChatMessage(sMessage, "Other").ToRaw(), null, m_pClient.GetRoomByName(m_sRoom)));
+			}
+
+			public void Leave()
+			{
+				m_pClient.Disconnect();
+			}
+		}
+
+		static string[] ChatMessages(CHAT_ITEM_TYPE eType)
+		{
+			return ChatController.GetInstance().GetChatItems(eType).Select(i => i.GetContent().GetMessage()).ToArray();
+		}
+
+		[Fact]
+		public void AChatMessageReachesTheOtherClientsOfItsRoomGlobalAndClanAndTheirAnswersShow()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Chatters");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Public) != null, 10f);
+			OtherChatClient pGlobal = new OtherChatClient("Other" + iClan, "global");
+
+			// The global room, in the chat the mini chat opens.
+			CloseNotices();
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			Field<AutoSpriteControlBase>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_spriteMiniChatInput").OnInput(ref ptr);
+			ChatPopup pChat = WaitForPopup<ChatPopup>();
+			Tap(pChat, "m_btnPublic");
+			Field<UITextField>(pChat, "m_txtMessage").Text = "Hello all";
+			Tap(pChat, "m_btnSend");
+			Assert.Contains("Hello all", pGlobal.Received());
+			pGlobal.Say("Hi there");
+			Frames(10);
+			Assert.Contains("Hi there", ChatMessages(CHAT_ITEM_TYPE.Public));
+			Assert.Equal(ChatMessages(CHAT_ITEM_TYPE.Public).Length, Field<UIScrollList>(pChat, "m_scrollChat").Count);
+			pChat.Close();
+
+			// The clan's room, in the clan menu of the clan just joined; the global room's client
+			// does not hear it.
+			ClanMenuPopup pMenu = JoinClan(iClan, sClan);
+			OtherChatClient pClan = new OtherChatClient("Leader" + iClan, iClan.ToString());
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Frames(40);
+			Field<UITextField>(pMenu.GetClanScreenItem(), "m_txtFieldChat").Text = "Hello clan";
+			Tap(pMenu.GetClanScreenItem(), "m_btnSendMessage");
+			Assert.Contains("Hello clan", pClan.Received());
+			Assert.DoesNotContain("Hello clan", pGlobal.Received());
+			pClan.Say("Welcome");
+			Frames(10);
+			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
+			pGlobal.Leave();
+			pClan.Leave();
+		}
+
+		[Fact]
+		public void AMemberAsksTheClanForTroopsAndTheTroopsAnotherSendsJoinHisClanArmy()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Givers");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			JoinClan(iClan, sClan);
+			OtherChatClient pLeaderChat = new OtherChatClient("Leader" + iClan, iClan.ToString());
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Frames(40);
+
+			// The camp's request button (TrainPopupItemClan.OnClickRequest) asks for its free space.
+			int iSpace = DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp);
+			Assert.True(iSpace > 0);
+			Assert.True(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+			Frames(30);
+			pLeaderChat.m_pClient.ProcessEvents();
+			Assert.False(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+
+			// The request reached the clan's room with its id and space; the leader fills it.
+			InGameChatMessage pRequest = pLeaderChat.m_lRaw.Select(m => new InGameChatMessage(m)).Last(m => m.IsDonationMessage());
+			Assert.Equal(iSpace, pRequest.GetDonationAvailableSpaces());
+			EnemyType eUnit = DorvenexUtility.GetEnemyTypesList()[0];
+			ArmyData pTroops = new ArmyData();
+			pTroops.AddTroop(eUnit, 0, 2, AvailableSkin.Default, HeroType.NOT_DEFINED);
+			int iUsed = DorvenexUtility.GetEnemySize(eUnit) * 2;
+			JsonObject pSent = (JsonObject)pLeader.CallJson("makeClanTroopDonation", "donation_id", pRequest.GetDonationID().ToString(), "amount", iUsed.ToString(), "troop_json", pTroops.ToJson());
+			Assert.Equal(iSpace - iUsed, (int)pSent["space_remaining"]);
+			pLeaderChat.Say(ClanChatSystemMessagesController.CLAN_SYSTEM_MESSAGE_TAG + "<msglkk>1340<msglkk><tg_PlayerName>Leader<tg_PlayerName><tg_Value>2<tg_Value><tg_TargetPlayer>"
+				+ Player.GetInstance().GetData().GetName() + "<tg_TargetPlayer><tg_DonateTgtId>" + Player.ID + "<tg_DonateTgtId>");
+
+			RunUntilReal(() => Player.GetInstance().GetArmyDataClan() != null && Player.GetInstance().GetArmyDataClan().GetTotalArmyCount() == 2, 10f);
+			Assert.True(Player.GetInstance().GetArmyDataClan().HasTroop(eUnit));
+			Assert.Equal(iSpace - iUsed, DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp));
+			pLeaderChat.Leave();
+		}
+	}
+}
