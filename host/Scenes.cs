@@ -476,17 +476,6 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// A pool of the scene, named sPoolName, of its item prefab.
-	/// </summary>
-	private static void ScenePool(string sPoolName, GameObject pItem)
-	{
-		SpawnPool pPool = Root(sPoolName).AddComponent<SpawnPool>();
-		pPool.m_PoolName = sPoolName;
-		pPool.m_PreloadInstances = false;
-		SetField(pPool, "m_Prefab", pItem);
-	}
-
-	/// <summary>
 	/// A menu panel as its prefab holds it: the game's controller (a single instance, found with
 	/// GetPanel) and EZ GUI's panel on one object, under the panel manager.
 	/// </summary>
