@@ -102,6 +102,30 @@ public static class Scenes
 		Root("AstarPath").AddComponent<AstarPath>();
 		Root("SpawnPoint");
 		BuildBuildingPools();
+		BuildTextPools();
+	}
+
+	/// <summary>
+	/// The floating texts' pools the game finds by name: "GlobalTextInfoPool" (the screen's messages,
+	/// GlobalTextInfo) and "TextInfoPool" (the texts over the world's units, GameTextInfo), each with
+	/// its text's prefab.
+	/// </summary>
+	private static void BuildTextPools()
+	{
+		GameObject pPools = Root("TextPools");
+		TextPool<SpriteText>(pPools, "GlobalTextInfoPool");
+		TextPool<GameTextInfo>(pPools, "TextInfoPool");
+	}
+
+	private static void TextPool<T>(GameObject pPools, string sPoolName) where T : SpriteText
+	{
+		GameObject pPrefab = Child(pPools, sPoolName + "Prefab");
+		pPrefab.SetActive(false);
+		pPrefab.AddComponent<T>();
+		SpawnPool pPool = Child(pPools, sPoolName).AddComponent<SpawnPool>();
+		pPool.m_PoolName = sPoolName;
+		pPool.m_PreloadInstances = false;
+		SetField(pPool, "m_Prefab", pPrefab);
 	}
 
 	/// <summary>

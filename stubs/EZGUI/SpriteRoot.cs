@@ -3,6 +3,10 @@
 // scale, truncation, hidden state, camera) and keeps its SpriteMesh in step; nothing is drawn.
 using UnityEngine;
 
+/// <summary>
+/// A sprite is drawn by the mesh renderer on its object (hidden by turning it off).
+/// </summary>
+[RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public class SpriteRoot : MonoBehaviour, IColorable, IContainerItem, IUseCamera
 {
 	/// <summary>

@@ -7,6 +7,10 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
+/// <summary>
+/// A text is drawn by the mesh renderer on its object (hidden by turning it off).
+/// </summary>
+[RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public class SpriteText : SpriteTextBase
 {
 	/// <summary>

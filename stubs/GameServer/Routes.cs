@@ -581,7 +581,7 @@ namespace GameServer
 				pPlayer.m_lTasks.Remove(pKnown);
 
 			long lTicks = Json.ToLong(pTask["iRequestedTime"], 0);
-			DateTime pRequested = lTicks > 0 && lTicks < DateTime.MaxValue.Ticks ? new DateTime(lTicks) : DateTime.UtcNow;
+			DateTime pRequested = lTicks > 0 && lTicks < DateTime.MaxValue.Ticks ? new DateTime(lTicks) : DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime;
 
 			pPlayer.m_lTasks.Add(new JsonObject
 			{

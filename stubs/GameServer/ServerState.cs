@@ -92,9 +92,15 @@ namespace GameServer
 		int m_iNextClanId = 1;
 		int m_iNextLogId = 1;
 
+		/// <summary>
+		/// The server's clock (Unix seconds): the real clock, unless a test's own call sets another
+		/// (one that lets time pass as fast as the game's simulated frames).
+		/// </summary>
+		public static Func<long> Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
 		public static long Now()
 		{
-			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			return Clock();
 		}
 
 		public PlayerRecord Find(int iId)

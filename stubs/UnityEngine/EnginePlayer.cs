@@ -917,7 +917,7 @@ namespace UnityEngine
 			if (scriptType != null && typeof(MonoBehaviour).IsAssignableFrom(scriptType) && !scriptType.IsAbstract && !scriptType.ContainsGenericParameters)
 			{
 				Component pScript = pPrefab.AddComponent(scriptType);
-				if (pScript != null) FillPlaceholderFields(pScript, true);
+				if (pScript != null) FillPlaceholderFields(pScript, PLACEHOLDER_CHILD_LEVELS);
 			}
 			else
 			{
@@ -929,44 +929,95 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, arrays and
-		/// lists empty, art blank, and (when bWithChildren) game objects and components as blank children.
+		/// The game's script of the asked type whose name is the longest start of sName (a prefab's
+		/// variant, "TrainPopupItemMini" of "TrainPopupItem"), or null.
 		/// </summary>
-		private static void FillPlaceholderFields(Component pScript, bool bWithChildren)
+		internal static Type VariantScriptType(string sName, Type type)
 		{
-			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, bWithChildren, 0);
+			Type pBest = null;
+			foreach (Type candidate in typeof(GameObject).Assembly.GetTypes())
+			{
+				if (candidate.IsAbstract || candidate.ContainsGenericParameters || !typeof(MonoBehaviour).IsAssignableFrom(candidate) || !type.IsAssignableFrom(candidate)) continue;
+				if (candidate.Namespace != null || !sName.StartsWith(candidate.Name, StringComparison.Ordinal) || candidate.Name == sName) continue;
+				if (pBest == null || candidate.Name.Length > pBest.Name.Length) pBest = candidate;
+			}
+			return pBest;
 		}
 
-		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, bool bWithChildren, int iDepth)
+		/// <summary>
+		/// Adds the script to a blank prefab, its serialized references filled as MakePlaceholderPrefab does.
+		/// </summary>
+		internal static Component AddPlaceholderScript(GameObject pPrefab, Type scriptType)
 		{
+			Component pScript = pPrefab.AddComponent(scriptType);
+			if (pScript != null) FillPlaceholderFields(pScript, PLACEHOLDER_CHILD_LEVELS);
+			return pScript;
+		}
+
+		/// <summary>
+		/// How deep a blank prefab's scripts hold blank children: the prefab's script, the scripts of its
+		/// children and of theirs (a popup, its item, the item's bar) have their references filled.
+		/// </summary>
+		private const int PLACEHOLDER_CHILD_LEVELS = 3;
+
+		/// <summary>
+		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, lists and
+		/// arrays of values empty, art blank, and (while iChildLevels is above 0) game objects and
+		/// components as blank children, an array of components as one.
+		/// </summary>
+		private static void FillPlaceholderFields(Component pScript, int iChildLevels)
+		{
+			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, iChildLevels, 0);
+		}
+
+		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, int iChildLevels, int iDepth)
+		{
+			bool bWithChildren = iChildLevels > 0;
 			foreach (FieldInfo pField in vFields)
 			{
 				if (pField.GetValue(pTarget) != null) continue;
 				Type type = pField.FieldType;
 				object pValue = null;
 				if (type == typeof(string)) pValue = "";
+				else if (type.IsArray && bWithChildren && typeof(Component).IsAssignableFrom(type.GetElementType()) && PlaceholderPartType(type.GetElementType()) != null)
+				{
+					Array vArray = Array.CreateInstance(type.GetElementType(), 1);
+					vArray.SetValue(MakePlaceholderChild(pScript, pField.Name, PlaceholderPartType(type.GetElementType()), iChildLevels - 1), 0);
+					pValue = vArray;
+				}
 				else if (type.IsArray) pValue = Array.CreateInstance(type.GetElementType(), 0);
 				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) pValue = Activator.CreateInstance(type);
 				else if (type == typeof(Texture2D) || type == typeof(Texture)) pValue = Texture2D.Blank(pField.Name);
 				else if (type == typeof(Material)) pValue = new Material(pField.Name);
 				else if (type == typeof(AudioClip)) pValue = AudioClip.Blank(pField.Name);
-				else if (bWithChildren && type == typeof(GameObject)) pValue = MakePlaceholderChild(pScript, pField.Name, null);
+				else if (bWithChildren && type == typeof(GameObject)) pValue = MakePlaceholderChild(pScript, pField.Name, null, 0);
 				else if (bWithChildren && typeof(Component).IsAssignableFrom(type))
 				{
-					Type concrete = ConcreteComponentType(type);
-					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete);
+					Type concrete = PlaceholderPartType(type);
+					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete, iChildLevels - 1);
 				}
 				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) && iDepth < 3)
 				{
 					// The engine always makes a serializable class field's object, its own fields filled alike.
 					pValue = NewSerializable(type);
-					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, bWithChildren, iDepth + 1);
+					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, iChildLevels, iDepth + 1);
 				}
 				if (pValue != null) pField.SetValue(pTarget, pValue);
 			}
 		}
 
-		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType)
+		/// <summary>
+		/// The component a blank prefab holds as a part for a field of the type; none for a popup or a
+		/// menu panel, which are prefabs of their own that a field only links to once they are open.
+		/// </summary>
+		private static Type PlaceholderPartType(Type type)
+		{
+			Type concrete = ConcreteComponentType(type);
+			if (concrete == null || typeof(UIPopup).IsAssignableFrom(concrete) || typeof(PanelControllerBase).IsAssignableFrom(concrete)) return null;
+			return concrete;
+		}
+
+		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType, int iChildLevels)
 		{
 			GameObject pChild = new GameObject(sName, true);
 			pChild.m_pTransform.m_pParent = pOwner.transform;
@@ -974,7 +1025,7 @@ namespace UnityEngine
 			if (componentType == null) return pChild;
 			if (componentType == typeof(Transform)) return pChild.m_pTransform;
 			Component pComponent = pChild.AddComponent(componentType);
-			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, false);
+			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, iChildLevels);
 			return pComponent;
 		}
 

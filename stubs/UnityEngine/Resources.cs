@@ -124,6 +124,10 @@ namespace UnityEngine
 			Component pComponent = pPrefab.GetComponent(type);
 			if (pComponent == null)
 			{
+				// A variant prefab ("TrainPopupItemMini") carries the game's script its name starts with,
+				// where that script is of the asked type.
+				Type variant = EnginePlayer.VariantScriptType(sName, type);
+				if (variant != null) return EnginePlayer.AddPlaceholderScript(pPrefab, variant);
 				Type concrete = EnginePlayer.ConcreteComponentType(type);
 				if (concrete != null) pComponent = pPrefab.AddComponent(concrete);
 			}

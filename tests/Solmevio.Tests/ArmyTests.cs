@@ -1,0 +1,248 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// The army: training troops and defenders, research, heroes, VIP and veterans, driven through
+	/// the game's screens as a player's taps drive them.
+	/// </summary>
+	public class ArmyTests : GameTest
+	{
+		/// <summary>
+		/// Each test starts the game anew, as the game's restarter does (its statics cleared); the
+		/// server's clock follows the game's simulated one, so frames make time pass for both.
+		/// </summary>
+		public ArmyTests()
+		{
+			// The game clears its statics in the restart scene.
+			Scenes.BuildLevel("Restart");
+			ClearGameStatics();
+			EnginePlayer.Reset();
+			long lStart = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			GameServer.ServerState.Clock = () => lStart + (long)Time.realtimeSinceStartup;
+		}
+
+		public override void Dispose()
+		{
+			ClearGameStatics();
+			GameServer.ServerState.Clock = () => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			base.Dispose();
+		}
+
+		static void ClearGameStatics()
+		{
+			GameObject pObject = new GameObject("GameRestarter");
+			pObject.AddComponent<GameRestarter>().ClearStatics();
+			Object.DestroyImmediate(pObject);
+		}
+
+		#region Player's hands
+
+		/// <summary>
+		/// Calls the handler a button is wired to, as its tap does.
+		/// </summary>
+		static void Tap(object pTarget, string sHandler)
+		{
+			MethodInfo pMethod = null;
+			for (System.Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
+				pMethod = t.GetMethod(sHandler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
+			pMethod.Invoke(pTarget, null);
+		}
+
+		/// <summary>
+		/// A control of a screen, as its prefab holds it.
+		/// </summary>
+		static T Field<T>(object pTarget, string sField)
+		{
+			FieldInfo pField = null;
+			for (System.Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
+				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		static ManagementMenu Menu()
+		{
+			return PanelControllerBase.GetPanel<ManagementMenu>();
+		}
+
+		static PlayerInfo Data()
+		{
+			return Player.GetInstance().GetData();
+		}
+
+		/// <summary>
+		/// Runs the frames of fSeconds of game time.
+		/// </summary>
+		static void RunSeconds(float fSeconds)
+		{
+			for (int i = 0; i < fSeconds / EnginePlayer.FrameTime; i++)
+				EnginePlayer.Step();
+		}
+
+		/// <summary>
+		/// Boots, then closes the popups the start shows (notices, rewards) as a player does.
+		/// </summary>
+		void BootAndDismiss()
+		{
+			BootToBase();
+			int iFree = 0;
+			for (int i = 0; i < 600 && iFree < 60; i++)
+			{
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent != null && pCurrent.IsOpen())
+					pCurrent.Close();
+				iFree = UIPopupManager.GetInstance().IsFreePopup() ? iFree + 1 : 0;
+				EnginePlayer.Step();
+			}
+			Assert.True(UIPopupManager.GetInstance().IsFreePopup());
+		}
+
+		/// <summary>
+		/// Lets the last saves reach the server, restarts the game and boots the same device again.
+		/// </summary>
+		void RestartAndBoot()
+		{
+			int iIdle = 0;
+			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 20, 10f);
+			GameRestarter.Restart();
+			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			BootAndDismiss();
+		}
+
+		/// <summary>
+		/// Places a new building on the first free tile, as the shop's placement does, confirms it and
+		/// runs until it is built.
+		/// </summary>
+		static T Build<T>(BUILDING_TYPE eType) where T : BaseBuilding
+		{
+			int iSize = new BuildingSettings(eType).GetTileSize();
+			RenrenorPoint2? pTile = BuildingsTileManager.GetInstance().GetFirstAvailableTile(Vector3.zero, iSize);
+			BaseBuilding pBuilding = ManagementInputReceiver.GetInstance().CreateTower(eType, pTile);
+			Tap(Menu(), "OnClickConfirm");
+			RunUntil(() => !pBuilding.IsUpgrading(), 3000);
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pBuilding);
+			return (T)pBuilding;
+		}
+
+		#endregion
+
+		#region Train army and defenders
+
+		static TrainArmyPopup OpenTrainPopup(NanoBotsFactory pFactory)
+		{
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pFactory);
+			Tap(Menu(), "OnClickCreateNanoBot");
+			TrainArmyPopup pPopup = UIPopupManager.GetPopup<TrainArmyPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(0.5f);
+			return pPopup;
+		}
+
+		[Fact]
+		public void TrainedTroopsComeOutOfTheFactoryIntoTheCampAndTheServerKeepsThem()
+		{
+			BootAndDismiss();
+			NanoBotsFactory pFactory = BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory);
+			TrainArmyPopup pPopup = OpenTrainPopup(pFactory);
+			int iNano = Data().GetNano();
+
+			TrainPopupItem pBeetle = pPopup.GetOptionItem(0);
+			Assert.Equal(EnemyType.ENEMY_BEETLE, pBeetle.GetEnemyType());
+			pBeetle.m_btnTrainUnit.InvokeAction();
+			pBeetle.m_btnTrainUnit.InvokeAction();
+			Assert.Equal(2, pFactory.GetTrainingAmount());
+			Assert.Equal(iNano - 2 * 25, Data().GetNano());
+
+			pPopup.Close();
+			RunSeconds(25f);
+			Assert.Equal(1, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+			RunSeconds(20f);
+			Assert.Equal(2, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+			Assert.False(pFactory.IsTraining());
+
+			RestartAndBoot();
+			Assert.Equal(2, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iNano - 2 * 25, Data().GetNano());
+		}
+
+		static TrainPopupItem Card(TrainArmyPopup pPopup, EnemyType eType)
+		{
+			return pPopup.GetOptionItem(System.Array.IndexOf(DorvenexUtility.GetEnemyTypesList(), eType));
+		}
+
+		[Fact]
+		public void TrainingRefusesALockedTroopAFullFactoryAndAnUnpaidTroopAndACancelRefunds()
+		{
+			BootAndDismiss();
+			NanoBotsFactory pFactory = BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory);
+			TrainArmyPopup pPopup = OpenTrainPopup(pFactory);
+			int iNano = Data().GetNano();
+
+			// The scarab needs a factory of a higher level: its card takes no tap.
+			Card(pPopup, EnemyType.ENEMY_SCARAB).m_btnTrainUnit.InvokeAction();
+			Assert.False(pFactory.IsTraining());
+
+			// The factory holds 20 spaces: a beetle and nine spiders take 19, a tenth spider does
+			// not fit and costs nothing; a last beetle fills it and one more is refused.
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			for (int i = 0; i < 10; i++)
+				Card(pPopup, EnemyType.ENEMY_SPIDER).m_btnTrainUnit.InvokeAction();
+			Assert.Equal(19, pFactory.GetTrainingAmount());
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			Assert.Equal(20, pFactory.GetTrainingAmount());
+			Assert.True(pFactory.IsFull());
+			Assert.Equal(iNano - 2 * 25 - 9 * 50, Data().GetNano());
+
+			// A spider waiting in the line is taken out and its price given back.
+			RunSeconds(0.2f);
+			TrainPopupItem pWaiting = (TrainPopupItem)Field<UIScrollList>(pPopup, "m_UIBuldingList").GetItem(0);
+			Assert.Equal(EnemyType.ENEMY_SPIDER, pWaiting.GetEnemyType());
+			pWaiting.m_btnRemoveButton.InvokeAction();
+			Assert.Equal(18, pFactory.GetTrainingAmount());
+			Assert.Equal(8, pFactory.GetTrainingArmyInfo()[1].GetRemainingAmount());
+			Assert.Equal(iNano - 2 * 25 - 8 * 50, Data().GetNano());
+
+			// Without the nano the purchase popup opens and nothing is queued.
+			Data().SetNano(10);
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			Assert.True(UIPopupManager.IsOpen<ResourcePurchasePopup>());
+			Assert.Equal(18, pFactory.GetTrainingAmount());
+			Assert.Equal(10, Data().GetNano());
+		}
+
+		[Fact]
+		public void DefendersAreTrainedInTheDefensorFactoryForThoriumAndTheServerKeepsThem()
+		{
+			BootAndDismiss();
+			DefensorFactory pFactory = Build<DefensorFactory>(BUILDING_TYPE.DefensorFactory);
+			Tap(Menu(), "OnClickCreateNanoBot");
+			DefendersFactoryPopup pPopup = UIPopupManager.GetPopup<DefendersFactoryPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(0.5f);
+			int iThorium = Data().GetThorium();
+			int iNano = Data().GetNano();
+
+			TrainPopupItem pMinion = (TrainPopupItem)pPopup.GetAvailableDefendersScrollList().GetItem(System.Array.IndexOf(DorvenexUtility.GetDefensorTypesList(), EnemyType.ENEMY_DEFENDER_MINION) + 1);
+			Assert.Equal(EnemyType.ENEMY_DEFENDER_MINION, pMinion.GetEnemyType());
+			pMinion.m_btnTrainUnit.InvokeAction();
+			Assert.True(pFactory.IsTraining());
+			Assert.Equal(iThorium - 30, Data().GetThorium());
+			Assert.Equal(iNano, Data().GetNano());
+
+			pPopup.Close();
+			RunSeconds(22f);
+			Assert.False(pFactory.IsTraining());
+			Assert.Equal(1, pFactory.GetAvailableArmyData().GetAmountByType(EnemyType.ENEMY_DEFENDER_MINION));
+
+			RestartAndBoot();
+			DefensorFactory pLoaded = BuildingsInfoManager.GetInstance().GetFirstBuilding<DefensorFactory>(BUILDING_TYPE.DefensorFactory);
+			Assert.Equal(1, pLoaded.GetAvailableArmyData().GetAmountByType(EnemyType.ENEMY_DEFENDER_MINION));
+			Assert.Equal(iThorium - 30, Data().GetThorium());
+		}
+
+		#endregion
+	}
+}
