@@ -214,6 +214,32 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void FinishNowTrainsTheQueueForCashAndAFullCampPausesTheFactory()
+		{
+			BootAndDismiss();
+			NanoBotsFactory pFactory = BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory);
+			TrainArmyPopup pPopup = OpenTrainPopup(pFactory);
+			for (int i = 0; i < 20; i++)
+				Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			Assert.Equal(20, pFactory.GetTrainingAmount());
+			int iCash = Data().GetCash();
+
+			// Finish now trains the whole line into the camp, where it all fits, for cash.
+			Tap(pPopup, "OnClickFinishNow");
+			Assert.False(pFactory.IsTraining());
+			Assert.Equal(20, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+			Assert.True(Data().GetCash() < iCash);
+
+			// The camp holds 20: one more beetle is trained in its time but waits in the factory.
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			pPopup.Close();
+			RunSeconds(25f);
+			Assert.True(pFactory.IsTraining());
+			Assert.True(pFactory.IsPaused());
+			Assert.Equal(20, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+		}
+
+		[Fact]
 		public void DefendersAreTrainedInTheDefensorFactoryForThoriumAndTheServerKeepsThem()
 		{
 			BootAndDismiss();
@@ -241,6 +267,86 @@ namespace Solmevio.Tests
 			DefensorFactory pLoaded = BuildingsInfoManager.GetInstance().GetFirstBuilding<DefensorFactory>(BUILDING_TYPE.DefensorFactory);
 			Assert.Equal(1, pLoaded.GetAvailableArmyData().GetAmountByType(EnemyType.ENEMY_DEFENDER_MINION));
 			Assert.Equal(iThorium - 30, Data().GetThorium());
+		}
+
+		#endregion
+
+		#region Research
+
+		static ResearchCenterPopup OpenResearchPopup()
+		{
+			Tap(Menu(), "OnClickImproveNanoBot");
+			ResearchCenterPopup pPopup = UIPopupManager.GetPopup<ResearchCenterPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(0.5f);
+			return pPopup;
+		}
+
+		[Fact]
+		public void ResearchSpendsItsPriceAndRaisesTheTroopsLevelAfterItsTimeAndTheServerKeepsIt()
+		{
+			BootAndDismiss();
+			ResearchCenter pCenter = Build<ResearchCenter>(BUILDING_TYPE.ResearchCenter);
+			ResearchCenterPopup pPopup = OpenResearchPopup();
+			int iNano = Data().GetNano();
+
+			Tap(pPopup.pListItens[0], "OnClickItem");
+			Assert.Equal(EnemyType.ENEMY_BEETLE, pPopup.pListItens[0].GetUnityType());
+			pPopup.OnClickResearchOrFinish();
+			Assert.True(pCenter.IsResearching());
+			Assert.Equal(EnemyType.ENEMY_BEETLE, pCenter.GetResearchingEnemy());
+			Assert.Equal(iNano - 500, Data().GetNano());
+
+			pPopup.Close();
+			RunSeconds(55f);
+			Assert.True(pCenter.IsResearching());
+			Assert.Equal(0, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			RunSeconds(6f);
+			Assert.False(pCenter.IsResearching());
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+
+			RestartAndBoot();
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iNano - 500, Data().GetNano());
+		}
+
+		[Fact]
+		public void ResearchIsRefusedWithoutItsPriceOrWhileTheCenterIsBusyAndLockedAboveTheCentersLevel()
+		{
+			BootAndDismiss();
+			ResearchCenter pCenter = Build<ResearchCenter>(BUILDING_TYPE.ResearchCenter);
+			ResearchCenterPopup pPopup = OpenResearchPopup();
+			int iMosquito = System.Array.IndexOf(DorvenexUtility.GetEnemyTypesList(), EnemyType.ENEMY_MOSQUITO);
+
+			// Without the nano the purchase popup opens and nothing is researched.
+			int iNano = Data().GetNano();
+			Data().SetNano(100);
+			Tap(pPopup.pListItens[0], "OnClickItem");
+			pPopup.OnClickResearchOrFinish();
+			Assert.True(UIPopupManager.IsOpen<ResourcePurchasePopup>());
+			Assert.False(pCenter.IsResearching());
+			Assert.Equal(100, Data().GetNano());
+			UIPopupManager.ClosePopup<ResourcePurchasePopup>();
+			RunSeconds(1f);
+
+			// One research at a time: the beetle's runs, the mosquito cannot start beside it.
+			Data().SetNano(iNano);
+			pPopup.OnClickResearchOrFinish();
+			Assert.True(pCenter.IsResearching());
+			Tap(pPopup.pListItens[iMosquito], "OnClickItem");
+			pCenter.StartResearch(EnemyType.ENEMY_MOSQUITO);
+			Assert.Equal(EnemyType.ENEMY_BEETLE, pCenter.GetResearchingEnemy());
+			Assert.Equal(iNano - 500, Data().GetNano());
+
+			// The beetle's next level needs a research center of level 1: its button is locked.
+			pPopup.Close();
+			RunSeconds(61f);
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			pPopup = OpenResearchPopup();
+			Tap(pPopup.pListItens[0], "OnClickItem");
+			Assert.False(pPopup.m_BtnFinishResearch.controlIsEnabled);
+			Tap(pPopup.pListItens[iMosquito], "OnClickItem");
+			Assert.True(pPopup.m_BtnFinishResearch.controlIsEnabled);
 		}
 
 		#endregion
