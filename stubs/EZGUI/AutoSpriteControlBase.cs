@@ -4,6 +4,10 @@
 // reaches it through OnInput, which calls the input delegates as a touch does.
 using UnityEngine;
 
+/// <summary>
+/// A control is touched through the box collider on its object.
+/// </summary>
+[RequireComponent(typeof(BoxCollider))]
 public class AutoSpriteControlBase : AutoSpriteBase, IControl, IUIObject
 {
 	#region Fields

@@ -1,8 +1,12 @@
 // Stands in for the game's web service: the configuration it hands out, that is the game's own data
 // files (006_Solmevio/Resources/GameSettings and Lokaki) and the server definitions ("defs").
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 
 namespace GameServer
 {
@@ -182,6 +186,77 @@ namespace GameServer
 				["VGPC"] = 0.1,
 			};
 		}
+
+		#region Prices and grants the service works out from the game's data
+
+		/// <summary>
+		/// The four skills of each hero, in the order a new hero holds them (the game's defaults).
+		/// </summary>
+		public static readonly Dictionary<string, string[]> HERO_SKILLS = new Dictionary<string, string[]>
+		{
+			{ "HERO_MAXIMUS", new[] { "GROUND_SHAKE", "FURY", "INCREASE_ARMOR", "SPECIAL_MOVE" } },
+			{ "HERO_IRONLADY", new[] { "GRENADE", "IRON_FURY", "BLAST_SHOT", "INCREASE_ATTACKRANGE" } },
+			{ "HERO_TESLA", new[] { "ELECTRIC_CURRENT", "TESLA_SHOT", "PAYBACK", "LAST_HIT" } },
+			{ "HERO_CHARGER", new[] { "EXPLODING_SHIELD", "DASH", "LIFE_STEAL", "DAMAGE_BOOST" } },
+			{ "HERO_STICKS", new[] { "HOLDING", "CALL_TO_WAR", "VODOO", "NEARBY_CURE" } },
+			{ "HERO_StanceChanger", new[] { "StanceSkill", "StanceChange", "INCREASE_EVASION", "StanceBoost" } },
+		};
+
+		XElement Xml(string sFile)
+		{
+			string sText = ReadFile(sFile);
+			return sText == null ? null : XElement.Parse(sText);
+		}
+
+		/// <summary>
+		/// A value of a unit of a data file (BuildingConfigs style: Unit type level, one element a
+		/// value), or iDefault.
+		/// </summary>
+		public int UnitInt(string sFile, string sType, int iLevel, string sValue, int iDefault = 0)
+		{
+			XElement pRoot = Xml(sFile);
+			XElement pUnit = pRoot == null ? null : pRoot.Elements("Unit").FirstOrDefault(o => (string)o.Attribute("type") == sType && (string)o.Attribute("level") == iLevel.ToString());
+			XElement pValue = pUnit == null ? null : pUnit.Element(sValue);
+			int iResult;
+			return pValue != null && int.TryParse(pValue.Value, out iResult) ? iResult : iDefault;
+		}
+
+		/// <summary>The highest level of a unit in a data file, -1 when it has none.</summary>
+		public int UnitMaxLevel(string sFile, string sType)
+		{
+			XElement pRoot = Xml(sFile);
+			if (pRoot == null)
+				return -1;
+			return pRoot.Elements("Unit").Where(o => (string)o.Attribute("type") == sType).Select(o => (int)o.Attribute("level")).DefaultIfEmpty(-1).Max();
+		}
+
+		/// <summary>A server definition of ServerDefs.xml (ServerDefsOverride.xml first), or null.</summary>
+		public string Def(string sKey)
+		{
+			foreach (string sFile in new[] { "ServerDefsOverride.xml", "ServerDefs.xml" })
+			{
+				XElement pRoot = Xml(sFile);
+				XElement pDef = pRoot == null ? null : pRoot.Elements("Def").FirstOrDefault(o => (string)o.Attribute("key") == sKey);
+				if (pDef != null)
+					return (string)pDef.Attribute("value");
+			}
+			return null;
+		}
+
+		public float DefFloat(string sKey, float fDefault)
+		{
+			float fValue;
+			return float.TryParse(Def(sKey), NumberStyles.Float, CultureInfo.InvariantCulture, out fValue) ? fValue : fDefault;
+		}
+
+		/// <summary>A collectable of Collectables.xml by its type, data and skin, or null.</summary>
+		public XElement Collectable(string sType, string sData, int iSkin)
+		{
+			XElement pRoot = Xml("Collectables.xml");
+			return pRoot == null ? null : pRoot.Elements("Item").FirstOrDefault(o => (string)o.Attribute("type") == sType && (string)o.Attribute("data") == sData && (string)o.Attribute("skin") == iSkin.ToString());
+		}
+
+		#endregion
 
 		static JsonArray Ints(params int[] vValues)
 		{

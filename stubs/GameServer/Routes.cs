@@ -706,7 +706,7 @@ namespace GameServer
 				ApplyPending(pRequest, p);
 				string sClass = pRequest.Get("item_class", string.Empty);
 				int iLevel = pRequest.GetInt("item_level", 0);
-				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
 				if (sClass == "Shield")
@@ -715,12 +715,154 @@ namespace GameServer
 					p.m_pInfo["shield_since"] = ServerState.Now();
 					p.SetInt("shield_duration", iLevel);
 				}
+				string sRefused = null;
+				if (sClass == "Hero")
+					sRefused = UnlockHero(p, pRequest.Get("item_type"));
+				else if (sClass == "HeroLevel")
+					sRefused = BuyHeroLevels(p, pRequest.Get("item_type"), iLevel);
+				else if (sClass == "HeroBoost")
+					sRefused = BuyHeroBoost(p, pResult);
+				else if (sClass == "HERO_SKIN")
+					sRefused = BuySkin(p, sClass, pRequest.Get("item_type"), iLevel);
+				if (sRefused != null)
+					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
+				Balance(p, pResult);
 				pResult["shield_time"] = sClass == "Shield" ? iLevel : 0;
 				pResult["worker_amount"] = p.GetInt("worker_amount");
 				pResult["bullet"] = p.GetInt("bullets");
 				pResult["hero_save"] = p.m_sHeroSave;
 				return Ok(pResult);
 			});
+		}
+
+		/// <summary>
+		/// Takes the crystals of a price; false (nothing taken) when the player has fewer.
+		/// </summary>
+		static bool Pay(PlayerRecord pPlayer, int iPrice)
+		{
+			int iCash = pPlayer.GetInt("preemium_coins");
+			if (iCash < iPrice)
+				return false;
+			pPlayer.SetInt("preemium_coins", iCash - iPrice);
+			return true;
+		}
+
+		static int Discount(int iPrice, float fFactor)
+		{
+			return (int)Math.Round(iPrice * fFactor);
+		}
+
+		static JsonArray Heroes(PlayerRecord pPlayer)
+		{
+			return Json.Parse(pPlayer.m_sHeroSave) as JsonArray ?? new JsonArray();
+		}
+
+		static JsonObject Hero(JsonArray pHeroes, string sHero)
+		{
+			return pHeroes.OfType<JsonObject>().FirstOrDefault(o => Json.ToText(o["eHeroType"]) == sHero);
+		}
+
+		/// <summary>
+		/// A hero bought with crystals (its price the level 0 production of HeroConfigs): added to the
+		/// player's heroes at level 0, its first skill learned, as a new hero starts.
+		/// </summary>
+		string UnlockHero(PlayerRecord pPlayer, string sHero)
+		{
+			string[] vSkills;
+			if (sHero == null || !GameData.HERO_SKILLS.TryGetValue(sHero, out vSkills))
+				return "ERROR_ITEM_NOT_FOUND";
+			JsonArray pHeroes = Heroes(pPlayer);
+			if (Hero(pHeroes, sHero) != null)
+				return "ERROR_ITEM_ALREADY_BOUGHT";
+			if (!Pay(pPlayer, m_pData.UnitInt("HeroConfigs.xml", sHero, 0, "iProduction")))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			JsonArray pSkills = new JsonArray();
+			for (int i = 0; i < vSkills.Length; i++)
+				pSkills.Add(new JsonObject { ["eSkillType"] = vSkills[i], ["iLevel"] = i == 0 ? 0 : -1 });
+			JsonObject pNew = new JsonObject { ["eHeroType"] = sHero, ["iExp"] = 0, ["iLevel"] = 0, ["iSkin"] = 0, ["vSkills"] = pSkills };
+			// A "first hero" entry stays last.
+			int iFirst = pHeroes.ToList().FindIndex(o => o is JsonObject pObject && pObject.ContainsKey("first"));
+			if (iFirst >= 0)
+				pHeroes.Insert(iFirst, pNew);
+			else
+				pHeroes.Add(pNew);
+			pPlayer.m_sHeroSave = pHeroes.ToJsonString(Json.Options);
+			return null;
+		}
+
+		/// <summary>
+		/// Levels of a hero bought with crystals: up to the pack's amount, no further than HeroConfigs'
+		/// last level, for the production of each level gained, with the factor of the level-up pack
+		/// of that amount (ServerDefs' HeroLevelUpAmount/HeroLevelUpFactor).
+		/// </summary>
+		string BuyHeroLevels(PlayerRecord pPlayer, string sHero, int iAmount)
+		{
+			JsonArray pHeroes = Heroes(pPlayer);
+			JsonObject pHero = Hero(pHeroes, sHero);
+			if (pHero == null)
+				return "ERROR_ITEM_NOT_FOUND";
+			int iStart = Json.ToInt(pHero["iLevel"]);
+			int iFinal = Math.Min(iStart + iAmount, m_pData.UnitMaxLevel("HeroConfigs.xml", sHero));
+			if (iAmount <= 0 || iFinal <= iStart)
+				return "ERROR_MAX_LEVEL";
+			int iPrice = 0;
+			for (int i = iStart + 1; i <= iFinal; i++)
+				iPrice += m_pData.UnitInt("HeroConfigs.xml", sHero, i, "iProduction");
+			float fFactor = 1f;
+			for (int iPack = 0; m_pData.Def("HeroLevelUpAmount" + iPack) != null; iPack++)
+			{
+				if (m_pData.Def("HeroLevelUpAmount" + iPack) == iAmount.ToString())
+				{
+					fFactor = m_pData.DefFloat("HeroLevelUpFactor" + iPack, 1f);
+					break;
+				}
+			}
+			if (!Pay(pPlayer, Discount(iPrice, fFactor)))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			pHero["iLevel"] = iFinal;
+			pHero["iExp"] = 0;
+			pPlayer.m_sHeroSave = pHeroes.ToJsonString(Json.Options);
+			return null;
+		}
+
+		/// <summary>
+		/// A hero's experience booster (ServerDefs' HeroExpBooster price, price factor, length and
+		/// factor); the client puts it on its hero.
+		/// </summary>
+		string BuyHeroBoost(PlayerRecord pPlayer, JsonObject pResult)
+		{
+			int iPrice = int.TryParse(m_pData.Def("HeroExpBoosterPrice"), out iPrice) ? iPrice : 20;
+			float fPriceFactor = Math.Clamp(m_pData.DefFloat("HeroExpBoosterPriceFactor", 1f), 0f, 1f);
+			if (fPriceFactor > 0f && fPriceFactor < 1f)
+				iPrice = Discount(iPrice, fPriceFactor);
+			if (!Pay(pPlayer, iPrice))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			pResult["duration"] = m_pData.Def("HeroExpBoosterDuration") ?? "0";
+			pResult["factor"] = m_pData.Def("HeroExpBoosterFactor") ?? "2";
+			return null;
+		}
+
+		/// <summary>
+		/// A skin of Collectables.xml bought with crystals (its price, less its factor when that is a
+		/// discount), kept in the player's collectables ("t", "d", "i").
+		/// </summary>
+		string BuySkin(PlayerRecord pPlayer, string sType, string sData, int iSkin)
+		{
+			System.Xml.Linq.XElement pItem = m_pData.Collectable(sType, sData, iSkin);
+			if (pItem == null)
+				return "ERROR_ITEM_NOT_FOUND";
+			JsonArray pOwned = Json.Parse(pPlayer.m_sCollectableSave) as JsonArray ?? new JsonArray();
+			if (pOwned.OfType<JsonObject>().Any(o => Json.ToText(o["t"]) == sType && Json.ToText(o["d"]) == sData && Json.ToInt(o["i"], -1) == iSkin))
+				return "ERROR_ITEM_ALREADY_BOUGHT";
+			float fPrice = float.Parse((string)pItem.Attribute("price") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+			float fFactor = float.Parse((string)pItem.Attribute("priceFactor") ?? "1", System.Globalization.CultureInfo.InvariantCulture);
+			if (fFactor > 0f && fFactor < 1f)
+				fPrice *= fFactor;
+			if (!Pay(pPlayer, (int)Math.Round(fPrice)))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			pOwned.Add(new JsonObject { ["t"] = sType, ["d"] = sData, ["i"] = iSkin.ToString() });
+			pPlayer.m_sCollectableSave = pOwned.ToJsonString(Json.Options);
+			return null;
 		}
 		#endregion
 

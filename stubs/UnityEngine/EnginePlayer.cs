@@ -961,9 +961,15 @@ namespace UnityEngine
 		private const int PLACEHOLDER_CHILD_LEVELS = 3;
 
 		/// <summary>
+		/// How many parts a blank prefab's array of parts holds: four, as the sets the screens walk
+		/// beside the game's own (a hero's four skills and their rows) hold.
+		/// </summary>
+		private const int PLACEHOLDER_ARRAY_PARTS = 4;
+
+		/// <summary>
 		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, lists and
 		/// arrays of values empty, art blank, and (while iChildLevels is above 0) game objects and
-		/// components as blank children, an array of components as one.
+		/// components as blank children, an array of components as PLACEHOLDER_ARRAY_PARTS of them.
 		/// </summary>
 		private static void FillPlaceholderFields(Component pScript, int iChildLevels)
 		{
@@ -981,8 +987,9 @@ namespace UnityEngine
 				if (type == typeof(string)) pValue = "";
 				else if (type.IsArray && bWithChildren && typeof(Component).IsAssignableFrom(type.GetElementType()) && PlaceholderPartType(type.GetElementType()) != null)
 				{
-					Array vArray = Array.CreateInstance(type.GetElementType(), 1);
-					vArray.SetValue(MakePlaceholderChild(pScript, pField.Name, PlaceholderPartType(type.GetElementType()), iChildLevels - 1), 0);
+					Array vArray = Array.CreateInstance(type.GetElementType(), PLACEHOLDER_ARRAY_PARTS);
+					for (int i = 0; i < PLACEHOLDER_ARRAY_PARTS; i++)
+						vArray.SetValue(MakePlaceholderChild(pScript, pField.Name + i, PlaceholderPartType(type.GetElementType()), iChildLevels - 1), i);
 					pValue = vArray;
 				}
 				else if (type.IsArray) pValue = Array.CreateInstance(type.GetElementType(), 0);

@@ -100,14 +100,20 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
-		/// Lets the last saves reach the server, restarts the game and boots the same device again.
+		/// The player leaves the game (it pauses and saves, its last requests reach the server) and
+		/// starts it again on the same device.
 		/// </summary>
-		void RestartAndBoot()
+		void LeaveAndReturn()
 		{
+			foreach (GameObject pObject in Object.FindObjectsOfType<GameObject>())
+			{
+				if (pObject.transform.parent == null)
+					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
+			}
 			int iIdle = 0;
-			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 20, 10f);
-			GameRestarter.Restart();
-			RunUntilReal(() => Application.loadedLevelName == "Loadmap");
+			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 30, 10f);
+			ClearGameStatics();
+			EnginePlayer.Reset();
 			BootAndDismiss();
 		}
 
@@ -162,7 +168,7 @@ namespace Solmevio.Tests
 			Assert.Equal(2, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
 			Assert.False(pFactory.IsTraining());
 
-			RestartAndBoot();
+			LeaveAndReturn();
 			Assert.Equal(2, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
 			Assert.Equal(iNano - 2 * 25, Data().GetNano());
 		}
@@ -263,10 +269,102 @@ namespace Solmevio.Tests
 			Assert.False(pFactory.IsTraining());
 			Assert.Equal(1, pFactory.GetAvailableArmyData().GetAmountByType(EnemyType.ENEMY_DEFENDER_MINION));
 
-			RestartAndBoot();
+			LeaveAndReturn();
 			DefensorFactory pLoaded = BuildingsInfoManager.GetInstance().GetFirstBuilding<DefensorFactory>(BUILDING_TYPE.DefensorFactory);
 			Assert.Equal(1, pLoaded.GetAvailableArmyData().GetAmountByType(EnemyType.ENEMY_DEFENDER_MINION));
 			Assert.Equal(iThorium - 30, Data().GetThorium());
+		}
+
+		#endregion
+
+		#region Heroes
+
+		/// <summary>
+		/// A touch on a control: press, then tap.
+		/// </summary>
+		static void Touch(AutoSpriteControlBase pControl)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pControl.OnInput(ref ptr);
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			pControl.OnInput(ref ptr);
+		}
+
+		/// <summary>
+		/// Says yes to the confirmation the last tap opened.
+		/// </summary>
+		static void Confirm()
+		{
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 100);
+			Field<UIButton>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnConfirm").InvokeAction();
+		}
+
+		static HeroesHallPopup OpenHeroesHall()
+		{
+			HeroesHall pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding<HeroesHall>(BUILDING_TYPE.HeroesHall);
+			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pHall);
+			Tap(Menu(), "OnClickHeroHall");
+			HeroesHallPopup pPopup = UIPopupManager.GetPopup<HeroesHallPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(0.5f);
+			return pPopup;
+		}
+
+		static HeroInfo Hero(HeroType eHero)
+		{
+			return Player.GetInstance().GetHeroData().GetHeroInfo(eHero);
+		}
+
+		[Fact]
+		public void TheHeroesHallUnlocksAHeroLevelsItUpTeachesItASkillAndBoostsIt()
+		{
+			BootAndDismiss();
+			HeroesHallPopup pPopup = OpenHeroesHall();
+			Assert.Equal(HeroType.HERO_MAXIMUS, Field<HeroType>(pPopup, "m_eCurrentHero"));
+			Assert.Equal(250, Data().GetCash());
+
+			// The next hero is locked: it is bought for its 200 crystals.
+			Tap(pPopup, "OnClickHeroNext");
+			RunSeconds(1f);
+			Assert.Equal(HeroType.HERO_IRONLADY, Field<HeroType>(pPopup, "m_eCurrentHero"));
+			Assert.Null(Hero(HeroType.HERO_IRONLADY));
+			Tap(Field<HeroUnlockButton>(pPopup, "m_pHeroUnlockButton"), "OnClickBuy");
+			Confirm();
+			RunUntilReal(() => Hero(HeroType.HERO_IRONLADY) != null, 10f);
+			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetLevel());
+			Assert.Equal(50, Data().GetCash());
+			Assert.False(Field<bool>(pPopup, "m_bIsHeroLocked"));
+
+			// One level for the 10 crystals of level 1.
+			Tap(Field<HeroBuyLevelButton[]>(pPopup, "m_vHeroBuyLevelButtons")[0], "OnClickBuy");
+			Confirm();
+			RunUntilReal(() => Hero(HeroType.HERO_IRONLADY).GetLevel() == 1, 10f);
+			Assert.Equal(40, Data().GetCash());
+
+			// Level 1 gives a second skill point: the second skill is learned.
+			Assert.Equal(1, Hero(HeroType.HERO_IRONLADY).GetRemainingSkillPoints());
+			SkillIcon pIcon = Field<SkillUpgradeListItem[]>(pPopup, "m_SkillUpgradeList")[1].SkillIcon;
+			Assert.Equal(SkillType.IRON_FURY, pIcon.GetSkillType());
+			Touch(pIcon);
+			HeroesHallSkillPopup pSkill = UIPopupManager.GetPopup<HeroesHallSkillPopup>();
+			RunUntil(() => pSkill.IsOpen(), 100);
+			Field<UIButton>(pSkill, "m_btnUpgrade").InvokeAction();
+			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetSkillLevel(SkillType.IRON_FURY));
+			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetRemainingSkillPoints());
+			RunSeconds(1f);
+
+			// A day's experience booster for 20 crystals.
+			Tap(Field<HeroBoosterButton>(pPopup, "m_pHeroBoostButton"), "OnClickBoost");
+			Confirm();
+			RunUntilReal(() => Hero(HeroType.HERO_IRONLADY).HasBoost(), 10f);
+			Assert.Equal(20, Data().GetCash());
+
+			LeaveAndReturn();
+			Assert.Equal(1, Hero(HeroType.HERO_IRONLADY).GetLevel());
+			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetSkillLevel(SkillType.IRON_FURY));
+			Assert.True(Hero(HeroType.HERO_IRONLADY).HasBoost());
+			Assert.Equal(20, Data().GetCash());
 		}
 
 		#endregion
@@ -305,7 +403,7 @@ namespace Solmevio.Tests
 			Assert.False(pCenter.IsResearching());
 			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
 
-			RestartAndBoot();
+			LeaveAndReturn();
 			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
 			Assert.Equal(iNano - 500, Data().GetNano());
 		}
