@@ -1092,7 +1092,8 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// The VIP rank a total spending reaches: the highest rank whose minimum purchase it meets.
+	/// The VIP rank a total spending reaches: the highest rank whose minimum purchase it meets (0
+	/// below the first).
 	/// </summary>
 	public static int GetVipRankForSpendAmount(float fSpent)
 	{
@@ -1102,8 +1103,8 @@ public static class DorvenexUtility
 			return iRank;
 		for (int i = 0; i < vVip.Length; ++i)
 		{
-			if (vVip[i] != null && fSpent >= vVip[i].GetMinPurchase())
-				iRank = i;
+			if (vVip[i] != null && fSpent >= vVip[i].GetMinPurchase() && vVip[i].GetRank() > iRank)
+				iRank = vVip[i].GetRank();
 		}
 		return iRank;
 	}

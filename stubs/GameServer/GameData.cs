@@ -256,6 +256,14 @@ namespace GameServer
 			return pRoot == null ? null : pRoot.Elements("Item").FirstOrDefault(o => (string)o.Attribute("type") == sType && (string)o.Attribute("data") == sData && (string)o.Attribute("skin") == iSkin.ToString());
 		}
 
+		/// <summary>The quests of a recruit (VeteranSystemConfigs' Quests).</summary>
+		public IEnumerable<XElement> VeteranQuests()
+		{
+			XElement pRoot = Xml("VeteranSystemConfigs.xml");
+			XElement pQuests = pRoot == null ? null : pRoot.Element("Quests");
+			return pQuests == null ? Enumerable.Empty<XElement>() : pQuests.Elements("Quest");
+		}
+
 		#endregion
 
 		static JsonArray Ints(params int[] vValues)

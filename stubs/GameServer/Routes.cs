@@ -351,7 +351,7 @@ namespace GameServer
 			// Veterans and recruits: no one to list.
 			foreach (string sRoute in new string[] { "RequestRecommededVeteranList", "RequestRecommededRecruitList", "ProcessSearchRecruit", "ProcessSearchVeteran", "RequestMyRecruits", "RequestRecruitProfilePageInfo", "RequestVeteranProfile" })
 				t[sRoute] = r => OkList();
-			t["RequestRecruitProgress"] = r => Ok(new JsonObject());
+			t["RequestRecruitProgress"] = RecruitProgress;
 			t["ProcessRecruitGraduation"] = r => Ok(JsonValue.Create(false));
 			t["ProcessCollectRecruitReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
 			t["ProcessCollectVeteranReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
@@ -733,6 +733,32 @@ namespace GameServer
 				pResult["hero_save"] = p.m_sHeroSave;
 				return Ok(pResult);
 			});
+		}
+
+		/// <summary>
+		/// A recruit's quests (VeteranSystemConfigs: a count of buildings of a type at a level or
+		/// above) as done or not in the recruit's saved base: quest id -> true/false.
+		/// </summary>
+		Reply RecruitProgress(Request pRequest)
+		{
+			PlayerRecord pRecruit = m_pState.Find(pRequest.GetInt("recruit_id"));
+			if (pRecruit == null)
+				return Fail("ERROR_PLAYER_NOT_FOUND");
+			JsonObject pBase = Json.Parse(pRecruit.m_sBuildingSave) as JsonObject ?? new JsonObject();
+			List<JsonObject> lBuildings = pBase.Select(o => o.Value as JsonObject).Where(o => o != null).ToList();
+			JsonObject pResult = new JsonObject();
+			foreach (System.Xml.Linq.XElement pQuest in m_pData.VeteranQuests())
+			{
+				string sType = (string)pQuest.Attribute("type");
+				int iLevel = (int)pQuest.Attribute("level");
+				int iCount = (int)pQuest.Attribute("count");
+				// A saved building names its type and level in the long keys (version 2) or the
+				// short ones (version 3).
+				int iHas = lBuildings.Count(o => (Json.ToText(o["bt"]) ?? Json.ToText(o["eBuildingType"])) == sType
+					&& Json.ToInt(o["lv"] ?? o["iLevel"], -1) >= iLevel);
+				pResult[(string)pQuest.Attribute("id")] = iHas >= iCount;
+			}
+			return Ok(pResult);
 		}
 
 		/// <summary>

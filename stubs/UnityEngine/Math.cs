@@ -645,7 +645,14 @@ namespace UnityEngine
 		public static Color operator *(Color a, float f) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
 		public static Color operator *(float f, Color a) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
 		public static Color operator /(Color a, float f) { return new Color(a.r / f, a.g / f, a.b / f, a.a / f); }
-		public static bool operator ==(Color a, Color b) { return a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a; }
+		/// <summary>
+		/// Equal within the engine's vector tolerance (as colours are compared as vectors).
+		/// </summary>
+		public static bool operator ==(Color a, Color b)
+		{
+			float r = a.r - b.r, g = a.g - b.g, bl = a.b - b.b, al = a.a - b.a;
+			return r * r + g * g + bl * bl + al * al < 9.99999944E-11f;
+		}
 		public static bool operator !=(Color a, Color b) { return !(a == b); }
 		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
 		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }

@@ -367,6 +367,156 @@ namespace Solmevio.Tests
 			Assert.Equal(20, Data().GetCash());
 		}
 
+		[Fact]
+		public void AHeroIsNotSoldWithoutItsCrystalsAndASkillNotLearnedWithoutAPoint()
+		{
+			BootAndDismiss();
+			HeroesHallPopup pPopup = OpenHeroesHall();
+
+			// 100 crystals do not buy the 200-crystal hero: the shop is offered instead.
+			Data().SetCash(100);
+			Tap(pPopup, "OnClickHeroNext");
+			RunSeconds(1f);
+			Tap(Field<HeroUnlockButton>(pPopup, "m_pHeroUnlockButton"), "OnClickBuy");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 100);
+			Field<UIButton>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnCancel").InvokeAction();
+			RunSeconds(2f);
+			Assert.Null(Hero(HeroType.HERO_IRONLADY));
+			Assert.Equal(100, Data().GetCash());
+
+			// Maximus at level 1 has one point: the second skill is learned, the third is not.
+			Tap(pPopup, "OnClickHeroPrev");
+			RunSeconds(1f);
+			Assert.Equal(HeroType.HERO_MAXIMUS, Field<HeroType>(pPopup, "m_eCurrentHero"));
+			SkillUpgradeListItem[] vRows = Field<SkillUpgradeListItem[]>(pPopup, "m_SkillUpgradeList");
+			HeroesHallSkillPopup pSkill = UIPopupManager.GetPopup<HeroesHallSkillPopup>();
+			Touch(vRows[1].SkillIcon);
+			RunUntil(() => pSkill.IsOpen(), 100);
+			Field<UIButton>(pSkill, "m_btnUpgrade").InvokeAction();
+			RunUntil(() => !pSkill.IsOpen(), 100);
+			RunSeconds(0.5f);
+			Touch(vRows[2].SkillIcon);
+			RunUntil(() => pSkill.IsOpen(), 100);
+			Assert.False(Field<UIButton>(pSkill, "m_btnUpgrade").TakesInput());
+			Field<UIButton>(pSkill, "m_btnUpgrade").InvokeAction();
+			Field<UIButton>(pSkill, "m_btnBack").InvokeAction();
+			RunUntil(() => !pSkill.IsOpen(), 100);
+			Assert.Equal(0, Hero(HeroType.HERO_MAXIMUS).GetSkillLevel(SkillType.FURY));
+			Assert.Equal(-1, Hero(HeroType.HERO_MAXIMUS).GetSkillLevel(SkillType.INCREASE_ARMOR));
+			Assert.Equal(0, Hero(HeroType.HERO_MAXIMUS).GetRemainingSkillPoints());
+		}
+
+		[Fact]
+		public void ASkinIsBoughtOnceForItsCrystalsAndWornAfterTheGameIsLeft()
+		{
+			BootAndDismiss();
+			Tap(Menu(), "OnClickChangeSkin");
+			HeroesSkinPopup pPopup = UIPopupManager.GetPopup<HeroesSkinPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(0.5f);
+
+			// The locker's confirm buys the selected skin through the skins' manager.
+			UnitsSkinManager pSkins = UnitsSkinManager.GetInstance();
+			CollectableItemData pSkin = System.Array.Find(pSkins.GetPurchasableHeroSkins(HeroType.HERO_MAXIMUS), o => o.m_eSkinType != AvailableSkin.Default);
+			Assert.False(pSkins.HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType));
+			string sError = null;
+			bool bDone = false;
+			pSkins.PurchaseItem(pSkin, (bError, sMessage) => { bDone = true; sError = bError ? sMessage : null; });
+			RunUntilReal(() => bDone, 10f);
+			Assert.Null(sError);
+			Assert.True(pSkins.HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType));
+			Assert.Equal(250 - 100, Data().GetCash());
+
+			// A second purchase of the same skin is refused and costs nothing.
+			bDone = false;
+			pSkins.PurchaseItem(pSkin, (bError, sMessage) => { bDone = true; sError = bError ? sMessage : null; });
+			RunUntilReal(() => bDone, 10f);
+			Assert.NotNull(sError);
+			Assert.Equal(250 - 100, Data().GetCash());
+
+			// Equipped as the locker's equip does, and kept.
+			pSkins.SaveHeroSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType);
+			LeaveAndReturn();
+			Assert.True(UnitsSkinManager.GetInstance().HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType));
+			Assert.Equal(pSkin.m_eSkinType, UnitsSkinManager.GetInstance().GetCurrentHeroSkin(HeroType.HERO_MAXIMUS));
+			Assert.Equal(250 - 100, Data().GetCash());
+		}
+
+		#endregion
+
+		#region VIP and veterans
+
+		static bool Highlighted(VipDataView pView)
+		{
+			return Field<UISimpleSprite>(pView, "m_spriteBackground").Color == Field<Color>(pView, "m_cHighlight");
+		}
+
+		[Fact]
+		public void TheVipScreenShowsTheRanksAndThePlayersSpendingAndAPurchaseMovesItToItsRank()
+		{
+			BootAndDismiss();
+			Assert.Equal(0, Data().GetVipRank());
+			Tap(Menu(), "OnClickVip");
+			VipPopup pPopup = UIPopupManager.GetPopup<VipPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(1f);
+
+			// One column a rank, each with what the ranks up to it give; a player who spent
+			// nothing has none of them and stands at the start of the bar.
+			VipDataView[] vColumns = Field<VipDataView[]>(pPopup, "m_vVipDataViewTable");
+			Assert.Equal(new[] { 1, 2, 3 }, System.Array.ConvertAll(vColumns, o => o.GetVipData().GetRank()));
+			Assert.Equal(new[] { 5f, 20f, 50f }, System.Array.ConvertAll(vColumns, o => o.GetVipData().GetMinPurchase()));
+			Assert.Equal(1, vColumns[2].GetVipData().GetWorkerEarn());
+			Assert.DoesNotContain(vColumns, Highlighted);
+			Assert.Equal(0f, Field<float>(pPopup, "m_fSpentValue"));
+
+			// A purchase the server counts (25 spent) moves the bar past rank 2 and marks its column.
+			pPopup.AnimateVipProgress(0f, 25f);
+			RunSeconds(4f);
+			Assert.Equal(25f, Field<float>(pPopup, "m_fSpentValue"));
+			Assert.Equal(2, DorvenexUtility.GetVipRankForSpendAmount(25f));
+			Assert.True(Highlighted(vColumns[1]));
+			Assert.False(Highlighted(vColumns[0]));
+			Assert.False(Highlighted(vColumns[2]));
+		}
+
+		[Fact]
+		public void TheVeteranScreenOpensOnThePlayersRoleAndARecruitsQuestsFollowItsBase()
+		{
+			BootAndDismiss();
+			Tap(Menu(), "OnClickVeteran");
+			VeteranPopup pPopup = UIPopupManager.GetPopup<VeteranPopup>();
+			RunUntil(() => pPopup.IsOpen(), 100);
+			RunSeconds(0.5f);
+			// A player with no role yet sees what a veteran earns.
+			Assert.Equal(VeteranPopup.SECTION.PreVeteran, pPopup.GetCurrentSection());
+			Data().SetChatRoleInfo("RECRUIT");
+			pPopup.UpdateSection();
+			Assert.Equal(VeteranPopup.SECTION.NewComer, pPopup.GetCurrentSection());
+			Data().SetChatRoleInfo("VETERAN");
+			pPopup.UpdateSection();
+			Assert.Equal(VeteranPopup.SECTION.Veteran, pPopup.GetCurrentSection());
+			pPopup.Close();
+			RunSeconds(1f);
+
+			// The quests a recruit's veteran sees are read from the recruit's saved base: building a
+			// research center does the first.
+			bool[] vDone = null;
+			System.Action<RenrenorTriggerEvent> delProgress = e => vDone = e.GetParam<bool[]>(0);
+			RenrenorTriggerManager.AddEvent(RenrenorTriggerManager.EVENT.OnVeteranPlayerProgressReceive, delProgress);
+			VeteranSystemController.GetInstance().RequestProgressDetail(Player.ID);
+			RunUntilReal(() => vDone != null, 10f);
+			Assert.Equal(new[] { false, false, false }, vDone);
+
+			Build<ResearchCenter>(BUILDING_TYPE.ResearchCenter);
+			RunSeconds(2f);
+			vDone = null;
+			VeteranSystemController.GetInstance().RequestProgressDetail(Player.ID);
+			RunUntilReal(() => vDone != null, 10f);
+			Assert.Equal(new[] { true, false, false }, vDone);
+			RenrenorTriggerManager.RemoveEvent(RenrenorTriggerManager.EVENT.OnVeteranPlayerProgressReceive, delProgress);
+		}
+
 		#endregion
 
 		#region Research
