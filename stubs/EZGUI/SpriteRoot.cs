@@ -4,7 +4,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A sprite is a mesh drawn by its renderer.
+/// A sprite is drawn by the mesh renderer on its object (hidden by turning it off).
 /// </summary>
 [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public class SpriteRoot : MonoBehaviour, IColorable, IContainerItem, IUseCamera

@@ -350,7 +350,7 @@ namespace GameServer
 			// Veterans and recruits: no one to list.
 			foreach (string sRoute in new string[] { "RequestRecommededVeteranList", "RequestRecommededRecruitList", "ProcessSearchRecruit", "ProcessSearchVeteran", "RequestMyRecruits", "RequestRecruitProfilePageInfo", "RequestVeteranProfile" })
 				t[sRoute] = r => OkList();
-			t["RequestRecruitProgress"] = r => Ok(new JsonObject());
+			t["RequestRecruitProgress"] = RecruitProgress;
 			t["ProcessRecruitGraduation"] = r => Ok(JsonValue.Create(false));
 			t["ProcessCollectRecruitReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
 			t["ProcessCollectVeteranReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
@@ -584,7 +584,7 @@ namespace GameServer
 				pPlayer.m_lTasks.Remove(pKnown);
 
 			long lTicks = Json.ToLong(pTask["iRequestedTime"], 0);
-			DateTime pRequested = lTicks > 0 && lTicks < DateTime.MaxValue.Ticks ? new DateTime(lTicks) : DateTime.UtcNow;
+			DateTime pRequested = lTicks > 0 && lTicks < DateTime.MaxValue.Ticks ? new DateTime(lTicks) : DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime;
 
 			pPlayer.m_lTasks.Add(new JsonObject
 			{
@@ -719,8 +719,8 @@ namespace GameServer
 		/// <summary>
 		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
 		/// balances the client last saved; a shield or a worker bought in the shop is paid here in
-		/// crystals at the shop's price (other prices stay the client's, DSSO 0), refused when the
-		/// crystals are short.
+		/// crystals at the shop's price, a hero, its levels, its booster and a skin at their data's
+		/// prices (other prices stay the client's, DSSO 0), refused when the crystals are short.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
@@ -729,11 +729,9 @@ namespace GameServer
 				ApplyPending(pRequest, p);
 				string sClass = pRequest.Get("item_class", string.Empty);
 				int iLevel = pRequest.GetInt("item_level", 0);
-				int iPrice = ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel);
-				if (iPrice > p.GetInt("preemium_coins"))
+				if (!Pay(p, ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel)))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
-				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iPrice);
-				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
 				if (sClass == "Shield")
@@ -742,6 +740,18 @@ namespace GameServer
 					p.m_pInfo["shield_since"] = ServerState.Now();
 					p.SetInt("shield_duration", iLevel);
 				}
+				string sRefused = null;
+				if (sClass == "Hero")
+					sRefused = UnlockHero(p, pRequest.Get("item_type"));
+				else if (sClass == "HeroLevel")
+					sRefused = BuyHeroLevels(p, pRequest.Get("item_type"), iLevel);
+				else if (sClass == "HeroBoost")
+					sRefused = BuyHeroBoost(p, pResult);
+				else if (sClass == "HERO_SKIN")
+					sRefused = BuySkin(p, sClass, pRequest.Get("item_type"), iLevel);
+				if (sRefused != null)
+					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
+				Balance(p, pResult);
 				pResult["shield_time"] = sClass == "Shield" ? iLevel : 0;
 				pResult["worker_amount"] = p.GetInt("worker_amount");
 				pResult["bullet"] = p.GetInt("bullets");
@@ -813,6 +823,162 @@ namespace GameServer
 			float fGemsFrom = Json.ToInt(pGems[i]), fGemsTo = Json.ToInt(pGems[i + 1]);
 			float fGems = fGemsFrom + (iAmount - fFrom) * (fGemsTo - fGemsFrom) / Math.Max(1f, fTo - fFrom);
 			return Math.Max(1, (int)Math.Ceiling(fGems));
+		}
+
+		/// <summary>
+		/// A recruit's quests (VeteranSystemConfigs: a count of buildings of a type at a level or
+		/// above) as done or not in the recruit's saved base: quest id -> true/false.
+		/// </summary>
+		Reply RecruitProgress(Request pRequest)
+		{
+			PlayerRecord pRecruit = m_pState.Find(pRequest.GetInt("recruit_id"));
+			if (pRecruit == null)
+				return Fail("ERROR_PLAYER_NOT_FOUND");
+			JsonObject pBase = Json.Parse(pRecruit.m_sBuildingSave) as JsonObject ?? new JsonObject();
+			List<JsonObject> lBuildings = pBase.Select(o => o.Value as JsonObject).Where(o => o != null).ToList();
+			JsonObject pResult = new JsonObject();
+			foreach (System.Xml.Linq.XElement pQuest in m_pData.VeteranQuests())
+			{
+				string sType = (string)pQuest.Attribute("type");
+				int iLevel = (int)pQuest.Attribute("level");
+				int iCount = (int)pQuest.Attribute("count");
+				// A saved building names its type and level in the long keys (version 2) or the
+				// short ones (version 3).
+				int iHas = lBuildings.Count(o => (Json.ToText(o["bt"]) ?? Json.ToText(o["eBuildingType"])) == sType
+					&& Json.ToInt(o["lv"] ?? o["iLevel"], -1) >= iLevel);
+				pResult[(string)pQuest.Attribute("id")] = iHas >= iCount;
+			}
+			return Ok(pResult);
+		}
+
+		/// <summary>
+		/// Takes the crystals of a price; false (nothing taken) when the player has fewer.
+		/// </summary>
+		static bool Pay(PlayerRecord pPlayer, int iPrice)
+		{
+			int iCash = pPlayer.GetInt("preemium_coins");
+			if (iCash < iPrice)
+				return false;
+			pPlayer.SetInt("preemium_coins", iCash - iPrice);
+			return true;
+		}
+
+		static int Discount(int iPrice, float fFactor)
+		{
+			return (int)Math.Round(iPrice * fFactor);
+		}
+
+		static JsonArray Heroes(PlayerRecord pPlayer)
+		{
+			return Json.Parse(pPlayer.m_sHeroSave) as JsonArray ?? new JsonArray();
+		}
+
+		static JsonObject Hero(JsonArray pHeroes, string sHero)
+		{
+			return pHeroes.OfType<JsonObject>().FirstOrDefault(o => Json.ToText(o["eHeroType"]) == sHero);
+		}
+
+		/// <summary>
+		/// A hero bought with crystals (its price the level 0 production of HeroConfigs): added to the
+		/// player's heroes at level 0, its first skill learned, as a new hero starts.
+		/// </summary>
+		string UnlockHero(PlayerRecord pPlayer, string sHero)
+		{
+			string[] vSkills;
+			if (sHero == null || !GameData.HERO_SKILLS.TryGetValue(sHero, out vSkills))
+				return "ERROR_ITEM_NOT_FOUND";
+			JsonArray pHeroes = Heroes(pPlayer);
+			if (Hero(pHeroes, sHero) != null)
+				return "ERROR_ITEM_ALREADY_BOUGHT";
+			if (!Pay(pPlayer, m_pData.UnitInt("HeroConfigs.xml", sHero, 0, "iProduction")))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			JsonArray pSkills = new JsonArray();
+			for (int i = 0; i < vSkills.Length; i++)
+				pSkills.Add(new JsonObject { ["eSkillType"] = vSkills[i], ["iLevel"] = i == 0 ? 0 : -1 });
+			JsonObject pNew = new JsonObject { ["eHeroType"] = sHero, ["iExp"] = 0, ["iLevel"] = 0, ["iSkin"] = 0, ["vSkills"] = pSkills };
+			// A "first hero" entry stays last.
+			int iFirst = pHeroes.ToList().FindIndex(o => o is JsonObject pObject && pObject.ContainsKey("first"));
+			if (iFirst >= 0)
+				pHeroes.Insert(iFirst, pNew);
+			else
+				pHeroes.Add(pNew);
+			pPlayer.m_sHeroSave = pHeroes.ToJsonString(Json.Options);
+			return null;
+		}
+
+		/// <summary>
+		/// Levels of a hero bought with crystals: up to the pack's amount, no further than HeroConfigs'
+		/// last level, for the production of each level gained, with the factor of the level-up pack
+		/// of that amount (ServerDefs' HeroLevelUpAmount/HeroLevelUpFactor).
+		/// </summary>
+		string BuyHeroLevels(PlayerRecord pPlayer, string sHero, int iAmount)
+		{
+			JsonArray pHeroes = Heroes(pPlayer);
+			JsonObject pHero = Hero(pHeroes, sHero);
+			if (pHero == null)
+				return "ERROR_ITEM_NOT_FOUND";
+			int iStart = Json.ToInt(pHero["iLevel"]);
+			int iFinal = Math.Min(iStart + iAmount, m_pData.UnitMaxLevel("HeroConfigs.xml", sHero));
+			if (iAmount <= 0 || iFinal <= iStart)
+				return "ERROR_MAX_LEVEL";
+			int iPrice = 0;
+			for (int i = iStart + 1; i <= iFinal; i++)
+				iPrice += m_pData.UnitInt("HeroConfigs.xml", sHero, i, "iProduction");
+			float fFactor = 1f;
+			for (int iPack = 0; m_pData.Def("HeroLevelUpAmount" + iPack) != null; iPack++)
+			{
+				if (m_pData.Def("HeroLevelUpAmount" + iPack) == iAmount.ToString())
+				{
+					fFactor = m_pData.DefFloat("HeroLevelUpFactor" + iPack, 1f);
+					break;
+				}
+			}
+			if (!Pay(pPlayer, Discount(iPrice, fFactor)))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			pHero["iLevel"] = iFinal;
+			pHero["iExp"] = 0;
+			pPlayer.m_sHeroSave = pHeroes.ToJsonString(Json.Options);
+			return null;
+		}
+
+		/// <summary>
+		/// A hero's experience booster (ServerDefs' HeroExpBooster price, price factor, length and
+		/// factor); the client puts it on its hero.
+		/// </summary>
+		string BuyHeroBoost(PlayerRecord pPlayer, JsonObject pResult)
+		{
+			int iPrice = int.TryParse(m_pData.Def("HeroExpBoosterPrice"), out iPrice) ? iPrice : 20;
+			float fPriceFactor = Math.Clamp(m_pData.DefFloat("HeroExpBoosterPriceFactor", 1f), 0f, 1f);
+			if (fPriceFactor > 0f && fPriceFactor < 1f)
+				iPrice = Discount(iPrice, fPriceFactor);
+			if (!Pay(pPlayer, iPrice))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			pResult["duration"] = m_pData.Def("HeroExpBoosterDuration") ?? "0";
+			pResult["factor"] = m_pData.Def("HeroExpBoosterFactor") ?? "2";
+			return null;
+		}
+
+		/// <summary>
+		/// A skin of Collectables.xml bought with crystals (its price, less its factor when that is a
+		/// discount), kept in the player's collectables ("t", "d", "i").
+		/// </summary>
+		string BuySkin(PlayerRecord pPlayer, string sType, string sData, int iSkin)
+		{
+			System.Xml.Linq.XElement pItem = m_pData.Collectable(sType, sData, iSkin);
+			if (pItem == null)
+				return "ERROR_ITEM_NOT_FOUND";
+			JsonArray pOwned = Json.Parse(pPlayer.m_sCollectableSave) as JsonArray ?? new JsonArray();
+			if (pOwned.OfType<JsonObject>().Any(o => Json.ToText(o["t"]) == sType && Json.ToText(o["d"]) == sData && Json.ToInt(o["i"], -1) == iSkin))
+				return "ERROR_ITEM_ALREADY_BOUGHT";
+			float fPrice = float.Parse((string)pItem.Attribute("price") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+			float fFactor = float.Parse((string)pItem.Attribute("priceFactor") ?? "1", System.Globalization.CultureInfo.InvariantCulture);
+			if (fFactor > 0f && fFactor < 1f)
+				fPrice *= fFactor;
+			if (!Pay(pPlayer, (int)Math.Round(fPrice)))
+				return "ERROR_NOT_ENOUGH_FUNDS";
+			pOwned.Add(new JsonObject { ["t"] = sType, ["d"] = sData, ["i"] = iSkin.ToString() });
+			pPlayer.m_sCollectableSave = pOwned.ToJsonString(Json.Options);
+			return null;
 		}
 		#endregion
 

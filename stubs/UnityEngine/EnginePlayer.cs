@@ -942,9 +942,36 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, arrays and
-		/// lists empty, art blank, and (iLevels above 0) game objects and components as blank children,
-		/// whose own scripts are filled alike with one level less.
+		/// The game's script of the asked type whose name is the longest start of sName (a prefab's
+		/// variant, "TrainPopupItemMini" of "TrainPopupItem"), or null.
+		/// </summary>
+		internal static Type VariantScriptType(string sName, Type type)
+		{
+			Type pBest = null;
+			foreach (Type candidate in typeof(GameObject).Assembly.GetTypes())
+			{
+				if (candidate.IsAbstract || candidate.ContainsGenericParameters || !typeof(MonoBehaviour).IsAssignableFrom(candidate) || !type.IsAssignableFrom(candidate)) continue;
+				if (candidate.Namespace != null || !sName.StartsWith(candidate.Name, StringComparison.Ordinal) || candidate.Name == sName) continue;
+				if (pBest == null || candidate.Name.Length > pBest.Name.Length) pBest = candidate;
+			}
+			return pBest;
+		}
+
+		/// <summary>
+		/// Adds the script to a blank prefab, its serialized references filled as MakePlaceholderPrefab does.
+		/// </summary>
+		internal static Component AddPlaceholderScript(GameObject pPrefab, Type scriptType)
+		{
+			Component pScript = pPrefab.AddComponent(scriptType);
+			if (pScript != null) FillPlaceholderFields(pScript, PLACEHOLDER_LEVELS);
+			return pScript;
+		}
+
+		/// <summary>
+		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, lists and
+		/// arrays of values empty, art blank, and (iLevels above 0) game objects and components as blank
+		/// children, an array of components as PLACEHOLDER_ARRAY_PARTS of them, whose own scripts are
+		/// filled alike with one level less.
 		/// </summary>
 		private static void FillPlaceholderFields(Component pScript, int iLevels)
 		{
@@ -957,6 +984,12 @@ namespace UnityEngine
 		/// </summary>
 		private const int PLACEHOLDER_LEVELS = 6;
 
+		/// <summary>
+		/// How many parts a blank prefab's array of parts holds: four, as the sets the screens walk
+		/// beside the game's own (a hero's four skills and their rows) hold.
+		/// </summary>
+		private const int PLACEHOLDER_ARRAY_PARTS = 4;
+
 		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, int iLevels, int iDepth)
 		{
 			bool bWithChildren = iLevels > 0;
@@ -966,6 +999,13 @@ namespace UnityEngine
 				Type type = pField.FieldType;
 				object pValue = null;
 				if (type == typeof(string)) pValue = "";
+				else if (type.IsArray && bWithChildren && typeof(Component).IsAssignableFrom(type.GetElementType()) && PlaceholderPartType(type.GetElementType()) != null)
+				{
+					Array vArray = Array.CreateInstance(type.GetElementType(), PLACEHOLDER_ARRAY_PARTS);
+					for (int i = 0; i < PLACEHOLDER_ARRAY_PARTS; i++)
+						vArray.SetValue(MakePlaceholderChild(pScript, pField.Name + i, PlaceholderPartType(type.GetElementType()), iLevels - 1), i);
+					pValue = vArray;
+				}
 				else if (type.IsArray) pValue = Array.CreateInstance(type.GetElementType(), 0);
 				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) pValue = Activator.CreateInstance(type);
 				else if (type == typeof(Texture2D) || type == typeof(Texture)) pValue = Texture2D.Blank(pField.Name);
@@ -980,7 +1020,7 @@ namespace UnityEngine
 				}
 				else if (bWithChildren && typeof(Component).IsAssignableFrom(type))
 				{
-					Type concrete = ConcreteComponentType(type);
+					Type concrete = PlaceholderPartType(type);
 					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete, iLevels - 1);
 				}
 				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) && iDepth < 3)
@@ -1004,6 +1044,17 @@ namespace UnityEngine
 				if (pFound != null) return pFound;
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// The component a blank prefab holds as a part for a field of the type; none for a popup or a
+		/// menu panel, which are prefabs of their own that a field only links to once they are open.
+		/// </summary>
+		private static Type PlaceholderPartType(Type type)
+		{
+			Type concrete = ConcreteComponentType(type);
+			if (concrete == null || typeof(UIPopup).IsAssignableFrom(concrete) || typeof(PanelControllerBase).IsAssignableFrom(concrete)) return null;
+			return concrete;
 		}
 
 		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType, int iLevels = 0)
