@@ -18,7 +18,7 @@ public static partial class Scenes
 		GameObject pManager = Root("AchievementUnlockManager");
 		Component pComponent = pManager.AddComponent(pManagerType);
 		SpawnPool pPool = Child(pManager, "AchievementUnlockItemPool").AddComponent<SpawnPool>();
-		SetPoolPrefab(pPool, ((Component)Resources.Load("Prefabs/GUI/AchievementUnlockItem", pItemType)).gameObject);
+		SetPoolPrefab(pPool, "AchievementUnlockItemPool", ((Component)Resources.Load("Prefabs/GUI/AchievementUnlockItem", pItemType)).gameObject);
 		SetField(pComponent, "m_pUnlockItemPools", pPool);
 	}
 
@@ -30,25 +30,22 @@ public static partial class Scenes
 	private static void BuildPopupPrefabs()
 	{
 		AchievementsPopup pAchievements = Resources.Load<AchievementsPopup>("Prefabs/Popup/AchievementsPopup");
-		if (((UITiledSprite[])FieldOf(pAchievements, "m_Tabs")).Length == 0)
-		{
-			SetField(pAchievements, "m_Tabs", new UITiledSprite[] { Child(pAchievements.gameObject, "TabQuests").AddComponent<UITiledSprite>(), Child(pAchievements.gameObject, "TabAchievements").AddComponent<UITiledSprite>() });
-			FilledPart<RecommendedItem>(pAchievements, "m_RecommendedItem", pAchievements.transform);
-			SetPoolPrefab((SpawnPool)FieldOf(pAchievements, "m_pAchievementsPool"), PrefabPart<AchievementItem>(null, "AchievementItem").gameObject);
-			SetPoolPrefab((SpawnPool)FieldOf(pAchievements, "m_pAchievementsGroupPool"), PrefabPart<AchievementTitleItem>(null, "AchievementTitleItem").gameObject);
-			SetPoolPrefab((SpawnPool)FieldOf(pAchievements, "m_pAchievementsSeparatorPool"), PrefabPart<UIListItemContainer>(null, "AchievementSeparatorItem").gameObject);
-		}
+		PrefabParts<UITiledSprite>(pAchievements, "m_Tabs", 2);
+		FilledPart<RecommendedItem>(pAchievements, "m_RecommendedItem", pAchievements.transform);
+		SetPoolPrefab((SpawnPool)GetField(pAchievements, "m_pAchievementsPool"), "AchievementItemPool", Part<AchievementItem>(null, "AchievementsPopup").gameObject);
+		SetPoolPrefab((SpawnPool)GetField(pAchievements, "m_pAchievementsGroupPool"), "AchievementTitleItemPool", Part<AchievementTitleItem>(null, "AchievementsPopup").gameObject);
+		SetPoolPrefab((SpawnPool)GetField(pAchievements, "m_pAchievementsSeparatorPool"), "AchievementSeparatorItemPool", Part<UIListItemContainer>(null, "AchievementsPopup/AchievementSeparatorItem").gameObject);
 
 		// The first quest takes the last background.
 		DailyQuestPopup pDailyQuests = Resources.Load<DailyQuestPopup>("Prefabs/Popup/DailyQuestPopup");
-		QuestDataView pQuestRow = FilledPart<QuestDataView>(pDailyQuests, "m_pSampleQuestDataView", ((GameObject)FieldOf(pDailyQuests, "m_pContentQuest")).transform);
+		QuestDataView pQuestRow = FilledPart<QuestDataView>(pDailyQuests, "m_pSampleQuestDataView", ((GameObject)GetField(pDailyQuests, "m_pContentQuest")).transform);
 		if (pQuestRow != null)
-			RowBackgrounds((UISimpleSprite)FieldOf(pQuestRow, "m_spriteBackground"));
+			RowBackgrounds((UISimpleSprite)GetField(pQuestRow, "m_spriteBackground"));
 
 		OnlineRewardPopup pOnlineRewards = Resources.Load<OnlineRewardPopup>("Prefabs/Popup/OnlineRewardPopup");
 		OnlineRewardInfoView pOnlineRow = FilledPart<OnlineRewardInfoView>(pOnlineRewards, "m_pSampleOnlineRewardInfoView", pOnlineRewards.transform);
 		if (pOnlineRow != null)
-			RowBackgrounds((UISimpleSprite)FieldOf(pOnlineRow, "m_spriteBackground"));
+			RowBackgrounds((UISimpleSprite)GetField(pOnlineRow, "m_spriteBackground"));
 	}
 
 	/// <summary>
@@ -57,32 +54,13 @@ public static partial class Scenes
 	/// </summary>
 	private static T FilledPart<T>(Component pPopup, string sField, Transform pParent) where T : Component
 	{
-		T pBlank = (T)FieldOf(pPopup, sField);
+		T pBlank = (T)GetField(pPopup, sField);
 		if (pBlank.name != sField)
 			return null;
 		pBlank.transform.parent = null;
-		T pPart = PrefabPart<T>(pParent, typeof(T).Name);
+		T pPart = Part<T>(pParent, pParent.root.name);
 		SetField(pPopup, sField, pPart);
 		return pPart;
-	}
-
-	/// <summary>
-	/// A part of a popup's prefab, itself a prefab of its class (its own parts filled), under the
-	/// given object of the popup when there is one, else a prefab of its own (a pool's).
-	/// </summary>
-	private static T PrefabPart<T>(Component pOwner, string sName) where T : Component
-	{
-		T pPart = Resources.Load<T>("Prefabs/GUI/" + (pOwner != null ? pOwner.transform.root.name + "/" : string.Empty) + sName);
-		if (pOwner != null)
-			pPart.transform.parent = pOwner.transform;
-		return pPart;
-	}
-
-	private static void SetPoolPrefab(SpawnPool pPool, GameObject pPrefab)
-	{
-		pPool.m_PoolName = pPrefab.name + "Pool";
-		pPool.m_PreloadInstances = false;
-		SetField(pPool, "m_Prefab", pPrefab);
 	}
 
 	/// <summary>
@@ -91,14 +69,5 @@ public static partial class Scenes
 	private static void RowBackgrounds(UISimpleSprite pBackground)
 	{
 		pBackground.States = new TextureAnim[] { new TextureAnim("Row0"), new TextureAnim("Row1"), new TextureAnim("Row2"), new TextureAnim("Last") };
-	}
-
-	private static object FieldOf(object pTarget, string sField)
-	{
-		System.Type type = pTarget.GetType();
-		System.Reflection.FieldInfo pField = null;
-		for (; pField == null && type != null; type = type.BaseType)
-			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-		return pField.GetValue(pTarget);
 	}
 }

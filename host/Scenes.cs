@@ -29,15 +29,19 @@ public static partial class Scenes
 				break;
 			case "Restart":
 				// The restarter clears the game in this scene, then loads the first scene; the
-				// loading screen it shows meanwhile needs the scene's UI camera.
+				// loading screen it shows meanwhile needs the scene's UI camera, or the main camera
+				// when the UI manager in use was made on the fly (a popup closed by the old scene's
+				// end asks for it after the old scene's UI manager is gone).
 				BuildCommon(false);
+				GameObject pCamera = Root("Main Camera");
+				pCamera.tag = "MainCamera";
+				pCamera.AddComponent<Camera>();
 				break;
 			case "Base Management":
 				BuildCommon(true);
 				BuildWorld(true);
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
-				LeaderboardPopupParts();
 				SocialReportPopupParts();
 				break;
 			default:
@@ -172,10 +176,7 @@ public static partial class Scenes
 			GameObject pPrefab = Child(pPools, sPoolName + "Prefab");
 			pPrefab.SetActive(false);
 			((BaseBuilding)pPrefab.AddComponent(pPair.Value)).m_pBuildingSettings = new BuildingSettings(pPair.Key, 0);
-			SpawnPool pPool = Child(pPools, sPoolName).AddComponent<SpawnPool>();
-			pPool.m_PoolName = sPoolName;
-			pPool.m_PreloadInstances = false;
-			SetField(pPool, "m_Prefab", pPrefab);
+			SetPoolPrefab(Child(pPools, sPoolName).AddComponent<SpawnPool>(), sPoolName, pPrefab);
 		}
 	}
 
@@ -190,13 +191,13 @@ public static partial class Scenes
 		GameObject pPrefabs = new GameObject("ShopItemPrefabs");
 		pPrefabs.SetActive(false);
 		ShoppingPopup pShop = Resources.Load(UIPopupManager.GetPopupsDir() + typeof(ShoppingPopup).Name, typeof(ShoppingPopup)) as ShoppingPopup;
-		SetPoolPrefab(pShop, "m_pSingleItemViewPool", ShopItemContainer(pPrefabs, 1));
-		SetPoolPrefab(pShop, "m_pSingleItemBigViewPool", ShopItemContainer(pPrefabs, 1));
-		SetPoolPrefab(pShop, "m_pDoubleItemViewPool", ShopItemContainer(pPrefabs, 2));
+		SetField(GetField(pShop, "m_pSingleItemViewPool"), "m_Prefab", ShopItemContainer(pPrefabs, 1));
+		SetField(GetField(pShop, "m_pSingleItemBigViewPool"), "m_Prefab", ShopItemContainer(pPrefabs, 1));
+		SetField(GetField(pShop, "m_pDoubleItemViewPool"), "m_Prefab", ShopItemContainer(pPrefabs, 2));
 		GameObject pDiscountTag = Child(pPrefabs, "DiscountTag");
 		pDiscountTag.AddComponent<UISimpleSprite>();
-		SetPoolPrefab(pShop, "m_pDiscountTagPool", pDiscountTag);
-		SetPoolPrefab(pShop, "m_pNewTagPool", Child(pPrefabs, "NewTag"));
+		SetField(GetField(pShop, "m_pDiscountTagPool"), "m_Prefab", pDiscountTag);
+		SetField(GetField(pShop, "m_pNewTagPool"), "m_Prefab", Child(pPrefabs, "NewTag"));
 		// The shop's list takes its taps and drags on its collider.
 		UIScrollList pList = (UIScrollList)typeof(ShoppingPopup).GetField("m_listShoppingItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pShop);
 		if (pList.collider == null)
@@ -237,11 +238,6 @@ public static partial class Scenes
 		return pCopy;
 	}
 
-	private static void SetPoolPrefab(ShoppingPopup pShop, string sPool, GameObject pPrefab)
-	{
-		System.Reflection.FieldInfo pField = typeof(ShoppingPopup).GetField(sPool, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		SetField(pField.GetValue(pShop), "m_Prefab", pPrefab);
-	}
 
 	/// <summary>
 	/// What every scene holds: the UI camera that EZ GUI's UIManager casts its rays from (found by
@@ -285,48 +281,17 @@ public static partial class Scenes
 	/// </summary>
 	private static void ScenePool(string sPoolName, GameObject pPrefab)
 	{
-		SpawnPool pPool = Root(sPoolName).AddComponent<SpawnPool>();
-		pPool.m_PoolName = sPoolName;
-		pPool.m_PreloadInstances = false;
-		SetField(pPool, "m_Prefab", pPrefab);
+		SetPoolPrefab(Root(sPoolName).AddComponent<SpawnPool>(), sPoolName, pPrefab);
 	}
 
 	/// <summary>
-	/// The leaderboard popup's prefab holds its four tabs (tournament, clans, players, friends, in
-	/// that order); in its players' and friends' screens, the pool of the lists' rows; in its
-	/// tournament screen (the tab it opens on), the pool of the leagues' icons and the three
-	/// winners' places.
+	/// A pool named sPoolName of the prefab, made when first asked for.
 	/// </summary>
-	private static void LeaderboardPopupParts()
+	private static void SetPoolPrefab(SpawnPool pPool, string sPoolName, GameObject pPrefab)
 	{
-		LeaderboardPopup pPopup = UIPopupManager.GetPopupPrefab(typeof(LeaderboardPopup)).GetComponent<LeaderboardPopup>();
-		if (((UITiledSprite[])FieldValue(pPopup, "m_Tabs")).Length > 0)
-			return;
-		UITiledSprite[] vTabs = new UITiledSprite[4];
-		for (int i = 0; i < vTabs.Length; i++)
-		{
-			vTabs[i] = ((GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/m_Tabs" + i + "/UITiledSprite", typeof(GameObject))).GetComponent<UITiledSprite>();
-			vTabs[i].transform.parent = pPopup.transform;
-		}
-		SetField(pPopup, "m_Tabs", vTabs);
-		GameObject pRow = (GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/TopPlayersListItem", typeof(GameObject));
-		foreach (string sScreen in new string[] { "m_TopPlayers", "m_TopFriends" })
-		{
-			SpawnPool pPool = (SpawnPool)FieldValue(FieldValue(pPopup, sScreen), "m_ItensPool");
-			pPool.m_PoolName = sScreen + "Pool";
-			SetField(pPool, "m_Prefab", pRow);
-		}
-		object pTournament = FieldValue(pPopup, "m_pTournamentScreen");
-		SpawnPool pIcons = (SpawnPool)FieldValue(pTournament, "m_pTopClansLeagueIconItemPool");
-		pIcons.m_PoolName = "TopClansLeagueIconItemPool";
-		SetField(pIcons, "m_Prefab", Resources.Load("Prefabs/Parts/LeaderboardPopup/TopClansLeagueIconItem", typeof(GameObject)));
-		TournamentWinnerItem[] vWinners = new TournamentWinnerItem[3];
-		for (int i = 0; i < vWinners.Length; i++)
-		{
-			vWinners[i] = ((GameObject)Resources.Load("Prefabs/Parts/LeaderboardPopup/m_vWinners" + i + "/TournamentWinnerItem", typeof(GameObject))).GetComponent<TournamentWinnerItem>();
-			vWinners[i].transform.parent = ((Component)pTournament).transform;
-		}
-		SetField(pTournament, "m_vWinners", vWinners);
+		pPool.m_PoolName = sPoolName;
+		pPool.m_PreloadInstances = false;
+		SetField(pPool, "m_Prefab", pPrefab);
 	}
 
 	/// <summary>
@@ -335,24 +300,8 @@ public static partial class Scenes
 	private static void SocialReportPopupParts()
 	{
 		SocialReportPopup pPopup = UIPopupManager.GetPopupPrefab(typeof(SocialReportPopup)).GetComponent<SocialReportPopup>();
-		foreach (string sPool in new string[] { "m_pReportAttackPool", "m_pReportVisitPool" })
-		{
-			SpawnPool pPool = (SpawnPool)FieldValue(pPopup, sPool);
-			System.Type itemType = sPool == "m_pReportAttackPool" ? typeof(ReportAttackItem) : typeof(ReportSocialItem);
-			if (pPool.GetPrefab() != null && pPool.GetPrefab().GetComponent(itemType) != null)
-				continue;
-			pPool.m_PoolName = sPool.Substring(3);
-			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Parts/SocialReportPopup/" + itemType.Name, typeof(GameObject)));
-		}
-	}
-
-	private static object FieldValue(object pTarget, string sField)
-	{
-		System.Type type = pTarget.GetType();
-		System.Reflection.FieldInfo pField = null;
-		for (; pField == null && type != null; type = type.BaseType)
-			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-		return pField.GetValue(pTarget);
+		PrefabPool<ManagedSpawnPool, ReportAttackItem>(pPopup, "m_pReportAttackPool", "ReportAttackPool");
+		PrefabPool<ManagedSpawnPool, ReportSocialItem>(pPopup, "m_pReportVisitPool", "ReportVisitPool");
 	}
 
 	/// <summary>
@@ -446,15 +395,18 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// Fills an empty array field of a prefab's script with iCount parts under the script's object.
+	/// Sets an array field of a prefab's script to iCount parts under the script's object (the same
+	/// prefabs at each build); the blank parts the placeholder held there are left inactive, out of
+	/// the way.
 	/// </summary>
 	private static void PrefabParts<T>(Component pOwner, string sField, int iCount) where T : Component
 	{
-		if (((System.Array)GetField(pOwner, sField)).Length > 0)
-			return;
 		T[] vParts = new T[iCount];
 		for (int i = 0; i < iCount; i++)
 			vParts[i] = Part<T>(pOwner, pOwner.GetType().Name + "/" + sField + i);
+		foreach (Component pBlank in (System.Array)GetField(pOwner, sField))
+			if (pBlank != null && System.Array.IndexOf(vParts, pBlank) < 0)
+				pBlank.gameObject.SetActive(false);
 		SetField(pOwner, sField, vParts);
 	}
 
