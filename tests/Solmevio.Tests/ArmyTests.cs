@@ -10,34 +10,6 @@ namespace Solmevio.Tests
 	/// </summary>
 	public class ArmyTests : GameTest
 	{
-		/// <summary>
-		/// Each test starts the game anew, as the game's restarter does (its statics cleared); the
-		/// server's clock follows the game's simulated one, so frames make time pass for both.
-		/// </summary>
-		public ArmyTests()
-		{
-			// The game clears its statics in the restart scene.
-			Scenes.BuildLevel("Restart");
-			ClearGameStatics();
-			EnginePlayer.Reset();
-			long lStart = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-			GameServer.ServerState.Clock = () => lStart + (long)Time.realtimeSinceStartup;
-		}
-
-		public override void Dispose()
-		{
-			ClearGameStatics();
-			GameServer.ServerState.Clock = () => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-			base.Dispose();
-		}
-
-		static void ClearGameStatics()
-		{
-			GameObject pObject = new GameObject("GameRestarter");
-			pObject.AddComponent<GameRestarter>().ClearStatics();
-			Object.DestroyImmediate(pObject);
-		}
-
 		#region Player's hands
 
 		/// <summary>
@@ -112,8 +84,7 @@ namespace Solmevio.Tests
 			}
 			int iIdle = 0;
 			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 30, 10f);
-			ClearGameStatics();
-			EnginePlayer.Reset();
+			ClearGame();
 			BootAndDismiss();
 		}
 

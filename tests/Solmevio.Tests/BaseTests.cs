@@ -163,32 +163,6 @@ namespace Solmevio.Tests
 			return eResource == RESOURCE_TYPE.Thorium ? pData.GetPriceThorium() : pData.GetPriceNano();
 		}
 
-		/// <summary>
-		/// Each test starts from the game's statics cleared as its restart clears them (earlier tests
-		/// of the process leave them set).
-		/// </summary>
-		public BaseTests()
-		{
-			// In the restart's scene, as the restarter does it there.
-			Scenes.BuildLevel("Restart");
-			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
-			EnginePlayer.Reset();
-		}
-
-		/// <summary>
-		/// And ends clearing them, so the next test boots afresh.
-		/// </summary>
-		public override void Dispose()
-		{
-			GameRestarter pRestarter = Object.FindObjectOfType<GameRestarter>();
-			if (pRestarter != null)
-			{
-				RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnGameRestart);
-				pRestarter.ClearStatics();
-			}
-			base.Dispose();
-		}
-
 		#endregion
 
 		[Fact]
@@ -351,12 +325,13 @@ namespace Solmevio.Tests
 			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating());
 			Tap(pPopup, "OnClickUpgrade");
 			RunUntil(() => pHall.IsUpgrading() && !UIManager.instance.IsInputLocked(), 200);
-			Data().SetCash(1);
+			int iCrystals = WebServiceHandler.GetInstance().m_ServerDefs.ConvertTimeToHC(DorvenexUtility.TicksToSeconds(pHall.GetUpgradeRemainingTicks()));
+			Data().SetCash(iCrystals - 1);
 			Tap(Menu(), "OnClickSpeedup");
 			Frames(30);
 			Assert.True(pHall.IsUpgrading());
 			Assert.Equal(0, pHall.GetLevel());
-			Assert.Equal(1, Data().GetCash());
+			Assert.Equal(iCrystals - 1, Data().GetCash());
 			Popup<GenericPopup>();
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,6 +17,7 @@ namespace Solmevio.Tests
 		{
 			EnginePlayer.Reset();
 			EnginePlayer.RealTime = false;
+			EnginePlayer.FrameTime = 1f / 30f;
 			EnginePlayer.PersistentDataPath = Path.Combine(Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(EnginePlayer.PersistentDataPath);
 		}
@@ -68,15 +70,56 @@ namespace Solmevio.Tests
 	}
 
 	/// <summary>
-	/// A test that starts the game as the host does, against the game server stand-in.
+	/// A test that starts the game as the host does, against the game server stand-in. Each test
+	/// starts and ends with the game cleared (ClearGame), so it plays a fresh start of the program on
+	/// a new device; meanwhile the server's clock follows the game's simulated clock.
 	/// </summary>
 	public abstract class GameTest : EngineTest
 	{
+		/// <summary>
+		/// The server's time (Unix seconds) when the engine's clock last started from 0.
+		/// </summary>
+		private long m_lClockStart;
+
 		protected GameTest()
 		{
 			EnginePlayer.RealTime = false;
 			Scenes.ServerList = new string[] { TestServer.Url };
 			EnginePlayer.BuildLevel = Scenes.BuildLevel;
+			ClearGame();
+			// The game reads the time as the server's last answer plus the engine's time since, and
+			// frames run far ahead of the real clock: the server's clock runs on the engine's time
+			// too, or each answer would set the game's clock back to the real one.
+			m_lClockStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			GameServer.ServerState.Clock = () => m_lClockStart + (long)Time.realtimeSinceStartup;
+		}
+
+		/// <summary>
+		/// Ends the program as the game's own restart clears it, then empties the engine: the next
+		/// boot is a new start of the program (a test's "leave and come back" on the same device).
+		/// The game's restart keeps the reward singletons (the same program goes on), so they are
+		/// dropped with their listeners, and so are the listeners of the ended objects; the server's
+		/// clock keeps the time gone by.
+		/// </summary>
+		protected void ClearGame()
+		{
+			RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnGameRestart);
+			// In the restart's scene, as the restarter clears the game there.
+			Scenes.BuildLevel("Restart");
+			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
+			if (SingletonClass<DailyQuestController>.HasInstance())
+			{
+				DailyQuestController.GetInstance().Clear();
+				RenrenorTriggerManager.RemoveEvent(DailyQuestController.GetInstance());
+			}
+			SingletonClass<DailyQuestController>.m_pInstance = null;
+			SingletonClass<OffersManager>.m_pInstance = null;
+			m_lClockStart += (long)Time.realtimeSinceStartup;
+			EnginePlayer.Reset();
+			FieldInfo pDelegate = typeof(RenrenorTriggerEvent).GetField("m_delEvent", BindingFlags.Instance | BindingFlags.NonPublic);
+			var vEvents = (System.Collections.Generic.Dictionary<RenrenorTriggerManager.EVENT, System.Collections.Generic.List<RenrenorTriggerEvent>>)typeof(RenrenorTriggerManager).GetField("m_dEvents", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			foreach (System.Collections.Generic.List<RenrenorTriggerEvent> vList in vEvents.Values)
+				vList.RemoveAll(pListener => ((Delegate)pDelegate.GetValue(pListener)).Target is UnityEngine.Object);
 		}
 
 		/// <summary>
@@ -106,15 +149,10 @@ namespace Solmevio.Tests
 			Assert.True(bDone(), "condition not reached in " + fSeconds + " s");
 		}
 
-		/// <summary>
-		/// The game's singletons are cleared as the game's own restart clears them, so the next test
-		/// boots a fresh game.
-		/// </summary>
 		public override void Dispose()
 		{
-			GameRestarter pRestarter = UnityEngine.Object.FindObjectOfType<GameRestarter>();
-			if (pRestarter != null)
-				pRestarter.ClearStatics();
+			ClearGame();
+			GameServer.ServerState.Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			EnginePlayer.BuildLevel = null;
 			base.Dispose();
 		}

@@ -9,21 +9,6 @@ namespace Solmevio.Tests
 {
 	public class PlayTests : GameTest
 	{
-		/// <summary>
-		/// The game's own restart clears its statics (player, popups, tutorials, friends), so the
-		/// next test boots anew.
-		/// </summary>
-		public override void Dispose()
-		{
-			if (UnityEngine.Object.FindObjectOfType<GameRestarter>() != null)
-			{
-				GameRestarter.Restart();
-				RunUntilReal(() => Application.loadedLevelName == "Loadmap");
-			}
-			base.Dispose();
-		}
-
-
 		/// <summary>A tap: the handler the button is wired to.</summary>
 		static object Tap(object pTarget, string sMethod, params object[] vArgs)
 		{

@@ -96,33 +96,6 @@ namespace Solmevio.Tests
 			RunUntilReal(() => iPassed >= 0, 20f);
 			return iPassed;
 		}
-
-		/// <summary>
-		/// The reward singletons the game's restart keeps are dropped with their quests' listeners,
-		/// so the next test boots a fresh game; listeners of the ended scene's objects are dropped
-		/// with them.
-		/// </summary>
-		public override void Dispose()
-		{
-			if (SingletonClass<DailyQuestController>.HasInstance())
-			{
-				DailyQuestController.GetInstance().Clear();
-				RenrenorTriggerManager.RemoveEvent(DailyQuestController.GetInstance());
-			}
-			SingletonClass<DailyQuestController>.m_pInstance = null;
-			SingletonClass<OffersManager>.m_pInstance = null;
-			EnginePlayer.FrameTime = 1f / 30f;
-			base.Dispose();
-			IDictionary vEvents = (IDictionary)typeof(RenrenorTriggerManager).GetField("m_dEvents", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			foreach (IList vList in vEvents.Values)
-			{
-				for (int i = vList.Count - 1; i >= 0; i--)
-				{
-					if (Get<System.Delegate>(vList[i], "m_delEvent").Target is Object)
-						vList.RemoveAt(i);
-				}
-			}
-		}
 		#endregion
 
 		#region Achievements

@@ -8,28 +8,13 @@ namespace Solmevio.Tests
 	public class ShopTests : GameTest
 	{
 		/// <summary>
-		/// The game's singletons outlive the engine's reset: they are cleared as the game's restart
-		/// clears them, before and after each test, so each test starts as a fresh start on a new
-		/// device (a new player) and leaves none of its game behind.
+		/// The store's answers a test set and the language it chose are the device's defaults again.
 		/// </summary>
-		public ShopTests()
-		{
-			ClearGame();
-		}
-
 		public override void Dispose()
 		{
 			GoogleIAB.ResetAnswers();
 			Lokaki.SetCurrentLanguage(Lokaki.LANGUAGES.English);
-			ClearGame();
 			base.Dispose();
-		}
-
-		static void ClearGame()
-		{
-			Scenes.BuildLevel("Restart");
-			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
-			EnginePlayer.Reset();
 		}
 
 		/// <summary>A tap on a button wired in a prefab: the handler method it sends.</summary>
