@@ -907,8 +907,15 @@ namespace UnityEngine
 		#region Placeholders
 
 		/// <summary>
+		/// How deep a placeholder's blank children are themselves filled (a stored prefab's nested
+		/// controls hold their own references; the bound only stops types that refer to themselves).
+		/// </summary>
+		private const int PLACEHOLDER_LEVELS = 8;
+
+		/// <summary>
 		/// A blank prefab: a template object (not in the scene) named sName, carrying the game's script of
-		/// that name if there is one, its empty serialized references filled with blank children.
+		/// that name if there is one, its empty serialized references filled with blank children, whose
+		/// scripts' references are filled alike.
 		/// </summary>
 		internal static GameObject MakePlaceholderPrefab(string sName)
 		{
@@ -917,7 +924,7 @@ namespace UnityEngine
 			if (scriptType != null && typeof(MonoBehaviour).IsAssignableFrom(scriptType) && !scriptType.IsAbstract && !scriptType.ContainsGenericParameters)
 			{
 				Component pScript = pPrefab.AddComponent(scriptType);
-				if (pScript != null) FillPlaceholderFields(pScript, true);
+				if (pScript != null) FillPlaceholderFields(pScript, PLACEHOLDER_LEVELS);
 			}
 			else
 			{
@@ -930,15 +937,17 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Fills the script's null serialized fields as a stored prefab has them: strings empty, arrays and
-		/// lists empty, art blank, and (when bWithChildren) game objects and components as blank children.
+		/// lists empty, art blank, and (iLevels above 0) game objects and components as blank children, filled
+		/// in turn with one level less.
 		/// </summary>
-		private static void FillPlaceholderFields(Component pScript, bool bWithChildren)
+		private static void FillPlaceholderFields(Component pScript, int iLevels)
 		{
-			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, bWithChildren, 0);
+			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, iLevels, 0);
 		}
 
-		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, bool bWithChildren, int iDepth)
+		private static void FillPlaceholderFields(object pTarget, List<FieldInfo> vFields, Component pScript, int iLevels, int iDepth)
 		{
+			bool bWithChildren = iLevels > 0;
 			foreach (FieldInfo pField in vFields)
 			{
 				if (pField.GetValue(pTarget) != null) continue;
@@ -950,23 +959,23 @@ namespace UnityEngine
 				else if (type == typeof(Texture2D) || type == typeof(Texture)) pValue = Texture2D.Blank(pField.Name);
 				else if (type == typeof(Material)) pValue = new Material(pField.Name);
 				else if (type == typeof(AudioClip)) pValue = AudioClip.Blank(pField.Name);
-				else if (bWithChildren && type == typeof(GameObject)) pValue = MakePlaceholderChild(pScript, pField.Name, null);
+				else if (bWithChildren && type == typeof(GameObject)) pValue = MakePlaceholderChild(pScript, pField.Name, null, iLevels);
 				else if (bWithChildren && typeof(Component).IsAssignableFrom(type))
 				{
 					Type concrete = ConcreteComponentType(type);
-					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete);
+					if (concrete != null) pValue = MakePlaceholderChild(pScript, pField.Name, concrete, iLevels);
 				}
 				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false) && iDepth < 3)
 				{
 					// The engine always makes a serializable class field's object, its own fields filled alike.
 					pValue = NewSerializable(type);
-					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, bWithChildren, iDepth + 1);
+					FillPlaceholderFields(pValue, SerializableClassFields(type), pScript, iLevels, iDepth + 1);
 				}
 				if (pValue != null) pField.SetValue(pTarget, pValue);
 			}
 		}
 
-		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType)
+		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType, int iLevels)
 		{
 			GameObject pChild = new GameObject(sName, true);
 			pChild.m_pTransform.m_pParent = pOwner.transform;
@@ -974,7 +983,7 @@ namespace UnityEngine
 			if (componentType == null) return pChild;
 			if (componentType == typeof(Transform)) return pChild.m_pTransform;
 			Component pComponent = pChild.AddComponent(componentType);
-			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, false);
+			if (pComponent is MonoBehaviour) FillPlaceholderFields(pComponent, iLevels - 1);
 			return pComponent;
 		}
 
