@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): legacy Animation with its states and clips. Nothing is animated:
-// playing a clip marks it playing for the clip's length (game time, times the state's speed).
+// playing a clip marks it playing for the clip's length (game time, times the state's speed), and the events
+// placed on the clip are sent, as the clip's time passes them, to the scripts of the animated object.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,15 +27,28 @@ namespace UnityEngine
 
 	public sealed class AnimationClip : Object
 	{
+		private readonly List<AnimationEvent> m_vEvents = new List<AnimationEvent>();
+
 		public float length { get; set; }
+
+		public AnimationEvent[] events
+		{
+			get { return m_vEvents.ToArray(); }
+			set { m_vEvents.Clear(); m_vEvents.AddRange(value); }
+		}
+
+		public void AddEvent(AnimationEvent pEvent) { m_vEvents.Add(pEvent); }
 	}
 
 	/// <summary>
-	/// An event placed on a clip; it carries the values given to the called method.
+	/// An event placed on a clip: the method it calls at its time, and the values given to it.
 	/// </summary>
 	public sealed class AnimationEvent
 	{
 		public float time { get; set; }
+		public string functionName { get; set; }
+		public int intParameter { get; set; }
+		public float floatParameter { get; set; }
 		public string stringParameter { get; set; }
 		public Object objectReferenceParameter { get; set; }
 	}
@@ -110,6 +124,30 @@ namespace UnityEngine
 			m_fStartTime = fGameTime;
 			m_bEnabled = true;
 			weight = 1f;
+			m_fEventsDoneTime = -1f;
+		}
+
+		/// <summary>
+		/// The clip time up to which the clip's events were sent.
+		/// </summary>
+		private float m_fEventsDoneTime = -1f;
+
+		/// <summary>
+		/// The clip's events whose time the state passed since the last call, in time order; false
+		/// once the state has stopped or run its length with all its events sent.
+		/// </summary>
+		internal bool TakeDueEvents(List<AnimationEvent> vDue)
+		{
+			if (!m_bEnabled || clip == null) return false;
+			float fTime = time;
+			if (fTime < 0f) return true;
+			float fUpTo = Math.Min(fTime, length);
+			List<AnimationEvent> vEvents = new List<AnimationEvent>(clip.events);
+			vEvents.Sort((a, b) => a.time.CompareTo(b.time));
+			foreach (AnimationEvent pEvent in vEvents)
+				if (pEvent.time > m_fEventsDoneTime && pEvent.time <= fUpTo) vDue.Add(pEvent);
+			m_fEventsDoneTime = fUpTo;
+			return fTime < length;
 		}
 
 		public void AddMixingTransform(Transform pMix) { }
@@ -131,6 +169,12 @@ namespace UnityEngine
 		}
 
 		#region Clips
+
+		public void AddClip(AnimationClip pClip, string sNewName)
+		{
+			m_vStates.RemoveAll(s => s.name == sNewName);
+			m_vStates.Add(new AnimationState(sNewName, pClip));
+		}
 
 		public AnimationState this[string sName] { get { return Find(sName); } }
 
@@ -186,6 +230,7 @@ namespace UnityEngine
 			foreach (AnimationState pOther in m_vStates)
 				if (pOther != pState && (eMode == PlayMode.StopAll || pOther.layer == pState.layer)) pOther.enabled = false;
 			pState.StartAt(Time.time);
+			WatchEvents(pState);
 			return true;
 		}
 
@@ -200,7 +245,11 @@ namespace UnityEngine
 		{
 			AnimationState pState = Find(sName);
 			if (pState == null) return;
-			if (!pState.enabled) pState.StartAt(Time.time);
+			if (!pState.enabled)
+			{
+				pState.StartAt(Time.time);
+				WatchEvents(pState);
+			}
 			pState.weight = fTargetWeight;
 		}
 
@@ -229,6 +278,7 @@ namespace UnityEngine
 			pQueued.StartAt(fStart);
 			m_vStates.RemoveAll(s => s.name == sName && s != pSource && !s.enabled);
 			m_vStates.Add(pQueued);
+			WatchEvents(pQueued);
 			return pQueued;
 		}
 
@@ -260,6 +310,74 @@ namespace UnityEngine
 		}
 
 		public void Sample() { }
+
+		#endregion
+
+		#region Events
+
+		private static readonly List<Animation> s_vWatched = new List<Animation>();
+		private readonly List<AnimationState> m_vWatchedStates = new List<AnimationState>();
+
+		private void WatchEvents(AnimationState pState)
+		{
+			if (pState.clip == null || pState.clip.events.Length == 0) return;
+			if (!m_vWatchedStates.Contains(pState)) m_vWatchedStates.Add(pState);
+			if (!s_vWatched.Contains(this)) s_vWatched.Add(this);
+		}
+
+		/// <summary>
+		/// Run by the frame loop after Update: each playing clip's events that its time passed are sent
+		/// to the scripts of the animated object (the method's parameter, if any, takes the event's int,
+		/// float, string, object or the event itself).
+		/// </summary>
+		internal static void SendEvents()
+		{
+			foreach (Animation pAnimation in s_vWatched.ToArray())
+			{
+				if (IsNull(pAnimation) || !pAnimation.gameObject.activeInHierarchy)
+				{
+					s_vWatched.Remove(pAnimation);
+					continue;
+				}
+				List<AnimationEvent> vDue = new List<AnimationEvent>();
+				foreach (AnimationState pState in pAnimation.m_vWatchedStates.ToArray())
+				{
+					if (!pState.TakeDueEvents(vDue)) pAnimation.m_vWatchedStates.Remove(pState);
+				}
+				if (pAnimation.m_vWatchedStates.Count == 0) s_vWatched.Remove(pAnimation);
+				foreach (AnimationEvent pEvent in vDue)
+					SendEvent(pAnimation.gameObject, pEvent);
+			}
+		}
+
+		internal static void ClearEvents() { s_vWatched.Clear(); }
+
+		private static void SendEvent(GameObject pObject, AnimationEvent pEvent)
+		{
+			foreach (Component pComponent in pObject.GetComponents<MonoBehaviour>())
+			{
+				MonoBehaviour pScript = (MonoBehaviour)pComponent;
+				for (Type t = pScript.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				{
+					System.Reflection.MethodInfo pMethod = null;
+					foreach (System.Reflection.MethodInfo pCandidate in t.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+						if (pCandidate.Name == pEvent.functionName && pCandidate.GetParameters().Length <= 1) { pMethod = pCandidate; break; }
+					if (pMethod == null) continue;
+					object pArgument = null;
+					if (pMethod.GetParameters().Length == 1)
+					{
+						Type parameterType = pMethod.GetParameters()[0].ParameterType;
+						if (parameterType == typeof(int)) pArgument = pEvent.intParameter;
+						else if (parameterType == typeof(float)) pArgument = pEvent.floatParameter;
+						else if (parameterType == typeof(string)) pArgument = pEvent.stringParameter;
+						else if (parameterType == typeof(AnimationEvent)) pArgument = pEvent;
+						else pArgument = pEvent.objectReferenceParameter;
+					}
+					EnginePlayer.Invoke(pScript, pMethod, pArgument);
+					break;
+				}
+			}
+		}
 
 		#endregion
 	}

@@ -119,6 +119,12 @@ namespace UnityEngine
 		private static readonly List<string> s_vLevelNames = new List<string>();
 		private static bool s_bQuitNotified;
 
+		/// <summary>
+		/// The fingers on the device's touch screen this frame (Input.touches); empty unless a test puts
+		/// one there, as a player's finger would be.
+		/// </summary>
+		public static Touch[] Touches = new Touch[0];
+
 		internal static List<GameObject> SceneObjects() { return s_vObjects; }
 
 		internal static void RegisterGameObject(GameObject pObject) { s_vObjects.Add(pObject); }
@@ -129,7 +135,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Runs one frame: time, Start of new scripts, FixedUpdate, Update, coroutines, Invoke timers,
-		/// LateUpdate, end-of-frame coroutines, a pending level load, then the deferred Destroys.
+		/// animation events, LateUpdate, end-of-frame coroutines, a pending level load, then the deferred Destroys.
 		/// </summary>
 		public static void Step()
 		{
@@ -146,6 +152,7 @@ namespace UnityEngine
 			CallOnScripts("Update");
 			ResumeCoroutines(CoroutinePass.Normal);
 			RunInvokes();
+			Animation.SendEvents();
 			CallOnScripts("LateUpdate");
 			ResumeCoroutines(CoroutinePass.EndOfFrame);
 			LoadPendingLevel();
@@ -206,6 +213,8 @@ namespace UnityEngine
 			s_vPendingDestroys.Clear();
 			s_vLevelNames.Clear();
 			s_bQuitNotified = false;
+			Touches = new Touch[0];
+			Animation.ClearEvents();
 			Resources.ClearCache();
 			PlayerPrefs.ClearCache();
 			Time.ResetTime();
@@ -907,19 +916,31 @@ namespace UnityEngine
 		#region Placeholders
 
 		/// <summary>
+		/// What a prefab holds, by the prefab's name, where it is not the blank one below: the prefabs are
+		/// not here, so the host puts on the blank template the components its scenes' prefabs carry.
+		/// </summary>
+		public static readonly Dictionary<string, Action<GameObject>> PrefabBuilders = new Dictionary<string, Action<GameObject>>();
+
+		/// <summary>
 		/// How deep a placeholder's blank children are themselves filled (a stored prefab's nested
 		/// controls hold their own references; the bound only stops types that refer to themselves).
 		/// </summary>
-		private const int PLACEHOLDER_LEVELS = 8;
+		public const int PLACEHOLDER_LEVELS = 8;
 
 		/// <summary>
-		/// A blank prefab: a template object (not in the scene) named sName, carrying the game's script of
-		/// that name if there is one, its empty serialized references filled with blank children, whose
+		/// A blank prefab: a template object (not in the scene) named sName, made by its PrefabBuilders
+		/// entry if it has one, else carrying the game's script of that name if there is one, its empty serialized references filled with blank children, whose
 		/// scripts' references are filled alike.
 		/// </summary>
 		internal static GameObject MakePlaceholderPrefab(string sName)
 		{
 			GameObject pPrefab = new GameObject(sName, true);
+			Action<GameObject> delBuild;
+			if (PrefabBuilders.TryGetValue(sName, out delBuild))
+			{
+				delBuild(pPrefab);
+				return pPrefab;
+			}
 			Type scriptType = typeof(GameObject).Assembly.GetType(sName, false);
 			if (scriptType != null && typeof(MonoBehaviour).IsAssignableFrom(scriptType) && !scriptType.IsAbstract && !scriptType.ContainsGenericParameters)
 			{
@@ -940,7 +961,7 @@ namespace UnityEngine
 		/// lists empty, art blank, and (iLevels above 0) game objects and components as blank children, filled
 		/// in turn with one level less.
 		/// </summary>
-		private static void FillPlaceholderFields(Component pScript, int iLevels)
+		public static void FillPlaceholderFields(Component pScript, int iLevels)
 		{
 			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, iLevels, 0);
 		}

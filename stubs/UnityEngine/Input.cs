@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Input and the on-screen keyboard. The stand-in device has no
-// touches, keys or mouse: the game is driven by calling its own handlers.
+// Stand-in for the Unity engine (UnityEngine): Input and the on-screen keyboard. The stand-in device has a
+// touch screen and no keys or mouse: the touches on it are the ones a test puts there (EnginePlayer.Touches);
+// otherwise the game is driven by calling its own handlers.
 using System;
 
 namespace UnityEngine
@@ -32,11 +33,15 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static int touchCount { get { return 0; } }
-		public static Touch[] touches { get { return new Touch[0]; } }
+		public static int touchCount { get { return EnginePlayer.Touches.Length; } }
+		public static Touch[] touches { get { return (Touch[])EnginePlayer.Touches.Clone(); } }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
-		public static Touch GetTouch(int iIndex) { throw new ArgumentException("Index out of bounds."); }
+		public static Touch GetTouch(int iIndex)
+		{
+			if (iIndex < 0 || iIndex >= EnginePlayer.Touches.Length) throw new ArgumentException("Index out of bounds.");
+			return EnginePlayer.Touches[iIndex];
+		}
 		public static bool GetKey(KeyCode eKey) { return false; }
 		public static bool GetKeyDown(KeyCode eKey) { return false; }
 		public static bool GetKeyUp(KeyCode eKey) { return false; }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): colliders, rigidbodies, layers and Physics. There is no physics
-// simulation: parts hold what is set on them, and Physics queries hit nothing.
+// simulation: parts hold what is set on them; Physics queries (rays, lines, spheres) test the world boxes of
+// the active colliders of the scene.
 using System;
 using System.Collections.Generic;
 
@@ -181,29 +182,103 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Physics queries: nothing is simulated, so a ray or a sphere hits nothing.
+	/// Physics queries: nothing is simulated; a ray, a line or a sphere is tested against the world box
+	/// (bounds) of every enabled collider of an active object in the scene whose layer is in the mask.
+	/// As in the engine, a ray does not hit a collider it starts inside.
 	/// </summary>
 	public static class Physics
 	{
-		public static bool Raycast(Ray pRay, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { pHit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray pRay, float fDistance) { return false; }
-		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { return false; }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { return false; }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { return false; }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { pHit = new RaycastHit(); return false; }
+		public const int IgnoreRaycastLayer = 1 << 2;
+		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+		public const int AllLayers = ~0;
 
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { return false; }
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { return false; }
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit, int iLayerMask) { pHit = new RaycastHit(); return false; }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit) { return Cast(pRay.origin, pRay.direction, float.PositiveInfinity, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { return Cast(pRay.origin, pRay.direction, fDistance, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask) { return Cast(pRay.origin, pRay.direction, fDistance, iLayerMask, out pHit); }
+		public static bool Raycast(Ray pRay, float fDistance) { RaycastHit pHit; return Cast(pRay.origin, pRay.direction, fDistance, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { RaycastHit pHit; return Cast(pRay.origin, pRay.direction, fDistance, iLayerMask, out pHit); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { RaycastHit pHit; return Cast(vOrigin, vDirection, fDistance, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { RaycastHit pHit; return Cast(vOrigin, vDirection, fDistance, iLayerMask, out pHit); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { return Cast(vOrigin, vDirection, fDistance, iLayerMask, out pHit); }
 
-		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius) { return new Collider[0]; }
-		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return new Collider[0]; }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { RaycastHit pHit; return Linecast(vStart, vEnd, out pHit, DefaultRaycastLayers); }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { RaycastHit pHit; return Linecast(vStart, vEnd, out pHit, iLayerMask); }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit) { return Linecast(vStart, vEnd, out pHit, DefaultRaycastLayers); }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit, int iLayerMask) { return Cast(vStart, vEnd - vStart, (vEnd - vStart).magnitude, iLayerMask, out pHit); }
 
-		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return false; }
-		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return false; }
+		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius) { return OverlapSphere(vPosition, fRadius, AllLayers); }
+
+		/// <summary>
+		/// The colliders whose box touches or lies inside the sphere.
+		/// </summary>
+		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius, int iLayerMask)
+		{
+			List<Collider> vFound = new List<Collider>();
+			foreach (Collider pCollider in Colliders(iLayerMask))
+			{
+				Bounds pBounds = pCollider.bounds;
+				Vector3 vMin = pBounds.min, vMax = pBounds.max;
+				Vector3 vClosest = new Vector3(Mathf.Clamp(vPosition.x, vMin.x, vMax.x), Mathf.Clamp(vPosition.y, vMin.y, vMax.y), Mathf.Clamp(vPosition.z, vMin.z, vMax.z));
+				if ((vClosest - vPosition).sqrMagnitude <= fRadius * fRadius) vFound.Add(pCollider);
+			}
+			return vFound.ToArray();
+		}
+
+		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return OverlapSphere(vPosition, fRadius, AllLayers).Length > 0; }
+		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return OverlapSphere(vPosition, fRadius, iLayerMask).Length > 0; }
+
+		private static List<Collider> Colliders(int iLayerMask)
+		{
+			List<Collider> vColliders = new List<Collider>();
+			foreach (GameObject pObject in EnginePlayer.SceneObjects())
+			{
+				if (pObject.m_bDestroyed || !pObject.activeInHierarchy || (iLayerMask & (1 << (pObject.layer & 31))) == 0) continue;
+				foreach (Component pComponent in pObject.m_vComponents)
+				{
+					if (pComponent is Collider pCollider && pCollider.enabled) vColliders.Add(pCollider);
+				}
+			}
+			return vColliders;
+		}
+
+		/// <summary>
+		/// The nearest box the ray enters within fDistance (slab test), with the entry point and the
+		/// normal of the face it enters by.
+		/// </summary>
+		private static bool Cast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask, out RaycastHit pHit)
+		{
+			pHit = new RaycastHit();
+			Vector3 vDir = vDirection.normalized;
+			if (vDir == Vector3.zero) return false;
+			bool bHit = false;
+			foreach (Collider pCollider in Colliders(iLayerMask))
+			{
+				Bounds pBounds = pCollider.bounds;
+				float fNear = float.NegativeInfinity, fFar = float.PositiveInfinity;
+				int iAxis = -1;
+				bool bMiss = false;
+				for (int i = 0; i < 3 && !bMiss; i++)
+				{
+					float fMin = pBounds.min[i], fMax = pBounds.max[i];
+					if (Math.Abs(vDir[i]) < 1e-8f)
+					{
+						bMiss = vOrigin[i] < fMin || vOrigin[i] > fMax;
+						continue;
+					}
+					float t1 = (fMin - vOrigin[i]) / vDir[i], t2 = (fMax - vOrigin[i]) / vDir[i];
+					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+					if (t1 > fNear) { fNear = t1; iAxis = i; }
+					if (t2 < fFar) fFar = t2;
+					bMiss = fNear > fFar;
+				}
+				if (bMiss || iAxis < 0 || fNear < 0f || fNear > fDistance || (bHit && fNear >= pHit.distance)) continue;
+				Vector3 vNormal = Vector3.zero;
+				vNormal[iAxis] = vDir[iAxis] > 0f ? -1f : 1f;
+				pHit = new RaycastHit { point = vOrigin + vDir * fNear, normal = vNormal, distance = fNear, collider = pCollider };
+				bHit = true;
+			}
+			return bHit;
+		}
 	}
 
 	#endregion
