@@ -16,6 +16,107 @@ public static class Scenes
 	public static string[] ServerList = new string[0];
 
 	/// <summary>
+	/// The battle units' prefabs ("Battle_" + hero, "BattleUnity_" + troop, as ResourceDefs names
+	/// them): the unit's class (a hero's own class; for a troop that strikes at close range, range 5
+	/// in EnemyConfigs, the plain enemy, for one that shoots from further the ranged enemy) and the
+	/// parts it works with.
+	/// </summary>
+	static Scenes()
+	{
+		Dictionary<HeroType, System.Type> vHeroes = new Dictionary<HeroType, System.Type>
+		{
+			{ HeroType.HERO_MAXIMUS, typeof(Maximus) },
+			{ HeroType.HERO_IRONLADY, typeof(IronLady) },
+			{ HeroType.HERO_TESLA, typeof(Phantom) },
+			{ HeroType.HERO_CHARGER, typeof(Maximus_Charger) },
+			{ HeroType.HERO_STICKS, typeof(Sticks) },
+			{ HeroType.HERO_BAD_TESLA, typeof(TeslaPhantom) },
+			{ HeroType.HERO_StanceChanger, typeof(StanceChanger) },
+		};
+		foreach (KeyValuePair<HeroType, System.Type> pHero in vHeroes)
+			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value);
+		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER })
+			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy));
+		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_BINITH, EnemyType.ENEMY_BIRD, EnemyType.ENEMY_HEALER })
+			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseRangeEnemy));
+		UnitPrefab(ResourceDefs.GetEnemyPrefabPath(EnemyType.ENEMY_MANTIS), typeof(PrayingMantis));
+
+		// Each hero skill's prefab carries the skill's class.
+		foreach (System.Type skillType in typeof(BaseSkill).Assembly.GetTypes())
+		{
+			if (!typeof(BaseSkill).IsAssignableFrom(skillType) || skillType.IsAbstract || skillType == typeof(SkillWrapperBase) || skillType == typeof(ConsumableSkill))
+				continue;
+			SkillType eSkill = ((BaseSkill)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(skillType)).GetSkillType();
+			string sPath = ResourceDefs.GetSkillPrefab(eSkill);
+			System.Type prefabType = skillType;
+			EnginePlayer.PrefabBuilders[sPath.Substring(sPath.LastIndexOf('/') + 1)] = pPrefab => EnginePlayer.FillPlaceholderFields(pPrefab.AddComponent(prefabType), 0);
+		}
+
+		// The victory popup's row of buttons is laid out by its container.
+		EnginePlayer.PrefabBuilders[typeof(WinBattlePopup).Name] = pPrefab =>
+		{
+			WinBattlePopup pPopup = pPrefab.AddComponent<WinBattlePopup>();
+			EnginePlayer.FillPlaceholderFields(pPopup, EnginePlayer.PLACEHOLDER_LEVELS);
+			((Transform)GetField(pPopup, "m_tButtons")).gameObject.AddComponent<UIContainer>();
+		};
+
+		// The units' health bars' pool, by the name DorvenexPools finds it with.
+		EnginePlayer.PrefabBuilders["HealthBarPool"] = pPrefab =>
+		{
+			SpawnPool pPool = pPrefab.AddComponent<SpawnPool>();
+			pPool.m_PoolName = "HealthBarPool";
+			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(HealthBarView).Name, typeof(GameObject)));
+		};
+	}
+
+	/// <summary>
+	/// A battle unit's prefab: the unit's class with the A* seeker it walks with, its body, its
+	/// target seeker, its attack part (a troop's melee or ranged attack; a hero's animation events)
+	/// and its animations. The animation clips last a second (a hit reaction a third), and each
+	/// attack clip strikes halfway, the event its attack part takes.
+	/// </summary>
+	private static void UnitPrefab(string sName, System.Type unitType)
+	{
+		EnginePlayer.PrefabBuilders[sName] = pPrefab =>
+		{
+			BaseEnemy pUnit = (BaseEnemy)pPrefab.AddComponent(unitType);
+			EnginePlayer.FillPlaceholderFields(pUnit, 0);
+			pUnit.m_KillWhenHasNoLife = true;
+			pUnit.m_pSeeker = pPrefab.AddComponent<Seeker>();
+			pUnit.m_pRigid = pPrefab.AddComponent<Rigidbody>();
+			SetField(pUnit, "m_pCollider", pPrefab.AddComponent<CapsuleCollider>());
+			SetField(pUnit, "m_pAnimationTrailControl", pPrefab.AddComponent<AnimationTrailControl>());
+			TargetSeeker pSeeker = pPrefab.AddComponent<TargetSeeker>();
+			pSeeker.m_pOwner = pUnit;
+			pUnit.m_TargetSeeker = pSeeker;
+
+			AnimationEvent pStrike = new AnimationEvent { time = 0.5f, intParameter = 1 };
+			if (pUnit is BaseHero)
+			{
+				pPrefab.AddComponent<AnimationEvents>();
+				pStrike.functionName = "OnAnimAttack";
+			}
+			else
+			{
+				BaseAttack pAttack = pUnit.m_IsRanged || unitType == typeof(BaseRangeEnemy) ? (BaseAttack)pPrefab.AddComponent<RangeAttackComponent>() : pPrefab.AddComponent<MeleeAttackComponent>();
+				EnginePlayer.FillPlaceholderFields(pAttack, 0);
+				pUnit.m_AttackComponent = pAttack;
+				pStrike.functionName = "OnAnimationAttack";
+			}
+			Animation pAnimation = pPrefab.AddComponent<Animation>();
+			foreach (string sClip in new string[] { "Idle", "Idle2", "Run", "Waiting", "Stunned", "Dying", "Jump", "Taunt", "Work" })
+				pAnimation.AddClip(new AnimationClip { name = sClip, length = 1f }, sClip);
+			pAnimation.AddClip(new AnimationClip { name = "TakeDamage", length = 1f / 3f }, "TakeDamage");
+			for (int i = 1; i <= 3; i++)
+			{
+				AnimationClip pAttackClip = new AnimationClip { name = "Attack0" + i, length = 1f };
+				pAttackClip.AddEvent(pStrike);
+				pAnimation.AddClip(pAttackClip, pAttackClip.name);
+			}
+		};
+	}
+
+	/// <summary>
 	/// Called by the engine stand-in after a level load ended the old level's objects (and by the
 	/// host for the first scene).
 	/// </summary>
@@ -83,6 +184,13 @@ public static class Scenes
 			pGameWorld.m_GUIName = typeof(BattleHudController).Name;
 			GameObject pHud = Resources.Load("Prefabs/Popup/" + pGameWorld.m_GUIName, typeof(GameObject)) as GameObject;
 			pHud.GetComponent<BattleHudController>().m_IsSingleton = true;
+			// The troop bar's pool holds the bar's troop button.
+			BattleTroopSelectionHelper pBar = pHud.GetComponent<BattleHudController>().GetBattleTroopSelectionHelper();
+			SetField(GetField(pBar, "m_poolTroopItems"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(TroopsItemData).Name, typeof(GameObject)));
+			// The damage medals (copper, silver, gold) each have an effect and a trail.
+			Component pMedals = (Component)GetField(pHud.GetComponent<BattleHudController>(), "m_pEnemyBaseDmg");
+			SetField(pMedals, "m_pMedalFX", Children<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
+			SetField(pMedals, "m_vMedalTrailFX", Children<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
 		}
 		GameObject pTarget = Child(pWorld, "CameraTarget");
 		BaseInputReceiver pReceiver = bManagement ? (BaseInputReceiver)pTarget.AddComponent<ManagementInputReceiver>() : pTarget.AddComponent<CameraInputReceiver>();
@@ -92,6 +200,14 @@ public static class Scenes
 		pCamera.m_TargetToFollow = pTarget.transform;
 		pCamera.m_bFollowTarget = true;
 		pCamera.m_initializeOnStart = true;
+		// The zoom range and heights the scene's camera is set with: zoom from -220 out to -400,
+		// which sets the camera 190 to 480 units high over its target, 200 and back at the start.
+		pCamera.m_fMaxZoomIn = 100f;
+		pCamera.m_fMaxZoomOut = 400f;
+		pCamera.m_fZoomXTimes = -220f;
+		pCamera.m_zoomTarget = -220f;
+		pCamera.m_fMaxCameraHeight = 800f;
+		pCamera.m_fMinCameraHeight = 50f;
 		pReceiver.m_camera = pCamera;
 		GameObject pMain = Child(pRig, "Main Camera");
 		pMain.tag = "MainCamera";
@@ -102,6 +218,36 @@ public static class Scenes
 		Root("AstarPath").AddComponent<AstarPath>();
 		Root("SpawnPoint");
 		BuildBuildingPools();
+		if (!bManagement)
+			BuildBattle();
+	}
+
+	/// <summary>
+	/// The ground's layer, the one a tap must hit for TroopsManager to drop a troop there.
+	/// </summary>
+	public const int GROUND_LAYER = 17;
+
+	/// <summary>
+	/// A battle's own objects: the ground (the terrain and the drop area around it, 250 units
+	/// across, BuildingsTileManager's limits) on the layer a drop hits; the troops manager that drops
+	/// the player's troops and hero where the ground is tapped, with the selection aura under it.
+	/// </summary>
+	private static void BuildBattle()
+	{
+		GameObject pGround = Root("Terrain");
+		pGround.layer = GROUND_LAYER;
+		pGround.AddComponent<BoxCollider>().size = new Vector3(250f, 0f, 250f);
+
+		// The pools the battle spawns from by name: the effects of a drop, of a move order, of a
+		// selection and of a death; the floating texts.
+		GameObject pPools = Root("BattlePools");
+		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool" })
+			ScenePool(pPools, sPool, typeof(ParticlePoolObject));
+		ScenePool(pPools, "TextInfoPool", typeof(GameTextInfo));
+
+		GameObject pTroops = Root("TroopsManager");
+		pTroops.AddComponent<TroopsManager>();
+		Child(pTroops, "SelectionAura").AddComponent<SelectionAura>();
 	}
 
 	/// <summary>
@@ -124,18 +270,36 @@ public static class Scenes
 
 	/// <summary>
 	/// The buildings' pools ("Building[Type]Pool", the name BuildingSettings gives), each with its
-	/// building's prefab: an inactive object carrying the building's class and settings, as the game
-	/// makes the prefab of the pools it creates itself.
+	/// building's prefab: an inactive object carrying the building's class (the one above, else the
+	/// class BaseBuilding.Create finds by the type's name) and settings, as the game makes the prefab
+	/// of the pools it creates itself; as a stored prefab, it has its body and falls when its health
+	/// runs out.
 	/// </summary>
 	private static void BuildBuildingPools()
 	{
 		GameObject pPools = Root("BuildingPools");
-		foreach (KeyValuePair<BUILDING_TYPE, System.Type> pPair in BUILDING_CLASSES)
+		foreach (BUILDING_TYPE eType in System.Enum.GetValues(typeof(BUILDING_TYPE)))
 		{
-			string sPoolName = new BuildingSettings(pPair.Key, 0).GetPoolName();
+			System.Type buildingType;
+			if (!BUILDING_CLASSES.TryGetValue(eType, out buildingType))
+				buildingType = typeof(BaseBuilding).Assembly.GetType(eType.ToString()) ?? typeof(BaseBuilding).Assembly.GetType(eType.ToString() + "Building");
+			if (buildingType == null || !buildingType.IsSubclassOf(typeof(BaseBuilding)))
+				continue;
+			string sPoolName = new BuildingSettings(eType, 0).GetPoolName();
+			if (pPools.transform.Find(sPoolName) != null)
+				continue;
 			GameObject pPrefab = Child(pPools, sPoolName + "Prefab");
 			pPrefab.SetActive(false);
-			((BaseBuilding)pPrefab.AddComponent(pPair.Value)).m_pBuildingSettings = new BuildingSettings(pPair.Key, 0);
+			BaseBuilding pBuilding = (BaseBuilding)pPrefab.AddComponent(buildingType);
+			pBuilding.m_pBuildingSettings = new BuildingSettings(eType, 0);
+			pBuilding.m_KillWhenHasNoLife = true;
+			// Its body: the box CreateColliders gives it (2.5 units a tile on each side) and a
+			// kinematic rigidbody.
+			float fHalf = 2.5f * pBuilding.m_pBuildingSettings.GetTileSize();
+			BoxCollider pBody = pPrefab.AddComponent<BoxCollider>();
+			pBody.size = new Vector3(fHalf * 2f, fHalf * 2f, fHalf * 2f);
+			pBody.center = new Vector3(0f, fHalf, 0f);
+			pPrefab.AddComponent<Rigidbody>().isKinematic = true;
 			SpawnPool pPool = Child(pPools, sPoolName).AddComponent<SpawnPool>();
 			pPool.m_PoolName = sPoolName;
 			pPool.m_PreloadInstances = false;
@@ -194,6 +358,29 @@ public static class Scenes
 		return pUiPanel;
 	}
 
+	/// <summary>
+	/// A pool of the scene, found by its name, whose prefab (an inactive object beside it) carries
+	/// the class it spawns.
+	/// </summary>
+	private static void ScenePool(GameObject pParent, string sName, System.Type itemType)
+	{
+		GameObject pItem = Child(pParent, sName + "Prefab");
+		pItem.SetActive(false);
+		EnginePlayer.FillPlaceholderFields(pItem.AddComponent(itemType), 0);
+		SpawnPool pPool = Child(pParent, sName).AddComponent<SpawnPool>();
+		pPool.m_PoolName = sName;
+		pPool.m_PreloadInstances = false;
+		SetField(pPool, "m_Prefab", pItem);
+	}
+
+	private static T[] Children<T>(GameObject pParent, string sName, int iCount) where T : Component
+	{
+		T[] vChildren = new T[iCount];
+		for (int i = 0; i < iCount; i++)
+			vChildren[i] = Child(pParent, sName + i).AddComponent<T>();
+		return vChildren;
+	}
+
 	private static GameObject Root(string sName)
 	{
 		GameObject pObject = new GameObject(sName);
@@ -216,6 +403,15 @@ public static class Scenes
 		for (; pField == null && type != null; type = type.BaseType)
 			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
 		pField.SetValue(pTarget, pValue);
+	}
+
+	private static object GetField(object pTarget, string sField)
+	{
+		System.Type type = pTarget.GetType();
+		System.Reflection.FieldInfo pField = null;
+		for (; pField == null && type != null; type = type.BaseType)
+			pField = type.GetField(sField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+		return pField.GetValue(pTarget);
 	}
 
 	/// <summary>
