@@ -44,10 +44,15 @@ public class UnitsManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Forgets every unit (the scene is closing).
+	/// Forgets every unit (the scene is closing), and the buildings' entries in the base's building
+	/// lists that AddBuilding made.
 	/// </summary>
 	public void Clear()
 	{
+		if (BuildingsInfoManager.HasInstance())
+		{
+			BuildingsInfoManager.GetInstance().Clear();
+		}
 		m_pBuildings.Clear();
 		m_pEnemies.Clear();
 		m_pDefensors.Clear();
