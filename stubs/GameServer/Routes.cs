@@ -799,7 +799,9 @@ namespace GameServer
 		/// A battle's save (saveAttackLog, updateAttackLog, sent again during the battle): the log
 		/// gets its id on the first save; each save moves the stolen increment from the defender to
 		/// the attacker and keeps the attacker's army and heroes and the defender's base; the
-		/// trophies change once, when the battle is finished. The answer holds the log id and the
+		/// trophies change once, when the battle is finished, by the log's trophy result (the
+		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
+		/// it and the defender loses it. The answer holds the log id and the
 		/// attacker's player save, which the client takes over.
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
@@ -837,10 +839,11 @@ namespace GameServer
 			if (Json.ToBool(JsonValue.Create(pRequest.Get("battle_finished", "False"))) && !pRecord.m_bFinished)
 			{
 				pRecord.m_bFinished = true;
-				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + pRequest.GetInt("attacker_sugar", 0)));
+				int iTrophies = Json.ToInt(pLog["iTrophy"], 0);
+				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
 				if (pDefender != null && pDefender != pAttacker)
-					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") + pRequest.GetInt("defender_sugar", 0)));
+					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") - iTrophies));
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
