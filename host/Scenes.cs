@@ -229,8 +229,9 @@ public static class Scenes
 
 	/// <summary>
 	/// A battle's own objects: the ground (the terrain and the drop area around it, 250 units
-	/// across, BuildingsTileManager's limits) on the layer a drop hits; the troops manager that drops
-	/// the player's troops and hero where the ground is tapped, with the selection aura under it.
+	/// across, BuildingsTileManager's limits) on the layer a drop hits; the pools the battle spawns
+	/// from by name; the units' pools; the troops manager that drops the player's troops and hero
+	/// where the ground is tapped, with the selection aura under it.
 	/// </summary>
 	private static void BuildBattle()
 	{
@@ -244,6 +245,9 @@ public static class Scenes
 		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool" })
 			ScenePool(pPools, sPool, typeof(ParticlePoolObject));
 		ScenePool(pPools, "TextInfoPool", typeof(GameTextInfo));
+
+		// The units' pools, made on the scene's start for the army the player brings.
+		Root("UnitsInitializer").AddComponent<UnitsInitializer>();
 
 		GameObject pTroops = Root("TroopsManager");
 		pTroops.AddComponent<TroopsManager>();
