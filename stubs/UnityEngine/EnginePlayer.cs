@@ -134,7 +134,7 @@ namespace UnityEngine
 		#region Frame loop
 
 		/// <summary>
-		/// Runs one frame: time, Start of new scripts, FixedUpdate, Update, coroutines, Invoke timers,
+		/// Runs one frame: time, Start of new scripts, FixedUpdate and the physics step's trigger messages, Update, coroutines, Invoke timers,
 		/// animation events, LateUpdate, end-of-frame coroutines, a pending level load, then the deferred Destroys.
 		/// </summary>
 		public static void Step()
@@ -146,6 +146,7 @@ namespace UnityEngine
 				Time.s_fFixedTime += Time.fixedDeltaTime;
 				Time.s_bInFixedStep = true;
 				CallOnScripts("FixedUpdate");
+				Physics.SendTriggers();
 				ResumeCoroutines(CoroutinePass.Fixed);
 				Time.s_bInFixedStep = false;
 			}
@@ -215,6 +216,7 @@ namespace UnityEngine
 			s_bQuitNotified = false;
 			Touches = new Touch[0];
 			Animation.ClearEvents();
+			Physics.ClearTriggers();
 			Resources.ClearCache();
 			PlayerPrefs.ClearCache();
 			Time.ResetTime();
@@ -994,6 +996,14 @@ namespace UnityEngine
 				}
 				if (pValue != null) pField.SetValue(pTarget, pValue);
 			}
+		}
+
+		/// <summary>
+		/// A blank child of a prefab being built (for PrefabBuilders).
+		/// </summary>
+		public static GameObject AddPrefabChild(GameObject pPrefab, string sName)
+		{
+			return (GameObject)MakePlaceholderChild(pPrefab.transform, sName, null, 0);
 		}
 
 		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType, int iLevels)

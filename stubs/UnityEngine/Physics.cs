@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): colliders, rigidbodies, layers and Physics. There is no physics
-// simulation: parts hold what is set on them; Physics queries (rays, lines, spheres) test the world boxes of
-// the active colliders of the scene.
+// simulation (nothing moves or collides): parts hold what is set on them; Physics queries (rays, lines, spheres)
+// test the world boxes of the active colliders of the scene, and each physics step sends the trigger messages
+// (OnTriggerEnter, OnTriggerStay, OnTriggerExit) of the trigger colliders whose boxes meet another collider's.
 using System;
 using System.Collections.Generic;
 
@@ -226,6 +227,91 @@ namespace UnityEngine
 
 		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return OverlapSphere(vPosition, fRadius, AllLayers).Length > 0; }
 		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return OverlapSphere(vPosition, fRadius, iLayerMask).Length > 0; }
+
+		#region Triggers
+
+		private static Dictionary<long, Collider[]> s_vTouching = new Dictionary<long, Collider[]>();
+
+		/// <summary>
+		/// Run by the frame loop at each physics step: for each pair of colliders where one is a
+		/// trigger and one has a rigidbody (on its object or above), as in the engine, whose boxes meet
+		/// (and that do not share their rigidbody), the scripts of both objects get OnTriggerEnter the
+		/// first step, OnTriggerStay the next ones, and OnTriggerExit once they part or one of them is
+		/// gone; each gets the other collider (a collider that is gone is passed as it was).
+		/// </summary>
+		internal static void SendTriggers()
+		{
+			List<Collider> vColliders = Colliders(AllLayers);
+			Bounds[] vBounds = new Bounds[vColliders.Count];
+			Rigidbody[] vBodies = new Rigidbody[vColliders.Count];
+			for (int i = 0; i < vColliders.Count; i++)
+			{
+				vBounds[i] = vColliders[i].bounds;
+				for (Transform t = vColliders[i].transform; t != null && vBodies[i] == null; t = t.parent)
+					vBodies[i] = (Rigidbody)t.GetComponent(typeof(Rigidbody));
+			}
+			Dictionary<long, Collider[]> vNow = new Dictionary<long, Collider[]>();
+			for (int i = 0; i < vColliders.Count; i++)
+			{
+				for (int j = i + 1; j < vColliders.Count; j++)
+				{
+					Collider a = vColliders[i], b = vColliders[j];
+					if (!a.isTrigger && !b.isTrigger) continue;
+					if (vBodies[i] == null && vBodies[j] == null) continue;
+					if (vBodies[i] != null && ReferenceEquals(vBodies[i], vBodies[j])) continue;
+					if (!Meet(vBounds[i], vBounds[j])) continue;
+					int iA = a.GetInstanceID(), iB = b.GetInstanceID();
+					long lKey = iA < iB ? ((long)iA << 32) ^ (uint)iB : ((long)iB << 32) ^ (uint)iA;
+					vNow[lKey] = new Collider[] { a, b };
+				}
+			}
+			Dictionary<long, Collider[]> vBefore = s_vTouching;
+			s_vTouching = vNow;
+			foreach (KeyValuePair<long, Collider[]> pPair in vBefore)
+			{
+				if (!vNow.ContainsKey(pPair.Key)) Send("OnTriggerExit", pPair.Value[0], pPair.Value[1]);
+			}
+			foreach (KeyValuePair<long, Collider[]> pPair in vNow)
+			{
+				Send(vBefore.ContainsKey(pPair.Key) ? "OnTriggerStay" : "OnTriggerEnter", pPair.Value[0], pPair.Value[1]);
+			}
+		}
+
+		internal static void ClearTriggers() { s_vTouching = new Dictionary<long, Collider[]>(); }
+
+		private static bool Meet(Bounds a, Bounds b)
+		{
+			Vector3 aMin = a.min, aMax = a.max, bMin = b.min, bMax = b.max;
+			return aMin.x <= bMax.x && bMin.x <= aMax.x && aMin.y <= bMax.y && bMin.y <= aMax.y && aMin.z <= bMax.z && bMin.z <= aMax.z;
+		}
+
+		/// <summary>
+		/// Each side's message goes to its collider's object and, when its rigidbody is on another
+		/// object above it, to that one too; a side that is gone gets none.
+		/// </summary>
+		private static void Send(string sMessage, Collider a, Collider b)
+		{
+			SendTo(sMessage, a, b);
+			SendTo(sMessage, b, a);
+		}
+
+		private static void SendTo(string sMessage, Collider pSelf, Collider pOther)
+		{
+			if (IsNull(pSelf) || !pSelf.gameObject.activeInHierarchy) return;
+			EnginePlayer.SendMessageTo(pSelf.gameObject, sMessage, pOther);
+			for (Transform t = pSelf.transform.parent; t != null; t = t.parent)
+			{
+				if (t.GetComponent(typeof(Rigidbody)) != null)
+				{
+					if (!IsNull(t)) EnginePlayer.SendMessageTo(t.gameObject, sMessage, pOther);
+					break;
+				}
+			}
+		}
+
+		private static bool IsNull(Object pObject) { return Object.IsNull(pObject); }
+
+		#endregion
 
 		private static List<Collider> Colliders(int iLayerMask)
 		{
