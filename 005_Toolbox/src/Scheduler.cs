@@ -170,8 +170,9 @@ public class Scheduler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Drops every waiting command. Named (managed) commands are dropped only when
-	/// bClearManaged is set.
+	/// Drops the waiting commands of objects that are gone (a closed scene's), the ones of the live
+	/// objects still run (a building just loaded still sets its colliders up). With bClearManaged
+	/// every waiting command is dropped.
 	/// </summary>
 	public static void Clear(bool bClearManaged)
 	{
@@ -181,7 +182,8 @@ public class Scheduler : MonoBehaviour
 		List<ScheduleInfo> vCommands = new List<ScheduleInfo>(m_pInstance.m_vCommands);
 		foreach (ScheduleInfo pInfo in vCommands)
 		{
-			if (pInfo.m_sName == null || bClearManaged)
+			UnityEngine.Object pOwner = pInfo.m_pCommand == null ? null : pInfo.m_pCommand.Target as UnityEngine.Object;
+			if (bClearManaged || (pOwner is object && pOwner == null))
 				pInfo.Cancel();
 		}
 	}
