@@ -454,8 +454,10 @@ public static class GameDataReader
 			return null;
 		}
 
-		int[] vLevels = new int[iMaxLevel + 1];
-		for (int i = 0; i <= iMaxLevel; ++i)
+		// One entry a level below the top (the top level has no next one), so ExperienceSystem's
+		// maximum level, the table's length, is the data's.
+		int[] vLevels = new int[iMaxLevel];
+		for (int i = 0; i < iMaxLevel; ++i)
 		{
 			vLevels[i] = GetChildInt(GetHeroNode(eHero, i), "iExp", 0);
 		}
