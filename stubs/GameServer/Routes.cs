@@ -251,7 +251,7 @@ namespace GameServer
 
 			// Single player missions.
 			t["requestSPSave"] = r => WithMe(r, p => OkText(HasValue(p.m_sSpSave) ? p.m_sSpSave : "[]"));
-			t["saveSPProgress"] = r => WithMe(r, p => { Keep(ref p.m_sSpSave, r.Get("sp_save")); return OkMsg(); });
+			t["saveSPProgress"] = r => WithMe(r, p => { KeepMissionProgress(p, r.Get("options")); return OkMsg(); });
 			t["saveSinglePlayerMission"] = r => { m_pState.m_lMissionBases[r.GetInt("level")] = r.Get("builds_save", "none"); return OkMsg(); };
 			t["requestSPMission"] = r => WithMe(r, p => MissionBase(p, r.GetInt("level")));
 
@@ -726,8 +726,8 @@ namespace GameServer
 
 		#region Opponents and battle logs
 		/// <summary>
-		/// Another player with a base, not the caller and not in "ignore_list"; "opponent_id" asks
-		/// for one. Not found is a JSON text with "error", as the client reads it.
+		/// Another player with a base, not the caller, not in "ignore_list" and not under a shield;
+		/// "opponent_id" asks for one. Not found is a JSON text with "error", as the client reads it.
 		/// </summary>
 		Reply FindOpponent(Request pRequest, bool bUseIgnoreList)
 		{
@@ -745,11 +745,17 @@ namespace GameServer
 			}
 
 			List<PlayerRecord> lCandidates = m_pState.m_lPlayers.Values
-				.Where(o => o != pMe && !lIgnore.Contains(o.m_iId) && HasValue(o.m_sBuildingSave))
+				.Where(o => o != pMe && !lIgnore.Contains(o.m_iId) && HasValue(o.m_sBuildingSave) && !IsShielded(o))
 				.ToList();
 			if (lCandidates.Count == 0)
 				return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
 			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)]));
+		}
+
+		/// <summary>Under a shield that has not run out (since + duration, Unix seconds).</summary>
+		static bool IsShielded(PlayerRecord pPlayer)
+		{
+			return Json.ToBool(pPlayer.m_pInfo["shield_enabled"]) && Json.ToLong(pPlayer.m_pInfo["shield_since"]) + pPlayer.GetInt("shield_duration") > ServerState.Now();
 		}
 
 		Reply TargetBase(Request pRequest, int iTarget, bool bOpponent)
@@ -801,7 +807,7 @@ namespace GameServer
 		/// the attacker and keeps the attacker's army and heroes and the defender's base; the
 		/// trophies change once, when the battle is finished, by the log's trophy result (the
 		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
-		/// it and the defender loses it. The answer holds the log id and the
+		/// it and the defender loses it, and gets the shield of the attack's stars. The answer holds the log id and the
 		/// attacker's player save, which the client takes over.
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
@@ -843,7 +849,18 @@ namespace GameServer
 				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
 				if (pDefender != null && pDefender != pAttacker)
+				{
 					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") - iTrophies));
+					// The defender is shielded for the time the defs give the attack's stars (DST).
+					JsonArray pShieldTimes = GameData.ServerDefs()["DST"] as JsonArray;
+					int iStars = Math.Max(0, Math.Min(Json.ToInt(pLog["iStars"], 0), pShieldTimes.Count - 1));
+					if (Json.ToInt(pShieldTimes[iStars]) > 0)
+					{
+						pDefender.m_pInfo["shield_enabled"] = true;
+						pDefender.m_pInfo["shield_since"] = ServerState.Now();
+						pDefender.SetInt("shield_duration", Json.ToInt(pShieldTimes[iStars]));
+					}
+				}
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
@@ -931,11 +948,45 @@ namespace GameServer
 			});
 		}
 
+		/// <summary>
+		/// The mission's base: the one saved for that level (saveSinglePlayerMission), else the
+		/// server's own (ServerState.MISSION_BASES); with the player's progress, which holds the
+		/// mission played (MissionData takes it as the current one), still to do when it is new.
+		/// </summary>
 		Reply MissionBase(PlayerRecord pPlayer, int iLevel)
 		{
 			string sBase;
-			m_pState.m_lMissionBases.TryGetValue(iLevel, out sBase);
-			return Ok(new JsonObject { ["mission_info"] = pPlayer.m_sSpSave, ["base_save"] = sBase ?? "none" });
+			if (!m_pState.m_lMissionBases.TryGetValue(iLevel, out sBase))
+				ServerState.MISSION_BASES.TryGetValue(iLevel, out sBase);
+			JsonArray pList = Json.Parse(pPlayer.m_sSpSave) as JsonArray ?? new JsonArray();
+			if (!pList.OfType<JsonObject>().Any(m => Json.ToInt(m["lv"], -1) == iLevel))
+				pList.Add(new JsonObject { ["lv"] = iLevel, ["st"] = 1, ["me"] = -1, ["at"] = 0 });
+			return Ok(new JsonObject { ["mission_info"] = pList.ToJsonString(Json.Options), ["base_save"] = sBase ?? "none" });
+		}
+
+		/// <summary>
+		/// A won mission (saveSPProgress sends its progress in "options": the level, the medal held
+		/// and the medal won; with no medal won nothing is sent): the level is completed, with the
+		/// better medal, one attempt more. The progress is kept as the list requestSPSave hands
+		/// back (MissionInfo's "lv", "st" 0 completed, "me" the medal, "at" the attempts).
+		/// </summary>
+		static void KeepMissionProgress(PlayerRecord pPlayer, string sOptions)
+		{
+			JsonObject pWon = Json.Parse(sOptions) as JsonObject;
+			if (pWon == null || Json.ToInt(pWon["level"], -1) < 0)
+				return;
+			int iLevel = Json.ToInt(pWon["level"]);
+			JsonArray pList = Json.Parse(pPlayer.m_sSpSave) as JsonArray ?? new JsonArray();
+			JsonObject pMission = pList.OfType<JsonObject>().FirstOrDefault(m => Json.ToInt(m["lv"], -1) == iLevel);
+			if (pMission == null)
+			{
+				pMission = new JsonObject { ["lv"] = iLevel, ["me"] = -1, ["at"] = 0 };
+				pList.Add(pMission);
+			}
+			pMission["st"] = 0;
+			pMission["me"] = Math.Max(Json.ToInt(pMission["me"], -1), Math.Max(Json.ToInt(pWon["current_medal"], -1), Json.ToInt(pWon["new_medal"], -1)));
+			pMission["at"] = Json.ToInt(pMission["at"]) + 1;
+			pPlayer.m_sSpSave = pList.ToJsonString(Json.Options);
 		}
 		#endregion
 

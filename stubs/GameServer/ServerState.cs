@@ -150,6 +150,31 @@ namespace GameServer
 			+ ",\"_version\":2,\"_iBuildCount\":6}";
 
 		/// <summary>
+		/// The single player missions' bases (MissionConfigs levels 0 to 2): a main hall holding the
+		/// treasure ("sd", in the short layout a base save has from its version 3) with a strong
+		/// tower and a ground trap on the way in from the west (the treasure hunt the first
+		/// mission's tutorial plays); then, in the long layout above, a main hall with its
+		/// warehouses of thorium and nano; a main hall behind two towers and two traps.
+		/// </summary>
+		public static readonly Dictionary<int, string> MISSION_BASES = new Dictionary<int, string>
+		{
+			{ 0, "{\"_version\":3,\"_iBuildCount\":3"
+				+ ",\"BuildingMainHall0\":{\"ct\":\"StoreBuilding\",\"id\":\"BuildingMainHall0\",\"lv\":0,\"pos\":[0,0,0],\"bt\":\"MainHall\",\"bs\":\"READY\",\"sd\":\"1\"}"
+				+ ",\"BuildingStrongTower1\":{\"ct\":\"BaseTower\",\"id\":\"BuildingStrongTower1\",\"lv\":0,\"pos\":[15,0,15],\"bt\":\"StrongTower\",\"bs\":\"READY\"}"
+				+ ",\"BuildingGroundTrap2\":{\"ct\":\"TrapMine\",\"id\":\"BuildingGroundTrap2\",\"lv\":0,\"pos\":[-20,0,0],\"bt\":\"GroundTrap\",\"bs\":\"READY\"}}" },
+			{ 1, "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[0,0,0],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"}"
+				+ ",\"BuildingWarehouseThorium1\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingWarehouseThorium1\",\"vPos\":[-20,0,15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"WarehouseThorium\"}"
+				+ ",\"BuildingWarehouseNano2\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingWarehouseNano2\",\"vPos\":[-20,0,-15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"WarehouseNano\"}"
+				+ ",\"_version\":2,\"_iBuildCount\":3}" },
+			{ 2, "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[0,0,0],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"}"
+				+ ",\"BuildingStrongTower1\":{\"classType\":\"BaseTower\",\"sBuildingId\":\"BuildingStrongTower1\",\"vPos\":[-20,0,15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"StrongTower\"}"
+				+ ",\"BuildingStrongTower2\":{\"classType\":\"BaseTower\",\"sBuildingId\":\"BuildingStrongTower2\",\"vPos\":[-20,0,-15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"StrongTower\"}"
+				+ ",\"BuildingGroundTrap3\":{\"classType\":\"TrapMine\",\"sBuildingId\":\"BuildingGroundTrap3\",\"vPos\":[-35,0,5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"GroundTrap\"}"
+				+ ",\"BuildingGroundTrap4\":{\"classType\":\"TrapMine\",\"sBuildingId\":\"BuildingGroundTrap4\",\"vPos\":[-35,0,-5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"GroundTrap\"}"
+				+ ",\"_version\":2,\"_iBuildCount\":5}" },
+		};
+
+		/// <summary>
 		/// The tutorial state the game gives a player who finished it (Defs.TUTORIAL_CLEAR).
 		/// </summary>
 		public const string TUTORIAL_CLEAR = "ManagementTutorialFinished";
