@@ -52,6 +52,63 @@ public static class Scenes
 			EnginePlayer.PrefabBuilders[sPath.Substring(sPath.LastIndexOf('/') + 1)] = pPrefab => EnginePlayer.FillPlaceholderFields(pPrefab.AddComponent(prefabType), 0);
 		}
 
+		// The find-match popup's lists spawn their rows from their pools: the enemies' and the
+		// missions' rows; the mission selection is a sprite.
+		EnginePlayer.PrefabBuilders[typeof(FindMatchPopup).Name] = pPrefab =>
+		{
+			FindMatchPopup pPopup = pPrefab.AddComponent<FindMatchPopup>();
+			EnginePlayer.FillPlaceholderFields(pPopup, EnginePlayer.PLACEHOLDER_LEVELS);
+			SetField(GetField(pPopup, "m_poolEnemy"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchEnemyViewItem).Name, typeof(GameObject)));
+			SetField(GetField(pPopup, "m_pMissionViewItemPool"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchMissionViewItem).Name, typeof(GameObject)));
+			((Transform)GetField(pPopup, "m_tMissionSelection")).gameObject.AddComponent<SimpleSprite>();
+		};
+
+		// A mission row's background has its two alternating looks and the locked one.
+		EnginePlayer.PrefabBuilders[typeof(FindMatchMissionViewItem).Name] = pPrefab =>
+		{
+			FindMatchMissionViewItem pRow = pPrefab.AddComponent<FindMatchMissionViewItem>();
+			EnginePlayer.FillPlaceholderFields(pRow, EnginePlayer.PLACEHOLDER_LEVELS);
+			((UISimpleSprite)GetField(pRow, "m_imgBackground")).States = new TextureAnim[] { new TextureAnim("Light"), new TextureAnim("Dark"), new TextureAnim("Locked") };
+		};
+
+		// A tower's gun model (each model level) turns one cannon.
+		foreach (BUILDING_TYPE eGun in new BUILDING_TYPE[] { BUILDING_TYPE.StrongTowerGun, BUILDING_TYPE.SpeedTowerGun, BUILDING_TYPE.SplashTowerGun, BUILDING_TYPE.ChainTowerGun, BUILDING_TYPE.AntiAirTowerGun })
+		{
+			for (int iLevel = 0; iLevel < 10; iLevel++)
+			{
+				EnginePlayer.PrefabBuilders[eGun.ToString() + iLevel] = pPrefab =>
+				{
+					BuildingModelGun pGun = pPrefab.AddComponent<BuildingModelGun>();
+					EnginePlayer.FillPlaceholderFields(pGun, EnginePlayer.PLACEHOLDER_LEVELS);
+					GameObject pCannon = EnginePlayer.AddPrefabChild(pPrefab, "Cannon");
+					pCannon.transform.localPosition = new Vector3(0f, 5f, 0f);
+					SetField(pGun, "m_vCannons", new Transform[] { pCannon.transform });
+				};
+			}
+		}
+
+		// A tower's shot (BuildingsBulletFactory's projectile) flies as a tower bullet.
+		foreach (string sShot in new string[] { "SpeedTowerShoot", "StrongTowerShoot", "SplashTowerShoot", "AntiAirTowerShoot", "ChainTowerShoot" })
+			EnginePlayer.PrefabBuilders[sShot] = pPrefab => EnginePlayer.FillPlaceholderFields(pPrefab.AddComponent<TowerBullet>(), EnginePlayer.PLACEHOLDER_LEVELS);
+
+		// The battle HUD: a single instance, found with GetPanel; the troop bar's pool holds the
+		// bar's troop button; the next-opponent button sits in its group (which a single player
+		// battle hides); the hero's skills have their slots; the damage medals (copper, silver,
+		// gold) each have an effect and a trail.
+		EnginePlayer.PrefabBuilders[typeof(BattleHudController).Name] = pHud =>
+		{
+			BattleHudController pController = pHud.AddComponent<BattleHudController>();
+			EnginePlayer.FillPlaceholderFields(pController, EnginePlayer.PLACEHOLDER_LEVELS);
+			pController.m_IsSingleton = true;
+			SetField(GetField(pController.GetBattleTroopSelectionHelper(), "m_poolTroopItems"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(TroopsItemData).Name, typeof(GameObject)));
+			Component pNext = (Component)GetField(pController, "m_btnGoToNext");
+			pNext.transform.parent = EnginePlayer.AddPrefabChild(pHud, "GoToNextGroup").transform;
+			SetField(pController, "m_vSkillPositions", PrefabChildren<Transform>(pHud, "SkillPosition", 4));
+			Component pMedals = (Component)GetField(pController, "m_pEnemyBaseDmg");
+			SetField(pMedals, "m_pMedalFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
+			SetField(pMedals, "m_vMedalTrailFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
+		};
+
 		// The victory popup's row of buttons is laid out by its container.
 		EnginePlayer.PrefabBuilders[typeof(WinBattlePopup).Name] = pPrefab =>
 		{
@@ -70,10 +127,24 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// A battle unit's prefab: the unit's class with the A* seeker it walks with, its body, its
-	/// target seeker, its attack part (a troop's melee or ranged attack; a hero's animation events)
-	/// and its animations. The animation clips last a second (a hit reaction a third), and each
-	/// attack clip strikes halfway, the event its attack part takes.
+	/// The heroes' skill clips (the skills' animation names) and the AnimationEvents method each
+	/// one's strike calls.
+	/// </summary>
+	private static readonly Dictionary<string, string> HERO_SKILL_CLIPS = new Dictionary<string, string>
+	{
+		{ "Skill_GroundShake", "OnGroundShake" },
+		{ "Skill_GrenadeLauncher", "OnThrowGrenade" },
+		{ "Skill_ElectricCurrent", "OnElectricCurrent" },
+		{ "Skill_Holding", "OnHolding" },
+		{ "Skill_CallToWar", "OnCallToWar" },
+		{ "Skill_BlastWave", "OnAnimationBlastWave" },
+	};
+
+	/// <summary>
+	/// A battle unit's prefab: the unit's class with the A* seeker it walks with, its body and its
+	/// model's mesh, its target seeker, its attack part (a troop's melee or ranged attack; a hero's
+	/// animation events) and its animations. The animation clips last a second (a hit reaction a
+	/// third), and each attack clip strikes halfway, the event its attack part takes.
 	/// </summary>
 	private static void UnitPrefab(string sName, System.Type unitType)
 	{
@@ -103,10 +174,24 @@ public static class Scenes
 				pUnit.m_AttackComponent = pAttack;
 				pStrike.functionName = "OnAnimationAttack";
 			}
+			// Its body's mesh (what shows the unit: its skills need it shown).
+			EnginePlayer.AddPrefabChild(pPrefab, "Model").AddComponent<SkinnedMeshRenderer>();
 			Animation pAnimation = pPrefab.AddComponent<Animation>();
 			foreach (string sClip in new string[] { "Idle", "Idle2", "Run", "Waiting", "Stunned", "Dying", "Jump", "Taunt", "Work" })
 				pAnimation.AddClip(new AnimationClip { name = sClip, length = 1f }, sClip);
 			pAnimation.AddClip(new AnimationClip { name = "TakeDamage", length = 1f / 3f }, "TakeDamage");
+			if (pUnit is BaseHero)
+			{
+				// A hero's skill clips strike halfway too, with the event of the skill.
+				foreach (KeyValuePair<string, string> pSkill in HERO_SKILL_CLIPS)
+				{
+					AnimationClip pSkillClip = new AnimationClip { name = pSkill.Key, length = 1f };
+					pSkillClip.AddEvent(new AnimationEvent { time = 0.5f, functionName = pSkill.Value, intParameter = 1 });
+					pAnimation.AddClip(pSkillClip, pSkill.Key);
+				}
+				foreach (string sClip in new string[] { "Skill_Fury", "Skill_Charge", "Skill_StunAttack", "Skill_Holding_Loop", "Skill_Holding_Deactivation" })
+					pAnimation.AddClip(new AnimationClip { name = sClip, length = 1f }, sClip);
+			}
 			for (int i = 1; i <= 3; i++)
 			{
 				AnimationClip pAttackClip = new AnimationClip { name = "Attack0" + i, length = 1f };
@@ -179,18 +264,9 @@ public static class Scenes
 		GameWorld pGameWorld = pWorld.AddComponent<GameWorld>();
 		if (!bManagement)
 		{
-			// A battle's world makes its HUD from the popup prefab it names; the HUD is a single
-			// instance, found with GetPanel.
+			// A battle's world makes its HUD from the popup prefab it names (see the prefab's
+			// builder above).
 			pGameWorld.m_GUIName = typeof(BattleHudController).Name;
-			GameObject pHud = Resources.Load("Prefabs/Popup/" + pGameWorld.m_GUIName, typeof(GameObject)) as GameObject;
-			pHud.GetComponent<BattleHudController>().m_IsSingleton = true;
-			// The troop bar's pool holds the bar's troop button.
-			BattleTroopSelectionHelper pBar = pHud.GetComponent<BattleHudController>().GetBattleTroopSelectionHelper();
-			SetField(GetField(pBar, "m_poolTroopItems"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(TroopsItemData).Name, typeof(GameObject)));
-			// The damage medals (copper, silver, gold) each have an effect and a trail.
-			Component pMedals = (Component)GetField(pHud.GetComponent<BattleHudController>(), "m_pEnemyBaseDmg");
-			SetField(pMedals, "m_pMedalFX", Children<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
-			SetField(pMedals, "m_vMedalTrailFX", Children<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
 		}
 		GameObject pTarget = Child(pWorld, "CameraTarget");
 		BaseInputReceiver pReceiver = bManagement ? (BaseInputReceiver)pTarget.AddComponent<ManagementInputReceiver>() : pTarget.AddComponent<CameraInputReceiver>();
@@ -240,9 +316,9 @@ public static class Scenes
 		pGround.AddComponent<BoxCollider>().size = new Vector3(250f, 0f, 250f);
 
 		// The pools the battle spawns from by name: the effects of a drop, of a move order, of a
-		// selection and of a death; the floating texts.
+		// selection, of a death and of a mine going off; the floating texts.
 		GameObject pPools = Root("BattlePools");
-		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool" })
+		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool", "MineExplosionPool" })
 			ScenePool(pPools, sPool, typeof(ParticlePoolObject));
 		ScenePool(pPools, "TextInfoPool", typeof(GameTextInfo));
 
@@ -270,14 +346,17 @@ public static class Scenes
 		{ BUILDING_TYPE.SplashTower, typeof(BaseTower) },
 		{ BUILDING_TYPE.ChainTower, typeof(BaseTower) },
 		{ BUILDING_TYPE.AntiAirTower, typeof(BaseTower) },
+		{ BUILDING_TYPE.GroundTrap, typeof(TrapMine) },
+		{ BUILDING_TYPE.SlowTrap, typeof(TrapGlue) },
+		{ BUILDING_TYPE.HeroHoldTrap, typeof(TrapCage) },
 	};
 
 	/// <summary>
 	/// The buildings' pools ("Building[Type]Pool", the name BuildingSettings gives), each with its
 	/// building's prefab: an inactive object carrying the building's class (the one above, else the
 	/// class BaseBuilding.Create finds by the type's name) and settings, as the game makes the prefab
-	/// of the pools it creates itself; as a stored prefab, it has its body and falls when its health
-	/// runs out.
+	/// of the pools it creates itself; as a stored prefab, it has its body (and a tower or a trap its
+	/// attack range) and falls when its health runs out.
 	/// </summary>
 	private static void BuildBuildingPools()
 	{
@@ -295,6 +374,9 @@ public static class Scenes
 			GameObject pPrefab = Child(pPools, sPoolName + "Prefab");
 			pPrefab.SetActive(false);
 			BaseBuilding pBuilding = (BaseBuilding)pPrefab.AddComponent(buildingType);
+			// A tower's or a trap's reach: the attack range aura under it.
+			if (pBuilding is BaseTower || pBuilding is BaseTrap)
+				Child(pPrefab, "AttackRange").AddComponent<AttackRange>();
 			pBuilding.m_pBuildingSettings = new BuildingSettings(eType, 0);
 			pBuilding.m_KillWhenHasNoLife = true;
 			// Its body: the box CreateColliders gives it (2.5 units a tile on each side) and a
@@ -377,11 +459,17 @@ public static class Scenes
 		SetField(pPool, "m_Prefab", pItem);
 	}
 
-	private static T[] Children<T>(GameObject pParent, string sName, int iCount) where T : Component
+	/// <summary>
+	/// Children of a prefab, each carrying a T (or, for Transform, its transform).
+	/// </summary>
+	private static T[] PrefabChildren<T>(GameObject pPrefab, string sName, int iCount) where T : Component
 	{
 		T[] vChildren = new T[iCount];
 		for (int i = 0; i < iCount; i++)
-			vChildren[i] = Child(pParent, sName + i).AddComponent<T>();
+		{
+			GameObject pChild = EnginePlayer.AddPrefabChild(pPrefab, sName + i);
+			vChildren[i] = typeof(T) == typeof(Transform) ? (T)(Component)pChild.transform : pChild.AddComponent<T>();
+		}
 		return vChildren;
 	}
 
