@@ -77,6 +77,19 @@ namespace Solmevio.Tests
 			EnginePlayer.RealTime = false;
 			Scenes.ServerList = new string[] { TestServer.Url };
 			EnginePlayer.BuildLevel = Scenes.BuildLevel;
+			ClearGame();
+		}
+
+		/// <summary>
+		/// The game's singletons outlive the engine's reset (a test before may have booted): they
+		/// are cleared as the game's restart clears them, in its restart scene, so a boot is a fresh
+		/// start.
+		/// </summary>
+		protected static void ClearGame()
+		{
+			Scenes.BuildLevel("Restart");
+			new GameObject("GameRestarter").AddComponent<GameRestarter>().ClearStatics();
+			EnginePlayer.Reset();
 		}
 
 		/// <summary>

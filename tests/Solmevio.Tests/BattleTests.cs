@@ -1,0 +1,285 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Solmevio.Tests
+{
+	/// <summary>
+	/// Find match and battle, missions: from the base's attack button through the battle scene (the
+	/// drops a tap on the ground makes, the hero's skills, the towers and traps, the end popup) back
+	/// to the base, against the server stand-in.
+	/// </summary>
+	public class BattleTests : GameTest
+	{
+		/// <summary>
+		/// Boots on a new device (a new player with the base the tutorial leaves) and dismisses what
+		/// a new player is shown on arrival. Returns the player's id.
+		/// </summary>
+		int BootNewPlayer()
+		{
+			ClearGame();
+			EnginePlayer.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(EnginePlayer.PersistentDataPath);
+			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			BootToBase();
+			DismissPopups();
+			return Player.GetInstance().GetData().GetId();
+		}
+
+		/// <summary>
+		/// OK on a message, the close button on any other popup, until none is open or queued (the
+		/// notice, the privacy policy, rewards).
+		/// </summary>
+		static void DismissPopups()
+		{
+			for (int i = 0; i < 10; i++)
+			{
+				RunUntil(() => !UIManager.instance.IsInputLocked() && (UIPopupManager.GetInstance().GetCurrentPopup() != null || UIPopupManager.GetInstance().IsFreePopup()), 300);
+				UIPopup pPopup = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pPopup == null)
+					return;
+				Tap(pPopup, pPopup is GenericPopup ? "OnClickConfirm" : "OnClickCloseButton");
+			}
+			Assert.Fail("popups keep opening: " + UIPopupManager.GetInstance().GetCurrentPopup());
+		}
+
+		/// <summary>Runs until the screen takes taps again (transitions and popup animations over).</summary>
+		static void WaitInput()
+		{
+			RunUntil(() => !UIManager.instance.IsInputLocked(), 300);
+		}
+
+		/// <summary>Calls the handler a button is wired to, as its tap does.</summary>
+		static void Tap(object pTarget, string sMethod)
+		{
+			MethodInfo pMethod = null;
+			for (Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
+				pMethod = t.GetMethod(sMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			pMethod.Invoke(pTarget, null);
+		}
+
+		static T Field<T>(object pTarget, string sField)
+		{
+			FieldInfo pField = null;
+			for (Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
+				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		/// <summary>
+		/// A finger taps the screen where the world point is seen: down one frame, up the next.
+		/// </summary>
+		static void TapGround(Vector3 vWorld)
+		{
+			Vector3 vScreen = GameWorld.GetInstance().GetMainCamera().GetCamera().WorldToScreenPoint(vWorld);
+			Assert.InRange(vScreen.x, 0f, Screen.width);
+			Assert.InRange(vScreen.y, 0f, Screen.height);
+			EnginePlayer.Touches = new[] { new Touch { fingerId = 0, position = vScreen, phase = TouchPhase.Began } };
+			EnginePlayer.Step();
+			EnginePlayer.Touches = new[] { new Touch { fingerId = 0, position = vScreen, phase = TouchPhase.Ended } };
+			EnginePlayer.Step();
+			EnginePlayer.Touches = new Touch[0];
+		}
+
+		/// <summary>
+		/// The base's attack button opens the find-match popup.
+		/// </summary>
+		static FindMatchPopup OpenFindMatch()
+		{
+			WaitInput();
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "PrepareBattle");
+			FindMatchPopup pPopup = UIPopupManager.GetPopup<FindMatchPopup>();
+			RunUntil(() => pPopup.IsOpen(), 200);
+			WaitInput();
+			return pPopup;
+		}
+
+		static void WaitBattleScene()
+		{
+			RunUntilReal(() => Application.loadedLevelName == "PrototypeScene" && !GameModeChanger.GetInstance().IsLoadingLevel(), 30);
+			RunUntil(() => GameWorld.GetInstance().GetCombatHud() != null && !UIManager.instance.IsInputLocked(), 300);
+		}
+
+		static void WaitBase()
+		{
+			RunUntilReal(() => Application.loadedLevelName == "Base Management" && !GameModeChanger.GetInstance().IsLoadingLevel()
+				&& BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall) != null, 30);
+		}
+
+		/// <summary>
+		/// Taps through the tutorial's steps that end with a tap (its dialogues), as a player reads
+		/// them; returns at a step that waits for something else.
+		/// </summary>
+		static void TapDialogues()
+		{
+			for (int i = 0; i < 20; i++)
+			{
+				TutorialPopup pTutorial = UIPopupManager.GetPopup<TutorialPopup>(true);
+				TutorialSettings pStep = pTutorial == null ? null : Field<TutorialSettings>(pTutorial, "m_pCurrentTutorial");
+				if (pStep == null || !(pStep.HasDialogue() || pStep.EndsWithTap()))
+					return;
+				object[] vPointer = new object[] { new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS } };
+				typeof(TutorialPopup).GetMethod("OnInputShadow", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pTutorial, vPointer);
+				for (int f = 0; f < 30; f++)
+					EnginePlayer.Step();
+			}
+		}
+
+		static int AliveBuildings()
+		{
+			return GameWorld.GetUnitsManager().GetBuildings().Count(b => b.IsAlive());
+		}
+
+		[Fact]
+		public void FindMatchTroopsAndHeroTakeTheEnemyBaseAndTheVictoryBringsLootAndTrophiesHome()
+		{
+			BootNewPlayer();
+			int iMe = BootNewPlayer();
+			PlayerInfo pMe = Player.GetInstance().GetData();
+			int iThorium = pMe.GetThorium(), iNano = pMe.GetNano(), iTrophies = pMe.GetTrophies();
+			// The beetles the factory trained.
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
+
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			Assert.NotEqual(iMe, SceneBuildingInfo.GetOwnerPlayer().GetId());
+			Assert.Equal(6, AliveBuildings());
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			Assert.Equal(BattleHudController.BattleHudState.ConfirmAttack, pHud.m_eHudState);
+
+			// The hero's button, then a tap on the ground west of the base.
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			BaseHero pHero = GameWorld.GetInstance().GetMainHero();
+			Assert.NotNull(pHero);
+			Assert.Equal(-60f, pHero.transform.position.x, 1);
+			Assert.Equal(BattleHudController.BattleHudState.Battle, pHud.m_eHudState);
+
+			// The beetles' button, then three taps: three beetles on the ground, two on the bar.
+			TroopsItemData pBeetles = pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE);
+			pBeetles.OnClickTroop();
+			for (int i = 0; i < 3; i++)
+				TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
+			Assert.Equal(3, GameWorld.GetUnitsManager().GetEnemies().Count);
+			Assert.Equal("2", pBeetles.m_lblTroopCount.Text);
+
+			// Once the hero strikes, its ground shake is tapped: it goes off and cools down.
+			BaseSkill pShake = pHero.GetSkills().First(s => s.GetSkillType() == SkillType.GROUND_SHAKE);
+			RunUntil(() => AliveBuildings() < 6 || pHero.IsAnimatingAttack(), 1500);
+			Assert.True(pShake.CanBeUsed());
+			SkillIcon pShakeIcon = UnityEngine.Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == SkillType.GROUND_SHAKE);
+			POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
+			pShakeIcon.OnInput(ref pPress);
+			Assert.IsType<FSM_SkillAction>(pHero.FsmAction);
+			Assert.False(pShake.CanBeUsed());
+
+			RunUntil(() => UIPopupManager.GetPopup<WinBattlePopup>(true) != null && UIPopupManager.GetPopup<WinBattlePopup>(true).IsOpen(), 6000);
+			Assert.Equal(0, AliveBuildings());
+			Assert.True(BattleInspector.GetInstance().IsAttackerWin());
+			Assert.True(Time.time < 180f + 30f, "won within the battle's time");
+
+			WaitInput();
+			Tap(UIPopupManager.GetPopup<WinBattlePopup>(true), "OnClickContinue");
+			WaitBase();
+			pMe = Player.GetInstance().GetData();
+			Assert.True(pMe.GetThorium() > iThorium, "thorium looted");
+			Assert.True(pMe.GetNano() > iNano, "nano looted");
+			Assert.True(pMe.GetTrophies() > iTrophies, "trophies won");
+			Assert.Equal(2, Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+		}
+
+		[Fact]
+		public void DropsOnTheBaseAreRefusedTroopsNotOwnedHaveNoButtonAndARetreatWithoutDamageLoses()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			int iThorium = Player.GetInstance().GetData().GetThorium();
+
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			Assert.Null(pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE));
+
+			// A tap on an extractor's tiles shows where drops may go and drops nothing.
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium).transform.position);
+			Assert.Null(GameWorld.GetInstance().GetMainHero());
+			Assert.True(GridManager.GetInstance().m_isShowingDropArea);
+			Assert.Equal(BattleHudController.BattleHudState.ConfirmAttack, pHud.m_eHudState);
+
+			TapGround(new Vector3(-100f, 0f, 100f));
+			Assert.NotNull(GameWorld.GetInstance().GetMainHero());
+
+			// Retreat at once, and confirm.
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Assert.IsType<DefeatPopup>(UIPopupManager.GetInstance().GetCurrentPopup());
+			Assert.False(BattleInspector.GetInstance().IsAttackerWin());
+			Assert.Equal(6, AliveBuildings());
+
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			WaitBase();
+			Assert.Equal(iThorium, Player.GetInstance().GetData().GetThorium());
+		}
+
+		[Fact]
+		public void TheFirstMissionsTrapAndTowerHitTheHeroAndATreasureMedalUnlocksTheNextMission()
+		{
+			BootNewPlayer();
+			FindMatchPopup pPopup = OpenFindMatch();
+			Tap(pPopup, "OnClickSinglePlayer");
+			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			Assert.Equal(0, pPopup.GetSelectedMission().GetData().GetLevel());
+			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
+
+			Tap(pPopup, "OnClickMissionGo");
+			WaitBattleScene();
+			Assert.True(GameModeChanger.IsSinglePlayer());
+			BaseBuilding pTrap = GameWorld.GetUnitsManager().GetBuildings().Single(b => b is TrapMine);
+			BaseBuilding pTower = GameWorld.GetUnitsManager().GetBuildings().Single(b => b is BaseTower);
+
+			// The first mission's tutorial talks, then asks for the hero on the way in from the west.
+			RunUntil(() => UIPopupManager.GetPopup<TutorialPopup>(true) != null, 300);
+			TapDialogues();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-50f, 0f, 0f));
+			BaseHero pHero = GameWorld.GetInstance().GetMainHero();
+			float fFullHealth = pHero.GetHealth();
+
+			// The mine on the way goes off under the hero; the tower shoots it.
+			RunUntil(() => !pTrap.IsAlive(), 900);
+			Assert.True(pHero.GetHealth() <= fFullHealth - 100f, "the mine's blast");
+			float fAfterMine = pHero.GetHealth();
+			RunUntil(() => { if (Time.frameCount % 30 == 0) TapDialogues(); return pHero.GetHealth() < fAfterMine; }, 1800);
+			Assert.NotEqual(MEDAL.None, BattleInspector.GetInstance().GetMedalAchieved());
+
+			// Retreat with the treasure hit: the mission is won with its medal.
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup, 900);
+			WinBattlePopup pWon = Assert.IsType<WinBattlePopup>(UIPopupManager.GetInstance().GetCurrentPopup());
+			for (int i = 0; i < 300; i++)
+			{
+				EnginePlayer.Step();
+				if (i % 30 == 0)
+					TapDialogues();
+			}
+			Tap(pWon, "OnClickContinue");
+			WaitBase();
+			DismissPopups();
+
+			// The server keeps the medal: the list now has the first mission done, the next to do.
+			pPopup = OpenFindMatch();
+			Tap(pPopup, "OnClickSinglePlayer");
+			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			Assert.Equal(1, pPopup.GetSelectedMission().GetData().GetLevel());
+			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
+		}
+	}
+}
