@@ -49,6 +49,10 @@ public class UnitsManager : MonoBehaviour
 	/// </summary>
 	public void Clear()
 	{
+		if (BuildingsInfoManager.HasInstance())
+		{
+			BuildingsInfoManager.GetInstance().Clear();
+		}
 		m_pBuildings.Clear();
 		m_pEnemies.Clear();
 		m_pDefensors.Clear();
@@ -56,8 +60,6 @@ public class UnitsManager : MonoBehaviour
 		m_pCompanions.Clear();
 		m_pHeroesInScene.Clear();
 		m_dFightingUnits.Clear();
-		if (BuildingsInfoManager.HasInstance())
-			BuildingsInfoManager.GetInstance().Clear();
 	}
 
 	#endregion

@@ -125,6 +125,12 @@ namespace UnityEngine
 		private static readonly List<string> s_vLevelNames = new List<string>();
 		private static bool s_bQuitNotified;
 
+		/// <summary>
+		/// The fingers on the device's touch screen this frame (Input.touches); empty unless a test puts
+		/// one there, as a player's finger would be.
+		/// </summary>
+		public static Touch[] Touches = new Touch[0];
+
 		internal static List<GameObject> SceneObjects() { return s_vObjects; }
 
 		internal static void RegisterGameObject(GameObject pObject) { s_vObjects.Add(pObject); }
@@ -134,8 +140,8 @@ namespace UnityEngine
 		#region Frame loop
 
 		/// <summary>
-		/// Runs one frame: time, Start of new scripts, FixedUpdate, Update, coroutines, Invoke timers,
-		/// LateUpdate, end-of-frame coroutines, a pending level load, then the deferred Destroys.
+		/// Runs one frame: time, Start of new scripts, FixedUpdate and the physics step's trigger messages, Update, coroutines, Invoke timers,
+		/// animation events, LateUpdate, end-of-frame coroutines, a pending level load, then the deferred Destroys.
 		/// </summary>
 		public static void Step()
 		{
@@ -146,12 +152,14 @@ namespace UnityEngine
 				Time.s_fFixedTime += Time.fixedDeltaTime;
 				Time.s_bInFixedStep = true;
 				CallOnScripts("FixedUpdate");
+				Physics.SendTriggers();
 				ResumeCoroutines(CoroutinePass.Fixed);
 				Time.s_bInFixedStep = false;
 			}
 			CallOnScripts("Update");
 			ResumeCoroutines(CoroutinePass.Normal);
 			RunInvokes();
+			Animation.SendEvents();
 			CallOnScripts("LateUpdate");
 			ResumeCoroutines(CoroutinePass.EndOfFrame);
 			LoadPendingLevel();
@@ -212,6 +220,9 @@ namespace UnityEngine
 			s_vPendingDestroys.Clear();
 			s_vLevelNames.Clear();
 			s_bQuitNotified = false;
+			Touches = new Touch[0];
+			Animation.ClearEvents();
+			Physics.ClearTriggers();
 			Resources.ClearCache();
 			PlayerPrefs.ClearCache();
 			Time.ResetTime();
@@ -913,13 +924,25 @@ namespace UnityEngine
 		#region Placeholders
 
 		/// <summary>
-		/// A blank prefab: a template object (not in the scene) named sName, carrying the game's script of
-		/// that name if there is one (or the one PrefabScripts gives), its empty serialized references
-		/// filled with blank children.
+		/// What a prefab holds, by the prefab's name, where it is not the blank one below: the prefabs are
+		/// not here, so the host puts on the blank template the components its scenes' prefabs carry.
+		/// </summary>
+		public static readonly Dictionary<string, Action<GameObject>> PrefabBuilders = new Dictionary<string, Action<GameObject>>();
+
+		/// <summary>
+		/// A blank prefab: a template object (not in the scene) named sName, made by its PrefabBuilders
+		/// entry if it has one, else carrying the game's script of that name if there is one (or the one
+		/// PrefabScripts gives), its empty serialized references filled with blank children.
 		/// </summary>
 		internal static GameObject MakePlaceholderPrefab(string sName)
 		{
 			GameObject pPrefab = new GameObject(sName, true);
+			Action<GameObject> delBuild;
+			if (PrefabBuilders.TryGetValue(sName, out delBuild))
+			{
+				delBuild(pPrefab);
+				return pPrefab;
+			}
 			Type scriptType;
 			if (!PrefabScripts.TryGetValue(sName, out scriptType)) scriptType = typeof(GameObject).Assembly.GetType(sName, false);
 			if (scriptType != null && typeof(MonoBehaviour).IsAssignableFrom(scriptType) && !scriptType.IsAbstract && !scriptType.ContainsGenericParameters)
@@ -973,7 +996,7 @@ namespace UnityEngine
 		/// children, an array of components as PLACEHOLDER_ARRAY_PARTS of them, whose own scripts are
 		/// filled alike with one level less.
 		/// </summary>
-		private static void FillPlaceholderFields(Component pScript, int iLevels)
+		public static void FillPlaceholderFields(Component pScript, int iLevels)
 		{
 			FillPlaceholderFields(pScript, SerializedFields(pScript.GetType()), pScript, iLevels, 0);
 		}
@@ -982,7 +1005,7 @@ namespace UnityEngine
 		/// How deep a placeholder prefab's blank children go at most: the prefab's script's
 		/// references, theirs (a prefab's button and the labels the button holds), and so on.
 		/// </summary>
-		private const int PLACEHOLDER_LEVELS = 6;
+		public const int PLACEHOLDER_LEVELS = 6;
 
 		/// <summary>
 		/// How many parts a blank prefab's array of parts holds: four, as the sets the screens walk
@@ -1055,6 +1078,14 @@ namespace UnityEngine
 			Type concrete = ConcreteComponentType(type);
 			if (concrete == null || typeof(UIPopup).IsAssignableFrom(concrete) || typeof(PanelControllerBase).IsAssignableFrom(concrete)) return null;
 			return concrete;
+		}
+
+		/// <summary>
+		/// A blank child of a prefab being built (for PrefabBuilders).
+		/// </summary>
+		public static GameObject AddPrefabChild(GameObject pPrefab, string sName)
+		{
+			return (GameObject)MakePlaceholderChild(pPrefab.transform, sName, null);
 		}
 
 		private static object MakePlaceholderChild(Component pOwner, string sName, Type componentType, int iLevels = 0)

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): colliders, rigidbodies, layers and Physics. There is no physics
-// simulation: parts hold what is set on them; a ray hits the colliders' boxes, other queries hit nothing.
+// simulation (nothing moves or collides): parts hold what is set on them; Physics queries (rays, lines, spheres)
+// test the world boxes of the active colliders of the scene, and each physics step sends the trigger messages
+// (OnTriggerEnter, OnTriggerStay, OnTriggerExit) of the trigger colliders whose boxes meet another collider's.
 using System;
 using System.Collections.Generic;
 
@@ -181,71 +183,188 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// Physics queries: nothing is simulated. A ray hits the colliders of the scene (the nearest, by
-	/// the world box of its shape); a line or a sphere hits nothing.
+	/// Physics queries: nothing is simulated; a ray, a line or a sphere is tested against the world box
+	/// (bounds) of every enabled collider of an active object in the scene whose layer is in the mask.
+	/// As in the engine, a ray does not hit a collider it starts inside.
 	/// </summary>
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = ~(1 << 2);
+		public const int IgnoreRaycastLayer = 1 << 2;
+		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+		public const int AllLayers = ~0;
 
-		public static bool Raycast(Ray pRay, out RaycastHit pHit) { return Raycast(pRay, out pHit, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { return Raycast(pRay, out pHit, fDistance, DefaultRaycastLayers); }
-		public static bool Raycast(Ray pRay, float fDistance) { RaycastHit pHit; return Raycast(pRay, out pHit, fDistance, DefaultRaycastLayers); }
-		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { RaycastHit pHit; return Raycast(pRay, out pHit, fDistance, iLayerMask); }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { RaycastHit pHit; return Raycast(new Ray(vOrigin, vDirection), out pHit, fDistance, DefaultRaycastLayers); }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { RaycastHit pHit; return Raycast(new Ray(vOrigin, vDirection), out pHit, fDistance, iLayerMask); }
-		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { return Raycast(new Ray(vOrigin, vDirection), out pHit, fDistance, iLayerMask); }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit) { return Cast(pRay.origin, pRay.direction, float.PositiveInfinity, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance) { return Cast(pRay.origin, pRay.direction, fDistance, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask) { return Cast(pRay.origin, pRay.direction, fDistance, iLayerMask, out pHit); }
+		public static bool Raycast(Ray pRay, float fDistance) { RaycastHit pHit; return Cast(pRay.origin, pRay.direction, fDistance, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Ray pRay, float fDistance, int iLayerMask) { RaycastHit pHit; return Cast(pRay.origin, pRay.direction, fDistance, iLayerMask, out pHit); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance) { RaycastHit pHit; return Cast(vOrigin, vDirection, fDistance, DefaultRaycastLayers, out pHit); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask) { RaycastHit pHit; return Cast(vOrigin, vDirection, fDistance, iLayerMask, out pHit); }
+		public static bool Raycast(Vector3 vOrigin, Vector3 vDirection, out RaycastHit pHit, float fDistance, int iLayerMask) { return Cast(vOrigin, vDirection, fDistance, iLayerMask, out pHit); }
+
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { RaycastHit pHit; return Linecast(vStart, vEnd, out pHit, DefaultRaycastLayers); }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { RaycastHit pHit; return Linecast(vStart, vEnd, out pHit, iLayerMask); }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit) { return Linecast(vStart, vEnd, out pHit, DefaultRaycastLayers); }
+		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit, int iLayerMask) { return Cast(vStart, vEnd - vStart, (vEnd - vStart).magnitude, iLayerMask, out pHit); }
+
+		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius) { return OverlapSphere(vPosition, fRadius, AllLayers); }
 
 		/// <summary>
-		/// The nearest enabled collider of an active object on a layer of the mask that the ray enters
-		/// within fDistance (slab test on the collider's world box).
+		/// The colliders whose box touches or lies inside the sphere.
 		/// </summary>
-		public static bool Raycast(Ray pRay, out RaycastHit pHit, float fDistance, int iLayerMask)
+		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius, int iLayerMask)
 		{
-			pHit = new RaycastHit();
-			bool bHit = false;
-			Vector3 vOrigin = pRay.origin, vDirection = pRay.direction;
-			foreach (Collider pCollider in Object.FindObjectsOfType<Collider>())
+			List<Collider> vFound = new List<Collider>();
+			foreach (Collider pCollider in Colliders(iLayerMask))
 			{
-				if (!pCollider.enabled || (iLayerMask & (1 << pCollider.gameObject.layer)) == 0) continue;
 				Bounds pBounds = pCollider.bounds;
 				Vector3 vMin = pBounds.min, vMax = pBounds.max;
-				float fEnter = 0f, fExit = float.PositiveInfinity;
+				Vector3 vClosest = new Vector3(Mathf.Clamp(vPosition.x, vMin.x, vMax.x), Mathf.Clamp(vPosition.y, vMin.y, vMax.y), Mathf.Clamp(vPosition.z, vMin.z, vMax.z));
+				if ((vClosest - vPosition).sqrMagnitude <= fRadius * fRadius) vFound.Add(pCollider);
+			}
+			return vFound.ToArray();
+		}
+
+		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return OverlapSphere(vPosition, fRadius, AllLayers).Length > 0; }
+		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return OverlapSphere(vPosition, fRadius, iLayerMask).Length > 0; }
+
+		#region Triggers
+
+		private static Dictionary<long, Collider[]> s_vTouching = new Dictionary<long, Collider[]>();
+
+		/// <summary>
+		/// Run by the frame loop at each physics step: for each pair of colliders where one is a
+		/// trigger and one has a rigidbody (on its object or above), as in the engine, whose boxes meet
+		/// (and that do not share their rigidbody), the scripts of both objects get OnTriggerEnter the
+		/// first step, OnTriggerStay the next ones, and OnTriggerExit once they part or one of them is
+		/// gone; each gets the other collider (a collider that is gone is passed as it was).
+		/// </summary>
+		internal static void SendTriggers()
+		{
+			List<Collider> vColliders = Colliders(AllLayers);
+			Bounds[] vBounds = new Bounds[vColliders.Count];
+			Rigidbody[] vBodies = new Rigidbody[vColliders.Count];
+			for (int i = 0; i < vColliders.Count; i++)
+			{
+				vBounds[i] = vColliders[i].bounds;
+				for (Transform t = vColliders[i].transform; t != null && vBodies[i] == null; t = t.parent)
+					vBodies[i] = (Rigidbody)t.GetComponent(typeof(Rigidbody));
+			}
+			Dictionary<long, Collider[]> vNow = new Dictionary<long, Collider[]>();
+			for (int i = 0; i < vColliders.Count; i++)
+			{
+				for (int j = i + 1; j < vColliders.Count; j++)
+				{
+					Collider a = vColliders[i], b = vColliders[j];
+					if (!a.isTrigger && !b.isTrigger) continue;
+					if (vBodies[i] == null && vBodies[j] == null) continue;
+					if (vBodies[i] != null && ReferenceEquals(vBodies[i], vBodies[j])) continue;
+					if (!Meet(vBounds[i], vBounds[j])) continue;
+					int iA = a.GetInstanceID(), iB = b.GetInstanceID();
+					long lKey = iA < iB ? ((long)iA << 32) ^ (uint)iB : ((long)iB << 32) ^ (uint)iA;
+					vNow[lKey] = new Collider[] { a, b };
+				}
+			}
+			Dictionary<long, Collider[]> vBefore = s_vTouching;
+			s_vTouching = vNow;
+			foreach (KeyValuePair<long, Collider[]> pPair in vBefore)
+			{
+				if (!vNow.ContainsKey(pPair.Key)) Send("OnTriggerExit", pPair.Value[0], pPair.Value[1]);
+			}
+			foreach (KeyValuePair<long, Collider[]> pPair in vNow)
+			{
+				Send(vBefore.ContainsKey(pPair.Key) ? "OnTriggerStay" : "OnTriggerEnter", pPair.Value[0], pPair.Value[1]);
+			}
+		}
+
+		internal static void ClearTriggers() { s_vTouching = new Dictionary<long, Collider[]>(); }
+
+		private static bool Meet(Bounds a, Bounds b)
+		{
+			Vector3 aMin = a.min, aMax = a.max, bMin = b.min, bMax = b.max;
+			return aMin.x <= bMax.x && bMin.x <= aMax.x && aMin.y <= bMax.y && bMin.y <= aMax.y && aMin.z <= bMax.z && bMin.z <= aMax.z;
+		}
+
+		/// <summary>
+		/// Each side's message goes to its collider's object and, when its rigidbody is on another
+		/// object above it, to that one too; a side that is gone gets none.
+		/// </summary>
+		private static void Send(string sMessage, Collider a, Collider b)
+		{
+			SendTo(sMessage, a, b);
+			SendTo(sMessage, b, a);
+		}
+
+		private static void SendTo(string sMessage, Collider pSelf, Collider pOther)
+		{
+			if (IsNull(pSelf) || !pSelf.gameObject.activeInHierarchy) return;
+			EnginePlayer.SendMessageTo(pSelf.gameObject, sMessage, pOther);
+			for (Transform t = pSelf.transform.parent; t != null; t = t.parent)
+			{
+				if (t.GetComponent(typeof(Rigidbody)) != null)
+				{
+					if (!IsNull(t)) EnginePlayer.SendMessageTo(t.gameObject, sMessage, pOther);
+					break;
+				}
+			}
+		}
+
+		private static bool IsNull(Object pObject) { return Object.IsNull(pObject); }
+
+		#endregion
+
+		private static List<Collider> Colliders(int iLayerMask)
+		{
+			List<Collider> vColliders = new List<Collider>();
+			foreach (GameObject pObject in EnginePlayer.SceneObjects())
+			{
+				if (pObject.m_bDestroyed || !pObject.activeInHierarchy || (iLayerMask & (1 << (pObject.layer & 31))) == 0) continue;
+				foreach (Component pComponent in pObject.m_vComponents)
+				{
+					if (pComponent is Collider pCollider && pCollider.enabled) vColliders.Add(pCollider);
+				}
+			}
+			return vColliders;
+		}
+
+		/// <summary>
+		/// The nearest box the ray enters within fDistance (slab test), with the entry point and the
+		/// normal of the face it enters by.
+		/// </summary>
+		private static bool Cast(Vector3 vOrigin, Vector3 vDirection, float fDistance, int iLayerMask, out RaycastHit pHit)
+		{
+			pHit = new RaycastHit();
+			Vector3 vDir = vDirection.normalized;
+			if (vDir == Vector3.zero) return false;
+			bool bHit = false;
+			foreach (Collider pCollider in Colliders(iLayerMask))
+			{
+				Bounds pBounds = pCollider.bounds;
+				float fNear = float.NegativeInfinity, fFar = float.PositiveInfinity;
 				int iAxis = -1;
 				bool bMiss = false;
 				for (int i = 0; i < 3 && !bMiss; i++)
 				{
-					if (Math.Abs(vDirection[i]) < 1e-8f)
+					float fMin = pBounds.min[i], fMax = pBounds.max[i];
+					if (Math.Abs(vDir[i]) < 1e-8f)
 					{
-						bMiss = vOrigin[i] < vMin[i] || vOrigin[i] > vMax[i];
+						bMiss = vOrigin[i] < fMin || vOrigin[i] > fMax;
 						continue;
 					}
-					float fNear = (vMin[i] - vOrigin[i]) / vDirection[i];
-					float fFar = (vMax[i] - vOrigin[i]) / vDirection[i];
-					if (fNear > fFar) { float f = fNear; fNear = fFar; fFar = f; }
-					if (fNear > fEnter) { fEnter = fNear; iAxis = i; }
-					fExit = Math.Min(fExit, fFar);
-					bMiss = fEnter > fExit;
+					float t1 = (fMin - vOrigin[i]) / vDir[i], t2 = (fMax - vOrigin[i]) / vDir[i];
+					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+					if (t1 > fNear) { fNear = t1; iAxis = i; }
+					if (t2 < fFar) fFar = t2;
+					bMiss = fNear > fFar;
 				}
-				if (bMiss || fEnter > fDistance || (bHit && fEnter >= pHit.distance)) continue;
+				if (bMiss || iAxis < 0 || fNear < 0f || fNear > fDistance || (bHit && fNear >= pHit.distance)) continue;
 				Vector3 vNormal = Vector3.zero;
-				if (iAxis >= 0) vNormal[iAxis] = vDirection[iAxis] > 0f ? -1f : 1f;
-				pHit = new RaycastHit { point = vOrigin + vDirection * fEnter, normal = vNormal, distance = fEnter, collider = pCollider };
+				vNormal[iAxis] = vDir[iAxis] > 0f ? -1f : 1f;
+				pHit = new RaycastHit { point = vOrigin + vDir * fNear, normal = vNormal, distance = fNear, collider = pCollider };
 				bHit = true;
 			}
 			return bHit;
 		}
-
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd) { return false; }
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd, int iLayerMask) { return false; }
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit) { pHit = new RaycastHit(); return false; }
-		public static bool Linecast(Vector3 vStart, Vector3 vEnd, out RaycastHit pHit, int iLayerMask) { pHit = new RaycastHit(); return false; }
-
-		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius) { return new Collider[0]; }
-		public static Collider[] OverlapSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return new Collider[0]; }
-
-		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return false; }
-		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return false; }
 	}
 
 	#endregion
