@@ -14,6 +14,14 @@ namespace Solmevio.Tests
 	public class BattleTests : GameTest
 	{
 		/// <summary>
+		/// A server of its own, so that the opponent a find match gets is the player the test made.
+		/// </summary>
+		public BattleTests()
+		{
+			Scenes.ServerList = new string[] { TestServer.Start() };
+		}
+
+		/// <summary>
 		/// Boots on a new device (a new player with the base the tutorial leaves) and dismisses what
 		/// a new player is shown on arrival. Returns the player's id.
 		/// </summary>

@@ -53,19 +53,26 @@ namespace Solmevio.Tests
 			get
 			{
 				if (s_sUrl == null)
-				{
-					System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-					pProbe.Start();
-					int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
-					pProbe.Stop();
-					System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(new[] { iPort.ToString() }));
-					pThread.IsBackground = true;
-					pThread.Start();
-					s_sUrl = "http://127.0.0.1:" + iPort + "/";
-					System.Threading.Thread.Sleep(300);
-				}
+					s_sUrl = Start();
 				return s_sUrl;
 			}
+		}
+
+		/// <summary>
+		/// Another server, on a free port, with no players yet (a test that needs to know who is
+		/// there); its address.
+		/// </summary>
+		public static string Start()
+		{
+			System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			pProbe.Start();
+			int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
+			pProbe.Stop();
+			System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(new[] { iPort.ToString() }));
+			pThread.IsBackground = true;
+			pThread.Start();
+			System.Threading.Thread.Sleep(300);
+			return "http://127.0.0.1:" + iPort + "/";
 		}
 	}
 
