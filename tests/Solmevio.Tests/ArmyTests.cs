@@ -12,28 +12,6 @@ namespace Solmevio.Tests
 	{
 		#region Player's hands
 
-		/// <summary>
-		/// Calls the handler a button is wired to, as its tap does.
-		/// </summary>
-		static void Tap(object pTarget, string sHandler)
-		{
-			MethodInfo pMethod = null;
-			for (System.Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
-				pMethod = t.GetMethod(sHandler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
-			pMethod.Invoke(pTarget, null);
-		}
-
-		/// <summary>
-		/// A control of a screen, as its prefab holds it.
-		/// </summary>
-		static T Field<T>(object pTarget, string sField)
-		{
-			FieldInfo pField = null;
-			for (System.Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
-				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			return (T)pField.GetValue(pTarget);
-		}
-
 		static ManagementMenu Menu()
 		{
 			return PanelControllerBase.GetPanel<ManagementMenu>();

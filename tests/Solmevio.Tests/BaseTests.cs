@@ -13,19 +13,6 @@ namespace Solmevio.Tests
 	{
 		#region Taps
 
-		/// <summary>
-		/// A tap on a button: the handler it is wired to.
-		/// </summary>
-		static void Tap(object pTarget, string sHandler)
-		{
-			MethodInfo pMethod = null;
-			for (System.Type type = pTarget.GetType(); pMethod == null && type != null; type = type.BaseType)
-				pMethod = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.FirstOrDefault(m => m.Name == sHandler && m.GetParameters().Length == 0);
-			Assert.NotNull(pMethod);
-			pMethod.Invoke(pTarget, null);
-		}
-
 		static void Frames(int iFrames)
 		{
 			for (int i = 0; i < iFrames; i++)

@@ -59,23 +59,6 @@ namespace Solmevio.Tests
 			RunUntil(() => !UIManager.instance.IsInputLocked(), 300);
 		}
 
-		/// <summary>Calls the handler a button is wired to, as its tap does.</summary>
-		static void Tap(object pTarget, string sMethod)
-		{
-			MethodInfo pMethod = null;
-			for (Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
-				pMethod = t.GetMethod(sMethod, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			pMethod.Invoke(pTarget, null);
-		}
-
-		static T Field<T>(object pTarget, string sField)
-		{
-			FieldInfo pField = null;
-			for (Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
-				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			return (T)pField.GetValue(pTarget);
-		}
-
 		/// <summary>
 		/// A finger taps the screen where the world point is seen: down one frame, up the next.
 		/// </summary>

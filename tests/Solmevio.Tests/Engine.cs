@@ -156,6 +156,41 @@ namespace Solmevio.Tests
 			Assert.True(bDone(), "condition not reached in " + fSeconds + " s");
 		}
 
+		/// <summary>
+		/// Calls the handler a button is wired to, as its tap does: the method of that name (on the
+		/// target's class or a base) that takes the arguments given.
+		/// </summary>
+		protected static object Tap(object pTarget, string sMethod, params object[] vArgs)
+		{
+			MethodInfo pMethod = null;
+			for (Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
+				pMethod = System.Linq.Enumerable.FirstOrDefault(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+					m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
+			Assert.NotNull(pMethod);
+			return pMethod.Invoke(pTarget, vArgs);
+		}
+
+		/// <summary>
+		/// A field of a script (a control of a screen, as its prefab holds it), on its class or a base.
+		/// </summary>
+		protected static T Field<T>(object pTarget, string sField)
+		{
+			FieldInfo pField = null;
+			for (Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
+				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return (T)pField.GetValue(pTarget);
+		}
+
+		/// <summary>A finger's tap on a control: press, then tap.</summary>
+		protected static void TapControl(IUIObject pControl)
+		{
+			POINTER_INFO ptr = new POINTER_INFO();
+			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
+			pControl.OnInput(ref ptr);
+			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+			pControl.OnInput(ref ptr);
+		}
+
 		public override void Dispose()
 		{
 			ClearGame();

@@ -9,26 +9,6 @@ namespace Solmevio.Tests
 {
 	public class PlayTests : GameTest
 	{
-		/// <summary>A tap: the handler the button is wired to.</summary>
-		static object Tap(object pTarget, string sMethod, params object[] vArgs)
-		{
-			Type type = pTarget.GetType();
-			MethodInfo pMethod = null;
-			for (; pMethod == null && type != null; type = type.BaseType)
-				pMethod = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.FirstOrDefault(m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
-			return pMethod.Invoke(pTarget, vArgs);
-		}
-
-		static T Field<T>(object pTarget, string sField)
-		{
-			Type type = pTarget.GetType();
-			FieldInfo pField = null;
-			for (; pField == null && type != null; type = type.BaseType)
-				pField = type.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			return (T)pField.GetValue(pTarget);
-		}
-
 		/// <summary>Boots a new device (its own saved-data folder) to its base; returns its player id.</summary>
 		int BootNewDevice()
 		{
@@ -60,16 +40,6 @@ namespace Solmevio.Tests
 		static int NewPlayerOnServer()
 		{
 			return Post("session", "data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}").GetProperty("player_id").GetInt32();
-		}
-
-		/// <summary>A finger's tap on a control: press, then tap.</summary>
-		static void TapControl(IUIObject pControl)
-		{
-			POINTER_INFO ptr = new POINTER_INFO();
-			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
-			pControl.OnInput(ref ptr);
-			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-			pControl.OnInput(ref ptr);
 		}
 
 		static void Run(int iFrames)

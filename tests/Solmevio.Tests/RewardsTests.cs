@@ -13,25 +13,6 @@ namespace Solmevio.Tests
 	public class RewardsTests : GameTest
 	{
 		#region Helpers
-		static T Get<T>(object pTarget, string sField)
-		{
-			System.Type type = pTarget.GetType();
-			FieldInfo pField = null;
-			for (; pField == null && type != null; type = type.BaseType)
-				pField = type.GetField(sField, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			return (T)pField.GetValue(pTarget);
-		}
-
-		/// <summary>A finger's press and tap on a control.</summary>
-		static void Tap(AutoSpriteControlBase pControl)
-		{
-			POINTER_INFO ptr = new POINTER_INFO();
-			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
-			pControl.OnInput(ref ptr);
-			ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
-			pControl.OnInput(ref ptr);
-		}
-
 		static void Frames(int iFrames)
 		{
 			for (int i = 0; i < iFrames; i++)
@@ -114,11 +95,11 @@ namespace Solmevio.Tests
 			Frames(30);
 			AchievementsPopup pPopup = UIPopupManager.GetPopup<AchievementsPopup>(true);
 			Assert.True(pPopup.IsOpen());
-			Tap(Get<UITiledSprite[]>(pPopup, "m_Tabs")[1]);
+			TapControl(Field<UITiledSprite[]>(pPopup, "m_Tabs")[1]);
 			Frames(30);
 			AchievementItem pRow = Object.FindObjectsOfType<AchievementItem>().Single(r => r.GetId() == 1 && !(r is RecommendedItem));
 			int iCash = Data.GetCash();
-			Get<UIButton>(pRow, "m_btnCollect").InvokeAction();
+			Field<UIButton>(pRow, "m_btnCollect").InvokeAction();
 			RunUntilReal(() => pFactory.IsCollected);
 			Assert.Equal(iCash + pFactory.RewardValue, Data.GetCash());
 
@@ -266,7 +247,7 @@ namespace Solmevio.Tests
 			Menu.SendMessage("OnClickOnlineReward");
 			Frames(30);
 			OnlineRewardInfoView pRow = Object.FindObjectsOfType<OnlineRewardInfoView>().Single(v => v.GetRewardInfo() != null && v.GetRewardInfo().GetLevel() == 0);
-			Assert.True(Get<UIButton>(pRow, "m_buttonCollect").controlIsEnabled);
+			Assert.True(Field<UIButton>(pRow, "m_buttonCollect").controlIsEnabled);
 			int iThorium = Data.GetThorium();
 			pRow.SendMessage("OnClickCollect");
 			RunUntilReal(() => pOnline.GetRewardData().GetLevel() == 1);
@@ -329,9 +310,9 @@ namespace Solmevio.Tests
 			ClosePopups();
 			long lNow = DorvenexUtility.GetServerTime();
 			foreach (int iDays in new[] { 1, 3, 7 })
-				Assert.InRange(Get<long>(vScheduled["Inactivity_" + iDays], "m_iFireTime") - lNow, System.TimeSpan.FromDays(iDays).Ticks - System.TimeSpan.TicksPerMinute, System.TimeSpan.FromDays(iDays).Ticks);
+				Assert.InRange(Field<long>(vScheduled["Inactivity_" + iDays], "m_iFireTime") - lNow, System.TimeSpan.FromDays(iDays).Ticks - System.TimeSpan.TicksPerMinute, System.TimeSpan.FromDays(iDays).Ticks);
 			Assert.True(vScheduled.Contains("TimeReward"));
-			Assert.InRange(Get<long>(vScheduled["TimeReward"], "m_iFireTime") - lNow, 1L, System.TimeSpan.FromDays(7).Ticks);
+			Assert.InRange(Field<long>(vScheduled["TimeReward"], "m_iFireTime") - lNow, 1L, System.TimeSpan.FromDays(7).Ticks);
 
 			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
 			string sKey = "Building_" + pHall.GetBuildingId();
@@ -340,7 +321,7 @@ namespace Solmevio.Tests
 			ManagementInputReceiver.GetInstance().UpgradeBuildingConfirmed();
 			RunUntilReal(() => vScheduled.Contains(sKey));
 			Assert.True(pHall.IsUpgrading());
-			Assert.InRange(Get<long>(vScheduled[sKey], "m_iFireTime") - DorvenexUtility.GetServerTime(), 1L, pHall.GetUpgradeRemainingTicks());
+			Assert.InRange(Field<long>(vScheduled[sKey], "m_iFireTime") - DorvenexUtility.GetServerTime(), 1L, pHall.GetUpgradeRemainingTicks());
 
 			// The upgrade done: its notification is cancelled.
 			long lUpgrade = pHall.GetUpgradeRemainingTicks();

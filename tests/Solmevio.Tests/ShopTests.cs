@@ -17,25 +17,6 @@ namespace Solmevio.Tests
 			base.Dispose();
 		}
 
-		/// <summary>A tap on a button wired in a prefab: the handler method it sends.</summary>
-		static object Tap(object pTarget, string sMethod, params object[] vArgs)
-		{
-			MethodInfo pMethod = null;
-			for (System.Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
-				pMethod = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.FirstOrDefault(m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
-			Assert.NotNull(pMethod);
-			return pMethod.Invoke(pTarget, vArgs);
-		}
-
-		static T Field<T>(object pTarget, string sField)
-		{
-			FieldInfo pField = null;
-			for (System.Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
-				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			return (T)pField.GetValue(pTarget);
-		}
-
 		/// <summary>The generic popup on screen, or null.</summary>
 		static GenericPopup OpenPopup()
 		{

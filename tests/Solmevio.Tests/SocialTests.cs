@@ -92,22 +92,6 @@ namespace Solmevio.Tests
 		#endregion
 
 		#region Taps
-		static object Call(object pTarget, string sMethod, params object[] vArgs)
-		{
-			MethodInfo pMethod = null;
-			for (System.Type t = pTarget.GetType(); pMethod == null && t != null; t = t.BaseType)
-				pMethod = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == sMethod && m.GetParameters().Length == vArgs.Length);
-			return pMethod.Invoke(pTarget, vArgs);
-		}
-
-		static T Field<T>(object pTarget, string sField)
-		{
-			FieldInfo pField = null;
-			for (System.Type t = pTarget.GetType(); pField == null && t != null; t = t.BaseType)
-				pField = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			return (T)pField.GetValue(pTarget);
-		}
-
 		static void Frames(int iFrames)
 		{
 			for (int i = 0; i < iFrames; i++)
@@ -186,7 +170,7 @@ namespace Solmevio.Tests
 			{
 				POINTER_INFO ptr = new POINTER_INFO();
 				ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
-				Call(UIPopupManager.GetPopup<TutorialPopup>(true), "OnInputShadow", ptr);
+				GameTest.Tap(UIPopupManager.GetPopup<TutorialPopup>(true), "OnInputShadow", ptr);
 				Frames(40);
 			}
 			WaitForPopup<ClanMenuPopup>();
@@ -425,7 +409,7 @@ namespace Solmevio.Tests
 			{
 				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
 				if (pCurrent == null)
-					Call(PanelControllerBase.GetPanel<ManagementMenu>(), sHandler);
+					GameTest.Tap(PanelControllerBase.GetPanel<ManagementMenu>(), sHandler);
 				else if (!(pCurrent is T) && !pCurrent.IsAnimating())
 					pCurrent.Close();
 				return IsOpen<T>();
@@ -459,10 +443,10 @@ namespace Solmevio.Tests
 			Assert.Equal("Come to our clan", Field<VelsaniaSpriteText>(pInbox.GetReader(), "m_labelMessage").Text);
 			Assert.True((bool)new OtherPlayer(Player.ID).CallJson("listMessages")[0]["opened"]);
 
-			Call(pInbox.GetReader(), "OnClickReplyButton");
+			GameTest.Tap(pInbox.GetReader(), "OnClickReplyButton");
 			InboxCompose pCompose = (InboxCompose)pInbox.GetInboxCompose();
 			Field<UITextField>(pCompose, "m_textfieldBodyMessage").Text = "On my way";
-			Call(pCompose, "OnClickSend");
+			GameTest.Tap(pCompose, "OnClickSend");
 			RunUntilReal(() => pWriter.CallJson("listMessages").AsArray().Count == 1, 10f);
 			JsonNode pAnswer = pWriter.CallJson("listMessages")[0];
 			Assert.Equal(Player.ID, (int)pAnswer["player_id"]);
