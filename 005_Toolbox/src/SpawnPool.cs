@@ -732,13 +732,16 @@ public class SpawnPool : MonoBehaviour, IPool
 	/// Static Pool Construction
 	/// <param name="prefab">the base object for instances</param>
 	/// <param name="sName">name of the pool - leave out to use prefab's name</param>
+	/// <param name="destroyOnLoad">false keeps the pool across level loads</param>
+	/// <param name="bReparent">true moves the prefab under the pool</param>
 	/// </summary>
 	public static T Create<T>(GameObject prefab,
 							 string sName,
 							 bool bPreload = true,
 							 int iPreloadAmount = 0,
 							 int iLimitInstances = 0,
-							 bool destroyOnLoad = true)
+							 bool destroyOnLoad = true,
+							 bool bReparent = false)
 		where T : SpawnPool
 	{
 		GameObject go = new GameObject(sName);
@@ -749,6 +752,8 @@ public class SpawnPool : MonoBehaviour, IPool
 		component.m_PreloadAmount = iPreloadAmount;
 		component.m_LimitInstances = iLimitInstances;
 		component.m_Persistent = !destroyOnLoad;
+		if (bReparent)
+			prefab.transform.parent = go.transform;
 		return component;
 	}
 

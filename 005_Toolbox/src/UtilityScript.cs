@@ -79,7 +79,10 @@ public static class UtilityScript
 
 	#region Dates
 
-	static readonly DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+	/// <summary>
+	/// 1970-01-01 UTC, where Unix times count from.
+	/// </summary>
+	public static readonly DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 	/// <summary>
 	/// The UTC date of a Unix time (seconds since 1970-01-01 UTC).

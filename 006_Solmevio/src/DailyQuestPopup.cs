@@ -95,7 +95,7 @@ public class DailyQuestPopup : DorvenexPopupBase {
 
             m_pPoolQuestDataView = PoolManager.GetInstance().GetPool<SpawnPool>(szPoolName);
             if(m_pPoolQuestDataView == null) {
-				m_pPoolQuestDataView = SpawnPool.Create<ManagedSpawnPool>(m_pSampleQuestDataView.gameObject, szPoolName);
+				m_pPoolQuestDataView = SpawnPool.Create<ManagedSpawnPool>(m_pSampleQuestDataView.gameObject, szPoolName, bReparent : true);
                 m_pPoolQuestDataView.Start();
                 m_pSampleQuestDataView.transform.SetParent(m_pPoolQuestDataView.GetTransform(), false);
             }

@@ -18,8 +18,6 @@ public static class DorvenexUtility
 	static long		m_lServerTicks		= -1;
 	static float	m_fServerTimeSetAt;
 
-	static readonly DateTime UNIX_EPOCH = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 	/// <summary>
 	/// Sets the server's clock (UTC ticks) as the server gave it.
 	/// </summary>
@@ -50,7 +48,7 @@ public static class DorvenexUtility
 	/// </summary>
 	public static int GetServerTimeUnix()
 	{
-		return (int)((GetServerTime() - UNIX_EPOCH.Ticks) / TimeSpan.TicksPerSecond);
+		return (int)((GetServerTime() - UtilityScript.UNIX_EPOCH.Ticks) / TimeSpan.TicksPerSecond);
 	}
 
 	/// <summary>

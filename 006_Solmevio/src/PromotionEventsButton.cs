@@ -114,7 +114,8 @@ public class PromotionEventsButton : ManagementMenuEventIcon, IContainerItem
 
     private void OnLoadDone(IObjectToLoad loadedImage)
     {
-        // A missing file counts as loaded here, keeping whatever texture the sprite already has.
+        // A download that ended with an error counts as loaded here, keeping whatever texture the sprite
+        // already has.
         if(loadedImage != null && (loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.DoneSuccess || 
             loadedImage.GetLoadState() == UtilityWWW.LOAD_STATE.DoneError))
         {

@@ -142,7 +142,7 @@ public class VeteranPopupSectionBase : AutoReferenceMonoBehaviour
 
 					pPopup.SetUITarget( pDataView.gameObject );
 
-					// All actions except profile editing.
+					// Every action (the popup has no profile editing).
 					pPopup.SetActions( GenericPlayerActionPopup.ACTION.All );
 
 					pPopup.Open();

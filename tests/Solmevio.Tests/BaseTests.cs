@@ -436,7 +436,8 @@ namespace Solmevio.Tests
 			pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
 			long lBefore = Data().GetShieldDuration();
 			Tap(pView, "OnClickBuy");
-			Frames(30);
+			Tap(Popup<GenericPopup>(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetPopup<ShoppingPopup>().GetSection() == SHOPPING_SECTION.Bank, 200);
 			Assert.Equal(iPrice - 1, Data().GetCash());
 			Assert.Equal(lBefore, Data().GetShieldDuration());
 		}

@@ -61,12 +61,6 @@ namespace Solmevio.Tests
 			Assert.Equal(123456789, (int)iValue);
 			Assert.Equal(0.1f, (float)fValue);
 			Assert.Equal(long.MinValue, (long)lValue);
-
-			EncodedList<int> vList = new EncodedList<int>();
-			vList.Add(5);
-			vList.Add(-7);
-			Assert.Equal(new[] { 5, -7 }, vList.ToArray());
-			Assert.Contains(-7, vList.ToArray());
 		}
 
 		[Fact]

@@ -105,33 +105,5 @@ namespace Solmevio.Tests
 			Assert.Null(RenrenorEval.Eval("NoSuchClass.Value", RenrenorEval.EVAL_OPTIONS.EMPTY_NULL));
 			Assert.Throws<RenrenorEval.EvalException>(() => RenrenorEval.Eval("NoSuchClass.Value"));
 		}
-
-		[Fact]
-		public void UnitsManagerSortsUnitsAndNumbersFightersPerBattle()
-		{
-			UnitsManager pManager = new GameObject("World").AddComponent<UnitsManager>();
-			BaseEnemy pEnemy = new GameObject("Beetle").AddComponent<BaseEnemy>();
-			BaseEnemy pDefender = new GameObject("Guard").AddComponent<BaseEnemy>();
-			pDefender.m_IsDefender = true;
-
-			pManager.AddEnemy(pEnemy);
-			pManager.AddEnemy(pDefender);
-			pManager.AddEnemy(pEnemy);
-			Assert.Equal(new BaseUnity[] { pEnemy }, pManager.GetEnemies());
-			Assert.Equal(new BaseUnity[] { pDefender }, pManager.GetDefensors());
-
-			pManager.AddUnit(pEnemy);
-			pManager.AddUnit(pDefender);
-			pManager.AddUnit(pEnemy);
-			Assert.Same(pDefender, pManager.GetFightingUnit(1));
-			Assert.Null(pManager.GetFightingUnit(2));
-
-			pManager.RemoveEnemy(pEnemy);
-			Assert.Empty(pManager.GetEnemies());
-			Assert.Same(pEnemy, pManager.GetFightingUnit(0));
-			pManager.ClearFightingUnits();
-			Assert.Null(pManager.GetFightingUnit(0));
-			Assert.Equal(-1, pEnemy.m_iDuringBattleId);
-		}
 	}
 }

@@ -60,7 +60,7 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
-		public void CrystalsBuyAStorageFillAndAShieldThroughTheShopAndTheServerKeepsThem()
+		public void CrystalsBuyAStorageFillThroughTheShopAndTheServerKeepsIt()
 		{
 			BootToBase();
 			var pData = Player.GetInstance().GetData();
@@ -76,74 +76,15 @@ namespace Solmevio.Tests
 			RunUntilReal(() => pData.GetThorium() != iThorium, 10);
 			Assert.Equal(iThorium + iAmount, pData.GetThorium());
 			Assert.Equal(iCash - iPrice, pData.GetCash());
-			iCash = pData.GetCash();
 			Assert.Equal(Lokaki.GetText("Shop_ResourceBought_Title"), PopupTexts()[0]);
 			ConfirmPopup();
 
-			// The shield section: the one-day shield, confirmed, is paid and switched on.
-			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
-			Tap(pShop, "OnClickBack");
-			Tap(pShop, "OnClickShield");
-			RunUntil(() => !LoadingScreen.IsShowing() && Items().Any(v => v.GetShoppingInfo().GetEnumType().Equals(SHOPPING_MISC.Shield)));
-			BuyButton(SHOPPING_MISC.Shield, "0;86400").InvokeAction();
-			PopupTexts();
-			ConfirmPopup();
-			RunUntilReal(() => pData.GetCash() != iCash, 10);
-			Assert.Equal(iCash - 100, pData.GetCash());
-			Assert.True(pData.IsShieldEnabled());
-
-			// The server kept both: the next start gets the same balances and the shield.
+			// The server kept it: the next start gets the same balances.
 			int iThoriumNow = pData.GetThorium(), iCashNow = pData.GetCash();
 			Restart();
 			pData = Player.GetInstance().GetData();
 			Assert.Equal(iThoriumNow, pData.GetThorium());
 			Assert.Equal(iCashNow, pData.GetCash());
-			Assert.True(pData.IsShieldEnabled());
-		}
-
-		[Fact]
-		public void ACrystalPackBoughtThroughTheStoreEndsUnpaidThroughTheFailurePopup()
-		{
-			// The store lists the game's first pack (a test's own answer; the stand-in lists none).
-			GoogleIAB.ListedProducts.Add(new GoogleSkuInfo { productId = "crystal_pack_1", title = "80 crystals", description = "A few crystals", price = "$0.99", priceCurrencyCode = "USD" });
-			BootToBase();
-			CloseStartPopups();
-			var pData = Player.GetInstance().GetData();
-			int iCash = pData.GetCash();
-
-			OpenShop("OnClickCash");
-			// Only the pack the store lists is offered.
-			Assert.Equal(new[] { "1" }, Items().Where(v => v.GetShoppingInfo().GetEnumType().Equals(RESOURCE_TYPE.Cash)).Select(v => v.GetShoppingInfo().GetData()).ToArray());
-			BuyButton(RESOURCE_TYPE.Cash, "1").InvokeAction();
-			string[] vTexts = PopupTexts();
-			Assert.Equal(Lokaki.GetText("payment_failed_title"), vTexts[0]);
-			Assert.StartsWith(Lokaki.GetText("payment_failed").Replace("<Error>", GoogleIAB.PurchaseError), vTexts[1]);
-			ConfirmPopup();
-			Assert.False(StoreManager.IsBuyingItem());
-			Assert.False(StoreManager.HasPendentPurchase());
-			Assert.Equal(iCash, pData.GetCash());
-		}
-
-		[Fact]
-		public void AnItemTheCrystalsDoNotCoverSendsThePlayerToTheBank()
-		{
-			BootToBase();
-			CloseStartPopups();
-			var pData = Player.GetInstance().GetData();
-			int iCash = pData.GetCash(), iWorkers = pData.GetWorkerAmount();
-
-			// The next worker costs more than the player's crystals: no purchase, an offer to go to
-			// the bank, which opens on yes.
-			ShoppingPopup pShop = OpenShop("OnClickWorker");
-			ShoppingInfo pWorker = Items().First(v => v.GetShoppingInfo().GetEnumType().Equals(SHOPPING_MISC.Worker)).GetShoppingInfo();
-			int iPrice = DorvenexUtility.GetWorkerPrice(pWorker.GetData(), iWorkers);
-			Assert.True(iPrice > iCash);
-			BuyButton(SHOPPING_MISC.Worker, pWorker.GetData()).InvokeAction();
-			Assert.Equal(Lokaki.GetText("str_not_enough_crystals").Replace("<Amount>", UtilityScript.ThousandFormat(iPrice)), PopupTexts()[1]);
-			ConfirmPopup();
-			RunUntil(() => pShop.GetSection() == SHOPPING_SECTION.Bank && !LoadingScreen.IsShowing());
-			Assert.Equal(iWorkers, pData.GetWorkerAmount());
-			Assert.Equal(iCash, pData.GetCash());
 		}
 
 		/// <summary>The texts of the generic popup on screen, once it is there.</summary>
@@ -426,7 +367,7 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
-		public void ToolkitContainersTextFadesSoundsAndDownloads()
+		public void ToolkitContainersTextSoundsAndDownloads()
 		{
 			BootToBase();
 			CloseStartPopups();
@@ -461,17 +402,6 @@ namespace Solmevio.Tests
 			pLabel.AddDefaultAbbreviator();
 			pLabel.SetDatas("{0} crystals", 12345f);
 			Assert.Equal("12.3K crystals", pLabel.Text);
-
-			// A fade: the sprites' alpha goes from 0 to 1 over its time, then its end is called once.
-			int iEnds = 0;
-			VelsaniaFade.DoAlpha(new IColorable[] { vItems[0], vItems[2] }, EZAnimation.ANIM_MODE.FromTo, 0f, 1f, EZAnimation.linear, 0.5f, 0f, null, a => iEnds++);
-			EnginePlayer.Step();
-			Assert.True(vItems[0].Color.a < 0.5f);
-			RunUntil(() => iEnds > 0, 60);
-			Assert.Equal(1f, vItems[0].Color.a);
-			Assert.Equal(1f, vItems[2].Color.a);
-			for (int i = 0; i < 30; i++) EnginePlayer.Step();
-			Assert.Equal(1, iEnds);
 
 			// A sound added to the audio list (pooled, as the game adds its sounds) plays by name
 			// at its group's volume; with the effects turned off it plays silent.

@@ -1,3 +1,5 @@
+// Stand-in for the EZ GUI asset (Above & Beyond Software): IUseCamera, the interface of the
+// sprites and texts sized by the camera they are seen through (SpriteRoot implements it).
 using UnityEngine;
 
 /// <summary>

@@ -1,3 +1,5 @@
+// Stand-in for the EZ GUI asset (Above & Beyond Software): AnimParams, the parameters of one
+// animation of a transition.
 using UnityEngine;
 
 /// <summary>
