@@ -63,6 +63,14 @@ public static partial class Scenes
 			((Transform)GetField(pPopup, "m_tMissionSelection")).gameObject.AddComponent<SimpleSprite>();
 		};
 
+		// The skin locker's list spawns its rows of skin icons from its pool.
+		EnginePlayer.PrefabBuilders[typeof(HeroesSkinPopup).Name] = pPrefab =>
+		{
+			HeroesSkinPopup pPopup = pPrefab.AddComponent<HeroesSkinPopup>();
+			EnginePlayer.FillPlaceholderFields(pPopup, EnginePlayer.PLACEHOLDER_LEVELS);
+			SetField(GetField(pPopup, "m_poolSingleSkinIcon"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchSkinViewContainer).Name, typeof(GameObject)));
+		};
+
 		// A mission row's background has its two alternating looks and the locked one.
 		EnginePlayer.PrefabBuilders[typeof(FindMatchMissionViewItem).Name] = pPrefab =>
 		{
@@ -492,8 +500,7 @@ public static partial class Scenes
 	/// <summary>
 	/// What every scene holds: the UI camera that EZ GUI's UIManager casts its rays from (found by
 	/// name as "GUI Camera"), the panel manager under it that popups and panels are put in, the
-	/// sound registry (VelsaniaAudioList: its Awake makes it the instance; the code never makes one)
-	/// and the info texts' pool.
+	/// sound registry and the info texts' pool.
 	/// The management scene's panel manager is the game's DorvenexPanelManager with the two base
 	/// menus it brings in by index.
 	/// </summary>
@@ -520,7 +527,7 @@ public static partial class Scenes
 			pPanels.AddComponent<UIPanelManager>();
 		}
 
-		Root("VelsaniaAudioList").AddComponent<VelsaniaAudioList>();
+		BuildAudioList();
 
 		// The info texts shown on top of the screen (GlobalTextInfo).
 		ScenePool("GlobalTextInfoPool", ((SpriteText)Resources.Load("Prefabs/GlobalTextInfoText", typeof(SpriteText))).gameObject);

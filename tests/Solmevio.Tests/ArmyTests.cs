@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -364,27 +365,30 @@ namespace Solmevio.Tests
 			RunUntil(() => pPopup.IsOpen(), 100);
 			RunSeconds(0.5f);
 
-			// The locker's confirm buys the selected skin through the skins' manager.
+			// The locker lists the hero's skins as icons; a tap on one not owned selects it, its buy
+			// and the confirm buy it for its crystals, and it is worn.
 			UnitsSkinManager pSkins = UnitsSkinManager.GetInstance();
-			CollectableItemData pSkin = System.Array.Find(pSkins.GetPurchasableHeroSkins(HeroType.HERO_MAXIMUS), o => o.m_eSkinType != AvailableSkin.Default);
+			UIScrollList pList = Field<UIScrollList>(pPopup, "m_listSkinIcon");
+			FindMatchSkinView pIcon = Enumerable.Range(0, pList.Count).SelectMany(i => ((FindMatchSkinViewContainer)pList.GetItem(i)).GetSkinView())
+				.First(v => v.gameObject.activeSelf && v.GetCollectableItemData().m_eSkinType != AvailableSkin.Default);
+			CollectableItemData pSkin = pIcon.GetCollectableItemData();
 			Assert.False(pSkins.HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType));
-			string sError = null;
-			bool bDone = false;
-			pSkins.PurchaseItem(pSkin, (bError, sMessage) => { bDone = true; sError = bError ? sMessage : null; });
-			RunUntilReal(() => bDone, 10f);
-			Assert.Null(sError);
-			Assert.True(pSkins.HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType));
+			TapControl(pIcon);
+			Tap(pPopup, "OnClickBuy");
+			Confirm();
+			RunUntilReal(() => pSkins.HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType) && !LoadingScreen.IsShowing(), 10f);
 			Assert.Equal(250 - 100, Data().GetCash());
+			Assert.Equal(pSkin.m_eSkinType, pSkins.GetCurrentHeroSkin(HeroType.HERO_MAXIMUS));
 
 			// A second purchase of the same skin is refused and costs nothing.
-			bDone = false;
+			string sError = null;
+			bool bDone = false;
 			pSkins.PurchaseItem(pSkin, (bError, sMessage) => { bDone = true; sError = bError ? sMessage : null; });
 			RunUntilReal(() => bDone, 10f);
 			Assert.NotNull(sError);
 			Assert.Equal(250 - 100, Data().GetCash());
 
-			// Equipped as the locker's equip does, and kept.
-			pSkins.SaveHeroSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType);
+			// Kept.
 			LeaveAndReturn();
 			Assert.True(UnitsSkinManager.GetInstance().HasThisSkin(HeroType.HERO_MAXIMUS, pSkin.m_eSkinType));
 			Assert.Equal(pSkin.m_eSkinType, UnitsSkinManager.GetInstance().GetCurrentHeroSkin(HeroType.HERO_MAXIMUS));

@@ -403,8 +403,9 @@ namespace Solmevio.Tests
 			pLabel.SetDatas("{0} crystals", 12345f);
 			Assert.Equal("12.3K crystals", pLabel.Text);
 
-			// A sound added to the audio list (pooled, as the game adds its sounds) plays by name
-			// at its group's volume; with the effects turned off it plays silent.
+			// A sound of the scene's list, or added to it (pooled, as the game adds its sounds),
+			// plays by name at its group's volume; with the effects turned off it plays silent.
+			Assert.Equal("Click_Positive", VelsaniaAudioList.GetInstance().Play("Click_Positive").clip.name);
 			VelsaniaAudioList.GetInstance().AddAudioItem(Resources.Load("Sounds/Coin", typeof(AudioClip)) as AudioClip, 1, 0);
 			AudioSource pSound = VelsaniaAudioList.GetInstance().Play("Coin");
 			Assert.Equal("Coin", pSound.clip.name);
