@@ -34,12 +34,12 @@ public static partial class Scenes
 			{ HeroType.HERO_StanceChanger, typeof(StanceChanger) },
 		};
 		foreach (KeyValuePair<HeroType, System.Type> pHero in vHeroes)
-			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value);
-		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER })
-			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy));
+			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value, EnemyType.ENEMY_HERO);
+		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER, EnemyType.ENEMY_DEFENDER_MINION })
+			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy), eTroop);
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_BINITH, EnemyType.ENEMY_BIRD, EnemyType.ENEMY_HEALER })
-			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseRangeEnemy));
-		UnitPrefab(ResourceDefs.GetEnemyPrefabPath(EnemyType.ENEMY_MANTIS), typeof(PrayingMantis));
+			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseRangeEnemy), eTroop);
+		UnitPrefab(ResourceDefs.GetEnemyPrefabPath(EnemyType.ENEMY_MANTIS), typeof(PrayingMantis), EnemyType.ENEMY_MANTIS);
 
 		// Each hero skill's prefab carries the skill's class.
 		foreach (System.Type skillType in typeof(BaseSkill).Assembly.GetTypes())
@@ -101,7 +101,7 @@ public static partial class Scenes
 
 		// The battle HUD: a single instance, found with GetPanel; the troop bar's pool holds the
 		// bar's troop button; the next-opponent button sits in its group (which a single player
-		// battle hides); the hero's skills have their slots; the damage medals (copper, silver,
+		// battle hides); the hero's skills have their slots in the skills' area; the damage medals (copper, silver,
 		// gold) each have an effect and a trail.
 		EnginePlayer.PrefabBuilders[typeof(BattleHudController).Name] = pHud =>
 		{
@@ -111,7 +111,7 @@ public static partial class Scenes
 			SetField(GetField(pController.GetBattleTroopSelectionHelper(), "m_poolTroopItems"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(TroopsItemData).Name, typeof(GameObject)));
 			Component pNext = (Component)GetField(pController, "m_btnGoToNext");
 			pNext.transform.parent = EnginePlayer.AddPrefabChild(pHud, "GoToNextGroup").transform;
-			SetField(pController, "m_vSkillPositions", PrefabChildren<Transform>(pHud, "SkillPosition", 4));
+			SetField(pController, "m_vSkillPositions", PrefabChildren<Transform>(pController.GetBattleSkillsParent().gameObject, "SkillPosition", 4));
 			Component pMedals = (Component)GetField(pController, "m_pEnemyBaseDmg");
 			SetField(pMedals, "m_pMedalFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
 			SetField(pMedals, "m_vMedalTrailFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
@@ -149,21 +149,31 @@ public static partial class Scenes
 	};
 
 	/// <summary>
-	/// A battle unit's prefab: the unit's class with the A* seeker it walks with, its body and its
-	/// model's mesh, its target seeker, its attack part (a troop's melee or ranged attack; a hero's
-	/// animation events) and its animations. The animation clips last a second (a hit reaction a
-	/// third), and each attack clip strikes halfway, the event its attack part takes.
+	/// A battle unit's prefab: the unit's class (set to its type; the base's defender minion as a
+	/// defender) with the A* seeker it walks with,
+	/// its body, its selection collider and its model's mesh, its target seeker, its attack part (a
+	/// troop's melee or ranged attack; a hero's animation events) and its animations. The animation
+	/// clips last a second (a hit reaction a third), and each attack clip strikes halfway, the event
+	/// its attack part takes.
 	/// </summary>
-	private static void UnitPrefab(string sName, System.Type unitType)
+	private static void UnitPrefab(string sName, System.Type unitType, EnemyType eType)
 	{
 		EnginePlayer.PrefabBuilders[sName] = pPrefab =>
 		{
 			BaseEnemy pUnit = (BaseEnemy)pPrefab.AddComponent(unitType);
 			EnginePlayer.FillPlaceholderFields(pUnit, 0);
+			pUnit.m_EnemyType = eType;
+			pUnit.m_IsDefender = eType == EnemyType.ENEMY_DEFENDER_MINION;
 			pUnit.m_KillWhenHasNoLife = true;
 			pUnit.m_pSeeker = pPrefab.AddComponent<Seeker>();
 			pUnit.m_pRigid = pPrefab.AddComponent<Rigidbody>();
 			SetField(pUnit, "m_pCollider", pPrefab.AddComponent<CapsuleCollider>());
+			// The sphere a finger's tap or drag finds the unit by, on the selection layer.
+			GameObject pSelection = EnginePlayer.AddPrefabChild(pPrefab, "SelectionCollider");
+			pSelection.layer = LayerMask.NameToLayer("SelectionCollider");
+			SphereCollider pSelectionSphere = pSelection.AddComponent<SphereCollider>();
+			pSelectionSphere.radius = 4f;
+			SetField(pUnit, "m_pSelectionCollider", pSelectionSphere);
 			SetField(pUnit, "m_pAnimationTrailControl", pPrefab.AddComponent<AnimationTrailControl>());
 			TargetSeeker pSeeker = pPrefab.AddComponent<TargetSeeker>();
 			pSeeker.m_pOwner = pUnit;
@@ -237,6 +247,7 @@ public static partial class Scenes
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
 				SocialReportPopupParts();
+				BuildTutorialParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -356,7 +367,7 @@ public static partial class Scenes
 	/// A battle's own objects: the drop ground (the terrain and the drop area around it, 250 units
 	/// across, BuildingsTileManager's limits) on the layer a drop hits; the pools the battle spawns
 	/// from by name; the units' pools; the troops manager that drops the player's troops and hero
-	/// where the ground is tapped, with the selection aura under it.
+	/// where the ground is tapped, with the selection aura and a drag's markers under it.
 	/// </summary>
 	private static void BuildBattle()
 	{
@@ -374,8 +385,11 @@ public static partial class Scenes
 		Root("UnitsInitializer").AddComponent<UnitsInitializer>();
 
 		GameObject pTroops = Root("TroopsManager");
-		pTroops.AddComponent<TroopsManager>();
+		TroopsManager pManager = pTroops.AddComponent<TroopsManager>();
 		Child(pTroops, "SelectionAura").AddComponent<SelectionAura>();
+		// The markers of a drag's destination and of its target.
+		pManager.m_touchPositionHUD = Child(pTroops, "TouchPositionHUD").AddComponent<AnimateHUDs>();
+		pManager.m_touchTargetPositionHUD = Child(pTroops, "TouchTargetPositionHUD").AddComponent<AnimateHUDs>();
 	}
 
 	/// <summary>

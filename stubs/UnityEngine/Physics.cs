@@ -16,6 +16,17 @@ namespace UnityEngine
 			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
 		};
 
+		/// <summary>
+		/// The project's layers whose numbers the game's code also writes as numbers: the selection
+		/// colliders (BaseBuilding puts its own on 22) and the teams (the player's units are on 25,
+		/// which the drag's target and splash damage test; the others follow it), which the battle's
+		/// taps and drags (TroopsManager's masks) look for.
+		/// </summary>
+		private static readonly Dictionary<string, int> s_vProjectLayers = new Dictionary<string, int>
+		{
+			{ "SelectionCollider", 22 }, { "Team1", 25 }, { "Team2", 26 }, { "Team3", 27 }, { "Team4", 28 },
+		};
+
 		private int m_iMask;
 
 		public int value { get { return m_iMask; } set { m_iMask = value; } }
@@ -30,12 +41,15 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// The engine's own layers keep their numbers; a project layer gets the next free number (8 up to
-		/// 31) the first time its name is asked for, since the project settings are not here.
+		/// The engine's own layers keep their numbers, and so do the project's layers above; any other
+		/// project layer gets the next free number (8 up to 31) the first time its name is asked for,
+		/// since the project settings are not here.
 		/// </summary>
 		public static int NameToLayer(string sLayerName)
 		{
-			int iLayer = s_vLayerNames.IndexOf(sLayerName);
+			int iLayer;
+			if (sLayerName != null && s_vProjectLayers.TryGetValue(sLayerName, out iLayer)) return iLayer;
+			iLayer = s_vLayerNames.IndexOf(sLayerName);
 			if (iLayer >= 0 && sLayerName.Length > 0) return iLayer;
 			if (s_vLayerNames.Count >= 32) return -1;
 			s_vLayerNames.Add(sLayerName);
@@ -44,6 +58,8 @@ namespace UnityEngine
 
 		public static string LayerToName(int iLayer)
 		{
+			foreach (KeyValuePair<string, int> pLayer in s_vProjectLayers)
+				if (pLayer.Value == iLayer) return pLayer.Key;
 			return iLayer >= 0 && iLayer < s_vLayerNames.Count ? s_vLayerNames[iLayer] : "";
 		}
 	}
@@ -179,7 +195,20 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; set; }
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
+		/// <summary>
+		/// As in the engine: the body's transform when the collider is part of one (on its object or
+		/// under it), else the collider's.
+		/// </summary>
+		public Transform transform
+		{
+			get
+			{
+				if (collider == null) return null;
+				for (Transform t = collider.transform; t != null; t = t.parent)
+					if (t.GetComponent<Rigidbody>() != null) return t;
+				return collider.transform;
+			}
+		}
 	}
 
 	/// <summary>

@@ -184,8 +184,44 @@ namespace Solmevio.Tests
 			}
 		}
 
+		/// <summary>
+		/// Runs until the tutorial shows the step sName, reading the steps that end with a tap (a
+		/// tap on the screen, as a player reads a dialogue); then the player looks until the
+		/// camera has come to rest.
+		/// </summary>
+		static void PlayTutorialTo(string sName)
+		{
+			string sStep = null;
+			for (int i = 0; i < 6000 && sStep != sName; i++)
+			{
+				TutorialPopup pPopup = UIPopupManager.GetPopup<TutorialPopup>(true);
+				TutorialSettings pStep = pPopup == null ? null : Field<TutorialSettings>(pPopup, "m_pCurrentTutorial");
+				sStep = pStep == null ? null : pStep.m_sName;
+				if (pStep != null && pStep.EndsWithTap() && i % 10 == 0)
+					Tap(pPopup, "OnInputShadow", new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
+				EnginePlayer.Step();
+			}
+			Assert.Equal(sName, sStep);
+			for (int i = 0; i < 45; i++)
+				EnginePlayer.Step();
+		}
+
+		/// <summary>A finger put down where the world point a is seen, moved to where b is, and lifted.</summary>
+		static void Drag(Vector3 a, Vector3 b)
+		{
+			Camera pCamera = GameWorld.GetInstance().GetMainCamera().GetCamera();
+			Vector3 vFrom = pCamera.WorldToScreenPoint(a), vTo = pCamera.WorldToScreenPoint(b);
+			for (int i = 0; i <= 11; i++)
+			{
+				EnginePlayer.Touches = new[] { new Touch { fingerId = 0, position = Vector3.Lerp(vFrom, vTo, Mathf.Clamp01((i - 1) / 9f)),
+					phase = i == 0 ? TouchPhase.Began : i == 11 ? TouchPhase.Ended : TouchPhase.Moved } };
+				EnginePlayer.Step();
+			}
+			EnginePlayer.Touches = new Touch[0];
+		}
+
 		[Fact]
-		public void ANewPlayerStartsTheFirstTutorialWithItsHeroThenTheBaseTutorialsWhichResumeAfterARestart()
+		public void ANewPlayerPlaysTheFirstTutorialByTapsToTheBaseWhereTheBaseTutorialsBeginAndResumeAfterARestart()
 		{
 			Scenes.ServerList = new string[] { TutorialServerUrl };
 			Scenes.BuildLevel("Loadmap");
@@ -194,9 +230,30 @@ namespace Solmevio.Tests
 			Assert.Equal(HeroType.HERO_MAXIMUS, Player.GetInstance().GetHeroInfo().GetHeroType());
 			int iMe = Player.GetInstance().GetData().GetId();
 
+			// The first tutorial, by taps: the hero dragged onto the tower, its ground shake tapped
+			// against the defenders, the beetles that come dragged onto the tower and the hero onto
+			// the main hall; once the base is wiped out, the level up and the victory closed.
+			PlayTutorialTo("InstructionsMoveHero_AttackTower");
+			BaseHero pHero = GameWorld.GetInstance().GetMainHero();
+			BaseBuilding pTower = BuildingsInfoManager.GetInstance().GetTowers()[0];
+			Drag(pHero.GetTransform().position, pTower.GetTransform().position);
+			PlayTutorialTo("InstructionsUseSkill_WaitUseSkill");
+			SkillIcon pShake = GameWorld.GetInstance().GetCombatHud().GetSkillIcons().First(i => i != null && i.GetSkillType() == SkillType.GROUND_SHAKE);
+			POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
+			pShake.OnInput(ref pPress);
+			PlayTutorialTo("InstructionsMoveTroop_AttackTower");
+			BaseEnemy pBeetle = UnityEngine.Object.FindObjectsOfType<BaseEnemy>().First(e => e.m_EnemyType == EnemyType.ENEMY_BEETLE);
+			Drag(pBeetle.GetTransform().position, pTower.GetTransform().position);
+			PlayTutorialTo("InstructionsMoveTroop_HeroAttackMainHall");
+			Drag(pHero.GetTransform().position, BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).GetTransform().position);
+			PlayTutorialTo("Victory_WaitLevelUpPopup");
+			Assert.True(GameWorld.GetUnitsManager().GetBuildings().All(b => !b.IsAlive()));
+			Tap(UIPopupManager.GetPopup<HeroLevelUpPopup>(true), "OnClickCloseButton");
+			PlayTutorialTo("Victory_WaitVictoryPopup");
+			Tap(UIPopupManager.GetPopup<WinBattlePopup>(true), "OnClickContinue");
+
 			// The first tutorial's end takes the player to the base, where the base's tutorials
 			// begin with the choice of a name.
-			TutorialFirstSteps.GetInstance().EndTutorial();
 			RunUntilReal(AtHome);
 			ChooseNickPopup pNick = UIPopupManager.GetPopup<ChooseNickPopup>(false);
 			RunUntilReal(() => pNick.IsOpen() && !pNick.IsAnimating());
