@@ -130,7 +130,7 @@ public class AchievementsPopup : DorvenexPopupBase
 		{
 			((AutoSpriteControlBase)m_btnGo).SetInputDelegate((EZInputDelegate)OnClickGo);
 		}
-		// The loading screen shown here is never hidden in this class.
+		// The loading screen shown here is hidden once the list is filled (_PopulateAchieves).
 		m_bShowingLoad = true;
 		LoadingScreen.ShowLoading(null, LoadingScreen.INPUT_MODE.BlockAll);
 		SetCurrentTab(0);
@@ -575,6 +575,11 @@ public class AchievementsPopup : DorvenexPopupBase
 		// This final refresh only runs when the coroutine finishes. Stopping it early skips the
 		// refresh.
 		m_ScrollListView.Refresh();
+		if (m_bShowingLoad)
+		{
+			m_bShowingLoad = false;
+			LoadingScreen.CloseLoading();
+		}
 	}
 
 	private void UpdateTabProgress()

@@ -985,7 +985,7 @@ namespace GameServer
 		#region Opponents and battle logs
 		/// <summary>
 		/// Another player with a base, not the caller, not in "ignore_list" and not under a shield;
-		/// "opponent_id" asks for one. Not found is a JSON text with "error", as the client reads it.
+		/// "opponent_id" asks for one (or for the base tutorial's opponent). Not found is a JSON text with "error", as the client reads it.
 		/// </summary>
 		Reply FindOpponent(Request pRequest, bool bUseIgnoreList)
 		{
@@ -993,6 +993,8 @@ namespace GameServer
 			int iWanted = pRequest.GetInt("opponent_id");
 			if (iWanted > 0)
 				return TargetBase(pRequest, iWanted, true);
+			if (iWanted == TUTORIAL_OPPONENT_REQUEST)
+				return Ok(OpponentData(TutorialOpponent()));
 
 			HashSet<int> lIgnore = new HashSet<int>();
 			JsonArray pIgnore = bUseIgnoreList ? Json.Parse(pRequest.Get("ignore_list")) as JsonArray : null;

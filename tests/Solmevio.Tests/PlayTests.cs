@@ -185,13 +185,13 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
-		/// Runs until the tutorial shows the step sName, reading the steps that end with a tap (a
-		/// tap on the screen, as a player reads a dialogue); then the player looks until the
-		/// camera has come to rest.
+		/// Runs until the tutorial shows the step sName (null: until it shows none), reading the
+		/// steps that end with a tap (a tap on the screen, as a player reads a dialogue); then the
+		/// player looks until the camera has come to rest.
 		/// </summary>
 		static void PlayTutorialTo(string sName)
 		{
-			string sStep = null;
+			string sStep = "";
 			for (int i = 0; i < 6000 && sStep != sName; i++)
 			{
 				TutorialPopup pPopup = UIPopupManager.GetPopup<TutorialPopup>(true);
@@ -206,22 +206,50 @@ namespace Solmevio.Tests
 				EnginePlayer.Step();
 		}
 
-		/// <summary>A finger put down where the world point a is seen, moved to where b is, and lifted.</summary>
+		/// <summary>
+		/// A finger put down where the world point a is seen, moved to where b is (a tap when it is
+		/// the same point), and lifted.
+		/// </summary>
 		static void Drag(Vector3 a, Vector3 b)
 		{
 			Camera pCamera = GameWorld.GetInstance().GetMainCamera().GetCamera();
 			Vector3 vFrom = pCamera.WorldToScreenPoint(a), vTo = pCamera.WorldToScreenPoint(b);
-			for (int i = 0; i <= 11; i++)
+			int iEnd = a == b ? 1 : 11;
+			for (int i = 0; i <= iEnd; i++)
 			{
 				EnginePlayer.Touches = new[] { new Touch { fingerId = 0, position = Vector3.Lerp(vFrom, vTo, Mathf.Clamp01((i - 1) / 9f)),
-					phase = i == 0 ? TouchPhase.Began : i == 11 ? TouchPhase.Ended : TouchPhase.Moved } };
+					phase = i == 0 ? TouchPhase.Began : i == iEnd ? TouchPhase.Ended : TouchPhase.Moved } };
 				EnginePlayer.Step();
 			}
 			EnginePlayer.Touches = new Touch[0];
 		}
 
+		/// <summary>
+		/// A base tutorial's building: the shop opened from the menu on it, bought, placed and
+		/// finished now.
+		/// </summary>
+		static void BuildFromTheShop(string sTutorial)
+		{
+			ManagementMenu pMenu = PanelControllerBase.GetPanel<ManagementMenu>();
+			PlayTutorialTo(sTutorial + "_Dialogue1");
+			Tap(pMenu, "OnClickShop");
+			PlayTutorialTo(sTutorial + "_WaitPurchaseItem");
+			TapControl(UIPopupManager.GetPopup<ShoppingPopup>().GetSelectedItem().GetBuyButton());
+			PlayTutorialTo(sTutorial + "_PlaceBuilding");
+			Tap(pMenu, "OnClickConfirm");
+			PlayTutorialTo(sTutorial + "_Dialogue2AndWaitFinishBuilding");
+			Tap(pMenu, "OnClickSpeedup");
+		}
+
+		/// <summary>Closes the popup of type T once it is on top.</summary>
+		static void Close<T>() where T : UIPopup
+		{
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is T && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickCloseButton");
+		}
+
 		[Fact]
-		public void ANewPlayerPlaysTheFirstTutorialByTapsToTheBaseWhereTheBaseTutorialsBeginAndResumeAfterARestart()
+		public void ANewPlayerPlaysTheFirstTutorialByTapsToTheBaseAndTheBaseTutorialsWhichResumeAfterARestartToTheirEnd()
 		{
 			Scenes.ServerList = new string[] { TutorialServerUrl };
 			Scenes.BuildLevel("Loadmap");
@@ -273,6 +301,59 @@ namespace Solmevio.Tests
 			Assert.Equal(iMe, Player.GetInstance().GetData().GetId());
 			Assert.Equal("Newcomer", Player.GetInstance().GetData().GetName());
 			RunUntilReal(() => TutorialBaseManagement.GetCurrentTutorial() == TUTORIAL_TYPE.CollectResources);
+
+			// The base's tutorials, by taps: the extractors' balloons collected; the bots factory
+			// bought, placed and finished, tapped, six beetles trained and finished; the attack.
+			ManagementMenu pMenu = PanelControllerBase.GetPanel<ManagementMenu>();
+			PlayTutorialTo("CollectResources_Dialogue2AndWaitCollect");
+			foreach (ResourceColletor pExtractor in UnityEngine.Object.FindObjectsOfType<ResourceColletor>())
+				TapControl((IUIObject)pExtractor.GetBalloonView().GetBackgroundImage());
+			BuildFromTheShop("BuildBotFactory");
+			PlayTutorialTo("TapBotFactory_WaitSelectBuilding");
+			Vector3 vFactory = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.NanoBotsFactory).GetTransform().position;
+			Drag(vFactory, vFactory);
+			PlayTutorialTo("TapBotFactory_WaitTapMenu");
+			Tap(pMenu, "OnClickCreateNanoBot");
+			PlayTutorialTo("TapBotFactory_Hint1");
+			TrainArmyPopup pTrain = UIPopupManager.GetPopup<TrainArmyPopup>();
+			for (int i = 0; i < 6; i++)
+				pTrain.GetOptionItem(0).m_btnTrainUnit.InvokeAction();
+			PlayTutorialTo("TapBotFactory_WaitFinishEnemy");
+			Tap(pTrain, "OnClickFinishNow");
+			PlayTutorialTo("TapBotFactory_WaitClosePopup");
+			Tap(pTrain, "OnClickCloseButton");
+			PlayTutorialTo("PrepareBattle_WaitClickAttack");
+			Tap(pMenu, "OnClickAttack");
+			PlayTutorialTo("PrepareBattle_WaitClickFindMatch");
+			Tap(UIPopupManager.GetPopup<FindMatchPopup>(), "OnClickFindMatch");
+
+			// The tutorial's opponent: the hero dropped and sent at the main hall, sent to the
+			// power-up it is shown and, once the base is wiped out, the victory.
+			PlayTutorialTo("SecondBattle_Hint1");
+			GameWorld.GetInstance().GetCombatHud().GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			PlayTutorialTo("SecondBattle_Hint1-2");
+			Drag(new Vector3(-40f, 0f, 38f), new Vector3(-40f, 0f, 38f));
+			PlayTutorialTo("SecondBattle_WaitGiveInstructions");
+			pHero = GameWorld.GetInstance().GetMainHero();
+			Drag(pHero.GetTransform().position, BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).GetTransform().position);
+			PlayTutorialTo("SecondBattle_PowerUpWaitInstruction");
+			Drag(pHero.GetTransform().position, UnityEngine.Object.FindObjectOfType<Drop>().transform.position);
+			PlayTutorialTo(null);
+			RunUntil(() => UIPopupManager.GetPopup<WinBattlePopup>(true).IsOpen() && !UIManager.instance.IsInputLocked());
+			Tap(UIPopupManager.GetPopup<WinBattlePopup>(true), "OnClickContinue");
+
+			// Home: the hero's level up and hall closed, the quests opened and closed, the heroes
+			// hall built; the tutorials are done.
+			RunUntilReal(AtHome);
+			Close<HeroLevelUpPopup>();
+			Close<HeroesHallPopup>();
+			PlayTutorialTo("Quest_Dialogue1AndWaitOpenQuest");
+			Tap(pMenu, "OnClickAchievement");
+			PlayTutorialTo("Quest_WaitCloseMenu");
+			Tap(UIPopupManager.GetPopup<AchievementsPopup>(), "OnClickCloseButton");
+			BuildFromTheShop("BuildHeroesHall");
+			PlayTutorialTo(null);
+			Assert.Equal(Defs.TUTORIAL_CLEAR, Player.GetInstance().GetData().TutoData);
 		}
 
 		[Fact]
