@@ -35,6 +35,7 @@ public static partial class Scenes
 		};
 		foreach (KeyValuePair<HeroType, System.Type> pHero in vHeroes)
 			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value);
+		BuildBasePrefabs();
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER })
 			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy));
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_BINITH, EnemyType.ENEMY_BIRD, EnemyType.ENEMY_HEALER })

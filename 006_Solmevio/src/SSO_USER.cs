@@ -1,9 +1,11 @@
 /// <summary>
-/// The account kind that the server definitions' SSO value gives.
+/// The account kind that the server definitions' SSO value gives: OLD waits for the server's
+/// answer (SSO_SERVER), TRANSITION sends the request and applies it at once (SSO_PUSH), NEW applies
+/// it on the device alone (SSO_LOCAL).
 /// </summary>
 public enum SSO_USER
 {
-	OLD = 0,
-	TRANSITION = 1,
-	NEW = 2,
+	NEW = 0,
+	OLD = 1,
+	TRANSITION = 2,
 }

@@ -104,8 +104,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The server definitions, read by ServerDefs (short keys). DSSO 0 leaves resources to the
-		/// client (it sends them in player_save); CSS 0 turns the response cache off; CRS 0 keeps
+		/// The server definitions, read by ServerDefs (short keys). DSSO 2 (SIMPLE_HC2SC) has the client
+		/// apply its spending at once and push it to the server, which keeps the balances (player_save
+		/// carries no resources); CSS 0 turns the response cache off; CRS 0 keeps
 		/// requests uncompressed; DCH 0 turns cheat handling off; LS 0 keeps the server save
 		/// authoritative over the local one; SB, the shop's banner address, is empty (no sale art).
 		/// </summary>
@@ -123,7 +124,7 @@ namespace GameServer
 			return new JsonObject
 			{
 				["MODE"] = "dev",
-				["DSSO"] = 0,
+				["DSSO"] = 2,
 				["DT"] = 15,
 				["SI"] = 2,
 				["LT"] = 1,

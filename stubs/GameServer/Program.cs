@@ -126,6 +126,14 @@ namespace GameServer
 				sText = pRoutes.Answer(pRequest);
 			}
 
+			// A path no route answers (an image the server does not have) is not found.
+			if (sText == null)
+			{
+				pContext.Response.StatusCode = 404;
+				pContext.Response.Close();
+				return;
+			}
+
 			byte[] vOut = Encoding.UTF8.GetBytes(sText);
 			pContext.Response.StatusCode = 200;
 			pContext.Response.ContentType = sContentType;

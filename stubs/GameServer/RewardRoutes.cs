@@ -140,7 +140,6 @@ namespace GameServer
 			{
 				string sId = pRequest.Get("achieve_id", "-1");
 				MergeAchievements(p, pRequest.Get("achieves"));
-				ApplyPending(pRequest, p);
 				if (!IsAchievementComplete(p, sId) || p.m_lCollectedAchievements.Contains(sId))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
 				JsonObject pDef = AchievementDef(sId);
@@ -219,7 +218,6 @@ namespace GameServer
 				{
 					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTime.UtcNow));
 				}
-				ApplyPending(pRequest, p);
 				if (pReward == null || bClaimed || pData == null || !Json.ToBool(pData["co"]))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
 				GrantRewards(p, XmlRewards(pReward));
@@ -330,7 +328,6 @@ namespace GameServer
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				JsonObject pQuest = Quest(p, pRequest.GetInt("quest_id"));
 				if (pQuest == null || Json.ToBool(pQuest["collected"]) || !IsQuestComplete(p, pQuest))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
@@ -388,7 +385,6 @@ namespace GameServer
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				OnlineState(p);
 				PlayerRewards pRewards = RewardsOf(p);
 				XmlNode pReward = OnlineReward(pRewards.m_iOnlineLevel);

@@ -44,6 +44,7 @@ namespace GameServer
 		/// <summary>
 		/// The route is the URL after the controller URL; a prefix in the server address (for example
 		/// "api/1.3.7/") is skipped by trying the last part, and the "act" field is the last resort.
+		/// Null when no route answers it (the listener answers 404, as for any path it does not serve).
 		/// </summary>
 		public string Answer(Request pRequest)
 		{
@@ -53,10 +54,17 @@ namespace GameServer
 			if (delHandler == null)
 				delHandler = Lookup(pRequest.Get("act"));
 
+			if (delHandler == null)
+			{
+				Console.WriteLine("[GameServer] " + pRequest.m_sRoute + " (unknown route)");
+				return null;
+			}
+
 			Reply pReply;
 			lock (m_pState)
 			{
-				pReply = delHandler != null ? delHandler(pRequest) : Fail("ERROR_REQUEST_INVALID");
+				TakeOrders(pRequest);
+				pReply = delHandler(pRequest);
 			}
 
 			JsonObject pOut = new JsonObject
@@ -78,7 +86,7 @@ namespace GameServer
 			JsonObject pResultObject = pReply.m_pResult as JsonObject;
 			if (pPlayer == null && pResultObject != null && pResultObject.ContainsKey("player_id"))
 				pPlayer = m_pState.Find(Json.ToInt(pResultObject["player_id"], -1));
-			Console.WriteLine("[GameServer] " + pRequest.m_sRoute + (delHandler == null ? " (unknown route)" : string.Empty) +
+			Console.WriteLine("[GameServer] " + pRequest.m_sRoute +
 				" player[" + (pPlayer != null ? pPlayer.m_iId.ToString() : "-") + "] passed[" + pReply.m_iPassed + "]");
 			return pOut.ToJsonString(Json.Options);
 		}
@@ -193,7 +201,6 @@ namespace GameServer
 			t["testConnection"] = r => OkMsg();
 			t["requestServerDefs"] = r => OkText(m_sDefs);
 			t["session"] = Login;
-			t["createAccount"] = Login;
 			t["checkIn"] = r => WithMe(r, p => { p.m_pInfo["last_save"] = ServerState.Now(); p.SetInt("is_online", 1); return OkMsg(); });
 			t["RequestConfigFile"] = ConfigFile;
 			t["requestPlayerBaseData"] = r => WithMe(r, p => Ok(BaseData(p)));
@@ -213,14 +220,12 @@ namespace GameServer
 			t["ProcessRestHeroSpeedup"] = r => WithMe(r, p => { Keep(ref p.m_sHeroSave, r.Get("hero_save")); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave })); });
 			t["updateUserOffer"] = UpdateUserOffer;
 
-			// Spending and resources (the client keeps its own balances: DSSO 0).
+			// Spending and resources (the server keeps the balances from the client's orders: DSSO 2).
 			t["purchaseItem"] = PurchaseItem;
 			t["convertHardToSoftCurrency"] = ConvertHardToSoftCurrency;
-			t["requestCrystal"] = r => WithMe(r, p => { p.SetInt("preemium_coins", p.GetInt("preemium_coins") + Math.Max(0, r.GetInt("amount", 0))); return OkBalance(p); });
-			t["speedUp"] = r => WithMe(r, p => Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["new_value"] = p.GetInt("preemium_coins") })));
-			t["addWorker"] = r => WithMe(r, p => { p.SetInt("worker_amount", p.GetInt("worker_amount") + 1); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["worker_amount"] = p.GetInt("worker_amount") })); });
+			t["speedUp"] = r => WithMe(r, p => { bool bPaid = Pay(p, SpeedUpPrice(r.GetInt("time_left", 0))); return new Reply { m_iPassed = bPaid ? 1 : 0, m_pResult = Balance(p, new JsonObject { ["msg"] = bPaid ? SUCCESS : NOT_ENOUGH_CRYSTALS, ["new_value"] = p.GetInt("preemium_coins") }) }; });
 			t["disableShield"] = r => WithMe(r, p => { p.m_pInfo["shield_enabled"] = false; p.SetInt("shield_duration", 0); return OkBalance(p); });
-			t["requestLevelUpReward"] = r => WithMe(r, OkBalance);
+			t["requestLevelUpReward"] = r => WithMe(r, p => { GiveLevelUpReward(p, r.Get("hero"), r.GetInt("current_level", 0), r.GetInt("new_level", 0)); return OkBalance(p); });
 			t["redeemGiftCode"] = r => Fail("1");
 
 			// Stores and sign-in services: purchases are never verified, sign-in stays signed out.
@@ -251,7 +256,6 @@ namespace GameServer
 			// Single player missions.
 			t["requestSPSave"] = r => WithMe(r, p => OkText(HasValue(p.m_sSpSave) ? p.m_sSpSave : "[]"));
 			t["saveSPProgress"] = r => WithMe(r, p => { KeepMissionProgress(p, r.Get("options")); return OkMsg(); });
-			t["saveSinglePlayerMission"] = r => { m_pState.m_lMissionBases[r.GetInt("level")] = r.Get("builds_save", "none"); return OkMsg(); };
 			t["requestSPMission"] = r => WithMe(r, p => MissionBase(p, r.GetInt("level")));
 
 			// Events, what's new, rewards, quests, offers (events: none running).
@@ -272,7 +276,7 @@ namespace GameServer
 			t["ProcessCheatPromotionEvent"] = r => OkMsg();
 			t["RequestPlayerPedingRewards"] = r => OkList();
 			t["ProcessCollectReward"] = r => Fail(NO_DATA);
-			t["RequestShieldPurchasesDates"] = r => OkList();
+			t["RequestShieldPurchasesDates"] = r => WithMe(r, ShieldDates);
 			t["RequestPlayerRole"] = r => OkText(string.Empty);
 
 			// Achievements.
@@ -500,7 +504,8 @@ namespace GameServer
 			if (pPlayer == null)
 				return Fail("ERROR_PLAYER_NOT_FOUND");
 
-			bool bHasGold = MergePlayer(pPlayer, pRequest.Get("player_save"));
+			GiveTrashRewards(pPlayer, pRequest.Get("player_save"));
+			MergePlayer(pPlayer, pRequest.Get("player_save"));
 			Keep(ref pPlayer.m_sHeroSave, pRequest.Get("hero_save"));
 			Keep(ref pPlayer.m_sBuildingSave, pRequest.Get("building_save"));
 			Keep(ref pPlayer.m_sArmySave, pRequest.Get("army_save"));
@@ -509,8 +514,6 @@ namespace GameServer
 			Keep(ref pPlayer.m_sClanArmySave, pRequest.Get("clan_army_save"));
 			Keep(ref pPlayer.m_sClanDefendersSave, pRequest.Get("clan_defenders_save"));
 			MergeAchievements(pPlayer, pRequest.Get("achievements"));
-			if (!bHasGold)
-				ApplyPending(pRequest, pPlayer);
 
 			JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 			string[] vTask = RegisterTask(pPlayer, pRequest.Get("task_list"));
@@ -526,13 +529,13 @@ namespace GameServer
 		/// Takes the keys of a pushed player save into the record (the id, the uid and the login rewards
 		/// stay the server's).
 		/// The client writes the shield start and length in DateTime ticks and reads them back in
-		/// Unix seconds and seconds, so they are converted. True when the save carried resources.
+		/// Unix seconds and seconds, so they are converted.
 		/// </summary>
-		static bool MergePlayer(PlayerRecord pPlayer, string sSave)
+		static void MergePlayer(PlayerRecord pPlayer, string sSave)
 		{
 			JsonObject pSave = Json.Parse(sSave) as JsonObject;
 			if (pSave == null)
-				return false;
+				return;
 			foreach (KeyValuePair<string, JsonNode> kvp in pSave)
 			{
 				// The login rewards collected are the server's to keep.
@@ -547,7 +550,75 @@ namespace GameServer
 				pPlayer.m_pInfo[kvp.Key] = pValue;
 			}
 			pPlayer.m_pInfo["last_save"] = ServerState.Now();
-			return pSave.ContainsKey("gold");
+		}
+
+		/// <summary>
+		/// What the client did with its balances rides along with its requests (DSSO 2: it applies
+		/// each spending at once and pushes it): the resources collected, refunded or spent ("pg"
+		/// gold, "pe" elixir), the purchases ("purchase_data"), the crystals turned into a resource
+		/// ("scc_order") and the tasks finished now ("speedup"). The server keeps the balances of the
+		/// request's player from them, before the route's own work.
+		/// </summary>
+		void TakeOrders(Request pRequest)
+		{
+			PlayerRecord pPlayer = ByCtag(pRequest);
+			if (pPlayer == null)
+				return;
+			// A conversion buys what a purchase lacks: it comes first.
+			ApplyPending(pRequest, pPlayer);
+			JsonObject pConversion = Json.Parse(pRequest.Get("scc_order")) as JsonObject;
+			if (pConversion != null)
+			{
+				foreach (JsonNode pAmount in Json.Parse(Json.ToText(pConversion["amount"])) as JsonArray ?? new JsonArray())
+					Convert(pPlayer, Json.ToText(pConversion["resource_type"]) == "Thorium" ? "gold" : "elixir", Json.ToInt(pAmount));
+			}
+			foreach (JsonObject pItem in (Json.Parse(pRequest.Get("purchase_data")) as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+				ChargePrice(pPlayer, Json.ToText(pItem["item_class"]) == "Research" ? "ResearchConfigs.xml" : "BuildingConfigs.xml", Json.ToText(pItem["item_type"]), Json.ToInt(pItem["item_level"]));
+			ChargeSpeedUps(pPlayer, pRequest.Get("speedup"));
+		}
+
+		/// <summary>
+		/// A purchase's price as the client's GetDataPrice reads it from the unit's data (its thorium
+		/// price, else nano, else crystals), taken down to 0 at most.
+		/// </summary>
+		void ChargePrice(PlayerRecord pPlayer, string sFile, string sType, int iLevel)
+		{
+			foreach (string[] vPrice in new[] { new[] { "iPriceThorium", "gold" }, new[] { "iPriceNano", "elixir" }, new[] { "iPriceCash", "preemium_coins" } })
+			{
+				int iPrice = m_pData.UnitInt(sFile, sType, iLevel, vPrice[0]);
+				if (iPrice > 0)
+				{
+					pPlayer.SetInt(vPrice[1], Math.Max(0, pPlayer.GetInt(vPrice[1]) - iPrice));
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Each trash piece removed since the last save (the "count" of the player save's
+		/// "trashdata", TrashManager) brings its crystals: the server definitions'
+		/// TrashBuildingReward in turn, by the count removed before it (TrashManager.GetReward).
+		/// </summary>
+		void GiveTrashRewards(PlayerRecord pPlayer, string sSave)
+		{
+			JsonObject pSave = Json.Parse(sSave) as JsonObject;
+			JsonObject pNew = pSave == null ? null : Json.Parse(Json.ToText(pSave["trashdata"])) as JsonObject;
+			JsonObject pOld = Json.Parse(Json.ToText(pPlayer.m_pInfo["trashdata"])) as JsonObject;
+			if (pNew == null)
+				return;
+			int[] vRewards = (m_pData.Def("TrashBuildingReward") ?? "6,0").Split(',').Select(int.Parse).ToArray();
+			for (int i = pOld == null ? 0 : Json.ToInt(pOld["count"]); i < Json.ToInt(pNew["count"]); i++)
+				pPlayer.SetInt("preemium_coins", pPlayer.GetInt("preemium_coins") + vRewards[i % vRewards.Length]);
+		}
+
+		/// <summary>
+		/// A hero's new levels won in a battle bring the crystals of each (HeroConfigs'
+		/// iLevelUpReward), as the level-up popup adds them.
+		/// </summary>
+		void GiveLevelUpReward(PlayerRecord pPlayer, string sHero, int iFrom, int iTo)
+		{
+			for (int i = iFrom + 1; i <= iTo; i++)
+				pPlayer.SetInt("preemium_coins", pPlayer.GetInt("preemium_coins") + m_pData.UnitInt("HeroConfigs.xml", sHero, i, "iLevelUpReward"));
 		}
 
 		/// <summary>Pending gold and elixir ("pg", "pe") that ride along with a request.</summary>
@@ -622,8 +693,6 @@ namespace GameServer
 				p.m_lTasks.RemoveAll(o => Json.ToInt(o["id"]) == iTaskId);
 				KeepTaskResult(p, pRequest.Get("task_type"), pRequest.Get("json"));
 				MergeAchievements(p, pRequest.Get("achieves"));
-				ApplyPending(pRequest, p);
-				ChargeSpeedUps(p, pRequest.Get("speedup"));
 				return OkBalance(p);
 			});
 		}
@@ -658,40 +727,32 @@ namespace GameServer
 					KeepTaskResult(p, sType, sJson);
 				}
 				MergeAchievements(p, pRequest.Get("achieves"));
-				ApplyPending(pRequest, p);
-				ChargeSpeedUps(p, pRequest.Get("speedup"));
 				return OkBalance(p);
 			});
 		}
 
 		/// <summary>
-		/// The tasks finished now for crystals ride along with a task's removal as the seconds each
-		/// had left ("speedup", a JSON array); each costs the crystals of its time, by the server
-		/// definitions' time conversion (GTR seconds to GTG crystals, between two points in
-		/// proportion, rounded up, at least 1), as ServerDefs.ConvertTimeToHC prices it.
+		/// The tasks finished now for crystals ride along with a request as the seconds each had left
+		/// ("speedup", a JSON array); each costs the crystals of its time (SpeedUpPrice).
 		/// </summary>
 		static void ChargeSpeedUps(PlayerRecord pPlayer, string sSpeedUps)
 		{
 			JsonArray pTimes = Json.Parse(sSpeedUps) as JsonArray;
 			if (pTimes == null)
 				return;
-			JsonObject pDefs = GameData.ServerDefs();
-			int[] vRange = ((JsonArray)pDefs["GTR"]).Select(n => Json.ToInt(n)).ToArray();
-			int[] vGems = ((JsonArray)pDefs["GTG"]).Select(n => Json.ToInt(n)).ToArray();
-			int iCrystals = 0;
-			foreach (JsonNode pTime in pTimes)
-			{
-				int iSeconds = Json.ToInt(pTime, 0);
-				if (iSeconds <= 0)
-					continue;
-				int i = 0;
-				while (i < vRange.Length - 2 && iSeconds > vRange[i + 1])
-					++i;
-				double dSpan = Math.Max(1, vRange[i + 1] - vRange[i]);
-				double dGems = vGems[i] + (iSeconds - vRange[i]) * (vGems[i + 1] - vGems[i]) / dSpan;
-				iCrystals += Math.Max(1, (int)Math.Ceiling(dGems));
-			}
+			int iCrystals = pTimes.Sum(n => SpeedUpPrice(Json.ToInt(n, 0)));
 			pPlayer.SetInt("preemium_coins", Math.Max(0, pPlayer.GetInt("preemium_coins") - iCrystals));
+		}
+
+		/// <summary>
+		/// The crystals of a time left in seconds, by the server definitions' time conversion (GTR
+		/// seconds to GTG crystals, between two points in proportion, rounded up, at least 1), as
+		/// ServerDefs.ConvertTimeToHC prices it; no time costs nothing.
+		/// </summary>
+		static int SpeedUpPrice(int iSeconds)
+		{
+			JsonObject pDefs = GameData.ServerDefs();
+			return iSeconds <= 0 ? 0 : GemsFor(iSeconds, pDefs["GTR"] as JsonArray, pDefs["GTG"] as JsonArray);
 		}
 
 		static void KeepTaskResult(PlayerRecord pPlayer, string sType, string sJson)
@@ -717,25 +778,27 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
-		/// balances the client last saved; a shield or a worker bought in the shop is paid here in
-		/// crystals at the shop's price, a hero, its levels, its booster and a skin at their data's
-		/// prices (other prices stay the client's, DSSO 0), refused when the crystals are short.
+		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets); a shield
+		/// or a worker bought in the shop is paid here in crystals at the shop's price, a hero, its
+		/// levels, its booster, a skin and a hero's drop in battle at their data's prices, refused
+		/// when the crystals are short. A shield's purchase date is kept by its id.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				string sClass = pRequest.Get("item_class", string.Empty);
 				int iLevel = pRequest.GetInt("item_level", 0);
-				if (!Pay(p, ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel)))
+				// A hero dropped in battle for crystals costs his nano drop price in crystals.
+				int iPrice = sClass == "HeroDrop" ? ResourceGems("elixir", m_pData.UnitInt("HeroConfigs.xml", pRequest.Get("item_type"), iLevel, "iPriceNano")) : ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel);
+				if (!Pay(p, iPrice))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
 				JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
 				if (sClass == "Shield")
 				{
+					p.m_lShieldDates[Shields().FirstOrDefault(kvp => kvp.Value == iLevel).Key] = ServerState.Now();
 					p.m_pInfo["shield_enabled"] = true;
 					p.m_pInfo["shield_since"] = ServerState.Now();
 					p.SetInt("shield_duration", iLevel);
@@ -788,29 +851,84 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Crystals to gold ("GOLD") or elixir ("ELIXIR"): sc_amount of the resource for the crystals
-		/// the server definitions' conversion table gives that amount (GCR/GCG, GER/GEG: crystals
-		/// interpolated between the two points around the amount, rounded up, at least 1), as the
-		/// shop prices it. Refused when the crystals are short.
+		/// Crystals to gold ("GOLD") or elixir ("ELIXIR"): sc_amount of the resource (Convert).
+		/// Refused when the crystals are short.
 		/// </summary>
 		Reply ConvertHardToSoftCurrency(Request pRequest)
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				string sCurrency = pRequest.Get("soft_currency");
 				int iAmount = pRequest.GetInt("sc_amount", 0);
 				string sKey = sCurrency == "GOLD" ? "gold" : sCurrency == "ELIXIR" ? "elixir" : null;
 				if (sKey == null || iAmount <= 0)
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_REQUEST_INVALID" }) };
-				JsonObject pDefs = GameData.ServerDefs();
-				int iCost = GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
-				if (iCost > p.GetInt("preemium_coins"))
+				if (!Convert(p, sKey, iAmount))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
-				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iCost);
-				p.SetInt(sKey, p.GetInt(sKey) + iAmount);
 				return OkBalance(p);
 			});
+		}
+
+		/// <summary>
+		/// Crystals into an amount of "gold" (thorium) or "elixir" (nano): the part of it that fits
+		/// in the player's storage, capped as loot is, for the crystals the server definitions'
+		/// conversion table gives that part (GCR/GCG, GER/GEG: crystals interpolated between the two
+		/// points around the amount, rounded up, at least 1), as the shop prices it. False, with
+		/// nothing taken, when the crystals are short.
+		/// </summary>
+		bool Convert(PlayerRecord pPlayer, string sKey, int iAmount)
+		{
+			iAmount = Math.Min(iAmount, Storage(pPlayer, sKey) - pPlayer.GetInt(sKey));
+			if (iAmount <= 0)
+				return true;
+			if (!Pay(pPlayer, ResourceGems(sKey, iAmount)))
+				return false;
+			pPlayer.SetInt(sKey, pPlayer.GetInt(sKey) + iAmount);
+			return true;
+		}
+
+		/// <summary>
+		/// How much of "gold" (thorium) or "elixir" (nano) the player's saved base stores, as the
+		/// client sums it (PlayerInfo.UpdateMaxCapacity): the capacity (BuildingConfigs) of the main
+		/// hall and of that resource's warehouses, at their levels.
+		/// </summary>
+		int Storage(PlayerRecord pPlayer, string sKey)
+		{
+			string sWarehouse = sKey == "gold" ? "WarehouseThorium" : "WarehouseNano";
+			int iStorage = 0;
+			foreach (JsonObject pBuilding in (Json.Parse(pPlayer.m_sBuildingSave) as JsonObject ?? new JsonObject()).Select(o => o.Value).OfType<JsonObject>())
+			{
+				string sType = Json.ToText(pBuilding["bt"] ?? pBuilding["eBuildingType"]);
+				if (sType == "MainHall" || sType == sWarehouse)
+					iStorage += m_pData.UnitInt("BuildingConfigs.xml", sType, Json.ToInt(pBuilding["lv"] ?? pBuilding["iLevel"]), "iCapacity");
+			}
+			return iStorage;
+		}
+
+		/// <summary>The shop's shields (ShoppingInfo.xml, data "id;seconds"): id to seconds.</summary>
+		Dictionary<int, int> Shields()
+		{
+			return System.Xml.Linq.XElement.Parse(m_pData.ReadFile("ShoppingInfo.xml")).Elements("Item").Where(o => (string)o.Attribute("type") == "Shield")
+				.Select(o => ((string)o.Attribute("data")).Split(';')).ToDictionary(v => int.Parse(v[0]), v => int.Parse(v[1]));
+		}
+
+		/// <summary>
+		/// When the player last bought each shield, as ShieldCooldownController reads it: an entry a
+		/// shield id, at its index, with the purchase date in Unix seconds (0: never bought).
+		/// </summary>
+		Reply ShieldDates(PlayerRecord pPlayer)
+		{
+			JsonArray pDates = new JsonArray();
+			for (int i = 0; i <= Shields().Keys.DefaultIfEmpty(-1).Max(); i++)
+				pDates.Add(new JsonObject { ["id"] = i, ["purchase_date"] = pPlayer.m_lShieldDates.TryGetValue(i, out long lDate) ? lDate : 0 });
+			return Ok(pDates);
+		}
+
+		/// <summary>The crystals an amount of "gold" or "elixir" is worth (DorvenexUtility.CalcResourceToGems).</summary>
+		static int ResourceGems(string sKey, int iAmount)
+		{
+			JsonObject pDefs = GameData.ServerDefs();
+			return iAmount <= 0 ? 0 : GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
 		}
 
 		static int GemsFor(int iAmount, JsonArray pRange, JsonArray pGems)
@@ -990,6 +1108,12 @@ namespace GameServer
 		Reply FindOpponent(Request pRequest, bool bUseIgnoreList)
 		{
 			PlayerRecord pMe = Me(pRequest);
+			// The next base of a search (not the free first one) costs the thorium of the level the
+			// client sends (FWST, as ServerDefs.GetCostPerAttack prices it).
+			JsonArray pCosts = (JsonArray)GameData.ServerDefs()["FWST"];
+			int iRank = bUseIgnoreList ? pRequest.GetInt("anthill_level", -1) : -1;
+			if (pMe != null && iRank >= 0 && iRank < pCosts.Count)
+				pMe.SetInt("gold", Math.Max(0, pMe.GetInt("gold") - Json.ToInt(pCosts[iRank])));
 			int iWanted = pRequest.GetInt("opponent_id");
 			if (iWanted > 0)
 				return TargetBase(pRequest, iWanted, true);
@@ -1087,7 +1211,6 @@ namespace GameServer
 			int iMaxElixir = pRequest.GetInt("max_elixir", int.MaxValue);
 			pAttacker.SetInt("gold", Math.Min(pAttacker.GetInt("gold") + iGold, iMaxGold > 0 ? iMaxGold : int.MaxValue));
 			pAttacker.SetInt("elixir", Math.Min(pAttacker.GetInt("elixir") + iElixir, iMaxElixir > 0 ? iMaxElixir : int.MaxValue));
-			ApplyPending(pRequest, pAttacker);
 			Keep(ref pAttacker.m_sArmySave, pRequest.Get("army_json"));
 			Keep(ref pAttacker.m_sHeroSave, pRequest.Get("hero_json"));
 			Keep(ref pAttacker.m_sClanArmySave, pRequest.Get("clan_army_json"));
@@ -1219,15 +1342,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The mission's base: the one saved for that level (saveSinglePlayerMission), else the
-		/// server's own (ServerState.MISSION_BASES); with the player's progress, which holds the
+		/// The mission's base: the server's own (ServerState.MISSION_BASES); with the player's progress, which holds the
 		/// mission played (MissionData takes it as the current one), still to do when it is new.
 		/// </summary>
 		Reply MissionBase(PlayerRecord pPlayer, int iLevel)
 		{
 			string sBase;
-			if (!m_pState.m_lMissionBases.TryGetValue(iLevel, out sBase))
-				ServerState.MISSION_BASES.TryGetValue(iLevel, out sBase);
+			ServerState.MISSION_BASES.TryGetValue(iLevel, out sBase);
 			JsonArray pList = Json.Parse(pPlayer.m_sSpSave) as JsonArray ?? new JsonArray();
 			if (!pList.OfType<JsonObject>().Any(m => Json.ToInt(m["lv"], -1) == iLevel))
 				pList.Add(new JsonObject { ["lv"] = iLevel, ["st"] = 1, ["me"] = -1, ["at"] = 0 });

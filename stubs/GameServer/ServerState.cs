@@ -35,6 +35,8 @@ namespace GameServer
 		public HashSet<string> m_lCollectedAchievements = new HashSet<string>();
 		public Dictionary<string, int> m_lOfferCounters = new Dictionary<string, int>();
 		public HashSet<int> m_lFriends = new HashSet<int>();
+		/// <summary>Shield id (ShoppingInfo "id;seconds") to its last purchase date, Unix seconds.</summary>
+		public Dictionary<int, long> m_lShieldDates = new Dictionary<int, long>();
 		public long m_lClanLeaveDate = -1;
 
 		public int GetInt(string sKey, int iDefault = 0)
@@ -97,7 +99,6 @@ namespace GameServer
 		public Dictionary<string, int> m_lCtags = new Dictionary<string, int>();
 		public Dictionary<int, ClanRecord> m_lClans = new Dictionary<int, ClanRecord>();
 		public Dictionary<int, AttackLogRecord> m_lLogs = new Dictionary<int, AttackLogRecord>();
-		public Dictionary<int, string> m_lMissionBases = new Dictionary<int, string>();
 
 		int m_iNextPlayerId = 1000;
 		int m_iNextTaskId = 1;

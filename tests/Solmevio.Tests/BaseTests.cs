@@ -123,12 +123,12 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
-		/// Buys a building in the shop's production section: the shop closes and the building is
-		/// placed, new, on a free spot of the terrain, waiting for the confirmation.
+		/// Buys a building in a section of the shop (production unless told): the shop closes and the
+		/// building is placed, new, on a free spot of the terrain, waiting for the confirmation.
 		/// </summary>
-		static BaseBuilding ChooseInShop(BUILDING_TYPE eType)
+		static BaseBuilding ChooseInShop(BUILDING_TYPE eType, string sSection = "OnClickProduction")
 		{
-			Tap(OpenShopAt("OnClickShop", "OnClickProduction", eType), "OnClickBuy");
+			Tap(OpenShopAt("OnClickShop", sSection, eType), "OnClickBuy");
 			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
 			RunUntil(() => !pShop.IsOpen() && ManagementInputReceiver.GetInstance().IsNewTower(), 200);
 			// The player looks at where it stands before tapping.
@@ -274,6 +274,48 @@ namespace Solmevio.Tests
 			Assert.Equal(1, pHall.GetLevel());
 			Assert.False(pHall.IsUpgrading());
 			Assert.Equal(iCash - iCrystals, Data().GetCash());
+		}
+
+		[Fact]
+		public void CrystalsBuyTheThoriumABuildingLacksAndFinishAResearchAndTheServerKeepsTheSameAmounts()
+		{
+			Arrive();
+			int iCash = Data().GetCash();
+			ChooseInShop(BUILDING_TYPE.DefensorFactory, "OnClickAttack");
+			Tap(Menu(), "OnClickConfirm");
+			int iMissing = Price(BUILDING_TYPE.ResearchCenter, 0, RESOURCE_TYPE.Thorium) - Data().GetThorium();
+			Assert.True(iMissing > 0);
+
+			// The missing thorium, bought with crystals, pays the building at once.
+			ResearchCenter pCenter = (ResearchCenter)ChooseInShop(BUILDING_TYPE.ResearchCenter, "OnClickAttack");
+			Tap(Menu(), "OnClickConfirm");
+			Tap(Popup<ResourcePurchasePopup>(), "OnClickBuy");
+			RunUntil(() => CurrentPopup() == null && !ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.True(pCenter.IsUpgrading());
+			Assert.Equal(0, Data().GetThorium());
+			iCash -= DorvenexUtility.CalcResourceToGems(RESOURCE_TYPE.Thorium, iMissing);
+			Assert.Equal(iCash, Data().GetCash());
+			RunUntil(() => !pCenter.IsUpgrading(), 1800);
+
+			// The beetle's research, finished now for the crystals of its time.
+			Select(pCenter);
+			Tap(Menu(), "OnClickImproveNanoBot");
+			ResearchCenterPopup pResearch = Popup<ResearchCenterPopup>();
+			Tap(pResearch.pListItens[0], "OnClickItem");
+			pResearch.OnClickResearchOrFinish();
+			Assert.True(pCenter.IsResearching());
+			iCash -= WebServiceHandler.GetInstance().m_ServerDefs.ConvertTimeToHC(DorvenexUtility.TicksToSeconds(pCenter.GetResearchRemainingTime()));
+			pResearch.OnClickResearchOrFinish();
+			Assert.False(pCenter.IsResearching());
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iCash, Data().GetCash());
+
+			int iThorium = Data().GetThorium(), iNano = Data().GetNano();
+			Restart();
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iThorium, Data().GetThorium());
+			Assert.Equal(iNano, Data().GetNano());
+			Assert.Equal(iCash, Data().GetCash());
 		}
 
 		[Fact]

@@ -179,24 +179,27 @@ namespace Solmevio.Tests
 
 		/// <summary>
 		/// A base that may found a clan: the main hall at the level the server asks for (RAFC) and
-		/// the fee in thorium, saved to the server.
+		/// the fee in thorium, gained as a collection is (pending for the server).
 		/// </summary>
 		static void GrowBaseForAClan()
 		{
 			BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).SetLevel(WebServiceHandler.GetInstance().m_ServerDefs.GetRequiredAnthillLevelForClanCreation());
 			Player.UpdateMaxCapacity();
-			Player.EarnThorium(WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee() + 1000);
+			int iThorium = WebServiceHandler.GetInstance().m_ServerDefs.GetCreateClanFee() + 1000;
+			Player.EarnThorium(iThorium);
+			WebServiceHandler.GetInstance().AddPendingResource(RESOURCE_TYPE.Thorium, iThorium);
 			WebServiceHandler.GetInstance().SyncServer();
 			Frames(30);
 		}
 
-		/// <summary>The player's trophies (won in battles elsewhere), saved to the server.</summary>
+		/// <summary>
+		/// The player's trophies (won in battles elsewhere, which the server keeps), on the server and
+		/// in the game.
+		/// </summary>
 		static void SetTrophies(int iTrophies)
 		{
+			new OtherPlayer(Player.ID).Call("savePlayerProgress", "player_save", new JsonObject { ["throphies"] = iTrophies }.ToJsonString());
 			Player.GetInstance().GetData().SetTrophies(iTrophies);
-			Player.SerializePlayer();
-			WebServiceHandler.GetInstance().SyncServer();
-			Frames(30);
 		}
 
 		static ClanMenuPopup CreateClan(string sName, string sDescription)
