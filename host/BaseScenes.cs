@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// The prefab parts the base's buildings look for: the bots factory's spawn effect.
+/// What the base's buildings look for in the project and its prefabs: the project's layer
+/// collision settings, the traps' trigger and the bots factory's spawn effect.
 /// </summary>
 public static partial class Scenes
 {
@@ -12,5 +13,39 @@ public static partial class Scenes
 	private static void BuildBasePrefabs()
 	{
 		EnginePlayer.PrefabBuilders["FX_factoryUnit"] = pPrefab => pPrefab.AddComponent<ParticleSystem>();
+	}
+
+	/// <summary>
+	/// The project's layer collision settings, from what the code gives each layer: a team's layer
+	/// holds that side's units, buildings and traps (BaseUnity.SetCurrentTeam: the own base in
+	/// management and the attackers in battle are Team1, the defended base Team2), which meet the
+	/// other sides and not their own; the auras' layer ("BaseTrigger", BaseTrigger.Initialize)
+	/// looks for units, so it meets the team layers alone.
+	/// </summary>
+	private static void SetLayerCollisions()
+	{
+		int[] vTeams = { LayerMask.NameToLayer("Team1"), LayerMask.NameToLayer("Team2"), LayerMask.NameToLayer("Team3"), LayerMask.NameToLayer("Team4") };
+		int iNeutral = LayerMask.NameToLayer("TeamNeutral");
+		int iAura = LayerMask.NameToLayer("BaseTrigger");
+		foreach (int iTeam in vTeams)
+			Physics.IgnoreLayerCollision(iTeam, iTeam);
+		for (int iLayer = 0; iLayer < 32; iLayer++)
+		{
+			if (System.Array.IndexOf(vTeams, iLayer) < 0 && iLayer != iNeutral)
+				Physics.IgnoreLayerCollision(iAura, iLayer);
+		}
+	}
+
+	/// <summary>
+	/// A trap has no body (BaseBuilding.InitializeColliders gives it none): it feels what steps in
+	/// with the trigger sphere on itself (BaseTrap's m_trigger), of its data's range, on its team's
+	/// layer.
+	/// </summary>
+	private static void TrapTrigger(GameObject pPrefab, BUILDING_TYPE eType)
+	{
+		SphereCollider pTrigger = pPrefab.AddComponent<SphereCollider>();
+		pTrigger.isTrigger = true;
+		UnitData? pData = GameDataReader.GetBuildingData(eType, 0);
+		pTrigger.radius = pData.HasValue ? pData.Value.GetRange() : 2.5f;
 	}
 }

@@ -36,6 +36,7 @@ public static partial class Scenes
 		foreach (KeyValuePair<HeroType, System.Type> pHero in vHeroes)
 			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value);
 		BuildBasePrefabs();
+		SetLayerCollisions();
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER })
 			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy));
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_BINITH, EnemyType.ENEMY_BIRD, EnemyType.ENEMY_HEALER })
@@ -421,12 +422,17 @@ public static partial class Scenes
 			pBuilding.m_pBuildingSettings = new BuildingSettings(eType, 0);
 			pBuilding.m_KillWhenHasNoLife = true;
 			// Its body: the box CreateColliders gives it (2.5 units a tile on each side) and a
-			// kinematic rigidbody.
+			// kinematic rigidbody; a trap has none, its trigger instead.
 			float fHalf = 2.5f * pBuilding.m_pBuildingSettings.GetTileSize();
-			BoxCollider pBody = pPrefab.AddComponent<BoxCollider>();
-			pBody.size = new Vector3(fHalf * 2f, fHalf * 2f, fHalf * 2f);
-			pBody.center = new Vector3(0f, fHalf, 0f);
-			pPrefab.AddComponent<Rigidbody>().isKinematic = true;
+			if (pBuilding is BaseTrap)
+				TrapTrigger(pPrefab, eType);
+			else
+			{
+				BoxCollider pBody = pPrefab.AddComponent<BoxCollider>();
+				pBody.size = new Vector3(fHalf * 2f, fHalf * 2f, fHalf * 2f);
+				pBody.center = new Vector3(0f, fHalf, 0f);
+				pPrefab.AddComponent<Rigidbody>().isKinematic = true;
+			}
 			SetPoolPrefab(Child(pPools, sPoolName).AddComponent<SpawnPool>(), sPoolName, pPrefab);
 		}
 	}

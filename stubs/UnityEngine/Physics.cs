@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): colliders, rigidbodies, layers and Physics. There is no physics
 // simulation (nothing moves or collides): parts hold what is set on them; Physics queries (rays, lines, spheres)
 // test the world boxes of the active colliders of the scene, and each physics step sends the trigger messages
-// (OnTriggerEnter, OnTriggerStay, OnTriggerExit) of the trigger colliders whose boxes meet another collider's.
+// (OnTriggerEnter, OnTriggerStay, OnTriggerExit) of the trigger colliders whose boxes meet another collider's,
+// on layers that the project's layer collision settings (IgnoreLayerCollision) let meet.
 using System;
 using System.Collections.Generic;
 
@@ -228,13 +229,45 @@ namespace UnityEngine
 		public static bool CheckSphere(Vector3 vPosition, float fRadius) { return OverlapSphere(vPosition, fRadius, AllLayers).Length > 0; }
 		public static bool CheckSphere(Vector3 vPosition, float fRadius, int iLayerMask) { return OverlapSphere(vPosition, fRadius, iLayerMask).Length > 0; }
 
+		#region Layer collisions
+
+		/// <summary>
+		/// The project's layer collision matrix: for each layer, the layers its colliders do not meet
+		/// (one bit each). All layers meet until the project's settings say otherwise.
+		/// </summary>
+		private static readonly int[] s_vIgnoredLayers = new int[32];
+
+		public static void IgnoreLayerCollision(int iLayer1, int iLayer2) { IgnoreLayerCollision(iLayer1, iLayer2, true); }
+
+		public static void IgnoreLayerCollision(int iLayer1, int iLayer2, bool bIgnore)
+		{
+			if (bIgnore)
+			{
+				s_vIgnoredLayers[iLayer1 & 31] |= 1 << (iLayer2 & 31);
+				s_vIgnoredLayers[iLayer2 & 31] |= 1 << (iLayer1 & 31);
+			}
+			else
+			{
+				s_vIgnoredLayers[iLayer1 & 31] &= ~(1 << (iLayer2 & 31));
+				s_vIgnoredLayers[iLayer2 & 31] &= ~(1 << (iLayer1 & 31));
+			}
+		}
+
+		public static bool GetIgnoreLayerCollision(int iLayer1, int iLayer2)
+		{
+			return (s_vIgnoredLayers[iLayer1 & 31] & (1 << (iLayer2 & 31))) != 0;
+		}
+
+		#endregion
+
 		#region Triggers
 
 		private static Dictionary<long, Collider[]> s_vTouching = new Dictionary<long, Collider[]>();
 
 		/// <summary>
 		/// Run by the frame loop at each physics step: for each pair of colliders where one is a
-		/// trigger and one has a rigidbody (on its object or above), as in the engine, whose boxes meet
+		/// trigger and one has a rigidbody (on its object or above), as in the engine, on layers that
+		/// meet (IgnoreLayerCollision), whose boxes meet
 		/// (and that do not share their rigidbody), the scripts of both objects get OnTriggerEnter the
 		/// first step, OnTriggerStay the next ones, and OnTriggerExit once they part or one of them is
 		/// gone; each gets the other collider (a collider that is gone is passed as it was).
@@ -257,6 +290,7 @@ namespace UnityEngine
 				{
 					Collider a = vColliders[i], b = vColliders[j];
 					if (!a.isTrigger && !b.isTrigger) continue;
+					if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
 					if (vBodies[i] == null && vBodies[j] == null) continue;
 					if (vBodies[i] != null && ReferenceEquals(vBodies[i], vBodies[j])) continue;
 					if (!Meet(vBounds[i], vBounds[j])) continue;

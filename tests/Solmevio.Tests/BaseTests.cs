@@ -446,6 +446,24 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AMineInThePlayersOwnBaseGoesOffAgainstNothingThere()
+		{
+			Arrive();
+			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			float fHealth = pHall.GetHealth();
+
+			// Next to the main hall, built by a worker, and beside the next mine the game offers.
+			BaseBuilding pMine = ManagementInputReceiver.GetInstance().CreateTower(BUILDING_TYPE.GroundTrap, BuildingsTileManager.GetInstance().GetFirstAvailableTile(pHall.transform.position, 1));
+			Assert.True(Vector3.Distance(pMine.transform.position, pHall.transform.position) < 15f);
+			Tap(Menu(), "OnClickConfirm");
+			RunUntil(() => !pMine.IsUpgrading(), 900);
+			Frames(150);
+			Assert.True(pMine.IsAlive());
+			Assert.Equal(BuildingState.READY, pMine.GetBuildingState());
+			Assert.Equal(fHealth, pHall.GetHealth());
+		}
+
+		[Fact]
 		public void AShieldFromTheShopCostsItsCrystalsAndLastsItsTime()
 		{
 			Arrive();
