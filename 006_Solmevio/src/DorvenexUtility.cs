@@ -1380,15 +1380,27 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// Upgrades the buildings when the player can pay: true on success. When the resource is
-	/// short, opens the purchase of the missing amount (which retries through pOnRetry) and returns
-	/// false.
+	/// Upgrades the buildings when the player can pay: true on success. When every worker is busy
+	/// (a trap needs none), opens the purchase of a worker's time instead, as a new building is
+	/// refused (ManagementMenu.OnClickConfirm); when the resource is short, the purchase of the
+	/// missing amount. Either retries through pOnRetry; false then.
 	/// </summary>
 	public static bool TryUpgradeBuildings(BaseBuilding[] vBuildings, CommonDefs.SimpleCommand pOnRetry)
 	{
 		BaseBuilding[] vUpgradeable = FilterUpgradeableBuildings(vBuildings, BuildingsInfoManager.GetInstance().GetMainHallLevel());
 		if (vUpgradeable.Length == 0)
 			return false;
+
+		if (!(vUpgradeable[0] is BaseTrap) && BuildingsInfoManager.GetInstance().GetBusyWorkersAmount() >= Player.GetInstance().GetData().GetWorkerAmount())
+		{
+			UpgradePurchasePopup pWorkerPopup = UIPopupManager.OpenPopup<UpgradePurchasePopup>();
+			if (pWorkerPopup != null)
+			{
+				pWorkerPopup.SetDefaultTarget();
+				pWorkerPopup.SetOnSuccessPurchase(pOnRetry);
+			}
+			return false;
+		}
 
 		RESOURCE_TYPE eType;
 		int iCost, iPlayerValue;

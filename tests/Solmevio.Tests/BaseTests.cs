@@ -464,6 +464,28 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void TrashIsNotRemovedWhileEveryWorkerIsBusy()
+		{
+			Arrive();
+			ChooseInShop(BUILDING_TYPE.ExtractorThorium);
+			Tap(Menu(), "OnClickConfirm");
+			BaseBuilding[] vTrash = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash).ToArray();
+			Select(vTrash[0]);
+			Tap(Menu(), "OnClickRemoveTrash");
+			Frames(2);
+			Assert.Equal(Data().GetWorkerAmount(), Busy());
+
+			// The worker offer opens instead: nothing is paid, no worker is taken.
+			int iThorium = Data().GetThorium();
+			Select(vTrash[1]);
+			Tap(Menu(), "OnClickRemoveTrash");
+			Popup<UpgradePurchasePopup>();
+			Assert.False(vTrash[1].IsUpgrading());
+			Assert.Equal(iThorium, Data().GetThorium());
+			Assert.Equal(Data().GetWorkerAmount(), Busy());
+		}
+
+		[Fact]
 		public void AShieldFromTheShopCostsItsCrystalsAndLastsItsTime()
 		{
 			Arrive();
