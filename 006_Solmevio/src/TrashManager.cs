@@ -325,6 +325,8 @@ public class TrashManager: SingletonClass<TrashManager>, IJsonObject
             string sJson = ToJson();
             Player.GetInstance().GetData().TrashData = sJson;
             Player.SerializePlayer();
+            // The base the trash changed is saved with it, once the pieces placed join the scene.
+            BaseBuilding.ScheduledSaveScene(0f);
         }
     }
 

@@ -79,11 +79,18 @@ public class UnitsManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// A building that leaves the scene (BaseBuilding.OnDespawn) leaves the base's building lists
+	/// and frees its tiles (BuildingsTileManager), so the next save drops it and another building
+	/// may stand there.
+	/// </summary>
 	public void RemoveBuilding(BaseBuilding pBuilding)
 	{
 		if (m_pBuildings.Remove(pBuilding))
 		{
 			BuildingsInfoManager.GetInstance().RemoveBuilding(pBuilding);
+			if (BuildingsTileManager.HasInstance())
+				BuildingsTileManager.GetInstance().RemoveBuilding(pBuilding);
 		}
 	}
 

@@ -148,25 +148,25 @@ namespace GameServer
 
 		/// <summary>
 		/// The base of a new player who starts the tutorial: the main hall alone, at its first level (0,
-		/// as SceneBuildingInfo.CreateMainHall makes it) in the middle of the grid, in the buildings
-		/// layout the game's own sample base uses (TutUnities: "_version" 2, long key names). A client
-		/// that cannot read it falls back to CreateMainHall, the same base. The tutorial's last part
+		/// as SceneBuildingInfo.CreateMainHall makes it) in the middle of the grid, in the layout the
+		/// game's own save leaves a base in ("_version" 3, short keys, each building under the fixed id
+		/// it keeps, the id counter past them). The tutorial's last part
 		/// (TutorialManagementReconstruction) places the other first buildings itself.
 		/// </summary>
-		public const string STARTING_BASE = "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[0,0,0],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"},\"_version\":2,\"_iBuildCount\":1}";
+		public const string STARTING_BASE = "{\"_version\":3,\"_iBuildCount\":2,\"Q2\":{\"id\":\"Q2\",\"ct\":\"StoreBuilding\",\"lv\":0,\"pos\":[0,0,0],\"bt\":\"MainHall\"}}";
 
 		/// <summary>
 		/// The base of a new player whose tutorial is cleared: the base the tutorial leaves
 		/// (TutorialManagementReconstruction's rebuild: main hall, the two extractors, the bots
 		/// factory and camp, the heroes hall, at their first level and places), same layout as above.
 		/// </summary>
-		public const string TUTORIAL_BASE = "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[10,0,-5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"}"
-			+ ",\"BuildingExtractorNano1\":{\"classType\":\"ResourceColletor\",\"sBuildingId\":\"BuildingExtractorNano1\",\"vPos\":[-20,0,-15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"ExtractorNano\"}"
-			+ ",\"BuildingExtractorThorium2\":{\"classType\":\"ResourceColletor\",\"sBuildingId\":\"BuildingExtractorThorium2\",\"vPos\":[-20,0,5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"ExtractorThorium\"}"
-			+ ",\"BuildingNanoBotsFactory3\":{\"classType\":\"NanoBotsFactory\",\"sBuildingId\":\"BuildingNanoBotsFactory3\",\"vPos\":[10,0,20],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"NanoBotsFactory\"}"
-			+ ",\"BuildingNanoBotsCamp4\":{\"classType\":\"NanoBotsCamp\",\"sBuildingId\":\"BuildingNanoBotsCamp4\",\"vPos\":[40,0,20],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"NanoBotsCamp\"}"
-			+ ",\"BuildingHeroesHall5\":{\"classType\":\"HeroesHall\",\"sBuildingId\":\"BuildingHeroesHall5\",\"vPos\":[10,0,-35],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"HeroesHall\"}"
-			+ ",\"_version\":2,\"_iBuildCount\":6}";
+		public const string TUTORIAL_BASE = "{\"_version\":3,\"_iBuildCount\":12"
+			+ ",\"Q2\":{\"id\":\"Q2\",\"ct\":\"StoreBuilding\",\"lv\":0,\"pos\":[10,0,-5],\"bt\":\"MainHall\"}"
+			+ ",\"Q4\":{\"id\":\"Q4\",\"ct\":\"ResourceColletor\",\"lv\":0,\"pos\":[-20,0,-15],\"bt\":\"ExtractorNano\"}"
+			+ ",\"Q6\":{\"id\":\"Q6\",\"ct\":\"ResourceColletor\",\"lv\":0,\"pos\":[-20,0,5],\"bt\":\"ExtractorThorium\"}"
+			+ ",\"Q8\":{\"id\":\"Q8\",\"ct\":\"NBF\",\"lv\":0,\"pos\":[10,0,20],\"bt\":\"NanoBotsFactory\"}"
+			+ ",\"Qa\":{\"id\":\"Qa\",\"ct\":\"NBC\",\"lv\":0,\"pos\":[40,0,20],\"bt\":\"NanoBotsCamp\"}"
+			+ ",\"Qc\":{\"id\":\"Qc\",\"ct\":\"HeroesHall\",\"lv\":0,\"pos\":[10,0,-35],\"bt\":\"HeroesHall\"}}";
 
 		/// <summary>
 		/// The hero of a new player who starts the tutorial, in the hero save's layout
@@ -178,7 +178,7 @@ namespace GameServer
 		/// The single player missions' bases (MissionConfigs levels 0 to 2): a main hall holding the
 		/// treasure ("sd", in the short layout a base save has from its version 3) with a strong
 		/// tower and a ground trap on the way in from the west (the treasure hunt the first
-		/// mission's tutorial plays); then, in the long layout above, a main hall with its
+		/// mission's tutorial plays); then, in the long layout of version 2, a main hall with its
 		/// warehouses of thorium and nano; a main hall behind two towers and two traps.
 		/// </summary>
 		public static readonly Dictionary<int, string> MISSION_BASES = new Dictionary<int, string>

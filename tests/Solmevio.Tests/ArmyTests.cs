@@ -122,6 +122,23 @@ namespace Solmevio.Tests
 			Assert.Equal(iNano - 2 * 25, Data().GetNano());
 		}
 
+		[Fact]
+		public void ATrainingLineLeftRunningIsStillThereAfterANewLogin()
+		{
+			BootAndDismiss();
+			TrainArmyPopup pPopup = OpenTrainPopup(BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory));
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			pPopup.Close();
+			int iNano = Data().GetNano();
+
+			LeaveAndReturn();
+			NanoBotsFactory pFactory = BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory);
+			Assert.True(pFactory.IsTraining());
+			Assert.Equal(2, pFactory.GetTrainingAmount() + Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iNano, Data().GetNano());
+		}
+
 		static TrainPopupItem Card(TrainArmyPopup pPopup, EnemyType eType)
 		{
 			return pPopup.GetOptionItem(System.Array.IndexOf(DorvenexUtility.GetEnemyTypesList(), eType));

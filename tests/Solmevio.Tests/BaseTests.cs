@@ -486,6 +486,25 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void ARemovedTrashPieceFreesItsTileAndStaysGoneAndItsRewardIsKept()
+		{
+			Arrive();
+			int iTrash = BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash);
+			BaseBuilding pTrash = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash).OrderBy(b => b.GetLevel()).First();
+			int iCash = Data().GetCash();
+			Select(pTrash);
+			Tap(Menu(), "OnClickRemoveTrash");
+			RunUntil(() => !pTrash.gameObject.activeInHierarchy, 1200);
+			Frames(30);
+			Assert.False(BuildingsTileManager.GetInstance().ContainsBuilding(pTrash));
+			Assert.Equal(iCash + SingletonClass<TrashManager>.GetInstance().GetReward(0), Data().GetCash());
+
+			Restart();
+			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+			Assert.Equal(iCash + SingletonClass<TrashManager>.GetInstance().GetReward(0), Data().GetCash());
+		}
+
+		[Fact]
 		public void AShieldFromTheShopCostsItsCrystalsAndLastsItsTime()
 		{
 			Arrive();

@@ -118,9 +118,10 @@ namespace Solmevio.Tests
 			}
 		}
 
+		/// <summary>The enemy base's buildings still standing (its trash, which no attack takes, aside).</summary>
 		static int AliveBuildings()
 		{
-			return GameWorld.GetUnitsManager().GetBuildings().Count(b => b.IsAlive());
+			return GameWorld.GetUnitsManager().GetBuildings().Count(b => b.IsAlive() && !b.IsTrash());
 		}
 
 		[Fact]
