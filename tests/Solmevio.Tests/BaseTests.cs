@@ -499,8 +499,10 @@ namespace Solmevio.Tests
 			Assert.False(BuildingsTileManager.GetInstance().ContainsBuilding(pTrash));
 			Assert.Equal(iCash + SingletonClass<TrashManager>.GetInstance().GetReward(0), Data().GetCash());
 
+			int iThorium = Data().GetThorium();
 			Restart();
 			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+			Assert.Equal(iThorium, Data().GetThorium());
 			Assert.Equal(iCash + SingletonClass<TrashManager>.GetInstance().GetReward(0), Data().GetCash());
 		}
 
@@ -514,6 +516,7 @@ namespace Solmevio.Tests
 			ShoppingItemView pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
 			ShoppingInfo pInfo = pView.GetShoppingInfo();
 			int iSeconds = DorvenexUtility.GetShieldDuration(pInfo.GetData());
+			int iShield = int.Parse(pInfo.GetData().Split(';')[0]);
 			int iPrice = pInfo.GetItemPrice();
 			Tap(pView, "OnClickBuy");
 			Tap(Popup<GenericPopup>(), "OnClickConfirm");
@@ -526,11 +529,14 @@ namespace Solmevio.Tests
 			Frames(300);
 			Assert.True(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond < lLeft);
 
-			// Kept by the server.
+			// Kept by the server, with the purchase's date: the shield's card holds its cooldown.
 			Restart();
 			Assert.True(Data().IsShieldEnabled());
 			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 120, iSeconds);
 			Assert.Equal(iCash - iPrice, Data().GetCash());
+			ShieldCooldownData pCooldown = null;
+			RunUntilReal(() => (pCooldown = ShieldCooldownController.GetInstance().GetShieldData(iShield)) != null, 10f);
+			Assert.True(pCooldown.IsInCooldown());
 
 			// Without the crystals the shield is refused: the way to the bank opens.
 			Data().SetCash(iPrice - 1);
