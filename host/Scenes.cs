@@ -555,8 +555,8 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The clan menu's prefab and its war tutorial's hold their tabs (Clan, Bank and War, in that
-	/// order); the clan menu's prefab holds its management
+	/// The clan menu's prefab holds its tabs (Clan, Bank, War and War scores, in that order), its
+	/// war tutorial's the first three; the clan menu's prefab holds its management
 	/// screen's join types (anyone, by request, closed) and the pool of its members list; the clan
 	/// icons' prefabs (HD and SD) carry the icon's script, the bank's and war's tabs theirs; the
 	/// war's league search has its rows' prefabs. The scene holds the chat views' pools.
@@ -568,7 +568,7 @@ public static partial class Scenes
 		EnginePlayer.PrefabScripts["ClanBankTab"] = typeof(ClanBank);
 		EnginePlayer.PrefabScripts["ClanWarTab"] = typeof(ClanWarScreen);
 		ClanMenuPopup pClanMenu = UIPopupManager.GetPopupPrefab(typeof(ClanMenuPopup)).GetComponent<ClanMenuPopup>();
-		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 3);
+		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 4);
 		PrefabParts<UITiledSprite>(UIPopupManager.GetPopupPrefab(typeof(ClanTutorialScreen)).GetComponent<ClanTutorialScreen>(), "m_Tabs", 3);
 		PrefabParts<ClanCheckBoxItem>((ClanManagement)GetField(pClanMenu, "m_ClanManagement"), "m_CheckItems", 3);
 		YourClanScreen pYourClan = (YourClanScreen)GetField(pClanMenu, "m_YourClan");
@@ -580,6 +580,7 @@ public static partial class Scenes
 		SetField(pWarSearch, "m_pClanTopBadgeItem", Part<ClanWarLeagueTopBadgeItem>(null, "ClanWarLeagueSearch/TopBadge").gameObject);
 		InboxParts();
 		LeaderboardParts();
+		SocialParts();
 		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
 		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
 	}

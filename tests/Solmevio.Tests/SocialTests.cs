@@ -199,12 +199,14 @@ namespace Solmevio.Tests
 			Frames(30);
 		}
 
-		static ClanMenuPopup CreateClan(string sName, string sDescription)
+		/// <summary>A clan founded from the clan menu; join type 1 lets anyone in, 2 by request.</summary>
+		static ClanMenuPopup CreateClan(string sName, string sDescription, int iJoinType = 1)
 		{
 			ClanMenuPopup pMenu = OpenClanMenu();
 			Tap(pMenu.GetNotInClanScreenItem(), "m_btnCreateClan");
 			Assert.Equal(ClanMenuPopup.ClanMenuView.Management, pMenu.CurrentView);
 			ClanManagement pManagement = pMenu.GetManagementScreenItem();
+			Tap(Field<UIButton>(Field<ClanCheckBoxItem[]>(pManagement, "m_CheckItems")[iJoinType - 1], "m_CheckInputProxy"));
 			Field<UITextField>(pManagement, "m_txtfieldClanName").Text = sName;
 			Field<UITextField>(pManagement, "m_txtfieldClanDescription").Text = sDescription;
 			Tap(pManagement, "m_btnSave");
@@ -320,6 +322,26 @@ namespace Solmevio.Tests
 			Assert.False(Field<UIButton>(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan").controlIsEnabled);
 			Assert.DoesNotContain(ServerClan(iClan)["members"].AsArray(), m => (int)m["player"]["id"] == Player.ID);
 			Assert.Equal(0, (int)new OtherPlayer(Player.ID).Send("joinClan", "clan_id", iOpen.ToString())["passed"]);
+		}
+
+		[Fact]
+		public void TheLeaderLetsInAPlayerWhoAskedFromTheRequestsOfTheManagementScreen()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Askers"), string.Empty, 2);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			OtherPlayer pAsker = new OtherPlayer("Asker");
+			Assert.Equal("0", (string)pAsker.Call("joinClan", "clan_id", iClan.ToString()));
+
+			Tap(pMenu.GetClanScreenItem(), "m_btnManageClan");
+			UIScrollList pRequests = Field<UIScrollList>(pMenu.GetManagementScreenItem(), "m_scrollRequests");
+			RunUntilReal(() => pRequests.Count == 1, 10f);
+			ClanRequestInfoItem pRow = pRequests.GetItem(0).gameObject.GetComponent<ClanRequestInfoItem>();
+			Assert.Equal("Asker", Field<SpriteText>(pRow, "m_lblPlayerName").Text);
+			Tap(pRow, "m_btnAccept", 60);
+			Assert.Equal(iClan, (int)ServerPlayer(pAsker.m_iId)["clan_id"]);
+			Assert.Equal(2, ServerClan(iClan)["members"].AsArray().Count);
 		}
 
 		static MemberInfoItem MemberRow(ClanMenuPopup pMenu, int iPlayerId)
