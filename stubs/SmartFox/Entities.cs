@@ -11,6 +11,8 @@ namespace Sfs2X.Entities
 		private int m_iId;
 		private string m_sName;
 		internal List<User> m_lUsers = new List<User>();
+		/// <summary>The lines of the room's chat, oldest first, as its history extension hands them.</summary>
+		internal List<string> m_lHistory = new List<string>();
 
 		internal Room(int iId, string sName)
 		{
@@ -105,7 +107,9 @@ namespace Sfs2X.Entities.Data
 	{
 		void PutInt(string key, int val);
 		void PutUtfString(string key, string val);
+		void PutUtfStringArray(string key, string[] val);
 		int GetInt(string key);
+		string GetUtfString(string key);
 		string[] GetUtfStringArray(string key);
 	}
 
@@ -121,6 +125,18 @@ namespace Sfs2X.Entities.Data
 		public void PutUtfString(string key, string val)
 		{
 			m_dData[key] = val;
+		}
+
+		public void PutUtfStringArray(string key, string[] val)
+		{
+			m_dData[key] = val;
+		}
+
+		/// <summary>The string of that key, or null when there is none.</summary>
+		public string GetUtfString(string key)
+		{
+			object pValue;
+			return m_dData.TryGetValue(key, out pValue) ? pValue as string : null;
 		}
 
 		/// <summary>The int of that key, or 0 when there is none.</summary>

@@ -1,6 +1,6 @@
 // Part of the SmartFoxServer 2X client stand-in: the chat server that is not here, kept in the
-// process. It holds the zones, their users and rooms, and answers each request by queueing events
-// on the clients concerned.
+// process. It holds the zones, their users and rooms and each room's chat history, and answers each
+// request by queueing events on the clients concerned.
 using System.Collections;
 using System.Collections.Generic;
 using Sfs2X.Core;
@@ -243,10 +243,43 @@ namespace Sfs2X
 			{
 				pTo.Enqueue(SFSEvent.PUBLIC_MESSAGE, Args("room", pRoom, "sender", pClient.m_pMySelf, "message", sMessage, "data", pParams));
 			}
+			UserVariable pClan = pClient.m_pMySelf.GetVariable("clan");
+			pRoom.m_lHistory.Add(";_NAME=" + pClient.m_pMySelf.Name + ";_CLAN=" + (pClan != null ? pClan.GetStringValue() : string.Empty)
+				+ ";_MSG=" + sMessage + ";_DATE=" + System.DateTime.UtcNow.ToString("HH:mm"));
+		}
+
+		/// <summary>
+		/// The zone's chat history extension ("SFSChatHistory"): to the asking client, the lines of
+		/// the room named "roomId" said after its "logIndex" (";_NAME=…;_CLAN=…;_MSG=…;_DATE=HH:mm",
+		/// in UTC, the server's time), then ";iIdx=" and the index of the room's last line, with the
+		/// room's id.
+		/// </summary>
+		private void History(SmartFox pClient, ISFSObject pParams)
+		{
+			Room pRoom = FindRoom(pClient.m_sZone, pParams.GetUtfString("roomId"));
+			if (pRoom == null)
+			{
+				return;
+			}
+			List<string> lLines = new List<string>();
+			for (int i = System.Math.Max(0, pParams.GetInt("logIndex")); i < pRoom.m_lHistory.Count; i++)
+			{
+				lLines.Add(pRoom.m_lHistory[i]);
+			}
+			lLines.Add(";iIdx=" + pRoom.m_lHistory.Count);
+			SFSObject pAnswer = new SFSObject();
+			pAnswer.PutUtfStringArray("history", lLines.ToArray());
+			pAnswer.PutInt("roomId", pRoom.Id);
+			pClient.Enqueue(SFSEvent.EXTENSION_RESPONSE, Args("cmd", "SFSChatHistory", "params", pAnswer));
 		}
 
 		internal void Extension(SmartFox pClient, string sCmd, ISFSObject pParams, Room pRoom)
 		{
+			if (pRoom == null && sCmd == "SFSChatHistory" && pClient.m_pMySelf != null)
+			{
+				History(pClient, pParams);
+				return;
+			}
 			if (pRoom == null || pClient.m_pMySelf == null || !pClient.m_lJoinedRooms.Contains(pRoom))
 			{
 				return;

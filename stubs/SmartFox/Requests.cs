@@ -103,7 +103,8 @@ namespace Sfs2X.Requests
 
 	/// <summary>
 	/// A command for a server extension. Sent to a room, it reaches the users of that room as an
-	/// extension response; the zone-level extensions are not here, so a request without a room gets no answer.
+	/// extension response; without a room it goes to the zone's extension, of which the chat history
+	/// alone is here (others get no answer).
 	/// </summary>
 	public class ExtensionRequest : BaseRequest
 	{

@@ -646,7 +646,7 @@ namespace Solmevio.Tests
 					m_lReceived.Add(new InGameChatMessage((string)e.Params["message"]).GetMessage());
 				});
 				m_pClient.Connect("127.0.0.1", 9339);
-				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", WebServiceHandler.GetInstance().m_ServerDefs.GetChatServerZone()));
+				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", (string)GameServerDefs()["CZ-NAME"]));
 				m_pClient.Send(new Sfs2X.Requests.SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("clan", "") }));
 				m_pClient.Send(new Sfs2X.Requests.JoinRoomRequest(sRoom));
 				m_pClient.ProcessEvents();
@@ -715,6 +715,17 @@ namespace Solmevio.Tests
 			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			pGlobal.Leave();
 			pClan.Leave();
+		}
+
+		[Fact]
+		public void APlayerWhoJoinsTheChatLaterGetsWhatWasSaidBefore()
+		{
+			OtherChatClient pEarly = new OtherChatClient(UniqueName("Early"), "global");
+			string sSaid = UniqueName("Said before");
+			pEarly.Say(sSaid);
+			pEarly.Leave();
+			BootToBase();
+			RunUntilReal(() => ChatMessages(CHAT_ITEM_TYPE.Public).Contains(sSaid), 10f);
 		}
 
 		[Fact]
