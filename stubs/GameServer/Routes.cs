@@ -283,12 +283,12 @@ namespace GameServer
 			t["collectAchievementReward"] = CollectAchievement;
 
 			// Friends, social reports, inbox, leaderboards.
-			t["socialPendingRequestsList"] = r => OkList();
+			t["socialPendingRequestsList"] = r => WithMe(r, p => Ok(PendingList(p)));
 			t["loadFriendList"] = r => WithMe(r, FriendList);
-			t["loadFriendRequest"] = r => OkList();
-			t["addFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), true); return OkMsg(); });
+			t["loadFriendRequest"] = r => WithMe(r, p => Ok(PendingList(p, FRIEND_REQUEST)));
+			t["addFriend"] = AddFriend;
 			t["removeFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), false); return OkMsg(); });
-			t["acceptFriend"] = r => OkMsg();
+			t["acceptFriend"] = AcceptFriend;
 			t["inviteFbFriends"] = r => OkMsg();
 			t["collectInviteReward"] = r => Fail(NO_DATA);
 			t["listMessages"] = r => WithMe(r, p => OkJsonText(MessageList(p)));
@@ -317,12 +317,11 @@ namespace GameServer
 			t["searchClan"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50, ByCtag(r)));
 			t["joinRequestList"] = JoinRequestList;
 			t["acceptJoinRequest"] = AcceptJoinRequest;
-			t["inviteClanMember"] = r => OkMsg();
-			t["inviteClanRequests"] = r => OkList();
-			t["acceptInviteRequest"] = r => OkMsg();
+			t["inviteClanMember"] = InviteClanMember;
+			t["inviteClanRequests"] = r => WithMe(r, p => Ok(PendingList(p, CLAN_INVITE)));
+			t["acceptInviteRequest"] = AcceptInvite;
 			t["clanBankInfo"] = r => WithClan(r, r.GetInt("clan_id"), c => BankInfo(c, Me(r)));
 			t["donateToClan"] = DonateToClan;
-			t["requestDonation"] = r => OkMsg();
 			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = ClanCooldown(p) }));
 
 			// Clan wars (declared, accepted, fought for the defs' war length) and leagues.

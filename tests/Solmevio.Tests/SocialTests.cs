@@ -475,6 +475,48 @@ namespace Solmevio.Tests
 			Assert.Equal("On my way", (string)pWriter.Call("requestMessageContent", "message_id", ((int)pAnswer["id"]).ToString())["message"]);
 		}
 
+		/// <summary>The one row of the report popup's social tab, once it is listed.</summary>
+		static ReportSocialItem SocialRow()
+		{
+			SocialReportPopup pReport = OpenFromMenu<SocialReportPopup>("OnClickReport");
+			Press(pReport.m_spriteVisitorTab);
+			UIScrollList pList = Field<UIScrollList>(pReport, "m_pScrollList");
+			RunUntilReal(() => pList.Count == 1, 10f);
+			Frames(10);
+			return pList.GetItem(0).gameObject.GetComponent<ReportSocialItem>();
+		}
+
+		[Fact]
+		public void AClanInviteIsListedInTheSocialReportAndTakingItJoinsTheClan()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Inviter");
+			int iClan = pLeader.CreateClan(UniqueName("Inviters"));
+			BootToBase();
+			pLeader.Call("inviteClanMember", "member_id", Player.ID.ToString());
+
+			ReportSocialItem pRow = SocialRow();
+			Assert.Equal("Inviter", pRow.m_lblPlayerName.Text);
+			GameTest.Tap(pRow, "OnClickAccept");
+			RunUntilReal(() => Player.GetInstance().GetData().GetClanId() == iClan, 10f);
+			Assert.Equal(iClan, (int)ServerPlayer(Player.ID)["clan_id"]);
+			Assert.Empty(new OtherPlayer(Player.ID).Call("socialPendingRequestsList").AsArray());
+		}
+
+		[Fact]
+		public void AFriendRequestIsListedInTheSocialReportAndTakingItMakesThemFriends()
+		{
+			BootToBase();
+			OtherPlayer pBuddy = new OtherPlayer("Buddy");
+			pBuddy.Call("addFriend", "friend_id", Player.ID.ToString());
+			Assert.Empty(pBuddy.Call("loadFriendList").AsArray());
+
+			ReportSocialItem pRow = SocialRow();
+			Assert.Equal("Buddy", pRow.m_lblPlayerName.Text);
+			GameTest.Tap(pRow, "OnClickAccept");
+			RunUntilReal(() => FriendsManager.Instance.IsFriend(pBuddy.m_iId), 10f);
+			Assert.Equal(Player.ID, (int)Assert.Single(pBuddy.Call("loadFriendList").AsArray())["id"]);
+		}
+
 		static void Press(AutoSpriteControlBase pControl, int iFrames = 30)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
@@ -522,6 +564,7 @@ namespace Solmevio.Tests
 			pTop.CreateClan(sClan);
 			BootToBase();
 			pFriend.Call("addFriend", "friend_id", Player.ID.ToString());
+			new OtherPlayer(Player.ID).Call("addFriend", "friend_id", pFriend.m_iId.ToString());
 
 			LeaderboardPopup pBoard = OpenFromMenu<LeaderboardPopup>("OnClickLeaderBoard");
 			UITiledSprite[] vTabs = Field<UITiledSprite[]>(pBoard, "m_Tabs");
