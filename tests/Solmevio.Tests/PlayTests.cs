@@ -127,6 +127,8 @@ namespace Solmevio.Tests
 			RunUntil(() => pConfirm.IsOpen() && !pConfirm.IsAnimating(), 120);
 			Field<UIButton>(pConfirm, "m_btnConfirm").InvokeAction();
 			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() == pBoard, 120);
+			// The other player asks back, which takes the request.
+			Post("addFriend", "player_id", iOther.ToString(), "friend_id", iMe.ToString());
 
 			// The friends list (the server's) holds the new friend; its popup visits the friend's base.
 			Field<UIButton>(pBoard, "m_btnClose").InvokeAction();
