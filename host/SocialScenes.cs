@@ -31,6 +31,7 @@ public static partial class Scenes
 		if (((GameObject)GetField(pScores, "m_PrizeListItem")).GetComponent<ClanWarResultInfoItem>() == null)
 		{
 			PrefabParts<SpriteText>(pScores, "m_lblPlayerNameValues", WAR_TITLES);
+			PrefabParts<SpriteText>((Component)GetField(pScores, "m_HelpWindow"), "m_Labels", WAR_TITLES);
 			SetField(pScores, "m_BonusMedals", Medals(pScores));
 			SetField(pScores, "m_PrizeListItem", Part<ClanWarResultInfoItem>(pScores, "ClanWarScores/PrizeItem").gameObject);
 			SetField(pScores, "m_AtWarClanData", new ClanData[] { WarSide(pScores, 0), WarSide(pScores, 1) });

@@ -1,8 +1,9 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
 /// Shown after a won clan war: the beaten clan's name and the event points won, with the way on to
-/// the clan menu.
+/// the clan menu and to the player's prize of the war.
 /// </summary>
 public class WarWinPopup : DorvenexPopupBase
 {
@@ -57,11 +58,45 @@ public class WarWinPopup : DorvenexPopupBase
         }
     }
 
+    /// <summary>
+    /// Closes this popup and asks for the war's prize list (the war tab's), to collect the
+    /// player's prize.
+    /// </summary>
     private void OnClickContinue(ref POINTER_INFO ptr)
     {
         if(ptr.evt == Defs.GUI_PRESS_EVENT)
         {
             VelsaniaAudioList.GetInstance().Play("Click_Positive");
+            Close();
+            WebServiceHandler.GetInstance().RequestWarTabInfo(OnWarTabInfo);
+        }
+    }
+
+    /// <summary>
+    /// The war reward popup with the player's prize (his row of the prize list: its normal and
+    /// bonus prizes); the clan menu when he has none.
+    /// </summary>
+    private void OnWarTabInfo(int passed, string act, string result, JsonObjectHelper resultJson)
+    {
+        int iPrize = 0;
+        if(passed == 1)
+        {
+            JsonObjectHelper pWar = new JsonObjectHelper(resultJson.GetHastable("result"));
+            foreach(Hashtable pRow in new JsonObjectHelper(pWar.GetString("prize_list")).ToArray())
+            {
+                JsonObjectHelper pMember = new JsonObjectHelper(pRow);
+                if(pMember.GetInt("id") == Player.ID)
+                {
+                    iPrize = pMember.GetInt("normal_prize") + pMember.GetInt("bonus_prize");
+                }
+            }
+        }
+        if(iPrize > 0)
+        {
+            UIPopupManager.GetPopup<ClanWarResultRewardPopup>().Open(iPrize);
+        }
+        else
+        {
             OpenClanMenu();
         }
     }
@@ -76,7 +111,7 @@ public class WarWinPopup : DorvenexPopupBase
         ClanMenuPopup clanPopup = UIPopupManager.GetPopup<ClanMenuPopup>();
         if(clanPopup != null)
         {
-            clanPopup.Open(1);
+            clanPopup.Open(2);
         }
     }
 

@@ -324,19 +324,19 @@ namespace GameServer
 			t["donateToClan"] = DonateToClan;
 			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = ClanCooldown(p) }));
 
-			// Clan wars (declared, accepted, fought for the defs' war length) and leagues.
+			// Clan wars (declared, accepted, fought for the defs' war length, rewarded) and leagues.
 			t["requestWarTabInfo"] = r => WithMe(r, p => Ok(WarTab(p)));
 			t["declareWar"] = DeclareWar;
 			t["warRequestList"] = r => OkJsonText(WarRequestList(r.GetInt("clan_id")));
 			t["acceptWarRequest"] = AcceptWarRequest;
-			t["requestWarBattleLog"] = r => OkText("[]");
-			t["requestWarScores"] = r => Fail(NO_DATA);
-			t["requestLastWarData"] = r => Fail(NO_DATA);
+			t["requestWarBattleLog"] = WarBattleLog;
+			t["requestWarScores"] = WarScores;
+			t["requestLastWarData"] = LastWarData;
 			t["requestClanLeagueRange"] = r => Ok(new JsonObject { ["league_data"] = LeagueRange(r.GetInt("league_level", LOWEST_LEAGUE), r.GetInt("clan_id"), r.GetInt("offset", 0), r.GetInt("limit", 50)) });
 			t["searchClanAtLeague"] = r => Ok(new JsonObject { ["league_data"] = LeagueSearch(r.GetInt("league_level", LOWEST_LEAGUE), r.Get("search_param")) });
-			t["requestLoserPrizeList"] = r => OkJsonText(new JsonObject { ["prize_list"] = new JsonArray() });
-			t["requestCollectWarReward"] = r => Fail(NO_DATA);
-			t["collectWarReward"] = r => Fail(NO_DATA);
+			t["requestLoserPrizeList"] = LoserPrizeList;
+			t["requestCollectWarReward"] = CollectLoserReward;
+			t["collectWarReward"] = CollectWinnerReward;
 
 			// Clan troop donations: requests of members, filled by the others.
 			t["createClanTroopDonationRequest"] = CreateTroopRequest;
@@ -1006,7 +1006,7 @@ namespace GameServer
 				.ToList();
 			if (lCandidates.Count == 0)
 				return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
-			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)]));
+			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)], pMe));
 		}
 
 		/// <summary>Under a shield that has not run out (since + duration, Unix seconds).</summary>
@@ -1024,19 +1024,22 @@ namespace GameServer
 					return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
 				return Fail(NO_DATA);
 			}
-			return Ok(bOpponent ? OpponentData(pTarget) : BaseData(pTarget));
+			return Ok(bOpponent ? OpponentData(pTarget, Me(pRequest)) : BaseData(pTarget));
 		}
 
-		JsonObject OpponentData(PlayerRecord pTarget)
+		/// <summary>The target's base to attack; "war_battle" 1 when the attack is a battle of a war.</summary>
+		JsonObject OpponentData(PlayerRecord pTarget, PlayerRecord pAttacker)
 		{
 			JsonObject pData = BaseData(pTarget);
-			pData["war_battle"] = 0;
+			pData["war_battle"] = WarBetween(pAttacker, pTarget) != null ? 1 : 0;
 			return pData;
 		}
 
 		Reply EnemyList(Request pRequest)
 		{
 			PlayerRecord pMe = Me(pRequest);
+			if (pRequest.GetInt("only_war_enemies", 0) == 1)
+				return OkJsonText(WarEnemyList(pMe, pRequest.GetInt("offset", 0), pRequest.GetInt("limit", 20)));
 			JsonArray pList = new JsonArray();
 			foreach (PlayerRecord pOther in m_pState.m_lPlayers.Values.Where(o => o != pMe).Skip(Math.Max(0, pRequest.GetInt("offset", 0))).Take(Math.Max(1, pRequest.GetInt("limit", 20))))
 			{
@@ -1064,8 +1067,10 @@ namespace GameServer
 		/// the attacker and keeps the attacker's army and heroes and the defender's base; the
 		/// trophies change once, when the battle is finished, by the log's trophy result (the
 		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
-		/// it and the defender loses it, and gets the shield of the attack's stars. The answer holds the log id and the
-		/// attacker's player save, which the client takes over.
+		/// it and the defender loses it, and gets the shield of the attack's stars. A battle of a war
+		/// (WarBetween) takes nothing from the defender: its trophy result moves the war's points
+		/// instead. The answer holds the log id and the attacker's player save, which the client takes
+		/// over.
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
 		{
@@ -1079,6 +1084,7 @@ namespace GameServer
 			if (iLogId <= 0 || !m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
 				pRecord = m_pState.CreateLog(pAttacker.m_iId, Json.ToInt(pLog["iDefenderPlayerId"], -1));
 			PlayerRecord pDefender = m_pState.Find(pRecord.m_iDefenderId);
+			WarRecord pWar = WarBetween(pAttacker, pDefender);
 
 			int iGold = Math.Max(0, pRequest.GetInt("stolen_gold", 0));
 			int iElixir = Math.Max(0, pRequest.GetInt("stolen_elixir", 0));
@@ -1092,8 +1098,11 @@ namespace GameServer
 			Keep(ref pAttacker.m_sClanArmySave, pRequest.Get("clan_army_json"));
 			if (pDefender != null && pDefender != pAttacker)
 			{
-				pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
-				pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				if (pWar == null)
+				{
+					pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
+					pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				}
 				Keep(ref pDefender.m_sBuildingSave, pRequest.Get("builds_json"));
 				Keep(ref pDefender.m_sDefendersSave, pRequest.Get("defenders_json"));
 				Keep(ref pDefender.m_sClanDefendersSave, pRequest.Get("clan_defenders_json"));
@@ -1103,9 +1112,12 @@ namespace GameServer
 			{
 				pRecord.m_bFinished = true;
 				int iTrophies = Json.ToInt(pLog["iTrophy"], 0);
-				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
-				if (pDefender != null && pDefender != pAttacker)
+				if (pWar != null)
+					WarBattle(pWar, pRecord, pAttacker, iTrophies);
+				else
+					pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
+				if (pDefender != null && pDefender != pAttacker && pWar == null)
 				{
 					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") - iTrophies));
 					GiveDefeatShield(pDefender, Json.ToInt(pLog["iStars"], 0));
@@ -1113,6 +1125,7 @@ namespace GameServer
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
+			pRecord.m_pLog["war_attack"] = pWar != null;
 			return Ok(new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) });
 		}
 

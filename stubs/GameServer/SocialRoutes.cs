@@ -1,5 +1,6 @@
 // Stands in for the game's web service: the social side kept in memory, that is the clans' ranks,
-// join requests, trophy bank and troop donations, the clan wars, and the players' inbox.
+// join requests, trophy bank and troop donations, the clan wars up to their start, and the players'
+// inbox.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,8 +19,9 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// A war between two clans: each side's wager (its bank when the war started) and points, the
-	/// members who were in at the start, and its end.
+	/// A war between two clans: each side's wager (its bank when the war started) and points (its
+	/// wager, then what its battles move), the members who were in at the start, its end, its
+	/// battles and the rewards collected (player id and reward type).
 	/// </summary>
 	public class WarRecord
 	{
@@ -31,6 +33,8 @@ namespace GameServer
 		public long m_lStart;
 		public long m_lEnd;
 		public bool m_bScored;
+		public List<WarBattleRecord> m_lBattles = new List<WarBattleRecord>();
+		public HashSet<string> m_lCollected = new HashSet<string>();
 	}
 
 	/// <summary>A member's request for units (type 2) or defenders (1) of the given space.</summary>
@@ -471,7 +475,7 @@ namespace GameServer
 				["start_sugar"] = pWar.m_vWagers[0] + pWar.m_vWagers[1],
 				["time_left"] = bActive ? pWar.m_lEnd - ServerState.Now() : pWar.m_lEnd + WAR_RESULT_SECONDS - ServerState.Now(),
 				["war_result"] = sResult,
-				["prize_list"] = "[]",
+				["prize_list"] = WarPrizes(pWar, iSide).ToJsonString(Json.Options),
 				["event_score"] = 0,
 			};
 		}
@@ -563,6 +567,7 @@ namespace GameServer
 			{
 				pWar.m_vClans[i] = vSides[i].m_iId;
 				pWar.m_vWagers[i] = vSides[i].m_iFunds;
+				pWar.m_vPoints[i] = pWar.m_vWagers[i];
 				vSides[i].m_iFunds = 0;
 				vSides[i].m_iWarId = pWar.m_iId;
 				pWar.m_lParticipants.UnionWith(vSides[i].m_lMembers);

@@ -54,7 +54,7 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>Runs until the screen takes taps again (transitions and popup animations over).</summary>
-		static void WaitInput()
+		internal static void WaitInput()
 		{
 			RunUntil(() => !UIManager.instance.IsInputLocked(), 300);
 		}
@@ -62,7 +62,7 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// A finger taps the screen where the world point is seen: down one frame, up the next.
 		/// </summary>
-		static void TapGround(Vector3 vWorld)
+		internal static void TapGround(Vector3 vWorld)
 		{
 			Vector3 vScreen = GameWorld.GetInstance().GetMainCamera().GetCamera().WorldToScreenPoint(vWorld);
 			Assert.InRange(vScreen.x, 0f, Screen.width);
@@ -77,7 +77,7 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// The base's attack button opens the find-match popup.
 		/// </summary>
-		static FindMatchPopup OpenFindMatch()
+		internal static FindMatchPopup OpenFindMatch()
 		{
 			WaitInput();
 			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "PrepareBattle");
@@ -87,13 +87,13 @@ namespace Solmevio.Tests
 			return pPopup;
 		}
 
-		static void WaitBattleScene()
+		internal static void WaitBattleScene()
 		{
 			RunUntilReal(() => Application.loadedLevelName == "PrototypeScene" && !GameModeChanger.GetInstance().IsLoadingLevel(), 30);
 			RunUntil(() => GameWorld.GetInstance().GetCombatHud() != null && !UIManager.instance.IsInputLocked(), 300);
 		}
 
-		static void WaitBase()
+		internal static void WaitBase()
 		{
 			RunUntilReal(() => Application.loadedLevelName == "Base Management" && !GameModeChanger.GetInstance().IsLoadingLevel()
 				&& BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall) != null, 30);

@@ -393,7 +393,7 @@ namespace Solmevio.Tests
 			Assert.Equal(-1, (int)ServerPlayer(pBob.m_iId)["clan_id"]);
 		}
 
-		/// <summary>Taps a tab of the clan menu (0 clan, 1 bank, 2 war).</summary>
+		/// <summary>Taps a tab of the clan menu (0 clan, 1 bank, 2 war, 3 war scores).</summary>
 		static void ClanTab(ClanMenuPopup pMenu, int iTab)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
@@ -669,6 +669,122 @@ namespace Solmevio.Tests
 			Assert.Equal(sEnemy, (string)pWar["enemy_clan_name"]);
 			Assert.Equal(6000, (int)pWar["start_sugar"]);
 			Assert.Equal(0, (int)ServerClan(iClan)["current_balance"]);
+		}
+
+		[Fact]
+		public void AWarDeclaredOnTheClanIsTakenFoughtAndItsWinnersCollectTheirPrizeOnce()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Victors"), string.Empty);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			int iEnemy = pEnemyLeader.CreateClan(UniqueName("Losers"));
+			ReadyForWar(iEnemy);
+			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
+			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
+
+			// The war requests: the declaration's row, picked and accepted.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarReady, 10f);
+			Tap(pMenu.GetClanScreenItem(), "m_btnWarRequests");
+			ClanWarRequestsPopup pRequests = WaitForPopup<ClanWarRequestsPopup>();
+			UIScrollList pRows = Field<UIScrollList>(pRequests, "m_pScrollList");
+			RunUntilReal(() => pRows.Count == 1, 10f);
+			POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.RELEASE };
+			Field<UITiledSprite>(pRows.GetItem(0).gameObject.GetComponent<WarRequestItem>(), "m_imgBackground").OnInput(ref ptr);
+			GameTest.Tap(pRequests, "OnClickAccept");
+			UIPopupManager.GetInstance().CloseAllPopups();
+			OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarParticipant, 10f);
+
+			// A war battle from the war list: the enemy leader's base, taken.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			Frames(30);
+			FindMatchPopup pFind = BattleTests.OpenFindMatch();
+			GameTest.Tap(pFind, "OnClickWarEnemies");
+			UIScrollList pEnemies = Field<UIScrollList>(pFind, "m_pEnemyScrollList");
+			System.Func<FindMatchEnemyViewItem> delLeaderRow = () => Enumerable.Range(0, pEnemies.Count).Select(i => pEnemies.GetItem(i).gameObject.GetComponent<FindMatchEnemyViewItem>()).FirstOrDefault(v => v.GetData().GetPlayerId() == pEnemyLeader.m_iId);
+			RunUntilReal(() => delLeaderRow() != null, 10f);
+			Frames(30);
+			TapControl(delLeaderRow());
+			GameTest.Tap(pFind, "OnClickAttackSelected");
+			BattleTests.WaitBattleScene();
+			Assert.True(BattleInspector.GetInstance().IsWarBattle());
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			BattleTests.TapGround(new Vector3(-30f, 0f, 30f));
+			RunUntil(() => UIPopupManager.GetPopup<ClanWarVictoryPopup>(true) != null && UIPopupManager.GetPopup<ClanWarVictoryPopup>(true).IsOpen(), 6000);
+			int iSugar = BattleInspector.GetInstance().GetThrophyAmount();
+			BattleTests.WaitInput();
+			GameTest.Tap(UIPopupManager.GetPopup<ClanWarVictoryPopup>(true), "OnClickContinue");
+			BattleTests.WaitBase();
+			OtherPlayer pMe = new OtherPlayer(Player.ID);
+			JsonObject pWar = (JsonObject)pMe.Call("requestWarTabInfo");
+			Assert.True(iSugar > 1);
+			Assert.Equal(3000 + iSugar, (int)pWar["clan_points"]);
+			Assert.Equal(3000 - iSugar, (int)pWar["enemy_clan_points"]);
+
+			// The war tab lists the attack; the scores tab ranks its sugar first, with the titles it won.
+			pMenu = OpenClanMenu();
+			ClanTab(pMenu, 2);
+			UIScrollList pReports = Field<UIScrollList>(Field<object>(pMenu.GetComponentInChildren<ClanWarScreen>(), "m_AtWar"), "m_ScrollList");
+			RunUntilReal(() => pReports.Count == 1, 10f);
+			ClanWarReportInfoItem pReport = pReports.GetItem(0).gameObject.GetComponent<ClanWarReportInfoItem>();
+			Assert.Equal(Player.GetInstance().GetData().GetName(), Field<SpriteText>(pReport, "m_lblAllyName").Text);
+			Assert.Equal("+" + iSugar, Field<SpriteText>(pReport, "m_lblAllySugarWonAmount").Text);
+			ClanTab(pMenu, 3);
+			ClanWarScores pScores = pMenu.GetComponentInChildren<ClanWarScores>();
+			UIScrollList pScoreRows = Field<UIScrollList>(pScores, "m_scrollList");
+			int iMembers = Json(GameServerDefs(), "MIN_CWM") + 1;
+			RunUntilReal(() => pScoreRows.Count == iMembers, 10f);
+			ClanWarScoresItem pFirst = pScoreRows.GetItem(0).gameObject.GetComponent<ClanWarScoresItem>();
+			Assert.Equal(Player.GetInstance().GetData().GetName(), Field<SpriteText>(pFirst, "m_lblPlayerName").Text);
+			Assert.Equal((1 << 1) | (1 << 2) | (1 << 5), pFirst.BonusFlag);
+
+			// A member of the other side wins one sugar back with beetles; then the war's day is over.
+			int iMember = ServerClan(iClan)["members"].AsArray().Select(m => (int)m["player"]["id"]).First(i => i != Player.ID);
+			JsonObject pLog = new JsonObject { ["iDefenderPlayerId"] = iMember, ["iTrophy"] = 1, ["iStars"] = 1, ["bAttackerWon"] = "True", ["sArmy"] = "{\"ENEMY_BEETLE\":[{\"iLevel\":0,\"iCount\":4}]}" };
+			pEnemyLeader.Call("saveAttackLog", "attack_log", pLog.ToJsonString(), "battle_finished", "True");
+			System.Func<long> delClock = GameServer.ServerState.Clock;
+			GameServer.ServerState.Clock = () => delClock() + 86400;
+
+			// The winners: the result shows, its continue offers the player's prize, collected once.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			ClanTab(pMenu, 2);
+			JsonObject pMine = (JsonObject)JsonNode.Parse((string)pMe.Call("requestWarTabInfo")["prize_list"]).AsArray().First(m => (int)m["id"] == Player.ID);
+			int iPrize = (int)pMine["normal_prize"] + (int)pMine["bonus_prize"];
+			// An equal share of both banks, and the bonuses of aggressive, scorer and recordist.
+			int iShare = 6000 / iMembers;
+			Assert.Equal(iShare + (int)(iShare * 0.2f) + (int)(iShare * 0.15f) + (int)(iShare * 0.1f), iPrize);
+			WarWinPopup pWin = WaitForPopup<WarWinPopup>();
+			int iThorium = Player.GetInstance().GetData().GetThorium();
+			Tap(pWin, "m_btnContinue");
+			ClanWarResultRewardPopup pReward = WaitForPopup<ClanWarResultRewardPopup>();
+			Assert.Equal(UtilityScript.ThousandFormat(iPrize), Field<SpriteText>(pReward, "m_lblRewardValue").Text);
+			Tap(pReward, "m_btnCollect", 60);
+			Assert.Equal(System.Math.Min(iThorium + iPrize, Player.GetInstance().GetData().GetMaximumThorium()), Player.GetInstance().GetData().GetThorium());
+			Assert.Equal(0, (int)pMe.Send("collectWarReward", "data", "{}")["passed"]);
+			UIPopupManager.GetInstance().CloseAllPopups();
+			ClanTab(OpenClanMenu(), 3);
+			UIScrollList pPrizeRows = Field<UIScrollList>(pScores, "m_scrollPrizeList");
+			RunUntilReal(() => pPrizeRows.Count == iMembers, 10f);
+			Assert.Equal(iPrize.ToString(), Field<SpriteText>(pPrizeRows.GetItem(0).gameObject.GetComponent<ClanWarResultInfoItem>(), "m_lblRewardValue").Text);
+
+			// The losers: the one who won sugar back has the top, attacks, sugar and victories rewards
+			// and the beetles' mastery, each collected once.
+			JsonNode pLoser = pEnemyLeader.CallJson("requestLoserPrizeList", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString())["prize_list"].AsArray().First(m => (int)m["id"] == pEnemyLeader.m_iId);
+			JsonObject pRewards = (JsonObject)JsonNode.Parse((string)pLoser["rewards_json"]);
+			Assert.Equal(5000, (int)pRewards["gold"]);
+			Assert.Equal(4, (int)pRewards["ENEMY_BEETLE_useCount"]);
+			int iGold = (int)ServerPlayer(pEnemyLeader.m_iId)["gold"];
+			string[] vCollect = { "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "resources" };
+			Assert.Equal(iGold + 5000, (int)pEnemyLeader.CallJson("requestCollectWarReward", vCollect)["thorium"]);
+			Assert.Equal(0, (int)pEnemyLeader.Send("requestCollectWarReward", vCollect)["passed"]);
+			Assert.Equal(5, (int)pEnemyLeader.CallJson("requestCollectWarReward", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "ENEMY_BEETLE")["troop_amount"]);
 		}
 
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
