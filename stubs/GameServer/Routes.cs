@@ -273,7 +273,7 @@ namespace GameServer
 			t["RequestPlayerPedingRewards"] = r => OkList();
 			t["ProcessCollectReward"] = r => Fail(NO_DATA);
 			t["RequestShieldPurchasesDates"] = r => OkList();
-			t["RequestPlayerRole"] = r => OkText(string.Empty);
+			t["RequestPlayerRole"] = r => WithMe(r, p => OkText(ChatRole(p)));
 
 			// Achievements.
 			t["achievementList"] = r => OkList();
@@ -346,15 +346,23 @@ namespace GameServer
 			t["checkPlayerClanDonationRequests"] = r => WithMe(r, MyTroopRequests);
 			t["getPlayerDonationsSave"] = r => WithMe(r, p => Ok(new JsonObject { ["player_id"] = p.m_iId, ["clan_army_save"] = p.m_sClanArmySave, ["clan_defenders_save"] = p.m_sClanDefendersSave }));
 
-			// Veterans and recruits: no one to list.
-			foreach (string sRoute in new string[] { "RequestRecommededVeteranList", "RequestRecommededRecruitList", "ProcessSearchRecruit", "ProcessSearchVeteran", "RequestMyRecruits", "RequestRecruitProfilePageInfo", "RequestVeteranProfile" })
-				t[sRoute] = r => OkList();
+			// Veterans and recruits: roles, lists, the requests that link them, graduation and rewards.
+			t["RequestRecommededVeteranList"] = r => VeteranList(r, true);
+			t["ProcessSearchVeteran"] = r => VeteranList(r, true);
+			t["RequestRecommededRecruitList"] = r => VeteranList(r, false);
+			t["ProcessSearchRecruit"] = r => VeteranList(r, false);
+			t["RequestMyRecruits"] = r => WithMe(r, p => Ok(new JsonArray(m_lMentors.Where(kvp => kvp.Value == p.m_iId).Select(kvp => (JsonNode)VeteranData(m_pState.Find(kvp.Key), p)).ToArray())));
+			t["RequestRecruitProfilePageInfo"] = r => WithMe(r, p => VeteranProfile(p, true));
+			t["RequestVeteranProfile"] = r => WithMe(r, p => VeteranProfile(p, false));
 			t["RequestRecruitProgress"] = RecruitProgress;
-			t["ProcessRecruitGraduation"] = r => Ok(JsonValue.Create(false));
-			t["ProcessCollectRecruitReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
-			t["ProcessCollectVeteranReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
-			foreach (string sRoute in new string[] { "ProcessVSRequest", "ProcessAcceptVSRequest", "ProcessCancelVSRequest", "ProcessRemoveRecruit", "ProcessCancelTrainning" })
-				t[sRoute] = r => OkMsg();
+			t["ProcessRecruitGraduation"] = Graduate;
+			t["ProcessCollectRecruitReward"] = CollectGraduation;
+			t["ProcessCollectVeteranReward"] = CollectRank;
+			t["ProcessVSRequest"] = VeteranRequest;
+			t["ProcessAcceptVSRequest"] = AcceptVeteranRequest;
+			t["ProcessCancelVSRequest"] = r => WithMe(r, p => m_lPending.RemoveAll(o => o.m_iId == r.GetInt("request_id") && o.m_iFrom == p.m_iId && o.m_sType == VETERAN_REQUEST) > 0 ? OkMsg() : Fail(NO_DATA));
+			t["ProcessRemoveRecruit"] = r => m_lMentors.GetValueOrDefault(r.GetInt("recruit_id")) == r.GetInt("veteran_id") ? EndTraining(r.GetInt("recruit_id")) : Fail(NO_DATA);
+			t["ProcessCancelTrainning"] = r => EndTraining(r.GetInt("recruit_id"));
 
 			// Logs and reports the server only records.
 			foreach (string sRoute in new string[] { "storeLog", "storeUserLog", "registerRetention", "sendInstalledApplications", "collectReportData", "testLatency", "ProcessSaveActionMapped", "ProcessRegisterElvotorUser", "ProcessSetUserTag" })
@@ -458,6 +466,7 @@ namespace GameServer
 			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
 			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
 			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
+			ChatRole(pPlayer);
 			return pPlayer.m_pInfo.ToJsonString(Json.Options);
 		}
 
@@ -824,29 +833,15 @@ namespace GameServer
 			return Math.Max(1, (int)Math.Ceiling(fGems));
 		}
 
-		/// <summary>
-		/// A recruit's quests (VeteranSystemConfigs: a count of buildings of a type at a level or
-		/// above) as done or not in the recruit's saved base: quest id -> true/false.
-		/// </summary>
+		/// <summary>A recruit's quests as done or not in his saved base (QuestsDone).</summary>
 		Reply RecruitProgress(Request pRequest)
 		{
 			PlayerRecord pRecruit = m_pState.Find(pRequest.GetInt("recruit_id"));
 			if (pRecruit == null)
 				return Fail("ERROR_PLAYER_NOT_FOUND");
-			JsonObject pBase = Json.Parse(pRecruit.m_sBuildingSave) as JsonObject ?? new JsonObject();
-			List<JsonObject> lBuildings = pBase.Select(o => o.Value as JsonObject).Where(o => o != null).ToList();
 			JsonObject pResult = new JsonObject();
-			foreach (System.Xml.Linq.XElement pQuest in m_pData.VeteranQuests())
-			{
-				string sType = (string)pQuest.Attribute("type");
-				int iLevel = (int)pQuest.Attribute("level");
-				int iCount = (int)pQuest.Attribute("count");
-				// A saved building names its type and level in the long keys (version 2) or the
-				// short ones (version 3).
-				int iHas = lBuildings.Count(o => (Json.ToText(o["bt"]) ?? Json.ToText(o["eBuildingType"])) == sType
-					&& Json.ToInt(o["lv"] ?? o["iLevel"], -1) >= iLevel);
-				pResult[(string)pQuest.Attribute("id")] = iHas >= iCount;
-			}
+			foreach (KeyValuePair<string, bool> kvp in QuestsDone(pRecruit))
+				pResult[kvp.Key] = kvp.Value;
 			return Ok(pResult);
 		}
 

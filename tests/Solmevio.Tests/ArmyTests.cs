@@ -437,11 +437,12 @@ namespace Solmevio.Tests
 			VeteranPopup pPopup = UIPopupManager.GetPopup<VeteranPopup>();
 			RunUntil(() => pPopup.IsOpen(), 100);
 			RunSeconds(0.5f);
-			// A player with no role yet sees what a veteran earns.
-			Assert.Equal(VeteranPopup.SECTION.PreVeteran, pPopup.GetCurrentSection());
-			Data().SetChatRoleInfo("RECRUIT");
-			pPopup.UpdateSection();
+			// A new player, his base short of the recruits' quests, is a newcomer; a player with no
+			// role sees what a veteran earns.
 			Assert.Equal(VeteranPopup.SECTION.NewComer, pPopup.GetCurrentSection());
+			Data().SetChatRoleInfo("NONE");
+			pPopup.UpdateSection();
+			Assert.Equal(VeteranPopup.SECTION.PreVeteran, pPopup.GetCurrentSection());
 			Data().SetChatRoleInfo("VETERAN");
 			pPopup.UpdateSection();
 			Assert.Equal(VeteranPopup.SECTION.Veteran, pPopup.GetCurrentSection());

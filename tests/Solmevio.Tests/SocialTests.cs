@@ -517,6 +517,41 @@ namespace Solmevio.Tests
 			Assert.Equal(Player.ID, (int)Assert.Single(pBuddy.Call("loadFriendList").AsArray())["id"]);
 		}
 
+		/// <summary>A base that does every recruit quest of VeteranSystemConfigs.</summary>
+		const string QUESTS_BASE = "{\"a\":{\"eBuildingType\":\"ResearchCenter\",\"iLevel\":0},\"b\":{\"eBuildingType\":\"NanoBotsFactory\",\"iLevel\":2},\"c\":{\"eBuildingType\":\"HeroesHall\",\"iLevel\":1}}";
+
+		[Fact]
+		public void AVeteransOfferTakenFromTheSocialReportMakesTheNewcomerHisRecruitUntilHeGraduates()
+		{
+			BootToBase();
+			OtherPlayer pMentor = new OtherPlayer("Mentor");
+			pMentor.Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			Assert.Equal("RECRUIT", Player.GetInstance().GetData().GetChatRoleInfo().GetName());
+			pMentor.Call("ProcessVSRequest", "recipient_id", Player.ID.ToString(), "type", ((int)ServerMessageType.VSYSTEM_VETERAN_RECRUIT).ToString());
+
+			// Taken: the veteran popup shows the recruit his veteran.
+			ReportSocialItem pRow = SocialRow();
+			Assert.Equal("Mentor", pRow.m_lblPlayerName.Text);
+			GameTest.Tap(pRow, "OnClickAccept");
+			VeteranPopup pPopup = WaitForPopup<VeteranPopup>();
+			Assert.Equal(VeteranPopup.SECTION.Recruit, pPopup.GetCurrentSection());
+			VeteranPopupSectionBase pSection = Field<VeteranPopupSectionBase[]>(pPopup, "m_vSection")[(int)VeteranPopup.SECTION.Recruit];
+			VeteranPlayerDataView pMentorView = Field<VeteranPlayerDataView>(pSection, "m_pVeteranPlayerDataView");
+			RunUntilReal(() => pMentorView.GetVeteranPlayerData() != null, 10f);
+			Assert.Equal("Mentor", pMentorView.GetVeteranPlayerData().GetName());
+
+			// Graduated once his base does the quests, he collects his graduation and is a veteran.
+			OtherPlayer pMe = new OtherPlayer(Player.ID);
+			Assert.False((bool)pMentor.Call("ProcessRecruitGraduation", "recruit_id", Player.ID.ToString()));
+			pMe.Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			Assert.True((bool)pMentor.Call("ProcessRecruitGraduation", "recruit_id", Player.ID.ToString()));
+			int iCrystals = Json(ServerPlayer(Player.ID), "preemium_coins");
+			GameTest.Tap(pSection, "OnClickCollect");
+			RunUntilReal(() => (string)ServerPlayer(Player.ID)["chat_role"] == "VETERAN", 10f);
+			Assert.Equal(iCrystals + 50, Json(ServerPlayer(Player.ID), "preemium_coins"));
+			Assert.Equal(1, (int)pMentor.Call("RequestVeteranProfile")["player_data"]["recruits_trained"]);
+		}
+
 		static void Press(AutoSpriteControlBase pControl, int iFrames = 30)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
