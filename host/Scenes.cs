@@ -117,6 +117,8 @@ public static partial class Scenes
 			((Transform)GetField(pPopup, "m_tButtons")).gameObject.AddComponent<UIContainer>();
 		};
 
+		PowerUpPrefab();
+
 		// The units' health bars' pool, by the name DorvenexPools finds it with.
 		EnginePlayer.PrefabBuilders["HealthBarPool"] = pPrefab =>
 		{

@@ -234,7 +234,7 @@ namespace GameServer
 			t["requestTestOpponent"] = r => FindOpponent(r, false);
 			t["requestOpponentForRevenge"] = r => TargetBase(r, r.GetInt("opponent_id"), true);
 			t["requestVisitingBaseData"] = r => TargetBase(r, r.GetInt("player_id"), false);
-			t["requestEnemyList"] = EnemyList;
+			t["requestEnemyList"] = r => WithMe(r, p => OkJsonText(RevengeList(p, r.GetInt("offset", 0), r.GetInt("limit", 20))));
 			t["saveAttackLog"] = SaveAttackLog;
 			t["updateAttackLog"] = SaveAttackLog;
 			t["processPostAttackLogUpdate"] = PostAttackLog;
@@ -243,10 +243,10 @@ namespace GameServer
 			t["requestAttackLog"] = AttackLogList;
 			t["requestAttackLogById"] = r => WithLog(r, r.GetInt("attack_id"), l => Ok(LogJson(l)));
 			t["updateAttackLogOpenStatus"] = r => WithLog(r, r.GetInt("attack_id"), l => { l.m_pLog["oppened"] = r.GetInt("status", 1) > 0; return OkMsg(); });
-			t["retrieveResourcesFromRevenge"] = r => WithMe(r, p => { RevengeDone(r.GetInt("attacklog_id")); return OkBalance(p); });
+			t["retrieveResourcesFromRevenge"] = RetrieveResources;
 			t["requestNumberOfDefenceSuccessfuly"] = r => WithMe(r, p => OkText(m_pState.m_lLogs.Values.Count(l => l.m_iDefenderId == p.m_iId && !Json.ToBool(l.m_pLog["attacker_won"])).ToString()));
-			t["informAboutPowerupDrop"] = r => OkMsg();
-			t["informAboutPowerupPickup"] = r => OkMsg();
+			t["informAboutPowerupDrop"] = r => WithPowerup(r, (p, d) => { d.m_bDropped = true; return OkMsg(); });
+			t["informAboutPowerupPickup"] = PickUpPowerup;
 
 			// Single player missions.
 			t["requestSPSave"] = r => WithMe(r, p => OkText(HasValue(p.m_sSpSave) ? p.m_sSpSave : "[]"));
@@ -459,6 +459,7 @@ namespace GameServer
 			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
 			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
 			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
+			ResetBullets(pPlayer);
 			return pPlayer.m_pInfo.ToJsonString(Json.Options);
 		}
 
@@ -719,8 +720,9 @@ namespace GameServer
 		/// <summary>
 		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
 		/// balances the client last saved; a shield or a worker bought in the shop is paid here in
-		/// crystals at the shop's price, a hero, its levels, its booster and a skin at their data's
-		/// prices (other prices stay the client's, DSSO 0), refused when the crystals are short.
+		/// crystals at the shop's price, a hero, its levels, its booster, a skin and a pack of bullets
+		/// at their data's prices (other prices stay the client's, DSSO 0), refused when the crystals
+		/// are short.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
@@ -749,6 +751,8 @@ namespace GameServer
 					sRefused = BuyHeroBoost(p, pResult);
 				else if (sClass == "HERO_SKIN")
 					sRefused = BuySkin(p, sClass, pRequest.Get("item_type"), iLevel);
+				else if (sClass == "Bullets")
+					sRefused = BuyBullets(p, pRequest.GetInt("item_type", 0));
 				if (sRefused != null)
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
 				Balance(p, pResult);
@@ -1035,30 +1039,6 @@ namespace GameServer
 			return pData;
 		}
 
-		Reply EnemyList(Request pRequest)
-		{
-			PlayerRecord pMe = Me(pRequest);
-			JsonArray pList = new JsonArray();
-			foreach (PlayerRecord pOther in m_pState.m_lPlayers.Values.Where(o => o != pMe).Skip(Math.Max(0, pRequest.GetInt("offset", 0))).Take(Math.Max(1, pRequest.GetInt("limit", 20))))
-			{
-				pList.Add(new JsonObject
-				{
-					["player_id"] = pOther.m_iId,
-					["player_name"] = pOther.Name,
-					["player_level"] = pOther.GetInt("level", 1),
-					["player_trophy"] = pOther.GetInt("throphies"),
-					["player_thorium"] = pOther.GetInt("gold"),
-					["player_nano"] = pOther.GetInt("elixir"),
-					["clan_name"] = Json.ToText(pOther.m_pInfo["clan_name"]) ?? string.Empty,
-					["guild_at_war"] = false,
-					["max_trophy"] = pOther.GetInt("throphies"),
-					["aux_time"] = 0,
-					["status"] = 0,
-				});
-			}
-			return OkJsonText(pList);
-		}
-
 		/// <summary>
 		/// A battle's save (saveAttackLog, updateAttackLog, sent again during the battle): the log
 		/// gets its id on the first save; each save moves the stolen increment from the defender to
@@ -1066,7 +1046,8 @@ namespace GameServer
 		/// trophies change once, when the battle is finished, by the log's trophy result (the
 		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
 		/// it and the defender loses it, and gets the shield of the attack's stars. The answer holds the log id and the
-		/// attacker's player save, which the client takes over.
+		/// attacker's player save, which the client takes over, and on the first save the battle's
+		/// power-ups (a revenge's bullet is used then).
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
 		{
@@ -1077,8 +1058,12 @@ namespace GameServer
 
 			int iLogId = Json.ToInt(pLog["id"], -1);
 			AttackLogRecord pRecord;
+			JsonArray pPowerups = null;
 			if (iLogId <= 0 || !m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
+			{
 				pRecord = m_pState.CreateLog(pAttacker.m_iId, Json.ToInt(pLog["iDefenderPlayerId"], -1));
+				pPowerups = NewBattle(pAttacker, pLog);
+			}
 			PlayerRecord pDefender = m_pState.Find(pRecord.m_iDefenderId);
 
 			int iGold = Math.Max(0, pRequest.GetInt("stolen_gold", 0));
@@ -1114,7 +1099,10 @@ namespace GameServer
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
-			return Ok(new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) });
+			JsonObject pResult = new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) };
+			if (pPowerups != null)
+				pResult["powerups"] = pPowerups;
+			return Ok(pResult);
 		}
 
 		/// <summary>
@@ -1194,16 +1182,9 @@ namespace GameServer
 			{
 				if (HasValue(pRequest.Get("replay")))
 					l.m_pLog["replay_path"] = pRequest.Get("replay");
-				RevengeDone(pRequest.GetInt("revenge_id"));
+				Avenge(l, pRequest);
 				return OkMsg();
 			});
-		}
-
-		void RevengeDone(int iLogId)
-		{
-			AttackLogRecord pRecord;
-			if (m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
-				pRecord.m_pLog["has_revenged"] = true;
 		}
 
 		/// <summary>The attacks the player received, newest first.</summary>
