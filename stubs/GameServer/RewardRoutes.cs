@@ -10,10 +10,13 @@ namespace GameServer
 {
 	/// <summary>
 	/// A player's rewards that live on the server only: the day's quests, the day the current
-	/// daily login reward was handed out, the online reward reached and its seconds online.
+	/// daily login reward was handed out, the online reward reached and its seconds online, the
+	/// rewards waiting in his reward center.
 	/// </summary>
 	public class PlayerRewards
 	{
+		/// <summary>Entries as RewardCenterItemData reads them (id, reward_json, data, expiration).</summary>
+		public List<JsonObject> m_lPending = new List<JsonObject>();
 		public long m_lQuestDay = -1;
 		public List<JsonObject> m_lQuests = new List<JsonObject>();
 		public long m_lDailyBonusDay = -1;
@@ -25,6 +28,9 @@ namespace GameServer
 	public partial class Routes
 	{
 		readonly Dictionary<int, PlayerRewards> m_lRewards = new Dictionary<int, PlayerRewards>();
+		int m_iNextRewardId = 1;
+		/// <summary>The month (year * 12 + month) whose tournament is running; -1 before the first look.</summary>
+		long m_lTournamentMonth = -1;
 
 		PlayerRewards RewardsOf(PlayerRecord pPlayer)
 		{
@@ -83,6 +89,19 @@ namespace GameServer
 		{
 			foreach (KeyValuePair<string, int> kvp in lRewards)
 				GrantResource(pPlayer, kvp.Key == "Cash" ? 0 : kvp.Key == "Thorium" ? 1 : kvp.Key == "Nano" ? 2 : -1, kvp.Value, null);
+		}
+
+		/// <summary>
+		/// Adds rewards as LoginRewardInfo reads them ({"type": "crystal", "gold" or "elixir",
+		/// "data": the amount}) to the balances.
+		/// </summary>
+		static void GrantRewards(PlayerRecord pPlayer, JsonArray vRewards)
+		{
+			foreach (JsonNode pReward in vRewards ?? new JsonArray())
+			{
+				string sType = Json.ToText(pReward["type"]);
+				GrantResource(pPlayer, sType == "crystal" ? 0 : sType == "gold" ? 1 : sType == "elixir" ? 2 : -1, Json.ToInt(pReward["data"], 0), null);
+			}
 		}
 		#endregion
 
@@ -217,7 +236,7 @@ namespace GameServer
 				}
 				else
 				{
-					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTime.UtcNow));
+					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime));
 				}
 				ApplyPending(pRequest, p);
 				if (pReward == null || bClaimed || pData == null || !Json.ToBool(pData["co"]))
@@ -334,11 +353,7 @@ namespace GameServer
 				JsonObject pQuest = Quest(p, pRequest.GetInt("quest_id"));
 				if (pQuest == null || Json.ToBool(pQuest["collected"]) || !IsQuestComplete(p, pQuest))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
-				foreach (JsonNode pReward in (JsonArray)pQuest["rewards"])
-				{
-					string sType = Json.ToText(pReward["type"]);
-					GrantResource(p, sType == "crystal" ? 0 : sType == "gold" ? 1 : sType == "elixir" ? 2 : -1, Json.ToInt(pReward["data"], 0), null);
-				}
+				GrantRewards(p, (JsonArray)pQuest["rewards"]);
 				pQuest["collected"] = true;
 				return OkBalance(p);
 			});
@@ -402,6 +417,83 @@ namespace GameServer
 				pResult["msg"] = SUCCESS;
 				return Ok(pResult);
 			});
+		}
+		#endregion
+
+		#region Reward center
+		/// <summary>
+		/// Puts a reward in the player's reward center, listed by RequestPlayerPedingRewards and
+		/// collected once by ProcessCollectReward: vRewards as LoginRewardInfo reads them
+		/// ({"type": "crystal", "gold" or "elixir", "data": the amount}), its text the Lokakit
+		/// id whose &lt;Param1&gt;, &lt;Param2&gt;... are vParams, collectable until lExpiration
+		/// (Unix seconds; -1: for ever). The prizes the server hands out go there: the
+		/// tournament's (SettleTournament), a war's, an event's.
+		/// </summary>
+		public void AddPendingReward(PlayerRecord pPlayer, JsonArray vRewards, int iLokakit, string[] vParams, long lExpiration = -1)
+		{
+			JsonArray pParams = new JsonArray();
+			foreach (string sParam in vParams ?? new string[0])
+				pParams.Add(sParam);
+			RewardsOf(pPlayer).m_lPending.Add(new JsonObject
+			{
+				["id"] = m_iNextRewardId++,
+				["reward_json"] = vRewards.ToJsonString(Json.Options),
+				["data"] = new JsonObject { ["lokakit"] = iLokakit, ["params"] = pParams }.ToJsonString(Json.Options),
+				["expiration"] = lExpiration,
+			});
+		}
+
+		/// <summary>The player's rewards waiting in the reward center; the expired ones are gone.</summary>
+		List<JsonObject> PendingRewards(PlayerRecord pPlayer)
+		{
+			SettleTournament();
+			List<JsonObject> lPending = RewardsOf(pPlayer).m_lPending;
+			lPending.RemoveAll(r => Json.ToLong(r["expiration"], -1) >= 0 && Json.ToLong(r["expiration"], -1) < ServerState.Now());
+			return lPending;
+		}
+
+		/// <summary>A waiting reward, once: its resources are added and it is gone.</summary>
+		Reply CollectPendingReward(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				JsonObject pReward = PendingRewards(p).FirstOrDefault(r => Json.ToInt(r["id"], -1) == pRequest.GetInt("reward_id", -1));
+				if (pReward == null)
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				RewardsOf(p).m_lPending.Remove(pReward);
+				GrantRewards(p, Json.Parse(Json.ToText(pReward["reward_json"])) as JsonArray);
+				return OkBalance(p);
+			});
+		}
+
+		/// <summary>
+		/// The clans' tournament runs for a month of the server's clock (TournamentScreen counts
+		/// down to the first of the next month): once it is over, the first clans of each league as
+		/// requestClanLeagueRange ranks them win that league's prizes (EVT_TC, crystals), given to
+		/// each of their members in his reward center (text 10800: the rank, the clan).
+		/// </summary>
+		void SettleTournament()
+		{
+			DateTime pNow = DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime;
+			long lMonth = pNow.Year * 12L + pNow.Month;
+			if (m_lTournamentMonth < 0)
+				m_lTournamentMonth = lMonth;
+			if (lMonth <= m_lTournamentMonth)
+				return;
+			m_lTournamentMonth = lMonth;
+			JsonArray pPrizes = (JsonArray)GameData.ServerDefs()["EVT_TC"];
+			for (int iLeague = 1; iLeague <= pPrizes.Count; iLeague++)
+			{
+				JsonArray pLeague = (JsonArray)pPrizes[iLeague - 1];
+				JsonArray pRanking = LeagueRange(iLeague, -1, 0, pLeague.Count);
+				for (int iRank = 0; iRank < pRanking.Count; iRank++)
+				{
+					JsonArray pReward = new JsonArray(new JsonObject { ["type"] = "crystal", ["data"] = Json.ToText(pLeague[iRank]) });
+					foreach (int iMember in m_pState.m_lClans[Json.ToInt(pRanking[iRank]["id"])].m_lMembers)
+						AddPendingReward(m_pState.Find(iMember), (JsonArray)Json.Copy(pReward), 10800, new[] { (iRank + 1).ToString(), Json.ToText(pRanking[iRank]["name"]) });
+				}
+			}
 		}
 		#endregion
 	}

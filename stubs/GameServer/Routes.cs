@@ -270,8 +270,8 @@ namespace GameServer
 			t["RequestPromotionEventData"] = r => OkList();
 			t["ProcessCollectPromotionEventReward"] = r => Fail("ACTION_NOT_ALLOWED");
 			t["ProcessCheatPromotionEvent"] = r => OkMsg();
-			t["RequestPlayerPedingRewards"] = r => OkList();
-			t["ProcessCollectReward"] = r => Fail(NO_DATA);
+			t["RequestPlayerPedingRewards"] = r => WithMe(r, p => Ok(new JsonArray(PendingRewards(p).Select(Json.Copy).ToArray())));
+			t["ProcessCollectReward"] = CollectPendingReward;
 			t["RequestShieldPurchasesDates"] = r => OkList();
 			t["RequestPlayerRole"] = r => OkText(string.Empty);
 
