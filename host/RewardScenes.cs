@@ -24,8 +24,9 @@ public static partial class Scenes
 
 	/// <summary>
 	/// The achievements popup's two tabs (quests, achievements), its recommended item and the
-	/// prefabs of its pools (rows, group titles, separators); the sample rows of the daily quests
-	/// and online rewards popups, with the row backgrounds they take in turn.
+	/// prefabs of its pools (rows, group titles, separators); the sample rows of the daily quests,
+	/// online rewards, reward center and promotion center popups, with the row backgrounds they
+	/// take in turn (the last three are list items).
 	/// </summary>
 	private static void BuildPopupPrefabs()
 	{
@@ -45,7 +46,27 @@ public static partial class Scenes
 		OnlineRewardPopup pOnlineRewards = Resources.Load<OnlineRewardPopup>("Prefabs/Popup/OnlineRewardPopup");
 		OnlineRewardInfoView pOnlineRow = FilledPart<OnlineRewardInfoView>(pOnlineRewards, "m_pSampleOnlineRewardInfoView", pOnlineRewards.transform);
 		if (pOnlineRow != null)
-			RowBackgrounds((UISimpleSprite)GetField(pOnlineRow, "m_spriteBackground"));
+			ListRow(pOnlineRow);
+
+		RewardCenterPopup pRewardCenter = Resources.Load<RewardCenterPopup>("Prefabs/Popup/RewardCenterPopup");
+		RewardCenterItemDataView pRewardRow = FilledPart<RewardCenterItemDataView>(pRewardCenter, "m_pSampleItemDataView", pRewardCenter.transform);
+		if (pRewardRow != null)
+			ListRow(pRewardRow);
+
+		EventPromotionPopup pPromotions = Resources.Load<EventPromotionPopup>("Prefabs/Popup/EventPromotionPopup");
+		EventPromotionDataView pPromotionList = (EventPromotionDataView)GetField(pPromotions, "m_pEventPromotionDataView");
+		EventPromotionItemDataView pPromotionRow = FilledPart<EventPromotionItemDataView>(pPromotionList, "m_pSampleItemData", pPromotionList.transform);
+		if (pPromotionRow != null)
+			ListRow(pPromotionRow);
+	}
+
+	/// <summary>
+	/// A sample row that its list holds as an item (its container), with the row backgrounds.
+	/// </summary>
+	private static void ListRow(Component pRow)
+	{
+		RowBackgrounds((UISimpleSprite)GetField(pRow, "m_spriteBackground"));
+		pRow.gameObject.AddComponent<UIListItemContainer>();
 	}
 
 	/// <summary>

@@ -63,7 +63,10 @@ public class MapLoadScript : MonoBehaviour
 		yield return StartCoroutine(GameDataDownloader.GetInstance().InitDownloadCoroutine(this));
 		Debug.Log("MapLoadScript: game data loaded");
 
-		// The store's products (the game data's IAPInfo) are asked of the store for their details.
+		// The stores start from the AppConfig just loaded; then the store's products (the game
+		// data's IAPInfo) are asked of the store for their details.
+		foreach (QuabeBex.QuabeBex pStore in FindObjectsOfType<QuabeBex.QuabeBex>())
+			pStore.Initialize();
 		StoreManager.DownloadStoreInfo(null);
 
 		WebServiceHandler.GetInstance().LoadUserSession();

@@ -85,7 +85,7 @@ public static class PushNotificationEvents
 
 		string sKey = KEY_BUILDING + pBuilding.GetBuildingId();
 		long iRemaining = pBuilding.IsUpgrading() ? pBuilding.GetUpgradeRemainingTicks() : -1;
-		Schedule(sKey, iRemaining, Helpers.FormmatString(pBuilding.GetBuildingType().ToString()) + " level " + (pBuilding.GetLevel() + 1) + " is ready");
+		Schedule(sKey, iRemaining, Lokaki.GetText("Notification_Building").Replace("<BuildingName>", Helpers.FormmatString(pBuilding.GetBuildingType().ToString())).Replace("<Level>", (pBuilding.GetLevel() + 1).ToString()));
 	}
 
 	/// <summary>
@@ -114,7 +114,7 @@ public static class PushNotificationEvents
 
 			string sKey = KEY_FACTORY + pFactory.GetBuildingId();
 			long iRemaining = pFactory.IsTraining() ? pFactory.GetRemainingTimeToCreateAll() : -1;
-			string sText = (pFactory is DefensorFactory) ? "Your defenders are ready" : "Your army is ready";
+			string sText = Lokaki.GetText((pFactory is DefensorFactory) ? "Notification_Defenders" : "Notification_Army");
 			Schedule(sKey, iRemaining, sText);
 		}
 	}
@@ -134,7 +134,7 @@ public static class PushNotificationEvents
 			}
 		}
 
-		Schedule(KEY_RESEARCH, iRemaining, EventsHelper.EnemyTypeToAnalyticName(eType) + " level " + (iLevel + 2) + " research is done");
+		Schedule(KEY_RESEARCH, iRemaining, Lokaki.GetText("Notification_Research").Replace("<UnitName>", EventsHelper.EnemyTypeToAnalyticName(eType)).Replace("<Level>", (iLevel + 2).ToString()));
 	}
 
 	/// <summary>
@@ -163,7 +163,7 @@ public static class PushNotificationEvents
 			}
 
 			long iRemaining = pHero.IsTired() ? pHero.GetTiredRemainingDuration() : -1;
-			Schedule(KEY_HERO + vHeroes[i], iRemaining, EventsHelper.GetHeroName(vHeroes[i]) + " is rested");
+			Schedule(KEY_HERO + vHeroes[i], iRemaining, Lokaki.GetText(1864).Replace("<HeroName>", EventsHelper.GetHeroName(vHeroes[i])));
 		}
 	}
 
@@ -179,7 +179,7 @@ public static class PushNotificationEvents
 			iRemaining = Player.GetInstance().GetData().GetShieldRemainingTime();
 		}
 
-		Schedule(KEY_SHIELD, iRemaining, "Your shield is over");
+		Schedule(KEY_SHIELD, iRemaining, Lokaki.GetText("Notification_Shield"));
 	}
 
 	/// <summary>
@@ -194,7 +194,7 @@ public static class PushNotificationEvents
 			iRemaining = (pNext.GetTimeStartLocal() - DateTime.Now).Ticks;
 		}
 
-		Schedule(KEY_TIME_REWARD, iRemaining, "Your time reward is waiting");
+		Schedule(KEY_TIME_REWARD, iRemaining, Lokaki.GetText("Notification_TimeReward"));
 	}
 
 	/// <summary>
@@ -204,7 +204,7 @@ public static class PushNotificationEvents
 	{
 		for (int i = 0; i < INACTIVITY_DAYS.Length; ++i)
 		{
-			Schedule(KEY_INACTIVITY + INACTIVITY_DAYS[i], TimeSpan.FromDays(INACTIVITY_DAYS[i]).Ticks, "Your colony misses you");
+			Schedule(KEY_INACTIVITY + INACTIVITY_DAYS[i], TimeSpan.FromDays(INACTIVITY_DAYS[i]).Ticks, Lokaki.GetText("Notification_Inactivity"));
 		}
 	}
 
@@ -219,7 +219,7 @@ public static class PushNotificationEvents
 			iRemaining = TimeSpan.FromSeconds(pData.GetNextEventStartTime()).Ticks;
 		}
 
-		Schedule(KEY_PROMOTION, iRemaining, "A new promotion has started");
+		Schedule(KEY_PROMOTION, iRemaining, Lokaki.GetText("Notification_Promotion"));
 	}
 
 	#endregion

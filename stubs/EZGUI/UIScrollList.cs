@@ -161,11 +161,19 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		AddItem( go.GetComponent( typeof( IUIListObject ) ) as IUIListObject );
 	}
 
+	/// <summary>
+	/// Puts the item at the position; an inactive item (a copy of a hidden sample row) is
+	/// activated, as EZ GUI's list does when adding (its activateWhenAdding, on by default).
+	/// </summary>
 	public void InsertItem( IUIListObject item, int position, bool bUpdate = true )
 	{
 		if ( item == null )
 		{
 			return;
+		}
+		if ( !item.gameObject.activeSelf )
+		{
+			item.gameObject.SetActive( true );
 		}
 		m_vItems.Remove( item );
 		position = Mathf.Clamp( position, 0, m_vItems.Count );

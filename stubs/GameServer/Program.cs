@@ -17,6 +17,8 @@ namespace GameServer
 	public class Request
 	{
 		public string m_sRoute;
+		/// <summary>The server's address as the client calls it ("http://127.0.0.1:5055/").</summary>
+		public string m_sServer;
 		public Dictionary<string, string> m_lForm = new Dictionary<string, string>();
 
 		public string Get(string sKey, string sDefault = null)
@@ -94,6 +96,7 @@ namespace GameServer
 			HttpListenerRequest pHttp = pContext.Request;
 			Request pRequest = new Request();
 			pRequest.m_sRoute = Uri.UnescapeDataString(pHttp.Url.AbsolutePath.Trim('/'));
+			pRequest.m_sServer = pHttp.Url.GetLeftPart(UriPartial.Authority) + "/";
 
 			ReadQuery(pHttp.Url.Query, pRequest.m_lForm);
 			if (pHttp.HasEntityBody)

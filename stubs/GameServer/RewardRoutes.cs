@@ -11,12 +11,13 @@ namespace GameServer
 	/// <summary>
 	/// A player's rewards that live on the server only: the day's quests, the day the current
 	/// daily login reward was handed out, the online reward reached and its seconds online, the
-	/// rewards waiting in his reward center.
+	/// rewards waiting in his reward center, the promotions collected.
 	/// </summary>
 	public class PlayerRewards
 	{
 		/// <summary>Entries as RewardCenterItemData reads them (id, reward_json, data, expiration).</summary>
 		public List<JsonObject> m_lPending = new List<JsonObject>();
+		public HashSet<long> m_lPromotionsCollected = new HashSet<long>();
 		public long m_lQuestDay = -1;
 		public List<JsonObject> m_lQuests = new List<JsonObject>();
 		public long m_lDailyBonusDay = -1;
@@ -263,19 +264,40 @@ namespace GameServer
 
 		#region Daily quests
 		/// <summary>
-		/// The quests the server hands out each UTC day: the quest's delegate class, its parameter,
-		/// its goal and its reward ({"type", "data"} as LoginRewardInfo reads it). The last one
-		/// asks to finish the others.
+		/// The quests the server hands out, one of each kind the game has (its Quest* delegate
+		/// classes): the delegate class, its parameter, its goal and its reward ({"type", "data"}
+		/// as LoginRewardInfo reads it). The first three are those a new base can do.
 		/// </summary>
 		static readonly object[][] QUESTS =
 		{
 			new object[] { "QuestResourceCollect", "Thorium", 500, "crystal", "5" },
 			new object[] { "QuestTrainArmy", "ENEMY_BEETLE", 10, "gold", "500" },
 			new object[] { "QuestUpgradeBuilding", "ExtractorThorium", 1, "elixir", "500" },
-			new object[] { "QuestFinishQuest", null, 3, "crystal", "10" },
+			new object[] { "QuestResourceCollect", "Nano", 500, "crystal", "5" },
+			new object[] { "QuestResourceSpend", "Thorium", 1000, "elixir", "500" },
+			new object[] { "QuestResourceSteal", "Nano", 1000, "crystal", "10" },
+			new object[] { "QuestWinBattle", null, 2, "gold", "1000" },
+			new object[] { "QuestStartAttack", "Hero", 3, "elixir", "1000" },
+			new object[] { "QuestRemoveTrash", null, 2, "crystal", "5" },
+			new object[] { "QuestWorker", null, 2, "gold", "500" },
+			new object[] { "QuestRequestArmy", "UNIT", 1, "crystal", "5" },
+			new object[] { "QuestDonateArmy", "UNIT", 5, "gold", "1000" },
+			new object[] { "QuestDonateTrophy", null, 10, "elixir", "1000" },
+			new object[] { "QuestJoinClan", null, 1, "crystal", "10" },
+			new object[] { "QuestKillTarget", "MainHall", 3, "gold", "1000" },
+			new object[] { "QuestLevelUpHero", "HERO_MAXIMUS", 1, "crystal", "10" },
+			new object[] { "QuestCollectPowerup", null, 2, "elixir", "500" },
+			new object[] { "QuestCompleteMission", null, 1, "crystal", "10" },
 		};
 
-		/// <summary>The player's quests of today, made anew on a new day.</summary>
+		/// <summary>The last quest of each day asks to finish the others.</summary>
+		static readonly object[] FINISH_QUEST = { "QuestFinishQuest", null, 3, "crystal", "10" };
+
+		/// <summary>
+		/// The player's quests of today, made anew on a new day: on his first day the first three
+		/// of QUESTS, on any other three drawn from them (the same for a player and a day); then
+		/// the finish-all quest.
+		/// </summary>
 		List<JsonObject> TodaysQuests(PlayerRecord pPlayer)
 		{
 			PlayerRewards pRewards = RewardsOf(pPlayer);
@@ -284,21 +306,28 @@ namespace GameServer
 			{
 				pRewards.m_lQuestDay = lToday;
 				pRewards.m_lQuests.Clear();
-				for (int i = 0; i < QUESTS.Length; i++)
+				List<object[]> lQuests = QUESTS.Take(3).ToList();
+				if (Day(Json.ToLong(pPlayer.m_pInfo["first_login"], 0)) != lToday)
+				{
+					Random pRandom = new Random((int)(lToday * 31 + pPlayer.m_iId));
+					lQuests = QUESTS.OrderBy(q => pRandom.Next()).Take(3).ToList();
+				}
+				lQuests.Add(FINISH_QUEST);
+				for (int i = 0; i < lQuests.Count; i++)
 				{
 					JsonObject pQuest = new JsonObject
 					{
-						["quest_type"] = (string)QUESTS[i][0],
+						["quest_type"] = (string)lQuests[i][0],
 						["id"] = lToday * 10 + i,
 						["quest_id"] = i + 1,
-						["goal"] = (int)QUESTS[i][2],
+						["goal"] = (int)lQuests[i][2],
 						["progress"] = 0,
 						["collected"] = false,
 						["expiration"] = (lToday + 1) * 86400L,
-						["rewards"] = new JsonArray(new JsonObject { ["type"] = (string)QUESTS[i][3], ["data"] = (string)QUESTS[i][4] }),
+						["rewards"] = new JsonArray(new JsonObject { ["type"] = (string)lQuests[i][3], ["data"] = (string)lQuests[i][4] }),
 					};
-					if (QUESTS[i][1] != null)
-						pQuest["quest_param"] = (string)QUESTS[i][1];
+					if (lQuests[i][1] != null)
+						pQuest["quest_param"] = (string)lQuests[i][1];
 					pRewards.m_lQuests.Add(pQuest);
 				}
 			}
@@ -494,6 +523,61 @@ namespace GameServer
 						AddPendingReward(m_pState.Find(iMember), (JsonArray)Json.Copy(pReward), 10800, new[] { (iRank + 1).ToString(), Json.ToText(pRanking[iRank]["name"]) });
 				}
 			}
+		}
+		#endregion
+
+		#region Promotions
+		/// <summary>Crystals to spend in the shop during a promotion's week for its reward.</summary>
+		const int PROMOTION_GOAL = 5;
+
+		/// <summary>
+		/// The server's promotion, in the entry EventPromotionItemData reads: one a week of its clock
+		/// (Monday 0:00 UTC to the next Monday), its id the week's number. It is ready once the
+		/// player has spent PROMOTION_GOAL crystals (Pay) during the week; its shortcut opens the
+		/// shop's bank; texts Lokakit 10801 (name), 10802 (description); its banner on this server
+		/// (no art: not served); its reward is 20 crystals, collected once.
+		/// </summary>
+		JsonArray Promotions(PlayerRecord pPlayer, Request pRequest)
+		{
+			// The Unix day 0 was a Thursday.
+			long lWeek = (Day(ServerState.Now()) + 3) / 7;
+			long lStart = (lWeek * 7 - 3) * 86400L, lEnd = lStart + 7 * 86400L;
+			int iSpent = pPlayer.m_lCrystalsSpent.Where(s => s.Key >= lStart && s.Key < lEnd).Sum(s => s.Value);
+			return new JsonArray(new JsonObject
+			{
+				["promotionevent_id"] = lWeek,
+				["ready"] = iSpent >= PROMOTION_GOAL,
+				["collected"] = RewardsOf(pPlayer).m_lPromotionsCollected.Contains(lWeek),
+				["promotion"] = new JsonObject
+				{
+					["start"] = lStart,
+					["end"] = lEnd,
+					["action"] = "OpenShop",
+					["action_param"] = "Bank",
+					["banner_url"] = pRequest.m_sServer + "banners/promotion_%language%.png",
+					["name_tid"] = 10801,
+					["description_tid"] = 10802,
+					["reward_list"] = new JsonArray(new JsonObject { ["type"] = "crystal", ["data"] = "20" }),
+				},
+			});
+		}
+
+		/// <summary>The promotion's reward once it is ready, once; the answer holds the promotions again.</summary>
+		Reply CollectPromotion(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				JsonObject pPromotion = (JsonObject)Promotions(p, pRequest)[0];
+				long lId = Json.ToLong(pPromotion["promotionevent_id"]);
+				if (lId != pRequest.GetInt("promotionevent_id", -1) || !Json.ToBool(pPromotion["ready"]) || Json.ToBool(pPromotion["collected"]))
+					return Fail("ACTION_NOT_ALLOWED");
+				GrantRewards(p, (JsonArray)pPromotion["promotion"]["reward_list"]);
+				RewardsOf(p).m_lPromotionsCollected.Add(lId);
+				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				pResult["promotionevent_data"] = Promotions(p, pRequest);
+				return Ok(pResult);
+			});
 		}
 		#endregion
 	}

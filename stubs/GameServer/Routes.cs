@@ -267,8 +267,8 @@ namespace GameServer
 			t["RequestOnlineRewardsData"] = r => WithMe(r, p => Ok(OnlineState(p)));
 			t["ProcessUpdateOnlineRewardsProgress"] = UpdateOnlineProgress;
 			t["ProcessCollectOnlineReward"] = CollectOnlineReward;
-			t["RequestPromotionEventData"] = r => OkList();
-			t["ProcessCollectPromotionEventReward"] = r => Fail("ACTION_NOT_ALLOWED");
+			t["RequestPromotionEventData"] = r => WithMe(r, p => Ok(Promotions(p, r)));
+			t["ProcessCollectPromotionEventReward"] = CollectPromotion;
 			t["ProcessCheatPromotionEvent"] = r => OkMsg();
 			t["RequestPlayerPedingRewards"] = r => WithMe(r, p => Ok(new JsonArray(PendingRewards(p).Select(Json.Copy).ToArray())));
 			t["ProcessCollectReward"] = CollectPendingReward;
@@ -805,9 +805,8 @@ namespace GameServer
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_REQUEST_INVALID" }) };
 				JsonObject pDefs = GameData.ServerDefs();
 				int iCost = GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
-				if (iCost > p.GetInt("preemium_coins"))
+				if (!Pay(p, iCost))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
-				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iCost);
 				p.SetInt(sKey, p.GetInt(sKey) + iAmount);
 				return OkBalance(p);
 			});
@@ -852,7 +851,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Takes the crystals of a price; false (nothing taken) when the player has fewer.
+		/// Takes the crystals of a price, and counts them spent; false (nothing taken) when the
+		/// player has fewer.
 		/// </summary>
 		static bool Pay(PlayerRecord pPlayer, int iPrice)
 		{
@@ -860,6 +860,7 @@ namespace GameServer
 			if (iCash < iPrice)
 				return false;
 			pPlayer.SetInt("preemium_coins", iCash - iPrice);
+			pPlayer.m_lCrystalsSpent.Add(new KeyValuePair<long, int>(ServerState.Now(), iPrice));
 			return true;
 		}
 

@@ -34,6 +34,8 @@ namespace GameServer
 		public Dictionary<string, int> m_lAchievements = new Dictionary<string, int>();
 		public HashSet<string> m_lCollectedAchievements = new HashSet<string>();
 		public Dictionary<string, int> m_lOfferCounters = new Dictionary<string, int>();
+		/// <summary>The crystals spent (Routes.Pay): when, how many.</summary>
+		public List<KeyValuePair<long, int>> m_lCrystalsSpent = new List<KeyValuePair<long, int>>();
 		public HashSet<int> m_lFriends = new HashSet<int>();
 		public long m_lClanLeaveDate = -1;
 

@@ -1,6 +1,9 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -244,15 +247,33 @@ namespace Solmevio.Tests
 			EnginePlayer.FrameTime = 1f / 30f;
 			Time.fixedDeltaTime = 0.02f;
 
+			// The list holds a row a level: the reached one may be collected, the next is locked.
 			Menu.SendMessage("OnClickOnlineReward");
 			Frames(30);
-			OnlineRewardInfoView pRow = Object.FindObjectsOfType<OnlineRewardInfoView>().Single(v => v.GetRewardInfo() != null && v.GetRewardInfo().GetLevel() == 0);
+			OnlineRewardPopup pPopup = UIPopupManager.GetPopup<OnlineRewardPopup>(true);
+			UIScrollList pList = Field<UIScrollList>(pPopup, "m_scrollRewards");
+			int iLevels = pOnline.GetRewardInfoAll().Length;
+			Assert.Equal(iLevels, pList.Count);
+			OnlineRewardInfoView pRow = pList.GetItem(0).gameObject.GetComponent<OnlineRewardInfoView>();
+			OnlineRewardInfoView pNext = pList.GetItem(1).gameObject.GetComponent<OnlineRewardInfoView>();
+			Assert.Equal(0, pRow.GetRewardInfo().GetLevel());
 			Assert.True(Field<UIButton>(pRow, "m_buttonCollect").controlIsEnabled);
+			Assert.False(Field<UIButton>(pNext, "m_buttonCollect").controlIsEnabled);
 			int iThorium = Data.GetThorium();
 			pRow.SendMessage("OnClickCollect");
 			RunUntilReal(() => pOnline.GetRewardData().GetLevel() == 1);
 			Assert.Equal(iThorium + 200, Data.GetThorium());
 			Assert.False(pOnline.GetRewardData().IsCompleted());
+
+			// Opened again: the same rows, the first collected, the next one current and not reached.
+			pPopup.Close();
+			Frames(30);
+			Menu.SendMessage("OnClickOnlineReward");
+			Frames(30);
+			Assert.Equal(iLevels, pList.Count);
+			Assert.False(Field<UIButton>(pRow, "m_buttonCollect").gameObject.activeSelf);
+			Assert.True(Field<UIButton>(pNext, "m_buttonCollect").gameObject.activeSelf);
+			Assert.False(Field<UIButton>(pNext, "m_buttonCollect").controlIsEnabled);
 
 			Restart();
 			RunUntilReal(() => OnlineRewardController.GetInstance() != null && OnlineRewardController.GetInstance().GetRewardData() != null);
@@ -262,11 +283,13 @@ namespace Solmevio.Tests
 
 		#region Offers and promotions
 		[Fact]
-		public void AnOfferOpensOnItsTriggerOncePerSessionAndItsPurchaseFailsUnpaid()
+		public void OnAFirstStartTheStoreIsThereAndAnOfferOpensOnItsTriggerOncePerSessionAndItsPurchaseFailsUnpaid()
 		{
+			// A new device: the store starts from the game data the boot loaded.
 			BootToBase();
 			Frames(60);
 			ClosePopups();
+			Assert.True(QuabeBex.QuabeBexManager.GetInstance().GetStores().Single().IsStoreAvailable());
 			// No sale running: the promotions button stays hidden.
 			Assert.False(Menu.GetDialogPromotionEvents().activeSelf);
 
@@ -297,6 +320,92 @@ namespace Solmevio.Tests
 			Assert.Equal(new[] { "DailyQuestPopup" }, ClosePopups());
 			Assert.Equal(1, pOffer.GetFrequencyCount());
 		}
+
+		[Fact]
+		public void APromotionIsReadyOnceItsCrystalsAreSpentInTheShopItOpensAndItsRewardIsCollectedOnce()
+		{
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+			Menu.SendMessage("OnClickPromotion");
+			EventPromotionPopup pPopup = UIPopupManager.GetPopup<EventPromotionPopup>(true);
+			RunUntilReal(() => pPopup.GetSelectedEventItem() != null && !UIManager.instance.IsInputLocked());
+			EventPromotionItemData pPromotion = pPopup.GetSelectedEventItem();
+			EventPromotionItemDataView pView = Field<EventPromotionItemDataView>(pPopup, "m_pSelectedEventItemView");
+			Assert.True(pPromotion.IsRunning());
+			Assert.False(Field<UIButton>(pView, "m_buttonCollect").controlIsEnabled);
+
+			// Its shortcut opens the shop's bank, where crystals buy thorium.
+			int iCash = Data.GetCash();
+			pView.SendMessage("OnClickShortcut");
+			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
+			RunUntilReal(() => pShop.IsOpen() && !pShop.IsAnimating() && !UIManager.instance.IsInputLocked() && Object.FindObjectsOfType<ShoppingItemView>().Any(v => v.GetShoppingInfo() != null));
+			ShoppingItemView pPack = Object.FindObjectsOfType<ShoppingItemView>().First(v => v.GetShoppingInfo() != null && v.GetShoppingInfo().GetEnumType().Equals(RESOURCE_TYPE.Thorium) && v.GetShoppingInfo().GetData() == "0.5");
+			Field<ShoppingBuyButton>(pPack, "m_btnBuyButton").InvokeAction();
+			RunUntilReal(() => Data.GetCash() == iCash - 5 && !UIManager.instance.IsInputLocked());
+			ClosePopups();
+
+			// Ready: collected from its popup, once.
+			Menu.SendMessage("OnClickPromotion");
+			RunUntilReal(() => pPopup.GetSelectedEventItem() != pPromotion && pPopup.GetSelectedEventItem().MayCollect() && !UIManager.instance.IsInputLocked());
+			Assert.True(Field<UIButton>(pView, "m_buttonCollect").controlIsEnabled);
+			pView.SendMessage("OnClickCollect");
+			RunUntilReal(() => Data.GetCash() == iCash - 5 + 20);
+			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().ProcessCollectPromotionEventReward(pPromotion.GetPromotionId(), h)));
+			Assert.Equal(iCash + 15, Data.GetCash());
+		}
+		#endregion
+
+		#region Reward center
+		/// <summary>Another device's player on the server: a route's "result", as he calls it.</summary>
+		static JsonNode Call(string sServer, string sRoute, params string[] vFields)
+		{
+			Dictionary<string, string> lForm = new Dictionary<string, string> { { "act", sRoute } };
+			for (int i = 0; i < vFields.Length; i += 2)
+				lForm[vFields[i]] = vFields[i + 1];
+			using (HttpClient pHttp = new HttpClient())
+				return JsonNode.Parse(pHttp.PostAsync(sServer + sRoute, new FormUrlEncodedContent(lForm)).Result.Content.ReadAsStringAsync().Result)["result"];
+		}
+
+		[Fact]
+		public void TheTournamentsPrizeWaitsInTheRewardCenterAndIsCollectedOnce()
+		{
+			// A server of its own: the player's clan is the first of its league.
+			string sServer = TestServer.Start();
+			Scenes.ServerList = new string[] { sServer };
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+			string sLeader = Call(sServer, "session", "player_id", "-1", "data", System.Guid.NewGuid().ToString("N"))["player_id"].ToString();
+			Call(sServer, "savePlayerProgress", "player_id", sLeader, "player_save", "{\"gold\":10000}");
+			int iClan = (int)Call(sServer, "createClan", "player_id", sLeader, "clan_json", "{\"name\":\"Champions\",\"join_type\":1}")["clan_id"];
+			Assert.Equal(1, Answer(h => WebServiceHandler.GetInstance().JoinClan(iClan, h)));
+			Assert.False(SingletonClass<RewardCenterController>.GetInstance().HasReward());
+
+			// The month ends; the player comes back: the prize waits in his reward center.
+			System.Func<long> pClock = GameServer.ServerState.Clock;
+			System.DateTime pNow = System.DateTimeOffset.FromUnixTimeSeconds(pClock()).UtcDateTime;
+			long lShift = new System.DateTimeOffset(pNow.Year, pNow.Month, 1, 0, 0, 0, System.TimeSpan.Zero).AddMonths(1).ToUnixTimeSeconds() - pClock();
+			GameServer.ServerState.Clock = () => pClock() + lShift;
+			Restart();
+			ClosePopups();
+			Assert.True(SingletonClass<RewardCenterController>.GetInstance().HasReward());
+			Menu.SendMessage("OnClickRewardCenter");
+			RewardCenterPopup pPopup = UIPopupManager.GetPopup<RewardCenterPopup>(true);
+			UIScrollList pList = Field<UIScrollList>(pPopup, "m_scrollRewards");
+			RunUntilReal(() => pList.Count == 1);
+			RewardCenterItemDataView pRow = pList.GetItem(0).gameObject.GetComponent<RewardCenterItemDataView>();
+			Assert.Contains("Champions", Field<SpriteText>(pRow, "m_labelDescription").Text);
+			int iCash = Data.GetCash(), iPrize = WebServiceHandler.GetInstance().m_ServerDefs.GetTournamentPrizeValues(10)[0];
+			pRow.SendMessage("OnClickCollect");
+			RunUntilReal(() => Data.GetCash() == iCash + iPrize);
+			Assert.True(Field<UISimpleSprite>(pRow, "m_spriteCollected").gameObject.activeSelf);
+
+			// Collected: it is gone from the server.
+			int iId = Field<RewardCenterItemData>(pRow, "m_pItemData").GetId();
+			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().ProcessCollectReward(iId, h)));
+			Assert.Equal(iCash + iPrize, Data.GetCash());
+		}
 		#endregion
 
 		#region Push notifications
@@ -311,6 +420,8 @@ namespace Solmevio.Tests
 			long lNow = DorvenexUtility.GetServerTime();
 			foreach (int iDays in new[] { 1, 3, 7 })
 				Assert.InRange(Field<long>(vScheduled["Inactivity_" + iDays], "m_iFireTime") - lNow, System.TimeSpan.FromDays(iDays).Ticks - System.TimeSpan.TicksPerMinute, System.TimeSpan.FromDays(iDays).Ticks);
+			Assert.Equal(Lokaki.GetText("Notification_Inactivity"), Field<string>(vScheduled["Inactivity_1"], "m_sText"));
+			Assert.NotEmpty(Field<string>(vScheduled["TimeReward"], "m_sText"));
 			Assert.True(vScheduled.Contains("TimeReward"));
 			Assert.InRange(Field<long>(vScheduled["TimeReward"], "m_iFireTime") - lNow, 1L, System.TimeSpan.FromDays(7).Ticks);
 

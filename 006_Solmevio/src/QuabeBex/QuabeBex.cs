@@ -88,12 +88,17 @@ namespace QuabeBex
 		#region Life cycle
 
 		/// <summary>
-		/// The store initializes itself once it is in the scene: Validate, IsRequired, then
-		/// OnInitialize, or the component is removed.
+		/// The store initializes itself from the game data the boot loaded (its AppConfig):
+		/// Validate, IsRequired, then OnInitialize, or the component is removed. A store in the
+		/// boot's scene starts before that data is there; the boot (MapLoadScript) initializes it
+		/// once it is loaded.
 		/// </summary>
 		public virtual void Start()
 		{
-			Initialize();
+			if (GameDataDownloader.GetInstance().IsDownloadComplete())
+			{
+				Initialize();
+			}
 		}
 
 		/// <summary>
