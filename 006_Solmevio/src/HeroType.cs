@@ -18,12 +18,19 @@ public enum HeroType
 	Generic				= NOT_DEFINED,
 
 	HERO_INDEX_START	= 0,
+	[LokakiID(11300)]
 	HERO_MAXIMUS		= 1,
+	[LokakiID(11301)]
 	HERO_IRONLADY		= 2,
+	[LokakiID(11302)]
 	HERO_TESLA			= 3,
+	[LokakiID(11303)]
 	HERO_CHARGER		= 4,
+	[LokakiID(11304)]
 	HERO_STICKS			= 5,
+	[LokakiID(11305)]
 	HERO_BAD_TESLA		= 6,
+	[LokakiID(11306)]
 	HERO_StanceChanger	= 7,
 
 	AllHeroes			= 8,
