@@ -192,13 +192,12 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// sTemplate with "&lt;date&gt;" and "&lt;time&gt;" replaced by the date ("dd/MM/yyyy") and the time
-	/// ("HH:mm") of pDate.
+	/// sTemplate with "&lt;Time&gt;" replaced by the date and time ("dd/MM/yyyy HH:mm") of pDate, the
+	/// tag its texts give a remaining time in elsewhere.
 	/// </summary>
 	public static string ToDateTimeFormat(string sTemplate, DateTime pDate)
 	{
-		return sTemplate.Replace("<date>", pDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture))
-						.Replace("<time>", pDate.ToString("HH:mm", CultureInfo.InvariantCulture));
+		return sTemplate.Replace("<Time>", pDate.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture));
 	}
 
 	/// <summary>
