@@ -340,5 +340,49 @@ namespace Solmevio.Tests
 			Assert.False(vScheduled.Contains("Inactivity_1"));
 		}
 		#endregion
+
+		#region Texts
+		/// <summary>A label's text shown as the game's texts give it: not empty, its tags filled.</summary>
+		static void AssertShown(string sText)
+		{
+			Assert.False(string.IsNullOrEmpty(sText));
+			Assert.DoesNotContain("<", sText);
+			Assert.DoesNotContain("Remember to use Lokaki", sText);
+		}
+
+		[Fact]
+		public void TheFirstTutorialsDialoguesAQuestRowAndAnAchievementRowHaveTheirTexts()
+		{
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+
+			// The first tutorial's dialogues (the steps a tap ends), spoken by Maximus.
+			TutorialSettings[] vDialogues = TutorialSettingsFactory.GetInstance().GetTutorialBlock(TUTORIAL_TYPE.FirstAttack).Where(s => s.EndsWithTap()).ToArray();
+			Assert.Equal(3, vDialogues.Length);
+			foreach (TutorialSettings pStep in vDialogues)
+			{
+				Assert.True(pStep.HasDialogue());
+				Assert.Equal("Maximus", Field<string>(pStep, "m_sDialogueTitle"));
+				AssertShown(Field<string>(pStep, "m_sDialogueContent"));
+			}
+
+			Menu.SendMessage("OnClickDailyQuest");
+			Frames(30);
+			QuestDataView pQuest = Object.FindObjectsOfType<QuestDataView>().First(v => v.GetQuestData() != null);
+			foreach (string sLabel in new[] { "m_labelTitle", "m_labelProgress" })
+				AssertShown(Field<SpriteText>(pQuest, sLabel).Text);
+			ClosePopups();
+
+			Menu.SendMessage("OnClickAchievement");
+			Frames(30);
+			TapControl(Field<UITiledSprite[]>(UIPopupManager.GetPopup<AchievementsPopup>(true), "m_Tabs")[1]);
+			Frames(30);
+			AchievementItem pAchievement = Object.FindObjectsOfType<AchievementItem>().First(r => r.GetId() == 1 && !(r is RecommendedItem));
+			foreach (string sLabel in new[] { "m_lblTitle", "m_lblDescription", "m_lblRewardValue" })
+				AssertShown(Field<SpriteText>(pAchievement, sLabel).Text);
+			AssertShown(Field<UIButton>(pAchievement, "m_btnCollect").Text);
+		}
+		#endregion
 	}
 }
