@@ -229,6 +229,7 @@ public static partial class Scenes
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
 				SocialReportPopupParts();
+				WelcomeScreenParts();
 				break;
 			default:
 				BuildCommon(false);

@@ -88,6 +88,8 @@ public class MapLoadScript : MonoBehaviour
 		Player.GetInstance().GetData().FromJsonObject(pPlayer);
 		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
 		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
+		// A new session of the player's (the welcome screen shows once a session).
+		DorvenexGameSaver.AddSessionCount();
 		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnLogin);
 
 		// The achievements, and the player's progress in them, before the base reviews them.

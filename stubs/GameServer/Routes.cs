@@ -260,7 +260,7 @@ namespace GameServer
 			t["updatePlayerEventScore"] = r => OkMsg();
 			t["requestEventLeaderboard"] = r => OkText("[]");
 			t["requestWhatsNew"] = r => WithMe(r, WhatsNew);
-			t["requestFriendLeaderboardForWhatsNew"] = r => OkList();
+			t["requestFriendLeaderboardForWhatsNew"] = r => WithMe(r, FriendsRanking);
 			t["RequestDailyQuests"] = r => WithMe(r, DailyQuests);
 			t["ProcessUpdateQuestProgress"] = UpdateQuestProgress;
 			t["ProcessCollectQuestReward"] = CollectQuest;
@@ -1267,8 +1267,8 @@ namespace GameServer
 			JsonObject pResult = new JsonObject
 			{
 				["attacks_received"] = iAttacks,
-				["league_data"] = new JsonArray(),
-				["whatshot"] = new JsonArray(),
+				["league_data"] = WhatsNewLeague(pPlayer),
+				["whatshot"] = WhatsHot(pPlayer),
 			};
 			string sDaily = Json.ToText(pPlayer.m_pInfo["daily_bonus"]);
 			if (!string.IsNullOrEmpty(sDaily))

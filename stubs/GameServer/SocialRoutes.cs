@@ -721,8 +721,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A message to each player of recipient_list (a JSON array of ids); -1, the developers, is
-		/// a feedback nobody here reads. Refused without a known recipient or a text.
+		/// A message to each player of recipient_list (a JSON array of ids); one to -1, the
+		/// developers, is a feedback, kept with the messages and logged. Refused without a known
+		/// recipient or a text.
 		/// </summary>
 		Reply SendMessage(Request pRequest)
 		{
@@ -732,8 +733,10 @@ namespace GameServer
 				List<int> lTo = pRecipients.Select(n => Json.ToInt(n, 0)).Where(i => i == -1 || m_pState.Find(i) != null).Distinct().ToList();
 				if (lTo.Count == 0 || string.IsNullOrEmpty(pRequest.Get("message")))
 					return Fail("ERROR_PARAMETER_INVALID");
-				foreach (int iTo in lTo.Where(i => i > 0))
+				foreach (int iTo in lTo)
 				{
+					if (iTo == -1)
+						Console.WriteLine("[GameServer] feedback from player " + p.m_iId + ": " + pRequest.Get("title", string.Empty) + ": " + pRequest.Get("message"));
 					m_lMessages.Add(new MessageRecord
 					{
 						m_iId = m_iNextMessageId++,

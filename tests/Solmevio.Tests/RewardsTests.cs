@@ -33,6 +33,23 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
+		/// A server of the test's own on a copy of the game data that turns the welcome screen off
+		/// (ServerDefsOverride): the game hides the time rewards while it is on.
+		/// </summary>
+		static void WithoutWelcomeScreen()
+		{
+			string sResources = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", System.Guid.NewGuid().ToString("N"));
+			foreach (string sSub in new[] { "GameSettings", "Lokaki" })
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(sResources, sSub));
+				foreach (string sFile in System.IO.Directory.GetFiles(System.IO.Path.Combine(GameServer.GameData.FindResources(), sSub)))
+					System.IO.File.Copy(sFile, System.IO.Path.Combine(sResources, sSub, System.IO.Path.GetFileName(sFile)));
+			}
+			System.IO.File.WriteAllText(System.IO.Path.Combine(sResources, "GameSettings", "ServerDefsOverride.xml"), "<ServerDefsOverride><Def key=\"WelcomeScreenEnabled\" value=\"false\"/></ServerDefsOverride>");
+			Scenes.ServerList = new string[] { TestServer.Start(sResources) };
+		}
+
+		/// <summary>
 		/// The popups queued at the base's start, in the order they show; each is answered by
 		/// pAnswer (true when it was answered), else closed.
 		/// </summary>
@@ -184,6 +201,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void TheDailyAndTimeRewardsOfTheLoginAreGivenOncePerDay()
 		{
+			WithoutWelcomeScreen();
 			BootToBase();
 			Frames(60);
 			Assert.True(LoginDailyReward.GetInstance().HasReward());
@@ -305,6 +323,7 @@ namespace Solmevio.Tests
 		{
 			IDictionary vScheduled = (IDictionary)typeof(PushNotificationEvents).GetField("m_dScheduled", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 			vScheduled.Clear();
+			WithoutWelcomeScreen();
 			BootToBase();
 			Frames(60);
 			ClosePopups();

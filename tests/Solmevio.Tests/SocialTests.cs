@@ -531,6 +531,38 @@ namespace Solmevio.Tests
 			Assert.Equal(sClan, Field<SpriteText>(vWinners[0], "m_lblClanName").Text);
 		}
 
+		[Fact]
+		public void TheWelcomeScreenOnArrivalShowsWhatIsHotTheClansLeagueAndTheFriendsRanking()
+		{
+			OtherPlayer pHerald = new OtherPlayer("Herald");
+			string sClan = UniqueName("Newsclan");
+			int iClan = pHerald.CreateClan(sClan);
+			BootToBase();
+			new OtherPlayer(Player.ID).Call("joinClan", "clan_id", iClan.ToString());
+			pHerald.Call("addFriend", "friend_id", Player.ID.ToString());
+			pHerald.Call("sendMessage", "msg_type", "1", "title", "News", "message", "Read me", "recipient_list", "[" + Player.ID + "]");
+
+			// The same device comes back: a new session opens with the welcome screen.
+			ClearGame();
+			BootToBase();
+			RunUntilReal(() =>
+			{
+				// What opens before it (the privacy notice) is closed, as a player does.
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent != null && !(pCurrent is WelcomeScreenPopup) && pCurrent.IsOpen() && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<WelcomeScreenPopup>();
+			}, 20f);
+			WelcomeScreenPopup pWelcome = UIPopupManager.GetPopup<WelcomeScreenPopup>(true);
+			UIScrollList pRanking = Field<UIScrollList>(pWelcome, "m_scrollRanking");
+			RunUntilReal(() => pRanking.Count > 0, 10f);
+			Assert.Matches("You have .*1.* unread messages.", Field<SpriteTextBase>(pWelcome, "m_labelWhatsHotDescription").Text);
+			Assert.Contains(sClan, Rows<WelcomeScreenRankingItemView>(pRanking, "m_labelName"));
+
+			GameTest.Tap(pWelcome, "OnClickRankingFriends");
+			RunUntilReal(() => System.Array.IndexOf(Rows<WelcomeScreenRankingItemView>(pRanking, "m_labelName"), "Herald") >= 0, 10f);
+		}
+
 		/// <summary>
 		/// As many other players as a war needs members join the clan, each giving the day's most
 		/// trophies to its bank: then the bank of the lowest league is full.
