@@ -10,10 +10,14 @@ namespace GameServer
 {
 	/// <summary>
 	/// A player's rewards that live on the server only: the day's quests, the day the current
-	/// daily login reward was handed out, the online reward reached and its seconds online.
+	/// daily login reward was handed out, the online reward reached and its seconds online, the
+	/// rewards waiting in his reward center, the promotions collected.
 	/// </summary>
 	public class PlayerRewards
 	{
+		/// <summary>Entries as RewardCenterItemData reads them (id, reward_json, data, expiration).</summary>
+		public List<JsonObject> m_lPending = new List<JsonObject>();
+		public HashSet<long> m_lPromotionsCollected = new HashSet<long>();
 		public long m_lQuestDay = -1;
 		public List<JsonObject> m_lQuests = new List<JsonObject>();
 		public long m_lDailyBonusDay = -1;
@@ -25,6 +29,9 @@ namespace GameServer
 	public partial class Routes
 	{
 		readonly Dictionary<int, PlayerRewards> m_lRewards = new Dictionary<int, PlayerRewards>();
+		int m_iNextRewardId = 1;
+		/// <summary>The month (year * 12 + month) whose tournament is running; -1 before the first look.</summary>
+		long m_lTournamentMonth = -1;
 
 		PlayerRewards RewardsOf(PlayerRecord pPlayer)
 		{
@@ -83,6 +90,19 @@ namespace GameServer
 		{
 			foreach (KeyValuePair<string, int> kvp in lRewards)
 				GrantResource(pPlayer, kvp.Key == "Cash" ? 0 : kvp.Key == "Thorium" ? 1 : kvp.Key == "Nano" ? 2 : -1, kvp.Value, null);
+		}
+
+		/// <summary>
+		/// Adds rewards as LoginRewardInfo reads them ({"type": "crystal", "gold" or "elixir",
+		/// "data": the amount}) to the balances.
+		/// </summary>
+		static void GrantRewards(PlayerRecord pPlayer, JsonArray vRewards)
+		{
+			foreach (JsonNode pReward in vRewards ?? new JsonArray())
+			{
+				string sType = Json.ToText(pReward["type"]);
+				GrantResource(pPlayer, sType == "crystal" ? 0 : sType == "gold" ? 1 : sType == "elixir" ? 2 : -1, Json.ToInt(pReward["data"], 0), null);
+			}
 		}
 		#endregion
 
@@ -217,7 +237,7 @@ namespace GameServer
 				}
 				else
 				{
-					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTime.UtcNow));
+					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime));
 				}
 				ApplyPending(pRequest, p);
 				if (pReward == null || bClaimed || pData == null || !Json.ToBool(pData["co"]))
@@ -244,19 +264,40 @@ namespace GameServer
 
 		#region Daily quests
 		/// <summary>
-		/// The quests the server hands out each UTC day: the quest's delegate class, its parameter,
-		/// its goal and its reward ({"type", "data"} as LoginRewardInfo reads it). The last one
-		/// asks to finish the others.
+		/// The quests the server hands out, one of each kind the game has (its Quest* delegate
+		/// classes): the delegate class, its parameter, its goal and its reward ({"type", "data"}
+		/// as LoginRewardInfo reads it). The first three are those a new base can do.
 		/// </summary>
 		static readonly object[][] QUESTS =
 		{
 			new object[] { "QuestResourceCollect", "Thorium", 500, "crystal", "5" },
 			new object[] { "QuestTrainArmy", "ENEMY_BEETLE", 10, "gold", "500" },
 			new object[] { "QuestUpgradeBuilding", "ExtractorThorium", 1, "elixir", "500" },
-			new object[] { "QuestFinishQuest", null, 3, "crystal", "10" },
+			new object[] { "QuestResourceCollect", "Nano", 500, "crystal", "5" },
+			new object[] { "QuestResourceSpend", "Thorium", 1000, "elixir", "500" },
+			new object[] { "QuestResourceSteal", "Nano", 1000, "crystal", "10" },
+			new object[] { "QuestWinBattle", null, 2, "gold", "1000" },
+			new object[] { "QuestStartAttack", "Hero", 3, "elixir", "1000" },
+			new object[] { "QuestRemoveTrash", null, 2, "crystal", "5" },
+			new object[] { "QuestWorker", null, 2, "gold", "500" },
+			new object[] { "QuestRequestArmy", "UNIT", 1, "crystal", "5" },
+			new object[] { "QuestDonateArmy", "UNIT", 5, "gold", "1000" },
+			new object[] { "QuestDonateTrophy", null, 10, "elixir", "1000" },
+			new object[] { "QuestJoinClan", null, 1, "crystal", "10" },
+			new object[] { "QuestKillTarget", "MainHall", 3, "gold", "1000" },
+			new object[] { "QuestLevelUpHero", "HERO_MAXIMUS", 1, "crystal", "10" },
+			new object[] { "QuestCollectPowerup", null, 2, "elixir", "500" },
+			new object[] { "QuestCompleteMission", null, 1, "crystal", "10" },
 		};
 
-		/// <summary>The player's quests of today, made anew on a new day.</summary>
+		/// <summary>The last quest of each day asks to finish the others.</summary>
+		static readonly object[] FINISH_QUEST = { "QuestFinishQuest", null, 3, "crystal", "10" };
+
+		/// <summary>
+		/// The player's quests of today, made anew on a new day: on his first day the first three
+		/// of QUESTS, on any other three drawn from them (the same for a player and a day); then
+		/// the finish-all quest.
+		/// </summary>
 		List<JsonObject> TodaysQuests(PlayerRecord pPlayer)
 		{
 			PlayerRewards pRewards = RewardsOf(pPlayer);
@@ -265,21 +306,28 @@ namespace GameServer
 			{
 				pRewards.m_lQuestDay = lToday;
 				pRewards.m_lQuests.Clear();
-				for (int i = 0; i < QUESTS.Length; i++)
+				List<object[]> lQuests = QUESTS.Take(3).ToList();
+				if (Day(Json.ToLong(pPlayer.m_pInfo["first_login"], 0)) != lToday)
+				{
+					Random pRandom = new Random((int)(lToday * 31 + pPlayer.m_iId));
+					lQuests = QUESTS.OrderBy(q => pRandom.Next()).Take(3).ToList();
+				}
+				lQuests.Add(FINISH_QUEST);
+				for (int i = 0; i < lQuests.Count; i++)
 				{
 					JsonObject pQuest = new JsonObject
 					{
-						["quest_type"] = (string)QUESTS[i][0],
+						["quest_type"] = (string)lQuests[i][0],
 						["id"] = lToday * 10 + i,
 						["quest_id"] = i + 1,
-						["goal"] = (int)QUESTS[i][2],
+						["goal"] = (int)lQuests[i][2],
 						["progress"] = 0,
 						["collected"] = false,
 						["expiration"] = (lToday + 1) * 86400L,
-						["rewards"] = new JsonArray(new JsonObject { ["type"] = (string)QUESTS[i][3], ["data"] = (string)QUESTS[i][4] }),
+						["rewards"] = new JsonArray(new JsonObject { ["type"] = (string)lQuests[i][3], ["data"] = (string)lQuests[i][4] }),
 					};
-					if (QUESTS[i][1] != null)
-						pQuest["quest_param"] = (string)QUESTS[i][1];
+					if (lQuests[i][1] != null)
+						pQuest["quest_param"] = (string)lQuests[i][1];
 					pRewards.m_lQuests.Add(pQuest);
 				}
 			}
@@ -334,11 +382,7 @@ namespace GameServer
 				JsonObject pQuest = Quest(p, pRequest.GetInt("quest_id"));
 				if (pQuest == null || Json.ToBool(pQuest["collected"]) || !IsQuestComplete(p, pQuest))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
-				foreach (JsonNode pReward in (JsonArray)pQuest["rewards"])
-				{
-					string sType = Json.ToText(pReward["type"]);
-					GrantResource(p, sType == "crystal" ? 0 : sType == "gold" ? 1 : sType == "elixir" ? 2 : -1, Json.ToInt(pReward["data"], 0), null);
-				}
+				GrantRewards(p, (JsonArray)pQuest["rewards"]);
 				pQuest["collected"] = true;
 				return OkBalance(p);
 			});
@@ -400,6 +444,138 @@ namespace GameServer
 				pRewards.m_fOnlineProgress = 0f;
 				JsonObject pResult = Balance(p, OnlineState(p));
 				pResult["msg"] = SUCCESS;
+				return Ok(pResult);
+			});
+		}
+		#endregion
+
+		#region Reward center
+		/// <summary>
+		/// Puts a reward in the player's reward center, listed by RequestPlayerPedingRewards and
+		/// collected once by ProcessCollectReward: vRewards as LoginRewardInfo reads them
+		/// ({"type": "crystal", "gold" or "elixir", "data": the amount}), its text the Lokakit
+		/// id whose &lt;Param1&gt;, &lt;Param2&gt;... are vParams, collectable until lExpiration
+		/// (Unix seconds; -1: for ever). The prizes the server hands out go there: the
+		/// tournament's (SettleTournament), a war's, an event's.
+		/// </summary>
+		public void AddPendingReward(PlayerRecord pPlayer, JsonArray vRewards, int iLokakit, string[] vParams, long lExpiration = -1)
+		{
+			JsonArray pParams = new JsonArray();
+			foreach (string sParam in vParams ?? new string[0])
+				pParams.Add(sParam);
+			RewardsOf(pPlayer).m_lPending.Add(new JsonObject
+			{
+				["id"] = m_iNextRewardId++,
+				["reward_json"] = vRewards.ToJsonString(Json.Options),
+				["data"] = new JsonObject { ["lokakit"] = iLokakit, ["params"] = pParams }.ToJsonString(Json.Options),
+				["expiration"] = lExpiration,
+			});
+		}
+
+		/// <summary>The player's rewards waiting in the reward center; the expired ones are gone.</summary>
+		List<JsonObject> PendingRewards(PlayerRecord pPlayer)
+		{
+			SettleTournament();
+			List<JsonObject> lPending = RewardsOf(pPlayer).m_lPending;
+			lPending.RemoveAll(r => Json.ToLong(r["expiration"], -1) >= 0 && Json.ToLong(r["expiration"], -1) < ServerState.Now());
+			return lPending;
+		}
+
+		/// <summary>A waiting reward, once: its resources are added and it is gone.</summary>
+		Reply CollectPendingReward(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				JsonObject pReward = PendingRewards(p).FirstOrDefault(r => Json.ToInt(r["id"], -1) == pRequest.GetInt("reward_id", -1));
+				if (pReward == null)
+					return Fail("ERROR_ACTION_NOT_ALLOWED");
+				RewardsOf(p).m_lPending.Remove(pReward);
+				GrantRewards(p, Json.Parse(Json.ToText(pReward["reward_json"])) as JsonArray);
+				return OkBalance(p);
+			});
+		}
+
+		/// <summary>
+		/// The clans' tournament runs for a month of the server's clock (TournamentScreen counts
+		/// down to the first of the next month): once it is over, the first clans of each league as
+		/// requestClanLeagueRange ranks them win that league's prizes (EVT_TC, crystals), given to
+		/// each of their members in his reward center (text 10800: the rank, the clan).
+		/// </summary>
+		void SettleTournament()
+		{
+			DateTime pNow = DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime;
+			long lMonth = pNow.Year * 12L + pNow.Month;
+			if (m_lTournamentMonth < 0)
+				m_lTournamentMonth = lMonth;
+			if (lMonth <= m_lTournamentMonth)
+				return;
+			m_lTournamentMonth = lMonth;
+			JsonArray pPrizes = (JsonArray)GameData.ServerDefs()["EVT_TC"];
+			for (int iLeague = 1; iLeague <= pPrizes.Count; iLeague++)
+			{
+				JsonArray pLeague = (JsonArray)pPrizes[iLeague - 1];
+				JsonArray pRanking = LeagueRange(iLeague, -1, 0, pLeague.Count);
+				for (int iRank = 0; iRank < pRanking.Count; iRank++)
+				{
+					JsonArray pReward = new JsonArray(new JsonObject { ["type"] = "crystal", ["data"] = Json.ToText(pLeague[iRank]) });
+					foreach (int iMember in m_pState.m_lClans[Json.ToInt(pRanking[iRank]["id"])].m_lMembers)
+						AddPendingReward(m_pState.Find(iMember), (JsonArray)Json.Copy(pReward), 10800, new[] { (iRank + 1).ToString(), Json.ToText(pRanking[iRank]["name"]) });
+				}
+			}
+		}
+		#endregion
+
+		#region Promotions
+		/// <summary>Crystals to spend in the shop during a promotion's week for its reward.</summary>
+		const int PROMOTION_GOAL = 5;
+
+		/// <summary>
+		/// The server's promotion, in the entry EventPromotionItemData reads: one a week of its clock
+		/// (Monday 0:00 UTC to the next Monday), its id the week's number. It is ready once the
+		/// player has spent PROMOTION_GOAL crystals (Pay) during the week; its shortcut opens the
+		/// shop's bank; texts Lokakit 10801 (name), 10802 (description); its banner on this server
+		/// (no art: not served); its reward is 20 crystals, collected once.
+		/// </summary>
+		JsonArray Promotions(PlayerRecord pPlayer, Request pRequest)
+		{
+			// The Unix day 0 was a Thursday.
+			long lWeek = (Day(ServerState.Now()) + 3) / 7;
+			long lStart = (lWeek * 7 - 3) * 86400L, lEnd = lStart + 7 * 86400L;
+			int iSpent = pPlayer.m_lCrystalsSpent.Where(s => s.Key >= lStart && s.Key < lEnd).Sum(s => s.Value);
+			return new JsonArray(new JsonObject
+			{
+				["promotionevent_id"] = lWeek,
+				["ready"] = iSpent >= PROMOTION_GOAL,
+				["collected"] = RewardsOf(pPlayer).m_lPromotionsCollected.Contains(lWeek),
+				["promotion"] = new JsonObject
+				{
+					["start"] = lStart,
+					["end"] = lEnd,
+					["action"] = "OpenShop",
+					["action_param"] = "Bank",
+					["banner_url"] = pRequest.m_sServer + "banners/promotion_%language%.png",
+					["name_tid"] = 10801,
+					["description_tid"] = 10802,
+					["reward_list"] = new JsonArray(new JsonObject { ["type"] = "crystal", ["data"] = "20" }),
+				},
+			});
+		}
+
+		/// <summary>The promotion's reward once it is ready, once; the answer holds the promotions again.</summary>
+		Reply CollectPromotion(Request pRequest)
+		{
+			return WithMe(pRequest, p =>
+			{
+				ApplyPending(pRequest, p);
+				JsonObject pPromotion = (JsonObject)Promotions(p, pRequest)[0];
+				long lId = Json.ToLong(pPromotion["promotionevent_id"]);
+				if (lId != pRequest.GetInt("promotionevent_id", -1) || !Json.ToBool(pPromotion["ready"]) || Json.ToBool(pPromotion["collected"]))
+					return Fail("ACTION_NOT_ALLOWED");
+				GrantRewards(p, (JsonArray)pPromotion["promotion"]["reward_list"]);
+				RewardsOf(p).m_lPromotionsCollected.Add(lId);
+				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
+				pResult["promotionevent_data"] = Promotions(p, pRequest);
 				return Ok(pResult);
 			});
 		}

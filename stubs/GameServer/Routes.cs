@@ -234,7 +234,7 @@ namespace GameServer
 			t["requestTestOpponent"] = r => FindOpponent(r, false);
 			t["requestOpponentForRevenge"] = r => TargetBase(r, r.GetInt("opponent_id"), true);
 			t["requestVisitingBaseData"] = r => TargetBase(r, r.GetInt("player_id"), false);
-			t["requestEnemyList"] = EnemyList;
+			t["requestEnemyList"] = r => WithMe(r, p => OkJsonText(r.GetInt("only_war_enemies", 0) == 1 ? WarEnemyList(p, r.GetInt("offset", 0), r.GetInt("limit", 20)) : RevengeList(p, r.GetInt("offset", 0), r.GetInt("limit", 20))));
 			t["saveAttackLog"] = SaveAttackLog;
 			t["updateAttackLog"] = SaveAttackLog;
 			t["processPostAttackLogUpdate"] = PostAttackLog;
@@ -243,10 +243,10 @@ namespace GameServer
 			t["requestAttackLog"] = AttackLogList;
 			t["requestAttackLogById"] = r => WithLog(r, r.GetInt("attack_id"), l => Ok(LogJson(l)));
 			t["updateAttackLogOpenStatus"] = r => WithLog(r, r.GetInt("attack_id"), l => { l.m_pLog["oppened"] = r.GetInt("status", 1) > 0; return OkMsg(); });
-			t["retrieveResourcesFromRevenge"] = r => WithMe(r, p => { RevengeDone(r.GetInt("attacklog_id")); return OkBalance(p); });
+			t["retrieveResourcesFromRevenge"] = RetrieveResources;
 			t["requestNumberOfDefenceSuccessfuly"] = r => WithMe(r, p => OkText(m_pState.m_lLogs.Values.Count(l => l.m_iDefenderId == p.m_iId && !Json.ToBool(l.m_pLog["attacker_won"])).ToString()));
-			t["informAboutPowerupDrop"] = r => OkMsg();
-			t["informAboutPowerupPickup"] = r => OkMsg();
+			t["informAboutPowerupDrop"] = r => WithPowerup(r, (p, d) => { d.m_bDropped = true; return OkMsg(); });
+			t["informAboutPowerupPickup"] = PickUpPowerup;
 
 			// Single player missions.
 			t["requestSPSave"] = r => WithMe(r, p => OkText(HasValue(p.m_sSpSave) ? p.m_sSpSave : "[]"));
@@ -267,13 +267,13 @@ namespace GameServer
 			t["RequestOnlineRewardsData"] = r => WithMe(r, p => Ok(OnlineState(p)));
 			t["ProcessUpdateOnlineRewardsProgress"] = UpdateOnlineProgress;
 			t["ProcessCollectOnlineReward"] = CollectOnlineReward;
-			t["RequestPromotionEventData"] = r => OkList();
-			t["ProcessCollectPromotionEventReward"] = r => Fail("ACTION_NOT_ALLOWED");
+			t["RequestPromotionEventData"] = r => WithMe(r, p => Ok(Promotions(p, r)));
+			t["ProcessCollectPromotionEventReward"] = CollectPromotion;
 			t["ProcessCheatPromotionEvent"] = r => OkMsg();
-			t["RequestPlayerPedingRewards"] = r => OkList();
-			t["ProcessCollectReward"] = r => Fail(NO_DATA);
+			t["RequestPlayerPedingRewards"] = r => WithMe(r, p => Ok(new JsonArray(PendingRewards(p).Select(Json.Copy).ToArray())));
+			t["ProcessCollectReward"] = CollectPendingReward;
 			t["RequestShieldPurchasesDates"] = r => OkList();
-			t["RequestPlayerRole"] = r => OkText(string.Empty);
+			t["RequestPlayerRole"] = r => WithMe(r, p => OkText(ChatRole(p)));
 
 			// Achievements.
 			t["achievementList"] = r => OkList();
@@ -283,12 +283,12 @@ namespace GameServer
 			t["collectAchievementReward"] = CollectAchievement;
 
 			// Friends, social reports, inbox, leaderboards.
-			t["socialPendingRequestsList"] = r => OkList();
+			t["socialPendingRequestsList"] = r => WithMe(r, p => Ok(PendingList(p)));
 			t["loadFriendList"] = r => WithMe(r, FriendList);
-			t["loadFriendRequest"] = r => OkList();
-			t["addFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), true); return OkMsg(); });
+			t["loadFriendRequest"] = r => WithMe(r, p => Ok(PendingList(p, FRIEND_REQUEST)));
+			t["addFriend"] = AddFriend;
 			t["removeFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), false); return OkMsg(); });
-			t["acceptFriend"] = r => OkMsg();
+			t["acceptFriend"] = AcceptFriend;
 			t["inviteFbFriends"] = r => OkMsg();
 			t["collectInviteReward"] = r => Fail(NO_DATA);
 			t["listMessages"] = r => WithMe(r, p => OkJsonText(MessageList(p)));
@@ -317,27 +317,26 @@ namespace GameServer
 			t["searchClan"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50, ByCtag(r)));
 			t["joinRequestList"] = JoinRequestList;
 			t["acceptJoinRequest"] = AcceptJoinRequest;
-			t["inviteClanMember"] = r => OkMsg();
-			t["inviteClanRequests"] = r => OkList();
-			t["acceptInviteRequest"] = r => OkMsg();
+			t["inviteClanMember"] = InviteClanMember;
+			t["inviteClanRequests"] = r => WithMe(r, p => Ok(PendingList(p, CLAN_INVITE)));
+			t["acceptInviteRequest"] = AcceptInvite;
 			t["clanBankInfo"] = r => WithClan(r, r.GetInt("clan_id"), c => BankInfo(c, Me(r)));
 			t["donateToClan"] = DonateToClan;
-			t["requestDonation"] = r => OkMsg();
 			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = ClanCooldown(p) }));
 
-			// Clan wars (declared, accepted, fought for the defs' war length) and leagues.
+			// Clan wars (declared, accepted, fought for the defs' war length, rewarded) and leagues.
 			t["requestWarTabInfo"] = r => WithMe(r, p => Ok(WarTab(p)));
 			t["declareWar"] = DeclareWar;
 			t["warRequestList"] = r => OkJsonText(WarRequestList(r.GetInt("clan_id")));
 			t["acceptWarRequest"] = AcceptWarRequest;
-			t["requestWarBattleLog"] = r => OkText("[]");
-			t["requestWarScores"] = r => Fail(NO_DATA);
-			t["requestLastWarData"] = r => Fail(NO_DATA);
+			t["requestWarBattleLog"] = WarBattleLog;
+			t["requestWarScores"] = WarScores;
+			t["requestLastWarData"] = LastWarData;
 			t["requestClanLeagueRange"] = r => Ok(new JsonObject { ["league_data"] = LeagueRange(r.GetInt("league_level", LOWEST_LEAGUE), r.GetInt("clan_id"), r.GetInt("offset", 0), r.GetInt("limit", 50)) });
 			t["searchClanAtLeague"] = r => Ok(new JsonObject { ["league_data"] = LeagueSearch(r.GetInt("league_level", LOWEST_LEAGUE), r.Get("search_param")) });
-			t["requestLoserPrizeList"] = r => OkJsonText(new JsonObject { ["prize_list"] = new JsonArray() });
-			t["requestCollectWarReward"] = r => Fail(NO_DATA);
-			t["collectWarReward"] = r => Fail(NO_DATA);
+			t["requestLoserPrizeList"] = LoserPrizeList;
+			t["requestCollectWarReward"] = CollectLoserReward;
+			t["collectWarReward"] = CollectWinnerReward;
 
 			// Clan troop donations: requests of members, filled by the others.
 			t["createClanTroopDonationRequest"] = CreateTroopRequest;
@@ -347,15 +346,23 @@ namespace GameServer
 			t["checkPlayerClanDonationRequests"] = r => WithMe(r, MyTroopRequests);
 			t["getPlayerDonationsSave"] = r => WithMe(r, p => Ok(new JsonObject { ["player_id"] = p.m_iId, ["clan_army_save"] = p.m_sClanArmySave, ["clan_defenders_save"] = p.m_sClanDefendersSave }));
 
-			// Veterans and recruits: no one to list.
-			foreach (string sRoute in new string[] { "RequestRecommededVeteranList", "RequestRecommededRecruitList", "ProcessSearchRecruit", "ProcessSearchVeteran", "RequestMyRecruits", "RequestRecruitProfilePageInfo", "RequestVeteranProfile" })
-				t[sRoute] = r => OkList();
+			// Veterans and recruits: roles, lists, the requests that link them, graduation and rewards.
+			t["RequestRecommededVeteranList"] = r => VeteranList(r, true);
+			t["ProcessSearchVeteran"] = r => VeteranList(r, true);
+			t["RequestRecommededRecruitList"] = r => VeteranList(r, false);
+			t["ProcessSearchRecruit"] = r => VeteranList(r, false);
+			t["RequestMyRecruits"] = r => WithMe(r, p => Ok(new JsonArray(m_lMentors.Where(kvp => kvp.Value == p.m_iId).Select(kvp => (JsonNode)VeteranData(m_pState.Find(kvp.Key), p)).ToArray())));
+			t["RequestRecruitProfilePageInfo"] = r => WithMe(r, p => VeteranProfile(p, true));
+			t["RequestVeteranProfile"] = r => WithMe(r, p => VeteranProfile(p, false));
 			t["RequestRecruitProgress"] = RecruitProgress;
-			t["ProcessRecruitGraduation"] = r => Ok(JsonValue.Create(false));
-			t["ProcessCollectRecruitReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
-			t["ProcessCollectVeteranReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
-			foreach (string sRoute in new string[] { "ProcessVSRequest", "ProcessAcceptVSRequest", "ProcessCancelVSRequest", "ProcessRemoveRecruit", "ProcessCancelTrainning" })
-				t[sRoute] = r => OkMsg();
+			t["ProcessRecruitGraduation"] = Graduate;
+			t["ProcessCollectRecruitReward"] = CollectGraduation;
+			t["ProcessCollectVeteranReward"] = CollectRank;
+			t["ProcessVSRequest"] = VeteranRequest;
+			t["ProcessAcceptVSRequest"] = AcceptVeteranRequest;
+			t["ProcessCancelVSRequest"] = r => WithMe(r, p => m_lPending.RemoveAll(o => o.m_iId == r.GetInt("request_id") && o.m_iFrom == p.m_iId && o.m_sType == VETERAN_REQUEST) > 0 ? OkMsg() : Fail(NO_DATA));
+			t["ProcessRemoveRecruit"] = r => m_lMentors.GetValueOrDefault(r.GetInt("recruit_id")) == r.GetInt("veteran_id") ? EndTraining(r.GetInt("recruit_id")) : Fail(NO_DATA);
+			t["ProcessCancelTrainning"] = r => EndTraining(r.GetInt("recruit_id"));
 
 			// Logs and reports the server only records.
 			foreach (string sRoute in new string[] { "storeLog", "storeUserLog", "registerRetention", "sendInstalledApplications", "collectReportData", "testLatency", "ProcessSaveActionMapped", "ProcessRegisterElvotorUser", "ProcessSetUserTag" })
@@ -459,6 +466,8 @@ namespace GameServer
 			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
 			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
 			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
+			ChatRole(pPlayer);
+			ResetBullets(pPlayer);
 			return pPlayer.m_pInfo.ToJsonString(Json.Options);
 		}
 
@@ -719,8 +728,9 @@ namespace GameServer
 		/// <summary>
 		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
 		/// balances the client last saved; a shield or a worker bought in the shop is paid here in
-		/// crystals at the shop's price, a hero, its levels, its booster and a skin at their data's
-		/// prices (other prices stay the client's, DSSO 0), refused when the crystals are short.
+		/// crystals at the shop's price, a hero, its levels, its booster, a skin and a pack of bullets
+		/// at their data's prices (other prices stay the client's, DSSO 0), refused when the crystals
+		/// are short.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
@@ -749,6 +759,8 @@ namespace GameServer
 					sRefused = BuyHeroBoost(p, pResult);
 				else if (sClass == "HERO_SKIN")
 					sRefused = BuySkin(p, sClass, pRequest.Get("item_type"), iLevel);
+				else if (sClass == "Bullets")
+					sRefused = BuyBullets(p, pRequest.GetInt("item_type", 0));
 				if (sRefused != null)
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
 				Balance(p, pResult);
@@ -805,9 +817,8 @@ namespace GameServer
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_REQUEST_INVALID" }) };
 				JsonObject pDefs = GameData.ServerDefs();
 				int iCost = GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
-				if (iCost > p.GetInt("preemium_coins"))
+				if (!Pay(p, iCost))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
-				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iCost);
 				p.SetInt(sKey, p.GetInt(sKey) + iAmount);
 				return OkBalance(p);
 			});
@@ -825,34 +836,21 @@ namespace GameServer
 			return Math.Max(1, (int)Math.Ceiling(fGems));
 		}
 
-		/// <summary>
-		/// A recruit's quests (VeteranSystemConfigs: a count of buildings of a type at a level or
-		/// above) as done or not in the recruit's saved base: quest id -> true/false.
-		/// </summary>
+		/// <summary>A recruit's quests as done or not in his saved base (QuestsDone).</summary>
 		Reply RecruitProgress(Request pRequest)
 		{
 			PlayerRecord pRecruit = m_pState.Find(pRequest.GetInt("recruit_id"));
 			if (pRecruit == null)
 				return Fail("ERROR_PLAYER_NOT_FOUND");
-			JsonObject pBase = Json.Parse(pRecruit.m_sBuildingSave) as JsonObject ?? new JsonObject();
-			List<JsonObject> lBuildings = pBase.Select(o => o.Value as JsonObject).Where(o => o != null).ToList();
 			JsonObject pResult = new JsonObject();
-			foreach (System.Xml.Linq.XElement pQuest in m_pData.VeteranQuests())
-			{
-				string sType = (string)pQuest.Attribute("type");
-				int iLevel = (int)pQuest.Attribute("level");
-				int iCount = (int)pQuest.Attribute("count");
-				// A saved building names its type and level in the long keys (version 2) or the
-				// short ones (version 3).
-				int iHas = lBuildings.Count(o => (Json.ToText(o["bt"]) ?? Json.ToText(o["eBuildingType"])) == sType
-					&& Json.ToInt(o["lv"] ?? o["iLevel"], -1) >= iLevel);
-				pResult[(string)pQuest.Attribute("id")] = iHas >= iCount;
-			}
+			foreach (KeyValuePair<string, bool> kvp in QuestsDone(pRecruit))
+				pResult[kvp.Key] = kvp.Value;
 			return Ok(pResult);
 		}
 
 		/// <summary>
-		/// Takes the crystals of a price; false (nothing taken) when the player has fewer.
+		/// Takes the crystals of a price, and counts them spent; false (nothing taken) when the
+		/// player has fewer.
 		/// </summary>
 		static bool Pay(PlayerRecord pPlayer, int iPrice)
 		{
@@ -860,6 +858,7 @@ namespace GameServer
 			if (iCash < iPrice)
 				return false;
 			pPlayer.SetInt("preemium_coins", iCash - iPrice);
+			pPlayer.m_lCrystalsSpent.Add(new KeyValuePair<long, int>(ServerState.Now(), iPrice));
 			return true;
 		}
 
@@ -1007,7 +1006,7 @@ namespace GameServer
 				.ToList();
 			if (lCandidates.Count == 0)
 				return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
-			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)]));
+			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)], pMe));
 		}
 
 		/// <summary>Under a shield that has not run out (since + duration, Unix seconds).</summary>
@@ -1025,38 +1024,15 @@ namespace GameServer
 					return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
 				return Fail(NO_DATA);
 			}
-			return Ok(bOpponent ? OpponentData(pTarget) : BaseData(pTarget));
+			return Ok(bOpponent ? OpponentData(pTarget, Me(pRequest)) : BaseData(pTarget));
 		}
 
-		JsonObject OpponentData(PlayerRecord pTarget)
+		/// <summary>The target's base to attack; "war_battle" 1 when the attack is a battle of a war.</summary>
+		JsonObject OpponentData(PlayerRecord pTarget, PlayerRecord pAttacker)
 		{
 			JsonObject pData = BaseData(pTarget);
-			pData["war_battle"] = 0;
+			pData["war_battle"] = WarBetween(pAttacker, pTarget) != null ? 1 : 0;
 			return pData;
-		}
-
-		Reply EnemyList(Request pRequest)
-		{
-			PlayerRecord pMe = Me(pRequest);
-			JsonArray pList = new JsonArray();
-			foreach (PlayerRecord pOther in m_pState.m_lPlayers.Values.Where(o => o != pMe).Skip(Math.Max(0, pRequest.GetInt("offset", 0))).Take(Math.Max(1, pRequest.GetInt("limit", 20))))
-			{
-				pList.Add(new JsonObject
-				{
-					["player_id"] = pOther.m_iId,
-					["player_name"] = pOther.Name,
-					["player_level"] = pOther.GetInt("level", 1),
-					["player_trophy"] = pOther.GetInt("throphies"),
-					["player_thorium"] = pOther.GetInt("gold"),
-					["player_nano"] = pOther.GetInt("elixir"),
-					["clan_name"] = Json.ToText(pOther.m_pInfo["clan_name"]) ?? string.Empty,
-					["guild_at_war"] = false,
-					["max_trophy"] = pOther.GetInt("throphies"),
-					["aux_time"] = 0,
-					["status"] = 0,
-				});
-			}
-			return OkJsonText(pList);
 		}
 
 		/// <summary>
@@ -1065,8 +1041,10 @@ namespace GameServer
 		/// the attacker and keeps the attacker's army and heroes and the defender's base; the
 		/// trophies change once, when the battle is finished, by the log's trophy result (the
 		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
-		/// it and the defender loses it, and gets the shield of the attack's stars. The answer holds the log id and the
-		/// attacker's player save, which the client takes over.
+		/// it and the defender loses it, and gets the shield of the attack's stars. A battle of a war
+		/// (WarBetween) takes nothing from the defender: its trophy result moves the war's points
+		/// instead. The answer holds the log id and the attacker's player save, which the client takes
+		/// over, and on the first save the battle's power-ups (a revenge's bullet is used then).
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
 		{
@@ -1077,9 +1055,14 @@ namespace GameServer
 
 			int iLogId = Json.ToInt(pLog["id"], -1);
 			AttackLogRecord pRecord;
+			JsonArray pPowerups = null;
 			if (iLogId <= 0 || !m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
+			{
 				pRecord = m_pState.CreateLog(pAttacker.m_iId, Json.ToInt(pLog["iDefenderPlayerId"], -1));
+				pPowerups = NewBattle(pAttacker, pLog);
+			}
 			PlayerRecord pDefender = m_pState.Find(pRecord.m_iDefenderId);
+			WarRecord pWar = WarBetween(pAttacker, pDefender);
 
 			int iGold = Math.Max(0, pRequest.GetInt("stolen_gold", 0));
 			int iElixir = Math.Max(0, pRequest.GetInt("stolen_elixir", 0));
@@ -1093,8 +1076,11 @@ namespace GameServer
 			Keep(ref pAttacker.m_sClanArmySave, pRequest.Get("clan_army_json"));
 			if (pDefender != null && pDefender != pAttacker)
 			{
-				pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
-				pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				if (pWar == null)
+				{
+					pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
+					pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				}
 				Keep(ref pDefender.m_sBuildingSave, pRequest.Get("builds_json"));
 				Keep(ref pDefender.m_sDefendersSave, pRequest.Get("defenders_json"));
 				Keep(ref pDefender.m_sClanDefendersSave, pRequest.Get("clan_defenders_json"));
@@ -1104,9 +1090,12 @@ namespace GameServer
 			{
 				pRecord.m_bFinished = true;
 				int iTrophies = Json.ToInt(pLog["iTrophy"], 0);
-				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
-				if (pDefender != null && pDefender != pAttacker)
+				if (pWar != null)
+					WarBattle(pWar, pRecord, pAttacker, iTrophies);
+				else
+					pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
+				if (pDefender != null && pDefender != pAttacker && pWar == null)
 				{
 					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") - iTrophies));
 					GiveDefeatShield(pDefender, Json.ToInt(pLog["iStars"], 0));
@@ -1114,7 +1103,11 @@ namespace GameServer
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
-			return Ok(new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) });
+			pRecord.m_pLog["war_attack"] = pWar != null;
+			JsonObject pResult = new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) };
+			if (pPowerups != null)
+				pResult["powerups"] = pPowerups;
+			return Ok(pResult);
 		}
 
 		/// <summary>
@@ -1194,16 +1187,9 @@ namespace GameServer
 			{
 				if (HasValue(pRequest.Get("replay")))
 					l.m_pLog["replay_path"] = pRequest.Get("replay");
-				RevengeDone(pRequest.GetInt("revenge_id"));
+				Avenge(l, pRequest);
 				return OkMsg();
 			});
-		}
-
-		void RevengeDone(int iLogId)
-		{
-			AttackLogRecord pRecord;
-			if (m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
-				pRecord.m_pLog["has_revenged"] = true;
 		}
 
 		/// <summary>The attacks the player received, newest first.</summary>

@@ -56,14 +56,19 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// What a page of the type tells the player: his unread messages, the requests to join his
-		/// clan (for who may accept them), the clan his clan is at war with; null when nothing.
+		/// What a page of the type tells the player: the friend requests and clan invites he was
+		/// sent, his unread messages, the requests to join his clan (for who may accept them), the
+		/// clan his clan is at war with; null when nothing.
 		/// </summary>
 		string HotParam(PlayerRecord pPlayer, string sType)
 		{
 			ClanRecord pClan = Clan(pPlayer.ClanId);
 			switch (sType)
 			{
+				case "FriendRequest":
+				case "ClanInviteRequest":
+					int iAsked = m_lPending.Count(r => r.m_iTo == pPlayer.m_iId && r.m_sType == (sType == "FriendRequest" ? FRIEND_REQUEST : CLAN_INVITE));
+					return iAsked > 0 ? "i" + iAsked : null;
 				case "MessagesUnread":
 					int iUnread = MessageList(pPlayer, true).Count;
 					return iUnread > 0 ? "i" + iUnread : null;
