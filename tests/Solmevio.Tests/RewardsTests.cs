@@ -36,6 +36,23 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
+		/// A server of the test's own on a copy of the game data that turns the welcome screen off
+		/// (ServerDefsOverride): the game hides the time rewards while it is on.
+		/// </summary>
+		static void WithoutWelcomeScreen()
+		{
+			string sResources = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", System.Guid.NewGuid().ToString("N"));
+			foreach (string sSub in new[] { "GameSettings", "Lokaki" })
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(sResources, sSub));
+				foreach (string sFile in System.IO.Directory.GetFiles(System.IO.Path.Combine(GameServer.GameData.FindResources(), sSub)))
+					System.IO.File.Copy(sFile, System.IO.Path.Combine(sResources, sSub, System.IO.Path.GetFileName(sFile)));
+			}
+			System.IO.File.WriteAllText(System.IO.Path.Combine(sResources, "GameSettings", "ServerDefsOverride.xml"), "<ServerDefsOverride><Def key=\"WelcomeScreenEnabled\" value=\"false\"/></ServerDefsOverride>");
+			Scenes.ServerList = new string[] { TestServer.Start(sResources) };
+		}
+
+		/// <summary>
 		/// The popups queued at the base's start, in the order they show; each is answered by
 		/// pAnswer (true when it was answered), else closed.
 		/// </summary>
@@ -187,6 +204,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void TheDailyAndTimeRewardsOfTheLoginAreGivenOncePerDay()
 		{
+			WithoutWelcomeScreen();
 			BootToBase();
 			Frames(60);
 			Assert.True(LoginDailyReward.GetInstance().HasReward());
@@ -414,6 +432,7 @@ namespace Solmevio.Tests
 		{
 			IDictionary vScheduled = (IDictionary)typeof(PushNotificationEvents).GetField("m_dScheduled", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 			vScheduled.Clear();
+			WithoutWelcomeScreen();
 			BootToBase();
 			Frames(60);
 			ClosePopups();
@@ -449,6 +468,50 @@ namespace Solmevio.Tests
 			DorvenexGameSaver.SetOptionEnabled(DorvenexGameSaver.SAVE_LIST.Notification, false);
 			PushNotificationEvents.UpdatePlayerInactivity();
 			Assert.False(vScheduled.Contains("Inactivity_1"));
+		}
+		#endregion
+
+		#region Texts
+		/// <summary>A label's text shown as the game's texts give it: not empty, its tags filled.</summary>
+		static void AssertShown(string sText)
+		{
+			Assert.False(string.IsNullOrEmpty(sText));
+			Assert.DoesNotContain("<", sText);
+			Assert.DoesNotContain("Remember to use Lokaki", sText);
+		}
+
+		[Fact]
+		public void TheFirstTutorialsDialoguesAQuestRowAndAnAchievementRowHaveTheirTexts()
+		{
+			BootToBase();
+			Frames(60);
+			ClosePopups();
+
+			// The first tutorial's dialogues (the steps a tap ends), spoken by Maximus.
+			TutorialSettings[] vDialogues = TutorialSettingsFactory.GetInstance().GetTutorialBlock(TUTORIAL_TYPE.FirstAttack).Where(s => s.EndsWithTap()).ToArray();
+			Assert.Equal(3, vDialogues.Length);
+			foreach (TutorialSettings pStep in vDialogues)
+			{
+				Assert.True(pStep.HasDialogue());
+				Assert.Equal("Maximus", Field<string>(pStep, "m_sDialogueTitle"));
+				AssertShown(Field<string>(pStep, "m_sDialogueContent"));
+			}
+
+			Menu.SendMessage("OnClickDailyQuest");
+			Frames(30);
+			QuestDataView pQuest = Object.FindObjectsOfType<QuestDataView>().First(v => v.GetQuestData() != null);
+			foreach (string sLabel in new[] { "m_labelTitle", "m_labelProgress" })
+				AssertShown(Field<SpriteText>(pQuest, sLabel).Text);
+			ClosePopups();
+
+			Menu.SendMessage("OnClickAchievement");
+			Frames(30);
+			TapControl(Field<UITiledSprite[]>(UIPopupManager.GetPopup<AchievementsPopup>(true), "m_Tabs")[1]);
+			Frames(30);
+			AchievementItem pAchievement = Object.FindObjectsOfType<AchievementItem>().First(r => r.GetId() == 1 && !(r is RecommendedItem));
+			foreach (string sLabel in new[] { "m_lblTitle", "m_lblDescription", "m_lblRewardValue" })
+				AssertShown(Field<SpriteText>(pAchievement, sLabel).Text);
+			AssertShown(Field<UIButton>(pAchievement, "m_btnCollect").Text);
 		}
 		#endregion
 	}
