@@ -190,13 +190,12 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// sTemplate with "&lt;date&gt;" and "&lt;time&gt;" replaced by the date ("dd/MM/yyyy") and the time
-	/// ("HH:mm") of pDate.
+	/// sTemplate with "&lt;Time&gt;" replaced by the date and time ("dd/MM/yyyy HH:mm") of pDate, the
+	/// tag its texts give a remaining time in elsewhere.
 	/// </summary>
 	public static string ToDateTimeFormat(string sTemplate, DateTime pDate)
 	{
-		return sTemplate.Replace("<date>", pDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture))
-						.Replace("<time>", pDate.ToString("HH:mm", CultureInfo.InvariantCulture));
+		return sTemplate.Replace("<Time>", pDate.ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture));
 	}
 
 	/// <summary>
@@ -1378,15 +1377,27 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// Upgrades the buildings when the player can pay: true on success. When the resource is
-	/// short, opens the purchase of the missing amount (which retries through pOnRetry) and returns
-	/// false.
+	/// Upgrades the buildings when the player can pay: true on success. When every worker is busy
+	/// (a trap needs none), opens the purchase of a worker's time instead, as a new building is
+	/// refused (ManagementMenu.OnClickConfirm); when the resource is short, the purchase of the
+	/// missing amount. Either retries through pOnRetry; false then.
 	/// </summary>
 	public static bool TryUpgradeBuildings(BaseBuilding[] vBuildings, CommonDefs.SimpleCommand pOnRetry)
 	{
 		BaseBuilding[] vUpgradeable = FilterUpgradeableBuildings(vBuildings, BuildingsInfoManager.GetInstance().GetMainHallLevel());
 		if (vUpgradeable.Length == 0)
 			return false;
+
+		if (!(vUpgradeable[0] is BaseTrap) && BuildingsInfoManager.GetInstance().GetBusyWorkersAmount() >= Player.GetInstance().GetData().GetWorkerAmount())
+		{
+			UpgradePurchasePopup pWorkerPopup = UIPopupManager.OpenPopup<UpgradePurchasePopup>();
+			if (pWorkerPopup != null)
+			{
+				pWorkerPopup.SetDefaultTarget();
+				pWorkerPopup.SetOnSuccessPurchase(pOnRetry);
+			}
+			return false;
+		}
 
 		RESOURCE_TYPE eType;
 		int iCost, iPlayerValue;

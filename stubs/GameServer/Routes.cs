@@ -44,6 +44,7 @@ namespace GameServer
 		/// <summary>
 		/// The route is the URL after the controller URL; a prefix in the server address (for example
 		/// "api/1.3.7/") is skipped by trying the last part, and the "act" field is the last resort.
+		/// Null when no route answers it (the listener answers 404, as for any path it does not serve).
 		/// </summary>
 		public string Answer(Request pRequest)
 		{
@@ -53,10 +54,17 @@ namespace GameServer
 			if (delHandler == null)
 				delHandler = Lookup(pRequest.Get("act"));
 
+			if (delHandler == null)
+			{
+				Console.WriteLine("[GameServer] " + pRequest.m_sRoute + " (unknown route)");
+				return null;
+			}
+
 			Reply pReply;
 			lock (m_pState)
 			{
-				pReply = delHandler != null ? delHandler(pRequest) : Fail("ERROR_REQUEST_INVALID");
+				TakeOrders(pRequest);
+				pReply = delHandler(pRequest);
 			}
 
 			JsonObject pOut = new JsonObject
@@ -78,7 +86,7 @@ namespace GameServer
 			JsonObject pResultObject = pReply.m_pResult as JsonObject;
 			if (pPlayer == null && pResultObject != null && pResultObject.ContainsKey("player_id"))
 				pPlayer = m_pState.Find(Json.ToInt(pResultObject["player_id"], -1));
-			Console.WriteLine("[GameServer] " + pRequest.m_sRoute + (delHandler == null ? " (unknown route)" : string.Empty) +
+			Console.WriteLine("[GameServer] " + pRequest.m_sRoute +
 				" player[" + (pPlayer != null ? pPlayer.m_iId.ToString() : "-") + "] passed[" + pReply.m_iPassed + "]");
 			return pOut.ToJsonString(Json.Options);
 		}
@@ -193,7 +201,6 @@ namespace GameServer
 			t["testConnection"] = r => OkMsg();
 			t["requestServerDefs"] = r => OkText(m_sDefs);
 			t["session"] = Login;
-			t["createAccount"] = Login;
 			t["checkIn"] = r => WithMe(r, p => { p.m_pInfo["last_save"] = ServerState.Now(); p.SetInt("is_online", 1); return OkMsg(); });
 			t["RequestConfigFile"] = ConfigFile;
 			t["requestPlayerBaseData"] = r => WithMe(r, p => Ok(BaseData(p)));
@@ -213,14 +220,12 @@ namespace GameServer
 			t["ProcessRestHeroSpeedup"] = r => WithMe(r, p => { Keep(ref p.m_sHeroSave, r.Get("hero_save")); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave })); });
 			t["updateUserOffer"] = UpdateUserOffer;
 
-			// Spending and resources (the client keeps its own balances: DSSO 0).
+			// Spending and resources (the server keeps the balances from the client's orders: DSSO 2).
 			t["purchaseItem"] = PurchaseItem;
 			t["convertHardToSoftCurrency"] = ConvertHardToSoftCurrency;
-			t["requestCrystal"] = r => WithMe(r, p => { p.SetInt("preemium_coins", p.GetInt("preemium_coins") + Math.Max(0, r.GetInt("amount", 0))); return OkBalance(p); });
-			t["speedUp"] = r => WithMe(r, p => Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["new_value"] = p.GetInt("preemium_coins") })));
-			t["addWorker"] = r => WithMe(r, p => { p.SetInt("worker_amount", p.GetInt("worker_amount") + 1); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["worker_amount"] = p.GetInt("worker_amount") })); });
+			t["speedUp"] = r => WithMe(r, p => { bool bPaid = Pay(p, SpeedUpPrice(r.GetInt("time_left", 0))); return new Reply { m_iPassed = bPaid ? 1 : 0, m_pResult = Balance(p, new JsonObject { ["msg"] = bPaid ? SUCCESS : NOT_ENOUGH_CRYSTALS, ["new_value"] = p.GetInt("preemium_coins") }) }; });
 			t["disableShield"] = r => WithMe(r, p => { p.m_pInfo["shield_enabled"] = false; p.SetInt("shield_duration", 0); return OkBalance(p); });
-			t["requestLevelUpReward"] = r => WithMe(r, OkBalance);
+			t["requestLevelUpReward"] = r => WithMe(r, p => { GiveLevelUpReward(p, r.Get("hero"), r.GetInt("current_level", 0), r.GetInt("new_level", 0)); return OkBalance(p); });
 			t["redeemGiftCode"] = r => Fail("1");
 
 			// Stores and sign-in services: purchases are never verified, sign-in stays signed out.
@@ -234,7 +239,7 @@ namespace GameServer
 			t["requestTestOpponent"] = r => FindOpponent(r, false);
 			t["requestOpponentForRevenge"] = r => TargetBase(r, r.GetInt("opponent_id"), true);
 			t["requestVisitingBaseData"] = r => TargetBase(r, r.GetInt("player_id"), false);
-			t["requestEnemyList"] = EnemyList;
+			t["requestEnemyList"] = r => WithMe(r, p => OkJsonText(r.GetInt("only_war_enemies", 0) == 1 ? WarEnemyList(p, r.GetInt("offset", 0), r.GetInt("limit", 20)) : RevengeList(p, r.GetInt("offset", 0), r.GetInt("limit", 20))));
 			t["saveAttackLog"] = SaveAttackLog;
 			t["updateAttackLog"] = SaveAttackLog;
 			t["processPostAttackLogUpdate"] = PostAttackLog;
@@ -243,15 +248,14 @@ namespace GameServer
 			t["requestAttackLog"] = AttackLogList;
 			t["requestAttackLogById"] = r => WithLog(r, r.GetInt("attack_id"), l => Ok(LogJson(l)));
 			t["updateAttackLogOpenStatus"] = r => WithLog(r, r.GetInt("attack_id"), l => { l.m_pLog["oppened"] = r.GetInt("status", 1) > 0; return OkMsg(); });
-			t["retrieveResourcesFromRevenge"] = r => WithMe(r, p => { RevengeDone(r.GetInt("attacklog_id")); return OkBalance(p); });
+			t["retrieveResourcesFromRevenge"] = RetrieveResources;
 			t["requestNumberOfDefenceSuccessfuly"] = r => WithMe(r, p => OkText(m_pState.m_lLogs.Values.Count(l => l.m_iDefenderId == p.m_iId && !Json.ToBool(l.m_pLog["attacker_won"])).ToString()));
-			t["informAboutPowerupDrop"] = r => OkMsg();
-			t["informAboutPowerupPickup"] = r => OkMsg();
+			t["informAboutPowerupDrop"] = r => WithPowerup(r, (p, d) => { d.m_bDropped = true; return OkMsg(); });
+			t["informAboutPowerupPickup"] = PickUpPowerup;
 
 			// Single player missions.
 			t["requestSPSave"] = r => WithMe(r, p => OkText(HasValue(p.m_sSpSave) ? p.m_sSpSave : "[]"));
 			t["saveSPProgress"] = r => WithMe(r, p => { KeepMissionProgress(p, r.Get("options")); return OkMsg(); });
-			t["saveSinglePlayerMission"] = r => { m_pState.m_lMissionBases[r.GetInt("level")] = r.Get("builds_save", "none"); return OkMsg(); };
 			t["requestSPMission"] = r => WithMe(r, p => MissionBase(p, r.GetInt("level")));
 
 			// Events, what's new, rewards, quests, offers (events: none running).
@@ -260,20 +264,20 @@ namespace GameServer
 			t["updatePlayerEventScore"] = r => OkMsg();
 			t["requestEventLeaderboard"] = r => OkText("[]");
 			t["requestWhatsNew"] = r => WithMe(r, WhatsNew);
-			t["requestFriendLeaderboardForWhatsNew"] = r => OkList();
+			t["requestFriendLeaderboardForWhatsNew"] = r => WithMe(r, FriendsRanking);
 			t["RequestDailyQuests"] = r => WithMe(r, DailyQuests);
 			t["ProcessUpdateQuestProgress"] = UpdateQuestProgress;
 			t["ProcessCollectQuestReward"] = CollectQuest;
 			t["RequestOnlineRewardsData"] = r => WithMe(r, p => Ok(OnlineState(p)));
 			t["ProcessUpdateOnlineRewardsProgress"] = UpdateOnlineProgress;
 			t["ProcessCollectOnlineReward"] = CollectOnlineReward;
-			t["RequestPromotionEventData"] = r => OkList();
-			t["ProcessCollectPromotionEventReward"] = r => Fail("ACTION_NOT_ALLOWED");
+			t["RequestPromotionEventData"] = r => WithMe(r, p => Ok(Promotions(p, r)));
+			t["ProcessCollectPromotionEventReward"] = CollectPromotion;
 			t["ProcessCheatPromotionEvent"] = r => OkMsg();
-			t["RequestPlayerPedingRewards"] = r => OkList();
-			t["ProcessCollectReward"] = r => Fail(NO_DATA);
-			t["RequestShieldPurchasesDates"] = r => OkList();
-			t["RequestPlayerRole"] = r => OkText(string.Empty);
+			t["RequestPlayerPedingRewards"] = r => WithMe(r, p => Ok(new JsonArray(PendingRewards(p).Select(Json.Copy).ToArray())));
+			t["ProcessCollectReward"] = CollectPendingReward;
+			t["RequestShieldPurchasesDates"] = r => WithMe(r, ShieldDates);
+			t["RequestPlayerRole"] = r => WithMe(r, p => OkText(ChatRole(p)));
 
 			// Achievements.
 			t["achievementList"] = r => OkList();
@@ -283,12 +287,12 @@ namespace GameServer
 			t["collectAchievementReward"] = CollectAchievement;
 
 			// Friends, social reports, inbox, leaderboards.
-			t["socialPendingRequestsList"] = r => OkList();
+			t["socialPendingRequestsList"] = r => WithMe(r, p => Ok(PendingList(p)));
 			t["loadFriendList"] = r => WithMe(r, FriendList);
-			t["loadFriendRequest"] = r => OkList();
-			t["addFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), true); return OkMsg(); });
+			t["loadFriendRequest"] = r => WithMe(r, p => Ok(PendingList(p, FRIEND_REQUEST)));
+			t["addFriend"] = AddFriend;
 			t["removeFriend"] = r => WithMe(r, p => { Befriend(p, r.GetInt("friend_id"), false); return OkMsg(); });
-			t["acceptFriend"] = r => OkMsg();
+			t["acceptFriend"] = AcceptFriend;
 			t["inviteFbFriends"] = r => OkMsg();
 			t["collectInviteReward"] = r => Fail(NO_DATA);
 			t["listMessages"] = r => WithMe(r, p => OkJsonText(MessageList(p)));
@@ -317,27 +321,26 @@ namespace GameServer
 			t["searchClan"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50, ByCtag(r)));
 			t["joinRequestList"] = JoinRequestList;
 			t["acceptJoinRequest"] = AcceptJoinRequest;
-			t["inviteClanMember"] = r => OkMsg();
-			t["inviteClanRequests"] = r => OkList();
-			t["acceptInviteRequest"] = r => OkMsg();
+			t["inviteClanMember"] = InviteClanMember;
+			t["inviteClanRequests"] = r => WithMe(r, p => Ok(PendingList(p, CLAN_INVITE)));
+			t["acceptInviteRequest"] = AcceptInvite;
 			t["clanBankInfo"] = r => WithClan(r, r.GetInt("clan_id"), c => BankInfo(c, Me(r)));
 			t["donateToClan"] = DonateToClan;
-			t["requestDonation"] = r => OkMsg();
 			t["requestPlayerClanCooldown"] = r => WithMe(r, p => OkJsonText(new JsonObject { ["leave_date"] = ClanCooldown(p) }));
 
-			// Clan wars (declared, accepted, fought for the defs' war length) and leagues.
+			// Clan wars (declared, accepted, fought for the defs' war length, rewarded) and leagues.
 			t["requestWarTabInfo"] = r => WithMe(r, p => Ok(WarTab(p)));
 			t["declareWar"] = DeclareWar;
 			t["warRequestList"] = r => OkJsonText(WarRequestList(r.GetInt("clan_id")));
 			t["acceptWarRequest"] = AcceptWarRequest;
-			t["requestWarBattleLog"] = r => OkText("[]");
-			t["requestWarScores"] = r => Fail(NO_DATA);
-			t["requestLastWarData"] = r => Fail(NO_DATA);
+			t["requestWarBattleLog"] = WarBattleLog;
+			t["requestWarScores"] = WarScores;
+			t["requestLastWarData"] = LastWarData;
 			t["requestClanLeagueRange"] = r => Ok(new JsonObject { ["league_data"] = LeagueRange(r.GetInt("league_level", LOWEST_LEAGUE), r.GetInt("clan_id"), r.GetInt("offset", 0), r.GetInt("limit", 50)) });
 			t["searchClanAtLeague"] = r => Ok(new JsonObject { ["league_data"] = LeagueSearch(r.GetInt("league_level", LOWEST_LEAGUE), r.Get("search_param")) });
-			t["requestLoserPrizeList"] = r => OkJsonText(new JsonObject { ["prize_list"] = new JsonArray() });
-			t["requestCollectWarReward"] = r => Fail(NO_DATA);
-			t["collectWarReward"] = r => Fail(NO_DATA);
+			t["requestLoserPrizeList"] = LoserPrizeList;
+			t["requestCollectWarReward"] = CollectLoserReward;
+			t["collectWarReward"] = CollectWinnerReward;
 
 			// Clan troop donations: requests of members, filled by the others.
 			t["createClanTroopDonationRequest"] = CreateTroopRequest;
@@ -347,15 +350,23 @@ namespace GameServer
 			t["checkPlayerClanDonationRequests"] = r => WithMe(r, MyTroopRequests);
 			t["getPlayerDonationsSave"] = r => WithMe(r, p => Ok(new JsonObject { ["player_id"] = p.m_iId, ["clan_army_save"] = p.m_sClanArmySave, ["clan_defenders_save"] = p.m_sClanDefendersSave }));
 
-			// Veterans and recruits: no one to list.
-			foreach (string sRoute in new string[] { "RequestRecommededVeteranList", "RequestRecommededRecruitList", "ProcessSearchRecruit", "ProcessSearchVeteran", "RequestMyRecruits", "RequestRecruitProfilePageInfo", "RequestVeteranProfile" })
-				t[sRoute] = r => OkList();
+			// Veterans and recruits: roles, lists, the requests that link them, graduation and rewards.
+			t["RequestRecommededVeteranList"] = r => VeteranList(r, true);
+			t["ProcessSearchVeteran"] = r => VeteranList(r, true);
+			t["RequestRecommededRecruitList"] = r => VeteranList(r, false);
+			t["ProcessSearchRecruit"] = r => VeteranList(r, false);
+			t["RequestMyRecruits"] = r => WithMe(r, p => Ok(new JsonArray(m_lMentors.Where(kvp => kvp.Value == p.m_iId).Select(kvp => (JsonNode)VeteranData(m_pState.Find(kvp.Key), p)).ToArray())));
+			t["RequestRecruitProfilePageInfo"] = r => WithMe(r, p => VeteranProfile(p, true));
+			t["RequestVeteranProfile"] = r => WithMe(r, p => VeteranProfile(p, false));
 			t["RequestRecruitProgress"] = RecruitProgress;
-			t["ProcessRecruitGraduation"] = r => Ok(JsonValue.Create(false));
-			t["ProcessCollectRecruitReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
-			t["ProcessCollectVeteranReward"] = r => Ok(new JsonObject { ["all_collected"] = true });
-			foreach (string sRoute in new string[] { "ProcessVSRequest", "ProcessAcceptVSRequest", "ProcessCancelVSRequest", "ProcessRemoveRecruit", "ProcessCancelTrainning" })
-				t[sRoute] = r => OkMsg();
+			t["ProcessRecruitGraduation"] = Graduate;
+			t["ProcessCollectRecruitReward"] = CollectGraduation;
+			t["ProcessCollectVeteranReward"] = CollectRank;
+			t["ProcessVSRequest"] = VeteranRequest;
+			t["ProcessAcceptVSRequest"] = AcceptVeteranRequest;
+			t["ProcessCancelVSRequest"] = r => WithMe(r, p => m_lPending.RemoveAll(o => o.m_iId == r.GetInt("request_id") && o.m_iFrom == p.m_iId && o.m_sType == VETERAN_REQUEST) > 0 ? OkMsg() : Fail(NO_DATA));
+			t["ProcessRemoveRecruit"] = r => m_lMentors.GetValueOrDefault(r.GetInt("recruit_id")) == r.GetInt("veteran_id") ? EndTraining(r.GetInt("recruit_id")) : Fail(NO_DATA);
+			t["ProcessCancelTrainning"] = r => EndTraining(r.GetInt("recruit_id"));
 
 			// Logs and reports the server only records.
 			foreach (string sRoute in new string[] { "storeLog", "storeUserLog", "registerRetention", "sendInstalledApplications", "collectReportData", "testLatency", "ProcessSaveActionMapped", "ProcessRegisterElvotorUser", "ProcessSetUserTag" })
@@ -459,6 +470,8 @@ namespace GameServer
 			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
 			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
 			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
+			ChatRole(pPlayer);
+			ResetBullets(pPlayer);
 			return pPlayer.m_pInfo.ToJsonString(Json.Options);
 		}
 
@@ -500,7 +513,8 @@ namespace GameServer
 			if (pPlayer == null)
 				return Fail("ERROR_PLAYER_NOT_FOUND");
 
-			bool bHasGold = MergePlayer(pPlayer, pRequest.Get("player_save"));
+			GiveTrashRewards(pPlayer, pRequest.Get("player_save"));
+			MergePlayer(pPlayer, pRequest.Get("player_save"));
 			Keep(ref pPlayer.m_sHeroSave, pRequest.Get("hero_save"));
 			Keep(ref pPlayer.m_sBuildingSave, pRequest.Get("building_save"));
 			Keep(ref pPlayer.m_sArmySave, pRequest.Get("army_save"));
@@ -509,8 +523,6 @@ namespace GameServer
 			Keep(ref pPlayer.m_sClanArmySave, pRequest.Get("clan_army_save"));
 			Keep(ref pPlayer.m_sClanDefendersSave, pRequest.Get("clan_defenders_save"));
 			MergeAchievements(pPlayer, pRequest.Get("achievements"));
-			if (!bHasGold)
-				ApplyPending(pRequest, pPlayer);
 
 			JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 			string[] vTask = RegisterTask(pPlayer, pRequest.Get("task_list"));
@@ -526,13 +538,13 @@ namespace GameServer
 		/// Takes the keys of a pushed player save into the record (the id, the uid and the login rewards
 		/// stay the server's).
 		/// The client writes the shield start and length in DateTime ticks and reads them back in
-		/// Unix seconds and seconds, so they are converted. True when the save carried resources.
+		/// Unix seconds and seconds, so they are converted.
 		/// </summary>
-		static bool MergePlayer(PlayerRecord pPlayer, string sSave)
+		static void MergePlayer(PlayerRecord pPlayer, string sSave)
 		{
 			JsonObject pSave = Json.Parse(sSave) as JsonObject;
 			if (pSave == null)
-				return false;
+				return;
 			foreach (KeyValuePair<string, JsonNode> kvp in pSave)
 			{
 				// The login rewards collected are the server's to keep.
@@ -547,14 +559,87 @@ namespace GameServer
 				pPlayer.m_pInfo[kvp.Key] = pValue;
 			}
 			pPlayer.m_pInfo["last_save"] = ServerState.Now();
-			return pSave.ContainsKey("gold");
 		}
 
-		/// <summary>Pending gold and elixir ("pg", "pe") that ride along with a request.</summary>
+		/// <summary>
+		/// What the client did with its balances rides along with its requests (DSSO 2: it applies
+		/// each spending at once and pushes it): the resources collected, refunded or spent ("pg"
+		/// gold, "pe" elixir), the purchases ("purchase_data"), the crystals turned into a resource
+		/// ("scc_order") and the tasks finished now ("speedup"). The server keeps the balances of the
+		/// request's player from them, before the route's own work.
+		/// </summary>
+		void TakeOrders(Request pRequest)
+		{
+			PlayerRecord pPlayer = ByCtag(pRequest);
+			if (pPlayer == null)
+				return;
+			// A conversion buys what a purchase lacks: it comes first.
+			ApplyPending(pRequest, pPlayer);
+			JsonObject pConversion = Json.Parse(pRequest.Get("scc_order")) as JsonObject;
+			if (pConversion != null)
+			{
+				foreach (JsonNode pAmount in Json.Parse(Json.ToText(pConversion["amount"])) as JsonArray ?? new JsonArray())
+					Convert(pPlayer, Json.ToText(pConversion["resource_type"]) == "Thorium" ? "gold" : "elixir", Json.ToInt(pAmount));
+			}
+			foreach (JsonObject pItem in (Json.Parse(pRequest.Get("purchase_data")) as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+				ChargePrice(pPlayer, Json.ToText(pItem["item_class"]) == "Research" ? "ResearchConfigs.xml" : "BuildingConfigs.xml", Json.ToText(pItem["item_type"]), Json.ToInt(pItem["item_level"]));
+			ChargeSpeedUps(pPlayer, pRequest.Get("speedup"));
+		}
+
+		/// <summary>
+		/// A purchase's price as the client's GetDataPrice reads it from the unit's data (its thorium
+		/// price, else nano, else crystals), taken down to 0 at most.
+		/// </summary>
+		void ChargePrice(PlayerRecord pPlayer, string sFile, string sType, int iLevel)
+		{
+			foreach (string[] vPrice in new[] { new[] { "iPriceThorium", "gold" }, new[] { "iPriceNano", "elixir" }, new[] { "iPriceCash", "preemium_coins" } })
+			{
+				int iPrice = m_pData.UnitInt(sFile, sType, iLevel, vPrice[0]);
+				if (iPrice > 0)
+				{
+					pPlayer.SetInt(vPrice[1], Math.Max(0, pPlayer.GetInt(vPrice[1]) - iPrice));
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Each trash piece removed since the last save (the "count" of the player save's
+		/// "trashdata", TrashManager) brings its crystals: the server definitions'
+		/// TrashBuildingReward in turn, by the count removed before it (TrashManager.GetReward).
+		/// </summary>
+		void GiveTrashRewards(PlayerRecord pPlayer, string sSave)
+		{
+			JsonObject pSave = Json.Parse(sSave) as JsonObject;
+			JsonObject pNew = pSave == null ? null : Json.Parse(Json.ToText(pSave["trashdata"])) as JsonObject;
+			JsonObject pOld = Json.Parse(Json.ToText(pPlayer.m_pInfo["trashdata"])) as JsonObject;
+			if (pNew == null)
+				return;
+			int[] vRewards = (m_pData.Def("TrashBuildingReward") ?? "6,0").Split(',').Select(int.Parse).ToArray();
+			for (int i = pOld == null ? 0 : Json.ToInt(pOld["count"]); i < Json.ToInt(pNew["count"]); i++)
+				pPlayer.SetInt("preemium_coins", pPlayer.GetInt("preemium_coins") + vRewards[i % vRewards.Length]);
+		}
+
+		/// <summary>
+		/// A hero's new levels won in a battle bring the crystals of each (HeroConfigs'
+		/// iLevelUpReward), as the level-up popup adds them.
+		/// </summary>
+		void GiveLevelUpReward(PlayerRecord pPlayer, string sHero, int iFrom, int iTo)
+		{
+			for (int i = iFrom + 1; i <= iTo; i++)
+				pPlayer.SetInt("preemium_coins", pPlayer.GetInt("preemium_coins") + m_pData.UnitInt("HeroConfigs.xml", sHero, i, "iLevelUpReward"));
+		}
+
+		/// <summary>
+		/// Pending gold and elixir ("pg", "pe") that ride along with a request, taken once (TakeOrders
+		/// takes them before the route's handler).
+		/// </summary>
 		static void ApplyPending(Request pRequest, PlayerRecord pPlayer)
 		{
 			int iGold = pRequest.GetInt("pg", 0);
 			int iElixir = pRequest.GetInt("pe", 0);
+			pRequest.m_lForm.Remove("pg");
+			pRequest.m_lForm.Remove("pe");
 			if (iGold != 0)
 				pPlayer.SetInt("gold", Math.Max(0, pPlayer.GetInt("gold") + iGold));
 			if (iElixir != 0)
@@ -622,8 +707,6 @@ namespace GameServer
 				p.m_lTasks.RemoveAll(o => Json.ToInt(o["id"]) == iTaskId);
 				KeepTaskResult(p, pRequest.Get("task_type"), pRequest.Get("json"));
 				MergeAchievements(p, pRequest.Get("achieves"));
-				ApplyPending(pRequest, p);
-				ChargeSpeedUps(p, pRequest.Get("speedup"));
 				return OkBalance(p);
 			});
 		}
@@ -658,40 +741,32 @@ namespace GameServer
 					KeepTaskResult(p, sType, sJson);
 				}
 				MergeAchievements(p, pRequest.Get("achieves"));
-				ApplyPending(pRequest, p);
-				ChargeSpeedUps(p, pRequest.Get("speedup"));
 				return OkBalance(p);
 			});
 		}
 
 		/// <summary>
-		/// The tasks finished now for crystals ride along with a task's removal as the seconds each
-		/// had left ("speedup", a JSON array); each costs the crystals of its time, by the server
-		/// definitions' time conversion (GTR seconds to GTG crystals, between two points in
-		/// proportion, rounded up, at least 1), as ServerDefs.ConvertTimeToHC prices it.
+		/// The tasks finished now for crystals ride along with a request as the seconds each had left
+		/// ("speedup", a JSON array); each costs the crystals of its time (SpeedUpPrice).
 		/// </summary>
 		static void ChargeSpeedUps(PlayerRecord pPlayer, string sSpeedUps)
 		{
 			JsonArray pTimes = Json.Parse(sSpeedUps) as JsonArray;
 			if (pTimes == null)
 				return;
-			JsonObject pDefs = GameData.ServerDefs();
-			int[] vRange = ((JsonArray)pDefs["GTR"]).Select(n => Json.ToInt(n)).ToArray();
-			int[] vGems = ((JsonArray)pDefs["GTG"]).Select(n => Json.ToInt(n)).ToArray();
-			int iCrystals = 0;
-			foreach (JsonNode pTime in pTimes)
-			{
-				int iSeconds = Json.ToInt(pTime, 0);
-				if (iSeconds <= 0)
-					continue;
-				int i = 0;
-				while (i < vRange.Length - 2 && iSeconds > vRange[i + 1])
-					++i;
-				double dSpan = Math.Max(1, vRange[i + 1] - vRange[i]);
-				double dGems = vGems[i] + (iSeconds - vRange[i]) * (vGems[i + 1] - vGems[i]) / dSpan;
-				iCrystals += Math.Max(1, (int)Math.Ceiling(dGems));
-			}
+			int iCrystals = pTimes.Sum(n => SpeedUpPrice(Json.ToInt(n, 0)));
 			pPlayer.SetInt("preemium_coins", Math.Max(0, pPlayer.GetInt("preemium_coins") - iCrystals));
+		}
+
+		/// <summary>
+		/// The crystals of a time left in seconds, by the server definitions' time conversion (GTR
+		/// seconds to GTG crystals, between two points in proportion, rounded up, at least 1), as
+		/// ServerDefs.ConvertTimeToHC prices it; no time costs nothing.
+		/// </summary>
+		static int SpeedUpPrice(int iSeconds)
+		{
+			JsonObject pDefs = GameData.ServerDefs();
+			return iSeconds <= 0 ? 0 : GemsFor(iSeconds, pDefs["GTR"] as JsonArray, pDefs["GTG"] as JsonArray);
 		}
 
 		static void KeepTaskResult(PlayerRecord pPlayer, string sType, string sJson)
@@ -717,25 +792,27 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets) with the
-		/// balances the client last saved; a shield or a worker bought in the shop is paid here in
-		/// crystals at the shop's price, a hero, its levels, its booster and a skin at their data's
-		/// prices (other prices stay the client's, DSSO 0), refused when the crystals are short.
+		/// An in-game purchase: the item is granted (a worker, a shield's length, bullets); a shield
+		/// or a worker bought in the shop is paid here in crystals at the shop's price, a hero, its
+		/// levels, its booster, a skin, a pack of bullets and a hero's drop in battle at their data's
+		/// prices, refused when the crystals are short. A shield's purchase date is kept by its id.
 		/// </summary>
 		Reply PurchaseItem(Request pRequest)
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				string sClass = pRequest.Get("item_class", string.Empty);
 				int iLevel = pRequest.GetInt("item_level", 0);
-				if (!Pay(p, ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel)))
+				// A hero dropped in battle for crystals costs his nano drop price in crystals.
+				int iPrice = sClass == "HeroDrop" ? ResourceGems("elixir", m_pData.UnitInt("HeroConfigs.xml", pRequest.Get("item_type"), iLevel, "iPriceNano")) : ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel);
+				if (!Pay(p, iPrice))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
 				JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
 				if (sClass == "Shield")
 				{
+					p.m_lShieldDates[Shields().FirstOrDefault(kvp => kvp.Value == iLevel).Key] = ServerState.Now();
 					p.m_pInfo["shield_enabled"] = true;
 					p.m_pInfo["shield_since"] = ServerState.Now();
 					p.SetInt("shield_duration", iLevel);
@@ -749,6 +826,8 @@ namespace GameServer
 					sRefused = BuyHeroBoost(p, pResult);
 				else if (sClass == "HERO_SKIN")
 					sRefused = BuySkin(p, sClass, pRequest.Get("item_type"), iLevel);
+				else if (sClass == "Bullets")
+					sRefused = BuyBullets(p, pRequest.GetInt("item_type", 0));
 				if (sRefused != null)
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
 				Balance(p, pResult);
@@ -788,29 +867,84 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Crystals to gold ("GOLD") or elixir ("ELIXIR"): sc_amount of the resource for the crystals
-		/// the server definitions' conversion table gives that amount (GCR/GCG, GER/GEG: crystals
-		/// interpolated between the two points around the amount, rounded up, at least 1), as the
-		/// shop prices it. Refused when the crystals are short.
+		/// Crystals to gold ("GOLD") or elixir ("ELIXIR"): sc_amount of the resource (Convert).
+		/// Refused when the crystals are short.
 		/// </summary>
 		Reply ConvertHardToSoftCurrency(Request pRequest)
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				string sCurrency = pRequest.Get("soft_currency");
 				int iAmount = pRequest.GetInt("sc_amount", 0);
 				string sKey = sCurrency == "GOLD" ? "gold" : sCurrency == "ELIXIR" ? "elixir" : null;
 				if (sKey == null || iAmount <= 0)
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_REQUEST_INVALID" }) };
-				JsonObject pDefs = GameData.ServerDefs();
-				int iCost = GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
-				if (iCost > p.GetInt("preemium_coins"))
+				if (!Convert(p, sKey, iAmount))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
-				p.SetInt("preemium_coins", p.GetInt("preemium_coins") - iCost);
-				p.SetInt(sKey, p.GetInt(sKey) + iAmount);
 				return OkBalance(p);
 			});
+		}
+
+		/// <summary>
+		/// Crystals into an amount of "gold" (thorium) or "elixir" (nano): the part of it that fits
+		/// in the player's storage, capped as loot is, for the crystals the server definitions'
+		/// conversion table gives that part (GCR/GCG, GER/GEG: crystals interpolated between the two
+		/// points around the amount, rounded up, at least 1), as the shop prices it. False, with
+		/// nothing taken, when the crystals are short.
+		/// </summary>
+		bool Convert(PlayerRecord pPlayer, string sKey, int iAmount)
+		{
+			iAmount = Math.Min(iAmount, Storage(pPlayer, sKey) - pPlayer.GetInt(sKey));
+			if (iAmount <= 0)
+				return true;
+			if (!Pay(pPlayer, ResourceGems(sKey, iAmount)))
+				return false;
+			pPlayer.SetInt(sKey, pPlayer.GetInt(sKey) + iAmount);
+			return true;
+		}
+
+		/// <summary>
+		/// How much of "gold" (thorium) or "elixir" (nano) the player's saved base stores, as the
+		/// client sums it (PlayerInfo.UpdateMaxCapacity): the capacity (BuildingConfigs) of the main
+		/// hall and of that resource's warehouses, at their levels.
+		/// </summary>
+		int Storage(PlayerRecord pPlayer, string sKey)
+		{
+			string sWarehouse = sKey == "gold" ? "WarehouseThorium" : "WarehouseNano";
+			int iStorage = 0;
+			foreach (JsonObject pBuilding in (Json.Parse(pPlayer.m_sBuildingSave) as JsonObject ?? new JsonObject()).Select(o => o.Value).OfType<JsonObject>())
+			{
+				string sType = Json.ToText(pBuilding["bt"] ?? pBuilding["eBuildingType"]);
+				if (sType == "MainHall" || sType == sWarehouse)
+					iStorage += m_pData.UnitInt("BuildingConfigs.xml", sType, Json.ToInt(pBuilding["lv"] ?? pBuilding["iLevel"]), "iCapacity");
+			}
+			return iStorage;
+		}
+
+		/// <summary>The shop's shields (ShoppingInfo.xml, data "id;seconds"): id to seconds.</summary>
+		Dictionary<int, int> Shields()
+		{
+			return System.Xml.Linq.XElement.Parse(m_pData.ReadFile("ShoppingInfo.xml")).Elements("Item").Where(o => (string)o.Attribute("type") == "Shield")
+				.Select(o => ((string)o.Attribute("data")).Split(';')).ToDictionary(v => int.Parse(v[0]), v => int.Parse(v[1]));
+		}
+
+		/// <summary>
+		/// When the player last bought each shield, as ShieldCooldownController reads it: an entry a
+		/// shield id, at its index, with the purchase date in Unix seconds (0: never bought).
+		/// </summary>
+		Reply ShieldDates(PlayerRecord pPlayer)
+		{
+			JsonArray pDates = new JsonArray();
+			for (int i = 0; i <= Shields().Keys.DefaultIfEmpty(-1).Max(); i++)
+				pDates.Add(new JsonObject { ["id"] = i, ["purchase_date"] = pPlayer.m_lShieldDates.TryGetValue(i, out long lDate) ? lDate : 0 });
+			return Ok(pDates);
+		}
+
+		/// <summary>The crystals an amount of "gold" or "elixir" is worth (DorvenexUtility.CalcResourceToGems).</summary>
+		static int ResourceGems(string sKey, int iAmount)
+		{
+			JsonObject pDefs = GameData.ServerDefs();
+			return iAmount <= 0 ? 0 : GemsFor(iAmount, pDefs[sKey == "gold" ? "GCR" : "GER"] as JsonArray, pDefs[sKey == "gold" ? "GCG" : "GEG"] as JsonArray);
 		}
 
 		static int GemsFor(int iAmount, JsonArray pRange, JsonArray pGems)
@@ -825,34 +959,21 @@ namespace GameServer
 			return Math.Max(1, (int)Math.Ceiling(fGems));
 		}
 
-		/// <summary>
-		/// A recruit's quests (VeteranSystemConfigs: a count of buildings of a type at a level or
-		/// above) as done or not in the recruit's saved base: quest id -> true/false.
-		/// </summary>
+		/// <summary>A recruit's quests as done or not in his saved base (QuestsDone).</summary>
 		Reply RecruitProgress(Request pRequest)
 		{
 			PlayerRecord pRecruit = m_pState.Find(pRequest.GetInt("recruit_id"));
 			if (pRecruit == null)
 				return Fail("ERROR_PLAYER_NOT_FOUND");
-			JsonObject pBase = Json.Parse(pRecruit.m_sBuildingSave) as JsonObject ?? new JsonObject();
-			List<JsonObject> lBuildings = pBase.Select(o => o.Value as JsonObject).Where(o => o != null).ToList();
 			JsonObject pResult = new JsonObject();
-			foreach (System.Xml.Linq.XElement pQuest in m_pData.VeteranQuests())
-			{
-				string sType = (string)pQuest.Attribute("type");
-				int iLevel = (int)pQuest.Attribute("level");
-				int iCount = (int)pQuest.Attribute("count");
-				// A saved building names its type and level in the long keys (version 2) or the
-				// short ones (version 3).
-				int iHas = lBuildings.Count(o => (Json.ToText(o["bt"]) ?? Json.ToText(o["eBuildingType"])) == sType
-					&& Json.ToInt(o["lv"] ?? o["iLevel"], -1) >= iLevel);
-				pResult[(string)pQuest.Attribute("id")] = iHas >= iCount;
-			}
+			foreach (KeyValuePair<string, bool> kvp in QuestsDone(pRecruit))
+				pResult[kvp.Key] = kvp.Value;
 			return Ok(pResult);
 		}
 
 		/// <summary>
-		/// Takes the crystals of a price; false (nothing taken) when the player has fewer.
+		/// Takes the crystals of a price, and counts them spent; false (nothing taken) when the
+		/// player has fewer.
 		/// </summary>
 		static bool Pay(PlayerRecord pPlayer, int iPrice)
 		{
@@ -860,6 +981,7 @@ namespace GameServer
 			if (iCash < iPrice)
 				return false;
 			pPlayer.SetInt("preemium_coins", iCash - iPrice);
+			pPlayer.m_lCrystalsSpent.Add(new KeyValuePair<long, int>(ServerState.Now(), iPrice));
 			return true;
 		}
 
@@ -985,16 +1107,23 @@ namespace GameServer
 		#region Opponents and battle logs
 		/// <summary>
 		/// Another player with a base, not the caller, not in "ignore_list" and not under a shield;
-		/// "opponent_id" asks for one (or for the base tutorial's opponent). Not found is a JSON text with "error", as the client reads it.
+		/// "opponent_id" asks for one (or for the base tutorial's opponent). Not found is a JSON text
+		/// with "error", as the client reads it.
 		/// </summary>
 		Reply FindOpponent(Request pRequest, bool bUseIgnoreList)
 		{
 			PlayerRecord pMe = Me(pRequest);
+			// The next base of a search (not the free first one) costs the thorium of the level the
+			// client sends (FWST, as ServerDefs.GetCostPerAttack prices it).
+			JsonArray pCosts = (JsonArray)GameData.ServerDefs()["FWST"];
+			int iRank = bUseIgnoreList ? pRequest.GetInt("anthill_level", -1) : -1;
+			if (pMe != null && iRank >= 0 && iRank < pCosts.Count)
+				pMe.SetInt("gold", Math.Max(0, pMe.GetInt("gold") - Json.ToInt(pCosts[iRank])));
 			int iWanted = pRequest.GetInt("opponent_id");
 			if (iWanted > 0)
 				return TargetBase(pRequest, iWanted, true);
 			if (iWanted == TUTORIAL_OPPONENT_REQUEST)
-				return Ok(OpponentData(TutorialOpponent()));
+				return Ok(OpponentData(TutorialOpponent(), pMe));
 
 			HashSet<int> lIgnore = new HashSet<int>();
 			JsonArray pIgnore = bUseIgnoreList ? Json.Parse(pRequest.Get("ignore_list")) as JsonArray : null;
@@ -1009,7 +1138,7 @@ namespace GameServer
 				.ToList();
 			if (lCandidates.Count == 0)
 				return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
-			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)]));
+			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)], pMe));
 		}
 
 		/// <summary>Under a shield that has not run out (since + duration, Unix seconds).</summary>
@@ -1027,38 +1156,15 @@ namespace GameServer
 					return new Reply { m_iPassed = 0, m_pResult = new JsonObject { ["error"] = "ERROR_OPPONENT_NOT_FOUND" }.ToJsonString(Json.Options) };
 				return Fail(NO_DATA);
 			}
-			return Ok(bOpponent ? OpponentData(pTarget) : BaseData(pTarget));
+			return Ok(bOpponent ? OpponentData(pTarget, Me(pRequest)) : BaseData(pTarget));
 		}
 
-		JsonObject OpponentData(PlayerRecord pTarget)
+		/// <summary>The target's base to attack; "war_battle" 1 when the attack is a battle of a war.</summary>
+		JsonObject OpponentData(PlayerRecord pTarget, PlayerRecord pAttacker)
 		{
 			JsonObject pData = BaseData(pTarget);
-			pData["war_battle"] = 0;
+			pData["war_battle"] = WarBetween(pAttacker, pTarget) != null ? 1 : 0;
 			return pData;
-		}
-
-		Reply EnemyList(Request pRequest)
-		{
-			PlayerRecord pMe = Me(pRequest);
-			JsonArray pList = new JsonArray();
-			foreach (PlayerRecord pOther in m_pState.m_lPlayers.Values.Where(o => o != pMe).Skip(Math.Max(0, pRequest.GetInt("offset", 0))).Take(Math.Max(1, pRequest.GetInt("limit", 20))))
-			{
-				pList.Add(new JsonObject
-				{
-					["player_id"] = pOther.m_iId,
-					["player_name"] = pOther.Name,
-					["player_level"] = pOther.GetInt("level", 1),
-					["player_trophy"] = pOther.GetInt("throphies"),
-					["player_thorium"] = pOther.GetInt("gold"),
-					["player_nano"] = pOther.GetInt("elixir"),
-					["clan_name"] = Json.ToText(pOther.m_pInfo["clan_name"]) ?? string.Empty,
-					["guild_at_war"] = false,
-					["max_trophy"] = pOther.GetInt("throphies"),
-					["aux_time"] = 0,
-					["status"] = 0,
-				});
-			}
-			return OkJsonText(pList);
 		}
 
 		/// <summary>
@@ -1067,8 +1173,10 @@ namespace GameServer
 		/// the attacker and keeps the attacker's army and heroes and the defender's base; the
 		/// trophies change once, when the battle is finished, by the log's trophy result (the
 		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
-		/// it and the defender loses it, and gets the shield of the attack's stars. The answer holds the log id and the
-		/// attacker's player save, which the client takes over.
+		/// it and the defender loses it, and gets the shield of the attack's stars. A battle of a war
+		/// (WarBetween) takes nothing from the defender: its trophy result moves the war's points
+		/// instead. The answer holds the log id and the attacker's player save, which the client takes
+		/// over, and on the first save the battle's power-ups (a revenge's bullet is used then).
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
 		{
@@ -1079,9 +1187,14 @@ namespace GameServer
 
 			int iLogId = Json.ToInt(pLog["id"], -1);
 			AttackLogRecord pRecord;
+			JsonArray pPowerups = null;
 			if (iLogId <= 0 || !m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
+			{
 				pRecord = m_pState.CreateLog(pAttacker.m_iId, Json.ToInt(pLog["iDefenderPlayerId"], -1));
+				pPowerups = NewBattle(pAttacker, pLog);
+			}
 			PlayerRecord pDefender = m_pState.Find(pRecord.m_iDefenderId);
+			WarRecord pWar = WarBetween(pAttacker, pDefender);
 
 			int iGold = Math.Max(0, pRequest.GetInt("stolen_gold", 0));
 			int iElixir = Math.Max(0, pRequest.GetInt("stolen_elixir", 0));
@@ -1089,14 +1202,16 @@ namespace GameServer
 			int iMaxElixir = pRequest.GetInt("max_elixir", int.MaxValue);
 			pAttacker.SetInt("gold", Math.Min(pAttacker.GetInt("gold") + iGold, iMaxGold > 0 ? iMaxGold : int.MaxValue));
 			pAttacker.SetInt("elixir", Math.Min(pAttacker.GetInt("elixir") + iElixir, iMaxElixir > 0 ? iMaxElixir : int.MaxValue));
-			ApplyPending(pRequest, pAttacker);
 			Keep(ref pAttacker.m_sArmySave, pRequest.Get("army_json"));
 			Keep(ref pAttacker.m_sHeroSave, pRequest.Get("hero_json"));
 			Keep(ref pAttacker.m_sClanArmySave, pRequest.Get("clan_army_json"));
 			if (pDefender != null && pDefender != pAttacker)
 			{
-				pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
-				pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				if (pWar == null)
+				{
+					pDefender.SetInt("gold", Math.Max(0, pDefender.GetInt("gold") - iGold));
+					pDefender.SetInt("elixir", Math.Max(0, pDefender.GetInt("elixir") - iElixir));
+				}
 				Keep(ref pDefender.m_sBuildingSave, pRequest.Get("builds_json"));
 				Keep(ref pDefender.m_sDefendersSave, pRequest.Get("defenders_json"));
 				Keep(ref pDefender.m_sClanDefendersSave, pRequest.Get("clan_defenders_json"));
@@ -1106,9 +1221,12 @@ namespace GameServer
 			{
 				pRecord.m_bFinished = true;
 				int iTrophies = Json.ToInt(pLog["iTrophy"], 0);
-				pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
-				if (pDefender != null && pDefender != pAttacker)
+				if (pWar != null)
+					WarBattle(pWar, pRecord, pAttacker, iTrophies);
+				else
+					pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
+				if (pDefender != null && pDefender != pAttacker && pWar == null)
 				{
 					pDefender.SetInt("throphies", Math.Max(0, pDefender.GetInt("throphies") - iTrophies));
 					GiveDefeatShield(pDefender, Json.ToInt(pLog["iStars"], 0));
@@ -1116,7 +1234,11 @@ namespace GameServer
 			}
 
 			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
-			return Ok(new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) });
+			pRecord.m_pLog["war_attack"] = pWar != null;
+			JsonObject pResult = new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) };
+			if (pPowerups != null)
+				pResult["powerups"] = pPowerups;
+			return Ok(pResult);
 		}
 
 		/// <summary>
@@ -1196,16 +1318,9 @@ namespace GameServer
 			{
 				if (HasValue(pRequest.Get("replay")))
 					l.m_pLog["replay_path"] = pRequest.Get("replay");
-				RevengeDone(pRequest.GetInt("revenge_id"));
+				Avenge(l, pRequest);
 				return OkMsg();
 			});
-		}
-
-		void RevengeDone(int iLogId)
-		{
-			AttackLogRecord pRecord;
-			if (m_pState.m_lLogs.TryGetValue(iLogId, out pRecord))
-				pRecord.m_pLog["has_revenged"] = true;
 		}
 
 		/// <summary>The attacks the player received, newest first.</summary>
@@ -1221,15 +1336,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The mission's base: the one saved for that level (saveSinglePlayerMission), else the
-		/// server's own (ServerState.MISSION_BASES); with the player's progress, which holds the
+		/// The mission's base: the server's own (ServerState.MISSION_BASES); with the player's progress, which holds the
 		/// mission played (MissionData takes it as the current one), still to do when it is new.
 		/// </summary>
 		Reply MissionBase(PlayerRecord pPlayer, int iLevel)
 		{
 			string sBase;
-			if (!m_pState.m_lMissionBases.TryGetValue(iLevel, out sBase))
-				ServerState.MISSION_BASES.TryGetValue(iLevel, out sBase);
+			ServerState.MISSION_BASES.TryGetValue(iLevel, out sBase);
 			JsonArray pList = Json.Parse(pPlayer.m_sSpSave) as JsonArray ?? new JsonArray();
 			if (!pList.OfType<JsonObject>().Any(m => Json.ToInt(m["lv"], -1) == iLevel))
 				pList.Add(new JsonObject { ["lv"] = iLevel, ["st"] = 1, ["me"] = -1, ["at"] = 0 });
@@ -1269,8 +1382,8 @@ namespace GameServer
 			JsonObject pResult = new JsonObject
 			{
 				["attacks_received"] = iAttacks,
-				["league_data"] = new JsonArray(),
-				["whatshot"] = new JsonArray(),
+				["league_data"] = WhatsNewLeague(pPlayer),
+				["whatshot"] = WhatsHot(pPlayer),
 			};
 			string sDaily = Json.ToText(pPlayer.m_pInfo["daily_bonus"]);
 			if (!string.IsNullOrEmpty(sDaily))

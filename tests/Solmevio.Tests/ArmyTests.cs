@@ -123,6 +123,23 @@ namespace Solmevio.Tests
 			Assert.Equal(iNano - 2 * 25, Data().GetNano());
 		}
 
+		[Fact]
+		public void ATrainingLineLeftRunningIsStillThereAfterANewLogin()
+		{
+			BootAndDismiss();
+			TrainArmyPopup pPopup = OpenTrainPopup(BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory));
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			Card(pPopup, EnemyType.ENEMY_BEETLE).m_btnTrainUnit.InvokeAction();
+			pPopup.Close();
+			int iNano = Data().GetNano();
+
+			LeaveAndReturn();
+			NanoBotsFactory pFactory = BuildingsInfoManager.GetInstance().GetFirstBuilding<NanoBotsFactory>(BUILDING_TYPE.NanoBotsFactory);
+			Assert.True(pFactory.IsTraining());
+			Assert.Equal(2, pFactory.GetTrainingAmount() + Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iNano, Data().GetNano());
+		}
+
 		static TrainPopupItem Card(TrainArmyPopup pPopup, EnemyType eType)
 		{
 			return pPopup.GetOptionItem(System.Array.IndexOf(DorvenexUtility.GetEnemyTypesList(), eType));
@@ -441,11 +458,12 @@ namespace Solmevio.Tests
 			VeteranPopup pPopup = UIPopupManager.GetPopup<VeteranPopup>();
 			RunUntil(() => pPopup.IsOpen(), 100);
 			RunSeconds(0.5f);
-			// A player with no role yet sees what a veteran earns.
-			Assert.Equal(VeteranPopup.SECTION.PreVeteran, pPopup.GetCurrentSection());
-			Data().SetChatRoleInfo("RECRUIT");
-			pPopup.UpdateSection();
+			// A new player, his base short of the recruits' quests, is a newcomer; a player with no
+			// role sees what a veteran earns.
 			Assert.Equal(VeteranPopup.SECTION.NewComer, pPopup.GetCurrentSection());
+			Data().SetChatRoleInfo("NONE");
+			pPopup.UpdateSection();
+			Assert.Equal(VeteranPopup.SECTION.PreVeteran, pPopup.GetCurrentSection());
 			Data().SetChatRoleInfo("VETERAN");
 			pPopup.UpdateSection();
 			Assert.Equal(VeteranPopup.SECTION.Veteran, pPopup.GetCurrentSection());
