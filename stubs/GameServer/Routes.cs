@@ -588,10 +588,13 @@ namespace GameServer
 
 		/// <summary>
 		/// A purchase's price as the client's GetDataPrice reads it from the unit's data (its thorium
-		/// price, else nano, else crystals), taken down to 0 at most.
+		/// price, else nano, else crystals), taken down to 0 at most. Towers and traps are in
+		/// TowerConfigs, which the client reads with BuildingConfigs as one table.
 		/// </summary>
 		void ChargePrice(PlayerRecord pPlayer, string sFile, string sType, int iLevel)
 		{
+			if (m_pData.UnitMaxLevel(sFile, sType) < 0)
+				sFile = "TowerConfigs.xml";
 			foreach (string[] vPrice in new[] { new[] { "iPriceThorium", "gold" }, new[] { "iPriceNano", "elixir" }, new[] { "iPriceCash", "preemium_coins" } })
 			{
 				int iPrice = m_pData.UnitInt(sFile, sType, iLevel, vPrice[0]);

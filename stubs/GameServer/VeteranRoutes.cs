@@ -216,8 +216,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A graduated recruit collects his graduation (the rewards of the first Veteran level): he
-		/// is a veteran now, one more his veteran trained.
+		/// A graduated recruit collects his graduation (the rewards of the first Veteran level; the
+		/// answer holds his balances): he is a veteran now, one more his veteran trained.
 		/// </summary>
 		Reply CollectGraduation(Request pRequest)
 		{
@@ -229,7 +229,7 @@ namespace GameServer
 			m_lTrained[iMentor] = m_lTrained.GetValueOrDefault(iMentor) + 1;
 			GrantRewards(pRecruit, XmlRewards(VeteranRank(0)));
 			pRecruit.m_pInfo["chat_role"] = VETERAN_RANKS[0];
-			return Ok(new JsonObject { ["all_collected"] = false });
+			return Ok(Balance(pRecruit, new JsonObject { ["all_collected"] = false }));
 		}
 
 		/// <summary>A veteran who trained his next rank's recruits collects its rewards and rises to it.</summary>
@@ -241,7 +241,7 @@ namespace GameServer
 				return Ok(new JsonObject { ["all_collected"] = true });
 			GrantRewards(pVeteran, XmlRewards(pNext));
 			pVeteran.m_pInfo["chat_role"] = VETERAN_RANKS[Rank(ChatRole(pVeteran)) + 1];
-			return Ok(new JsonObject { ["all_collected"] = false });
+			return Ok(Balance(pVeteran, new JsonObject { ["all_collected"] = false }));
 		}
 	}
 }

@@ -311,8 +311,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A member of the losing side collects, once, his resources ("resources": the answer holds
-		/// his new thorium and oil) or a troop's mastery reward (its type: the answer holds the
+		/// A member of the losing side collects, once, his resources ("resources", up to his storage:
+		/// the answer holds his new thorium and oil) or a troop's mastery reward (its type: the answer holds the
 		/// troops, which the client adds to its army).
 		/// </summary>
 		Reply CollectLoserReward(Request pRequest)
@@ -328,8 +328,8 @@ namespace GameServer
 				JsonObject pAnswer = new JsonObject { ["type"] = sType };
 				if (sType == "resources" && pReward.ContainsKey("gold"))
 				{
-					p.SetInt("gold", p.GetInt("gold") + Json.ToInt(pReward["gold"]));
-					p.SetInt("elixir", p.GetInt("elixir") + Json.ToInt(pReward["elixir"]));
+					Credit(p, "gold", Json.ToInt(pReward["gold"]), Storage(p, "gold"));
+					Credit(p, "elixir", Json.ToInt(pReward["elixir"]), Storage(p, "elixir"));
 					pAnswer["thorium"] = p.GetInt("gold");
 					pAnswer["oil"] = p.GetInt("elixir");
 				}

@@ -461,6 +461,11 @@ namespace Solmevio.Tests
 			Assert.True(pMine.IsAlive());
 			Assert.Equal(BuildingState.READY, pMine.GetBuildingState());
 			Assert.Equal(fHealth, pHall.GetHealth());
+
+			// The server charged the mine's nano (TowerConfigs) as the game did.
+			int iNano = Data().GetNano();
+			Restart();
+			Assert.Equal(iNano, Data().GetNano());
 		}
 
 		[Fact]

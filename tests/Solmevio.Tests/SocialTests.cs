@@ -552,6 +552,7 @@ namespace Solmevio.Tests
 			GameTest.Tap(pSection, "OnClickCollect");
 			RunUntilReal(() => (string)ServerPlayer(Player.ID)["chat_role"] == "VETERAN", 10f);
 			Assert.Equal(iCrystals + 50, Json(ServerPlayer(Player.ID), "preemium_coins"));
+			RunUntilReal(() => Player.GetInstance().GetData().GetCash() == iCrystals + 50, 10f);
 			Assert.Equal(1, (int)pMentor.Call("RequestVeteranProfile")["player_data"]["recruits_trained"]);
 		}
 
@@ -851,9 +852,10 @@ namespace Solmevio.Tests
 			JsonObject pRewards = (JsonObject)JsonNode.Parse((string)pLoser["rewards_json"]);
 			Assert.Equal(5000, (int)pRewards["gold"]);
 			Assert.Equal(4, (int)pRewards["ENEMY_BEETLE_useCount"]);
-			int iGold = (int)ServerPlayer(pEnemyLeader.m_iId)["gold"];
+			// Up to his storage: the starting base's main hall holds 2000.
+			pEnemyLeader.Call("savePlayerProgress", "player_save", "{\"gold\":500}");
 			string[] vCollect = { "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "resources" };
-			Assert.Equal(iGold + 5000, (int)pEnemyLeader.CallJson("requestCollectWarReward", vCollect)["thorium"]);
+			Assert.Equal(2000, (int)pEnemyLeader.CallJson("requestCollectWarReward", vCollect)["thorium"]);
 			Assert.Equal(0, (int)pEnemyLeader.Send("requestCollectWarReward", vCollect)["passed"]);
 			Assert.Equal(5, (int)pEnemyLeader.CallJson("requestCollectWarReward", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "ENEMY_BEETLE")["troop_amount"]);
 		}
