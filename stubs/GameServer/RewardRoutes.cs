@@ -84,19 +84,20 @@ namespace GameServer
 
 		/// <summary>
 		/// Adds the resource rewards to the balances (Thorium to gold, Nano to elixir, Cash to
-		/// preemium_coins); units and heroes are the client's to add.
+		/// preemium_coins), up to the storages the client sends (pCaps); units and heroes are the
+		/// client's to add.
 		/// </summary>
-		static void GrantRewards(PlayerRecord pPlayer, IEnumerable<KeyValuePair<string, int>> lRewards)
+		void GrantRewards(PlayerRecord pPlayer, IEnumerable<KeyValuePair<string, int>> lRewards, JsonObject pCaps = null)
 		{
 			foreach (KeyValuePair<string, int> kvp in lRewards)
-				GrantResource(pPlayer, kvp.Key == "Cash" ? 0 : kvp.Key == "Thorium" ? 1 : kvp.Key == "Nano" ? 2 : -1, kvp.Value, null);
+				GrantResource(pPlayer, kvp.Key == "Cash" ? 0 : kvp.Key == "Thorium" ? 1 : kvp.Key == "Nano" ? 2 : -1, kvp.Value, pCaps);
 		}
 
 		/// <summary>
 		/// Adds rewards as LoginRewardInfo reads them ({"type": "crystal", "gold" or "elixir",
 		/// "data": the amount}) to the balances.
 		/// </summary>
-		static void GrantRewards(PlayerRecord pPlayer, JsonArray vRewards)
+		void GrantRewards(PlayerRecord pPlayer, JsonArray vRewards)
 		{
 			foreach (JsonNode pReward in vRewards ?? new JsonArray())
 			{
@@ -172,17 +173,18 @@ namespace GameServer
 
 		/// <summary>
 		/// Adds an amount of 0 gems (preemium_coins), 1 thorium (gold, capped by "mg") or 2 oil
-		/// (elixir, capped by "me").
+		/// (elixir, capped by "me"); without those caps, by the storage of his saved base, as the
+		/// game caps what it shows.
 		/// </summary>
-		static void GrantResource(PlayerRecord pPlayer, int iType, int iAmount, JsonObject pCaps)
+		void GrantResource(PlayerRecord pPlayer, int iType, int iAmount, JsonObject pCaps)
 		{
 			string sKey = iType == 0 ? "preemium_coins" : iType == 1 ? "gold" : iType == 2 ? "elixir" : null;
 			if (sKey == null)
 				return;
 			int iValue = pPlayer.GetInt(sKey) + iAmount;
 			string sCap = iType == 1 ? "mg" : iType == 2 ? "me" : null;
-			if (sCap != null && pCaps != null && pCaps.ContainsKey(sCap))
-				iValue = Math.Min(iValue, Math.Max(pPlayer.GetInt(sKey), Json.ToInt(pCaps[sCap], iValue)));
+			if (sCap != null)
+				iValue = Math.Min(iValue, Math.Max(pPlayer.GetInt(sKey), pCaps != null && pCaps.ContainsKey(sCap) ? Json.ToInt(pCaps[sCap], iValue) : Storage(pPlayer, sKey)));
 			pPlayer.SetInt(sKey, iValue);
 		}
 		#endregion
@@ -217,7 +219,7 @@ namespace GameServer
 		/// <summary>
 		/// A login reward collected ("data": {"id", "co": true, "gr"}): the daily reward handed out
 		/// at login, or the time reward whose window is open now, each once; its resources are
-		/// added to the balances.
+		/// added to the balances, up to the storages sent ("storages": mg, me).
 		/// </summary>
 		Reply UpdateBonus(Request pRequest, string sKey)
 		{
@@ -240,7 +242,7 @@ namespace GameServer
 				}
 				if (pReward == null || bClaimed || pData == null || !Json.ToBool(pData["co"]))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
-				GrantRewards(p, XmlRewards(pReward));
+				GrantRewards(p, XmlRewards(pReward), Json.Parse(pRequest.Get("storages")) as JsonObject);
 				p.m_pInfo[sKey] = sData;
 				JsonObject pResult = Balance(p, new JsonObject { ["msg"] = SUCCESS });
 				pResult["group"] = Json.ToInt(pData["gr"], -1);

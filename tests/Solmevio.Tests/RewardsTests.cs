@@ -211,6 +211,9 @@ namespace Solmevio.Tests
 			LoginRewardData pDay = GameDataReader.GetDailyReward(1);
 			LoginRewardData pTime = LoginTimeReward.GetInstance().GetCurrentEvent();
 			Assert.NotNull(pTime);
+			// The thorium near the storage's top, in the game and on the server.
+			Data.SetThorium(Data.GetMaximumThorium() - 100);
+			Call(Scenes.ServerList[0], "savePlayerProgress", "player_id", Player.ID.ToString(), "player_save", "{\"gold\":" + Data.GetThorium() + "}");
 			int iThorium = Data.GetThorium(), iNano = Data.GetNano(), iCash = Data.GetCash();
 
 			string[] vShown = ClosePopups(p =>
@@ -225,6 +228,7 @@ namespace Solmevio.Tests
 			int[] vGiven = new int[3];
 			foreach (LoginRewardInfo pReward in pDay.GetRewards().Concat(pTime.GetRewards()))
 				vGiven[pReward.GetRewardEnum<RESOURCE_TYPE>() == RESOURCE_TYPE.Thorium ? 0 : pReward.GetRewardEnum<RESOURCE_TYPE>() == RESOURCE_TYPE.Nano ? 1 : 2] += pReward.GetAmount();
+			vGiven[0] = System.Math.Min(vGiven[0], 100);
 			Assert.Equal(new[] { iThorium + vGiven[0], iNano + vGiven[1], iCash + vGiven[2] }, new[] { Data.GetThorium(), Data.GetNano(), Data.GetCash() });
 			Assert.False(LoginDailyReward.GetInstance().HasReward());
 
@@ -235,6 +239,7 @@ namespace Solmevio.Tests
 			Assert.DoesNotContain("LoginDailyRewardPopup", ClosePopups());
 			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().UpdateDailyBonusData(DorvenexUtility.GetLoginRewardJson(1, true, null), h)));
 			Assert.Equal(iThorium + vGiven[0], Data.GetThorium());
+			Assert.Equal(iThorium + vGiven[0], (int)JsonNode.Parse((string)Call(Scenes.ServerList[0], "requestPlayerSaveData", "player_id", Player.ID.ToString()))["gold"]);
 		}
 
 		[Fact]
