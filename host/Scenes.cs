@@ -124,6 +124,7 @@ public static partial class Scenes
 			pPool.m_PoolName = "HealthBarPool";
 			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(HealthBarView).Name, typeof(GameObject)));
 		};
+		BasePrefabs();
 	}
 
 	/// <summary>
@@ -229,6 +230,7 @@ public static partial class Scenes
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
 				SocialReportPopupParts();
+				BasePopupParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -386,6 +388,7 @@ public static partial class Scenes
 		{ BUILDING_TYPE.SplashTower, typeof(BaseTower) },
 		{ BUILDING_TYPE.ChainTower, typeof(BaseTower) },
 		{ BUILDING_TYPE.AntiAirTower, typeof(BaseTower) },
+		{ BUILDING_TYPE.Barrier, typeof(BaseTower) },
 		{ BUILDING_TYPE.GroundTrap, typeof(TrapMine) },
 		{ BUILDING_TYPE.SlowTrap, typeof(TrapGlue) },
 		{ BUILDING_TYPE.HeroHoldTrap, typeof(TrapCage) },

@@ -833,6 +833,16 @@ public class BaseTower : BaseBuilding, IBulletShooter
                 SetAttackBehaviour(attackBehaviour);
             }
         }
+
+        // A barrier joins the walls beside it, as a warehouse gets its capacity view.
+        if (Application.isPlaying && IsBarrier())
+        {
+            if (m_pViewBehaviour == null || m_pViewBehaviour.GetType() != typeof(WallConnectBehaviour))
+            {
+                m_pViewBehaviour = new WallConnectBehaviour();
+                m_pViewBehaviour.SetOwner(this);
+            }
+        }
         UpdatePriorityType(pData);
     }
 

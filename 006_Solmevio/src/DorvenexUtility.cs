@@ -1760,8 +1760,9 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// When the hero is tired, opens the coffee shop (pOnContinue is not called) and returns true;
-	/// false when the hero can fight.
+	/// When the hero is tired, offers to wake it now for the crystals of its rest left (the rest
+	/// speed-up, HeroDataController.TryRestHero; pOnContinue is not called) and returns true; false
+	/// when the hero can fight.
 	/// </summary>
 	public static bool IsHeroTired(HeroType eHero, CommonDefs.SimpleCommand pOnContinue = null)
 	{
@@ -1771,7 +1772,10 @@ public static class DorvenexUtility
 		if (pInfo == null || !pInfo.IsTired() || pInfo.IsIgnoreTiredEnabled())
 			return false;
 
-		UIPopupManager.OpenPopup<CoffeePurchasePopup>();
+		GenericPopup pPopup = GenericPopup.Spawn();
+		pPopup.SetConfirmResource(RESOURCE_TYPE.Cash);
+		pPopup.ShowConfirm(Lokaki.GetText(1867), Lokaki.GetText(1862), delegate { HeroDataController.TryRestHero(eHero); },
+			UtilityScript.ThousandFormat(HeroDataController.CalcHeroSpeedupPrice(pInfo), false));
 		return true;
 	}
 

@@ -473,6 +473,8 @@ public class HeroesHallPopup : BaseSelectHeroPopup
         }
         m_iCurrentSkillPoints = iSkillPoints;
         SetSkillLabel();
+        // The reset skills are saved as an upgrade's are.
+        Player.SerializeHero();
         OnClickNotification("Reset confirm");
     }
     

@@ -659,7 +659,7 @@ public class ManagementInputReceiver : BaseInputReceiver
                     // After clearing the old move state, this re-enters with the new building so
                     // the normal selection branch runs. Otherwise the selection is emptied
                     // directly.
-                    if (GetSelectedBuilding() != oldBuilding && pNewBuilding != null)
+                    if (pNewBuilding != oldBuilding && pNewBuilding != null)
                     {
                         SetSelectedBuilding(pNewBuilding);
                     }

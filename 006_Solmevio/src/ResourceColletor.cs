@@ -808,7 +808,7 @@ public class ResourceColletor : BaseBuilding, IStealableBuilding, IBoostable, IC
 
 	public void SetBoostFactor(float fFactor, long iDuration)
 	{
-		SetBoostFactor (fFactor, iDuration, false);
+		SetBoostFactor (fFactor, iDuration, true);
 	}
 
 	public void SetBoostFactor(float fFactor, long iDuration, bool bStart)

@@ -210,7 +210,7 @@ namespace GameServer
 			t["updateDailyBonusData"] = r => UpdateBonus(r, "daily_bonus");
 			t["updateTimeBonusData"] = r => UpdateBonus(r, "time_bonus");
 			t["requestDailyBonusData"] = r => WithMe(r, p => { RollDailyBonus(p); return OkText(Json.ToText(p.m_pInfo["daily_bonus"]) ?? string.Empty); });
-			t["ProcessRestHeroSpeedup"] = r => WithMe(r, p => { Keep(ref p.m_sHeroSave, r.Get("hero_save")); return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave })); });
+			t["ProcessRestHeroSpeedup"] = RestHeroSpeedUp;
 			t["updateUserOffer"] = UpdateUserOffer;
 
 			// Spending and resources (the client keeps its own balances: DSSO 0).
@@ -749,6 +749,8 @@ namespace GameServer
 					sRefused = BuyHeroBoost(p, pResult);
 				else if (sClass == "HERO_SKIN")
 					sRefused = BuySkin(p, sClass, pRequest.Get("item_type"), iLevel);
+				else if (sClass == "BuildingBoost")
+					sRefused = BuyBuildingBoost(p, pRequest.Get("item_type"), iLevel, pResult);
 				if (sRefused != null)
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
 				Balance(p, pResult);

@@ -8,7 +8,7 @@ namespace Solmevio.Tests
 	/// The army: training troops and defenders, research, heroes, VIP and veterans, driven through
 	/// the game's screens as a player's taps drive them.
 	/// </summary>
-	public class ArmyTests : GameTest
+	public partial class ArmyTests : GameTest
 	{
 		#region Player's hands
 

@@ -9,7 +9,7 @@ namespace Solmevio.Tests
 	/// The player's base: building from the shop, upgrading and finishing now, collecting resources,
 	/// workers and trash, shields; driven from the boot through the menus' handlers as taps would.
 	/// </summary>
-	public class BaseTests : GameTest
+	public partial class BaseTests : GameTest
 	{
 		#region Taps
 
@@ -252,6 +252,8 @@ namespace Solmevio.Tests
 			Tap(Menu(), "OnClickUpgrade");
 			BuildUpgradePopup pPopup = UIPopupManager.GetPopup<BuildUpgradePopup>();
 			RunUntil(() => pPopup.IsOpen() && !pPopup.IsAnimating());
+			// It lists what the next level unlocks.
+			Assert.True(Field<UIScrollList>(pPopup, "m_scrollUnlockList").Count > 0);
 			Tap(pPopup, "OnClickUpgrade");
 			RunUntil(() => pHall.IsUpgrading() && !UIManager.instance.IsInputLocked(), 200);
 			Assert.Equal(iThorium - Price(BUILDING_TYPE.MainHall, 1, RESOURCE_TYPE.Thorium), Data().GetThorium());

@@ -11,7 +11,7 @@ namespace Solmevio.Tests
 	/// drops a tap on the ground makes, the hero's skills, the towers and traps, the end popup) back
 	/// to the base, against the server stand-in.
 	/// </summary>
-	public class BattleTests : GameTest
+	public partial class BattleTests : GameTest
 	{
 		/// <summary>
 		/// A server of its own, so that the opponent a find match gets is the player the test made.
