@@ -833,16 +833,6 @@ public class BaseTower : BaseBuilding, IBulletShooter
                 SetAttackBehaviour(attackBehaviour);
             }
         }
-
-        // A barrier joins the walls beside it, as a warehouse gets its capacity view.
-        if (Application.isPlaying && IsBarrier())
-        {
-            if (m_pViewBehaviour == null || m_pViewBehaviour.GetType() != typeof(WallConnectBehaviour))
-            {
-                m_pViewBehaviour = new WallConnectBehaviour();
-                m_pViewBehaviour.SetOwner(this);
-            }
-        }
         UpdatePriorityType(pData);
     }
 
@@ -909,6 +899,17 @@ public class BaseTower : BaseBuilding, IBulletShooter
     protected override void SetModelAsset(int iLevel)
     {
         base.SetModelAsset(iLevel);
+
+        // A barrier with its model joins the walls beside it (in a fight, its collider takes the
+        // model's), as a warehouse gets its capacity view.
+        if (Application.isPlaying && IsBarrier() && iLevel != -1 && m_pBuildingModel != null)
+        {
+            if (m_pViewBehaviour == null || m_pViewBehaviour.GetType() != typeof(WallConnectBehaviour))
+            {
+                m_pViewBehaviour = new WallConnectBehaviour();
+                m_pViewBehaviour.SetOwner(this);
+            }
+        }
 
         // A tower model carries its own gun, so a separate gun model is spawned only for plain
         // building models of this tower's type.
