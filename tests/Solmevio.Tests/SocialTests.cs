@@ -199,12 +199,14 @@ namespace Solmevio.Tests
 			Frames(30);
 		}
 
-		static ClanMenuPopup CreateClan(string sName, string sDescription)
+		/// <summary>A clan founded from the clan menu; join type 1 lets anyone in, 2 by request.</summary>
+		static ClanMenuPopup CreateClan(string sName, string sDescription, int iJoinType = 1)
 		{
 			ClanMenuPopup pMenu = OpenClanMenu();
 			Tap(pMenu.GetNotInClanScreenItem(), "m_btnCreateClan");
 			Assert.Equal(ClanMenuPopup.ClanMenuView.Management, pMenu.CurrentView);
 			ClanManagement pManagement = pMenu.GetManagementScreenItem();
+			Tap(Field<UIButton>(Field<ClanCheckBoxItem[]>(pManagement, "m_CheckItems")[iJoinType - 1], "m_CheckInputProxy"));
 			Field<UITextField>(pManagement, "m_txtfieldClanName").Text = sName;
 			Field<UITextField>(pManagement, "m_txtfieldClanDescription").Text = sDescription;
 			Tap(pManagement, "m_btnSave");
@@ -322,6 +324,26 @@ namespace Solmevio.Tests
 			Assert.Equal(0, (int)new OtherPlayer(Player.ID).Send("joinClan", "clan_id", iOpen.ToString())["passed"]);
 		}
 
+		[Fact]
+		public void TheLeaderLetsInAPlayerWhoAskedFromTheRequestsOfTheManagementScreen()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Askers"), string.Empty, 2);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			OtherPlayer pAsker = new OtherPlayer("Asker");
+			Assert.Equal("0", (string)pAsker.Call("joinClan", "clan_id", iClan.ToString()));
+
+			Tap(pMenu.GetClanScreenItem(), "m_btnManageClan");
+			UIScrollList pRequests = Field<UIScrollList>(pMenu.GetManagementScreenItem(), "m_scrollRequests");
+			RunUntilReal(() => pRequests.Count == 1, 10f);
+			ClanRequestInfoItem pRow = pRequests.GetItem(0).gameObject.GetComponent<ClanRequestInfoItem>();
+			Assert.Equal("Asker", Field<SpriteText>(pRow, "m_lblPlayerName").Text);
+			Tap(pRow, "m_btnAccept", 60);
+			Assert.Equal(iClan, (int)ServerPlayer(pAsker.m_iId)["clan_id"]);
+			Assert.Equal(2, ServerClan(iClan)["members"].AsArray().Count);
+		}
+
 		static MemberInfoItem MemberRow(ClanMenuPopup pMenu, int iPlayerId)
 		{
 			UIScrollList pList = Field<UIScrollList>(pMenu.GetClanScreenItem(), "m_scrollMembersInfo");
@@ -371,7 +393,7 @@ namespace Solmevio.Tests
 			Assert.Equal(-1, (int)ServerPlayer(pBob.m_iId)["clan_id"]);
 		}
 
-		/// <summary>Taps a tab of the clan menu (0 clan, 1 bank, 2 war).</summary>
+		/// <summary>Taps a tab of the clan menu (0 clan, 1 bank, 2 war, 3 war scores).</summary>
 		static void ClanTab(ClanMenuPopup pMenu, int iTab)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
@@ -453,6 +475,83 @@ namespace Solmevio.Tests
 			Assert.Equal("On my way", (string)pWriter.Call("requestMessageContent", "message_id", ((int)pAnswer["id"]).ToString())["message"]);
 		}
 
+		/// <summary>The one row of the report popup's social tab, once it is listed.</summary>
+		static ReportSocialItem SocialRow()
+		{
+			SocialReportPopup pReport = OpenFromMenu<SocialReportPopup>("OnClickReport");
+			Press(pReport.m_spriteVisitorTab);
+			UIScrollList pList = Field<UIScrollList>(pReport, "m_pScrollList");
+			RunUntilReal(() => pList.Count == 1, 10f);
+			Frames(10);
+			return pList.GetItem(0).gameObject.GetComponent<ReportSocialItem>();
+		}
+
+		[Fact]
+		public void AClanInviteIsListedInTheSocialReportAndTakingItJoinsTheClan()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Inviter");
+			int iClan = pLeader.CreateClan(UniqueName("Inviters"));
+			BootToBase();
+			pLeader.Call("inviteClanMember", "member_id", Player.ID.ToString());
+
+			ReportSocialItem pRow = SocialRow();
+			Assert.Equal("Inviter", pRow.m_lblPlayerName.Text);
+			GameTest.Tap(pRow, "OnClickAccept");
+			RunUntilReal(() => Player.GetInstance().GetData().GetClanId() == iClan, 10f);
+			Assert.Equal(iClan, (int)ServerPlayer(Player.ID)["clan_id"]);
+			Assert.Empty(new OtherPlayer(Player.ID).Call("socialPendingRequestsList").AsArray());
+		}
+
+		[Fact]
+		public void AFriendRequestIsListedInTheSocialReportAndTakingItMakesThemFriends()
+		{
+			BootToBase();
+			OtherPlayer pBuddy = new OtherPlayer("Buddy");
+			pBuddy.Call("addFriend", "friend_id", Player.ID.ToString());
+			Assert.Empty(pBuddy.Call("loadFriendList").AsArray());
+
+			ReportSocialItem pRow = SocialRow();
+			Assert.Equal("Buddy", pRow.m_lblPlayerName.Text);
+			GameTest.Tap(pRow, "OnClickAccept");
+			RunUntilReal(() => FriendsManager.Instance.IsFriend(pBuddy.m_iId), 10f);
+			Assert.Equal(Player.ID, (int)Assert.Single(pBuddy.Call("loadFriendList").AsArray())["id"]);
+		}
+
+		/// <summary>A base that does every recruit quest of VeteranSystemConfigs.</summary>
+		const string QUESTS_BASE = "{\"a\":{\"eBuildingType\":\"ResearchCenter\",\"iLevel\":0},\"b\":{\"eBuildingType\":\"NanoBotsFactory\",\"iLevel\":2},\"c\":{\"eBuildingType\":\"HeroesHall\",\"iLevel\":1}}";
+
+		[Fact]
+		public void AVeteransOfferTakenFromTheSocialReportMakesTheNewcomerHisRecruitUntilHeGraduates()
+		{
+			BootToBase();
+			OtherPlayer pMentor = new OtherPlayer("Mentor");
+			pMentor.Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			Assert.Equal("RECRUIT", Player.GetInstance().GetData().GetChatRoleInfo().GetName());
+			pMentor.Call("ProcessVSRequest", "recipient_id", Player.ID.ToString(), "type", ((int)ServerMessageType.VSYSTEM_VETERAN_RECRUIT).ToString());
+
+			// Taken: the veteran popup shows the recruit his veteran.
+			ReportSocialItem pRow = SocialRow();
+			Assert.Equal("Mentor", pRow.m_lblPlayerName.Text);
+			GameTest.Tap(pRow, "OnClickAccept");
+			VeteranPopup pPopup = WaitForPopup<VeteranPopup>();
+			Assert.Equal(VeteranPopup.SECTION.Recruit, pPopup.GetCurrentSection());
+			VeteranPopupSectionBase pSection = Field<VeteranPopupSectionBase[]>(pPopup, "m_vSection")[(int)VeteranPopup.SECTION.Recruit];
+			VeteranPlayerDataView pMentorView = Field<VeteranPlayerDataView>(pSection, "m_pVeteranPlayerDataView");
+			RunUntilReal(() => pMentorView.GetVeteranPlayerData() != null, 10f);
+			Assert.Equal("Mentor", pMentorView.GetVeteranPlayerData().GetName());
+
+			// Graduated once his base does the quests, he collects his graduation and is a veteran.
+			OtherPlayer pMe = new OtherPlayer(Player.ID);
+			Assert.False((bool)pMentor.Call("ProcessRecruitGraduation", "recruit_id", Player.ID.ToString()));
+			pMe.Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			Assert.True((bool)pMentor.Call("ProcessRecruitGraduation", "recruit_id", Player.ID.ToString()));
+			int iCrystals = Json(ServerPlayer(Player.ID), "preemium_coins");
+			GameTest.Tap(pSection, "OnClickCollect");
+			RunUntilReal(() => (string)ServerPlayer(Player.ID)["chat_role"] == "VETERAN", 10f);
+			Assert.Equal(iCrystals + 50, Json(ServerPlayer(Player.ID), "preemium_coins"));
+			Assert.Equal(1, (int)pMentor.Call("RequestVeteranProfile")["player_data"]["recruits_trained"]);
+		}
+
 		static void Press(AutoSpriteControlBase pControl, int iFrames = 30)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
@@ -500,6 +599,7 @@ namespace Solmevio.Tests
 			pTop.CreateClan(sClan);
 			BootToBase();
 			pFriend.Call("addFriend", "friend_id", Player.ID.ToString());
+			new OtherPlayer(Player.ID).Call("addFriend", "friend_id", pFriend.m_iId.ToString());
 
 			LeaderboardPopup pBoard = OpenFromMenu<LeaderboardPopup>("OnClickLeaderBoard");
 			UITiledSprite[] vTabs = Field<UITiledSprite[]>(pBoard, "m_Tabs");
@@ -529,6 +629,39 @@ namespace Solmevio.Tests
 			TournamentWinnerItem[] vWinners = Field<TournamentWinnerItem[]>(pTournament, "m_vWinners");
 			RunUntilReal(() => vWinners[0].gameObject.activeSelf, 10f);
 			Assert.Equal(sClan, Field<SpriteText>(vWinners[0], "m_lblClanName").Text);
+		}
+
+		[Fact]
+		public void TheWelcomeScreenOnArrivalShowsWhatIsHotTheClansLeagueAndTheFriendsRanking()
+		{
+			OtherPlayer pHerald = new OtherPlayer("Herald");
+			string sClan = UniqueName("Newsclan");
+			int iClan = pHerald.CreateClan(sClan);
+			BootToBase();
+			new OtherPlayer(Player.ID).Call("joinClan", "clan_id", iClan.ToString());
+			pHerald.Call("addFriend", "friend_id", Player.ID.ToString());
+			new OtherPlayer(Player.ID).Call("addFriend", "friend_id", pHerald.m_iId.ToString());
+			pHerald.Call("sendMessage", "msg_type", "1", "title", "News", "message", "Read me", "recipient_list", "[" + Player.ID + "]");
+
+			// The same device comes back: a new session opens with the welcome screen.
+			ClearGame();
+			BootToBase();
+			RunUntilReal(() =>
+			{
+				// What opens before it (the privacy notice) is closed, as a player does.
+				UIPopup pCurrent = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pCurrent != null && !(pCurrent is WelcomeScreenPopup) && pCurrent.IsOpen() && !pCurrent.IsAnimating())
+					pCurrent.Close();
+				return IsOpen<WelcomeScreenPopup>();
+			}, 20f);
+			WelcomeScreenPopup pWelcome = UIPopupManager.GetPopup<WelcomeScreenPopup>(true);
+			UIScrollList pRanking = Field<UIScrollList>(pWelcome, "m_scrollRanking");
+			RunUntilReal(() => pRanking.Count > 0, 10f);
+			Assert.Matches("You have .*1.* unread messages.", Field<SpriteTextBase>(pWelcome, "m_labelWhatsHotDescription").Text);
+			Assert.Contains(sClan, Rows<WelcomeScreenRankingItemView>(pRanking, "m_labelName"));
+
+			GameTest.Tap(pWelcome, "OnClickRankingFriends");
+			RunUntilReal(() => System.Array.IndexOf(Rows<WelcomeScreenRankingItemView>(pRanking, "m_labelName"), "Herald") >= 0, 10f);
 		}
 
 		/// <summary>
@@ -606,6 +739,122 @@ namespace Solmevio.Tests
 			Assert.Equal(0, (int)ServerClan(iClan)["current_balance"]);
 		}
 
+		[Fact]
+		public void AWarDeclaredOnTheClanIsTakenFoughtAndItsWinnersCollectTheirPrizeOnce()
+		{
+			BootToBase();
+			GrowBaseForAClan();
+			ClanMenuPopup pMenu = CreateClan(UniqueName("Victors"), string.Empty);
+			int iClan = Player.GetInstance().GetData().GetClanId();
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			int iEnemy = pEnemyLeader.CreateClan(UniqueName("Losers"));
+			ReadyForWar(iEnemy);
+			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
+			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
+
+			// The war requests: the declaration's row, picked and accepted.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarReady, 10f);
+			Tap(pMenu.GetClanScreenItem(), "m_btnWarRequests");
+			ClanWarRequestsPopup pRequests = WaitForPopup<ClanWarRequestsPopup>();
+			UIScrollList pRows = Field<UIScrollList>(pRequests, "m_pScrollList");
+			RunUntilReal(() => pRows.Count == 1, 10f);
+			POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.RELEASE };
+			Field<UITiledSprite>(pRows.GetItem(0).gameObject.GetComponent<WarRequestItem>(), "m_imgBackground").OnInput(ref ptr);
+			GameTest.Tap(pRequests, "OnClickAccept");
+			UIPopupManager.GetInstance().CloseAllPopups();
+			OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarParticipant, 10f);
+
+			// A war battle from the war list: the enemy leader's base, taken.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			Frames(30);
+			FindMatchPopup pFind = BattleTests.OpenFindMatch();
+			GameTest.Tap(pFind, "OnClickWarEnemies");
+			UIScrollList pEnemies = Field<UIScrollList>(pFind, "m_pEnemyScrollList");
+			System.Func<FindMatchEnemyViewItem> delLeaderRow = () => Enumerable.Range(0, pEnemies.Count).Select(i => pEnemies.GetItem(i).gameObject.GetComponent<FindMatchEnemyViewItem>()).FirstOrDefault(v => v.GetData().GetPlayerId() == pEnemyLeader.m_iId);
+			RunUntilReal(() => delLeaderRow() != null, 10f);
+			Frames(30);
+			TapControl(delLeaderRow());
+			GameTest.Tap(pFind, "OnClickAttackSelected");
+			BattleTests.WaitBattleScene();
+			Assert.True(BattleInspector.GetInstance().IsWarBattle());
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			BattleTests.TapGround(new Vector3(-30f, 0f, 30f));
+			RunUntil(() => UIPopupManager.GetPopup<ClanWarVictoryPopup>(true) != null && UIPopupManager.GetPopup<ClanWarVictoryPopup>(true).IsOpen(), 6000);
+			int iSugar = BattleInspector.GetInstance().GetThrophyAmount();
+			BattleTests.WaitInput();
+			GameTest.Tap(UIPopupManager.GetPopup<ClanWarVictoryPopup>(true), "OnClickContinue");
+			BattleTests.WaitBase();
+			OtherPlayer pMe = new OtherPlayer(Player.ID);
+			JsonObject pWar = (JsonObject)pMe.Call("requestWarTabInfo");
+			Assert.True(iSugar > 1);
+			Assert.Equal(3000 + iSugar, (int)pWar["clan_points"]);
+			Assert.Equal(3000 - iSugar, (int)pWar["enemy_clan_points"]);
+
+			// The war tab lists the attack; the scores tab ranks its sugar first, with the titles it won.
+			pMenu = OpenClanMenu();
+			ClanTab(pMenu, 2);
+			UIScrollList pReports = Field<UIScrollList>(Field<object>(pMenu.GetComponentInChildren<ClanWarScreen>(), "m_AtWar"), "m_ScrollList");
+			RunUntilReal(() => pReports.Count == 1, 10f);
+			ClanWarReportInfoItem pReport = pReports.GetItem(0).gameObject.GetComponent<ClanWarReportInfoItem>();
+			Assert.Equal(Player.GetInstance().GetData().GetName(), Field<SpriteText>(pReport, "m_lblAllyName").Text);
+			Assert.Equal("+" + iSugar, Field<SpriteText>(pReport, "m_lblAllySugarWonAmount").Text);
+			ClanTab(pMenu, 3);
+			ClanWarScores pScores = pMenu.GetComponentInChildren<ClanWarScores>();
+			UIScrollList pScoreRows = Field<UIScrollList>(pScores, "m_scrollList");
+			int iMembers = Json(GameServerDefs(), "MIN_CWM") + 1;
+			RunUntilReal(() => pScoreRows.Count == iMembers, 10f);
+			ClanWarScoresItem pFirst = pScoreRows.GetItem(0).gameObject.GetComponent<ClanWarScoresItem>();
+			Assert.Equal(Player.GetInstance().GetData().GetName(), Field<SpriteText>(pFirst, "m_lblPlayerName").Text);
+			Assert.Equal((1 << 1) | (1 << 2) | (1 << 5), pFirst.BonusFlag);
+
+			// A member of the other side wins one sugar back with beetles; then the war's day is over.
+			int iMember = ServerClan(iClan)["members"].AsArray().Select(m => (int)m["player"]["id"]).First(i => i != Player.ID);
+			JsonObject pLog = new JsonObject { ["iDefenderPlayerId"] = iMember, ["iTrophy"] = 1, ["iStars"] = 1, ["bAttackerWon"] = "True", ["sArmy"] = "{\"ENEMY_BEETLE\":[{\"iLevel\":0,\"iCount\":4}]}" };
+			pEnemyLeader.Call("saveAttackLog", "attack_log", pLog.ToJsonString(), "battle_finished", "True");
+			System.Func<long> delClock = GameServer.ServerState.Clock;
+			GameServer.ServerState.Clock = () => delClock() + 86400;
+
+			// The winners: the result shows, its continue offers the player's prize, collected once.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			pMenu = OpenClanMenu();
+			ClanTab(pMenu, 2);
+			JsonObject pMine = (JsonObject)JsonNode.Parse((string)pMe.Call("requestWarTabInfo")["prize_list"]).AsArray().First(m => (int)m["id"] == Player.ID);
+			int iPrize = (int)pMine["normal_prize"] + (int)pMine["bonus_prize"];
+			// An equal share of both banks, and the bonuses of aggressive, scorer and recordist.
+			int iShare = 6000 / iMembers;
+			Assert.Equal(iShare + (int)(iShare * 0.2f) + (int)(iShare * 0.15f) + (int)(iShare * 0.1f), iPrize);
+			WarWinPopup pWin = WaitForPopup<WarWinPopup>();
+			int iThorium = Player.GetInstance().GetData().GetThorium();
+			Tap(pWin, "m_btnContinue");
+			ClanWarResultRewardPopup pReward = WaitForPopup<ClanWarResultRewardPopup>();
+			Assert.Equal(UtilityScript.ThousandFormat(iPrize), Field<SpriteText>(pReward, "m_lblRewardValue").Text);
+			Tap(pReward, "m_btnCollect", 60);
+			Assert.Equal(System.Math.Min(iThorium + iPrize, Player.GetInstance().GetData().GetMaximumThorium()), Player.GetInstance().GetData().GetThorium());
+			Assert.Equal(0, (int)pMe.Send("collectWarReward", "data", "{}")["passed"]);
+			UIPopupManager.GetInstance().CloseAllPopups();
+			ClanTab(OpenClanMenu(), 3);
+			UIScrollList pPrizeRows = Field<UIScrollList>(pScores, "m_scrollPrizeList");
+			RunUntilReal(() => pPrizeRows.Count == iMembers, 10f);
+			Assert.Equal(iPrize.ToString(), Field<SpriteText>(pPrizeRows.GetItem(0).gameObject.GetComponent<ClanWarResultInfoItem>(), "m_lblRewardValue").Text);
+
+			// The losers: the one who won sugar back has the top, attacks, sugar and victories rewards
+			// and the beetles' mastery, each collected once.
+			JsonNode pLoser = pEnemyLeader.CallJson("requestLoserPrizeList", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString())["prize_list"].AsArray().First(m => (int)m["id"] == pEnemyLeader.m_iId);
+			JsonObject pRewards = (JsonObject)JsonNode.Parse((string)pLoser["rewards_json"]);
+			Assert.Equal(5000, (int)pRewards["gold"]);
+			Assert.Equal(4, (int)pRewards["ENEMY_BEETLE_useCount"]);
+			int iGold = (int)ServerPlayer(pEnemyLeader.m_iId)["gold"];
+			string[] vCollect = { "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "resources" };
+			Assert.Equal(iGold + 5000, (int)pEnemyLeader.CallJson("requestCollectWarReward", vCollect)["thorium"]);
+			Assert.Equal(0, (int)pEnemyLeader.Send("requestCollectWarReward", vCollect)["passed"]);
+			Assert.Equal(5, (int)pEnemyLeader.CallJson("requestCollectWarReward", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "ENEMY_BEETLE")["troop_amount"]);
+		}
+
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
 		class OtherChatClient
 		{
@@ -624,7 +873,7 @@ namespace Solmevio.Tests
 					m_lReceived.Add(new InGameChatMessage((string)e.Params["message"]).GetMessage());
 				});
 				m_pClient.Connect("127.0.0.1", 9339);
-				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", WebServiceHandler.GetInstance().m_ServerDefs.GetChatServerZone()));
+				m_pClient.Send(new Sfs2X.Requests.LoginRequest(sName, "", (string)GameServerDefs()["CZ-NAME"]));
 				m_pClient.Send(new Sfs2X.Requests.SetUserVariablesRequest(new List<Sfs2X.Entities.Variables.UserVariable> { new Sfs2X.Entities.Variables.SFSUserVariable("clan", "") }));
 				m_pClient.Send(new Sfs2X.Requests.JoinRoomRequest(sRoom));
 				m_pClient.ProcessEvents();
@@ -693,6 +942,17 @@ namespace Solmevio.Tests
 			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			pGlobal.Leave();
 			pClan.Leave();
+		}
+
+		[Fact]
+		public void APlayerWhoJoinsTheChatLaterGetsWhatWasSaidBefore()
+		{
+			OtherChatClient pEarly = new OtherChatClient(UniqueName("Early"), "global");
+			string sSaid = UniqueName("Said before");
+			pEarly.Say(sSaid);
+			pEarly.Leave();
+			BootToBase();
+			RunUntilReal(() => ChatMessages(CHAT_ITEM_TYPE.Public).Contains(sSaid), 10f);
 		}
 
 		[Fact]
