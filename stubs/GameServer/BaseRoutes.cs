@@ -1,7 +1,6 @@
 // Stands in for the game's web service: the base's own crystal charges that the server keeps, a
 // collector's boost and a tired hero's rest, priced from the game's data files.
 using System;
-using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -25,7 +24,7 @@ namespace GameServer
 			pResult["factor"] = m_pData.Def("ResourceBoosterFactor") ?? "2";
 			return null;
 		}
-	
+
 		/// <summary>
 		/// A tired hero woken for crystals: the hero's rest left ("iTiredEnd" of the hero save the
 		/// client sends, unix seconds) costs the crystals of its time as speed-ups are priced (free
@@ -42,28 +41,12 @@ namespace GameServer
 					return Fail("ERROR_ITEM_NOT_FOUND");
 				long lLeft = Json.ToLong(pHero["iTiredEnd"], 0) - ServerState.Now();
 				int iFreeLevel = int.TryParse(m_pData.Def("TiredHeroFreeLevelMax"), out iFreeLevel) ? iFreeLevel : 0;
-				if (lLeft > 0 && Json.ToInt(pHero["iLevel"]) >= iFreeLevel && !Pay(p, TimeToCrystals((int)lLeft)))
+				if (lLeft > 0 && Json.ToInt(pHero["iLevel"]) >= iFreeLevel && !Pay(p, SpeedUpPrice((int)lLeft)))
 					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
 				pHero.Remove("iTiredEnd");
 				p.m_sHeroSave = pHeroes.ToJsonString(Json.Options);
 				return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave }));
 			});
-		}
-
-		/// <summary>
-		/// The crystals of a time in seconds, by the server definitions' time conversion (GTR seconds
-		/// to GTG crystals, between two points in proportion, rounded up, at least 1).
-		/// </summary>
-		static int TimeToCrystals(int iSeconds)
-		{
-			JsonObject pDefs = GameData.ServerDefs();
-			int[] vRange = ((JsonArray)pDefs["GTR"]).Select(n => Json.ToInt(n)).ToArray();
-			int[] vGems = ((JsonArray)pDefs["GTG"]).Select(n => Json.ToInt(n)).ToArray();
-			int i = 0;
-			while (i < vRange.Length - 2 && iSeconds > vRange[i + 1])
-				++i;
-			double dSpan = Math.Max(1, vRange[i + 1] - vRange[i]);
-			return Math.Max(1, (int)Math.Ceiling(vGems[i] + (iSeconds - vRange[i]) * (vGems[i + 1] - vGems[i]) / dSpan));
 		}
 	}
 }

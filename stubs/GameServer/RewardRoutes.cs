@@ -160,7 +160,6 @@ namespace GameServer
 			{
 				string sId = pRequest.Get("achieve_id", "-1");
 				MergeAchievements(p, pRequest.Get("achieves"));
-				ApplyPending(pRequest, p);
 				if (!IsAchievementComplete(p, sId) || p.m_lCollectedAchievements.Contains(sId))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
 				JsonObject pDef = AchievementDef(sId);
@@ -239,7 +238,6 @@ namespace GameServer
 				{
 					pReward = (XmlEntries("TimeReward.xml") ?? new List<XmlNode>()).FirstOrDefault(n => Attribute(n, "id") == iId.ToString() && IsTimeRewardOpen(n, DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime));
 				}
-				ApplyPending(pRequest, p);
 				if (pReward == null || bClaimed || pData == null || !Json.ToBool(pData["co"]))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
 				GrantRewards(p, XmlRewards(pReward));
@@ -378,7 +376,6 @@ namespace GameServer
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				JsonObject pQuest = Quest(p, pRequest.GetInt("quest_id"));
 				if (pQuest == null || Json.ToBool(pQuest["collected"]) || !IsQuestComplete(p, pQuest))
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
@@ -432,7 +429,6 @@ namespace GameServer
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				OnlineState(p);
 				PlayerRewards pRewards = RewardsOf(p);
 				XmlNode pReward = OnlineReward(pRewards.m_iOnlineLevel);
@@ -486,7 +482,6 @@ namespace GameServer
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				JsonObject pReward = PendingRewards(p).FirstOrDefault(r => Json.ToInt(r["id"], -1) == pRequest.GetInt("reward_id", -1));
 				if (pReward == null)
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
@@ -567,7 +562,6 @@ namespace GameServer
 		{
 			return WithMe(pRequest, p =>
 			{
-				ApplyPending(pRequest, p);
 				JsonObject pPromotion = (JsonObject)Promotions(p, pRequest)[0];
 				long lId = Json.ToLong(pPromotion["promotionevent_id"]);
 				if (lId != pRequest.GetInt("promotionevent_id", -1) || !Json.ToBool(pPromotion["ready"]) || Json.ToBool(pPromotion["collected"]))
