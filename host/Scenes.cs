@@ -252,6 +252,7 @@ public static partial class Scenes
 				SocialReportPopupParts();
 				BuildTutorialParts();
 				WelcomeScreenParts();
+				BasePopupParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -412,6 +413,7 @@ public static partial class Scenes
 		{ BUILDING_TYPE.SplashTower, typeof(BaseTower) },
 		{ BUILDING_TYPE.ChainTower, typeof(BaseTower) },
 		{ BUILDING_TYPE.AntiAirTower, typeof(BaseTower) },
+		{ BUILDING_TYPE.Barrier, typeof(BaseTower) },
 		{ BUILDING_TYPE.GroundTrap, typeof(TrapMine) },
 		{ BUILDING_TYPE.SlowTrap, typeof(TrapGlue) },
 		{ BUILDING_TYPE.HeroHoldTrap, typeof(TrapCage) },
