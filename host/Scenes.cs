@@ -53,7 +53,7 @@ public static partial class Scenes
 		}
 
 		// The find-match popup's lists spawn their rows from their pools: the enemies' and the
-		// missions' rows; the mission selection is a sprite.
+		// missions' rows; the mission selection is a sprite; the hero's tabs have their pages.
 		EnginePlayer.PrefabBuilders[typeof(FindMatchPopup).Name] = pPrefab =>
 		{
 			FindMatchPopup pPopup = pPrefab.AddComponent<FindMatchPopup>();
@@ -61,6 +61,7 @@ public static partial class Scenes
 			SetField(GetField(pPopup, "m_poolEnemy"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchEnemyViewItem).Name, typeof(GameObject)));
 			SetField(GetField(pPopup, "m_pMissionViewItemPool"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchMissionViewItem).Name, typeof(GameObject)));
 			((Transform)GetField(pPopup, "m_tMissionSelection")).gameObject.AddComponent<SimpleSprite>();
+			FindMatchHeroTabs(pPrefab, pPopup);
 		};
 
 		// A mission row's background has its two alternating looks and the locked one.
@@ -124,6 +125,7 @@ public static partial class Scenes
 			pPool.m_PoolName = "HealthBarPool";
 			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(HealthBarView).Name, typeof(GameObject)));
 		};
+		BattlePrefabs();
 	}
 
 	/// <summary>

@@ -157,15 +157,18 @@ namespace GameServer
 		/// <summary>
 		/// The base of a new player whose tutorial is cleared: the base the tutorial leaves
 		/// (TutorialManagementReconstruction's rebuild: main hall, the two extractors, the bots
-		/// factory and camp, the heroes hall, at their first level and places), same layout as above.
+		/// factory and camp, the heroes hall, at their first level and places), in the short layout a
+		/// base save has from its version 3 (the buildings load by their ids, as a replay of an attack
+		/// on it loads them).
 		/// </summary>
-		public const string TUTORIAL_BASE = "{\"BuildingMainHall0\":{\"classType\":\"StoreBuilding\",\"sBuildingId\":\"BuildingMainHall0\",\"vPos\":[10,0,-5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"MainHall\"}"
-			+ ",\"BuildingExtractorNano1\":{\"classType\":\"ResourceColletor\",\"sBuildingId\":\"BuildingExtractorNano1\",\"vPos\":[-20,0,-15],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"ExtractorNano\"}"
-			+ ",\"BuildingExtractorThorium2\":{\"classType\":\"ResourceColletor\",\"sBuildingId\":\"BuildingExtractorThorium2\",\"vPos\":[-20,0,5],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"ExtractorThorium\"}"
-			+ ",\"BuildingNanoBotsFactory3\":{\"classType\":\"NanoBotsFactory\",\"sBuildingId\":\"BuildingNanoBotsFactory3\",\"vPos\":[10,0,20],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"NanoBotsFactory\"}"
-			+ ",\"BuildingNanoBotsCamp4\":{\"classType\":\"NanoBotsCamp\",\"sBuildingId\":\"BuildingNanoBotsCamp4\",\"vPos\":[40,0,20],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"NanoBotsCamp\"}"
-			+ ",\"BuildingHeroesHall5\":{\"classType\":\"HeroesHall\",\"sBuildingId\":\"BuildingHeroesHall5\",\"vPos\":[10,0,-35],\"iRepairStartTime\":\"-1\",\"eBuildingState\":\"READY\",\"iLevel\":0,\"eBuildingType\":\"HeroesHall\"}"
-			+ ",\"_version\":2,\"_iBuildCount\":6}";
+		public const string TUTORIAL_BASE = "{\"_version\":3,\"_iBuildCount\":6"
+			+ ",\"BuildingMainHall0\":{\"ct\":\"StoreBuilding\",\"id\":\"BuildingMainHall0\",\"lv\":0,\"pos\":[10,0,-5],\"bt\":\"MainHall\"}"
+			+ ",\"BuildingExtractorNano1\":{\"ct\":\"ResourceColletor\",\"id\":\"BuildingExtractorNano1\",\"lv\":0,\"pos\":[-20,0,-15],\"bt\":\"ExtractorNano\"}"
+			+ ",\"BuildingExtractorThorium2\":{\"ct\":\"ResourceColletor\",\"id\":\"BuildingExtractorThorium2\",\"lv\":0,\"pos\":[-20,0,5],\"bt\":\"ExtractorThorium\"}"
+			+ ",\"BuildingNanoBotsFactory3\":{\"ct\":\"NanoBotsFactory\",\"id\":\"BuildingNanoBotsFactory3\",\"lv\":0,\"pos\":[10,0,20],\"bt\":\"NanoBotsFactory\"}"
+			+ ",\"BuildingNanoBotsCamp4\":{\"ct\":\"NanoBotsCamp\",\"id\":\"BuildingNanoBotsCamp4\",\"lv\":0,\"pos\":[40,0,20],\"bt\":\"NanoBotsCamp\"}"
+			+ ",\"BuildingHeroesHall5\":{\"ct\":\"HeroesHall\",\"id\":\"BuildingHeroesHall5\",\"lv\":0,\"pos\":[10,0,-35],\"bt\":\"HeroesHall\"}"
+			+ "}";
 
 		/// <summary>
 		/// The hero of a new player who starts the tutorial, in the hero save's layout

@@ -1,5 +1,6 @@
 // Stand-in for the classic global `MiniJSON` class: JSON text to and from Hashtable (objects),
-// ArrayList (arrays), double (numbers), string, bool and null. Hands on to System.Text.Json.
+// ArrayList (arrays), double (numbers), string, bool and null; a Vector3 or Quaternion is written
+// as the array of its numbers. Hands on to System.Text.Json.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -109,6 +110,18 @@ public class MiniJSON
 				Write(pWriter, pEntry.Value);
 			}
 			pWriter.WriteEndObject();
+		}
+		else if (pValue is UnityEngine.Vector3 || pValue is UnityEngine.Quaternion)
+		{
+			// A vector (or a rotation) is an array of its numbers, as the replay's reader takes it.
+			UnityEngine.Vector4 vNumbers = pValue is UnityEngine.Vector3 ? (UnityEngine.Vector4)(UnityEngine.Vector3)pValue
+				: new UnityEngine.Vector4(((UnityEngine.Quaternion)pValue).x, ((UnityEngine.Quaternion)pValue).y, ((UnityEngine.Quaternion)pValue).z, ((UnityEngine.Quaternion)pValue).w);
+			pWriter.WriteStartArray();
+			for (int i = 0; i < (pValue is UnityEngine.Vector3 ? 3 : 4); i++)
+			{
+				pWriter.WriteNumberValue(vNumbers[i]);
+			}
+			pWriter.WriteEndArray();
 		}
 		else if (pValue is IEnumerable)
 		{

@@ -133,7 +133,14 @@ namespace Solmevio.Tests
 			// The beetles the factory trained.
 			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
 
-			Tap(OpenFindMatch(), "OnClickFindMatch");
+			// The hero's tabs: its page shows, the skins' tab shows the skins' page.
+			FindMatchPopup pFindMatch = OpenFindMatch();
+			GameObject[] vHeroPages = Field<GameObject[]>(pFindMatch, "m_vTabsHeroOptionContent");
+			Assert.True(vHeroPages[0].activeSelf && !vHeroPages[1].activeSelf);
+			TapControl(Field<UISimpleSprite[]>(pFindMatch, "m_vTabsHeroOption")[1]);
+			Assert.True(vHeroPages[1].activeSelf && !vHeroPages[0].activeSelf);
+
+			Tap(pFindMatch, "OnClickFindMatch");
 			WaitBattleScene();
 			Assert.NotEqual(iMe, SceneBuildingInfo.GetOwnerPlayer().GetId());
 			Assert.Equal(6, AliveBuildings());
@@ -271,6 +278,73 @@ namespace Solmevio.Tests
 			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
 			Assert.Equal(1, pPopup.GetSelectedMission().GetData().GetLevel());
 			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
+		}
+
+		/// <summary>The buildings that fell, by type and place.</summary>
+		static string[] Ruins()
+		{
+			return GameWorld.GetUnitsManager().GetBuildings().Where(b => !b.IsAlive()).Select(b => b.GetBuildingType() + "@" + b.transform.position).OrderBy(s => s).ToArray();
+		}
+
+		[Fact]
+		public void TheDefenderWatchesTheAttacksReplayToItsSummaryWithTheBattlesRuinsAndOutcome()
+		{
+			int iDefender = BootNewPlayer();
+			string sDefenderDevice = EnginePlayer.PersistentDataPath;
+			BootNewPlayer();
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
+
+			// The hero and three beetles west of the base; once two buildings fell, the retreat.
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE).OnClickTroop();
+			for (int i = 0; i < 3; i++)
+				TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
+			RunUntil(() => AliveBuildings() <= 4, 3000);
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			string[] vRuins = Ruins();
+			float fDamage = BattleInspector.GetInstance().GetDamagePercentage();
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			WaitBase();
+
+			// The defender, back on its device, is shown the attack in its reports (with their
+			// tutorial), and watches it.
+			ClearGame();
+			EnginePlayer.PersistentDataPath = sDefenderDevice;
+			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			BootToBase();
+			Assert.Equal(iDefender, Player.GetInstance().GetData().GetId());
+			SocialReportPopup pReports = null;
+			RunUntilReal(() =>
+			{
+				UIPopup pOpen = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pOpen != null && !UIManager.instance.IsInputLocked() && !(pOpen is SocialReportPopup) && !(pOpen is TutorialPopup))
+					Tap(pOpen, pOpen is GenericPopup ? "OnClickConfirm" : "OnClickCloseButton");
+				return (pReports = UIPopupManager.GetPopup<SocialReportPopup>(true)) != null && pReports.IsOpen() && !UIManager.instance.IsInputLocked();
+			});
+			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
+			RunUntilReal(() => pList.Count > 0 && pList.GetItem(0) is ReportAttackItem);
+			TapDialogues();
+			Tap(pList.GetItem(0), "OnClickWatchReplay");
+			RunUntilReal(() => GameModeChanger.IsReplay() && Application.loadedLevelName == "PrototypeScene" && !GameModeChanger.GetInstance().IsLoadingLevel(), 30);
+			// The hero comes where it was dropped.
+			RunUntil(() => TroopsManager.GetInstance().GetHero() != null, 900);
+			Assert.Equal(-60f, TroopsManager.GetInstance().GetHero().transform.position.x, 0);
+			ReplaySummaryPopup pSummary = null;
+			RunUntil(() => (pSummary = UIPopupManager.GetPopup<ReplaySummaryPopup>(true)) != null && pSummary.IsOpen(), 9000);
+			Assert.Equal(vRuins, Ruins());
+			// The summary's attacker shows the battle's damage.
+			EnginePlayer.Step();
+			EnemyDamageItemData pDamage = Field<EnemyDamageItemData>(Field<ReplayEnemyInfoController>(pSummary, "m_pEnemyInfo"), "m_pEnemyBaseDmg");
+			Assert.Equal(fDamage.ToString("0%"), Field<SpriteText>(pDamage, "m_lblDmg").Text);
+			Tap(pSummary, "OnClickBackToBase");
+			WaitBase();
 		}
 	}
 }
