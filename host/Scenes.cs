@@ -359,9 +359,9 @@ public static partial class Scenes
 		pGround.AddComponent<BoxCollider>().size = new Vector3(250f, 0f, 250f);
 
 		// The pools the battle spawns from by name: the effects of a drop, of a move order, of a
-		// selection, of a death and of a mine going off.
+		// selection, of a death, of a mine going off and of the queen's shot striking.
 		GameObject pPools = Root("BattlePools");
-		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool", "MineExplosionPool" })
+		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool", "MineExplosionPool", "FX_Anthill_RangeAttackImpactPool" })
 			ScenePool(pPools, sPool, typeof(ParticlePoolObject));
 
 		// The units' pools, made on the scene's start for the army the player brings.

@@ -16,6 +16,12 @@ namespace UnityEngine
 			"Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
 		};
 
+		/// <summary>
+		/// The project layers the game's code names by number: the attackers' ("Team1", the layer
+		/// the main hall's queen strikes and the troops' taps select on) is 25.
+		/// </summary>
+		private static readonly Dictionary<string, int> s_dFixedLayers = new Dictionary<string, int> { { "Team1", 25 } };
+
 		private int m_iMask;
 
 		public int value { get { return m_iMask; } set { m_iMask = value; } }
@@ -31,12 +37,16 @@ namespace UnityEngine
 
 		/// <summary>
 		/// The engine's own layers keep their numbers; a project layer gets the next free number (8 up to
-		/// 31) the first time its name is asked for, since the project settings are not here.
+		/// 31, past the fixed ones) the first time its name is asked for, since the project settings
+		/// are not here.
 		/// </summary>
 		public static int NameToLayer(string sLayerName)
 		{
-			int iLayer = s_vLayerNames.IndexOf(sLayerName);
+			int iLayer;
+			if (sLayerName != null && s_dFixedLayers.TryGetValue(sLayerName, out iLayer)) return iLayer;
+			iLayer = s_vLayerNames.IndexOf(sLayerName);
 			if (iLayer >= 0 && sLayerName.Length > 0) return iLayer;
+			if (s_vLayerNames.Count < 32 && s_dFixedLayers.ContainsValue(s_vLayerNames.Count)) s_vLayerNames.Add("");
 			if (s_vLayerNames.Count >= 32) return -1;
 			s_vLayerNames.Add(sLayerName);
 			return s_vLayerNames.Count - 1;
@@ -44,6 +54,8 @@ namespace UnityEngine
 
 		public static string LayerToName(int iLayer)
 		{
+			foreach (KeyValuePair<string, int> pFixed in s_dFixedLayers)
+				if (pFixed.Value == iLayer) return pFixed.Key;
 			return iLayer >= 0 && iLayer < s_vLayerNames.Count ? s_vLayerNames[iLayer] : "";
 		}
 	}

@@ -131,7 +131,7 @@ namespace Solmevio.Tests
 			PlayerInfo pMe = Player.GetInstance().GetData();
 			int iThorium = pMe.GetThorium(), iNano = pMe.GetNano(), iTrophies = pMe.GetTrophies();
 			// The beetles the factory trained.
-			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 11);
 
 			// The hero's tabs: its page shows, the skins' tab shows the skins' page.
 			FindMatchPopup pFindMatch = OpenFindMatch();
@@ -155,13 +155,13 @@ namespace Solmevio.Tests
 			Assert.Equal(-60f, pHero.transform.position.x, 1);
 			Assert.Equal(BattleHudController.BattleHudState.Battle, pHud.m_eHudState);
 
-			// The beetles' button, then three taps: three beetles on the ground, two on the bar.
+			// The beetles' button, then three taps: three beetles on the ground, eight on the bar.
 			TroopsItemData pBeetles = pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE);
 			pBeetles.OnClickTroop();
 			for (int i = 0; i < 3; i++)
 				TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
 			Assert.Equal(3, GameWorld.GetUnitsManager().GetEnemies().Count);
-			Assert.Equal("2", pBeetles.m_lblTroopCount.Text);
+			Assert.Equal("8", pBeetles.m_lblTroopCount.Text);
 
 			// Once the hero strikes, its ground shake is tapped: it goes off and cools down.
 			BaseSkill pShake = pHero.GetSkills().First(s => s.GetSkillType() == SkillType.GROUND_SHAKE);
@@ -172,6 +172,14 @@ namespace Solmevio.Tests
 			pShakeIcon.OnInput(ref pPress);
 			Assert.IsType<FSM_SkillAction>(pHero.FsmAction);
 			Assert.False(pShake.CanBeUsed());
+
+			// Once the hero strikes the main hall, whose queen strikes back, six beetles more on the
+			// hall's far side, apart; two stay.
+			BaseBuilding pMainHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			RunUntil(() => pHero.GetTarget() == pMainHall, 3000);
+			for (int i = 0; i < 6; i++)
+				TapGround(pMainHall.transform.position + new Vector3(22f, 0f, -19f + 6f * i));
+			RunUntil(() => pBeetles.m_lblTroopCount.Text == "2", 60);
 
 			RunUntil(() => UIPopupManager.GetPopup<WinBattlePopup>(true) != null && UIPopupManager.GetPopup<WinBattlePopup>(true).IsOpen(), 6000);
 			Assert.Equal(0, AliveBuildings());
@@ -345,6 +353,27 @@ namespace Solmevio.Tests
 			Assert.Equal(fDamage.ToString("0%"), Field<SpriteText>(pDamage, "m_lblDmg").Text);
 			Tap(pSummary, "OnClickBackToBase");
 			WaitBase();
+		}
+
+		[Fact]
+		public void TheMainHallsQueenStrikesAnAttackerAtHand()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BaseBuilding pMainHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			AntHillQueen pQueen = ((StoreBuilding)pMainHall).GetQueen();
+			Assert.NotNull(pQueen);
+
+			// The hero 20 units north-east of the hall, at her hand's reach: she strikes it (the
+			// hall's damage).
+			GameWorld.GetInstance().GetCombatHud().GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(pMainHall.transform.position + new Vector3(14f, 0f, 14f));
+			BaseHero pHero = GameWorld.GetInstance().GetMainHero();
+			float fHealth = pHero.GetHealth();
+			RunUntil(() => Field<BaseUnity>(pHero, "m_pLastDamageCauser") == pMainHall && pHero.GetHealth() < fHealth, 300);
+			Assert.Same(pHero, pQueen.GetTarget());
 		}
 	}
 }
