@@ -231,6 +231,7 @@ public static partial class Scenes
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
 				SocialReportPopupParts();
+				EventPopupParts();
 				break;
 			default:
 				BuildCommon(false);

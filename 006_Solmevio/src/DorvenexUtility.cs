@@ -1228,11 +1228,12 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// The experience factor of battles: the current hero's boost factor while it has one, else 1.
+	/// The experience factor of battles: the running event's (a double experience event's
+	/// multiplier), times the current hero's boost factor while it has one.
 	/// </summary>
 	public static float GetTotalExpFactor()
 	{
-		float fFactor = 1f;
+		float fFactor = SingletonClass<GameEventsManager>.GetInstance().GetXpEventMultiplier();
 		HeroInfo pHero = Player.GetInstance() != null ? Player.GetInstance().GetHeroInfo() : null;
 		if (pHero != null && pHero.HasBoost())
 			fFactor *= pHero.GetBoostFactor();

@@ -37,10 +37,11 @@ namespace GameServer
 		public const int DEFAULT_PORT = 5055;
 
 		/// <summary>
-		/// usage: GameServer [port] [resources folder] [--tutorial]. The resources folder is the game's
-		/// 006_Solmevio/Resources (holding GameSettings/ and Lokaki/); without it, it is looked for
-		/// from the current and the base directory upwards. New players have the tutorial cleared (they
-		/// go to their base), or with --tutorial start it, as a first install does.
+		/// usage: GameServer [port] [resources folder] [--tutorial] [--event=TYPE]. The resources folder
+		/// is the game's 006_Solmevio/Resources (holding GameSettings/ and Lokaki/); without it, it is
+		/// looked for from the current and the base directory upwards. New players have the tutorial
+		/// cleared (they go to their base), or with --tutorial start it, as a first install does.
+		/// --event=TYPE runs that game event of Events.json (BOSS, DOUBLE_XP...) from the start.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -52,6 +53,8 @@ namespace GameServer
 				int iValue;
 				if (sArg == "--tutorial")
 					pState.m_bNewPlayersStartTutorial = true;
+				else if (sArg.StartsWith("--event=", StringComparison.Ordinal))
+					pState.m_sEvent = sArg.Substring("--event=".Length);
 				else if (int.TryParse(sArg, out iValue))
 					iPort = iValue;
 				else

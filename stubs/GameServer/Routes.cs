@@ -189,13 +189,13 @@ namespace GameServer
 			Dictionary<string, Func<Request, Reply>> t = new Dictionary<string, Func<Request, Reply>>();
 
 			// Boot: server test, definitions, login, configuration files, the player's base.
-			t["testServer"] = r => Ok(new JsonObject { ["defs"] = m_sDefs, ["state"] = 1, ["files"] = m_pData.FileDates() });
+			t["testServer"] = r => Ok(new JsonObject { ["defs"] = m_sDefs, ["state"] = 1, ["files"] = EventFileDates() });
 			t["testConnection"] = r => OkMsg();
 			t["requestServerDefs"] = r => OkText(m_sDefs);
 			t["session"] = Login;
 			t["createAccount"] = Login;
 			t["checkIn"] = r => WithMe(r, p => { p.m_pInfo["last_save"] = ServerState.Now(); p.SetInt("is_online", 1); return OkMsg(); });
-			t["RequestConfigFile"] = ConfigFile;
+			t["RequestConfigFile"] = EventConfigFile;
 			t["requestPlayerBaseData"] = r => WithMe(r, p => Ok(BaseData(p)));
 			t["requestPlayerSaveData"] = r => WithMe(r, p => OkText(PlayerSave(p)));
 			t["validadeLocalSaves"] = r => OkMsg();
@@ -230,8 +230,8 @@ namespace GameServer
 				t[sRoute] = r => Fail(NO_DATA);
 
 			// Opponents, visits and battle logs.
-			t["requestOpponent"] = r => FindOpponent(r, true);
-			t["requestTestOpponent"] = r => FindOpponent(r, false);
+			t["requestOpponent"] = r => OpponentOrBoss(r, true);
+			t["requestTestOpponent"] = r => OpponentOrBoss(r, false);
 			t["requestOpponentForRevenge"] = r => TargetBase(r, r.GetInt("opponent_id"), true);
 			t["requestVisitingBaseData"] = r => TargetBase(r, r.GetInt("player_id"), false);
 			t["requestEnemyList"] = EnemyList;
@@ -254,11 +254,11 @@ namespace GameServer
 			t["saveSinglePlayerMission"] = r => { m_pState.m_lMissionBases[r.GetInt("level")] = r.Get("builds_save", "none"); return OkMsg(); };
 			t["requestSPMission"] = r => WithMe(r, p => MissionBase(p, r.GetInt("level")));
 
-			// Events, what's new, rewards, quests, offers (events: none running).
-			t["requestEventData"] = r => Fail(NO_DATA);
-			t["collectEventReward"] = r => Fail(NO_DATA);
-			t["updatePlayerEventScore"] = r => OkMsg();
-			t["requestEventLeaderboard"] = r => OkText("[]");
+			// Events (EventRoutes), what's new, rewards, quests, offers.
+			t["requestEventData"] = EventData;
+			t["collectEventReward"] = CollectEventReward;
+			t["updatePlayerEventScore"] = EventScore;
+			t["requestEventLeaderboard"] = EventLeaderboard;
 			t["requestWhatsNew"] = r => WithMe(r, WhatsNew);
 			t["requestFriendLeaderboardForWhatsNew"] = r => OkList();
 			t["RequestDailyQuests"] = r => WithMe(r, DailyQuests);

@@ -214,6 +214,12 @@ namespace GameServer
 		public bool m_bNewPlayersStartTutorial = false;
 
 		/// <summary>
+		/// The game event that runs (an event_type of Events.json), null for none; the server's
+		/// command line chooses (see Program).
+		/// </summary>
+		public string m_sEvent;
+
+		/// <summary>
 		/// A new player: the record a first login expects (resources, one level, the tutorial state
 		/// above), its base, and no other save yet ("none"). iId above 0 keeps an id the client
 		/// already holds (a restarted server).

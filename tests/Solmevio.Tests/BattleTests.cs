@@ -375,5 +375,103 @@ namespace Solmevio.Tests
 			RunUntil(() => Field<BaseUnity>(pHero, "m_pLastDamageCauser") == pMainHall && pHero.GetHealth() < fHealth, 300);
 			Assert.Same(pHero, pQueen.GetTarget());
 		}
+			/// <summary>Closes the popups a base load shows (as DismissPopups) until one of type T opens; it.</summary>
+		static T DismissPopupsUntil<T>() where T : UIPopup
+		{
+			T pFound = null;
+			RunUntilReal(() =>
+			{
+				UIPopup pOpen = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pOpen is T || UIManager.instance.IsInputLocked())
+					return (pFound = pOpen as T) != null && !UIManager.instance.IsInputLocked();
+				if (pOpen != null)
+					Tap(pOpen, pOpen is GenericPopup ? "OnClickConfirm" : "OnClickCloseButton");
+				return false;
+			});
+			return pFound;
+		}
+
+		[Fact]
+		public void ABossEventsFindMatchMeetsItsBossWhoseBattleRanksOnTheEventLeaderboardAndPaysItsRewardOnce()
+		{
+			string sServer = TestServer.Start("--event=BOSS");
+			Scenes.ServerList = new string[] { sServer };
+			int iMe = BootNewPlayer();
+			Assert.Equal(GameEventsManager.EVENT_TYPE.BOSS, GameEventsManager.GetInstance().GetCurrentEventType());
+
+			// Find match meets the boss: its mission's base.
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			Assert.True(GameModeChanger.IsBossEvent());
+			Assert.Equal(3, Player.GetInstance().GetMissionInfo().GetLevel());
+
+			// The hero takes some of it, then retreats.
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			RunUntil(() => AliveBuildings() < 4, 3000);
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			WaitBase();
+			DismissPopups();
+
+			// The events button opens the event's leaderboard: the player first, with his points
+			// and the first rank's reward.
+			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
+			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
+			EventLeaderboardPopup pBoard = UIPopupManager.GetPopup<EventLeaderboardPopup>(true);
+			UIScrollList pRows = Field<UIScrollList>(pBoard, "m_pScrollList");
+			RunUntilReal(() => pRows.Count > 0);
+			ScoreEventTopPlayerItem pRow = (ScoreEventTopPlayerItem)pRows.GetItem(0);
+			Assert.Equal(iMe, pRow.PlayerID);
+			Assert.Equal(1, pRow.Rank);
+			Assert.True(pRow.EventPoints > 0);
+			Assert.Equal(100, pRow.Rewards);
+
+			// Once the event is over, the player's next start shows his reward; its OK collects it,
+			// once.
+			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
+			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
+			string sDevice = EnginePlayer.PersistentDataPath;
+			ClearGame();
+			EnginePlayer.PersistentDataPath = sDevice;
+			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			BootToBase();
+			EventRewardPopup pReward = DismissPopupsUntil<EventRewardPopup>();
+			int iCash = Player.GetInstance().GetData().GetCash();
+			Tap(pReward, "OnClickOk");
+			RunUntilReal(() => Player.GetInstance().GetData().GetCash() == iCash + 100);
+			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
+			{
+				string sAgain = pClient.PostAsync(sServer + "collectEventReward", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "player_id", iMe.ToString() }, { "event_id", "3" } })).Result.Content.ReadAsStringAsync().Result;
+				Assert.Contains("\"passed\":0", sAgain);
+			}
+		}
+			[Fact]
+		public void ADoubleExperienceEventDoublesTheExperienceTheHeroGainsInBattle()
+		{
+			Scenes.ServerList = new string[] { TestServer.Start("--event=DOUBLE_XP") };
+			BootNewPlayer();
+			BootNewPlayer();
+			HeroInfo pHero = Player.GetInstance().GetHeroInfo();
+			int iExperience = pHero.GetExperience();
+
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			RunUntil(() => AliveBuildings() < 6, 3000);
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup, 900);
+			int iBattleExperience = Field<BattleInspector.StolenResource>(BattleInspector.GetInstance(), "m_stStolenResource").GetExperience();
+			Assert.True(iBattleExperience > 0);
+			Assert.Equal(iExperience + 2 * iBattleExperience, pHero.GetExperience());
+		}
 	}
 }

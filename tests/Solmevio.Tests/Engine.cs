@@ -60,15 +60,15 @@ namespace Solmevio.Tests
 
 		/// <summary>
 		/// Another server, on a free port, with no players yet (a test that needs to know who is
-		/// there); its address.
+		/// there), started with the given options (as --event=BOSS); its address.
 		/// </summary>
-		public static string Start()
+		public static string Start(params string[] vOptions)
 		{
 			System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			pProbe.Start();
 			int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
 			pProbe.Stop();
-			System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(new[] { iPort.ToString() }));
+			System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Prepend(vOptions, iPort.ToString()))));
 			pThread.IsBackground = true;
 			pThread.Start();
 			System.Threading.Thread.Sleep(300);
