@@ -35,6 +35,8 @@ public static partial class Scenes
 		};
 		foreach (KeyValuePair<HeroType, System.Type> pHero in vHeroes)
 			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value);
+		BuildBasePrefabs();
+		SetLayerCollisions();
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER })
 			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy));
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_BINITH, EnemyType.ENEMY_BIRD, EnemyType.ENEMY_HEALER })
@@ -117,6 +119,8 @@ public static partial class Scenes
 			EnginePlayer.FillPlaceholderFields(pPopup, EnginePlayer.PLACEHOLDER_LEVELS);
 			((Transform)GetField(pPopup, "m_tButtons")).gameObject.AddComponent<UIContainer>();
 		};
+
+		PowerUpPrefab();
 
 		// The units' health bars' pool, by the name DorvenexPools finds it with.
 		EnginePlayer.PrefabBuilders["HealthBarPool"] = pPrefab =>
@@ -232,6 +236,7 @@ public static partial class Scenes
 				BuildShopPrefabs();
 				SocialReportPopupParts();
 				EventPopupParts();
+				WelcomeScreenParts();
 				break;
 			default:
 				BuildCommon(false);
@@ -423,12 +428,17 @@ public static partial class Scenes
 			pBuilding.m_pBuildingSettings = new BuildingSettings(eType, 0);
 			pBuilding.m_KillWhenHasNoLife = true;
 			// Its body: the box CreateColliders gives it (2.5 units a tile on each side) and a
-			// kinematic rigidbody.
+			// kinematic rigidbody; a trap has none, its trigger instead.
 			float fHalf = 2.5f * pBuilding.m_pBuildingSettings.GetTileSize();
-			BoxCollider pBody = pPrefab.AddComponent<BoxCollider>();
-			pBody.size = new Vector3(fHalf * 2f, fHalf * 2f, fHalf * 2f);
-			pBody.center = new Vector3(0f, fHalf, 0f);
-			pPrefab.AddComponent<Rigidbody>().isKinematic = true;
+			if (pBuilding is BaseTrap)
+				TrapTrigger(pPrefab, eType);
+			else
+			{
+				BoxCollider pBody = pPrefab.AddComponent<BoxCollider>();
+				pBody.size = new Vector3(fHalf * 2f, fHalf * 2f, fHalf * 2f);
+				pBody.center = new Vector3(0f, fHalf, 0f);
+				pPrefab.AddComponent<Rigidbody>().isKinematic = true;
+			}
 			SetPoolPrefab(Child(pPools, sPoolName).AddComponent<SpawnPool>(), sPoolName, pPrefab);
 		}
 	}
@@ -558,8 +568,8 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The clan menu's prefab and its war tutorial's hold their tabs (Clan, Bank and War, in that
-	/// order); the clan menu's prefab holds its management
+	/// The clan menu's prefab holds its tabs (Clan, Bank, War and War scores, in that order), its
+	/// war tutorial's the first three; the clan menu's prefab holds its management
 	/// screen's join types (anyone, by request, closed) and the pool of its members list; the clan
 	/// icons' prefabs (HD and SD) carry the icon's script, the bank's and war's tabs theirs; the
 	/// war's league search has its rows' prefabs. The scene holds the chat views' pools.
@@ -571,7 +581,7 @@ public static partial class Scenes
 		EnginePlayer.PrefabScripts["ClanBankTab"] = typeof(ClanBank);
 		EnginePlayer.PrefabScripts["ClanWarTab"] = typeof(ClanWarScreen);
 		ClanMenuPopup pClanMenu = UIPopupManager.GetPopupPrefab(typeof(ClanMenuPopup)).GetComponent<ClanMenuPopup>();
-		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 3);
+		PrefabParts<UITiledSprite>(pClanMenu, "m_Tabs", 4);
 		PrefabParts<UITiledSprite>(UIPopupManager.GetPopupPrefab(typeof(ClanTutorialScreen)).GetComponent<ClanTutorialScreen>(), "m_Tabs", 3);
 		PrefabParts<ClanCheckBoxItem>((ClanManagement)GetField(pClanMenu, "m_ClanManagement"), "m_CheckItems", 3);
 		YourClanScreen pYourClan = (YourClanScreen)GetField(pClanMenu, "m_YourClan");
@@ -583,6 +593,7 @@ public static partial class Scenes
 		SetField(pWarSearch, "m_pClanTopBadgeItem", Part<ClanWarLeagueTopBadgeItem>(null, "ClanWarLeagueSearch/TopBadge").gameObject);
 		InboxParts();
 		LeaderboardParts();
+		SocialParts();
 		ScenePool("ChatItemViewPool", Part<ChatItemView>(null, "ChatItemView").gameObject);
 		ScenePool("ClanChatItemViewPool", Part<ClanChatItemView>(null, "ClanChatItemView").gameObject);
 	}

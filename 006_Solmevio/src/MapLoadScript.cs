@@ -63,7 +63,10 @@ public class MapLoadScript : MonoBehaviour
 		yield return StartCoroutine(GameDataDownloader.GetInstance().InitDownloadCoroutine(this));
 		Debug.Log("MapLoadScript: game data loaded");
 
-		// The store's products (the game data's IAPInfo) are asked of the store for their details.
+		// The stores start from the AppConfig just loaded; then the store's products (the game
+		// data's IAPInfo) are asked of the store for their details.
+		foreach (QuabeBex.QuabeBex pStore in FindObjectsOfType<QuabeBex.QuabeBex>())
+			pStore.Initialize();
 		StoreManager.DownloadStoreInfo(null);
 
 		WebServiceHandler.GetInstance().LoadUserSession();
@@ -88,6 +91,8 @@ public class MapLoadScript : MonoBehaviour
 		Player.GetInstance().GetData().FromJsonObject(pPlayer);
 		WebServiceHandler.GetInstance().SetLoggedPlayer(pPlayer);
 		Debug.Log("MapLoadScript: logged in as player " + Player.GetInstance().GetData().GetId());
+		// A new session of the player's (the welcome screen shows once a session).
+		DorvenexGameSaver.AddSessionCount();
 		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnLogin);
 
 		// The achievements, and the player's progress in them, before the base reviews them.

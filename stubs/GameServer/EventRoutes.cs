@@ -32,12 +32,9 @@ namespace GameServer
 		{
 			if (m_pEvent == null && m_pState.m_sEvent != null && !m_bEventOver)
 			{
-				JsonObject pFile = EventsFile();
-				m_pEvent = pFile["events"].AsArray().OfType<JsonObject>().FirstOrDefault(e => Json.ToText(e["event_type"]) == m_pState.m_sEvent);
+				m_pEvent = EventsFile()["events"].AsArray().OfType<JsonObject>().FirstOrDefault(e => Json.ToText(e["event_type"]) == m_pState.m_sEvent);
 				m_lEventStart = ServerState.Now();
 				m_lEventEnd = m_lEventStart + Json.ToLong(m_pEvent?["days"], 1) * 86400L;
-				if (m_pEvent != null && m_pEvent.ContainsKey("boss_level"))
-					m_pState.m_lMissionBases[Json.ToInt(m_pEvent["boss_level"])] = Json.ToText(pFile["boss_base"]);
 			}
 			if (m_pEvent != null && ServerState.Now() >= m_lEventEnd)
 			{
@@ -107,6 +104,16 @@ namespace GameServer
 			if (RunningEvent() != null && EventType() == "WORKER_OFF" && pDates.ContainsKey("ShoppingInfo.xml"))
 				pDates["ShoppingInfo.xml"] = m_lEventStart.ToString();
 			return pDates;
+		}
+
+		/// <summary>requestSPMission: the boss events' mission has the boss base of Events.json.</summary>
+		Reply MissionOrBossBase(PlayerRecord pPlayer, int iLevel)
+		{
+			Reply pReply = MissionBase(pPlayer, iLevel);
+			JsonObject pFile = EventsFile();
+			if (pFile["events"].AsArray().Any(e => Json.ToInt(e["boss_level"], -1) == iLevel))
+				pReply.m_pResult["base_save"] = Json.ToText(pFile["boss_base"]);
+			return pReply;
 		}
 
 		/// <summary>A find match: the event's boss while a boss or warlord event runs, else an opponent.</summary>

@@ -123,12 +123,12 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
-		/// Buys a building in the shop's production section: the shop closes and the building is
-		/// placed, new, on a free spot of the terrain, waiting for the confirmation.
+		/// Buys a building in a section of the shop (production unless told): the shop closes and the
+		/// building is placed, new, on a free spot of the terrain, waiting for the confirmation.
 		/// </summary>
-		static BaseBuilding ChooseInShop(BUILDING_TYPE eType)
+		static BaseBuilding ChooseInShop(BUILDING_TYPE eType, string sSection = "OnClickProduction")
 		{
-			Tap(OpenShopAt("OnClickShop", "OnClickProduction", eType), "OnClickBuy");
+			Tap(OpenShopAt("OnClickShop", sSection, eType), "OnClickBuy");
 			ShoppingPopup pShop = UIPopupManager.GetPopup<ShoppingPopup>();
 			RunUntil(() => !pShop.IsOpen() && ManagementInputReceiver.GetInstance().IsNewTower(), 200);
 			// The player looks at where it stands before tapping.
@@ -277,6 +277,48 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void CrystalsBuyTheThoriumABuildingLacksAndFinishAResearchAndTheServerKeepsTheSameAmounts()
+		{
+			Arrive();
+			int iCash = Data().GetCash();
+			ChooseInShop(BUILDING_TYPE.DefensorFactory, "OnClickAttack");
+			Tap(Menu(), "OnClickConfirm");
+			int iMissing = Price(BUILDING_TYPE.ResearchCenter, 0, RESOURCE_TYPE.Thorium) - Data().GetThorium();
+			Assert.True(iMissing > 0);
+
+			// The missing thorium, bought with crystals, pays the building at once.
+			ResearchCenter pCenter = (ResearchCenter)ChooseInShop(BUILDING_TYPE.ResearchCenter, "OnClickAttack");
+			Tap(Menu(), "OnClickConfirm");
+			Tap(Popup<ResourcePurchasePopup>(), "OnClickBuy");
+			RunUntil(() => CurrentPopup() == null && !ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.True(pCenter.IsUpgrading());
+			Assert.Equal(0, Data().GetThorium());
+			iCash -= DorvenexUtility.CalcResourceToGems(RESOURCE_TYPE.Thorium, iMissing);
+			Assert.Equal(iCash, Data().GetCash());
+			RunUntil(() => !pCenter.IsUpgrading(), 1800);
+
+			// The beetle's research, finished now for the crystals of its time.
+			Select(pCenter);
+			Tap(Menu(), "OnClickImproveNanoBot");
+			ResearchCenterPopup pResearch = Popup<ResearchCenterPopup>();
+			Tap(pResearch.pListItens[0], "OnClickItem");
+			pResearch.OnClickResearchOrFinish();
+			Assert.True(pCenter.IsResearching());
+			iCash -= WebServiceHandler.GetInstance().m_ServerDefs.ConvertTimeToHC(DorvenexUtility.TicksToSeconds(pCenter.GetResearchRemainingTime()));
+			pResearch.OnClickResearchOrFinish();
+			Assert.False(pCenter.IsResearching());
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iCash, Data().GetCash());
+
+			int iThorium = Data().GetThorium(), iNano = Data().GetNano();
+			Restart();
+			Assert.Equal(1, SceneBuildingInfo.GetBotResearchData().GetBotLevel(EnemyType.ENEMY_BEETLE));
+			Assert.Equal(iThorium, Data().GetThorium());
+			Assert.Equal(iNano, Data().GetNano());
+			Assert.Equal(iCash, Data().GetCash());
+		}
+
+		[Fact]
 		public void UpgradesAndFinishNowAreRefusedWithoutWhatTheyNeed()
 		{
 			Arrive();
@@ -404,6 +446,67 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AMineInThePlayersOwnBaseGoesOffAgainstNothingThere()
+		{
+			Arrive();
+			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			float fHealth = pHall.GetHealth();
+
+			// Next to the main hall, built by a worker, and beside the next mine the game offers.
+			BaseBuilding pMine = ManagementInputReceiver.GetInstance().CreateTower(BUILDING_TYPE.GroundTrap, BuildingsTileManager.GetInstance().GetFirstAvailableTile(pHall.transform.position, 1));
+			Assert.True(Vector3.Distance(pMine.transform.position, pHall.transform.position) < 15f);
+			Tap(Menu(), "OnClickConfirm");
+			RunUntil(() => !pMine.IsUpgrading(), 900);
+			Frames(150);
+			Assert.True(pMine.IsAlive());
+			Assert.Equal(BuildingState.READY, pMine.GetBuildingState());
+			Assert.Equal(fHealth, pHall.GetHealth());
+		}
+
+		[Fact]
+		public void TrashIsNotRemovedWhileEveryWorkerIsBusy()
+		{
+			Arrive();
+			ChooseInShop(BUILDING_TYPE.ExtractorThorium);
+			Tap(Menu(), "OnClickConfirm");
+			BaseBuilding[] vTrash = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash).ToArray();
+			Select(vTrash[0]);
+			Tap(Menu(), "OnClickRemoveTrash");
+			Frames(2);
+			Assert.Equal(Data().GetWorkerAmount(), Busy());
+
+			// The worker offer opens instead: nothing is paid, no worker is taken.
+			int iThorium = Data().GetThorium();
+			Select(vTrash[1]);
+			Tap(Menu(), "OnClickRemoveTrash");
+			Popup<UpgradePurchasePopup>();
+			Assert.False(vTrash[1].IsUpgrading());
+			Assert.Equal(iThorium, Data().GetThorium());
+			Assert.Equal(Data().GetWorkerAmount(), Busy());
+		}
+
+		[Fact]
+		public void ARemovedTrashPieceFreesItsTileAndStaysGoneAndItsRewardIsKept()
+		{
+			Arrive();
+			int iTrash = BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash);
+			BaseBuilding pTrash = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash).OrderBy(b => b.GetLevel()).First();
+			int iCash = Data().GetCash();
+			Select(pTrash);
+			Tap(Menu(), "OnClickRemoveTrash");
+			RunUntil(() => !pTrash.gameObject.activeInHierarchy, 1200);
+			Frames(30);
+			Assert.False(BuildingsTileManager.GetInstance().ContainsBuilding(pTrash));
+			Assert.Equal(iCash + SingletonClass<TrashManager>.GetInstance().GetReward(0), Data().GetCash());
+
+			int iThorium = Data().GetThorium();
+			Restart();
+			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+			Assert.Equal(iThorium, Data().GetThorium());
+			Assert.Equal(iCash + SingletonClass<TrashManager>.GetInstance().GetReward(0), Data().GetCash());
+		}
+
+		[Fact]
 		public void AShieldFromTheShopCostsItsCrystalsAndLastsItsTime()
 		{
 			Arrive();
@@ -413,6 +516,7 @@ namespace Solmevio.Tests
 			ShoppingItemView pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
 			ShoppingInfo pInfo = pView.GetShoppingInfo();
 			int iSeconds = DorvenexUtility.GetShieldDuration(pInfo.GetData());
+			int iShield = int.Parse(pInfo.GetData().Split(';')[0]);
 			int iPrice = pInfo.GetItemPrice();
 			Tap(pView, "OnClickBuy");
 			Tap(Popup<GenericPopup>(), "OnClickConfirm");
@@ -425,11 +529,14 @@ namespace Solmevio.Tests
 			Frames(300);
 			Assert.True(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond < lLeft);
 
-			// Kept by the server.
+			// Kept by the server, with the purchase's date: the shield's card holds its cooldown.
 			Restart();
 			Assert.True(Data().IsShieldEnabled());
 			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 120, iSeconds);
 			Assert.Equal(iCash - iPrice, Data().GetCash());
+			ShieldCooldownData pCooldown = null;
+			RunUntilReal(() => (pCooldown = ShieldCooldownController.GetInstance().GetShieldData(iShield)) != null, 10f);
+			Assert.True(pCooldown.IsInCooldown());
 
 			// Without the crystals the shield is refused: the way to the bank opens.
 			Data().SetCash(iPrice - 1);

@@ -11,7 +11,7 @@ namespace Solmevio.Tests
 	/// drops a tap on the ground makes, the hero's skills, the towers and traps, the end popup) back
 	/// to the base, against the server stand-in.
 	/// </summary>
-	public class BattleTests : GameTest
+	public partial class BattleTests : GameTest
 	{
 		/// <summary>
 		/// A server of its own, so that the opponent a find match gets is the player the test made.
@@ -54,7 +54,7 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>Runs until the screen takes taps again (transitions and popup animations over).</summary>
-		static void WaitInput()
+		internal static void WaitInput()
 		{
 			RunUntil(() => !UIManager.instance.IsInputLocked(), 300);
 		}
@@ -62,7 +62,7 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// A finger taps the screen where the world point is seen: down one frame, up the next.
 		/// </summary>
-		static void TapGround(Vector3 vWorld)
+		internal static void TapGround(Vector3 vWorld)
 		{
 			Vector3 vScreen = GameWorld.GetInstance().GetMainCamera().GetCamera().WorldToScreenPoint(vWorld);
 			Assert.InRange(vScreen.x, 0f, Screen.width);
@@ -77,7 +77,7 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// The base's attack button opens the find-match popup.
 		/// </summary>
-		static FindMatchPopup OpenFindMatch()
+		internal static FindMatchPopup OpenFindMatch()
 		{
 			WaitInput();
 			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "PrepareBattle");
@@ -87,13 +87,13 @@ namespace Solmevio.Tests
 			return pPopup;
 		}
 
-		static void WaitBattleScene()
+		internal static void WaitBattleScene()
 		{
 			RunUntilReal(() => Application.loadedLevelName == "PrototypeScene" && !GameModeChanger.GetInstance().IsLoadingLevel(), 30);
 			RunUntil(() => GameWorld.GetInstance().GetCombatHud() != null && !UIManager.instance.IsInputLocked(), 300);
 		}
 
-		static void WaitBase()
+		internal static void WaitBase()
 		{
 			RunUntilReal(() => Application.loadedLevelName == "Base Management" && !GameModeChanger.GetInstance().IsLoadingLevel()
 				&& BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall) != null, 30);
@@ -118,9 +118,10 @@ namespace Solmevio.Tests
 			}
 		}
 
+		/// <summary>The enemy base's buildings still standing (its trash, which no attack takes, aside).</summary>
 		static int AliveBuildings()
 		{
-			return GameWorld.GetUnitsManager().GetBuildings().Count(b => b.IsAlive());
+			return GameWorld.GetUnitsManager().GetBuildings().Count(b => b.IsAlive() && !b.IsTrash());
 		}
 
 		[Fact]
@@ -321,21 +322,17 @@ namespace Solmevio.Tests
 			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
 			WaitBase();
 
-			// The defender, back on its device, is shown the attack in its reports (with their
-			// tutorial), and watches it.
+			// The defender, back on its device, finds the attack in its reports and watches it.
 			ClearGame();
 			EnginePlayer.PersistentDataPath = sDefenderDevice;
 			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 			BootToBase();
 			Assert.Equal(iDefender, Player.GetInstance().GetData().GetId());
-			SocialReportPopup pReports = null;
-			RunUntilReal(() =>
-			{
-				UIPopup pOpen = UIPopupManager.GetInstance().GetCurrentPopup();
-				if (pOpen != null && !UIManager.instance.IsInputLocked() && !(pOpen is SocialReportPopup) && !(pOpen is TutorialPopup))
-					Tap(pOpen, pOpen is GenericPopup ? "OnClickConfirm" : "OnClickCloseButton");
-				return (pReports = UIPopupManager.GetPopup<SocialReportPopup>(true)) != null && pReports.IsOpen() && !UIManager.instance.IsInputLocked();
-			});
+			DismissPopups();
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
+			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
+			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
+			TapControl(Field<AutoSpriteControlBase>(pReports, "m_spriteAttackTab"));
 			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
 			RunUntilReal(() => pList.Count > 0 && pList.GetItem(0) is ReportAttackItem);
 			TapDialogues();

@@ -60,7 +60,8 @@ namespace Solmevio.Tests
 
 		/// <summary>
 		/// Another server, on a free port, with no players yet (a test that needs to know who is
-		/// there), started with the given options (as --event=BOSS); its address.
+		/// there), started with the given command-line options (the game data's folder, as
+		/// sResources, or --event=BOSS); its address.
 		/// </summary>
 		public static string Start(params string[] vOptions)
 		{
