@@ -116,10 +116,14 @@ namespace GameServer
 			return pReply;
 		}
 
-		/// <summary>A find match: the event's boss while a boss or warlord event runs, else an opponent.</summary>
+		/// <summary>
+		/// A find match: the event's boss while a boss or warlord event runs (unless a given opponent,
+		/// or the base tutorial's, is asked for), else an opponent.
+		/// </summary>
 		Reply OpponentOrBoss(Request pRequest, bool bUseIgnoreList)
 		{
-			if (RunningEvent() != null && (EventType() == "BOSS" || EventType() == "WARLORD"))
+			int iWanted = pRequest.GetInt("opponent_id");
+			if (iWanted <= 0 && iWanted != TUTORIAL_OPPONENT_REQUEST && RunningEvent() != null && (EventType() == "BOSS" || EventType() == "WARLORD"))
 				return Ok(new JsonObject { ["msg"] = "BOSS_FOUND", ["level"] = Json.ToInt(m_pEvent["boss_level"]) });
 			return FindOpponent(pRequest, bUseIgnoreList);
 		}

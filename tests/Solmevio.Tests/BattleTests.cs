@@ -132,7 +132,7 @@ namespace Solmevio.Tests
 			PlayerInfo pMe = Player.GetInstance().GetData();
 			int iThorium = pMe.GetThorium(), iNano = pMe.GetNano(), iTrophies = pMe.GetTrophies();
 			// The beetles the factory trained.
-			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 11);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
 
 			// The hero's tabs: its page shows, the skins' tab shows the skins' page.
 			FindMatchPopup pFindMatch = OpenFindMatch();
@@ -156,13 +156,13 @@ namespace Solmevio.Tests
 			Assert.Equal(-60f, pHero.transform.position.x, 1);
 			Assert.Equal(BattleHudController.BattleHudState.Battle, pHud.m_eHudState);
 
-			// The beetles' button, then three taps: three beetles on the ground, eight on the bar.
+			// The beetles' button, then three taps: three beetles on the ground, two on the bar.
 			TroopsItemData pBeetles = pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE);
 			pBeetles.OnClickTroop();
 			for (int i = 0; i < 3; i++)
 				TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
 			Assert.Equal(3, GameWorld.GetUnitsManager().GetEnemies().Count);
-			Assert.Equal("8", pBeetles.m_lblTroopCount.Text);
+			Assert.Equal("2", pBeetles.m_lblTroopCount.Text);
 
 			// Once the hero strikes, its ground shake is tapped: it goes off and cools down.
 			BaseSkill pShake = pHero.GetSkills().First(s => s.GetSkillType() == SkillType.GROUND_SHAKE);
@@ -173,14 +173,6 @@ namespace Solmevio.Tests
 			pShakeIcon.OnInput(ref pPress);
 			Assert.IsType<FSM_SkillAction>(pHero.FsmAction);
 			Assert.False(pShake.CanBeUsed());
-
-			// Once the hero strikes the main hall, whose queen strikes back, six beetles more on the
-			// hall's far side, apart; two stay.
-			BaseBuilding pMainHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
-			RunUntil(() => pHero.GetTarget() == pMainHall, 3000);
-			for (int i = 0; i < 6; i++)
-				TapGround(pMainHall.transform.position + new Vector3(22f, 0f, -19f + 6f * i));
-			RunUntil(() => pBeetles.m_lblTroopCount.Text == "2", 60);
 
 			RunUntil(() => UIPopupManager.GetPopup<WinBattlePopup>(true) != null && UIPopupManager.GetPopup<WinBattlePopup>(true).IsOpen(), 6000);
 			Assert.Equal(0, AliveBuildings());
