@@ -900,6 +900,17 @@ public class BaseTower : BaseBuilding, IBulletShooter
     {
         base.SetModelAsset(iLevel);
 
+        // A barrier with its model joins the walls beside it (in a fight, its collider takes the
+        // model's), as a warehouse gets its capacity view.
+        if (Application.isPlaying && IsBarrier() && iLevel != -1 && m_pBuildingModel != null)
+        {
+            if (m_pViewBehaviour == null || m_pViewBehaviour.GetType() != typeof(WallConnectBehaviour))
+            {
+                m_pViewBehaviour = new WallConnectBehaviour();
+                m_pViewBehaviour.SetOwner(this);
+            }
+        }
+
         // A tower model carries its own gun, so a separate gun model is spawned only for plain
         // building models of this tower's type.
         if (m_pModelTower != null)
