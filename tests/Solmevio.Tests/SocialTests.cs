@@ -56,7 +56,7 @@ namespace Solmevio.Tests
 					lForm["player_id"] = m_iId.ToString();
 				for (int i = 0; i < vFields.Length; i += 2)
 					lForm[vFields[i]] = vFields[i + 1];
-				HttpResponseMessage pResponse = s_pHttp.PostAsync(TestServer.Url + sRoute, new FormUrlEncodedContent(lForm)).Result;
+				HttpResponseMessage pResponse = s_pHttp.PostAsync(Scenes.ServerList[0] + sRoute, new FormUrlEncodedContent(lForm)).Result;
 				return (JsonObject)JsonNode.Parse(pResponse.Content.ReadAsStringAsync().Result);
 			}
 
@@ -596,6 +596,8 @@ namespace Solmevio.Tests
 		[Fact]
 		public void TheLeaderboardsRankPlayersFriendsAndClansByTrophiesAndTheTournamentShowsTheLeaders()
 		{
+			// A server of its own: the ranking holds the players the test made, whatever others left.
+			Scenes.ServerList = new string[] { TestServer.Start() };
 			OtherPlayer pTop = new OtherPlayer("Topper", 90000);
 			OtherPlayer pFriend = new OtherPlayer("Buddy", 700);
 			string sClan = UniqueName("Topclan");
