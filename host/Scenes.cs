@@ -55,7 +55,7 @@ public static partial class Scenes
 		}
 
 		// The find-match popup's lists spawn their rows from their pools: the enemies' and the
-		// missions' rows; the mission selection is a sprite.
+		// missions' rows; the mission selection is a sprite; the hero's tabs have their pages.
 		EnginePlayer.PrefabBuilders[typeof(FindMatchPopup).Name] = pPrefab =>
 		{
 			FindMatchPopup pPopup = pPrefab.AddComponent<FindMatchPopup>();
@@ -63,6 +63,7 @@ public static partial class Scenes
 			SetField(GetField(pPopup, "m_poolEnemy"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchEnemyViewItem).Name, typeof(GameObject)));
 			SetField(GetField(pPopup, "m_pMissionViewItemPool"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchMissionViewItem).Name, typeof(GameObject)));
 			((Transform)GetField(pPopup, "m_tMissionSelection")).gameObject.AddComponent<SimpleSprite>();
+			FindMatchHeroTabs(pPrefab, pPopup);
 		};
 
 		// The skin locker's list spawns its rows of skin icons from its pool.
@@ -136,6 +137,7 @@ public static partial class Scenes
 			pPool.m_PoolName = "HealthBarPool";
 			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(HealthBarView).Name, typeof(GameObject)));
 		};
+		BattlePrefabs();
 	}
 
 	/// <summary>
@@ -250,6 +252,7 @@ public static partial class Scenes
 				BuildPopupPrefabs();
 				BuildShopPrefabs();
 				SocialReportPopupParts();
+				EventPopupParts();
 				BuildTutorialParts();
 				WelcomeScreenParts();
 				BasePopupParts();
@@ -381,9 +384,9 @@ public static partial class Scenes
 		pGround.AddComponent<BoxCollider>().size = new Vector3(250f, 0f, 250f);
 
 		// The pools the battle spawns from by name: the effects of a drop, of a move order, of a
-		// selection, of a death and of a mine going off.
+		// selection, of a death, of a mine going off and of the queen's shot striking.
 		GameObject pPools = Root("BattlePools");
-		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool", "MineExplosionPool" })
+		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool", "MineExplosionPool", "FX_Anthill_RangeAttackImpactPool" })
 			ScenePool(pPools, sPool, typeof(ParticlePoolObject));
 
 		// The units' pools, made on the scene's start for the army the player brings.

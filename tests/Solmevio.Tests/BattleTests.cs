@@ -134,7 +134,14 @@ namespace Solmevio.Tests
 			// The beetles the factory trained.
 			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
 
-			Tap(OpenFindMatch(), "OnClickFindMatch");
+			// The hero's tabs: its page shows, the skins' tab shows the skins' page.
+			FindMatchPopup pFindMatch = OpenFindMatch();
+			GameObject[] vHeroPages = Field<GameObject[]>(pFindMatch, "m_vTabsHeroOptionContent");
+			Assert.True(vHeroPages[0].activeSelf && !vHeroPages[1].activeSelf);
+			TapControl(Field<UISimpleSprite[]>(pFindMatch, "m_vTabsHeroOption")[1]);
+			Assert.True(vHeroPages[1].activeSelf && !vHeroPages[0].activeSelf);
+
+			Tap(pFindMatch, "OnClickFindMatch");
 			WaitBattleScene();
 			Assert.NotEqual(iMe, SceneBuildingInfo.GetOwnerPlayer().GetId());
 			Assert.Equal(6, AliveBuildings());
@@ -272,6 +279,188 @@ namespace Solmevio.Tests
 			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
 			Assert.Equal(1, pPopup.GetSelectedMission().GetData().GetLevel());
 			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
+		}
+
+		/// <summary>The buildings that fell, by type and place.</summary>
+		static string[] Ruins()
+		{
+			return GameWorld.GetUnitsManager().GetBuildings().Where(b => !b.IsAlive()).Select(b => b.GetBuildingType() + "@" + b.transform.position).OrderBy(s => s).ToArray();
+		}
+
+		[Fact]
+		public void TheDefenderWatchesTheAttacksReplayToItsSummaryWithTheBattlesRuinsAndOutcome()
+		{
+			int iDefender = BootNewPlayer();
+			string sDefenderDevice = EnginePlayer.PersistentDataPath;
+			BootNewPlayer();
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 5);
+
+			// The hero and three beetles west of the base; once two buildings fell, the retreat.
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE).OnClickTroop();
+			for (int i = 0; i < 3; i++)
+				TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
+			RunUntil(() => AliveBuildings() <= 4, 3000);
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			string[] vRuins = Ruins();
+			float fDamage = BattleInspector.GetInstance().GetDamagePercentage();
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			WaitBase();
+
+			// The defender, back on its device, finds the attack in its reports and watches it.
+			ClearGame();
+			EnginePlayer.PersistentDataPath = sDefenderDevice;
+			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			BootToBase();
+			Assert.Equal(iDefender, Player.GetInstance().GetData().GetId());
+			DismissPopups();
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
+			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
+			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
+			TapControl(Field<AutoSpriteControlBase>(pReports, "m_spriteAttackTab"));
+			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
+			RunUntilReal(() => pList.Count > 0 && pList.GetItem(0) is ReportAttackItem);
+			TapDialogues();
+			Tap(pList.GetItem(0), "OnClickWatchReplay");
+			RunUntilReal(() => GameModeChanger.IsReplay() && Application.loadedLevelName == "PrototypeScene" && !GameModeChanger.GetInstance().IsLoadingLevel(), 30);
+			// The hero comes where it was dropped.
+			RunUntil(() => TroopsManager.GetInstance().GetHero() != null, 900);
+			Assert.Equal(-60f, TroopsManager.GetInstance().GetHero().transform.position.x, 0);
+			ReplaySummaryPopup pSummary = null;
+			RunUntil(() => (pSummary = UIPopupManager.GetPopup<ReplaySummaryPopup>(true)) != null && pSummary.IsOpen(), 9000);
+			Assert.Equal(vRuins, Ruins());
+			// The summary's attacker shows the battle's damage.
+			EnginePlayer.Step();
+			EnemyDamageItemData pDamage = Field<EnemyDamageItemData>(Field<ReplayEnemyInfoController>(pSummary, "m_pEnemyInfo"), "m_pEnemyBaseDmg");
+			Assert.Equal(fDamage.ToString("0%"), Field<SpriteText>(pDamage, "m_lblDmg").Text);
+			Tap(pSummary, "OnClickBackToBase");
+			WaitBase();
+		}
+
+		[Fact]
+		public void TheMainHallsQueenStrikesAnAttackerAtHand()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BaseBuilding pMainHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			AntHillQueen pQueen = ((StoreBuilding)pMainHall).GetQueen();
+			Assert.NotNull(pQueen);
+
+			// The hero 20 units north-east of the hall, at her hand's reach: she strikes it (the
+			// hall's damage).
+			GameWorld.GetInstance().GetCombatHud().GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(pMainHall.transform.position + new Vector3(14f, 0f, 14f));
+			BaseHero pHero = GameWorld.GetInstance().GetMainHero();
+			float fHealth = pHero.GetHealth();
+			RunUntil(() => Field<BaseUnity>(pHero, "m_pLastDamageCauser") == pMainHall && pHero.GetHealth() < fHealth, 300);
+			Assert.Same(pHero, pQueen.GetTarget());
+		}
+			/// <summary>Closes the popups a base load shows (as DismissPopups) until one of type T opens; it.</summary>
+		static T DismissPopupsUntil<T>() where T : UIPopup
+		{
+			T pFound = null;
+			RunUntilReal(() =>
+			{
+				UIPopup pOpen = UIPopupManager.GetInstance().GetCurrentPopup();
+				if (pOpen is T || UIManager.instance.IsInputLocked())
+					return (pFound = pOpen as T) != null && !UIManager.instance.IsInputLocked();
+				if (pOpen != null)
+					Tap(pOpen, pOpen is GenericPopup ? "OnClickConfirm" : "OnClickCloseButton");
+				return false;
+			});
+			return pFound;
+		}
+
+		[Fact]
+		public void ABossEventsFindMatchMeetsItsBossWhoseBattleRanksOnTheEventLeaderboardAndPaysItsRewardOnce()
+		{
+			string sServer = TestServer.Start("--event=BOSS");
+			Scenes.ServerList = new string[] { sServer };
+			int iMe = BootNewPlayer();
+			Assert.Equal(GameEventsManager.EVENT_TYPE.BOSS, GameEventsManager.GetInstance().GetCurrentEventType());
+
+			// Find match meets the boss: its mission's base.
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			Assert.True(GameModeChanger.IsBossEvent());
+			Assert.Equal(3, Player.GetInstance().GetMissionInfo().GetLevel());
+
+			// The hero takes some of it, then retreats.
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			RunUntil(() => AliveBuildings() < 4, 3000);
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			WaitBase();
+			DismissPopups();
+
+			// The events button opens the event's leaderboard: the player first, with his points
+			// and the first rank's reward.
+			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
+			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
+			EventLeaderboardPopup pBoard = UIPopupManager.GetPopup<EventLeaderboardPopup>(true);
+			UIScrollList pRows = Field<UIScrollList>(pBoard, "m_pScrollList");
+			RunUntilReal(() => pRows.Count > 0);
+			ScoreEventTopPlayerItem pRow = (ScoreEventTopPlayerItem)pRows.GetItem(0);
+			Assert.Equal(iMe, pRow.PlayerID);
+			Assert.Equal(1, pRow.Rank);
+			Assert.True(pRow.EventPoints > 0);
+			Assert.Equal(100, pRow.Rewards);
+
+			// Once the event is over, the player's next start shows his reward; its OK collects it,
+			// once.
+			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
+			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
+			string sDevice = EnginePlayer.PersistentDataPath;
+			ClearGame();
+			EnginePlayer.PersistentDataPath = sDevice;
+			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+			BootToBase();
+			EventRewardPopup pReward = DismissPopupsUntil<EventRewardPopup>();
+			int iCash = Player.GetInstance().GetData().GetCash();
+			Tap(pReward, "OnClickOk");
+			RunUntilReal(() => Player.GetInstance().GetData().GetCash() == iCash + 100);
+			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
+			{
+				string sAgain = pClient.PostAsync(sServer + "collectEventReward", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "player_id", iMe.ToString() }, { "event_id", "3" } })).Result.Content.ReadAsStringAsync().Result;
+				Assert.Contains("\"passed\":0", sAgain);
+			}
+		}
+			[Fact]
+		public void ADoubleExperienceEventDoublesTheExperienceTheHeroGainsInBattle()
+		{
+			Scenes.ServerList = new string[] { TestServer.Start("--event=DOUBLE_XP") };
+			BootNewPlayer();
+			BootNewPlayer();
+			HeroInfo pHero = Player.GetInstance().GetHeroInfo();
+			int iExperience = pHero.GetExperience();
+
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			TapGround(new Vector3(-60f, 0f, 60f));
+			RunUntil(() => AliveBuildings() < 6, 3000);
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup, 900);
+			int iBattleExperience = Field<BattleInspector.StolenResource>(BattleInspector.GetInstance(), "m_stStolenResource").GetExperience();
+			Assert.True(iBattleExperience > 0);
+			Assert.Equal(iExperience + 2 * iBattleExperience, pHero.GetExperience());
 		}
 	}
 }

@@ -60,15 +60,16 @@ namespace Solmevio.Tests
 
 		/// <summary>
 		/// Another server, on a free port, with no players yet (a test that needs to know who is
-		/// there), on the game data of sResources when given; its address.
+		/// there), started with the given command-line options (the game data's folder, as
+		/// sResources, or --event=BOSS); its address.
 		/// </summary>
-		public static string Start(string sResources = null)
+		public static string Start(params string[] vOptions)
 		{
 			System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 			pProbe.Start();
 			int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
 			pProbe.Stop();
-			System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(sResources == null ? new[] { iPort.ToString() } : new[] { iPort.ToString(), sResources }));
+			System.Threading.Thread pThread = new System.Threading.Thread(() => GameServer.Program.Main(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Prepend(vOptions, iPort.ToString()))));
 			pThread.IsBackground = true;
 			pThread.Start();
 			System.Threading.Thread.Sleep(300);
