@@ -863,7 +863,9 @@ namespace GameServer
 				if (sClass == "Worker")
 				{
 					string[] vPrices = sData.Split(',');
-					return int.Parse(vPrices[Math.Clamp(iLevel - 1, 0, vPrices.Length - 1)], CultureInfo.InvariantCulture);
+					int iPrice = int.Parse(vPrices[Math.Clamp(iLevel - 1, 0, vPrices.Length - 1)], CultureInfo.InvariantCulture);
+					// A worker-off event's price factor, as the shop it serves (EventConfigFile) has it.
+					return RunningEvent() != null && EventType() == "WORKER_OFF" ? Discount(iPrice, float.Parse(Json.ToText(m_pEvent["worker_price_factor"]), CultureInfo.InvariantCulture)) : iPrice;
 				}
 				if (sData.Substring(sData.IndexOf(';') + 1) == iLevel.ToString(CultureInfo.InvariantCulture))
 					return int.Parse((string)pItem.Attribute("price") ?? "0", CultureInfo.InvariantCulture);

@@ -514,6 +514,25 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AWorkerBoughtDuringAWorkerOffEventCostsTheEventsPriceInTheGameAndOnTheServer()
+		{
+			Scenes.ServerList = new string[] { TestServer.Start("--event=WORKER_OFF") };
+			Arrive();
+			int iCash = Data().GetCash(), iWorkers = Data().GetWorkerAmount();
+			ShoppingItemView pView = OpenShopAt("OnClickWorker", null, SHOPPING_MISC.Worker);
+			Assert.True(pView.GetShoppingInfo().GetPriceFactor() < 1f);
+			int iPrice = DorvenexUtility.ApplyPriceDiscount(DorvenexUtility.GetWorkerPrice(pView.GetShoppingInfo().GetData(), iWorkers), pView.GetShoppingInfo().GetPriceFactor());
+			Tap(pView, "OnClickBuy");
+			Tap(Popup<GenericPopup>(), "OnClickConfirm");
+			RunUntilReal(() => Data().GetWorkerAmount() == iWorkers + 1, 10f);
+			Assert.Equal(iCash - iPrice, Data().GetCash());
+
+			Restart();
+			Assert.Equal(iWorkers + 1, Data().GetWorkerAmount());
+			Assert.Equal(iCash - iPrice, Data().GetCash());
+		}
+
+		[Fact]
 		public void AShieldFromTheShopCostsItsCrystalsAndLastsItsTime()
 		{
 			Arrive();
