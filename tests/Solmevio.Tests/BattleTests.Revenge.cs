@@ -49,11 +49,7 @@ namespace Solmevio.Tests
 
 			// The reports' attacks tab: the attack's row takes the player to its revenge screen.
 			WaitInput();
-			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
-			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
-			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
-			TapControl(pReports.m_spriteAttackTab);
-			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
+			UIScrollList pList = OpenAttackReports();
 			Func<ReportAttackItem> delRow = () => Enumerable.Range(0, pList.Count).Select(i => pList.GetItem(i) as ReportAttackItem).FirstOrDefault(r => r != null && Field<int>(r, "m_iAttackerId") == iAttacker);
 			RunUntilReal(() => delRow() != null);
 			int iLog = Field<int>(delRow(), "m_iLogId");

@@ -87,6 +87,17 @@ namespace Solmevio.Tests
 			return pPopup;
 		}
 
+		/// <summary>
+		/// The retreat button, confirmed: the battle ends on its summary popup.
+		/// </summary>
+		internal static void Retreat(BattleHudController pHud)
+		{
+			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+		}
+
 		internal static void WaitBattleScene()
 		{
 			RunUntilReal(() => Application.loadedLevelName == "PrototypeScene" && !GameModeChanger.GetInstance().IsLoadingLevel(), 30);
@@ -212,10 +223,7 @@ namespace Solmevio.Tests
 			Assert.NotNull(GameWorld.GetInstance().GetMainHero());
 
 			// Retreat at once, and confirm.
-			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
-			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Retreat(pHud);
 			Assert.IsType<DefeatPopup>(UIPopupManager.GetInstance().GetCurrentPopup());
 			Assert.False(BattleInspector.GetInstance().IsAttackerWin());
 			Assert.Equal(6, AliveBuildings());
@@ -258,10 +266,7 @@ namespace Solmevio.Tests
 			Assert.NotEqual(MEDAL.None, BattleInspector.GetInstance().GetMedalAchieved());
 
 			// Retreat with the treasure hit: the mission is won with its medal.
-			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
-			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup, 900);
+			Retreat(pHud);
 			WinBattlePopup pWon = Assert.IsType<WinBattlePopup>(UIPopupManager.GetInstance().GetCurrentPopup());
 			for (int i = 0; i < 300; i++)
 			{
@@ -305,10 +310,7 @@ namespace Solmevio.Tests
 			for (int i = 0; i < 3; i++)
 				TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
 			RunUntil(() => AliveBuildings() <= 4, 3000);
-			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
-			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Retreat(pHud);
 			string[] vRuins = Ruins();
 			float fDamage = BattleInspector.GetInstance().GetDamagePercentage();
 			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
@@ -321,11 +323,7 @@ namespace Solmevio.Tests
 			BootToBase();
 			Assert.Equal(iDefender, Player.GetInstance().GetData().GetId());
 			DismissPopups();
-			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
-			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
-			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
-			TapControl(Field<AutoSpriteControlBase>(pReports, "m_spriteAttackTab"));
-			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
+			UIScrollList pList = OpenAttackReports();
 			RunUntilReal(() => pList.Count > 0 && pList.GetItem(0) is ReportAttackItem);
 			TapDialogues();
 			Tap(pList.GetItem(0), "OnClickWatchReplay");
@@ -399,10 +397,7 @@ namespace Solmevio.Tests
 			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
 			TapGround(new Vector3(-60f, 0f, 60f));
 			RunUntil(() => AliveBuildings() < 4, 3000);
-			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
-			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Retreat(pHud);
 			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
 			WaitBase();
 			DismissPopups();
@@ -454,10 +449,7 @@ namespace Solmevio.Tests
 			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
 			TapGround(new Vector3(-60f, 0f, 60f));
 			RunUntil(() => AliveBuildings() < 6, 3000);
-			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
-			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup, 900);
+			Retreat(pHud);
 			int iBattleExperience = Field<BattleInspector.StolenResource>(BattleInspector.GetInstance(), "m_stStolenResource").GetExperience();
 			Assert.True(iBattleExperience > 0);
 			Assert.Equal(iExperience + 2 * iBattleExperience, pHero.GetExperience());

@@ -192,6 +192,18 @@ namespace Solmevio.Tests
 			pControl.OnInput(ref ptr);
 		}
 
+		/// <summary>
+		/// The base's reports button, then the attacks tab: its list of rows.
+		/// </summary>
+		protected static UIScrollList OpenAttackReports()
+		{
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
+			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
+			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
+			TapControl(pReports.m_spriteAttackTab);
+			return Field<UIScrollList>(pReports, "m_pScrollList");
+		}
+
 		public override void Dispose()
 		{
 			ClearGame();

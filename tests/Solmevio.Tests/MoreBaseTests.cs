@@ -276,10 +276,7 @@ namespace Solmevio.Tests
 			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
 			TapGround(new Vector3(-75f, 0f, -5f));
 			RunUntil(() => GameWorld.GetUnitsManager().GetBuildings().Count(b => b is TrapMine && b.IsAlive()) == 0, 1800);
-			Field<UIButton>(pHud, "m_btnRetreatBattle").InvokeAction();
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup && !UIManager.instance.IsInputLocked(), 300);
-			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickConfirm");
-			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is SummaryPopup && !UIManager.instance.IsInputLocked(), 900);
+			Retreat(pHud);
 			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
 			WaitBase();
 			Leave();

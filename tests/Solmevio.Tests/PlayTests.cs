@@ -381,11 +381,7 @@ namespace Solmevio.Tests
 
 			// The reports' attacks tab lists the attack with its replay to watch.
 			DismissPopups();
-			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
-			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
-			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
-			TapControl(Field<AutoSpriteControlBase>(pReports, "m_spriteAttackTab"));
-			UIScrollList pList = Field<UIScrollList>(pReports, "m_pScrollList");
+			UIScrollList pList = OpenAttackReports();
 			Func<ReportAttackItem> delRow = () => Enumerable.Range(0, pList.Count).Select(i => pList.GetItem(i) as ReportAttackItem).FirstOrDefault(r => r != null && Field<int>(r, "m_iLogId") == iLog);
 			RunUntilReal(() => delRow() != null);
 			ReportAttackItem pRow = delRow();
