@@ -20,14 +20,12 @@ public static partial class Scenes
 		{
 			ReplayHudController pController = pHud.AddComponent<ReplayHudController>();
 			EnginePlayer.FillPlaceholderFields(pController, EnginePlayer.PLACEHOLDER_LEVELS);
-			SetField(GetField(pController.m_pSpawnedUnitList, "m_poolTroopItems"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(TroopsItemData).Name, typeof(GameObject)));
+			PopupPoolPrefab<TroopsItemData>(GetField(pController.m_pSpawnedUnitList, "m_poolTroopItems"));
 			EnginePlayer.FillPlaceholderFields(EnginePlayer.AddPrefabChild(pHud, "Timer").AddComponent<ReplayTimer>(), EnginePlayer.PLACEHOLDER_LEVELS);
 			EnginePlayer.FillPlaceholderFields(EnginePlayer.AddPrefabChild(pHud, "DefenderInfo").AddComponent<ReplayPlayerInfoController>(), EnginePlayer.PLACEHOLDER_LEVELS);
 			ReplayEnemyInfoController pAttacker = EnginePlayer.AddPrefabChild(pHud, "AttackerInfo").AddComponent<ReplayEnemyInfoController>();
 			EnginePlayer.FillPlaceholderFields(pAttacker, EnginePlayer.PLACEHOLDER_LEVELS);
-			Component pMedals = (Component)GetField(pAttacker, "m_pEnemyBaseDmg");
-			SetField(pMedals, "m_pMedalFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
-			SetField(pMedals, "m_vMedalTrailFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
+			DamageMedals(pAttacker);
 		};
 
 		// The main hall's models (each level) hold the queen.
@@ -42,6 +40,17 @@ public static partial class Scenes
 			SetField(pBullet, "m_fSpeed", 100f);
 		};
 		EnginePlayer.PrefabScripts["FX_Anthill_RangeAttackActivation"] = typeof(ParticlePoolObject);
+	}
+
+	/// <summary>
+	/// The damage medals (copper, silver, gold) of a battle's HUD or a replay's attacker panel, each
+	/// with an effect and a trail.
+	/// </summary>
+	private static void DamageMedals(Component pOwner)
+	{
+		Component pMedals = (Component)GetField(pOwner, "m_pEnemyBaseDmg");
+		SetField(pMedals, "m_pMedalFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
+		SetField(pMedals, "m_vMedalTrailFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
 	}
 
 	/// <summary>

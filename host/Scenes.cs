@@ -60,8 +60,8 @@ public static partial class Scenes
 		{
 			FindMatchPopup pPopup = pPrefab.AddComponent<FindMatchPopup>();
 			EnginePlayer.FillPlaceholderFields(pPopup, EnginePlayer.PLACEHOLDER_LEVELS);
-			SetField(GetField(pPopup, "m_poolEnemy"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchEnemyViewItem).Name, typeof(GameObject)));
-			SetField(GetField(pPopup, "m_pMissionViewItemPool"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchMissionViewItem).Name, typeof(GameObject)));
+			PopupPoolPrefab<FindMatchEnemyViewItem>(GetField(pPopup, "m_poolEnemy"));
+			PopupPoolPrefab<FindMatchMissionViewItem>(GetField(pPopup, "m_pMissionViewItemPool"));
 			((Transform)GetField(pPopup, "m_tMissionSelection")).gameObject.AddComponent<SimpleSprite>();
 			FindMatchHeroTabs(pPrefab, pPopup);
 		};
@@ -71,7 +71,7 @@ public static partial class Scenes
 		{
 			HeroesSkinPopup pPopup = pPrefab.AddComponent<HeroesSkinPopup>();
 			EnginePlayer.FillPlaceholderFields(pPopup, EnginePlayer.PLACEHOLDER_LEVELS);
-			SetField(GetField(pPopup, "m_poolSingleSkinIcon"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(FindMatchSkinViewContainer).Name, typeof(GameObject)));
+			PopupPoolPrefab<FindMatchSkinViewContainer>(GetField(pPopup, "m_poolSingleSkinIcon"));
 		};
 
 		// A mission row's background has its two alternating looks and the locked one.
@@ -111,13 +111,11 @@ public static partial class Scenes
 			BattleHudController pController = pHud.AddComponent<BattleHudController>();
 			EnginePlayer.FillPlaceholderFields(pController, EnginePlayer.PLACEHOLDER_LEVELS);
 			pController.m_IsSingleton = true;
-			SetField(GetField(pController.GetBattleTroopSelectionHelper(), "m_poolTroopItems"), "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(TroopsItemData).Name, typeof(GameObject)));
+			PopupPoolPrefab<TroopsItemData>(GetField(pController.GetBattleTroopSelectionHelper(), "m_poolTroopItems"));
 			Component pNext = (Component)GetField(pController, "m_btnGoToNext");
 			pNext.transform.parent = EnginePlayer.AddPrefabChild(pHud, "GoToNextGroup").transform;
 			SetField(pController, "m_vSkillPositions", PrefabChildren<Transform>(pController.GetBattleSkillsParent().gameObject, "SkillPosition", 4));
-			Component pMedals = (Component)GetField(pController, "m_pEnemyBaseDmg");
-			SetField(pMedals, "m_pMedalFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalFX", 3));
-			SetField(pMedals, "m_vMedalTrailFX", PrefabChildren<ParticleSystem>(pMedals.gameObject, "MedalTrailFX", 3));
+			DamageMedals(pController);
 		};
 
 		// The victory popup's row of buttons is laid out by its container.
@@ -135,7 +133,7 @@ public static partial class Scenes
 		{
 			SpawnPool pPool = pPrefab.AddComponent<SpawnPool>();
 			pPool.m_PoolName = "HealthBarPool";
-			SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(HealthBarView).Name, typeof(GameObject)));
+			PopupPoolPrefab<HealthBarView>(pPool);
 		};
 		BattlePrefabs();
 	}
@@ -577,6 +575,14 @@ public static partial class Scenes
 		pPool.m_PoolName = sPoolName;
 		pPool.m_PreloadInstances = false;
 		SetField(pPool, "m_Prefab", pPrefab);
+	}
+
+	/// <summary>
+	/// A pool's prefab: the popups' prefab of the item's class (Prefabs/Popup/, by the class's name).
+	/// </summary>
+	private static void PopupPoolPrefab<T>(object pPool) where T : Component
+	{
+		SetField(pPool, "m_Prefab", Resources.Load("Prefabs/Popup/" + typeof(T).Name, typeof(GameObject)));
 	}
 
 	/// <summary>

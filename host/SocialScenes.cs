@@ -20,14 +20,14 @@ public static partial class Scenes
 		PrefabPool<SpawnPool, WarRequestItem>(UIPopupManager.GetPopupPrefab(typeof(ClanWarRequestsPopup)).GetComponent<ClanWarRequestsPopup>(), "m_pClanWarRequestItemPool", "ClanWarRequestItemPool");
 
 		// The war tab's report rows.
-		ClanWarScreen pWar = PopupPart<ClanWarScreen>("ClanWarTab");
+		ClanWarScreen pWar = Resources.Load<ClanWarScreen>("Prefabs/Popup/ClanWarTab");
 		object pAtWar = GetField(pWar, "m_AtWar");
 		if (((GameObject)GetField(pAtWar, "m_ScrollItem")).GetComponent<ClanWarReportInfoItem>() == null)
 			SetField(pAtWar, "m_ScrollItem", Part<ClanWarReportInfoItem>(pWar, "ClanWarTab/ReportItem").gameObject);
 
 		// The war scores: the two sides at war, a name and a medal a title, the prize rows; its
 		// loser screen's prize and troop mastery rows and medals.
-		ClanWarScores pScores = PopupPart<ClanWarScores>("ClanWarScores");
+		ClanWarScores pScores = Resources.Load<ClanWarScores>("Prefabs/Popup/ClanWarScores");
 		if (((GameObject)GetField(pScores, "m_PrizeListItem")).GetComponent<ClanWarResultInfoItem>() == null)
 		{
 			PrefabParts<SpriteText>(pScores, "m_lblPlayerNameValues", WAR_TITLES);
@@ -56,12 +56,6 @@ public static partial class Scenes
 				Part<VeteranPopupSectionVeteran>(pVeteran, "VeteranPopup/Veteran"),
 			});
 		}
-	}
-
-	/// <summary>The script of a prefab the clan menu loads from the popups' folder.</summary>
-	private static T PopupPart<T>(string sPrefab) where T : Component
-	{
-		return ((GameObject)Resources.Load("Prefabs/Popup/" + sPrefab, typeof(GameObject))).GetComponent<T>();
 	}
 
 	/// <summary>A medal a war title, under the screen's object, hidden until a row takes it.</summary>

@@ -48,13 +48,6 @@ namespace GameServer
 		/// <summary>Each player's last weekly reset of the bullets (Unix seconds).</summary>
 		readonly Dictionary<int, long> m_lBulletResets = new Dictionary<int, long>();
 
-		/// <summary>A server definition of ServerDefs.xml as a number, or iDefault.</summary>
-		int XmlDef(string sKey, int iDefault)
-		{
-			int iValue;
-			return int.TryParse(m_pData.Def(sKey), out iValue) ? iValue : iDefault;
-		}
-
 		/// <summary>A share of the server definitions ("RRPC", "VGPC").</summary>
 		static float Share(string sKey)
 		{
@@ -133,7 +126,7 @@ namespace GameServer
 			foreach (AttackLogRecord pAttack in lAttacks.Skip(Math.Max(0, iOffset)).Take(Math.Max(1, iLimit)))
 			{
 				PlayerRecord pOther = m_pState.Find(pAttack.m_iAttackerId);
-				long lShield = IsShielded(pOther) ? Json.ToLong(pOther.m_pInfo["shield_since"]) + pOther.GetInt("shield_duration") - ServerState.Now() : 0;
+				long lShield = Math.Max(0, ShieldLeft(pOther));
 				pList.Add(new JsonObject
 				{
 					["player_id"] = pOther.m_iId,
@@ -162,13 +155,13 @@ namespace GameServer
 		/// </summary>
 		void ResetBullets(PlayerRecord pPlayer)
 		{
-			int iDay = XmlDef("EnemyAttackReset", -1);
+			int iDay = m_pData.DefInt("EnemyAttackReset", -1);
 			DayOfWeek eDay = iDay < 0 || iDay > 7 ? DayOfWeek.Monday : (DayOfWeek)(iDay % 7);
 			DateTime pNow = DateTimeOffset.FromUnixTimeSeconds(ServerState.Now()).UtcDateTime;
 			long lReset = new DateTimeOffset(pNow.Date.AddDays(-(((int)pNow.DayOfWeek - (int)eDay + 7) % 7)), TimeSpan.Zero).ToUnixTimeSeconds();
 			long lLast;
 			if (m_lBulletResets.TryGetValue(pPlayer.m_iId, out lLast) && lLast < lReset)
-				pPlayer.SetInt("bullets", Math.Max(pPlayer.GetInt("bullets"), XmlDef("EnemyAttackMax", 10)));
+				pPlayer.SetInt("bullets", Math.Max(pPlayer.GetInt("bullets"), m_pData.DefInt("EnemyAttackMax", 10)));
 			m_lBulletResets[pPlayer.m_iId] = lReset;
 		}
 
@@ -179,10 +172,10 @@ namespace GameServer
 		string BuyBullets(PlayerRecord pPlayer, int iPack)
 		{
 			ResetBullets(pPlayer);
-			int iAmount = XmlDef("EnemyAttackAmount" + iPack, 1);
-			if (pPlayer.GetInt("bullets") + iAmount > XmlDef("EnemyAttackMax", 10))
+			int iAmount = m_pData.DefInt("EnemyAttackAmount" + iPack, 1);
+			if (pPlayer.GetInt("bullets") + iAmount > m_pData.DefInt("EnemyAttackMax", 10))
 				return "ERROR_ACTION_NOT_ALLOWED";
-			if (!Pay(pPlayer, XmlDef("EnemyAttackPrice" + iPack, 10)))
+			if (!Pay(pPlayer, m_pData.DefInt("EnemyAttackPrice" + iPack, 10)))
 				return NOT_ENOUGH_CRYSTALS;
 			pPlayer.SetInt("bullets", pPlayer.GetInt("bullets") + iAmount);
 			return null;

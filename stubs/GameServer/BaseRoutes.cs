@@ -40,9 +40,8 @@ namespace GameServer
 				if (pHero == null)
 					return Fail("ERROR_ITEM_NOT_FOUND");
 				long lLeft = Json.ToLong(pHero["iTiredEnd"], 0) - ServerState.Now();
-				int iFreeLevel = int.TryParse(m_pData.Def("TiredHeroFreeLevelMax"), out iFreeLevel) ? iFreeLevel : 0;
-				if (lLeft > 0 && Json.ToInt(pHero["iLevel"]) >= iFreeLevel && !Pay(p, SpeedUpPrice((int)lLeft)))
-					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
+				if (lLeft > 0 && Json.ToInt(pHero["iLevel"]) >= m_pData.DefInt("TiredHeroFreeLevelMax", 0) && !Pay(p, SpeedUpPrice((int)lLeft)))
+					return FailBalance(p, NOT_ENOUGH_CRYSTALS);
 				pHero.Remove("iTiredEnd");
 				p.m_sHeroSave = pHeroes.ToJsonString(Json.Options);
 				return Ok(Balance(p, new JsonObject { ["msg"] = SUCCESS, ["hero_save"] = p.m_sHeroSave }));

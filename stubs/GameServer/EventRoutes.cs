@@ -57,6 +57,12 @@ namespace GameServer
 			return Json.ToText(m_pEvent["event_type"]);
 		}
 
+		/// <summary>Whether a worker-off event runs (its worker_price_factor prices the shop's workers).</summary>
+		bool WorkerOff()
+		{
+			return RunningEvent() != null && EventType() == "WORKER_OFF";
+		}
+
 		/// <summary>requestEventData: the running event as GameEventsManager.CheckEventResponse reads it.</summary>
 		Reply EventData(Request pRequest)
 		{
@@ -83,10 +89,11 @@ namespace GameServer
 		Reply EventConfigFile(Request pRequest)
 		{
 			Reply pReply = ConfigFile(pRequest);
-			if (RunningEvent() == null || EventType() != "WORKER_OFF" || Path.GetFileName(pRequest.Get("file", string.Empty)) != "ShoppingInfo.xml" || m_pData.ReadFile("ShoppingInfo.xml") == null)
+			string sShop = Json.ToText(pReply.m_pResult["content"]);
+			if (!WorkerOff() || Path.GetFileName(pRequest.Get("file", string.Empty)) != "ShoppingInfo.xml" || sShop == NO_DATA)
 				return pReply;
 			XmlDocument pDoc = new XmlDocument();
-			pDoc.LoadXml(m_pData.ReadFile("ShoppingInfo.xml"));
+			pDoc.LoadXml(sShop);
 			foreach (XmlElement pItem in pDoc.GetElementsByTagName("Item"))
 				if (pItem.GetAttribute("type") == "Worker")
 					pItem.SetAttribute("priceFactor", Json.ToText(m_pEvent["worker_price_factor"]));
@@ -101,7 +108,7 @@ namespace GameServer
 		JsonObject EventFileDates()
 		{
 			JsonObject pDates = m_pData.FileDates();
-			if (RunningEvent() != null && EventType() == "WORKER_OFF" && pDates.ContainsKey("ShoppingInfo.xml"))
+			if (WorkerOff() && pDates.ContainsKey("ShoppingInfo.xml"))
 				pDates["ShoppingInfo.xml"] = m_lEventStart.ToString();
 			return pDates;
 		}

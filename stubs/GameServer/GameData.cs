@@ -247,6 +247,13 @@ namespace GameServer
 			return null;
 		}
 
+		/// <summary>A server definition of ServerDefs.xml as a whole number, or iDefault.</summary>
+		public int DefInt(string sKey, int iDefault)
+		{
+			int iValue;
+			return int.TryParse(Def(sKey), out iValue) ? iValue : iDefault;
+		}
+
 		public float DefFloat(string sKey, float fDefault)
 		{
 			float fValue;

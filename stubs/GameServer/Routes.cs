@@ -160,6 +160,12 @@ namespace GameServer
 			return Ok(Balance(pPlayer, new JsonObject { ["msg"] = SUCCESS }));
 		}
 
+		/// <summary>A refusal (sMsg) that still gives the player's balances.</summary>
+		static Reply FailBalance(PlayerRecord pPlayer, string sMsg)
+		{
+			return new Reply { m_iPassed = 0, m_pResult = Balance(pPlayer, new JsonObject { ["msg"] = sMsg }) };
+		}
+
 		/// <summary>
 		/// The calling player: "player_id" when it names a known player, otherwise the player the
 		/// request's ctag (handed out at login) belongs to.
@@ -264,7 +270,7 @@ namespace GameServer
 			t["updatePlayerEventScore"] = EventScore;
 			t["requestEventLeaderboard"] = EventLeaderboard;
 			t["requestWhatsNew"] = r => WithMe(r, WhatsNew);
-			t["requestFriendLeaderboardForWhatsNew"] = r => WithMe(r, FriendsRanking);
+			t["requestFriendLeaderboardForWhatsNew"] = r => WithMe(r, p => Ok(FriendsRanking(p, 0, 50)));
 			t["RequestDailyQuests"] = r => WithMe(r, DailyQuests);
 			t["ProcessUpdateQuestProgress"] = UpdateQuestProgress;
 			t["ProcessCollectQuestReward"] = CollectQuest;
@@ -301,7 +307,7 @@ namespace GameServer
 			t["deleteMessage"] = r => WithMe(r, p => DeleteMessage(p, r.GetInt("message_id")));
 			t["sendMessage"] = SendMessage;
 			t["requestPlayerLeaderboard"] = r => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values, r.GetInt("offset", 0), r.GetInt("limit", 50)));
-			t["requestFriendLeaderboard"] = r => WithMe(r, p => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o == p || p.m_lFriends.Contains(o.m_iId)), r.GetInt("offset", 0), r.GetInt("limit", 50))));
+			t["requestFriendLeaderboard"] = r => WithMe(r, p => OkJsonText(FriendsRanking(p, r.GetInt("offset", 0), r.GetInt("limit", 50))));
 			t["requestPlayerFromLeaderBoard"] = r => OkJsonText(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o.Name.IndexOf(r.Get("player_name", string.Empty), StringComparison.OrdinalIgnoreCase) >= 0), 0, 50));
 			t["requestClanLeaderboard"] = r => OkJsonText(ClanList(m_pState.m_lClans.Values, r.GetInt("offset", 0), r.GetInt("limit", 50), null));
 			t["requestClanFromLeaderBoard"] = r => OkJsonText(ClanList(ClansNamed(r.Get("clan_name")), 0, 50, null));
@@ -809,7 +815,7 @@ namespace GameServer
 				// A hero dropped in battle for crystals costs his nano drop price in crystals.
 				int iPrice = sClass == "HeroDrop" ? ResourceGems("elixir", m_pData.UnitInt("HeroConfigs.xml", pRequest.Get("item_type"), iLevel, "iPriceNano")) : ShopPrice(sClass, sClass == "Worker" ? p.GetInt("worker_amount") : iLevel);
 				if (!Pay(p, iPrice))
-					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
+					return FailBalance(p, NOT_ENOUGH_CRYSTALS);
 				JsonObject pResult = new JsonObject { ["msg"] = SUCCESS };
 				if (sClass == "Worker")
 					p.SetInt("worker_amount", p.GetInt("worker_amount") + 1);
@@ -834,7 +840,7 @@ namespace GameServer
 				else if (sClass == "BuildingBoost")
 					sRefused = BuyBuildingBoost(p, pRequest.Get("item_type"), iLevel, pResult);
 				if (sRefused != null)
-					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = sRefused }) };
+					return FailBalance(p, sRefused);
 				Balance(p, pResult);
 				pResult["shield_time"] = sClass == "Shield" ? iLevel : 0;
 				pResult["worker_amount"] = p.GetInt("worker_amount");
@@ -865,7 +871,7 @@ namespace GameServer
 					string[] vPrices = sData.Split(',');
 					int iPrice = int.Parse(vPrices[Math.Clamp(iLevel - 1, 0, vPrices.Length - 1)], CultureInfo.InvariantCulture);
 					// A worker-off event's price factor, as the shop it serves (EventConfigFile) has it.
-					return RunningEvent() != null && EventType() == "WORKER_OFF" ? Discount(iPrice, float.Parse(Json.ToText(m_pEvent["worker_price_factor"]), CultureInfo.InvariantCulture)) : iPrice;
+					return WorkerOff() ? Discount(iPrice, float.Parse(Json.ToText(m_pEvent["worker_price_factor"]), CultureInfo.InvariantCulture)) : iPrice;
 				}
 				if (sData.Substring(sData.IndexOf(';') + 1) == iLevel.ToString(CultureInfo.InvariantCulture))
 					return int.Parse((string)pItem.Attribute("price") ?? "0", CultureInfo.InvariantCulture);
@@ -885,9 +891,9 @@ namespace GameServer
 				int iAmount = pRequest.GetInt("sc_amount", 0);
 				string sKey = sCurrency == "GOLD" ? "gold" : sCurrency == "ELIXIR" ? "elixir" : null;
 				if (sKey == null || iAmount <= 0)
-					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = "ERROR_REQUEST_INVALID" }) };
+					return FailBalance(p, "ERROR_REQUEST_INVALID");
 				if (!Convert(p, sKey, iAmount))
-					return new Reply { m_iPassed = 0, m_pResult = Balance(p, new JsonObject { ["msg"] = NOT_ENOUGH_CRYSTALS }) };
+					return FailBalance(p, NOT_ENOUGH_CRYSTALS);
 				return OkBalance(p);
 			});
 		}
@@ -1076,7 +1082,7 @@ namespace GameServer
 		/// </summary>
 		string BuyHeroBoost(PlayerRecord pPlayer, JsonObject pResult)
 		{
-			int iPrice = int.TryParse(m_pData.Def("HeroExpBoosterPrice"), out iPrice) ? iPrice : 20;
+			int iPrice = m_pData.DefInt("HeroExpBoosterPrice", 20);
 			float fPriceFactor = Math.Clamp(m_pData.DefFloat("HeroExpBoosterPriceFactor", 1f), 0f, 1f);
 			if (fPriceFactor > 0f && fPriceFactor < 1f)
 				iPrice = Discount(iPrice, fPriceFactor);
@@ -1148,10 +1154,19 @@ namespace GameServer
 			return Ok(OpponentData(lCandidates[new Random().Next(lCandidates.Count)], pMe));
 		}
 
-		/// <summary>Under a shield that has not run out (since + duration, Unix seconds).</summary>
+		/// <summary>Under a shield that has not run out.</summary>
 		static bool IsShielded(PlayerRecord pPlayer)
 		{
-			return Json.ToBool(pPlayer.m_pInfo["shield_enabled"]) && Json.ToLong(pPlayer.m_pInfo["shield_since"]) + pPlayer.GetInt("shield_duration") > ServerState.Now();
+			return ShieldLeft(pPlayer) > 0;
+		}
+
+		/// <summary>
+		/// The seconds left of the player's shield (since + duration, Unix seconds); 0 or less when
+		/// it is off or over.
+		/// </summary>
+		static long ShieldLeft(PlayerRecord pPlayer)
+		{
+			return Json.ToBool(pPlayer.m_pInfo["shield_enabled"]) ? Json.ToLong(pPlayer.m_pInfo["shield_since"]) + pPlayer.GetInt("shield_duration") - ServerState.Now() : 0;
 		}
 
 		Reply TargetBase(Request pRequest, int iTarget, bool bOpponent)
@@ -1240,8 +1255,7 @@ namespace GameServer
 				}
 			}
 
-			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender);
-			pRecord.m_pLog["war_attack"] = pWar != null;
+			pRecord.m_pLog = ServerLog(pRecord, pLog, pAttacker, pDefender, pWar != null);
 			JsonObject pResult = new JsonObject { ["id"] = pRecord.m_iId, ["player_save"] = PlayerSave(pAttacker) };
 			if (pPowerups != null)
 				pResult["powerups"] = pPowerups;
@@ -1259,20 +1273,18 @@ namespace GameServer
 			if (iStars <= 0 || pTimes == null || pTimes.Count == 0)
 				return;
 			int iSeconds = Json.ToInt(pTimes[Math.Min(iStars, pTimes.Count - 1)], 0);
-			long lNow = ServerState.Now();
-			long lLeft = Json.ToBool(pDefender.m_pInfo["shield_enabled"]) ? Json.ToLong(pDefender.m_pInfo["shield_since"]) + pDefender.GetInt("shield_duration") - lNow : 0;
-			if (iSeconds <= 0 || lLeft >= iSeconds)
+			if (iSeconds <= 0 || ShieldLeft(pDefender) >= iSeconds)
 				return;
 			pDefender.m_pInfo["shield_enabled"] = true;
-			pDefender.m_pInfo["shield_since"] = lNow;
+			pDefender.m_pInfo["shield_since"] = ServerState.Now();
 			pDefender.SetInt("shield_duration", iSeconds);
 		}
 
 		/// <summary>
 		/// The client's log (BattleLog.ToJsonHashtable names) in the names it reads a log with
-		/// (BattleLog.FromJsonObject).
+		/// (BattleLog.FromJsonObject); bWarAttack for a battle of a war.
 		/// </summary>
-		static JsonObject ServerLog(AttackLogRecord pRecord, JsonObject pLog, PlayerRecord pAttacker, PlayerRecord pDefender)
+		static JsonObject ServerLog(AttackLogRecord pRecord, JsonObject pLog, PlayerRecord pAttacker, PlayerRecord pDefender, bool bWarAttack)
 		{
 			JsonObject pOld = pRecord.m_pLog;
 			return new JsonObject
@@ -1292,7 +1304,7 @@ namespace GameServer
 				["spent_troops"] = Json.ToText(pLog["sArmy"]),
 				["spent_troops_defender"] = Json.ToText(pLog["sArmyDefender"]),
 				["trophies"] = Json.ToInt(pLog["iTrophy"], 0),
-				["war_attack"] = false,
+				["war_attack"] = bWarAttack,
 				["hero"] = Json.ToText(pLog["eHero"]),
 				["iSkin"] = Json.ToText(pLog["iSkin"]),
 				["attacker_clan"] = pAttacker.ClanId,

@@ -434,7 +434,7 @@ namespace GameServer
 			WarRecord pWar = War(pClan);
 			if (pWar == null)
 				return;
-			int iSide = pWar.m_vClans[0] == pClan.m_iId ? 0 : 1;
+			int iSide = Side(pWar, pClan.m_iId);
 			ClanRecord pEnemy = Clan(pWar.m_vClans[1 - iSide]);
 			bool bActive = ServerState.Now() < pWar.m_lEnd;
 			pResult["war_clan_id"] = pWar.m_vClans[1 - iSide];
@@ -453,12 +453,9 @@ namespace GameServer
 			WarRecord pWar = pClan != null ? War(pClan) : null;
 			if (pWar == null)
 				return new JsonObject { ["state"] = "NO_WAR", ["war_id"] = -1, ["enemy_clan_id"] = -1, ["war_result"] = "NONE", ["prize_list"] = "[]" };
-			int iSide = pWar.m_vClans[0] == pClan.m_iId ? 0 : 1;
+			int iSide = Side(pWar, pClan.m_iId);
 			ClanRecord pEnemy = Clan(pWar.m_vClans[1 - iSide]);
 			bool bActive = ServerState.Now() < pWar.m_lEnd;
-			string sResult = "NONE";
-			if (!bActive)
-				sResult = pWar.m_vPoints[iSide] > pWar.m_vPoints[1 - iSide] ? "WINNER" : pWar.m_vPoints[iSide] < pWar.m_vPoints[1 - iSide] ? "DEFEAT" : "DRAW";
 			return new JsonObject
 			{
 				["state"] = bActive ? "WAR_ACTIVE" : "WAR_RESULT",
@@ -474,7 +471,7 @@ namespace GameServer
 				["enemy_clan_points"] = pWar.m_vPoints[1 - iSide],
 				["start_sugar"] = pWar.m_vWagers[0] + pWar.m_vWagers[1],
 				["time_left"] = bActive ? pWar.m_lEnd - ServerState.Now() : pWar.m_lEnd + WAR_RESULT_SECONDS - ServerState.Now(),
-				["war_result"] = sResult,
+				["war_result"] = bActive ? "NONE" : WarResult(pWar, iSide),
 				["prize_list"] = WarPrizes(pWar, iSide).ToJsonString(Json.Options),
 				["event_score"] = 0,
 			};

@@ -186,6 +186,13 @@ namespace GameServer
 			return pWar.m_vPoints[0] == pWar.m_vPoints[1] ? -1 : pWar.m_vPoints[0] > pWar.m_vPoints[1] ? 0 : 1;
 		}
 
+		/// <summary>A side's result of a war that is over: WINNER, DEFEAT or DRAW.</summary>
+		static string WarResult(WarRecord pWar, int iSide)
+		{
+			int iWinner = WinnerSide(pWar);
+			return iWinner == iSide ? "WINNER" : iWinner < 0 ? "DRAW" : "DEFEAT";
+		}
+
 		/// <summary>
 		/// The members of a side with their prizes, in thorium, once the war is over: on the winning
 		/// side each has an equal share of the war's sugar (both banks' wagers, normal_prize) and for
@@ -356,8 +363,7 @@ namespace GameServer
 				int iPrize = pPrize != null ? Json.ToInt(pPrize["normal_prize"]) + Json.ToInt(pPrize["bonus_prize"]) : 0;
 				if (iPrize <= 0 || !pWar.m_lCollected.Add(p.m_iId + "prize"))
 					return Fail("ERROR_ALREADY_COLLECTED");
-				int iStorage = Json.ToInt((Json.Parse(pRequest.Get("data")) as JsonObject ?? new JsonObject())["mg"], int.MaxValue);
-				p.SetInt("gold", Math.Min(p.GetInt("gold") + iPrize, Math.Max(p.GetInt("gold"), iStorage)));
+				GrantResource(p, 1, iPrize, Json.Parse(pRequest.Get("data")) as JsonObject);
 				return Ok(new JsonObject { ["msg"] = SUCCESS, ["gold"] = p.GetInt("gold") });
 			});
 		}
@@ -386,14 +392,13 @@ namespace GameServer
 				return Fail(NO_DATA);
 			int iSide = Side(pWar, iClanId);
 			ClanRecord pEnemy = Clan(pWar.m_vClans[1 - iSide]);
-			int iWinner = WinnerSide(pWar);
 			return OkJsonText(new JsonObject
 			{
 				["clan_points"] = pWar.m_vPoints[iSide],
 				["enemy_clan_points"] = pWar.m_vPoints[1 - iSide],
 				["enemy_clan_name"] = Name(pEnemy),
 				["enemy_clan_path"] = Logo(pEnemy),
-				["war_result"] = iWinner == iSide ? "WINNER" : iWinner < 0 ? "DRAW" : "DEFEAT",
+				["war_result"] = WarResult(pWar, iSide),
 				["prize_list"] = WarPrizes(pWar, iSide).ToJsonString(Json.Options),
 			});
 		}

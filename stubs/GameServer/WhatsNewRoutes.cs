@@ -76,18 +76,18 @@ namespace GameServer
 					return pClan != null && pClan.m_lJoinRequests.Count > 0 && Role(pClan, pPlayer.m_iId) <= ROLE_SERGEANT ? "i" + pClan.m_lJoinRequests.Count : null;
 				case "WarNews":
 					WarRecord pWar = pClan != null ? ActiveWar(pClan) : null;
-					return pWar != null ? "s" + Name(Clan(pWar.m_vClans[0] == pClan.m_iId ? pWar.m_vClans[1] : pWar.m_vClans[0])) : null;
+					return pWar != null ? "s" + Name(Clan(pWar.m_vClans[1 - Side(pWar, pClan.m_iId)])) : null;
 			}
 			return null;
 		}
 
 		/// <summary>
-		/// The player and his friends ranked by trophies, as requestFriendLeaderboard ranks them (a
-		/// list in the result, as the welcome screen reads it).
+		/// The player and his friends ranked by trophies, from iOffset, at most iLimit
+		/// (requestFriendLeaderboard's, and the welcome screen's).
 		/// </summary>
-		Reply FriendsRanking(PlayerRecord pPlayer)
+		JsonArray FriendsRanking(PlayerRecord pPlayer, int iOffset, int iLimit)
 		{
-			return Ok(PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o == pPlayer || pPlayer.m_lFriends.Contains(o.m_iId)), 0, 50));
+			return PlayerBoard(m_pState.m_lPlayers.Values.Where(o => o == pPlayer || pPlayer.m_lFriends.Contains(o.m_iId)), iOffset, iLimit);
 		}
 	}
 }

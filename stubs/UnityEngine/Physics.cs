@@ -205,9 +205,8 @@ namespace UnityEngine
 			get
 			{
 				if (collider == null) return null;
-				for (Transform t = collider.transform; t != null; t = t.parent)
-					if (t.GetComponent<Rigidbody>() != null) return t;
-				return collider.transform;
+				Rigidbody pBody = Physics.Body(collider);
+				return pBody != null ? pBody.transform : collider.transform;
 			}
 		}
 	}
@@ -309,8 +308,7 @@ namespace UnityEngine
 			for (int i = 0; i < vColliders.Count; i++)
 			{
 				vBounds[i] = vColliders[i].bounds;
-				for (Transform t = vColliders[i].transform; t != null && vBodies[i] == null; t = t.parent)
-					vBodies[i] = (Rigidbody)t.GetComponent(typeof(Rigidbody));
+				vBodies[i] = Body(vColliders[i]);
 			}
 			Dictionary<long, Collider[]> vNow = new Dictionary<long, Collider[]>();
 			for (int i = 0; i < vColliders.Count; i++)
@@ -341,6 +339,19 @@ namespace UnityEngine
 		}
 
 		internal static void ClearTriggers() { s_vTouching = new Dictionary<long, Collider[]>(); }
+
+		/// <summary>
+		/// The rigidbody a collider is part of: the first on its object or above it; null when none.
+		/// </summary>
+		internal static Rigidbody Body(Collider pCollider)
+		{
+			for (Transform t = pCollider.transform; t != null; t = t.parent)
+			{
+				Rigidbody pBody = (Rigidbody)t.GetComponent(typeof(Rigidbody));
+				if (pBody != null) return pBody;
+			}
+			return null;
+		}
 
 		private static bool Meet(Bounds a, Bounds b)
 		{
