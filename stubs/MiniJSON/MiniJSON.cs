@@ -111,17 +111,16 @@ public class MiniJSON
 			}
 			pWriter.WriteEndObject();
 		}
-		else if (pValue is UnityEngine.Vector3 || pValue is UnityEngine.Quaternion)
+		else if (pValue is UnityEngine.Vector3)
 		{
 			// A vector (or a rotation) is an array of its numbers, as the replay's reader takes it.
-			UnityEngine.Vector4 vNumbers = pValue is UnityEngine.Vector3 ? (UnityEngine.Vector4)(UnityEngine.Vector3)pValue
-				: new UnityEngine.Vector4(((UnityEngine.Quaternion)pValue).x, ((UnityEngine.Quaternion)pValue).y, ((UnityEngine.Quaternion)pValue).z, ((UnityEngine.Quaternion)pValue).w);
-			pWriter.WriteStartArray();
-			for (int i = 0; i < (pValue is UnityEngine.Vector3 ? 3 : 4); i++)
-			{
-				pWriter.WriteNumberValue(vNumbers[i]);
-			}
-			pWriter.WriteEndArray();
+			UnityEngine.Vector3 v = (UnityEngine.Vector3)pValue;
+			Write(pWriter, new float[] { v.x, v.y, v.z });
+		}
+		else if (pValue is UnityEngine.Quaternion)
+		{
+			UnityEngine.Quaternion q = (UnityEngine.Quaternion)pValue;
+			Write(pWriter, new float[] { q.x, q.y, q.z, q.w });
 		}
 		else if (pValue is IEnumerable)
 		{
