@@ -265,20 +265,10 @@ namespace UnityEngine
 		/// </summary>
 		private static readonly int[] s_vIgnoredLayers = new int[32];
 
-		public static void IgnoreLayerCollision(int iLayer1, int iLayer2) { IgnoreLayerCollision(iLayer1, iLayer2, true); }
-
-		public static void IgnoreLayerCollision(int iLayer1, int iLayer2, bool bIgnore)
+		public static void IgnoreLayerCollision(int iLayer1, int iLayer2)
 		{
-			if (bIgnore)
-			{
-				s_vIgnoredLayers[iLayer1 & 31] |= 1 << (iLayer2 & 31);
-				s_vIgnoredLayers[iLayer2 & 31] |= 1 << (iLayer1 & 31);
-			}
-			else
-			{
-				s_vIgnoredLayers[iLayer1 & 31] &= ~(1 << (iLayer2 & 31));
-				s_vIgnoredLayers[iLayer2 & 31] &= ~(1 << (iLayer1 & 31));
-			}
+			s_vIgnoredLayers[iLayer1 & 31] |= 1 << (iLayer2 & 31);
+			s_vIgnoredLayers[iLayer2 & 31] |= 1 << (iLayer1 & 31);
 		}
 
 		public static bool GetIgnoreLayerCollision(int iLayer1, int iLayer2)
