@@ -227,9 +227,9 @@ namespace GameServer
 		}
 
 		/// <summary>The values of a LoserReward row of EndWarRewardsConfig; none when it has no such row.</summary>
-		int[] LoserReward(string sKey)
+		static int[] LoserReward(XElement pConfig, string sKey)
 		{
-			XElement pRow = EndWarRewards().Elements("LoserReward").FirstOrDefault(o => (string)o.Attribute("key") == sKey);
+			XElement pRow = pConfig.Elements("LoserReward").FirstOrDefault(o => (string)o.Attribute("key") == sKey);
 			return pRow == null ? new int[0] : ((string)pRow.Attribute("values")).Split(',').Select(int.Parse).ToArray();
 		}
 
@@ -248,19 +248,19 @@ namespace GameServer
 		/// ClanWarResultLoserScreen reads them: thorium ("gold") and oil ("elixir") of the Top row for
 		/// its best TLWR members by war sugar and of the rows of the figures he is the side's best at;
 		/// for each troop with a row, its amount to the member who used the most of it in the war
-		/// (with "_useCount").
+		/// (with "_useCount"). lMembers: the side's members (WarMembers).
 		/// </summary>
-		Dictionary<int, JsonObject> LoserRewards(WarRecord pWar, int iSide)
+		Dictionary<int, JsonObject> LoserRewards(WarRecord pWar, int iSide, List<JsonObject> lMembers)
 		{
-			List<JsonObject> lMembers = WarMembers(pWar, iSide);
+			XElement pConfig = EndWarRewards();
 			Dictionary<int, JsonObject> lRewards = new Dictionary<int, JsonObject>();
 			List<JsonObject> lTop = lMembers.Where(m => Json.ToInt(m["war_score"]) > 0).OrderByDescending(m => Json.ToInt(m["war_score"])).Take(Def("TLWR", 0)).ToList();
 			foreach (JsonObject pMember in lMembers)
 			{
 				int iId = Json.ToInt(pMember["id"]);
-				List<int[]> lRows = LOSER_TITLE_ROWS.Where(kvp => BestAt(lMembers, kvp.Key) == pMember).Select(kvp => LoserReward(kvp.Value)).ToList();
+				List<int[]> lRows = LOSER_TITLE_ROWS.Where(kvp => BestAt(lMembers, kvp.Key) == pMember).Select(kvp => LoserReward(pConfig, kvp.Value)).ToList();
 				if (lTop.Contains(pMember))
-					lRows.Add(LoserReward("Top"));
+					lRows.Add(LoserReward(pConfig, "Top"));
 				JsonObject pReward = new JsonObject();
 				if (!pWar.m_lCollected.Contains(iId + "resources"))
 				{
@@ -276,12 +276,12 @@ namespace GameServer
 				foreach (KeyValuePair<string, int> kvp in UsedTroops(pLog))
 					lUsed[pLog.m_iAttackerId][kvp.Key] = lUsed[pLog.m_iAttackerId].GetValueOrDefault(kvp.Key) + kvp.Value;
 			}
-			foreach (string sTroop in EndWarRewards().Elements("LoserReward").Select(o => (string)o.Attribute("key")).Where(k => k.StartsWith("ENEMY_")))
+			foreach (string sTroop in pConfig.Elements("LoserReward").Select(o => (string)o.Attribute("key")).Where(k => k.StartsWith("ENEMY_")))
 			{
 				KeyValuePair<int, Dictionary<string, int>> pMaster = lUsed.OrderByDescending(kvp => kvp.Value.GetValueOrDefault(sTroop)).FirstOrDefault();
 				if (pMaster.Value != null && pMaster.Value.GetValueOrDefault(sTroop) > 0 && !pWar.m_lCollected.Contains(pMaster.Key + sTroop))
 				{
-					lRewards[pMaster.Key][sTroop] = LoserReward(sTroop)[0];
+					lRewards[pMaster.Key][sTroop] = LoserReward(pConfig, sTroop)[0];
 					lRewards[pMaster.Key][sTroop + "_useCount"] = pMaster.Value[sTroop];
 				}
 			}
@@ -307,8 +307,9 @@ namespace GameServer
 			JsonArray pList = new JsonArray();
 			if (pWar != null && WinnerSide(pWar) != iSide)
 			{
-				Dictionary<int, JsonObject> lRewards = LoserRewards(pWar, iSide);
-				foreach (JsonObject pMember in WarMembers(pWar, iSide))
+				List<JsonObject> lMembers = WarMembers(pWar, iSide);
+				Dictionary<int, JsonObject> lRewards = LoserRewards(pWar, iSide, lMembers);
+				foreach (JsonObject pMember in lMembers)
 				{
 					pMember["rewards_json"] = lRewards[Json.ToInt(pMember["id"])].ToJsonString(Json.Options);
 					pList.Add(pMember);
@@ -330,7 +331,7 @@ namespace GameServer
 				string sType = pRequest.Get("type", string.Empty);
 				WarRecord pWar = OverWar(pRequest.GetInt("war_id"), pRequest.GetInt("clan_id"), out iSide);
 				JsonObject pReward;
-				if (pWar == null || WinnerSide(pWar) == iSide || !LoserRewards(pWar, iSide).TryGetValue(p.m_iId, out pReward))
+				if (pWar == null || WinnerSide(pWar) == iSide || !LoserRewards(pWar, iSide, WarMembers(pWar, iSide)).TryGetValue(p.m_iId, out pReward))
 					return Fail(NO_DATA);
 				JsonObject pAnswer = new JsonObject { ["type"] = sType };
 				if (sType == "resources" && pReward.ContainsKey("gold"))
