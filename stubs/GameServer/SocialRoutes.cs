@@ -390,15 +390,14 @@ namespace GameServer
 			if (lNow >= pWar.m_lEnd && !pWar.m_bScored)
 			{
 				pWar.m_bScored = true;
-				for (int i = 0; i < 2; i++)
+				int iWinner = WinnerSide(pWar);
+				if (iWinner >= 0)
 				{
-					ClanRecord pSide;
-					if (!m_pState.m_lClans.TryGetValue(pWar.m_vClans[i], out pSide) || pWar.m_vPoints[i] == pWar.m_vPoints[1 - i])
-						continue;
-					if (pWar.m_vPoints[i] > pWar.m_vPoints[1 - i])
-						pSide.m_iVictories++;
-					else
-						pSide.m_iDefeats++;
+					ClanRecord pWinner = Clan(pWar.m_vClans[iWinner]), pLoser = Clan(pWar.m_vClans[1 - iWinner]);
+					if (pWinner != null)
+						pWinner.m_iVictories++;
+					if (pLoser != null)
+						pLoser.m_iDefeats++;
 				}
 			}
 			if (lNow >= pWar.m_lEnd + WAR_RESULT_SECONDS)
