@@ -452,31 +452,28 @@ namespace GameServer
 		/// Puts a reward in the player's reward center, listed by RequestPlayerPedingRewards and
 		/// collected once by ProcessCollectReward: vRewards as LoginRewardInfo reads them
 		/// ({"type": "crystal", "gold" or "elixir", "data": the amount}), its text the Lokakit
-		/// id whose &lt;Param1&gt;, &lt;Param2&gt;... are vParams, collectable until lExpiration
-		/// (Unix seconds; -1: for ever). The prizes the server hands out go there: the
-		/// tournament's (SettleTournament), a war's, an event's.
+		/// id whose &lt;Param1&gt;, &lt;Param2&gt;... are vParams, collectable for ever (expiration -1).
+		/// The tournament's prizes (SettleTournament) go there.
 		/// </summary>
-		public void AddPendingReward(PlayerRecord pPlayer, JsonArray vRewards, int iLokakit, string[] vParams, long lExpiration = -1)
+		public void AddPendingReward(PlayerRecord pPlayer, JsonArray vRewards, int iLokakit, string[] vParams)
 		{
 			JsonArray pParams = new JsonArray();
-			foreach (string sParam in vParams ?? new string[0])
+			foreach (string sParam in vParams)
 				pParams.Add(sParam);
 			RewardsOf(pPlayer).m_lPending.Add(new JsonObject
 			{
 				["id"] = m_iNextRewardId++,
 				["reward_json"] = vRewards.ToJsonString(Json.Options),
 				["data"] = new JsonObject { ["lokakit"] = iLokakit, ["params"] = pParams }.ToJsonString(Json.Options),
-				["expiration"] = lExpiration,
+				["expiration"] = -1,
 			});
 		}
 
-		/// <summary>The player's rewards waiting in the reward center; the expired ones are gone.</summary>
+		/// <summary>The player's rewards waiting in the reward center.</summary>
 		List<JsonObject> PendingRewards(PlayerRecord pPlayer)
 		{
 			SettleTournament();
-			List<JsonObject> lPending = RewardsOf(pPlayer).m_lPending;
-			lPending.RemoveAll(r => Json.ToLong(r["expiration"], -1) >= 0 && Json.ToLong(r["expiration"], -1) < ServerState.Now());
-			return lPending;
+			return RewardsOf(pPlayer).m_lPending;
 		}
 
 		/// <summary>A waiting reward, once: its resources are added and it is gone.</summary>
