@@ -948,7 +948,8 @@ namespace GameServer
 		Reply ShieldDates(PlayerRecord pPlayer)
 		{
 			JsonArray pDates = new JsonArray();
-			for (int i = 0; i <= Shields().Keys.DefaultIfEmpty(-1).Max(); i++)
+			int iLast = Shields().Keys.DefaultIfEmpty(-1).Max();
+			for (int i = 0; i <= iLast; i++)
 				pDates.Add(new JsonObject { ["id"] = i, ["purchase_date"] = pPlayer.m_lShieldDates.TryGetValue(i, out long lDate) ? lDate : 0 });
 			return Ok(pDates);
 		}
