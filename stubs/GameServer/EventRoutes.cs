@@ -82,23 +82,32 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// RequestConfigFile: the game's data file; while a worker-off event runs, the shop's workers
-		/// at the event's price factor (ShoppingInfo's priceFactor, which the shop applies to a
-		/// worker's price).
+		/// RequestConfigFile: the game's data file; the shop as the server serves it (ServedShop).
 		/// </summary>
 		Reply EventConfigFile(Request pRequest)
 		{
 			Reply pReply = ConfigFile(pRequest);
 			string sShop = Json.ToText(pReply.m_pResult["content"]);
-			if (!WorkerOff() || Path.GetFileName(pRequest.Get("file", string.Empty)) != "ShoppingInfo.xml" || sShop == NO_DATA)
-				return pReply;
+			if (Path.GetFileName(pRequest.Get("file", string.Empty)) == "ShoppingInfo.xml" && sShop != NO_DATA)
+				pReply.m_pResult["content"] = ServedShop(sShop);
+			return pReply;
+		}
+
+		/// <summary>
+		/// The shop (ShoppingInfo.xml's text) as the server serves it and prices it (ShopPrice):
+		/// while a worker-off event runs, the shop's workers at the event's price factor
+		/// (ShoppingInfo's priceFactor, which the shop applies to a worker's price).
+		/// </summary>
+		string ServedShop(string sShop)
+		{
+			if (!WorkerOff())
+				return sShop;
 			XmlDocument pDoc = new XmlDocument();
 			pDoc.LoadXml(sShop);
 			foreach (XmlElement pItem in pDoc.GetElementsByTagName("Item"))
 				if (pItem.GetAttribute("type") == "Worker")
 					pItem.SetAttribute("priceFactor", Json.ToText(m_pEvent["worker_price_factor"]));
-			pReply.m_pResult["content"] = pDoc.OuterXml;
-			return pReply;
+			return pDoc.OuterXml;
 		}
 
 		/// <summary>

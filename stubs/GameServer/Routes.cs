@@ -851,30 +851,34 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The crystal price of a shop item (ShoppingInfo.xml): a shield by its length in seconds
-		/// (data "id;seconds", price), a worker by iLevel, the workers owned (data: the price of
-		/// each next worker);
+		/// The crystal price of a shop item in the shop the server serves (ServedShop): a shield by
+		/// its length in seconds (data "id;seconds", price), a worker by iLevel, the workers owned
+		/// (data: the price of each next worker); at the item's price factor when it has one above
+		/// 0, as the shop applies it (DorvenexUtility.GetShoppingInfoFinalPriceFactor);
 		/// 0 for anything else.
 		/// </summary>
 		int ShopPrice(string sClass, int iLevel)
 		{
 			if (sClass != "Shield" && sClass != "Worker")
 				return 0;
-			System.Xml.Linq.XElement pShop = System.Xml.Linq.XElement.Parse(m_pData.ReadFile("ShoppingInfo.xml"));
+			System.Xml.Linq.XElement pShop = System.Xml.Linq.XElement.Parse(ServedShop(m_pData.ReadFile("ShoppingInfo.xml")));
 			foreach (System.Xml.Linq.XElement pItem in pShop.Elements("Item"))
 			{
 				if ((string)pItem.Attribute("type") != sClass)
 					continue;
 				string sData = (string)pItem.Attribute("data") ?? string.Empty;
+				int iPrice;
 				if (sClass == "Worker")
 				{
 					string[] vPrices = sData.Split(',');
-					int iPrice = int.Parse(vPrices[Math.Clamp(iLevel - 1, 0, vPrices.Length - 1)], CultureInfo.InvariantCulture);
-					// A worker-off event's price factor, as the shop it serves (EventConfigFile) has it.
-					return WorkerOff() ? Discount(iPrice, float.Parse(Json.ToText(m_pEvent["worker_price_factor"]), CultureInfo.InvariantCulture)) : iPrice;
+					iPrice = int.Parse(vPrices[Math.Clamp(iLevel - 1, 0, vPrices.Length - 1)], CultureInfo.InvariantCulture);
 				}
-				if (sData.Substring(sData.IndexOf(';') + 1) == iLevel.ToString(CultureInfo.InvariantCulture))
-					return int.Parse((string)pItem.Attribute("price") ?? "0", CultureInfo.InvariantCulture);
+				else if (sData.Substring(sData.IndexOf(';') + 1) == iLevel.ToString(CultureInfo.InvariantCulture))
+					iPrice = int.Parse((string)pItem.Attribute("price") ?? "0", CultureInfo.InvariantCulture);
+				else
+					continue;
+				float fFactor;
+				return float.TryParse((string)pItem.Attribute("priceFactor"), NumberStyles.Float, CultureInfo.InvariantCulture, out fFactor) && fFactor > 0f ? Discount(iPrice, fFactor) : iPrice;
 			}
 			return 0;
 		}
