@@ -640,15 +640,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Pending gold and elixir ("pg", "pe") that ride along with a request, taken once (TakeOrders
-		/// takes them before the route's handler).
+		/// Pending gold and elixir ("pg", "pe") that ride along with a request (TakeOrders takes them,
+		/// once, before the route's handler).
 		/// </summary>
 		static void ApplyPending(Request pRequest, PlayerRecord pPlayer)
 		{
 			int iGold = pRequest.GetInt("pg", 0);
 			int iElixir = pRequest.GetInt("pe", 0);
-			pRequest.m_lForm.Remove("pg");
-			pRequest.m_lForm.Remove("pe");
 			if (iGold != 0)
 				pPlayer.SetInt("gold", Math.Max(0, pPlayer.GetInt("gold") + iGold));
 			if (iElixir != 0)
