@@ -11,33 +11,16 @@ namespace Solmevio.Tests
 	/// </summary>
 	public partial class BattleTests
 	{
-		/// <summary>Another device's request to the server; the answer's "result".</summary>
-		static System.Text.Json.JsonElement Post(string sRoute, params string[] vForm)
-		{
-			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
-			{
-				var lForm = Enumerable.Range(0, vForm.Length / 2).Select(i => new System.Collections.Generic.KeyValuePair<string, string>(vForm[2 * i], vForm[2 * i + 1]));
-				string sAnswer = pClient.PostAsync(Scenes.ServerList[0] + sRoute, new System.Net.Http.FormUrlEncodedContent(lForm)).Result.Content.ReadAsStringAsync().Result;
-				return System.Text.Json.JsonDocument.Parse(sAnswer).RootElement.GetProperty("result");
-			}
-		}
-
-		/// <summary>A new device's login: its new player.</summary>
-		static System.Text.Json.JsonElement NewDevice()
-		{
-			return Post("session", "data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}");
-		}
-
 		/// <summary>
 		/// Another device's new player attacks iDefender and wins, stealing that much thorium and
 		/// nano (the battle's save, as the attacker's game sends it); the attacker's id.
 		/// </summary>
 		static int AttackedBy(int iDefender, int iThorium, int iNano)
 		{
-			System.Text.Json.JsonElement pAttacker = NewDevice();
-			Post("saveAttackLog", "ctag", pAttacker.GetProperty("ctag").GetString(), "battle_finished", "True", "stolen_gold", iThorium.ToString(), "stolen_elixir", iNano.ToString(),
+			OtherPlayer pAttacker = new OtherPlayer();
+			pAttacker.Call("saveAttackLog", "battle_finished", "True", "stolen_gold", iThorium.ToString(), "stolen_elixir", iNano.ToString(),
 				"attack_log", "{\"iDefenderPlayerId\":" + iDefender + ",\"bAttackerWon\":true,\"iStars\":1,\"iStolenThoriumTotal\":" + iThorium + ",\"iStolenNanoTotal\":" + iNano + "}");
-			return pAttacker.GetProperty("player_id").GetInt32();
+			return pAttacker.m_iId;
 		}
 
 		[Fact]
@@ -68,7 +51,7 @@ namespace Solmevio.Tests
 		public void ABulletBoughtInTheEnemyListIsSpentOnARevengeAttackOnTheAttacker()
 		{
 			int iMe = BootNewPlayer();
-			NewDevice();
+			new OtherPlayer();
 			int iAttacker = AttackedBy(iMe, 100, 100);
 			PlayerInfo pMe = Player.GetInstance().GetData();
 			int iCash = pMe.GetCash();

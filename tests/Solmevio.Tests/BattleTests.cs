@@ -381,8 +381,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void ABossEventsFindMatchMeetsItsBossWhoseBattleRanksOnTheEventLeaderboardAndPaysItsRewardOnce()
 		{
-			string sServer = TestServer.Start("--event=BOSS");
-			Scenes.ServerList = new string[] { sServer };
+			Scenes.ServerList = new string[] { TestServer.Start("--event=BOSS") };
 			int iMe = BootNewPlayer();
 			Assert.Equal(GameEventsManager.EVENT_TYPE.BOSS, GameEventsManager.GetInstance().GetCurrentEventType());
 
@@ -428,11 +427,7 @@ namespace Solmevio.Tests
 			int iCash = Player.GetInstance().GetData().GetCash();
 			Tap(pReward, "OnClickOk");
 			RunUntilReal(() => Player.GetInstance().GetData().GetCash() == iCash + 100);
-			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
-			{
-				string sAgain = pClient.PostAsync(sServer + "collectEventReward", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "player_id", iMe.ToString() }, { "event_id", "3" } })).Result.Content.ReadAsStringAsync().Result;
-				Assert.Contains("\"passed\":0", sAgain);
-			}
+			Assert.Equal(0, (int)new OtherPlayer(iMe).Send("collectEventReward", "event_id", "3")["passed"]);
 		}
 			[Fact]
 		public void ADoubleExperienceEventDoublesTheExperienceTheHeroGainsInBattle()

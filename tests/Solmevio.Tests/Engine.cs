@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -210,6 +213,71 @@ namespace Solmevio.Tests
 			GameServer.ServerState.Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			EnginePlayer.BuildLevel = null;
 			base.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// Another device's player on the server stand-in, played by direct calls of its routes.
+	/// </summary>
+	public class OtherPlayer
+	{
+		static readonly HttpClient s_pHttp = new HttpClient();
+		public int m_iId;
+		string m_sCtag;
+
+		/// <summary>A new device's player, as its login leaves him.</summary>
+		public OtherPlayer()
+		{
+			JsonObject pLogin = (JsonObject)Call("session", "player_id", "-1", "uid", "", "data", System.Guid.NewGuid().ToString("N"));
+			m_iId = (int)pLogin["player_id"];
+			m_sCtag = (string)pLogin["ctag"];
+		}
+
+		/// <summary>A new player of that name and trophies.</summary>
+		public OtherPlayer(string sName, int iTrophies = 1000) : this()
+		{
+			Call("updatePlayerName", "name", sName);
+			Call("savePlayerProgress", "player_save", new JsonObject { ["throphies"] = iTrophies }.ToJsonString());
+		}
+
+		/// <summary>A player known by id, played as the server knows him by id.</summary>
+		public OtherPlayer(int iId)
+		{
+			m_iId = iId;
+		}
+
+		/// <summary>The route's "result"; fails the test when the route does not pass.</summary>
+		public JsonNode Call(string sRoute, params string[] vFields)
+		{
+			JsonObject pReply = Send(sRoute, vFields);
+			Assert.True((int)pReply["passed"] == 1, sRoute + ": " + pReply["result"]);
+			return pReply["result"];
+		}
+
+		/// <summary>A route's whole reply.</summary>
+		public JsonObject Send(string sRoute, params string[] vFields)
+		{
+			Dictionary<string, string> lForm = new Dictionary<string, string> { { "act", sRoute }, { "ctag", m_sCtag ?? "" } };
+			if (m_iId > 0)
+				lForm["player_id"] = m_iId.ToString();
+			for (int i = 0; i < vFields.Length; i += 2)
+				lForm[vFields[i]] = vFields[i + 1];
+			HttpResponseMessage pResponse = s_pHttp.PostAsync(Scenes.ServerList[0] + sRoute, new FormUrlEncodedContent(lForm)).Result;
+			return (JsonObject)JsonNode.Parse(pResponse.Content.ReadAsStringAsync().Result);
+		}
+
+		/// <summary>A result the route writes as JSON text.</summary>
+		public JsonNode CallJson(string sRoute, params string[] vFields)
+		{
+			return JsonNode.Parse((string)Call(sRoute, vFields));
+		}
+
+		/// <summary>A clan he leads; join type 1 lets anyone in, 2 by request.</summary>
+		public int CreateClan(string sName, int iJoinType = 1)
+		{
+			Call("savePlayerProgress", "player_save", "{\"gold\":10000}");
+			JsonObject pClan = new JsonObject { ["name"] = sName, ["description"] = "", ["join_type"] = iJoinType, ["required_trophy"] = 0, ["logo_path"] = "clan_icon02" };
+			return (int)Call("createClan", "clan_json", pClan.ToJsonString())["clan_id"];
 		}
 	}
 }

@@ -1,9 +1,6 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -213,7 +210,7 @@ namespace Solmevio.Tests
 			Assert.NotNull(pTime);
 			// The thorium near the storage's top, in the game and on the server.
 			Data.SetThorium(Data.GetMaximumThorium() - 100);
-			Call(Scenes.ServerList[0], "savePlayerProgress", "player_id", Player.ID.ToString(), "player_save", "{\"gold\":" + Data.GetThorium() + "}");
+			new OtherPlayer(Player.ID).Call("savePlayerProgress", "player_save", "{\"gold\":" + Data.GetThorium() + "}");
 			int iThorium = Data.GetThorium(), iNano = Data.GetNano(), iCash = Data.GetCash();
 
 			string[] vShown = ClosePopups(p =>
@@ -239,7 +236,7 @@ namespace Solmevio.Tests
 			Assert.DoesNotContain("LoginDailyRewardPopup", ClosePopups());
 			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().UpdateDailyBonusData(DorvenexUtility.GetLoginRewardJson(1, true, null), h)));
 			Assert.Equal(iThorium + vGiven[0], Data.GetThorium());
-			Assert.Equal(iThorium + vGiven[0], (int)JsonNode.Parse((string)Call(Scenes.ServerList[0], "requestPlayerSaveData", "player_id", Player.ID.ToString()))["gold"]);
+			Assert.Equal(iThorium + vGiven[0], (int)new OtherPlayer(Player.ID).CallJson("requestPlayerSaveData")["gold"]);
 		}
 
 		[Fact]
@@ -380,28 +377,15 @@ namespace Solmevio.Tests
 		#endregion
 
 		#region Reward center
-		/// <summary>Another device's player on the server: a route's "result", as he calls it.</summary>
-		static JsonNode Call(string sServer, string sRoute, params string[] vFields)
-		{
-			Dictionary<string, string> lForm = new Dictionary<string, string> { { "act", sRoute } };
-			for (int i = 0; i < vFields.Length; i += 2)
-				lForm[vFields[i]] = vFields[i + 1];
-			using (HttpClient pHttp = new HttpClient())
-				return JsonNode.Parse(pHttp.PostAsync(sServer + sRoute, new FormUrlEncodedContent(lForm)).Result.Content.ReadAsStringAsync().Result)["result"];
-		}
-
 		[Fact]
 		public void TheTournamentsPrizeWaitsInTheRewardCenterAndIsCollectedOnce()
 		{
 			// A server of its own: the player's clan is the first of its league.
-			string sServer = TestServer.Start();
-			Scenes.ServerList = new string[] { sServer };
+			Scenes.ServerList = new string[] { TestServer.Start() };
 			BootToBase();
 			Frames(60);
 			ClosePopups();
-			string sLeader = Call(sServer, "session", "player_id", "-1", "data", System.Guid.NewGuid().ToString("N"))["player_id"].ToString();
-			Call(sServer, "savePlayerProgress", "player_id", sLeader, "player_save", "{\"gold\":10000}");
-			int iClan = (int)Call(sServer, "createClan", "player_id", sLeader, "clan_json", "{\"name\":\"Champions\",\"join_type\":1}")["clan_id"];
+			int iClan = new OtherPlayer().CreateClan("Champions");
 			Assert.Equal(1, Answer(h => WebServiceHandler.GetInstance().JoinClan(iClan, h)));
 			Assert.False(SingletonClass<RewardCenterController>.GetInstance().HasReward());
 
