@@ -584,21 +584,7 @@ namespace Solmevio.Tests
 
 			// The player is away when another player ends an attack on this base with two stars.
 			Leave();
-			using (System.Net.Http.HttpClient pHttp = new System.Net.Http.HttpClient())
-			{
-				string sLogin = pHttp.PostAsync(TestServer.Url + "session", new System.Net.Http.FormUrlEncodedContent(new[]
-				{
-					new System.Collections.Generic.KeyValuePair<string, string>("data", "{\"device_id\":\"attacker-" + System.Guid.NewGuid().ToString("N") + "\"}"),
-				})).Result.Content.ReadAsStringAsync().Result;
-				string sCtag = System.Text.Json.JsonDocument.Parse(sLogin).RootElement.GetProperty("result").GetProperty("ctag").GetString();
-				string sLog = pHttp.PostAsync(TestServer.Url + "saveAttackLog", new System.Net.Http.FormUrlEncodedContent(new[]
-				{
-					new System.Collections.Generic.KeyValuePair<string, string>("ctag", sCtag),
-					new System.Collections.Generic.KeyValuePair<string, string>("attack_log", "{\"iDefenderPlayerId\":" + iMe + ",\"iStars\":2,\"bAttackerWon\":true}"),
-					new System.Collections.Generic.KeyValuePair<string, string>("battle_finished", "True"),
-				})).Result.Content.ReadAsStringAsync().Result;
-				Assert.Equal(1, System.Text.Json.JsonDocument.Parse(sLog).RootElement.GetProperty("passed").GetInt32());
-			}
+			new OtherPlayer().Call("saveAttackLog", "attack_log", "{\"iDefenderPlayerId\":" + iMe + ",\"iStars\":2,\"bAttackerWon\":true}", "battle_finished", "True");
 
 			Return();
 			Assert.True(Data().IsShieldEnabled());

@@ -23,25 +23,6 @@ namespace Solmevio.Tests
 			return Player.GetInstance().GetData().GetId();
 		}
 
-		/// <summary>Another device's request to the server; the answer's "result".</summary>
-		static System.Text.Json.JsonElement Post(string sRoute, params string[] vForm)
-		{
-			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
-			{
-				System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> lForm = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-				for (int i = 0; i < vForm.Length; i += 2)
-					lForm.Add(new System.Collections.Generic.KeyValuePair<string, string>(vForm[i], vForm[i + 1]));
-				string sAnswer = pClient.PostAsync(TestServer.Url + sRoute, new System.Net.Http.FormUrlEncodedContent(lForm)).Result.Content.ReadAsStringAsync().Result;
-				return System.Text.Json.JsonDocument.Parse(sAnswer).RootElement.GetProperty("result");
-			}
-		}
-
-		/// <summary>Another player: a new device's login on the server.</summary>
-		static int NewPlayerOnServer()
-		{
-			return Post("session", "data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}").GetProperty("player_id").GetInt32();
-		}
-
 		static void Run(int iFrames)
 		{
 			for (int i = 0; i < iFrames; i++) { EnginePlayer.Step(); System.Threading.Thread.Sleep(5); }
@@ -106,7 +87,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void APlayerFoundOnTheLeaderboardIsBefriendedVisitedFromTheFriendsListAndRemoved()
 		{
-			int iOther = NewPlayerOnServer();
+			int iOther = new OtherPlayer().m_iId;
 			BootToBase();
 			RunUntilReal(AtHome);
 			int iMe = Player.GetInstance().GetData().GetId();
@@ -128,7 +109,7 @@ namespace Solmevio.Tests
 			Field<UIButton>(pConfirm, "m_btnConfirm").InvokeAction();
 			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() == pBoard, 120);
 			// The other player asks back, which takes the request.
-			Post("addFriend", "player_id", iOther.ToString(), "friend_id", iMe.ToString());
+			new OtherPlayer(iOther).Call("addFriend", "friend_id", iMe.ToString());
 
 			// The friends list (the server's) holds the new friend; its popup visits the friend's base.
 			Field<UIButton>(pBoard, "m_btnClose").InvokeAction();
@@ -367,16 +348,15 @@ namespace Solmevio.Tests
 
 			// Another player attacked this one: the battle's log (saved with the replay's place,
 			// as the battle saves it) and its recording, made by the game's recorder.
-			System.Text.Json.JsonElement pAttacker = Post("session", "data", "{\"device_id\":\"" + Guid.NewGuid().ToString("N") + "\"}");
-			string sCtag = pAttacker.GetProperty("ctag").GetString();
-			int iLog = Post("saveAttackLog", "ctag", sCtag, "battle_finished", "True", "attack_log",
-				"{\"iDefenderPlayerId\":" + iMe + ",\"bAttackerWon\":true,\"iStars\":2,\"fDamagedPercentage\":60,\"sReplayDir\":\"native.v3\"}").GetProperty("id").GetInt32();
+			OtherPlayer pAttacker = new OtherPlayer();
+			int iLog = (int)pAttacker.Call("saveAttackLog", "battle_finished", "True", "attack_log",
+				"{\"iDefenderPlayerId\":" + iMe + ",\"bAttackerWon\":true,\"iStars\":2,\"fDamagedPercentage\":60,\"sReplayDir\":\"native.v3\"}")["id"];
 			ReplayVCR pRecorder = ReplaySystem.Instance.ReplayRecorder;
 			pRecorder.StartRecording();
 			pRecorder.RecordBattleId(iLog);
 			pRecorder.RecordAction(ReplayBattleActionType.SPAWN_TROOP, 1.5f, EnemyType.ENEMY_BEETLE, 1, new Vector3(10f, 0f, 20f), 1);
 			pRecorder.StopRecording(30f);
-			Post("updateAttackReplay", "ctag", sCtag, "attack_id", iLog.ToString(), "replay_type", "native.v3", "replay", GameModeChanger.GetInstance().m_pCurrentRecording.ToCompressedJson());
+			pAttacker.Call("updateAttackReplay", "attack_id", iLog.ToString(), "replay_type", "native.v3", "replay", GameModeChanger.GetInstance().m_pCurrentRecording.ToCompressedJson());
 			GameModeChanger.GetInstance().m_pCurrentRecording = null;
 
 			// The reports' attacks tab lists the attack with its replay to watch.
