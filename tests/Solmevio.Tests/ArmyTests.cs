@@ -56,13 +56,7 @@ namespace Solmevio.Tests
 		/// </summary>
 		void LeaveAndReturn()
 		{
-			foreach (GameObject pObject in Object.FindObjectsOfType<GameObject>())
-			{
-				if (pObject.transform.parent == null)
-					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
-			}
-			int iIdle = 0;
-			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 30, 10f);
+			Leave();
 			ClearGame();
 			BootAndDismiss();
 		}

@@ -75,19 +75,6 @@ namespace Solmevio.Tests
 			Return();
 		}
 
-		static void Leave()
-		{
-			foreach (GameObject pObject in Object.FindObjectsOfType<GameObject>())
-				if (pObject.transform.parent == null)
-					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
-			System.Diagnostics.Stopwatch pClock = System.Diagnostics.Stopwatch.StartNew();
-			while (pClock.Elapsed.TotalSeconds < 1)
-			{
-				EnginePlayer.Step();
-				System.Threading.Thread.Sleep(2);
-			}
-		}
-
 		void Return()
 		{
 			GameRestarter.Restart();

@@ -134,6 +134,18 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
+		/// The game is left: it pauses and saves, its last requests reach the server.
+		/// </summary>
+		protected static void Leave()
+		{
+			foreach (GameObject pObject in UnityEngine.Object.FindObjectsOfType<GameObject>())
+				if (pObject.transform.parent == null)
+					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
+			int iIdle = 0;
+			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 30, 10f);
+		}
+
+		/// <summary>
 		/// Boots the game from its first scene until the player's base is built in management.
 		/// </summary>
 		protected void BootToBase()

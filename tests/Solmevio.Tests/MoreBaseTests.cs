@@ -229,18 +229,6 @@ namespace Solmevio.Tests
 				EnginePlayer.Step();
 		}
 
-		/// <summary>
-		/// The game is left: it pauses and saves, its last requests reach the server.
-		/// </summary>
-		static void Leave()
-		{
-			foreach (GameObject pObject in UnityEngine.Object.FindObjectsOfType<GameObject>())
-				if (pObject.transform.parent == null)
-					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
-			int iIdle = 0;
-			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 30, 10f);
-		}
-
 		[Fact]
 		public void MinesThatWentOffInADefenceAreRepairedForTheirPriceAndStayRepaired()
 		{
