@@ -27,13 +27,22 @@ namespace Solmevio.Tests
 		/// </summary>
 		int BootNewPlayer()
 		{
-			ClearGame();
-			EnginePlayer.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
-			System.IO.Directory.CreateDirectory(EnginePlayer.PersistentDataPath);
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			BootToBase();
+			string sDevice = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(sDevice);
+			BootDevice(sDevice);
 			DismissPopups();
 			return Player.GetInstance().GetData().GetId();
+		}
+
+		/// <summary>
+		/// The game cleared, boots on the device whose saved data is in sPath (the engine's reset in
+		/// ClearGame drops the saved data read from the device before).
+		/// </summary>
+		void BootDevice(string sPath)
+		{
+			ClearGame();
+			EnginePlayer.PersistentDataPath = sPath;
+			BootToBase();
 		}
 
 		/// <summary>
@@ -317,10 +326,7 @@ namespace Solmevio.Tests
 			WaitBase();
 
 			// The defender, back on its device, finds the attack in its reports and watches it.
-			ClearGame();
-			EnginePlayer.PersistentDataPath = sDefenderDevice;
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			BootToBase();
+			BootDevice(sDefenderDevice);
 			Assert.Equal(iDefender, Player.GetInstance().GetData().GetId());
 			DismissPopups();
 			UIScrollList pList = OpenAttackReports();
@@ -418,10 +424,7 @@ namespace Solmevio.Tests
 			// once.
 			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
 			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
-			string sDevice = EnginePlayer.PersistentDataPath;
 			ClearGame();
-			EnginePlayer.PersistentDataPath = sDevice;
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 			BootToBase();
 			EventRewardPopup pReward = DismissPopupsUntil<EventRewardPopup>();
 			int iCash = Player.GetInstance().GetData().GetCash();

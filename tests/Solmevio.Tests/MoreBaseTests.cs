@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -204,10 +203,7 @@ namespace Solmevio.Tests
 		/// </summary>
 		void BootAs(string sPath)
 		{
-			ClearGame();
-			EnginePlayer.PersistentDataPath = sPath;
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			BootToBase();
+			BootDevice(sPath);
 			for (int i = 0; i < 20; i++)
 			{
 				RunUntil(() => !UIManager.instance.IsInputLocked(), 300);
