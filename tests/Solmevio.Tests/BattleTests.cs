@@ -27,13 +27,22 @@ namespace Solmevio.Tests
 		/// </summary>
 		int BootNewPlayer()
 		{
-			ClearGame();
-			EnginePlayer.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
-			System.IO.Directory.CreateDirectory(EnginePlayer.PersistentDataPath);
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			BootToBase();
+			string sDevice = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(sDevice);
+			BootDevice(sDevice);
 			DismissPopups();
 			return Player.GetInstance().GetData().GetId();
+		}
+
+		/// <summary>
+		/// The game cleared, boots on the device whose saved data is in sPath (the engine's reset in
+		/// ClearGame drops the saved data read from the device before).
+		/// </summary>
+		void BootDevice(string sPath)
+		{
+			ClearGame();
+			EnginePlayer.PersistentDataPath = sPath;
+			BootToBase();
 		}
 
 		/// <summary>
@@ -317,10 +326,7 @@ namespace Solmevio.Tests
 			WaitBase();
 
 			// The defender, back on its device, finds the attack in its reports and watches it.
-			ClearGame();
-			EnginePlayer.PersistentDataPath = sDefenderDevice;
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			BootToBase();
+			BootDevice(sDefenderDevice);
 			Assert.Equal(iDefender, Player.GetInstance().GetData().GetId());
 			DismissPopups();
 			UIScrollList pList = OpenAttackReports();
@@ -381,8 +387,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void ABossEventsFindMatchMeetsItsBossWhoseBattleRanksOnTheEventLeaderboardAndPaysItsRewardOnce()
 		{
-			string sServer = TestServer.Start("--event=BOSS");
-			Scenes.ServerList = new string[] { sServer };
+			Scenes.ServerList = new string[] { TestServer.Start("--event=BOSS") };
 			int iMe = BootNewPlayer();
 			Assert.Equal(GameEventsManager.EVENT_TYPE.BOSS, GameEventsManager.GetInstance().GetCurrentEventType());
 
@@ -419,20 +424,13 @@ namespace Solmevio.Tests
 			// once.
 			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
 			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
-			string sDevice = EnginePlayer.PersistentDataPath;
 			ClearGame();
-			EnginePlayer.PersistentDataPath = sDevice;
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 			BootToBase();
 			EventRewardPopup pReward = DismissPopupsUntil<EventRewardPopup>();
 			int iCash = Player.GetInstance().GetData().GetCash();
 			Tap(pReward, "OnClickOk");
 			RunUntilReal(() => Player.GetInstance().GetData().GetCash() == iCash + 100);
-			using (System.Net.Http.HttpClient pClient = new System.Net.Http.HttpClient())
-			{
-				string sAgain = pClient.PostAsync(sServer + "collectEventReward", new System.Net.Http.FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { { "player_id", iMe.ToString() }, { "event_id", "3" } })).Result.Content.ReadAsStringAsync().Result;
-				Assert.Contains("\"passed\":0", sAgain);
-			}
+			Assert.Equal(0, (int)new OtherPlayer(iMe).Send("collectEventReward", "event_id", "3")["passed"]);
 		}
 			[Fact]
 		public void ADoubleExperienceEventDoublesTheExperienceTheHeroGainsInBattle()

@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -204,10 +203,7 @@ namespace Solmevio.Tests
 		/// </summary>
 		void BootAs(string sPath)
 		{
-			ClearGame();
-			EnginePlayer.PersistentDataPath = sPath;
-			typeof(PlayerPrefs).GetMethod("ClearCache", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			BootToBase();
+			BootDevice(sPath);
 			for (int i = 0; i < 20; i++)
 			{
 				RunUntil(() => !UIManager.instance.IsInputLocked(), 300);
@@ -227,18 +223,6 @@ namespace Solmevio.Tests
 		{
 			for (int i = 0; i < iFrames; i++)
 				EnginePlayer.Step();
-		}
-
-		/// <summary>
-		/// The game is left: it pauses and saves, its last requests reach the server.
-		/// </summary>
-		static void Leave()
-		{
-			foreach (GameObject pObject in UnityEngine.Object.FindObjectsOfType<GameObject>())
-				if (pObject.transform.parent == null)
-					pObject.BroadcastMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
-			int iIdle = 0;
-			RunUntilReal(() => (iIdle = WebServiceScript.GetInstance().IsProcessingAnyRequest() ? 0 : iIdle + 1) > 30, 10f);
 		}
 
 		[Fact]
