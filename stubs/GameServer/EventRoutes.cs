@@ -146,7 +146,10 @@ namespace GameServer
 
 		/// <summary>
 		/// updatePlayerEventScore: a boss battle of the running event adds its points to the player's
-		/// score: the damage in percent times the factor of the medal won (ScoreEventParamsConfig).
+		/// score, the points its summary showed (BattleCalculatorBossEvent, in its float sums): the
+		/// damage in percent times the boss base's main hall level + 1, the boss mission's
+		/// iBossEventBonus (MissionConfigs, 10 without) and the factor of the medal won
+		/// (ScoreEventParamsConfig).
 		/// </summary>
 		Reply EventScore(Request pRequest)
 		{
@@ -155,8 +158,10 @@ namespace GameServer
 				JsonObject pBattle = Json.Parse(pRequest.Get("json_data")) as JsonObject;
 				if (RunningEvent() == null || pBattle == null || Json.ToInt(pBattle["evt"], -1) != Json.ToInt(m_pEvent["id"]))
 					return Fail(NO_DATA);
-				double dDamage = double.Parse(Json.ToText(pBattle["dmg"]) ?? "0", System.Globalization.CultureInfo.InvariantCulture);
-				int iPoints = (int)Math.Ceiling(dDamage * 100.0 * MedalFactor(Json.ToInt(pBattle["stars"], -1)));
+				float fDamage = float.Parse(Json.ToText(pBattle["dmg"]) ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+				JsonObject pHall = ((JsonObject)Json.Parse(Json.ToText(EventsFile()["boss_base"]))).Select(b => b.Value).OfType<JsonObject>().First(b => Json.ToText(b["bt"]) == "MainHall");
+				System.Xml.Linq.XElement pMission = System.Xml.Linq.XElement.Parse(m_pData.ReadFile("MissionConfigs.xml")).Elements("Mission").First(o => (int)o.Attribute("level") == Json.ToInt(m_pEvent["boss_level"]));
+				int iPoints = (int)Math.Ceiling(fDamage * 100 * (Json.ToInt(pHall["lv"]) + 1) * ((int?)pMission.Element("iBossEventBonus") ?? 10) * (float)MedalFactor(Json.ToInt(pBattle["stars"], -1)));
 				int iScore;
 				m_lEventScores.TryGetValue(p.m_iId, out iScore);
 				m_lEventScores[p.m_iId] = iScore + iPoints;

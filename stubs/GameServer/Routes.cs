@@ -820,9 +820,12 @@ namespace GameServer
 				if (sClass == "Shield")
 				{
 					p.m_lShieldDates[Shields().FirstOrDefault(kvp => kvp.Value == iLevel).Key] = ServerState.Now();
+					// A shield still running is lengthened, as PlayerInfo.SetShieldStatus adds it.
+					bool bRunning = IsShielded(p);
 					p.m_pInfo["shield_enabled"] = true;
-					p.m_pInfo["shield_since"] = ServerState.Now();
-					p.SetInt("shield_duration", iLevel);
+					if (!bRunning)
+						p.m_pInfo["shield_since"] = ServerState.Now();
+					p.SetInt("shield_duration", (bRunning ? p.GetInt("shield_duration") : 0) + iLevel);
 				}
 				string sRefused = null;
 				if (sClass == "Hero")
@@ -1247,8 +1250,10 @@ namespace GameServer
 				pRecord.m_bFinished = true;
 				int iTrophies = Json.ToInt(pLog["iTrophy"], 0);
 				pAttacker.SetInt("m_iBattleAmount", pAttacker.GetInt("m_iBattleAmount") + 1);
+				// A lost war battle's sugar goes to the defender's side, even the floor rule's gain
+				// (as the war's battle log shows it: ClanWarReportInfoItem.SetItem).
 				if (pWar != null)
-					WarBattle(pWar, pRecord, pAttacker, iTrophies);
+					WarBattle(pWar, pRecord, pAttacker, Json.ToBool(pLog["bAttackerWon"]) ? iTrophies : -Math.Abs(iTrophies));
 				else
 					pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				if (pDefender != null && pDefender != pAttacker && pWar == null)

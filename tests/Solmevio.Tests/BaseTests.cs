@@ -563,6 +563,27 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AShieldBoughtWhileAnotherRunsIsAddedToItsTime()
+		{
+			Arrive();
+			int iSeconds = 0;
+			foreach (string sShield in new[] { "0;", "1;" })
+			{
+				OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
+				ShoppingItemView pView = Object.FindObjectsOfType<ShoppingItemView>().First(v => v.GetShoppingInfo() != null && v.GetShoppingInfo().GetData().StartsWith(sShield));
+				iSeconds += DorvenexUtility.GetShieldDuration(pView.GetShoppingInfo().GetData());
+				Tap(pView, "OnClickBuy");
+				Tap(Popup<GenericPopup>(), "OnClickConfirm");
+				RunUntil(() => CurrentPopup() == null && !UIPopupManager.GetPopup<ShoppingPopup>().IsAnimating(), 200);
+			}
+			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 60, iSeconds);
+
+			// The server keeps both lengths.
+			Restart();
+			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 120, iSeconds);
+		}
+
+		[Fact]
 		public void AfterADefeatThePlayerFindsAShieldOfTheServersLengthForTheStarsLost()
 		{
 			Arrive();
