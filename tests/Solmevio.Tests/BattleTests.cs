@@ -403,12 +403,13 @@ namespace Solmevio.Tests
 			TapGround(new Vector3(-60f, 0f, 60f));
 			RunUntil(() => AliveBuildings() < 4, 3000);
 			Retreat(pHud);
+			int iPoints = BattleInspector.GetInstance().GetEarnedEventBonus();
 			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
 			WaitBase();
 			DismissPopups();
 
-			// The events button opens the event's leaderboard: the player first, with his points
-			// and the first rank's reward.
+			// The events button opens the event's leaderboard: the player first, with the points his
+			// battle's summary showed, and the first rank's reward.
 			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
 			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
 			EventLeaderboardPopup pBoard = UIPopupManager.GetPopup<EventLeaderboardPopup>(true);
@@ -417,7 +418,8 @@ namespace Solmevio.Tests
 			ScoreEventTopPlayerItem pRow = (ScoreEventTopPlayerItem)pRows.GetItem(0);
 			Assert.Equal(iMe, pRow.PlayerID);
 			Assert.Equal(1, pRow.Rank);
-			Assert.True(pRow.EventPoints > 0);
+			Assert.True(iPoints > 0);
+			Assert.Equal(iPoints, pRow.EventPoints);
 			Assert.Equal(100, pRow.Rewards);
 
 			// Once the event is over, the player's next start shows his reward; its OK collects it,

@@ -802,6 +802,51 @@ namespace Solmevio.Tests
 			Assert.Equal(5, (int)pEnemyLeader.CallJson("requestCollectWarReward", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "ENEMY_BEETLE")["troop_amount"]);
 		}
 
+		[Fact]
+		public void AWarBattleLostUnderTheTrophiesFloorGivesItsSugarToTheDefendersSide()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Captain");
+			string sClan = UniqueName("Fallen");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			JoinClan(iClan, sClan);
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			ReadyForWar(pEnemyLeader.CreateClan(UniqueName("Keepers")));
+			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
+			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
+			JsonNode pRequest = pLeader.CallJson("warRequestList", "clan_id", iClan.ToString()).AsArray()[0];
+			pLeader.Call("acceptWarRequest", "request_id", ((int)pRequest["id"]).ToString(), "accepted", "1");
+
+			// The player, with no trophies, attacks the enemy leader from the war list and retreats.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarParticipant, 10f);
+			UIPopupManager.GetInstance().CloseAllPopups();
+			Frames(30);
+			FindMatchPopup pFind = BattleTests.OpenFindMatch();
+			GameTest.Tap(pFind, "OnClickWarEnemies");
+			UIScrollList pEnemies = Field<UIScrollList>(pFind, "m_pEnemyScrollList");
+			RunUntilReal(() => pEnemies.Count > 0, 10f);
+			Frames(30);
+			TapControl(pEnemies.GetItem(0).gameObject.GetComponent<FindMatchEnemyViewItem>());
+			GameTest.Tap(pFind, "OnClickAttackSelected");
+			BattleTests.WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			BattleTests.TapGround(new Vector3(-30f, 0f, 30f));
+			BattleTests.Retreat(pHud);
+			Assert.IsType<ClanWarDefeatPopup>(UIPopupManager.GetInstance().GetCurrentPopup());
+			// The trophies' floor makes the loss a gain of trophies, which the war tab shows lost.
+			int iSugar = BattleInspector.GetInstance().GetThrophyAmount();
+			Assert.True(iSugar > 0);
+			GameTest.Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			BattleTests.WaitBase();
+			JsonObject pWar = (JsonObject)new OtherPlayer(Player.ID).Call("requestWarTabInfo");
+			Assert.Equal(3000 - iSugar, (int)pWar["clan_points"]);
+			Assert.Equal(3000 + iSugar, (int)pWar["enemy_clan_points"]);
+		}
+
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
 		class OtherChatClient
 		{
