@@ -2131,7 +2131,7 @@ public static class DorvenexUtility
 	}
 
 	/// <summary>
-	/// Tells the player iNeededCash crystals are missing and offers the shop's bank.
+	/// Tells the player iNeededCash crystals (the price) are needed and offers the shop's bank.
 	/// </summary>
 	public static void ShowConfirmGoToShopping(int iNeededCash)
 	{

@@ -85,7 +85,7 @@ public static class PushNotificationEvents
 
 		string sKey = KEY_BUILDING + pBuilding.GetBuildingId();
 		long iRemaining = pBuilding.IsUpgrading() ? pBuilding.GetUpgradeRemainingTicks() : -1;
-		Schedule(sKey, iRemaining, Lokaki.GetText("Notification_Building").Replace("<BuildingName>", Helpers.FormmatString(pBuilding.GetBuildingType().ToString())).Replace("<Level>", (pBuilding.GetLevel() + 1).ToString()));
+		Schedule(sKey, iRemaining, Lokaki.GetText("Notification_Building").Replace("<BuildingName>", pBuilding.GetBuildingType().GetEnumLokakiText()).Replace("<Level>", (pBuilding.GetLevel() + 1).ToString()));
 	}
 
 	/// <summary>

@@ -554,6 +554,7 @@ namespace Solmevio.Tests
 			// Without the crystals the shield is refused: the way to the bank opens.
 			Data().SetCash(iPrice - 1);
 			pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
+			Assert.Matches(@"\d", Field<SpriteText>(pView, "m_labelShieldCooldown").Text);
 			long lBefore = Data().GetShieldDuration();
 			Tap(pView, "OnClickBuy");
 			Tap(Popup<GenericPopup>(), "OnClickConfirm");

@@ -441,6 +441,7 @@ namespace Solmevio.Tests
 			RunUntilReal(() => vScheduled.Contains(sKey));
 			Assert.True(pHall.IsUpgrading());
 			Assert.InRange(Field<long>(vScheduled[sKey], "m_iFireTime") - DorvenexUtility.GetServerTime(), 1L, pHall.GetUpgradeRemainingTicks());
+			Assert.StartsWith(Lokaki.GetText(11340) + " ", Field<string>(vScheduled[sKey], "m_sText"));
 
 			// The upgrade done: its notification is cancelled.
 			long lUpgrade = pHall.GetUpgradeRemainingTicks();
