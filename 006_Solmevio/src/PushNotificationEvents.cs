@@ -134,7 +134,7 @@ public static class PushNotificationEvents
 			}
 		}
 
-		Schedule(KEY_RESEARCH, iRemaining, Lokaki.GetText("Notification_Research").Replace("<UnitName>", EventsHelper.EnemyTypeToAnalyticName(eType)).Replace("<Level>", (iLevel + 2).ToString()));
+		Schedule(KEY_RESEARCH, iRemaining, Lokaki.GetText("Notification_Research").Replace("<UnitName>", eType.GetEnumLokakiText()).Replace("<Level>", (iLevel + 2).ToString()));
 	}
 
 	/// <summary>
