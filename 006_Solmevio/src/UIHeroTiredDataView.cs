@@ -326,12 +326,12 @@ public class UIHeroTiredDataView : AutoReferenceMonoBehaviour
     protected void OnHeroRestSpeedupFinish(RenrenorTriggerEvent pEvent)
     {
         SetButtonEnabled(true);
-        // The button is enabled again whether or not the speedup succeeded; only success hides the
-        // tired panel.
+        // The button is enabled again whether or not the speedup succeeded; only success shows the
+        // hero again, as the answer rebuilt the hero list.
         bool bSuccess = pEvent.GetParam<bool>(0);
-        if(bSuccess)
+        if(bSuccess && m_pHeroInfo != null)
         {
-            SetTiredStateVisible(false);
+            SetHeroInfo(Player.GetInstance().GetHeroData().GetHeroInfo(m_pHeroInfo.GetHeroType()));
         }
     }
 

@@ -179,6 +179,7 @@ namespace Solmevio.Tests
 			Tap(pView, "OnClickSpeedup");
 			Confirm();
 			RunUntilReal(() => !Hero(pHero.GetHeroType()).IsTired(), 10f);
+			RunSeconds(2f);
 			Assert.InRange(Data().GetCash(), iCash - iPrice - 1, iCash - iPrice);
 			Assert.False(Field<GameObject>(pView, "m_pTiredContent").activeSelf);
 			int iLeft = Data().GetCash();
