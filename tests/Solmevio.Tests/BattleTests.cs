@@ -221,9 +221,10 @@ namespace Solmevio.Tests
 			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
 			Assert.Null(pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE));
 
-			// A tap on an extractor's tiles shows where drops may go and drops nothing.
+			// A tap on an extractor's or the main hall's tiles shows where drops may go and drops nothing.
 			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
-			TapGround(BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium).transform.position);
+			foreach (BUILDING_TYPE eType in new[] { BUILDING_TYPE.ExtractorThorium, BUILDING_TYPE.MainHall })
+				TapGround(BuildingsInfoManager.GetInstance().GetFirstBuilding(eType).transform.position);
 			Assert.Null(GameWorld.GetInstance().GetMainHero());
 			Assert.True(GridManager.GetInstance().m_isShowingDropArea);
 			Assert.Equal(BattleHudController.BattleHudState.ConfirmAttack, pHud.m_eHudState);
