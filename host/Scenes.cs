@@ -19,7 +19,7 @@ public static partial class Scenes
 	/// The battle units' prefabs ("Battle_" + hero, "BattleUnity_" + troop, as ResourceDefs names
 	/// them): the unit's class (a hero's own class; for a troop that strikes at close range, range 5
 	/// in EnemyConfigs, the plain enemy, for one that shoots from further the ranged enemy) and the
-	/// parts it works with.
+	/// parts it works with; the heroes' models on the level-up popup.
 	/// </summary>
 	static Scenes()
 	{
@@ -34,7 +34,10 @@ public static partial class Scenes
 			{ HeroType.HERO_StanceChanger, typeof(StanceChanger) },
 		};
 		foreach (KeyValuePair<HeroType, System.Type> pHero in vHeroes)
+		{
 			UnitPrefab(ResourceDefs.GetHeroPrefabName(pHero.Key, 0), pHero.Value, EnemyType.ENEMY_HERO);
+			EnginePlayer.PrefabBuilders[ResourceDefs.GetHeroPrefabName(pHero.Key, 3)] = HeroLevelUpModel;
+		}
 		BuildBasePrefabs();
 		SetLayerCollisions();
 		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER, EnemyType.ENEMY_DEFENDER_MINION })
@@ -151,6 +154,17 @@ public static partial class Scenes
 		{ "Skill_CallToWar", "OnCallToWar" },
 		{ "Skill_BlastWave", "OnAnimationBlastWave" },
 	};
+
+	/// <summary>
+	/// A hero's model on the level-up popup ("LevelUp_" + hero): the clips the popup plays on it, its
+	/// idle and its level up, a second each.
+	/// </summary>
+	private static void HeroLevelUpModel(GameObject pPrefab)
+	{
+		Animation pAnimation = pPrefab.AddComponent<Animation>();
+		foreach (string sClip in new string[] { "Idle", "LevelUp" })
+			pAnimation.AddClip(new AnimationClip { name = sClip, length = 1f }, sClip);
+	}
 
 	/// <summary>
 	/// A battle unit's prefab: the unit's class (set to its type; the base's defender minion as a

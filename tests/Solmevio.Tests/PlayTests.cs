@@ -259,7 +259,10 @@ namespace Solmevio.Tests
 			Drag(pHero.GetTransform().position, BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall).GetTransform().position);
 			PlayTutorialTo("Victory_WaitLevelUpPopup");
 			Assert.True(GameWorld.GetUnitsManager().GetBuildings().All(b => !b.IsAlive()));
-			Tap(UIPopupManager.GetPopup<HeroLevelUpPopup>(true), "OnClickCloseButton");
+			// The level up shows the hero's model, idle, then levelling up.
+			HeroLevelUpPopup pLevelUp = UIPopupManager.GetPopup<HeroLevelUpPopup>(true);
+			RunUntil(() => Field<GameObject>(pLevelUp, "m_pHeroInstance").GetComponent<Animation>().IsPlaying("LevelUp"), 300);
+			Tap(pLevelUp, "OnClickCloseButton");
 			PlayTutorialTo("Victory_WaitVictoryPopup");
 			Tap(UIPopupManager.GetPopup<WinBattlePopup>(true), "OnClickContinue");
 
