@@ -3,7 +3,8 @@ using UnityEngine;
 /// <summary>
 /// The parts of the clan and veteran screens' prefabs that a blank template leaves empty and the
 /// code spawns, indexes or reads: the rows of the join requests, of the war requests and of the war
-/// reports; the war scores' sides, titles, medals and prize rows; the veteran popup's sections.
+/// reports; the war scores' sides, titles, medals and prize rows; the veteran popup's sections,
+/// its search field and its sample row.
 /// </summary>
 public static partial class Scenes
 {
@@ -55,6 +56,13 @@ public static partial class Scenes
 				Part<VeteranPopupSectionPreVeteran>(pVeteran, "VeteranPopup/PreVeteran"),
 				Part<VeteranPopupSectionVeteran>(pVeteran, "VeteranPopup/Veteran"),
 			});
+			// The sections search with the popup's one field; its sample row is a list item.
+			foreach (VeteranPopupSectionBase pSection in (VeteranPopupSectionBase[])GetField(pVeteran, "m_vSection"))
+			{
+				Wire(pSection, "m_fieldSearch", (UITextField)GetField(pVeteran, "m_fieldSearch"));
+				SetField(pSection, "m_pSearchContent", GetField(pVeteran, "m_pSearchContent"));
+			}
+			((Component)GetField(pVeteran, "m_pSampleVeteranPlayerDataView")).gameObject.AddComponent<UIListItemContainer>();
 		}
 	}
 

@@ -496,6 +496,31 @@ namespace Solmevio.Tests
 			Assert.Equal(1, (int)pMentor.Call("RequestVeteranProfile")["player_data"]["recruits_trained"]);
 		}
 
+		[Fact]
+		public void ANewcomerSearchesAVeteranByNameAndTheVeteranTakesTheRequestSentFromItsRow()
+		{
+			string sName = UniqueName("Vet");
+			OtherPlayer pVeteran = new OtherPlayer(sName);
+			OtherPlayer pOther = new OtherPlayer(UniqueName("Vet"));
+			pVeteran.Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			pOther.Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			BootToBase();
+			VeteranPopup pPopup = OpenFromMenu<VeteranPopup>("OnClickVeteran");
+			UIScrollList pList = Field<UIScrollList>(pPopup, "m_scrollPlayers");
+			RunUntilReal(() => Rows<VeteranPlayerDataView>(pList, "m_labelName").Length >= 2, 10f);
+
+			// The name typed in the popup's field, then its search button: his row alone.
+			Field<UITextField>(pPopup, "m_fieldSearch").Text = sName;
+			GameTest.Tap(pPopup, "OnClickSearch");
+			RunUntilReal(() => Rows<VeteranPlayerDataView>(pList, "m_labelName").SequenceEqual(new[] { sName }), 10f);
+			GameTest.Tap(pPopup, "OnClickAction", pList.GetItem(0).gameObject.GetComponent<VeteranPlayerDataView>());
+			RunUntilReal(() => pVeteran.Call("socialPendingRequestsList").AsArray().Count == 1, 10f);
+
+			JsonNode pRequest = pVeteran.Call("socialPendingRequestsList")[0];
+			pVeteran.Call("ProcessAcceptVSRequest", "request_id", (string)pRequest["id"].ToString(), "accept", "1");
+			Assert.Equal("TRAINEE", (string)ServerPlayer(Player.ID)["chat_role"]);
+		}
+
 		static void Press(AutoSpriteControlBase pControl, int iFrames = 30)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
