@@ -4,7 +4,7 @@ public abstract class HeroDataController{
 
 
 	protected static HeroType m_eRestHeroType;
-	protected static HeroType m_eCoffeeHeroType;
+	protected static HeroType m_eCoffeeHeroType = HeroType.NOT_DEFINED;
 	protected static ShoppingEventListener m_pShop;
 	
 	#region CONSTRUCTOR

@@ -173,6 +173,14 @@ namespace Solmevio.Tests
 			Tap(pView, "OnClickCoffee");
 			CoffeePurchasePopup pCoffee = UIPopupManager.GetPopup<CoffeePurchasePopup>();
 			RunUntil(() => pCoffee.IsOpen(), 100);
+			// Its row is the store's cup (the crystal one is not offered); the store takes no payment.
+			ShoppingCoffeeView[] vRows = Field<ShoppingCoffeeView[]>(pCoffee, "m_vShoppingCoffeeView");
+			Assert.True(vRows[0].gameObject.activeSelf && vRows[0].GetCoffeeInfo().IsIAP());
+			Assert.False(vRows[1].gameObject.activeSelf);
+			Tap(pCoffee, "OnClickCoffeeBuy", vRows[0]);
+			Confirm();
+			RunSeconds(1f);
+			Assert.False(pHero.IsIgnoreTiredEnabled());
 			pCoffee.Close();
 			RunSeconds(1f);
 
