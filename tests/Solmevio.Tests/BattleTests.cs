@@ -14,11 +14,18 @@ namespace Solmevio.Tests
 	public partial class BattleTests : GameTest
 	{
 		/// <summary>
+		/// The game data of the tests' servers: the defender's hero stays in its hall, so a battle is
+		/// the base against the army the test drops, not a duel of two equal heroes that goes either
+		/// way.
+		/// </summary>
+		readonly string m_sData = TestServer.DataWith("<Def key=\"HeroDefenderEnabled\" value=\"false\"/>");
+
+		/// <summary>
 		/// A server of its own, so that the opponent a find match gets is the player the test made.
 		/// </summary>
 		public BattleTests()
 		{
-			Scenes.ServerList = new string[] { TestServer.Start() };
+			Scenes.ServerList = new string[] { TestServer.Start(m_sData) };
 		}
 
 		/// <summary>
@@ -388,7 +395,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void ABossEventsFindMatchMeetsItsBossWhoseBattleRanksOnTheEventLeaderboardAndPaysItsRewardOnce()
 		{
-			Scenes.ServerList = new string[] { TestServer.Start("--event=BOSS") };
+			Scenes.ServerList = new string[] { TestServer.Start(m_sData, "--event=BOSS") };
 			int iMe = BootNewPlayer();
 			Assert.Equal(GameEventsManager.EVENT_TYPE.BOSS, GameEventsManager.GetInstance().GetCurrentEventType());
 
@@ -438,7 +445,7 @@ namespace Solmevio.Tests
 			[Fact]
 		public void ADoubleExperienceEventDoublesTheExperienceTheHeroGainsInBattle()
 		{
-			Scenes.ServerList = new string[] { TestServer.Start("--event=DOUBLE_XP") };
+			Scenes.ServerList = new string[] { TestServer.Start(m_sData, "--event=DOUBLE_XP") };
 			BootNewPlayer();
 			BootNewPlayer();
 			HeroInfo pHero = Player.GetInstance().GetHeroInfo();

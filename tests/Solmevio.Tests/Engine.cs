@@ -78,6 +78,23 @@ namespace Solmevio.Tests
 			System.Threading.Thread.Sleep(300);
 			return "http://127.0.0.1:" + iPort + "/";
 		}
+
+		/// <summary>
+		/// A copy of the game data (its settings and texts) whose ServerDefsOverride holds the given
+		/// Def lines; its folder, for Start.
+		/// </summary>
+		public static string DataWith(string sDefs)
+		{
+			string sResources = Path.Combine(Path.GetTempPath(), "solmevio-tests", Guid.NewGuid().ToString("N"));
+			foreach (string sSub in new[] { "GameSettings", "Lokaki" })
+			{
+				Directory.CreateDirectory(Path.Combine(sResources, sSub));
+				foreach (string sFile in Directory.GetFiles(Path.Combine(GameServer.GameData.FindResources(), sSub)))
+					File.Copy(sFile, Path.Combine(sResources, sSub, Path.GetFileName(sFile)));
+			}
+			File.WriteAllText(Path.Combine(sResources, "GameSettings", "ServerDefsOverride.xml"), "<ServerDefsOverride>" + sDefs + "</ServerDefsOverride>");
+			return sResources;
+		}
 	}
 
 	/// <summary>

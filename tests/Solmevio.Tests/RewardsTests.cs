@@ -38,15 +38,7 @@ namespace Solmevio.Tests
 		/// </summary>
 		static void WithoutWelcomeScreen()
 		{
-			string sResources = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "solmevio-tests", System.Guid.NewGuid().ToString("N"));
-			foreach (string sSub in new[] { "GameSettings", "Lokaki" })
-			{
-				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(sResources, sSub));
-				foreach (string sFile in System.IO.Directory.GetFiles(System.IO.Path.Combine(GameServer.GameData.FindResources(), sSub)))
-					System.IO.File.Copy(sFile, System.IO.Path.Combine(sResources, sSub, System.IO.Path.GetFileName(sFile)));
-			}
-			System.IO.File.WriteAllText(System.IO.Path.Combine(sResources, "GameSettings", "ServerDefsOverride.xml"), "<ServerDefsOverride><Def key=\"WelcomeScreenEnabled\" value=\"false\"/></ServerDefsOverride>");
-			Scenes.ServerList = new string[] { TestServer.Start(sResources) };
+			Scenes.ServerList = new string[] { TestServer.Start(TestServer.DataWith("<Def key=\"WelcomeScreenEnabled\" value=\"false\"/>")) };
 		}
 
 		/// <summary>
