@@ -31,7 +31,8 @@ namespace Solmevio.Tests
 		{
 			Arrive();
 			BaseBuilding pCamp = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.NanoBotsCamp);
-			Vector3 vFree = pCamp.transform.position + new Vector3(0f, 0f, -30f);
+			// Ground 30 units south, or further where trash spawned there at random on arrival.
+			Vector3 vFree = new[] { -30f, -40f, -50f }.Select(z => pCamp.transform.position + new Vector3(0f, 0f, z)).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v, 3) == null);
 			Select(pCamp);
 			Drag(pCamp.transform.position, vFree);
 			Assert.True(ManagementInputReceiver.GetInstance().MayPlace());
