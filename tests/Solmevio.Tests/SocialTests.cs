@@ -740,21 +740,8 @@ namespace Solmevio.Tests
 			RunUntilReal(() => ClanInfoController.Instance.WarParticipant, 10f);
 
 			// A war battle from the war list: the enemy leader's base, taken.
-			UIPopupManager.GetInstance().CloseAllPopups();
-			Frames(30);
-			FindMatchPopup pFind = BattleTests.OpenFindMatch();
-			GameTest.Tap(pFind, "OnClickWarEnemies");
-			UIScrollList pEnemies = Field<UIScrollList>(pFind, "m_pEnemyScrollList");
-			System.Func<FindMatchEnemyViewItem> delLeaderRow = () => Enumerable.Range(0, pEnemies.Count).Select(i => pEnemies.GetItem(i).gameObject.GetComponent<FindMatchEnemyViewItem>()).FirstOrDefault(v => v.GetData().GetPlayerId() == pEnemyLeader.m_iId);
-			RunUntilReal(() => delLeaderRow() != null, 10f);
-			Frames(30);
-			TapControl(delLeaderRow());
-			GameTest.Tap(pFind, "OnClickAttackSelected");
-			BattleTests.WaitBattleScene();
+			AttackWarEnemy(pEnemyLeader.m_iId);
 			Assert.True(BattleInspector.GetInstance().IsWarBattle());
-			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
-			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
-			BattleTests.TapGround(new Vector3(-30f, 0f, 30f));
 			RunUntil(() => UIPopupManager.GetPopup<ClanWarVictoryPopup>(true) != null && UIPopupManager.GetPopup<ClanWarVictoryPopup>(true).IsOpen(), 6000);
 			int iSugar = BattleInspector.GetInstance().GetThrophyAmount();
 			BattleTests.WaitInput();
@@ -827,6 +814,29 @@ namespace Solmevio.Tests
 			Assert.Equal(5, (int)pEnemyLeader.CallJson("requestCollectWarReward", "war_id", ((int)pWar["war_id"]).ToString(), "clan_id", iEnemy.ToString(), "type", "ENEMY_BEETLE")["troop_amount"]);
 		}
 
+		/// <summary>
+		/// From the find match's war list, an attack on the enemy iPlayerId, the hero dropped north-west
+		/// of his base; the battle's HUD.
+		/// </summary>
+		static BattleHudController AttackWarEnemy(int iPlayerId)
+		{
+			UIPopupManager.GetInstance().CloseAllPopups();
+			Frames(30);
+			FindMatchPopup pFind = BattleTests.OpenFindMatch();
+			GameTest.Tap(pFind, "OnClickWarEnemies");
+			UIScrollList pEnemies = Field<UIScrollList>(pFind, "m_pEnemyScrollList");
+			System.Func<FindMatchEnemyViewItem> delRow = () => Enumerable.Range(0, pEnemies.Count).Select(i => pEnemies.GetItem(i).gameObject.GetComponent<FindMatchEnemyViewItem>()).FirstOrDefault(v => v.GetData().GetPlayerId() == iPlayerId);
+			RunUntilReal(() => delRow() != null, 10f);
+			Frames(30);
+			TapControl(delRow());
+			GameTest.Tap(pFind, "OnClickAttackSelected");
+			BattleTests.WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
+			BattleTests.TapGround(new Vector3(-30f, 0f, 30f));
+			return pHud;
+		}
+
 		[Fact]
 		public void AWarBattleLostUnderTheTrophiesFloorGivesItsSugarToTheDefendersSide()
 		{
@@ -847,20 +857,7 @@ namespace Solmevio.Tests
 			UIPopupManager.GetInstance().CloseAllPopups();
 			OpenClanMenu();
 			RunUntilReal(() => ClanInfoController.Instance.WarParticipant, 10f);
-			UIPopupManager.GetInstance().CloseAllPopups();
-			Frames(30);
-			FindMatchPopup pFind = BattleTests.OpenFindMatch();
-			GameTest.Tap(pFind, "OnClickWarEnemies");
-			UIScrollList pEnemies = Field<UIScrollList>(pFind, "m_pEnemyScrollList");
-			RunUntilReal(() => pEnemies.Count > 0, 10f);
-			Frames(30);
-			TapControl(pEnemies.GetItem(0).gameObject.GetComponent<FindMatchEnemyViewItem>());
-			GameTest.Tap(pFind, "OnClickAttackSelected");
-			BattleTests.WaitBattleScene();
-			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
-			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
-			BattleTests.TapGround(new Vector3(-30f, 0f, 30f));
-			BattleTests.Retreat(pHud);
+			BattleTests.Retreat(AttackWarEnemy(pEnemyLeader.m_iId));
 			Assert.IsType<ClanWarDefeatPopup>(UIPopupManager.GetInstance().GetCurrentPopup());
 			// The trophies' floor makes the loss a gain of trophies, which the war tab shows lost.
 			int iSugar = BattleInspector.GetInstance().GetThrophyAmount();
