@@ -1771,8 +1771,8 @@ public static class DorvenexUtility
 
 	/// <summary>
 	/// When the hero is tired, offers to wake it now for the crystals of its rest left (the rest
-	/// speed-up, HeroDataController.TryRestHero; pOnContinue is not called) and returns true; false
-	/// when the hero can fight.
+	/// speed-up, HeroDataController.TryRestHero; pOnContinue is called once the rest has succeeded)
+	/// and returns true; false when the hero can fight.
 	/// </summary>
 	public static bool IsHeroTired(HeroType eHero, CommonDefs.SimpleCommand pOnContinue = null)
 	{
@@ -1784,7 +1784,12 @@ public static class DorvenexUtility
 
 		GenericPopup pPopup = GenericPopup.Spawn();
 		pPopup.SetConfirmResource(RESOURCE_TYPE.Cash);
-		pPopup.ShowConfirm(Lokaki.GetText(1867), Lokaki.GetText(1862), delegate { HeroDataController.TryRestHero(eHero); },
+		Action<RenrenorTriggerEvent> delRested = delegate(RenrenorTriggerEvent pEvent) { if (pEvent.GetParam<bool>(0) && pOnContinue != null) pOnContinue(); };
+		pPopup.ShowConfirm(Lokaki.GetText(1867), Lokaki.GetText(1862), delegate {
+			RenrenorTriggerManager.AddEvent(RenrenorTriggerManager.EVENT.OnHeroRestSpeedupFinish, delRested, 1);
+			if (!HeroDataController.TryRestHero(eHero))
+				RenrenorTriggerManager.RemoveEvent(RenrenorTriggerManager.EVENT.OnHeroRestSpeedupFinish, delRested);
+		},
 			UtilityScript.ThousandFormat(HeroDataController.CalcHeroSpeedupPrice(pInfo), false));
 		return true;
 	}

@@ -217,6 +217,33 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AFindMatchWithATiredHeroGoesOnToTheBattleOnceTheHeroIsRestedForCrystals()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			Player.GetInstance().GetHeroInfo().SetTired(true);
+			int iCash = Player.GetInstance().GetData().GetCash(), iPrice = HeroDataController.CalcHeroSpeedupPrice(Player.GetInstance().GetHeroInfo());
+			Assert.True(iPrice > 0);
+			FindMatchPopup pFindMatch = OpenFindMatch();
+
+			// The rest offered, cancelled: the hero stays tired, no battle.
+			Tap(pFindMatch, "OnClickFindMatch");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 100);
+			Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickCloseButton");
+			Steps(30);
+			Assert.True(Player.GetInstance().GetHeroInfo().IsTired());
+			Assert.True(pFindMatch.IsOpen());
+
+			// Offered again and confirmed: paid, rested, and the battle starts with no other tap.
+			Tap(pFindMatch, "OnClickFindMatch");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 100);
+			Field<UIButton>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnConfirm").InvokeAction();
+			WaitBattleScene();
+			Assert.False(Player.GetInstance().GetHeroInfo().IsTired());
+			Assert.InRange(Player.GetInstance().GetData().GetCash(), iCash - iPrice - 1, iCash - iPrice);
+		}
+
+		[Fact]
 		public void DropsOnTheBaseAreRefusedTroopsNotOwnedHaveNoButtonAndARetreatWithoutDamageLoses()
 		{
 			BootNewPlayer();
