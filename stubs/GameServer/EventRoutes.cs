@@ -1,10 +1,11 @@
 // Stands in for the game's web service: its game events. The events are the stand-in's own
 // (Events.json, one of each kind the client handles); the command line chooses the one that runs
 // (GameServer --event=TYPE), from the server's start for its days on the server's clock. While a
-// boss or warlord event runs a find match meets the event's boss mission; the boss battles' scores
-// rank the event's leaderboard; when the event ends each ranked player (in a tournament, each
-// member of the top clans) gets the reward of his rank in his player info (event_json_data), to
-// collect once.
+// boss event runs a find match meets the event's boss mission, and the boss battles' scores rank
+// the event's leaderboard; while a warlord event runs the clan wars have the blitz rules, and the
+// war battles' points rank the clans on it; when the event ends each ranked player (in a
+// tournament or a warlord event, each member of the ranked clans) gets the reward of his rank in
+// his player info (event_json_data), to collect once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +22,7 @@ namespace GameServer
 		long m_lEventStart;
 		long m_lEventEnd;
 		bool m_bEventOver;
-		/// <summary>The event's score of each player who fought its boss.</summary>
+		/// <summary>The event's score of each player who fought its boss (a warlord event: of each clan).</summary>
 		Dictionary<int, int> m_lEventScores = new Dictionary<int, int>();
 
 		/// <summary>
@@ -55,6 +56,28 @@ namespace GameServer
 		string EventType()
 		{
 			return Json.ToText(m_pEvent["event_type"]);
+		}
+
+		/// <summary>Whether a warlord event runs: its clan wars have the blitz rules (BlitzFactor, WarTime).</summary>
+		bool Warlord()
+		{
+			return RunningEvent() != null && EventType() == "WARLORD";
+		}
+
+		/// <summary>
+		/// The factor of the clan war rules: while a warlord event runs the blitz one (EVTWMULT: a
+		/// clan is ready for war with the league's pool divided by it, a member may give the day's
+		/// donation cap times it), else 1.
+		/// </summary>
+		int BlitzFactor()
+		{
+			return Warlord() ? Def("EVTWMULT", 1) : 1;
+		}
+
+		/// <summary>A time of the clan wars (seconds): the blitz one of the definitions (sBlitz) while a warlord event runs, else lTime.</summary>
+		long WarTime(long lTime, string sBlitz)
+		{
+			return Warlord() ? Def(sBlitz, 0) : lTime;
 		}
 
 		/// <summary>Whether a worker-off event runs (its worker_price_factor prices the shop's workers).</summary>
@@ -133,13 +156,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A find match: the event's boss while a boss or warlord event runs (unless a given opponent,
-		/// or the base tutorial's, is asked for), else an opponent.
+		/// A find match: the event's boss while a boss event runs (unless a given opponent, or the
+		/// base tutorial's, is asked for), else an opponent.
 		/// </summary>
 		Reply OpponentOrBoss(Request pRequest, bool bUseIgnoreList)
 		{
 			int iWanted = pRequest.GetInt("opponent_id");
-			if (iWanted <= 0 && iWanted != TUTORIAL_OPPONENT_REQUEST && RunningEvent() != null && (EventType() == "BOSS" || EventType() == "WARLORD"))
+			if (iWanted <= 0 && iWanted != TUTORIAL_OPPONENT_REQUEST && RunningEvent() != null && EventType() == "BOSS")
 				return Ok(new JsonObject { ["msg"] = "BOSS_FOUND", ["level"] = Json.ToInt(m_pEvent["boss_level"]) });
 			return FindOpponent(pRequest, bUseIgnoreList);
 		}
@@ -169,6 +192,26 @@ namespace GameServer
 			});
 		}
 
+		/// <summary>
+		/// A war battle (finished) while a warlord event runs adds to the attacker's clan the points
+		/// its summary showed (BattleHudController, ClanWarVictoryPopup and ClanWarDefeatPopup):
+		/// WarlordRewardsConfig's bonusMult × (the defender's level + 1) × the damage in percent,
+		/// rounded as Mathf.RoundToInt does.
+		/// </summary>
+		void WarlordPoints(PlayerRecord pAttacker, PlayerRecord pDefender, JsonObject pLog)
+		{
+			if (!Warlord())
+				return;
+			float fDamage = float.Parse(Json.ToText(pLog["fDamagedPercentage"]) ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+			int iPoints = ((int?)WarlordRewards().Attribute("bonusMult") ?? 1) * (pDefender.GetInt("level") + 1) * (int)Math.Round(fDamage * 100f);
+			m_lEventScores[pAttacker.ClanId] = m_lEventScores.GetValueOrDefault(pAttacker.ClanId) + iPoints;
+		}
+
+		System.Xml.Linq.XElement WarlordRewards()
+		{
+			return System.Xml.Linq.XElement.Parse(m_pData.ReadFile("WarlordRewardsConfig.xml"));
+		}
+
 		/// <summary>The reward factor of a medal (MEDAL: -1 none, 0 bronze, 1 silver, 2 gold), 1 when the data has none.</summary>
 		double MedalFactor(int iMedal)
 		{
@@ -181,21 +224,28 @@ namespace GameServer
 			return 1.0;
 		}
 
-		/// <summary>The event's players by score, best first.</summary>
+		/// <summary>The event's players (a warlord event: clans) by score, best first.</summary>
 		List<KeyValuePair<int, int>> EventRanking()
 		{
 			return m_lEventScores.OrderByDescending(kvp => kvp.Value).ThenBy(kvp => kvp.Key).ToList();
 		}
 
+		/// <summary>
+		/// The crystals of a rank: a tournament's clan prize (EVT_TC, the lowest league's, where every
+		/// clan is), a warlord event's clan reward (WarlordRewardsConfig), else the event's rewards.
+		/// </summary>
 		int RankReward(int iRank)
 		{
-			JsonArray pRewards = m_pEvent["rewards"] as JsonArray;
+			if (EventType() == "WARLORD")
+				return (int?)WarlordRewards().Elements("Reward").FirstOrDefault(r => (int)r.Attribute("rank") == iRank)?.Attribute("value") ?? 0;
+			JsonArray pRewards = EventType() == "TOURNAMENT" ? (GameData.ServerDefs()["EVT_TC"] as JsonArray)?[LOWEST_LEAGUE - 1] as JsonArray : m_pEvent["rewards"] as JsonArray;
 			return pRewards != null && iRank <= pRewards.Count ? Json.ToInt(pRewards[iRank - 1]) : 0;
 		}
 
 		/// <summary>
 		/// requestEventLeaderboard: the ranked players of the running event as EventLeaderboardPopup
-		/// reads them, from the offset or (player_id given) from that player's row.
+		/// reads them, from the offset or (player_id given) from that player's row; a warlord event's
+		/// rows are clans (their name and badge shown), the caller's clan's with his id.
 		/// </summary>
 		Reply EventLeaderboard(Request pRequest)
 		{
@@ -203,23 +253,26 @@ namespace GameServer
 			if (RunningEvent() == null || pRequest.GetInt("event_id") != Json.ToInt(m_pEvent["id"]))
 				return OkJsonText(pList);
 			List<KeyValuePair<int, int>> lRanking = EventRanking();
+			bool bClans = EventType() == "WARLORD";
+			PlayerRecord pCaller = ByCtag(pRequest);
 			int iOffset = Math.Max(0, pRequest.GetInt("offset", 0));
-			int iMe = lRanking.FindIndex(kvp => kvp.Key == pRequest.GetInt("player_id"));
+			int iMe = lRanking.FindIndex(kvp => kvp.Key == (bClans ? m_pState.Find(pRequest.GetInt("player_id"))?.ClanId : pRequest.GetInt("player_id")));
 			if (iMe >= 0)
 				iOffset = iMe;
 			for (int i = iOffset; i < lRanking.Count && pList.Count < Math.Max(1, pRequest.GetInt("limit", 50)); i++)
 			{
-				PlayerRecord pPlayer = m_pState.Find(lRanking[i].Key);
+				PlayerRecord pPlayer = bClans ? (pCaller != null && pCaller.ClanId == lRanking[i].Key ? pCaller : null) : m_pState.Find(lRanking[i].Key);
+				ClanRecord pClan = Clan(lRanking[i].Key);
 				pList.Add(new JsonObject
 				{
 					["reward"] = RankReward(i + 1),
 					["player_data"] = new JsonObject
 					{
 						["rank"] = i + 1,
-						["player_id"] = pPlayer.m_iId,
-						["player_name"] = pPlayer.Name,
-						["clan_name"] = Json.ToText(pPlayer.m_pInfo["clan_name"]) ?? string.Empty,
-						["clan_logo_path"] = Json.ToText(pPlayer.m_pInfo["clan_logo_path"]) ?? string.Empty,
+						["player_id"] = pPlayer != null ? pPlayer.m_iId : -1,
+						["player_name"] = bClans ? string.Empty : pPlayer.Name,
+						["clan_name"] = bClans ? Name(pClan) : Json.ToText(pPlayer.m_pInfo["clan_name"]) ?? string.Empty,
+						["clan_logo_path"] = bClans ? Logo(pClan) : Json.ToText(pPlayer.m_pInfo["clan_logo_path"]) ?? string.Empty,
 						["total_score"] = lRanking[i].Value,
 					},
 				});
@@ -230,20 +283,19 @@ namespace GameServer
 		/// <summary>
 		/// The end of the event: each ranked player's reward ("t" type, "rv" crystals, "evt" event,
 		/// "pos" rank, as GameEventsManager.HasRewardToCollect reads them); in a tournament the
-		/// members of the three best clans by trophies share their clan's prize of the definitions
-		/// (EVT_TC, the lowest league's, where every clan is).
+		/// members of the best clans by trophies, in a warlord event those of the clans ranked by
+		/// points, share their clan's reward (RankReward).
 		/// </summary>
 		void PayEventRewards()
 		{
 			// (player, rank, crystals)
 			List<Tuple<int, int, int>> lPaid = new List<Tuple<int, int, int>>();
-			if (EventType() == "TOURNAMENT")
+			if (EventType() == "TOURNAMENT" || EventType() == "WARLORD")
 			{
-				JsonArray pPrizes = (GameData.ServerDefs()["EVT_TC"] as JsonArray)?[LOWEST_LEAGUE - 1] as JsonArray;
-				List<ClanRecord> lClans = m_pState.m_lClans.Values.OrderByDescending(ClanTrophies).ThenBy(c => c.m_iId).ToList();
-				for (int iRank = 1; pPrizes != null && iRank <= Math.Min(pPrizes.Count, lClans.Count); iRank++)
+				List<ClanRecord> lClans = EventType() == "WARLORD" ? EventRanking().Select(kvp => Clan(kvp.Key) ?? new ClanRecord()).ToList() : m_pState.m_lClans.Values.OrderByDescending(ClanTrophies).ThenBy(c => c.m_iId).ToList();
+				for (int iRank = 1; iRank <= lClans.Count && RankReward(iRank) > 0; iRank++)
 					foreach (int iMember in lClans[iRank - 1].m_lMembers)
-						lPaid.Add(Tuple.Create(iMember, iRank, Json.ToInt(pPrizes[iRank - 1]) / lClans[iRank - 1].m_lMembers.Count));
+						lPaid.Add(Tuple.Create(iMember, iRank, RankReward(iRank) / lClans[iRank - 1].m_lMembers.Count));
 			}
 			else
 			{

@@ -1203,8 +1203,9 @@ namespace GameServer
 		/// attacker's "sugar" fields are the two players' counts, not a change): the attacker wins
 		/// it and the defender loses it, and gets the shield of the attack's stars. A battle of a war
 		/// (WarBetween) takes nothing from the defender: its trophy result moves the war's points
-		/// instead. The answer holds the log id and the attacker's player save, which the client takes
-		/// over, and on the first save the battle's power-ups (a revenge's bullet is used then).
+		/// instead, and in a warlord event gives the attacker's clan its points (WarlordPoints). The
+		/// answer holds the log id and the attacker's player save, which the client takes over, and
+		/// on the first save the battle's power-ups (a revenge's bullet is used then).
 		/// </summary>
 		Reply SaveAttackLog(Request pRequest)
 		{
@@ -1253,7 +1254,10 @@ namespace GameServer
 				// A lost war battle's sugar goes to the defender's side, even the floor rule's gain
 				// (as the war's battle log shows it: ClanWarReportInfoItem.SetItem).
 				if (pWar != null)
+				{
 					WarBattle(pWar, pRecord, pAttacker, Json.ToBool(pLog["bAttackerWon"]) ? iTrophies : -Math.Abs(iTrophies));
+					WarlordPoints(pAttacker, pDefender, pLog);
+				}
 				else
 					pAttacker.SetInt("throphies", Math.Max(0, pAttacker.GetInt("throphies") + iTrophies));
 				if (pDefender != null && pDefender != pAttacker && pWar == null)

@@ -19,8 +19,9 @@ namespace GameServer
 	}
 
 	/// <summary>
-	/// A war between two clans: each side's wager (its bank when the war started) and points (its
-	/// wager, then what its battles move), the members who were in at the start, its end, its
+	/// A war between two clans: each side's wager (its bank when the war was taken) and points (its
+	/// wager, then what its battles move), the members who were in when it was taken, its start
+	/// (after its pre-war time), its end, how long its result is shown (the clans' cooldown), its
 	/// battles and the rewards collected (player id and reward type).
 	/// </summary>
 	public class WarRecord
@@ -32,6 +33,7 @@ namespace GameServer
 		public HashSet<int> m_lParticipants = new HashSet<int>();
 		public long m_lStart;
 		public long m_lEnd;
+		public long m_lCooldown;
 		public bool m_bScored;
 		public List<WarBattleRecord> m_lBattles = new List<WarBattleRecord>();
 		public HashSet<string> m_lCollected = new HashSet<string>();
@@ -79,7 +81,7 @@ namespace GameServer
 		const int BANK_DONATION = 100;
 		const int BANK_MIN_TROPHIES = 100;
 
-		/// <summary>How long a war lasts, and how long its result is shown after.</summary>
+		/// <summary>How long a war lasts, and how long its result is shown after (out of a warlord event: WarTime).</summary>
 		const long WAR_SECONDS = 86400;
 		const long WAR_RESULT_SECONDS = 86400;
 
@@ -276,8 +278,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The bank as ClanBank reads it: its trophies and capacity (the league's pool), the size of
-		/// a donation, the member's donations today against the league's day cap, his reputation and
-		/// trophies.
+		/// a donation, the member's donations today against the league's day cap (BlitzFactor times
+		/// it), his reputation and trophies.
 		/// </summary>
 		Reply BankInfo(ClanRecord pClan, PlayerRecord pViewer)
 		{
@@ -289,7 +291,7 @@ namespace GameServer
 				["league_level"] = LOWEST_LEAGUE,
 				["donation"] = BANK_DONATION,
 				["day_donation"] = DayDonation(pClan, iViewer),
-				["donation_cap"] = LeagueValue("maxDayDonation"),
+				["donation_cap"] = LeagueValue("maxDayDonation") * BlitzFactor(),
 				["reputation"] = Reputation(pClan, iViewer),
 				["sugar"] = pViewer != null ? pViewer.GetInt("throphies") : 0,
 				["next_donation"] = 0,
@@ -310,7 +312,7 @@ namespace GameServer
 					return Fail(NO_DATA);
 				if (ActiveWar(pClan) != null)
 					return Fail("ERROR_ACTION_NOT_ALLOWED");
-				int iDonation = Math.Min(pRequest.GetInt("donation", 0), LeagueValue("maxDayDonation") - DayDonation(pClan, p.m_iId));
+				int iDonation = Math.Min(pRequest.GetInt("donation", 0), LeagueValue("maxDayDonation") * BlitzFactor() - DayDonation(pClan, p.m_iId));
 				iDonation = Math.Min(iDonation, LeagueValue("maxPool") - pClan.m_iFunds);
 				iDonation = Math.Min(iDonation, p.GetInt("throphies") - BANK_MIN_TROPHIES);
 				if (iDonation <= 0)
@@ -369,11 +371,19 @@ namespace GameServer
 		#endregion
 
 		#region Wars
-		/// <summary>The clan's war while it is fought, or null.</summary>
+		/// <summary>The clan's war while it is fought (its pre-war time over), or null.</summary>
 		WarRecord ActiveWar(ClanRecord pClan)
 		{
 			WarRecord pWar = War(pClan);
-			return pWar != null && ServerState.Now() < pWar.m_lEnd ? pWar : null;
+			return pWar != null && ServerState.Now() >= pWar.m_lStart && ServerState.Now() < pWar.m_lEnd ? pWar : null;
+		}
+
+		/// <summary>The war's state as the client reads it (WAR_PREPARE, WAR_ACTIVE, WAR_RESULT) and the seconds left of it.</summary>
+		static string WarState(WarRecord pWar, out long lTimeLeft)
+		{
+			long lNow = ServerState.Now();
+			lTimeLeft = (lNow < pWar.m_lStart ? pWar.m_lStart : lNow < pWar.m_lEnd ? pWar.m_lEnd : pWar.m_lEnd + pWar.m_lCooldown) - lNow;
+			return lNow < pWar.m_lStart ? "WAR_PREPARE" : lNow < pWar.m_lEnd ? "WAR_ACTIVE" : "WAR_RESULT";
 		}
 
 		/// <summary>
@@ -400,7 +410,7 @@ namespace GameServer
 						pLoser.m_iDefeats++;
 				}
 			}
-			if (lNow >= pWar.m_lEnd + WAR_RESULT_SECONDS)
+			if (lNow >= pWar.m_lEnd + pWar.m_lCooldown)
 			{
 				pClan.m_iWarId = -1;
 				return null;
@@ -435,13 +445,13 @@ namespace GameServer
 				return;
 			int iSide = Side(pWar, pClan.m_iId);
 			ClanRecord pEnemy = Clan(pWar.m_vClans[1 - iSide]);
-			bool bActive = ServerState.Now() < pWar.m_lEnd;
+			long lTimeLeft;
 			pResult["war_clan_id"] = pWar.m_vClans[1 - iSide];
 			pResult["war_clan_name"] = Name(pEnemy);
 			pResult["war_clan_logo"] = Logo(pEnemy);
 			pResult["active_war"] = pWar.m_iId;
-			pResult["war_state"] = bActive ? "WAR_ACTIVE" : "WAR_RESULT";
-			pResult["time_left"] = bActive ? pWar.m_lEnd - ServerState.Now() : pWar.m_lEnd + WAR_RESULT_SECONDS - ServerState.Now();
+			pResult["war_state"] = WarState(pWar, out lTimeLeft);
+			pResult["time_left"] = lTimeLeft;
 			pResult["is_war_participant"] = pViewer != null && pWar.m_lParticipants.Contains(pViewer.m_iId);
 		}
 
@@ -454,10 +464,11 @@ namespace GameServer
 				return new JsonObject { ["state"] = "NO_WAR", ["war_id"] = -1, ["enemy_clan_id"] = -1, ["war_result"] = "NONE", ["prize_list"] = "[]" };
 			int iSide = Side(pWar, pClan.m_iId);
 			ClanRecord pEnemy = Clan(pWar.m_vClans[1 - iSide]);
-			bool bActive = ServerState.Now() < pWar.m_lEnd;
+			long lTimeLeft;
+			string sState = WarState(pWar, out lTimeLeft);
 			return new JsonObject
 			{
-				["state"] = bActive ? "WAR_ACTIVE" : "WAR_RESULT",
+				["state"] = sState,
 				["id"] = pWar.m_iId,
 				["war_id"] = pWar.m_iId,
 				["clan_id"] = pClan.m_iId,
@@ -469,21 +480,21 @@ namespace GameServer
 				["clan_points"] = pWar.m_vPoints[iSide],
 				["enemy_clan_points"] = pWar.m_vPoints[1 - iSide],
 				["start_sugar"] = pWar.m_vWagers[0] + pWar.m_vWagers[1],
-				["time_left"] = bActive ? pWar.m_lEnd - ServerState.Now() : pWar.m_lEnd + WAR_RESULT_SECONDS - ServerState.Now(),
-				["war_result"] = bActive ? "NONE" : WarResult(pWar, iSide),
+				["time_left"] = lTimeLeft,
+				["war_result"] = sState == "WAR_RESULT" ? WarResult(pWar, iSide) : "NONE",
 				["prize_list"] = WarPrizes(pWar, iSide).ToJsonString(Json.Options),
 				["event_score"] = 0,
 			};
 		}
 
-		/// <summary>Why the clan may not go to war: too few members, a bank not full, a war on; null when it may.</summary>
+		/// <summary>Why the clan may not go to war: too few members, a bank not full (in a warlord event, not at the pool divided by BlitzFactor), a war on; null when it may.</summary>
 		string WarRefusal(ClanRecord pClan)
 		{
 			if (War(pClan) != null)
 				return "ERROR_ACTION_NOT_ALLOWED";
 			if (pClan.m_lMembers.Count < Def("MIN_CWM", 10))
 				return "NOT_ENOUGH_MEMBERS";
-			if (pClan.m_iFunds < LeagueValue("maxPool"))
+			if (pClan.m_iFunds < LeagueValue("maxPool") / BlitzFactor())
 				return "ERROR_NOT_ENOUGH_FUNDS";
 			return null;
 		}
@@ -534,8 +545,9 @@ namespace GameServer
 
 		/// <summary>
 		/// A captain or the general of the asked clan turns the request down (accepted 0) or takes
-		/// it: when both clans may go to war, the war starts with each bank as its wager (the banks
-		/// are emptied) and every request of the two clans is dropped.
+		/// it: when both clans may go to war, the war starts after its pre-war time (none out of a
+		/// warlord event) with each bank as its wager (the banks are emptied) and every request of
+		/// the two clans is dropped.
 		/// </summary>
 		Reply AcceptWarRequest(Request pRequest)
 		{
@@ -556,8 +568,8 @@ namespace GameServer
 			if (sRefusal != null)
 				return Fail(sRefusal);
 
-			WarRecord pWar = new WarRecord { m_iId = m_iNextWarId++, m_lStart = ServerState.Now() };
-			pWar.m_lEnd = pWar.m_lStart + WAR_SECONDS;
+			WarRecord pWar = new WarRecord { m_iId = m_iNextWarId++, m_lStart = ServerState.Now() + WarTime(0, "EVTWPW"), m_lCooldown = WarTime(WAR_RESULT_SECONDS, "EVTWCD") };
+			pWar.m_lEnd = pWar.m_lStart + WarTime(WAR_SECONDS, "EVTWL");
 			ClanRecord[] vSides = { pEnemy, pClan };
 			for (int i = 0; i < 2; i++)
 			{
@@ -570,7 +582,7 @@ namespace GameServer
 			}
 			m_lWars[pWar.m_iId] = pWar;
 			m_lWarRequests.RemoveAll(w => vSides.Any(c => c.m_iId == w.m_iClan1 || c.m_iId == w.m_iClan2));
-			return Ok(new JsonObject { ["state"] = "WAR_ACTIVE", ["war_id"] = pWar.m_iId });
+			return Ok(new JsonObject { ["state"] = WarState(pWar, out _), ["war_id"] = pWar.m_iId });
 		}
 		#endregion
 

@@ -637,16 +637,16 @@ namespace Solmevio.Tests
 
 		/// <summary>
 		/// As many other players as a war needs members join the clan, each giving the day's most
-		/// trophies to its bank: then the bank of the lowest league is full.
+		/// trophies (or iDonation) to its bank: then the bank of the lowest league is full.
 		/// </summary>
-		static void ReadyForWar(int iClan)
+		static void ReadyForWar(int iClan, int iDonation = 300)
 		{
 			int iMinMembers = Json(GameServerDefs(), "MIN_CWM");
 			for (int i = 0; i < iMinMembers; i++)
 			{
 				OtherPlayer pMember = new OtherPlayer("Soldier" + i);
 				pMember.Call("joinClan", "clan_id", iClan.ToString());
-				pMember.Call("donateToClan", "donation", "300");
+				pMember.Call("donateToClan", "donation", iDonation.ToString());
 			}
 		}
 
@@ -867,6 +867,81 @@ namespace Solmevio.Tests
 			JsonObject pWar = (JsonObject)new OtherPlayer(Player.ID).Call("requestWarTabInfo");
 			Assert.Equal(3000 - iSugar, (int)pWar["clan_points"]);
 			Assert.Equal(3000 + iSugar, (int)pWar["enemy_clan_points"]);
+		}
+
+		[Fact]
+		public void AWarlordEventsWarsHaveTheBlitzRulesAndTheirBattlesPointsRankTheClansWhoseMembersShareTheRewardOnce()
+		{
+			Scenes.ServerList = new string[] { TestServer.Start("--event=WARLORD") };
+			OtherPlayer pLeader = new OtherPlayer("Captain");
+			string sClan = UniqueName("Blitzers");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			Assert.Equal(GameEventsManager.EVENT_TYPE.WARLORD, GameEventsManager.GetInstance().GetCurrentEventType());
+			JoinClan(iClan, sClan);
+
+			// The blitz rules (EVTWMULT 2): half the lowest league's pool (3000) makes a clan ready for
+			// war, a member gives up to twice the day's cap (300).
+			ReadyForWar(iClan, 150);
+			UIPopupManager.GetInstance().CloseAllPopups();
+			OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarReady, 10f);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			int iEnemy = pEnemyLeader.CreateClan(UniqueName("Stormers"));
+			ReadyForWar(iEnemy, 150);
+			Assert.Equal(600, (int)pEnemyLeader.CallJson("donateToClan", "donation", "600")["donation"]);
+			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
+			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
+			JsonNode pRequest = pLeader.CallJson("warRequestList", "clan_id", iClan.ToString()).AsArray()[0];
+			pLeader.Call("acceptWarRequest", "request_id", ((int)pRequest["id"]).ToString(), "accepted", "1");
+
+			// The war starts after the blitz pre-war time.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.PRE_WAR, 10f);
+			System.Func<long> delClock = GameServer.ServerState.Clock;
+			int iPreWar = Json(GameServerDefs(), "EVTWPW");
+			GameServer.ServerState.Clock = () => delClock() + iPreWar;
+			UIPopupManager.GetInstance().CloseAllPopups();
+			OpenClanMenu();
+			RunUntilReal(() => ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE, 10f);
+
+			// The player's war battle: its summary shows the clan's event points.
+			BattleHudController pHud = AttackWarEnemy(pEnemyLeader.m_iId);
+			RunUntil(() => BattleInspector.GetInstance().GetDamagePercentage() > 0.1f, 3000);
+			BattleTests.Retreat(pHud);
+			string sPoints = Field<SpriteText>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_labelEarnedEventPoints").Text;
+			GameTest.Tap(UIPopupManager.GetInstance().GetCurrentPopup(), "OnClickContinue");
+			BattleTests.WaitBase();
+			// The enemy leader's on the player's leader (level 1): 2 × (1 + 1) × 1% gives 4 points.
+			JsonObject pLog = new JsonObject { ["iDefenderPlayerId"] = pLeader.m_iId, ["iTrophy"] = 1, ["iStars"] = 1, ["bAttackerWon"] = "True", ["fDamagedPercentage"] = 0.01f };
+			pEnemyLeader.Call("saveAttackLog", "attack_log", pLog.ToJsonString(), "battle_finished", "True");
+
+			// The event's leaderboard ranks the clans, the player's first with its reward.
+			UIPopupManager.GetInstance().CloseAllPopups();
+			Frames(30);
+			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
+			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
+			UIScrollList pRows = Field<UIScrollList>(UIPopupManager.GetPopup<EventLeaderboardPopup>(true), "m_pScrollList");
+			RunUntilReal(() => pRows.Count == 2, 10f);
+			ScoreEventTopPlayerItem pMine = (ScoreEventTopPlayerItem)pRows.GetItem(0), pTheirs = (ScoreEventTopPlayerItem)pRows.GetItem(1);
+			Assert.Equal(sClan, pMine.ClanName);
+			Assert.Equal(sPoints, UtilityScript.ThousandFormat(pMine.EventPoints));
+			Assert.Equal(Player.ID, pMine.PlayerID);
+			Assert.Equal(1000, pMine.Rewards);
+			Assert.Equal(4, pTheirs.EventPoints);
+
+			// Once the event is over, each of the clan's 12 members has his part of its reward, collected once.
+			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
+			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
+			ClearGame();
+			BootToBase();
+			EventRewardPopup pReward = WaitForPopup<EventRewardPopup>();
+			Assert.Equal(UtilityScript.ThousandFormat(1000), Field<SpriteText>(pReward, "m_lblClanRewardAmount").Text);
+			int iCash = Player.GetInstance().GetData().GetCash();
+			GameTest.Tap(pReward, "OnClickOk");
+			RunUntilReal(() => Player.GetInstance().GetData().GetCash() == iCash + 1000 / 12, 10f);
+			Assert.Equal(0, (int)new OtherPlayer(Player.ID).Send("collectEventReward", "event_id", "6")["passed"]);
 		}
 
 		/// <summary>A client of the chat server in the zone the game's defs name, in the room given.</summary>
