@@ -878,6 +878,8 @@ namespace Solmevio.Tests
 			int iClan = pLeader.CreateClan(sClan);
 			BootToBase();
 			Assert.Equal(GameEventsManager.EVENT_TYPE.WARLORD, GameEventsManager.GetInstance().GetCurrentEventType());
+			// A find match meets a player, not a boss.
+			Assert.True((int)pLeader.Call("requestOpponent")["player_id"] > 0);
 			JoinClan(iClan, sClan);
 
 			// The blitz rules (EVTWMULT 2): half the lowest league's pool (3000) makes a clan ready for
