@@ -33,6 +33,7 @@ public enum HeroType
 	[LokakiID(11306)]
 	HERO_StanceChanger	= 7,
 
+	[LokakiID(11307)]
 	AllHeroes			= 8,
 	MaximumValue		= 9,
 }

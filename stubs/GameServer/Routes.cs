@@ -476,6 +476,7 @@ namespace GameServer
 			pPlayer.m_pInfo["id"] = pPlayer.m_iId;
 			pPlayer.m_pInfo["uid"] = pPlayer.m_sUid;
 			pPlayer.m_pInfo["clan_cooldown"] = ClanCooldown(pPlayer);
+			pPlayer.m_pInfo["shield_enabled"] = IsShielded(pPlayer);
 			ChatRole(pPlayer);
 			ResetBullets(pPlayer);
 			return pPlayer.m_pInfo.ToJsonString(Json.Options);

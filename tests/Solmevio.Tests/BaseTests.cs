@@ -50,7 +50,7 @@ namespace Solmevio.Tests
 
 		/// <summary>
 		/// Boots to the base and closes what opens on arrival (notice, rewards) with their close
-		/// buttons.
+		/// buttons; a tip's dialogue is read with a tap.
 		/// </summary>
 		void Arrive()
 		{
@@ -58,7 +58,9 @@ namespace Solmevio.Tests
 			for (int i = 0; i < 300; i++)
 			{
 				UIPopup pPopup = CurrentPopup();
-				if (pPopup != null && pPopup.IsOpen() && !pPopup.IsAnimating())
+				if (pPopup is TutorialPopup)
+					Tap(pPopup, "OnInputShadow", new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS });
+				else if (pPopup != null && pPopup.IsOpen() && !pPopup.IsAnimating())
 					Tap(pPopup, "OnClickCloseButton");
 				EnginePlayer.Step();
 			}
@@ -599,6 +601,18 @@ namespace Solmevio.Tests
 			Assert.True(Data().IsShieldEnabled());
 			int iSeconds = WebServiceHandler.GetInstance().m_ServerDefs.GetShieldTime(2);
 			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 120, iSeconds);
+
+			// It runs out while he is away: a shield bought at his next return lasts its whole time.
+			System.Func<long> delClock = GameServer.ServerState.Clock;
+			GameServer.ServerState.Clock = () => delClock() + iSeconds + 5436;
+			Restart();
+			Assert.False(Data().IsShieldEnabled());
+			ShoppingItemView pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
+			iSeconds = DorvenexUtility.GetShieldDuration(pView.GetShoppingInfo().GetData());
+			Tap(pView, "OnClickBuy");
+			Tap(Popup<GenericPopup>(), "OnClickConfirm");
+			RunUntilReal(() => Data().IsShieldEnabled(), 10f);
+			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 60, iSeconds);
 		}
 	}
 }

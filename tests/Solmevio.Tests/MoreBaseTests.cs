@@ -181,6 +181,8 @@ namespace Solmevio.Tests
 			Tap(pCoffee, "OnClickCoffeeBuy", vRows[0]);
 			Confirm();
 			RunSeconds(1f);
+			// After the store's failure, the game's: the cup for all the heroes was not bought.
+			Assert.Equal(Defs.GUI_LIGHT_YELLOW_COLOR + "All your heroes[#] did not get a coffee: it was not bought.", Field<SpriteText>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_labelDescription").Text);
 			Assert.False(pHero.IsIgnoreTiredEnabled());
 			pCoffee.Close();
 			RunSeconds(1f);
