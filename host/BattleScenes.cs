@@ -31,9 +31,9 @@ public static partial class Scenes
 		// The main hall's models (each level) hold the queen.
 		for (int iLevel = 0; iLevel < 10; iLevel++)
 			EnginePlayer.PrefabBuilders[BUILDING_TYPE.MainHall.ToString() + iLevel] = MainHallModel;
-		// Her shot flies straight at its target (100 units a second); the flash where it leaves is a
-		// particle effect.
-		EnginePlayer.PrefabBuilders["AnthillBullet"] = pPrefab =>
+		// Her shot, and a ranged troop's, flies straight at its target (100 units a second); the flash
+		// where hers leaves is a particle effect.
+		EnginePlayer.PrefabBuilders["AnthillBullet"] = EnginePlayer.PrefabBuilders["TroopBullet"] = pPrefab =>
 		{
 			DirectShootBullet pBullet = pPrefab.AddComponent<DirectShootBullet>();
 			EnginePlayer.FillPlaceholderFields(pBullet, EnginePlayer.PLACEHOLDER_LEVELS);

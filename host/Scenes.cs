@@ -169,9 +169,10 @@ public static partial class Scenes
 	/// <summary>
 	/// A battle unit's prefab: the unit's class (set to its type; the base's defender minion as a
 	/// defender) with the A* seeker it walks with, its body, its selection collider and its model's
-	/// mesh, its target seeker, its attack part (a troop's melee or ranged attack; a hero's animation
-	/// events) and its animations. The animation clips last a second (a hit reaction a third), and
-	/// each attack clip strikes halfway, the event its attack part takes.
+	/// mesh, its target seeker, its attack part (a troop's melee or ranged attack, the ranged one with
+	/// its shoot point and bullet; a hero's animation events) and its animations. The animation clips
+	/// last a second (a hit reaction a third), and each attack clip strikes halfway, the event its
+	/// attack part takes.
 	/// </summary>
 	private static void UnitPrefab(string sName, System.Type unitType, EnemyType eType)
 	{
@@ -182,6 +183,8 @@ public static partial class Scenes
 			pUnit.m_EnemyType = eType;
 			pUnit.m_IsDefender = eType == EnemyType.ENEMY_DEFENDER_MINION;
 			pUnit.m_KillWhenHasNoLife = true;
+			// The unit's own object is its model, which turns to where it goes and what it strikes.
+			pUnit.m_unityModel = pPrefab.transform;
 			pUnit.m_pSeeker = pPrefab.AddComponent<Seeker>();
 			pUnit.m_pRigid = pPrefab.AddComponent<Rigidbody>();
 			SetField(pUnit, "m_pCollider", pPrefab.AddComponent<CapsuleCollider>());
@@ -205,6 +208,11 @@ public static partial class Scenes
 			else
 			{
 				BaseAttack pAttack = pUnit.m_IsRanged || unitType == typeof(BaseRangeEnemy) ? (BaseAttack)pPrefab.AddComponent<RangeAttackComponent>() : pPrefab.AddComponent<MeleeAttackComponent>();
+				if (pAttack is RangeAttackComponent pRange)
+				{
+					pRange.m_BulletParticlePrefab = "TroopBullet";
+					SetField(pRange, "m_shootPositions", new Transform[] { EnginePlayer.AddPrefabChild(pPrefab, "ShootPosition").transform });
+				}
 				EnginePlayer.FillPlaceholderFields(pAttack, 0);
 				pUnit.m_AttackComponent = pAttack;
 				pStrike.functionName = "OnAnimationAttack";

@@ -303,6 +303,37 @@ namespace Solmevio.Tests
 			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
 		}
 
+		[Fact]
+		public void MosquitoesShotsAndFireBeetlesFlamesTakeTheEnemyBaseDown()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_MOSQUITO, 0, 4);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_FIRE_BEETLE, 0, 4);
+
+			// Three of each ranged kind west of the base, no hero.
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
+			foreach (EnemyType eTroop in new[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE })
+			{
+				pHud.GetBattleTroopSelectionHelper().GetItemData(eTroop).OnClickTroop();
+				for (int i = 0; i < 3; i++)
+					TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
+			}
+
+			// Both kinds hit buildings, until buildings fell and the damage brings a medal.
+			System.Collections.Generic.HashSet<EnemyType> vHitters = new System.Collections.Generic.HashSet<EnemyType>();
+			RunUntil(() =>
+			{
+				foreach (BaseBuilding pBuilding in GameWorld.GetUnitsManager().GetBuildings())
+					if (Field<BaseUnity>(pBuilding, "m_pLastDamageCauser") is BaseEnemy pHitter)
+						vHitters.Add(pHitter.m_EnemyType);
+				return vHitters.Count == 2 && BattleInspector.GetInstance().GetMedalAchieved() != MEDAL.None;
+			}, 6000);
+			Assert.True(AliveBuildings() < 6);
+		}
+
 		/// <summary>The buildings that fell, by type and place.</summary>
 		static string[] Ruins()
 		{
