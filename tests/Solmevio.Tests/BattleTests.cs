@@ -476,10 +476,7 @@ namespace Solmevio.Tests
 
 			// The events button opens the event's leaderboard: the player first, with the points his
 			// battle's summary showed, and the first rank's reward.
-			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
-			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
-			EventLeaderboardPopup pBoard = UIPopupManager.GetPopup<EventLeaderboardPopup>(true);
-			UIScrollList pRows = Field<UIScrollList>(pBoard, "m_pScrollList");
+			UIScrollList pRows = OpenEventLeaderboard();
 			RunUntilReal(() => pRows.Count > 0);
 			ScoreEventTopPlayerItem pRow = (ScoreEventTopPlayerItem)pRows.GetItem(0);
 			Assert.Equal(iMe, pRow.PlayerID);
@@ -490,10 +487,7 @@ namespace Solmevio.Tests
 
 			// Once the event is over, the player's next start shows his reward; its OK collects it,
 			// once.
-			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
-			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
-			ClearGame();
-			BootToBase();
+			BootAfterTheEvent();
 			EventRewardPopup pReward = DismissPopupsUntil<EventRewardPopup>();
 			int iCash = Player.GetInstance().GetData().GetCash();
 			Tap(pReward, "OnClickOk");

@@ -151,6 +151,27 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
+		/// The game's next start, once the server's event (of its start, for four days at most) is over.
+		/// </summary>
+		protected void BootAfterTheEvent()
+		{
+			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
+			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
+			ClearGame();
+			BootToBase();
+		}
+
+		/// <summary>
+		/// The management menu's events button opens the event's leaderboard: its list of rows.
+		/// </summary>
+		protected static UIScrollList OpenEventLeaderboard()
+		{
+			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
+			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
+			return Field<UIScrollList>(UIPopupManager.GetPopup<EventLeaderboardPopup>(true), "m_pScrollList");
+		}
+
+		/// <summary>
 		/// The game is left: it pauses and saves, its last requests reach the server.
 		/// </summary>
 		protected static void Leave()

@@ -650,6 +650,17 @@ namespace Solmevio.Tests
 			}
 		}
 
+		/// <summary>
+		/// The enemy leader (with a base to attack) declares war on the clan, whose leader takes it.
+		/// </summary>
+		static void WarDeclaredAndTaken(OtherPlayer pEnemyLeader, OtherPlayer pLeader, int iClan)
+		{
+			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
+			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
+			JsonNode pRequest = pLeader.CallJson("warRequestList", "clan_id", iClan.ToString()).AsArray()[0];
+			pLeader.Call("acceptWarRequest", "request_id", ((int)pRequest["id"]).ToString(), "accepted", "1");
+		}
+
 		static JsonObject GameServerDefs()
 		{
 			return (JsonObject)JsonNode.Parse((string)new OtherPlayer(-1).Send("requestServerDefs")["result"]);
@@ -848,10 +859,7 @@ namespace Solmevio.Tests
 			ReadyForWar(iClan);
 			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
 			ReadyForWar(pEnemyLeader.CreateClan(UniqueName("Keepers")));
-			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
-			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
-			JsonNode pRequest = pLeader.CallJson("warRequestList", "clan_id", iClan.ToString()).AsArray()[0];
-			pLeader.Call("acceptWarRequest", "request_id", ((int)pRequest["id"]).ToString(), "accepted", "1");
+			WarDeclaredAndTaken(pEnemyLeader, pLeader, iClan);
 
 			// The player, with no trophies, attacks the enemy leader from the war list and retreats.
 			UIPopupManager.GetInstance().CloseAllPopups();
@@ -892,10 +900,7 @@ namespace Solmevio.Tests
 			int iEnemy = pEnemyLeader.CreateClan(UniqueName("Stormers"));
 			ReadyForWar(iEnemy, 150);
 			Assert.Equal(600, (int)pEnemyLeader.CallJson("donateToClan", "donation", "600")["donation"]);
-			pEnemyLeader.Call("savePlayerProgress", "building_save", GameServer.ServerState.STARTING_BASE);
-			pEnemyLeader.Call("declareWar", "clan_enemy_id", iClan.ToString());
-			JsonNode pRequest = pLeader.CallJson("warRequestList", "clan_id", iClan.ToString()).AsArray()[0];
-			pLeader.Call("acceptWarRequest", "request_id", ((int)pRequest["id"]).ToString(), "accepted", "1");
+			WarDeclaredAndTaken(pEnemyLeader, pLeader, iClan);
 
 			// The war starts after the blitz pre-war time.
 			UIPopupManager.GetInstance().CloseAllPopups();
@@ -922,9 +927,7 @@ namespace Solmevio.Tests
 			// The event's leaderboard ranks the clans, the player's first with its reward.
 			UIPopupManager.GetInstance().CloseAllPopups();
 			Frames(30);
-			GameEventsButton pEvents = Field<GameEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pGameEventsButton");
-			TapControl(Field<UISimpleSprite>(pEvents, "m_imgBackground"));
-			UIScrollList pRows = Field<UIScrollList>(UIPopupManager.GetPopup<EventLeaderboardPopup>(true), "m_pScrollList");
+			UIScrollList pRows = OpenEventLeaderboard();
 			RunUntilReal(() => pRows.Count == 2, 10f);
 			ScoreEventTopPlayerItem pMine = (ScoreEventTopPlayerItem)pRows.GetItem(0), pTheirs = (ScoreEventTopPlayerItem)pRows.GetItem(1);
 			Assert.Equal(sClan, pMine.ClanName);
@@ -934,10 +937,7 @@ namespace Solmevio.Tests
 			Assert.Equal(4, pTheirs.EventPoints);
 
 			// Once the event is over, each of the clan's 12 members has his part of its reward, collected once.
-			long lAfterEnd = GameServer.ServerState.Now() + 4 * 86400L;
-			GameServer.ServerState.Clock = () => lAfterEnd + (long)Time.realtimeSinceStartup;
-			ClearGame();
-			BootToBase();
+			BootAfterTheEvent();
 			EventRewardPopup pReward = WaitForPopup<EventRewardPopup>();
 			Assert.Equal(UtilityScript.ThousandFormat(1000), Field<SpriteText>(pReward, "m_lblClanRewardAmount").Text);
 			int iCash = Player.GetInstance().GetData().GetCash();
