@@ -293,9 +293,9 @@ namespace GameServer
 			if (EventType() == "TOURNAMENT" || EventType() == "WARLORD")
 			{
 				List<ClanRecord> lClans = EventType() == "WARLORD" ? EventRanking().Select(kvp => Clan(kvp.Key) ?? new ClanRecord()).ToList() : m_pState.m_lClans.Values.OrderByDescending(ClanTrophies).ThenBy(c => c.m_iId).ToList();
-				for (int iRank = 1; iRank <= lClans.Count && RankReward(iRank) > 0; iRank++)
+				for (int iRank = 1, iReward; iRank <= lClans.Count && (iReward = RankReward(iRank)) > 0; iRank++)
 					foreach (int iMember in lClans[iRank - 1].m_lMembers)
-						lPaid.Add(Tuple.Create(iMember, iRank, RankReward(iRank) / lClans[iRank - 1].m_lMembers.Count));
+						lPaid.Add(Tuple.Create(iMember, iRank, iReward / lClans[iRank - 1].m_lMembers.Count));
 			}
 			else
 			{
