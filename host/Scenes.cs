@@ -40,11 +40,10 @@ public static partial class Scenes
 		}
 		BuildBasePrefabs();
 		SetLayerCollisions();
-		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER, EnemyType.ENEMY_DEFENDER_MINION })
+		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK, EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_SCARAB, EnemyType.ENEMY_DEFENDER_MINION })
 			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseEnemy), eTroop);
-		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_BINITH, EnemyType.ENEMY_BIRD, EnemyType.ENEMY_HEALER })
+		foreach (EnemyType eTroop in new EnemyType[] { EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_FIRE_BEETLE })
 			UnitPrefab(ResourceDefs.GetEnemyPrefabPath(eTroop), typeof(BaseRangeEnemy), eTroop);
-		UnitPrefab(ResourceDefs.GetEnemyPrefabPath(EnemyType.ENEMY_MANTIS), typeof(PrayingMantis), EnemyType.ENEMY_MANTIS);
 
 		// Each hero skill's prefab carries the skill's class.
 		foreach (System.Type skillType in typeof(BaseSkill).Assembly.GetTypes())

@@ -1582,8 +1582,6 @@ public static class DorvenexUtility
 	{
 		EnemyType.ENEMY_BEETLE, EnemyType.ENEMY_MOSQUITO, EnemyType.ENEMY_SPIDER, EnemyType.ENEMY_TICK,
 		EnemyType.ENEMY_TATU_BALL, EnemyType.ENEMY_THIEF, EnemyType.ENEMY_FIRE_BEETLE, EnemyType.ENEMY_SCARAB,
-		EnemyType.ENEMY_BINITH, EnemyType.ENEMY_CAOLAN, EnemyType.ENEMY_TANKER, EnemyType.ENEMY_BIRD,
-		EnemyType.ENEMY_HEALER, EnemyType.ENEMY_MANTIS,
 	};
 
 	static readonly EnemyType[] DEFENSOR_TYPES = { EnemyType.ENEMY_DEFENDER_MINION, EnemyType.ENEMY_DEFENDER_BOSS };

@@ -254,6 +254,8 @@ namespace Solmevio.Tests
 			WaitBattleScene();
 			BattleHudController pHud = GameWorld.GetInstance().GetCombatHud();
 			Assert.Null(pHud.GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE));
+			// Each kind the train popup offers has its pool in the battle, so a drop of it is placed.
+			Assert.All(DorvenexUtility.GetEnemyTypesList(), eType => Assert.NotNull(PoolManager.GetInstance().GetPool<SpawnPool>(eType + "Pool")));
 
 			// A tap on an extractor's or the main hall's tiles shows where drops may go and drops nothing.
 			pHud.GetBattleTroopSelectionHelper().GetHeroButtonData().GetButton().InvokeAction();
