@@ -79,6 +79,7 @@ public abstract class HeroDataController{
 		bool bResponse;
 		if(passed == 1){
 			bResponse = true;
+			Player.SerializeHero(); // the rested hero the answer brought replaces the pending save of before
 		}else{
 			bResponse = false;
 		}

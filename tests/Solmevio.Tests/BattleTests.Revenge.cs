@@ -36,7 +36,13 @@ namespace Solmevio.Tests
 			Func<ReportAttackItem> delRow = () => Enumerable.Range(0, pList.Count).Select(i => pList.GetItem(i) as ReportAttackItem).FirstOrDefault(r => r != null && Field<int>(r, "m_iAttackerId") == iAttacker);
 			RunUntilReal(() => delRow() != null);
 			int iLog = Field<int>(delRow(), "m_iLogId");
+			// A tired hero, his save pending (as the game pushes it): the rest is offered and
+			// confirmed, then the revenge screen opens.
+			Player.GetInstance().GetHeroInfo().SetTired(true);
+			Player.SerializeHero();
 			Tap(delRow(), "OnClickRetrieveResources");
+			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 100);
+			Field<UIButton>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnConfirm").InvokeAction();
 			WaitBattleScene();
 			Assert.Equal(iLog, GameModeChanger.GetRevengeLogId());
 
@@ -45,6 +51,9 @@ namespace Solmevio.Tests
 			WaitBase();
 			Assert.Equal(iThorium - 500 + 100, Player.GetInstance().GetData().GetThorium());
 			Assert.Equal(iNano - 300 + 60, Player.GetInstance().GetData().GetNano());
+			// The hero stays rested, at home and in the server's save.
+			Assert.False(Player.GetInstance().GetHeroInfo().IsTired());
+			Assert.DoesNotContain("iTiredEnd", (string)new OtherPlayer(iMe).Call("requestPlayerBaseData")["hero_save"]);
 		}
 
 		[Fact]
