@@ -9,11 +9,13 @@ public static partial class Scenes
 {
 	/// <summary>
 	/// The factory's spawn effect (ResourceDefs' particle "FX_factoryUnit") is a particle system,
-	/// which NanoBotsFactory.InitFX takes and turns towards the camp.
+	/// which NanoBotsFactory.InitFX takes and turns towards the camp; the effects of a building
+	/// placed and of one finished are particle effects (ParticlePoolObject) that their pools spawn.
 	/// </summary>
 	private static void BuildBasePrefabs()
 	{
 		EnginePlayer.PrefabBuilders["FX_factoryUnit"] = pPrefab => pPrefab.AddComponent<ParticleSystem>();
+		EnginePlayer.PrefabScripts["FX_PlaceBuilding"] = EnginePlayer.PrefabScripts["FX_FinishBuilding"] = typeof(ParticlePoolObject);
 	}
 
 	/// <summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The battle's prefabs beyond the battle HUD's: the replay's HUD, the main hall's models with
-/// their queen and her shot.
+/// their queen and her shot, the particle effects the battle spawns.
 /// </summary>
 public static partial class Scenes
 {
@@ -31,15 +31,30 @@ public static partial class Scenes
 		// The main hall's models (each level) hold the queen.
 		for (int iLevel = 0; iLevel < 10; iLevel++)
 			EnginePlayer.PrefabBuilders[BUILDING_TYPE.MainHall.ToString() + iLevel] = MainHallModel;
-		// Her shot, and a ranged troop's, flies straight at its target (100 units a second); the flash
-		// where hers leaves is a particle effect.
+		// Her shot, and a ranged troop's, flies straight at its target (100 units a second).
 		EnginePlayer.PrefabBuilders["AnthillBullet"] = EnginePlayer.PrefabBuilders["TroopBullet"] = pPrefab =>
 		{
 			DirectShootBullet pBullet = pPrefab.AddComponent<DirectShootBullet>();
 			EnginePlayer.FillPlaceholderFields(pBullet, EnginePlayer.PLACEHOLDER_LEVELS);
 			SetField(pBullet, "m_fSpeed", 100f);
 		};
-		EnginePlayer.PrefabScripts["FX_Anthill_RangeAttackActivation"] = typeof(ParticlePoolObject);
+		// The effects a battle spawns from its pools as particle effects (ParticlePoolObject): the
+		// queen's shot's flash and her strikes; the towers' shots leaving and striking; a fire
+		// beetle's flame, a unit in oil, a defender's arrival, a stun; the power-ups' crate, its
+		// pick-up and its effects; a hero's level up, its strikes and shots, and its skills'.
+		foreach (string sEffect in new string[] { "FX_Anthill_RangeAttackActivation", "FX_Anthill_MeleeAttack", "FX_OverlordMeleeAttackGround2",
+			"FX_SpeedTowerShootActivation", "FX_StrongTowerShootActivation", "FX_SplashTowerShootActivation", "FX_AntiAirTowerShootActivation", "FX_ChainTowerShootActivation",
+			"SpeedTowerShootImpact", "StrongTowerShootImpact", "SplashTowerShootImpact", "AntiAirTowerShootImpact", "ChainTowerShootImpact",
+			"FX_FireBeetleSK_Attack", "FX_UnitInOil", "FX_DefenderSpawn", "FX_StunParticle",
+			"FX_BoxPowerUpIdle", "FX_PowerUpGUI", "FX_PowerUpOpenGUI", "FX_Powerup_Heal", "FX_Powerup_DD", "FX_Powerup_Haste",
+			"FX_HeroLevelUp", "FX_StandardHit", "FX_IronLady_ShotFlashEffect", "FX_IronLady_SpecialShotFlashEffect", "FX_Hero04_GilgaSmash",
+			"FX_FuryEffect", "FX_FuryActivationEffect", "FX_GroundShake", "FX_Maximus_SpecialMoveFX",
+			"FX_IronLady_HighSpeedActivation", "FX_IronLady_HighSpeedLoop", "FX_IronLady_BlastShotExplosion", "FX_IronLady_GrenadeActivation", "FX_GrenadeExplosion", "FX_GrenadeExplosionLoop",
+			"FX_LastHit", "FX_Templar_SlowBuff_Small", "FX_Templar_SlowBuff_Big", "FX_Templar_SlowBuff_Activation_7tiles", "FX_Templar_SlowBuff_Activation_8tiles", "FX_Templar_SlowBuff_Activation_10tiles", "FX_Templar_ChainLightningActivation", "FX_Templar_ChainImpact",
+			"FX_DashOnHit", "FX_Hero04_DashTrail", "FX_Hero04_AuraDamage", "FX_ShieldActivation", "FX_ShieldExplosion", "FX_Heal",
+			"FX_Hero_05_Skill1_Building", "FX_Hero_05_Skill1_Hero", "FX_Hero_05_Skill2_Activation", "FX_Hero_05_Skill2_Loop", "FX_Hero_05_Skill3_RobotModel", "FX_Hero_05_Skill3_BuffActivation", "FX_Hero_05_Skill4_3Tiles", "FX_Hero_05_Skill4_4Tiles", "FX_Hero_05_Skill4_5Tiles",
+			"FX_Hero_06_Skill_02_JumpAttack", "FX_Hero_06_Skill_03_Hadouken_lvl1", "FX_Hero_06_Skill_03_Hadouken_lvl2", "FX_Hero_06_Skill_03_Hadouken_lvl3", "FX_Hero_06_Skill_04_Hero_Illumination", "FX_Hero_06_Skill_04_Minion" })
+			EnginePlayer.PrefabScripts[sEffect] = typeof(ParticlePoolObject);
 	}
 
 	/// <summary>

@@ -349,16 +349,21 @@ namespace Solmevio.Tests
 					TapGround(new Vector3(-50f + 5f * i, 0f, 60f));
 			}
 
-			// Both kinds hit buildings, until buildings fell and the damage brings a medal.
+			// Both kinds hit buildings, until buildings fell and the damage brings a medal; a burning
+			// beetle's flame is out.
 			System.Collections.Generic.HashSet<EnemyType> vHitters = new System.Collections.Generic.HashSet<EnemyType>();
+			bool bFlame = false;
 			RunUntil(() =>
 			{
 				foreach (BaseBuilding pBuilding in GameWorld.GetUnitsManager().GetBuildings())
 					if (Field<BaseUnity>(pBuilding, "m_pLastDamageCauser") is BaseEnemy pHitter)
 						vHitters.Add(pHitter.m_EnemyType);
+				foreach (BaseUnity pUnit in GameWorld.GetUnitsManager().GetEnemies())
+					bFlame |= pUnit is BaseEnemy pBeetle && pBeetle.FsmAction is FSM_BurnEnemiesAction pBurn && Field<ParticlePoolObject>(pBurn, "m_flameGO") is ParticlePoolObject pFlame && pFlame.gameObject.activeSelf;
 				return vHitters.Count == 2 && BattleInspector.GetInstance().GetMedalAchieved() != MEDAL.None;
 			}, 6000);
 			Assert.True(AliveBuildings() < 6);
+			Assert.True(bFlame);
 		}
 
 		/// <summary>The buildings that fell, by type and place.</summary>
