@@ -608,11 +608,11 @@ namespace Solmevio.Tests
 			Restart();
 			Assert.False(Data().IsShieldEnabled());
 			ShoppingItemView pView = OpenShopAt("OnClickShield", null, SHOPPING_MISC.Shield);
-			iSeconds = DorvenexUtility.GetShieldDuration(pView.GetShoppingInfo().GetData());
+			int iBought = DorvenexUtility.GetShieldDuration(pView.GetShoppingInfo().GetData());
 			Tap(pView, "OnClickBuy");
 			Tap(Popup<GenericPopup>(), "OnClickConfirm");
 			RunUntilReal(() => Data().IsShieldEnabled(), 10f);
-			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iSeconds - 60, iSeconds);
+			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iBought - 60, iBought);
 		}
 	}
 }
