@@ -542,10 +542,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Takes the keys of a pushed player save into the record (the id, the uid and the login rewards
-		/// stay the server's).
-		/// The client writes the shield start and length in DateTime ticks and reads them back in
-		/// Unix seconds and seconds, so they are converted.
+		/// Takes the keys of a pushed player save into the record (the id, the uid, the login rewards
+		/// and the shield stay the server's).
 		/// </summary>
 		static void MergePlayer(PlayerRecord pPlayer, string sSave)
 		{
@@ -554,16 +552,11 @@ namespace GameServer
 				return;
 			foreach (KeyValuePair<string, JsonNode> kvp in pSave)
 			{
-				// The login rewards collected are the server's to keep.
-				if (kvp.Key == "id" || kvp.Key == "uid" || kvp.Key == "daily_bonus" || kvp.Key == "time_bonus")
+				// The login rewards collected and the shield (set by its purchase, a defeat and
+				// disableShield; the client keeps its copy until its next login) are the server's to keep.
+				if (kvp.Key == "id" || kvp.Key == "uid" || kvp.Key == "daily_bonus" || kvp.Key == "time_bonus" || kvp.Key.StartsWith("shield_"))
 					continue;
-				JsonNode pValue = Json.Copy(kvp.Value);
-				long lValue = Json.ToLong(kvp.Value, -1);
-				if (kvp.Key == "shield_since" && lValue > 100000000000000L)
-					pValue = (lValue - 621355968000000000L) / 10000000L;
-				else if (kvp.Key == "shield_duration" && lValue > 100000000L)
-					pValue = lValue / 10000000L;
-				pPlayer.m_pInfo[kvp.Key] = pValue;
+				pPlayer.m_pInfo[kvp.Key] = Json.Copy(kvp.Value);
 			}
 			pPlayer.m_pInfo["last_save"] = ServerState.Now();
 		}

@@ -613,6 +613,12 @@ namespace Solmevio.Tests
 			Tap(Popup<GenericPopup>(), "OnClickConfirm");
 			RunUntilReal(() => Data().IsShieldEnabled(), 10f);
 			Assert.InRange(Data().GetShieldRemainingTime() / System.TimeSpan.TicksPerSecond, iBought - 60, iBought);
+
+			// His own attack, confirmed, takes it off on the server: the save he pushes then does not bring it back.
+			Tap(BattleTests.OpenFindMatch(), "OnClickFindMatch");
+			Tap(Popup<GenericPopup>(), "OnClickConfirm");
+			BattleTests.WaitBattleScene();
+			Assert.False((bool)new OtherPlayer(iMe).CallJson("requestPlayerSaveData")["shield_enabled"]);
 		}
 	}
 }
