@@ -31,8 +31,9 @@ namespace Solmevio.Tests
 		{
 			Arrive();
 			BaseBuilding pCamp = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.NanoBotsCamp);
-			// Ground 30 units south, or further where trash spawned there at random on arrival.
-			Vector3 vFree = new[] { -30f, -40f, -50f }.Select(z => pCamp.transform.position + new Vector3(0f, 0f, z)).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v, 3) == null);
+			// Ground 30 units south, or elsewhere where trash spawned there at random on arrival (the
+			// spots lie further apart than the 3 tiles each side that are looked at, so one trash blocks one).
+			Vector3 vFree = new[] { new Vector3(0f, 0f, -30f), new Vector3(0f, 0f, -70f), new Vector3(35f, 0f, 0f), new Vector3(35f, 0f, -35f), new Vector3(0f, 0f, 35f) }.Select(v => pCamp.transform.position + v).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v, 3) == null);
 			Select(pCamp);
 			Drag(pCamp.transform.position, vFree);
 			Assert.True(ManagementInputReceiver.GetInstance().MayPlace());
