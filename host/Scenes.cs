@@ -184,6 +184,8 @@ public static partial class Scenes
 			pUnit.m_KillWhenHasNoLife = true;
 			// The unit's own object is its model, which turns to where it goes and what it strikes.
 			pUnit.m_unityModel = pPrefab.transform;
+			// The point its strikes leave from (a fire beetle's flame burns there).
+			pUnit.m_attackPosition = EnginePlayer.AddPrefabChild(pPrefab, "AttackPosition").transform;
 			pUnit.m_pSeeker = pPrefab.AddComponent<Seeker>();
 			pUnit.m_pRigid = pPrefab.AddComponent<Rigidbody>();
 			SetField(pUnit, "m_pCollider", pPrefab.AddComponent<CapsuleCollider>());

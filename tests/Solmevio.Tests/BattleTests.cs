@@ -352,7 +352,7 @@ namespace Solmevio.Tests
 			}
 
 			// Both kinds hit buildings, until buildings fell and the damage brings a medal; a burning
-			// beetle's flame is out.
+			// beetle's flame is out, at the beetle.
 			System.Collections.Generic.HashSet<EnemyType> vHitters = new System.Collections.Generic.HashSet<EnemyType>();
 			bool bFlame = false;
 			RunUntil(() =>
@@ -361,7 +361,7 @@ namespace Solmevio.Tests
 					if (Field<BaseUnity>(pBuilding, "m_pLastDamageCauser") is BaseEnemy pHitter)
 						vHitters.Add(pHitter.m_EnemyType);
 				foreach (BaseUnity pUnit in GameWorld.GetUnitsManager().GetEnemies())
-					bFlame |= pUnit is BaseEnemy pBeetle && pBeetle.FsmAction is FSM_BurnEnemiesAction pBurn && Field<ParticlePoolObject>(pBurn, "m_flameGO") is ParticlePoolObject pFlame && pFlame.gameObject.activeSelf;
+					bFlame |= pUnit is BaseEnemy pBeetle && pBeetle.FsmAction is FSM_BurnEnemiesAction pBurn && Field<ParticlePoolObject>(pBurn, "m_flameGO") is ParticlePoolObject pFlame && pFlame.gameObject.activeSelf && Vector3.Distance(pFlame.transform.position, pBeetle.transform.position) < 1f;
 				return vHitters.Count == 2 && BattleInspector.GetInstance().GetMedalAchieved() != MEDAL.None;
 			}, 6000);
 			Assert.True(AliveBuildings() < 6);
