@@ -128,6 +128,14 @@ public static partial class Scenes
 			((Transform)GetField(pPopup, "m_tButtons")).gameObject.AddComponent<UIContainer>();
 		};
 
+		// The management menu's reports button is a button: the unread messages' badge goes on it.
+		EnginePlayer.PrefabBuilders[typeof(ManagementMenu).Name] = pPrefab =>
+		{
+			ManagementMenu pMenu = pPrefab.AddComponent<ManagementMenu>();
+			EnginePlayer.FillPlaceholderFields(pMenu, EnginePlayer.PLACEHOLDER_LEVELS);
+			pMenu.GetDialogReports().AddComponent<UIButton>();
+		};
+
 		PowerUpPrefab();
 
 		// The units' health bars' pool, by the name DorvenexPools finds it with.

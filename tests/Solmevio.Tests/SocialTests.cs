@@ -629,6 +629,8 @@ namespace Solmevio.Tests
 			UIScrollList pRanking = Field<UIScrollList>(pWelcome, "m_scrollRanking");
 			RunUntilReal(() => pRanking.Count > 0, 10f);
 			Assert.Matches("You have .*1.* unread messages.", Field<SpriteTextBase>(pWelcome, "m_labelWhatsHotDescription").Text);
+			// The message waiting also puts the badge on the management menu's reports button.
+			RunUntilReal(() => PanelControllerBase.GetPanel<ManagementMenu>().GetDialogReports().transform.Find(".tNotification") != null, 10f);
 			Assert.Contains(sClan, Rows<WelcomeScreenRankingItemView>(pRanking, "m_labelName"));
 
 			GameTest.Tap(pWelcome, "OnClickRankingFriends");
