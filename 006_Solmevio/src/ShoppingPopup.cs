@@ -1283,7 +1283,7 @@ public class ShoppingPopup : BeltaroFullPopup
 			m_pPages.Create(3);
 		}
 
-		LoadingScreen.GetInstance().Close();
+		LoadingScreen.CloseLoading();
 
 		TutorialBaseManagement.Finish(
 			"BuildNanoExtractor_WaitFinishOpenShopping",

@@ -116,6 +116,14 @@ namespace Solmevio.Tests
 			var pData = Player.GetInstance().GetData();
 			int iCash = pData.GetCash();
 			ShoppingPopup pShop = OpenShop("OnClickCash");
+			// Other sections looked at first leave no lock of the loading screen behind: the
+			// failures' overlays go at their OK.
+			foreach (string sSection in new[] { "OnClickProduction", "OnClickDefense", "OnClickBank" })
+			{
+				Tap(pShop, "OnClickBack");
+				Tap(pShop, sSection);
+				RunUntil(() => !LoadingScreen.IsShowing() && Items().Length > 0);
+			}
 
 			// A pack the store does not list is not offered; bought anyway (the bank's buy handler,
 			// as from a list shown before), it fails through the failure popup.
@@ -140,6 +148,15 @@ namespace Solmevio.Tests
 			Assert.False(StoreManager.HasPendentPurchase());
 			Assert.False(StoreManager.IsBuyingItem());
 			Assert.Equal(iCash, pData.GetCash());
+
+			// After the shop, the achievements popup's loading screen goes once its list is filled,
+			// and input is free.
+			Tap(pShop, "OnClickCloseButton");
+			RunUntil(() => !pShop.IsOpen() && !UIManager.instance.IsInputLocked());
+			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickAchievement");
+			AchievementsPopup pAchievements = UIPopupManager.GetPopup<AchievementsPopup>();
+			RunUntil(() => pAchievements.IsOpen() && !pAchievements.IsAnimating() && !Field<bool>(pAchievements, "m_bShowingLoad"));
+			Assert.False(LoadingScreen.IsShowing() || UIManager.instance.IsInputLocked());
 		}
 
 		[Fact]
