@@ -20,6 +20,21 @@ public static partial class Scenes
 		PrefabPool<SpawnPool, ClanRequestInfoItem>((ClanManagement)GetField(pClanMenu, "m_ClanManagement"), "m_pRequestItemsPool", "ClanRequestItemPool");
 		PrefabPool<SpawnPool, WarRequestItem>(UIPopupManager.GetPopupPrefab(typeof(ClanWarRequestsPopup)).GetComponent<ClanWarRequestsPopup>(), "m_pClanWarRequestItemPool", "ClanWarRequestItemPool");
 
+		// The troop donation popup, which a request row of the clan chat opens with its donate button:
+		// its troop buttons, their rows, and a config a type (four columns).
+		ClanChatItemView pRequestRow = Part<ClanChatItemView>(null, "ClanChatItemView");
+		UIButton pDonate = (UIButton)GetField(pRequestRow, "m_btnClanDonation");
+		pDonate.scriptWithMethodToInvoke = pRequestRow;
+		pDonate.methodToInvoke = "OnClickDonation";
+		TroopDonationFloatMenu pDonation = UIPopupManager.GetPopupPrefab(typeof(TroopDonationFloatMenu)).GetComponent<TroopDonationFloatMenu>();
+		PrefabPool<SpawnPool, DonationFloatMenuItem>(pDonation, "m_poolDonationBt", "DonationButtonPool");
+		PrefabPool<SpawnPool, DonationListItemContainer>(pDonation, "m_poolDonationContainer", "DonationContainerPool");
+		foreach (string sConfig in new[] { "m_DonationTroopsConfig", "m_DonationDefenderConfig" })
+		{
+			SetField(GetField(pDonation, sConfig), "m_eType", sConfig == "m_DonationTroopsConfig" ? TroopDonationType.UNIT : TroopDonationType.DEFENDER);
+			SetField(GetField(pDonation, sConfig), "m_iColumns", 4);
+		}
+
 		// The war tab's report rows.
 		ClanWarScreen pWar = Resources.Load<ClanWarScreen>("Prefabs/Popup/ClanWarTab");
 		object pAtWar = GetField(pWar, "m_AtWar");

@@ -179,6 +179,12 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		position = Mathf.Clamp( position, 0, m_vItems.Count );
 		m_vItems.Insert( position, item );
 		item.SetList( this );
+		// A container takes as its parts what was put under it before it was added, as EZ GUI's
+		// list finds them when it measures the item.
+		if ( item is UIListItemContainer )
+		{
+			( (UIListItemContainer)item ).ScanChildren();
+		}
 		Transform t = item.transform;
 		if ( t.parent != GetContentPivot() )
 		{
@@ -199,7 +205,8 @@ public class UIScrollList : MonoBehaviour, IUIObject
 
 	/// <summary>
 	/// Takes the item out of the list; with destroy its object is destroyed, otherwise it is left
-	/// as it is. With bSetScrollTo the scroll position is brought back into the list's range.
+	/// as it is (it still knows the list, as in EZ GUI). With bSetScrollTo the scroll position is
+	/// brought back into the list's range.
 	/// </summary>
 	public void RemoveItem( IUIListObject item, bool destroy = false, bool bSetScrollTo = true )
 	{
@@ -211,7 +218,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 		{
 			m_pSelectedItem = null;
 		}
-		item.SetList( null );
 		if ( destroy )
 		{
 			Destroy( item.gameObject );
@@ -389,19 +395,25 @@ public class UIScrollList : MonoBehaviour, IUIObject
 	}
 
 	/// <summary>
-	/// Gives each item the list's view as clipping rectangle.
+	/// Gives each item the list's view as clipping rectangle; the items in the view are shown, as
+	/// EZ GUI's clipping does.
 	/// </summary>
 	public void ClipItems()
 	{
 		Vector3 vTopLeft = transform.TransformPoint( new Vector3( -viewableArea.x * 0.5f, viewableArea.y * 0.5f, 0f ) );
 		Vector3 vBottomRight = transform.TransformPoint( new Vector3( viewableArea.x * 0.5f, -viewableArea.y * 0.5f, 0f ) );
 		Rect3D rect = new Rect3D( vTopLeft, vBottomRight );
+		List<IUIListObject> vVisible = GetVisibleItems();
 		foreach ( IUIListObject item in m_vItems )
 		{
 			IControl pControl = item as IControl;
 			if ( pControl != null && !item.Equals( null ) )
 			{
 				pControl.ClippingRect = rect;
+				if ( vVisible.Contains( item ) )
+				{
+					pControl.Hide( false );
+				}
 			}
 		}
 	}

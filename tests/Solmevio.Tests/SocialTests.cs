@@ -1049,39 +1049,48 @@ namespace Solmevio.Tests
 		[Fact]
 		public void AMemberAsksTheClanForTroopsAndTheTroopsAnotherSendsJoinHisClanArmy()
 		{
-			OtherPlayer pLeader = new OtherPlayer("Leader");
-			string sClan = UniqueName("Givers");
-			int iClan = pLeader.CreateClan(sClan);
+			// The player leads a clan (its chat room is joined at the start), his army trained.
 			BootToBase();
-			JoinClan(iClan, sClan);
-			OtherChatClient pLeaderChat = new OtherChatClient("Leader" + iClan, iClan.ToString());
+			int iClan = new OtherPlayer(Player.ID).CreateClan(UniqueName("Givers"));
+			ClearGame();
+			BootToBase();
 			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
-			Frames(40);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 3);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_MOSQUITO, 0, 2);
 
-			// The camp's request button (TrainPopupItemClan.OnClickRequest) asks for its free space.
-			int iSpace = DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp);
-			Assert.True(iSpace > 0);
-			Assert.True(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
-			Frames(30);
-			pLeaderChat.m_pClient.ProcessEvents();
-			Assert.False(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+			// A member asks for troops (his camp's request button): the request, then its message
+			// in the clan's room.
+			OtherPlayer pMember = new OtherPlayer("Member");
+			pMember.Call("joinClan", "clan_id", iClan.ToString());
+			int iSpace = DorvenexUtility.GetEnemySize(EnemyType.ENEMY_BEETLE) * 2;
+			int iRequest = (int)pMember.CallJson("createClanTroopDonationRequest", "available_space", iSpace.ToString())["id"];
+			OtherChatClient pMemberChat = new OtherChatClient("Member" + iClan, iClan.ToString());
+			pMemberChat.m_pClient.Send(new Sfs2X.Requests.PublicMessageRequest(new InGameChatMessage("I need troops!", "Member", pMember.m_iId, HeroType.NOT_DEFINED, AvailableSkin.Default, iClan,
+				Lokaki.LANGUAGES.English, 0, 0, iRequest, iSpace, 0, null, CHAT_ITEM_TYPE.DonateTroop).ToRaw(), null, pMemberChat.m_pClient.GetRoomByName(iClan.ToString())));
+			RunUntilReal(() => ChatMessages(CHAT_ITEM_TYPE.Clan).Contains("I need troops!"), 10f);
+			CloseNotices();
+			GameTest.Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickClan");
+			PassClanTutorial();
+			ClanMenuPopup pMenu = UIPopupManager.GetPopup<ClanMenuPopup>(true);
 
-			// The request reached the clan's room with its id and space; the leader fills it.
-			InGameChatMessage pRequest = pLeaderChat.m_lRaw.Select(m => new InGameChatMessage(m)).Last(m => m.IsDonationMessage());
-			Assert.Equal(iSpace, pRequest.GetDonationAvailableSpaces());
-			EnemyType eUnit = DorvenexUtility.GetEnemyTypesList()[0];
-			ArmyData pTroops = new ArmyData();
-			pTroops.AddTroop(eUnit, 0, 2, AvailableSkin.Default, HeroType.NOT_DEFINED);
-			int iUsed = DorvenexUtility.GetEnemySize(eUnit) * 2;
-			JsonObject pSent = (JsonObject)pLeader.CallJson("makeClanTroopDonation", "donation_id", pRequest.GetDonationID().ToString(), "amount", iUsed.ToString(), "troop_json", pTroops.ToJson());
-			Assert.Equal(iSpace - iUsed, (int)pSent["space_remaining"]);
-			pLeaderChat.Say(ClanChatSystemMessagesController.CLAN_SYSTEM_MESSAGE_TAG + "<msglkk>1340<msglkk><tg_PlayerName>Leader<tg_PlayerName><tg_Value>2<tg_Value><tg_TargetPlayer>"
-				+ Player.GetInstance().GetData().GetName() + "<tg_TargetPlayer><tg_DonateTgtId>" + Player.ID + "<tg_DonateTgtId>");
+			// The leader gives two beetles from the popup of the request's row.
+			UIScrollList pChat = Field<UIScrollList>(pMenu.GetClanScreenItem(), "m_scrollClanChat");
+			ClanChatItemView pRow = null;
+			RunUntilReal(() => (pRow = Enumerable.Range(0, pChat.Count).Select(i => pChat.GetItem(i) as ClanChatItemView).FirstOrDefault(v => v != null)) != null && pRow.IsDonationButtonEnabled(), 10f);
+			Tap(pRow, "m_btnClanDonation");
+			TroopDonationFloatMenu pPopup = WaitForPopup<TroopDonationFloatMenu>();
+			DonationFloatMenuItem pBeetles = pPopup.GetComponentsInChildren<DonationFloatMenuItem>().First(b => b.TroopType == EnemyType.ENEMY_BEETLE);
+			Assert.Equal(3, pBeetles.TroopCount);
+			TapControl(Field<AutoSpriteControlBase>(pBeetles, "m_btnInput"));
+			TapControl(Field<AutoSpriteControlBase>(pBeetles, "m_btnInput"));
+			Assert.Equal(iSpace + "/" + iSpace, Field<SpriteText>(pPopup, "m_lblDonationInfo").Text);
+			Tap(pPopup, "m_btnConfirm", 60);
 
-			RunUntilReal(() => Player.GetInstance().GetArmyDataClan() != null && Player.GetInstance().GetArmyDataClan().GetTotalArmyCount() == 2, 10f);
-			Assert.True(Player.GetInstance().GetArmyDataClan().HasTroop(eUnit));
-			Assert.Equal(iSpace - iUsed, DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp));
-			pLeaderChat.Leave();
+			RunUntilReal(() => Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE) == 1, 10f);
+			ArmyData pGiven = new ArmyData();
+			pGiven.FromJson((string)pMember.Call("getPlayerDonationsSave")["clan_army_save"]);
+			Assert.Equal(2, pGiven.GetAmountByType(EnemyType.ENEMY_BEETLE));
+			pMemberChat.Leave();
 		}
 	}
 }
