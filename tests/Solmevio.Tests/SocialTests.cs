@@ -1049,6 +1049,44 @@ namespace Solmevio.Tests
 		[Fact]
 		public void AMemberAsksTheClanForTroopsAndTheTroopsAnotherSendsJoinHisClanArmy()
 		{
+			OtherPlayer pLeader = new OtherPlayer("Leader");
+			string sClan = UniqueName("Givers");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			JoinClan(iClan, sClan);
+			OtherChatClient pLeaderChat = new OtherChatClient("Leader" + iClan, iClan.ToString());
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Frames(40);
+
+			// The camp's request button (TrainPopupItemClan.OnClickRequest) asks for its free space.
+			int iSpace = DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp);
+			Assert.True(iSpace > 0);
+			Assert.True(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+			Frames(30);
+			pLeaderChat.m_pClient.ProcessEvents();
+			Assert.False(ClanTroopDonationsController.GetInstance().CreateNewDonationRequest(TroopDonationType.UNIT, null));
+
+			// The request reached the clan's room with its id and space; the leader fills it.
+			InGameChatMessage pRequest = pLeaderChat.m_lRaw.Select(m => new InGameChatMessage(m)).Last(m => m.IsDonationMessage());
+			Assert.Equal(iSpace, pRequest.GetDonationAvailableSpaces());
+			EnemyType eUnit = DorvenexUtility.GetEnemyTypesList()[0];
+			ArmyData pTroops = new ArmyData();
+			pTroops.AddTroop(eUnit, 0, 2, AvailableSkin.Default, HeroType.NOT_DEFINED);
+			int iUsed = DorvenexUtility.GetEnemySize(eUnit) * 2;
+			JsonObject pSent = (JsonObject)pLeader.CallJson("makeClanTroopDonation", "donation_id", pRequest.GetDonationID().ToString(), "amount", iUsed.ToString(), "troop_json", pTroops.ToJson());
+			Assert.Equal(iSpace - iUsed, (int)pSent["space_remaining"]);
+			pLeaderChat.Say(ClanChatSystemMessagesController.CLAN_SYSTEM_MESSAGE_TAG + "<msglkk>1340<msglkk><tg_PlayerName>Leader<tg_PlayerName><tg_Value>2<tg_Value><tg_TargetPlayer>"
+				+ Player.GetInstance().GetData().GetName() + "<tg_TargetPlayer><tg_DonateTgtId>" + Player.ID + "<tg_DonateTgtId>");
+
+			RunUntilReal(() => Player.GetInstance().GetArmyDataClan() != null && Player.GetInstance().GetArmyDataClan().GetTotalArmyCount() == 2, 10f);
+			Assert.True(Player.GetInstance().GetArmyDataClan().HasTroop(eUnit));
+			Assert.Equal(iSpace - iUsed, DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp));
+			pLeaderChat.Leave();
+		}
+
+		[Fact]
+		public void TheLeaderGivesTroopsFromTheDonationPopupOfAMembersRequestRow()
+		{
 			// The player leads a clan (its chat room is joined at the start), his army trained.
 			BootToBase();
 			int iClan = new OtherPlayer(Player.ID).CreateClan(UniqueName("Givers"));
