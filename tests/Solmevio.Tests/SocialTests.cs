@@ -1085,5 +1085,52 @@ namespace Solmevio.Tests
 			Assert.Equal(iSpace - iUsed, DorvenexUtility.GetAvailableSpaceDonation(BUILDING_TYPE.NanoBotsCamp));
 			pLeaderChat.Leave();
 		}
+
+		[Fact]
+		public void TheLeaderGivesTroopsFromTheDonationPopupOfAMembersRequestRow()
+		{
+			// The player leads a clan (its chat room is joined at the start), his army trained.
+			BootToBase();
+			int iClan = new OtherPlayer(Player.ID).CreateClan(UniqueName("Givers"));
+			ClearGame();
+			BootToBase();
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 3);
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_MOSQUITO, 0, 2);
+
+			// A member asks for troops (his camp's request button): the request, then its message
+			// in the clan's room.
+			OtherPlayer pMember = new OtherPlayer("Member");
+			pMember.Call("joinClan", "clan_id", iClan.ToString());
+			int iSpace = DorvenexUtility.GetEnemySize(EnemyType.ENEMY_BEETLE) * 2;
+			int iRequest = (int)pMember.CallJson("createClanTroopDonationRequest", "available_space", iSpace.ToString())["id"];
+			OtherChatClient pMemberChat = new OtherChatClient("Member" + iClan, iClan.ToString());
+			pMemberChat.m_pClient.Send(new Sfs2X.Requests.PublicMessageRequest(new InGameChatMessage("I need troops!", "Member", pMember.m_iId, HeroType.NOT_DEFINED, AvailableSkin.Default, iClan,
+				Lokaki.LANGUAGES.English, 0, 0, iRequest, iSpace, 0, null, CHAT_ITEM_TYPE.DonateTroop).ToRaw(), null, pMemberChat.m_pClient.GetRoomByName(iClan.ToString())));
+			RunUntilReal(() => ChatMessages(CHAT_ITEM_TYPE.Clan).Contains("I need troops!"), 10f);
+			CloseNotices();
+			GameTest.Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickClan");
+			PassClanTutorial();
+			ClanMenuPopup pMenu = UIPopupManager.GetPopup<ClanMenuPopup>(true);
+
+			// The leader gives two beetles from the popup of the request's row.
+			UIScrollList pChat = Field<UIScrollList>(pMenu.GetClanScreenItem(), "m_scrollClanChat");
+			ClanChatItemView pRow = null;
+			RunUntilReal(() => (pRow = Enumerable.Range(0, pChat.Count).Select(i => pChat.GetItem(i) as ClanChatItemView).FirstOrDefault(v => v != null)) != null && pRow.IsDonationButtonEnabled(), 10f);
+			Tap(pRow, "m_btnClanDonation");
+			TroopDonationFloatMenu pPopup = WaitForPopup<TroopDonationFloatMenu>();
+			DonationFloatMenuItem pBeetles = pPopup.GetComponentsInChildren<DonationFloatMenuItem>().First(b => b.TroopType == EnemyType.ENEMY_BEETLE);
+			Assert.Equal(3, pBeetles.TroopCount);
+			TapControl(Field<AutoSpriteControlBase>(pBeetles, "m_btnInput"));
+			TapControl(Field<AutoSpriteControlBase>(pBeetles, "m_btnInput"));
+			Assert.Equal(iSpace + "/" + iSpace, Field<SpriteText>(pPopup, "m_lblDonationInfo").Text);
+			Tap(pPopup, "m_btnConfirm", 60);
+
+			RunUntilReal(() => Player.GetInstance().GetArmyData().GetAmountByType(EnemyType.ENEMY_BEETLE) == 1, 10f);
+			ArmyData pGiven = new ArmyData();
+			pGiven.FromJson((string)pMember.Call("getPlayerDonationsSave")["clan_army_save"]);
+			Assert.Equal(2, pGiven.GetAmountByType(EnemyType.ENEMY_BEETLE));
+			pMemberChat.Leave();
+		}
 	}
 }
