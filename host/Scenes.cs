@@ -146,6 +146,7 @@ public static partial class Scenes
 			PopupPoolPrefab<HealthBarView>(pPool);
 		};
 		BattlePrefabs();
+		IronLadyPrefabs();
 	}
 
 	/// <summary>
@@ -327,8 +328,8 @@ public static partial class Scenes
 	/// A level with a world (the base, a battle): the game world with the camera's target under it
 	/// (the input receiver GameWorld looks for among its children: the base's one in management, the
 	/// camera's in a battle), the camera rig that follows that target with the world camera under it,
-	/// the terrain, the pathfinding grid, the workers' spawn point, the world texts' pool and (in
-	/// management) the selection's range ring pool.
+	/// the terrain, the pathfinding grid, the workers' spawn point, the world texts' pool and the
+	/// range rings' pool.
 	/// </summary>
 	private static void BuildWorld(bool bManagement)
 	{
@@ -376,11 +377,8 @@ public static partial class Scenes
 		Root("SpawnPoint");
 		// The texts that rise over the world's units (GameTextInfo).
 		ScenePool("TextInfoPool", (GameObject)Resources.Load("Prefabs/GameTextInfo", typeof(GameObject)));
-		if (bManagement)
-		{
-			// The ring that shows the selected building's range.
-			ScenePool("TemporaryAreaViewPool", (GameObject)Resources.Load("Prefabs/TemporaryAreaView", typeof(GameObject)));
-		}
+		// The ring that shows the selected building's range, or in a battle a skill's reach.
+		ScenePool("TemporaryAreaViewPool", (GameObject)Resources.Load("Prefabs/TemporaryAreaView", typeof(GameObject)));
 		BuildBuildingPools();
 		// The workers' prefab carries the worker's class, the body it moves and its model's
 		// animations (the game makes its pool).

@@ -73,7 +73,7 @@ public class SkillBlastShot : BaseSkill
 		if (m_specialBulletPool == null)
 		{
 			pTempObj = ResourceDefs.GetBulletPrefab ("IronLadySpecialBullet");
-			m_specialBulletPool = SpawnPool.Create(pTempObj, "IronLadySpecialBulletPool", true);
+			m_specialBulletPool = SpawnPool.Create(pTempObj, "IronLadySpecialBulletPool", true, 3);
 		}
 
 		AttachInParent(explosionPrefabPool.gameObject);
