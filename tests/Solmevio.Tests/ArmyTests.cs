@@ -26,7 +26,7 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// Runs the frames of fSeconds of game time.
 		/// </summary>
-		static void RunSeconds(float fSeconds)
+		internal static void RunSeconds(float fSeconds)
 		{
 			for (int i = 0; i < fSeconds / EnginePlayer.FrameTime; i++)
 				EnginePlayer.Step();
@@ -243,7 +243,7 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// A touch on a control: press, then tap.
 		/// </summary>
-		static void Touch(AutoSpriteControlBase pControl)
+		internal static void Touch(AutoSpriteControlBase pControl)
 		{
 			POINTER_INFO ptr = new POINTER_INFO();
 			ptr.evt = POINTER_INFO.INPUT_EVENT.PRESS;
@@ -255,13 +255,13 @@ namespace Solmevio.Tests
 		/// <summary>
 		/// Says yes to the confirmation the last tap opened.
 		/// </summary>
-		static void Confirm()
+		internal static void Confirm()
 		{
 			RunUntil(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 100);
 			Field<UIButton>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_btnConfirm").InvokeAction();
 		}
 
-		static HeroesHallPopup OpenHeroesHall()
+		internal static HeroesHallPopup OpenHeroesHall()
 		{
 			HeroesHall pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding<HeroesHall>(BUILDING_TYPE.HeroesHall);
 			ManagementInputReceiver.GetInstance().SetSelectedBuilding(pHall);
