@@ -289,9 +289,6 @@ public class ClanManagement : MonoBehaviour
         // Check if creating
         if ( m_bCreateClan )
         {
-            // Mission: follow clan changed
-            AchieveController.GetInstance().UpdateAchievement(AchievementDefs.EVENT_TYPE.CLAN_JOINED, 1);
-
             Hashtable hashTable = resultJson.GetHastable("result");
 
             Log("msg:" + hashTable["msg"] + " The generated cla_id:" + hashTable["clan_id"] + " new thorium:" + hashTable["gold"]+hashTable["league_level"]);
@@ -322,6 +319,7 @@ public class ClanManagement : MonoBehaviour
     
             //Set Clan Information
             ClanInfoController.Instance.SetInfo(iGeneratedClanId, m_iSelectedIndex + 1, m_iMinimumSugar, m_txtfieldClanName.Text, m_txtfieldClanDescription.Text, true, Player.GetInstance().GetData().GetId(), int.Parse(hashTable["league_level"].ToString()), m_spriteClanIcon.GetTexture().name);
+            ClanInfoController.Instance.OnEnterClan(iGeneratedClanId);
             
             // Reload player
             Player.Load();

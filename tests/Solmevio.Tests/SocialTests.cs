@@ -212,6 +212,17 @@ namespace Solmevio.Tests
 			Assert.Equal("Our clan", (string)pClan["description"]);
 			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
 			Assert.Single(pClan["members"].AsArray());
+
+			// In the same session the founder is in the clan's room: his message reaches it, a member's shows.
+			OtherChatClient pMember = new OtherChatClient("Member" + iClanId, iClanId.ToString());
+			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
+			Field<UITextField>(pMenu.GetClanScreenItem(), "m_txtFieldChat").Text = "Hello clan";
+			Tap(pMenu.GetClanScreenItem(), "m_btnSendMessage");
+			Assert.Contains("Hello clan", pMember.Received());
+			pMember.Say("Welcome");
+			Frames(10);
+			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
+			pMember.Leave();
 		}
 
 		[Fact]
