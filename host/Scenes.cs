@@ -128,12 +128,25 @@ public static partial class Scenes
 			((Transform)GetField(pPopup, "m_tButtons")).gameObject.AddComponent<UIContainer>();
 		};
 
-		// The management menu's reports button is a button: the unread messages' badge goes on it.
+		// The management menu's reports button is a button: the unread messages' badge goes on it;
+		// the attack and quests buttons are buttons (the tutorials' arrows point at them). The
+		// building options bar holds a labelled button per option, named as ScanOptionButton finds
+		// it, that sends the menu's handler of that option.
 		EnginePlayer.PrefabBuilders[typeof(ManagementMenu).Name] = pPrefab =>
 		{
 			ManagementMenu pMenu = pPrefab.AddComponent<ManagementMenu>();
 			EnginePlayer.FillPlaceholderFields(pMenu, EnginePlayer.PLACEHOLDER_LEVELS);
 			pMenu.GetDialogReports().AddComponent<UIButton>();
+			pMenu.GetDialogAttack().AddComponent<UIButton>();
+			pMenu.GetDialogQuests().AddComponent<UIButton>();
+			GameObject pOptions = ((Transform)GetField(pMenu, "m_tBuildingOptions")).gameObject;
+			foreach (ManagementMenu.BUILDING_OPTION eOption in System.Enum.GetValues(typeof(ManagementMenu.BUILDING_OPTION)))
+			{
+				UIButton pButton = EnginePlayer.AddPrefabChild(pOptions, eOption + " Button").AddComponent<UIButton>();
+				pButton.scriptWithMethodToInvoke = pMenu;
+				pButton.methodToInvoke = "OnClick" + (eOption.ToString().StartsWith("Collect") ? "Collect" : eOption.ToString().Replace("BoostUp", "Boost"));
+				pButton.spriteText = EnginePlayer.AddPrefabChild(pButton.gameObject, "Label").AddComponent<SpriteText>();
+			}
 		};
 
 		PowerUpPrefab();
@@ -145,6 +158,8 @@ public static partial class Scenes
 			pPool.m_PoolName = "HealthBarPool";
 			PopupPoolPrefab<HealthBarView>(pPool);
 		};
+		// The tutorials' arrows' pool, which TutorialPopup makes from its prefab.
+		EnginePlayer.PrefabBuilders["TutorialArrowPool"] = pPrefab => PopupPoolPrefab<TutorialArrow>(pPrefab.AddComponent<SpawnPool>());
 		BattlePrefabs();
 	}
 

@@ -152,7 +152,18 @@ namespace Solmevio.Tests
 			Assert.Equal(iNano, Data().GetNano());
 			Vector3 vPlace = pBuilding.transform.position;
 
-			Tap(Menu(), "OnClickConfirm");
+			// Dragged onto another extractor, its bar's Confirm is disabled: a tap builds nothing.
+			Drag(vPlace, BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.ExtractorThorium).transform.position);
+			UIButton pConfirm = Menu().GetOptionButton(ManagementMenu.BUILDING_OPTION.Confirm);
+			Assert.Equal(UIButton.CONTROL_STATE.DISABLED, pConfirm.controlState);
+			TapControl(pConfirm);
+			Assert.True(ManagementInputReceiver.GetInstance().IsNewTower());
+			Assert.Equal(iNano, Data().GetNano());
+
+			// Back on free ground, Confirm builds it; a building placed has no Confirm.
+			Drag(pBuilding.transform.position, vPlace);
+			TapControl(pConfirm);
+			Assert.Null(Menu().GetOptionButton(ManagementMenu.BUILDING_OPTION.Confirm));
 			Assert.False(ManagementInputReceiver.GetInstance().IsNewTower());
 			Assert.Equal(iNano - Price(BUILDING_TYPE.ExtractorThorium, 0, RESOURCE_TYPE.Nano), Data().GetNano());
 			Assert.True(pBuilding.IsUpgrading());

@@ -309,6 +309,7 @@ namespace Solmevio.Tests
 			PlayTutorialTo("TapBotFactory_WaitClosePopup");
 			Tap(pTrain, "OnClickCloseButton");
 			PlayTutorialTo("PrepareBattle_WaitClickAttack");
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TutorialArrow>(), a => a.GetTarget() == pMenu.GetDialogAttack().transform);
 			Tap(pMenu, "OnClickAttack");
 			PlayTutorialTo("PrepareBattle_WaitClickFindMatch");
 			Tap(UIPopupManager.GetPopup<FindMatchPopup>(), "OnClickFindMatch");
