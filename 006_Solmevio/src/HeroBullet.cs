@@ -45,6 +45,8 @@ public class HeroBullet : DirectShootBullet
         // Damage and the impact effect happen only once per flight.
         if (m_bMoving)
         {
+            // The base despawns the bullet, which clears its fake mark, so the mark is read first.
+            bool bFake = IsFakeBullet();
             base.OnReachTarget();
             m_bMoving = false;
             
@@ -54,7 +56,7 @@ public class HeroBullet : DirectShootBullet
             }
 
             // Fake bullets skip damage and only play the impact effect.
-            if (!IsFakeBullet())
+            if (!bFake)
             {
                 if (m_SplashRadius > 0.0f)
                 {
