@@ -162,6 +162,7 @@ public static partial class Scenes
 		EnginePlayer.PrefabBuilders["TutorialArrowPool"] = pPrefab => PopupPoolPrefab<TutorialArrow>(pPrefab.AddComponent<SpawnPool>());
 		BattlePrefabs();
 		IronLadyPrefabs();
+		SticksPrefabs();
 	}
 
 	/// <summary>
