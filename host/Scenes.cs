@@ -146,6 +146,7 @@ public static partial class Scenes
 			PopupPoolPrefab<HealthBarView>(pPool);
 		};
 		BattlePrefabs();
+		TeslaPrefabs();
 	}
 
 	/// <summary>
@@ -157,6 +158,7 @@ public static partial class Scenes
 		{ "Skill_GroundShake", "OnGroundShake" },
 		{ "Skill_GrenadeLauncher", "OnThrowGrenade" },
 		{ "Skill_ElectricCurrent", "OnElectricCurrent" },
+		{ "Skill_StunAttack", "OnTeslaShot" },
 		{ "Skill_Holding", "OnHolding" },
 		{ "Skill_CallToWar", "OnCallToWar" },
 		{ "Skill_BlastWave", "OnAnimationBlastWave" },
@@ -194,6 +196,8 @@ public static partial class Scenes
 			pUnit.m_unityModel = pPrefab.transform;
 			// The point its strikes leave from (a fire beetle's flame burns there).
 			pUnit.m_attackPosition = EnginePlayer.AddPrefabChild(pPrefab, "AttackPosition").transform;
+			if (pUnit is Phantom)
+				((Phantom)pUnit).m_ShootPosition = pUnit.m_attackPosition;
 			pUnit.m_pSeeker = pPrefab.AddComponent<Seeker>();
 			pUnit.m_pRigid = pPrefab.AddComponent<Rigidbody>();
 			SetField(pUnit, "m_pCollider", pPrefab.AddComponent<CapsuleCollider>());
@@ -241,7 +245,7 @@ public static partial class Scenes
 					pSkillClip.AddEvent(new AnimationEvent { time = 0.5f, functionName = pSkill.Value, intParameter = 1 });
 					pAnimation.AddClip(pSkillClip, pSkill.Key);
 				}
-				foreach (string sClip in new string[] { "Skill_Fury", "Skill_Charge", "Skill_StunAttack", "Skill_Holding_Loop", "Skill_Holding_Deactivation" })
+				foreach (string sClip in new string[] { "Skill_Fury", "Skill_Charge", "Skill_Holding_Loop", "Skill_Holding_Deactivation" })
 					pAnimation.AddClip(new AnimationClip { name = sClip, length = 1f }, sClip);
 			}
 			for (int i = 1; i <= 3; i++)
@@ -417,6 +421,9 @@ public static partial class Scenes
 		GameObject pPools = Root("BattlePools");
 		foreach (string sPool in new string[] { "SpawnHeroPool", "SpawnTroopPool", "DestinyHUDPool", "TargetHUDPool", "SelectedEffectPool", "DeathParticlePool", "MineExplosionPool", "FX_Anthill_RangeAttackImpactPool" })
 			ScenePool(pPools, sPool, typeof(ParticlePoolObject));
+
+		// Tesla's shots, which it finds by their pool's name.
+		ScenePool("PhantomBulletPool", ResourceDefs.GetBulletPrefab("PhantomNormalBullet"));
 
 		// The units' pools, made on the scene's start for the army the player brings.
 		Root("UnitsInitializer").AddComponent<UnitsInitializer>();

@@ -75,7 +75,7 @@ public class Phantom : BaseHero
 	{
 		if (hitInfo.m_pHitTarget)
 		{
-			hitInfo.m_pHitTarget.TakeDamage(-GetCurrentAttackDamage(), GetTransform().position, DamageType.NORMAL, ATTACK_TYPE.BASIC_ATTACK, this);
+			ApplyDamage(hitInfo.m_pHitTarget, -GetCurrentAttackDamage(), GetTransform().position, DamageType.NORMAL, ATTACK_TYPE.BASIC_ATTACK);
 			
 			// Only bullets that hit a target are despawned here.
 			hitInfo.m_pBullet.Despawn();
