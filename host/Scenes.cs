@@ -128,12 +128,25 @@ public static partial class Scenes
 			((Transform)GetField(pPopup, "m_tButtons")).gameObject.AddComponent<UIContainer>();
 		};
 
-		// The management menu's reports button is a button: the unread messages' badge goes on it.
+		// The management menu's reports button is a button: the unread messages' badge goes on it;
+		// the attack and quests buttons are buttons (the tutorials' arrows point at them). The
+		// building options bar holds a labelled button per option, named as ScanOptionButton finds
+		// it, that sends the menu's handler of that option.
 		EnginePlayer.PrefabBuilders[typeof(ManagementMenu).Name] = pPrefab =>
 		{
 			ManagementMenu pMenu = pPrefab.AddComponent<ManagementMenu>();
 			EnginePlayer.FillPlaceholderFields(pMenu, EnginePlayer.PLACEHOLDER_LEVELS);
 			pMenu.GetDialogReports().AddComponent<UIButton>();
+			pMenu.GetDialogAttack().AddComponent<UIButton>();
+			pMenu.GetDialogQuests().AddComponent<UIButton>();
+			GameObject pOptions = ((Transform)GetField(pMenu, "m_tBuildingOptions")).gameObject;
+			foreach (ManagementMenu.BUILDING_OPTION eOption in System.Enum.GetValues(typeof(ManagementMenu.BUILDING_OPTION)))
+			{
+				UIButton pButton = EnginePlayer.AddPrefabChild(pOptions, eOption + " Button").AddComponent<UIButton>();
+				pButton.scriptWithMethodToInvoke = pMenu;
+				pButton.methodToInvoke = "OnClick" + (eOption.ToString().StartsWith("Collect") ? "Collect" : eOption.ToString().Replace("BoostUp", "Boost"));
+				pButton.spriteText = EnginePlayer.AddPrefabChild(pButton.gameObject, "Label").AddComponent<SpriteText>();
+			}
 		};
 
 		PowerUpPrefab();
@@ -145,7 +158,10 @@ public static partial class Scenes
 			pPool.m_PoolName = "HealthBarPool";
 			PopupPoolPrefab<HealthBarView>(pPool);
 		};
+		// The tutorials' arrows' pool, which TutorialPopup makes from its prefab.
+		EnginePlayer.PrefabBuilders["TutorialArrowPool"] = pPrefab => PopupPoolPrefab<TutorialArrow>(pPrefab.AddComponent<SpawnPool>());
 		BattlePrefabs();
+		IronLadyPrefabs();
 		TeslaPrefabs();
 	}
 
@@ -331,8 +347,8 @@ public static partial class Scenes
 	/// A level with a world (the base, a battle): the game world with the camera's target under it
 	/// (the input receiver GameWorld looks for among its children: the base's one in management, the
 	/// camera's in a battle), the camera rig that follows that target with the world camera under it,
-	/// the terrain, the pathfinding grid, the workers' spawn point, the world texts' pool and (in
-	/// management) the selection's range ring pool.
+	/// the terrain, the pathfinding grid, the workers' spawn point, the world texts' pool and the
+	/// range rings' pool.
 	/// </summary>
 	private static void BuildWorld(bool bManagement)
 	{
@@ -380,11 +396,8 @@ public static partial class Scenes
 		Root("SpawnPoint");
 		// The texts that rise over the world's units (GameTextInfo).
 		ScenePool("TextInfoPool", (GameObject)Resources.Load("Prefabs/GameTextInfo", typeof(GameObject)));
-		if (bManagement)
-		{
-			// The ring that shows the selected building's range.
-			ScenePool("TemporaryAreaViewPool", (GameObject)Resources.Load("Prefabs/TemporaryAreaView", typeof(GameObject)));
-		}
+		// The ring that shows the selected building's range, or in a battle a skill's reach.
+		ScenePool("TemporaryAreaViewPool", (GameObject)Resources.Load("Prefabs/TemporaryAreaView", typeof(GameObject)));
 		BuildBuildingPools();
 		// The workers' prefab carries the worker's class, the body it moves and its model's
 		// animations (the game makes its pool).
