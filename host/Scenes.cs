@@ -146,6 +146,7 @@ public static partial class Scenes
 			PopupPoolPrefab<HealthBarView>(pPool);
 		};
 		BattlePrefabs();
+		StanceChangerPrefabs();
 	}
 
 	/// <summary>

@@ -71,6 +71,13 @@ namespace UnityEngine
 		public static readonly Dictionary<string, Type> PrefabScripts = new Dictionary<string, Type>();
 
 		/// <summary>
+		/// The resources paths (no extension) the project does not hold where the game looks for one to
+		/// learn it is not there (the end of a numbered series of sounds): Resources.Load gives null for
+		/// them, as Unity does for what is missing, not a blank placeholder (set by the host).
+		/// </summary>
+		public static readonly HashSet<string> AbsentAssets = new HashSet<string>();
+
+		/// <summary>
 		/// When set, Run waits out each frame's time, so frames follow the real clock (the host's start).
 		/// </summary>
 		public static bool RealTime;

@@ -90,6 +90,7 @@ namespace UnityEngine
 				}
 				return AudioClip.FromFile(sName, vBytes);
 			}
+			if (EnginePlayer.AbsentAssets.Contains(sPath)) return null;
 
 			if (bAny)
 			{
