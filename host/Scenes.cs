@@ -164,6 +164,7 @@ public static partial class Scenes
 		IronLadyPrefabs();
 		SticksPrefabs();
 		TeslaPrefabs();
+		StanceChangerPrefabs();
 	}
 
 	/// <summary>
