@@ -95,7 +95,7 @@ namespace Solmevio.Tests
 			return GameWorld.GetUnitsManager().GetBuildings().Any(b => b.GetHealth() < b.GetMaxHealth() && Field<BaseUnity>(b, "m_pLastDamageCauser") == pUnit);
 		}
 
-		[Fact(Skip = "until the heroes' parts land")]
+		[Fact]
 		public void EachHeroTheHallSellsDamagesTheEnemyBaseAndItsBattleEndsWithItsSummary()
 		{
 			BootNewPlayer();
