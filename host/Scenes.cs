@@ -55,6 +55,7 @@ public static partial class Scenes
 			System.Type prefabType = skillType;
 			EnginePlayer.PrefabBuilders[sPath.Substring(sPath.LastIndexOf('/') + 1)] = pPrefab => EnginePlayer.FillPlaceholderFields(pPrefab.AddComponent(prefabType), 0);
 		}
+		MaximusChargerSkillPrefabs();
 
 		// The find-match popup's lists spawn their rows from their pools: the enemies' and the
 		// missions' rows; the mission selection is a sprite; the hero's tabs have their pages.
@@ -160,6 +161,7 @@ public static partial class Scenes
 		{ "Skill_Holding", "OnHolding" },
 		{ "Skill_CallToWar", "OnCallToWar" },
 		{ "Skill_BlastWave", "OnAnimationBlastWave" },
+		{ "Skill_SpecialMove1", "OnSpecialMove" },
 	};
 
 	/// <summary>
