@@ -4,8 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Runs commands later, on the engine loop's time. A hidden object that survives level loads
-/// owns the queue: each frame, once the scripts' Updates ran (as a waiting coroutine resumes), it
-/// runs in order every command whose time has come.
+/// owns the queue: each frame its Update runs, in order, every command whose time has come.
 /// A managed command has a name; while one with that name waits, another with the same name is
 /// not queued.
 /// </summary>
@@ -228,7 +227,7 @@ public class Scheduler : MonoBehaviour
 	/// Runs the due commands, earliest time first; commands due at the same time run in the order
 	/// they were queued. A command queued while this runs waits for the next update.
 	/// </summary>
-	protected void LateUpdate()
+	protected void Update()
 	{
 		float fNow = Time.time;
 		int iFrame = Time.frameCount;
