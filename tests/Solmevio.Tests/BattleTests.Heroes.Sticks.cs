@@ -70,7 +70,8 @@ namespace Solmevio.Tests
 			RunUntil(() => pHall.IsStunned(), 60);
 			float fHall = pHall.GetHealth();
 			ArmyTests.RunSeconds(1.5f);
-			Assert.Equal(fHall - 2 * 0.05f * pHall.GetMaxHealth(), pHall.GetHealth(), 2);
+			// (a shot already on its way may land on it as well)
+			Assert.InRange(fHall - pHall.GetHealth(), 2 * 0.05f * pHall.GetMaxHealth() - 0.01f, 2 * 0.05f * pHall.GetMaxHealth() + pSticks.GetCurrentAttackDamage() + 0.01f);
 		}
 	}
 }
