@@ -18,12 +18,6 @@ namespace Solmevio.Tests
 			HeroInfo pInfo = BuyHero(HeroType.HERO_IRONLADY, 3, true);
 			BaseHero pHero = DropHero();
 			UnitData Data(SkillType eSkill) => GameDataReader.GetSkillData(eSkill, pInfo.GetSkillLevel(eSkill)).Value;
-			void TapSkill(SkillType eSkill)
-			{
-				POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
-				UnityEngine.Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == eSkill).OnInput(ref pPress);
-			}
-
 			// Her longer range: her range and its bonus's percent.
 			float fRange = GameDataReader.GetHeroData(HeroType.HERO_IRONLADY, pInfo.GetLevel()).Value.GetRange();
 			Assert.Equal(fRange * (1f + Data(SkillType.INCREASE_ATTACKRANGE).GetAttributeBonus01() / 100f), pHero.GetAttackRange(), 2);

@@ -25,9 +25,7 @@ namespace Solmevio.Tests
 		{
 			BaseSkill pSkill = pHero.GetSkills().First(s => s.GetSkillType() == eSkill);
 			RunUntil(() => pSkill.CanBeUsed(), 300);
-			SkillIcon pIcon = Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == eSkill);
-			POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
-			pIcon.OnInput(ref pPress);
+			TapSkill(eSkill);
 			Assert.False(pSkill.CanBeUsed());
 		}
 

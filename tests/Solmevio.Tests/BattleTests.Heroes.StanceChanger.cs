@@ -19,11 +19,6 @@ namespace Solmevio.Tests
 			StanceChanger pHero = (StanceChanger)DropHero();
 			// A skill's data at its level (the two its stance skill wraps at the stance skill's).
 			UnitData Data(SkillType eSkill) => GameDataReader.GetSkillData(eSkill, pInfo.GetSkillLevel(eSkill == SkillType.SidedStrike || eSkill == SkillType.BlastWave ? SkillType.StanceSkill : eSkill)).Value;
-			void TapSkill(SkillType eSkill)
-			{
-				POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
-				UnityEngine.Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == eSkill).OnInput(ref pPress);
-			}
 			float[] Health() => GameWorld.GetUnitsManager().GetBuildings().Select(b => b.GetHealth()).ToArray();
 
 			// Its evasion, up by its percent; its combat stance's bonuses from its drop: its attack,

@@ -21,12 +21,6 @@ namespace Solmevio.Tests
 			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 2);
 			BaseHero pSticks = DropHero();
 			// A skill's icon on the battle bar, tapped.
-			void TapSkill(SkillType eSkill)
-			{
-				POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
-				Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == eSkill).OnInput(ref pPress);
-			}
-
 			// His volley, a shot from each hand (one of them real): the building takes his attack.
 			RunUntil(() => HitByIt(pSticks), 900);
 			BaseUnity pBuilding = pSticks.GetTarget();

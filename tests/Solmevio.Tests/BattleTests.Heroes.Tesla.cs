@@ -20,14 +20,6 @@ namespace Solmevio.Tests
 				EnginePlayer.Step();
 				return vBefore.Where(p => p.Key.GetHealth() < p.Value).ToDictionary(p => p.Key, p => p.Value - p.Key.GetHealth());
 			}
-			// A finger on the skill's icon on the battle bar.
-			void TapSkillIcon(SkillType eSkill)
-			{
-				SkillIcon pIcon = Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == eSkill);
-				POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
-				pIcon.OnInput(ref pPress);
-			}
-
 			// The opponent the find match meets, then the player.
 			BootNewPlayer();
 			BootNewPlayer();
@@ -43,7 +35,7 @@ namespace Solmevio.Tests
 			// shots strike too, aside).
 			RunUntil(() => GameWorld.GetUnitsManager().GetBuildings().Any(b => b.GetHealth() < b.GetMaxHealth()), 900);
 			BaseUnity pTarget = pHero.GetTarget();
-			TapSkillIcon(SkillType.ELECTRIC_CURRENT);
+			TapSkill(SkillType.ELECTRIC_CURRENT);
 			List<float> vSparks = new List<float>();
 			for (int i = 0; i < 90; i++)
 				vSparks.AddRange(StepLosses().Where(p => p.Key != pTarget).Select(p => p.Value));
@@ -72,7 +64,7 @@ namespace Solmevio.Tests
 			// data's percents.
 			BaseBuilding pMainHall = GameWorld.GetUnitsManager().GetBuildings().First(b => b.IsMainHall());
 			RunUntil(() => pShot.CanBeUsed(), 300);
-			TapSkillIcon(SkillType.TESLA_SHOT);
+			TapSkill(SkillType.TESLA_SHOT);
 			RunUntil(() => pMainHall.m_pAttackEffects != null && pMainHall.m_pAttackEffects.OfType<SlowAttack>().Any(), 60);
 			UnitData pShotData = pShot.GetData().Value;
 			Assert.Equal(pShotData.GetAttributeBonus01() / 100f, pMainHall.m_pAttackEffects.OfType<SlowAttack>().Single().m_fSlowPercent, 3);

@@ -89,6 +89,13 @@ namespace Solmevio.Tests
 			return pHero;
 		}
 
+		/// <summary>A finger on the skill's icon of the battle bar.</summary>
+		static void TapSkill(SkillType eSkill)
+		{
+			POINTER_INFO pPress = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS };
+			Object.FindObjectsOfType<BaseSkillView>().Select(v => v.GetSkillIcon()).First(i => i != null && i.GetSkillType() == eSkill).OnInput(ref pPress);
+		}
+
 		/// <summary>A building of the enemy base that the unit's last hit took HP from.</summary>
 		static bool HitByIt(BaseUnity pUnit)
 		{
