@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// What the base's buildings look for in the project and its prefabs: the project's layer
 /// collision settings, the traps' trigger and the bots factory's spawn effect; the parts the base's
-/// popups need (the upgrade popup's unlocks, a tired hero's rest and its coffee).
+/// popups need (the upgrade popup's unlocks, a skill's level rows, a tired hero's rest and its coffee).
 /// </summary>
 public static partial class Scenes
 {
@@ -54,13 +54,14 @@ public static partial class Scenes
 
 	/// <summary>
 	/// The upgrade popup's pool of the rows of what the next level unlocks; the heroes hall's view
-	/// of its hero's rest (the wake price, the coffee); the coffee popup's views, one for each of
-	/// its shop entries.
+	/// of its hero's rest (the wake price, the coffee) and its pool of a skill's level rows; the
+	/// coffee popup's views, one for each of its shop entries.
 	/// </summary>
 	private static void BasePopupParts()
 	{
 		PrefabPool<SpawnPool, BuildUpgradeUnlockItem>(UIPopupManager.GetPopupPrefab(typeof(BuildUpgradePopup)).GetComponent<BuildUpgradePopup>(), "m_pUnlockItemPool", "UnlockItemPool");
 		Part<UIHeroTiredDataView>(UIPopupManager.GetPopupPrefab(typeof(HeroesHallPopup)).GetComponent<HeroesHallPopup>(), "HeroesHallPopup/HeroTired");
+		PrefabPool<SpawnPool, SkillUpgradeItem>(UIPopupManager.GetPopupPrefab(typeof(HeroesHallPopup)).GetComponent<HeroesHallPopup>(), "m_pSkillUpgradePool", "SkillUpgradePool");
 		CoffeePurchasePopup pCoffee = UIPopupManager.GetPopupPrefab(typeof(CoffeePurchasePopup)).GetComponent<CoffeePurchasePopup>();
 		PrefabParts<ShoppingCoffeeView>(pCoffee, "m_vShoppingCoffeeView", pCoffee.GetShopInfo().Length);
 	}

@@ -321,11 +321,24 @@ namespace Solmevio.Tests
 			RunUntilReal(() => Hero(HeroType.HERO_IRONLADY).HasBoost(), 10f);
 			Assert.Equal(20, Data().GetCash());
 
+			// Level 2, for its 20 crystals, gives a point: the skill's first level row spends it on level 1.
+			Tap(Field<HeroBuyLevelButton[]>(pPopup, "m_vHeroBuyLevelButtons")[0], "OnClickBuy");
+			Confirm();
+			RunUntilReal(() => Hero(HeroType.HERO_IRONLADY).GetLevel() == 2, 10f);
+			UIScrollList pRows = Field<SkillUpgradeListItem[]>(pPopup, "m_SkillUpgradeList")[1].ScrollList;
+			Assert.Equal(9, pRows.Count);
+			Touch(Field<AutoSpriteControlBase>(pRows.GetItem(0), "m_btnSelector"));
+			RunUntil(() => pSkill.IsOpen(), 100);
+			Field<UIButton>(pSkill, "m_btnUpgrade").InvokeAction();
+			Assert.Equal(1, Hero(HeroType.HERO_IRONLADY).GetSkillLevel(SkillType.IRON_FURY));
+			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetRemainingSkillPoints());
+			RunSeconds(1f);
+
 			LeaveAndReturn();
-			Assert.Equal(1, Hero(HeroType.HERO_IRONLADY).GetLevel());
-			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetSkillLevel(SkillType.IRON_FURY));
+			Assert.Equal(2, Hero(HeroType.HERO_IRONLADY).GetLevel());
+			Assert.Equal(1, Hero(HeroType.HERO_IRONLADY).GetSkillLevel(SkillType.IRON_FURY));
 			Assert.True(Hero(HeroType.HERO_IRONLADY).HasBoost());
-			Assert.Equal(20, Data().GetCash());
+			Assert.Equal(0, Data().GetCash());
 		}
 
 		[Fact]
