@@ -130,16 +130,20 @@ public static partial class Scenes
 		};
 
 		// The management menu's reports button is a button: the unread messages' badge goes on it;
-		// the attack and quests buttons are buttons (the tutorials' arrows point at them). The
+		// the attack and quests buttons are buttons (the tutorials' arrows point at them); each
+		// sends the menu's handler (the quests button opens the achievements). The
 		// building options bar holds a labelled button per option, named as ScanOptionButton finds
 		// it, that sends the menu's handler of that option.
 		EnginePlayer.PrefabBuilders[typeof(ManagementMenu).Name] = pPrefab =>
 		{
 			ManagementMenu pMenu = pPrefab.AddComponent<ManagementMenu>();
 			EnginePlayer.FillPlaceholderFields(pMenu, EnginePlayer.PLACEHOLDER_LEVELS);
-			pMenu.GetDialogReports().AddComponent<UIButton>();
-			pMenu.GetDialogAttack().AddComponent<UIButton>();
-			pMenu.GetDialogQuests().AddComponent<UIButton>();
+			foreach (KeyValuePair<GameObject, string> pDialog in new Dictionary<GameObject, string> { { pMenu.GetDialogReports(), "OnClickReport" }, { pMenu.GetDialogAttack(), "OnClickAttack" }, { pMenu.GetDialogQuests(), "OnClickAchievement" } })
+			{
+				UIButton pButton = pDialog.Key.AddComponent<UIButton>();
+				pButton.scriptWithMethodToInvoke = pMenu;
+				pButton.methodToInvoke = pDialog.Value;
+			}
 			GameObject pOptions = ((Transform)GetField(pMenu, "m_tBuildingOptions")).gameObject;
 			foreach (ManagementMenu.BUILDING_OPTION eOption in System.Enum.GetValues(typeof(ManagementMenu.BUILDING_OPTION)))
 			{

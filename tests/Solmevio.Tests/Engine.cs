@@ -250,7 +250,7 @@ namespace Solmevio.Tests
 		/// </summary>
 		protected static UIScrollList OpenAttackReports()
 		{
-			Tap(PanelControllerBase.GetPanel<ManagementMenu>(), "OnClickReport");
+			TapControl(PanelControllerBase.GetPanel<ManagementMenu>().GetDialogReports().GetComponent<UIButton>());
 			SocialReportPopup pReports = UIPopupManager.GetPopup<SocialReportPopup>(false);
 			RunUntil(() => pReports.IsOpen() && !pReports.IsAnimating(), 120);
 			TapControl(pReports.m_spriteAttackTab);

@@ -310,7 +310,7 @@ namespace Solmevio.Tests
 			Tap(pTrain, "OnClickCloseButton");
 			PlayTutorialTo("PrepareBattle_WaitClickAttack");
 			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TutorialArrow>(), a => a.GetTarget() == pMenu.GetDialogAttack().transform);
-			Tap(pMenu, "OnClickAttack");
+			TapControl(pMenu.GetDialogAttack().GetComponent<UIButton>());
 			PlayTutorialTo("PrepareBattle_WaitClickFindMatch");
 			Tap(UIPopupManager.GetPopup<FindMatchPopup>(), "OnClickFindMatch");
 
@@ -335,7 +335,7 @@ namespace Solmevio.Tests
 			Close<HeroLevelUpPopup>();
 			Close<HeroesHallPopup>();
 			PlayTutorialTo("Quest_Dialogue1AndWaitOpenQuest");
-			Tap(pMenu, "OnClickAchievement");
+			TapControl(PanelControllerBase.GetPanel<ManagementMenu>().GetDialogQuests().GetComponent<UIButton>());
 			PlayTutorialTo("Quest_WaitCloseMenu");
 			Tap(UIPopupManager.GetPopup<AchievementsPopup>(), "OnClickCloseButton");
 			BuildFromTheShop("BuildHeroesHall");
