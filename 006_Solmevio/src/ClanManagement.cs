@@ -319,6 +319,7 @@ public class ClanManagement : MonoBehaviour
     
             //Set Clan Information
             ClanInfoController.Instance.SetInfo(iGeneratedClanId, m_iSelectedIndex + 1, m_iMinimumSugar, m_txtfieldClanName.Text, m_txtfieldClanDescription.Text, true, Player.GetInstance().GetData().GetId(), int.Parse(hashTable["league_level"].ToString()), m_spriteClanIcon.GetTexture().name);
+            ClanChatSystemMessagesController.Instance.PlayerName = Player.GetInstance().GetData().GetName();
             ClanInfoController.Instance.OnEnterClan(iGeneratedClanId);
             
             // Reload player

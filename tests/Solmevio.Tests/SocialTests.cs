@@ -213,7 +213,8 @@ namespace Solmevio.Tests
 			Assert.Equal(Player.ID, (int)pClan["leader"]["id"]);
 			Assert.Single(pClan["members"].AsArray());
 
-			// In the same session the founder is in the clan's room: his message reaches it, a member's shows.
+			// In the same session the founder is in the clan's room: his message reaches it, a member's shows,
+			// and so does the line of his joining, with his name.
 			OtherChatClient pMember = new OtherChatClient("Member" + iClanId, iClanId.ToString());
 			RunUntilReal(() => InGameChat.GetInstance().GetRoom(CHAT_ITEM_TYPE.Clan) != null, 10f);
 			Field<UITextField>(pMenu.GetClanScreenItem(), "m_txtFieldChat").Text = "Hello clan";
@@ -222,6 +223,7 @@ namespace Solmevio.Tests
 			pMember.Say("Welcome");
 			Frames(10);
 			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
+			Assert.Contains(Player.GetInstance().GetData().GetName() + " joined the clan.", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			pMember.Leave();
 		}
 
