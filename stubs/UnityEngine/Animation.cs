@@ -166,6 +166,7 @@ namespace UnityEngine
 			List<AnimationState> vStates = new List<AnimationState>();
 			foreach (AnimationState pState in m_vStates) vStates.Add(new AnimationState(pState.name, pState.clip));
 			m_vStates = vStates;
+			m_vWatchedStates = new List<AnimationState>();
 		}
 
 		#region Clips
@@ -316,7 +317,7 @@ namespace UnityEngine
 		#region Events
 
 		private static readonly List<Animation> s_vWatched = new List<Animation>();
-		private readonly List<AnimationState> m_vWatchedStates = new List<AnimationState>();
+		private List<AnimationState> m_vWatchedStates = new List<AnimationState>();
 
 		private void WatchEvents(AnimationState pState)
 		{

@@ -368,6 +368,26 @@ namespace Solmevio.Tests
 			Assert.True(bFlame);
 		}
 
+		[Fact]
+		public void TwoBeetlesDroppedApartEachStrikeTheirOwnBuilding()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			Player.GetInstance().GetArmyData().AddTroop(EnemyType.ENEMY_BEETLE, 0, 2);
+			Tap(OpenFindMatch(), "OnClickFindMatch");
+			WaitBattleScene();
+
+			// One beetle west of the thorium extractor, one east of the bots' camp: each strikes the
+			// building it went for, not the other's.
+			GameWorld.GetInstance().GetCombatHud().GetBattleTroopSelectionHelper().GetItemData(EnemyType.ENEMY_BEETLE).OnClickTroop();
+			TapGround(new Vector3(-45f, 0f, 5f));
+			TapGround(new Vector3(65f, 0f, 30f));
+			BaseUnity[] vBeetles = GameWorld.GetUnitsManager().GetEnemies().ToArray();
+			Assert.Equal(2, vBeetles.Length);
+			RunUntil(() => vBeetles.All(b => b.GetTarget() is BaseBuilding pTarget && Field<BaseUnity>(pTarget, "m_pLastDamageCauser") == b), 900);
+			Assert.NotSame(vBeetles[0].GetTarget(), vBeetles[1].GetTarget());
+		}
+
 		/// <summary>The buildings that fell, by type and place.</summary>
 		static string[] Ruins()
 		{
