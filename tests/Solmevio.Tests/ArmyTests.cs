@@ -310,6 +310,15 @@ namespace Solmevio.Tests
 			Touch(pIcon);
 			HeroesHallSkillPopup pSkill = UIPopupManager.GetPopup<HeroesHallSkillPopup>();
 			RunUntil(() => pSkill.IsOpen(), 100);
+
+			// Its popup names each value Iron Fury reads from its row: the cooldown under its label,
+			// and no line for the attack its row fills but the skill never uses.
+			UnitData pFury = GameDataReader.GetSkillData(SkillType.IRON_FURY, 0).Value;
+			string sProperties = Field<SpriteText>(pSkill, "m_lblSkillProperties").Text;
+			Assert.Contains("Cooldown: " + Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(pFury.GetCooldown()) + "s", sProperties);
+			Assert.DoesNotContain("Damage", sProperties);
+			Assert.Equal(4, sProperties.Split('\n').Length);
+
 			Field<UIButton>(pSkill, "m_btnUpgrade").InvokeAction();
 			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetSkillLevel(SkillType.IRON_FURY));
 			Assert.Equal(0, Hero(HeroType.HERO_IRONLADY).GetRemainingSkillPoints());
