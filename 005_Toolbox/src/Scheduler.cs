@@ -4,7 +4,10 @@ using UnityEngine;
 
 /// <summary>
 /// Runs commands later, on the engine loop's time. A hidden object that survives level loads
-/// owns the queue: each frame its Update runs, in order, every command whose time has come.
+/// owns the queue: a command with no delay runs in its next Update, before the coroutine that
+/// waits a frame for it resumes; each frame, once the scripts' Updates ran (as a waiting coroutine
+/// resumes), its LateUpdate runs, in order, every other command whose time has come. A command
+/// never runs in the frame it was queued in.
 /// A managed command has a name; while one with that name waits, another with the same name is
 /// not queued.
 /// </summary>
@@ -21,6 +24,7 @@ public class Scheduler : MonoBehaviour
 		internal CommonDefs.SimpleCommand		m_pCommand;
 		internal float							m_fTime;
 		internal int							m_iFrame;
+		internal bool							m_bNoDelay;
 		internal long							m_lOrder;
 		internal bool							m_bCancelled;
 
@@ -94,7 +98,7 @@ public class Scheduler : MonoBehaviour
 	/// </summary>
 	public static void Execute(CommonDefs.SimpleCommand pCommand, float fDelay = 0f)
 	{
-		GetInstance().Add(null, pCommand, fDelay, false);
+		GetInstance().Add(null, pCommand, fDelay);
 	}
 
 	/// <summary>
@@ -104,7 +108,7 @@ public class Scheduler : MonoBehaviour
 	{
 		if (pWait == null)
 		{
-			GetInstance().Add(null, pCommand, 0f, true);
+			GetInstance().Add(null, pCommand, 0f);
 			return;
 		}
 		GetInstance().StartCoroutine(GetInstance().WaitAndRun(pWait, pCommand));
@@ -129,7 +133,7 @@ public class Scheduler : MonoBehaviour
 		if (pScheduler.m_dManaged.TryGetValue(sName, out pInfo))
 			return pInfo;
 
-		return pScheduler.Add(sName, pCommand, fDelay, false);
+		return pScheduler.Add(sName, pCommand, fDelay);
 	}
 
 	/// <summary>
@@ -192,13 +196,14 @@ public class Scheduler : MonoBehaviour
 
 	#region Queue
 
-	protected ScheduleInfo Add(string sName, CommonDefs.SimpleCommand pCommand, float fDelay, bool bNextFrame)
+	protected ScheduleInfo Add(string sName, CommonDefs.SimpleCommand pCommand, float fDelay)
 	{
 		ScheduleInfo pInfo = new ScheduleInfo();
 		pInfo.m_sName		= sName;
 		pInfo.m_pCommand	= pCommand;
 		pInfo.m_fTime		= Time.time + fDelay;
-		pInfo.m_iFrame		= bNextFrame ? Time.frameCount + 1 : 0;
+		pInfo.m_iFrame		= Time.frameCount + 1;
+		pInfo.m_bNoDelay	= fDelay <= 0f;
 		pInfo.m_lOrder		= m_lNextOrder++;
 
 		m_vCommands.Add(pInfo);
@@ -224,10 +229,27 @@ public class Scheduler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs the due commands, earliest time first; commands due at the same time run in the order
-	/// they were queued. A command queued while this runs waits for the next update.
+	/// Runs, on the next update, the due commands that were queued with no delay.
 	/// </summary>
 	protected void Update()
+	{
+		RunDue(true);
+	}
+
+	/// <summary>
+	/// Runs every due command once the scripts' Updates ran, as a waiting coroutine resumes.
+	/// </summary>
+	protected void LateUpdate()
+	{
+		RunDue(false);
+	}
+
+	/// <summary>
+	/// Runs the due commands (with bNoDelayOnly, those queued with no delay), earliest time first;
+	/// commands due at the same time run in the order they were queued. A command queued in this
+	/// frame, also while this runs, waits for the next frame.
+	/// </summary>
+	protected void RunDue(bool bNoDelayOnly)
 	{
 		float fNow = Time.time;
 		int iFrame = Time.frameCount;
@@ -235,7 +257,7 @@ public class Scheduler : MonoBehaviour
 		List<ScheduleInfo> vDue = new List<ScheduleInfo>();
 		foreach (ScheduleInfo pInfo in m_vCommands)
 		{
-			if (pInfo.m_fTime <= fNow && pInfo.m_iFrame <= iFrame)
+			if (pInfo.m_fTime <= fNow && pInfo.m_iFrame <= iFrame && (pInfo.m_bNoDelay || !bNoDelayOnly))
 				vDue.Add(pInfo);
 		}
 		if (vDue.Count == 0)

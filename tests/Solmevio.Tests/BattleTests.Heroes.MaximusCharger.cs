@@ -102,6 +102,9 @@ namespace Solmevio.Tests
 			foreach (BaseBuilding pBuilding in vLosses.Keys.OfType<BaseBuilding>())
 				Assert.Equal(Loss(pHero, pBuilding, SkillData(SkillType.GROUND_SHAKE).GetAttack()), SkillLoss(vLosses, pBuilding), 2);
 			Assert.True(pQueen.IsStunned());
+			float fStunEnd = Time.time + SkillData(SkillType.GROUND_SHAKE).GetDuration();
+			RunUntil(() => !pQueen.IsStunned(), 300);
+			Assert.True(Time.time >= fStunEnd);
 
 			// Special Move, after a strike now and then (its chance, a percent): the attack and its
 			// bonus (a percent) again, on the target.
