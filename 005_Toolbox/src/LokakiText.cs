@@ -110,7 +110,7 @@ public class FormatedSpriteText : SpriteText, IFloatValue
     protected virtual string GetFormatedString()
     {
         float fValue = this.m_fValue;
-        string sFormat = m_stringFormat;
+        string sFormat = useLokakiText ? Lokaki.GetText( lokakiTextId) : m_stringFormat;
         if (m_delFormatString != null)
         {
             m_delFormatString(ref fValue, ref sFormat);
