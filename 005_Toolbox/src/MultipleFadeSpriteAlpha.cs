@@ -56,6 +56,10 @@ public class MultipleFadeSpriteAlpha : EZAnimation
 		base.WaitDone();
 		if (Mode == ANIM_MODE.By || Mode == ANIM_MODE.To)
 		{
+			if (Mode == ANIM_MODE.To)
+			{
+				delta = new Color( 0f,0f,0f, end.a - sprite[0].color.a );
+			}
 			start = sprite[0].color;
 			end = start + delta;
 		}
