@@ -115,9 +115,9 @@ public class PanelControllerBase : AutoReferenceMonoBehaviour, IGUIBase
         PanelControllerBase current;
 
         Type type = panel.GetType();
-        // Destroys the game object of whichever panel is registered for this type, which may be
-        // another instance, and then drops the entry.
-        if (m_dInstances.TryGetValue(type, out current))
+        // Only when this panel is the one registered for its type, destroys its game object and
+        // then drops the entry.
+        if (m_dInstances.TryGetValue(type, out current) && current == panel)
         {
             if (current != null)
             {
