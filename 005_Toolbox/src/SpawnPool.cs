@@ -35,6 +35,9 @@ public class SpawnPool : MonoBehaviour, IPool
 
 	protected readonly List<GameObject> m_lInstances = new List<GameObject>();
 
+	// Counts spawns per instance so a delayed despawn only applies to the spawn it was issued for.
+	private readonly Dictionary<GameObject, int> m_dSpawnIds = new Dictionary<GameObject, int>();
+
 	protected PoolManager.ACTION_FLAG m_actionFlags;
 
 	protected bool m_bChanged;
@@ -406,7 +409,7 @@ public class SpawnPool : MonoBehaviour, IPool
 		for (int i = 0; i < m_lInstances.Count; i++)
 		{
 			instance = m_lInstances[i];
-			if (!IsInstanceAvailable(instance))
+			if (NotNullInstance(instance) && !IsInstanceAvailable(instance))
 			{
 				aInstances[iCur++] = instance;
 			}
@@ -431,7 +434,7 @@ public class SpawnPool : MonoBehaviour, IPool
 		for (int i = 0; i < m_lInstances.Count; i++)
 		{
 			instance = m_lInstances[i];
-			if (!IsInstanceAvailable(instance))
+			if (NotNullInstance(instance) && !IsInstanceAvailable(instance))
 			{
 				aInstances[iCur++] = instance.GetComponent<T>();
 			}
@@ -471,6 +474,7 @@ public class SpawnPool : MonoBehaviour, IPool
 			}
 
 			InitSpawn(result);
+			m_dSpawnIds[result] = GetSpawnId(result) + 1;
 
 			// Activation changed availability, so the counters must be recounted.
 			m_bChanged = true;
@@ -542,6 +546,7 @@ public class SpawnPool : MonoBehaviour, IPool
 	{
 		// The list entry goes at once. Unity defers the Destroy itself to the end of the frame.
 		m_lInstances.Remove(instance);
+		m_dSpawnIds.Remove(instance);
 		Destroy(instance);
 		m_bChanged = true;
 	}
@@ -616,8 +621,22 @@ public class SpawnPool : MonoBehaviour, IPool
 	/// <summary> Helper IEnumerator for delayed despawn. </summary>
 	protected virtual IEnumerator DespawnAfter(GameObject instance, float fDelay, bool bResetParent)
 	{
+		int iSpawnId = GetSpawnId(instance);
 		yield return new WaitForSeconds(fDelay);
-		Despawn(instance, bResetParent);
+		if (GetSpawnId(instance) == iSpawnId)
+		{
+			Despawn(instance, bResetParent);
+		}
+	}
+
+	private int GetSpawnId(GameObject instance)
+	{
+		int iId;
+		if (instance != null && m_dSpawnIds.TryGetValue(instance, out iId))
+		{
+			return iId;
+		}
+		return 0;
 	}
 
 	/// <summary> Kill all spawned instances. Call when level is loading to free object. </summary>
