@@ -39,7 +39,7 @@ public class SpriteTextTag
 			{
 				// Alternates between the first two tags, so the list holds open, close, open and
 				// so on.
-				iTagIndex = ( iTagIndex + 1 ) % 2;
+				iTagIndex = ( iTagIndex + 1 ) % Math.Min( m_vTags.Length, 2 );
 				m_lTagIndices.Add( iIndex );
 				iIndex++;
 			}
