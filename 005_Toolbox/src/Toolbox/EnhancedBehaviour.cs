@@ -397,7 +397,12 @@ namespace Toolbox
         protected virtual void Awake() { }
         protected virtual void Start() { }
         protected virtual void OnEnable() { }
-        protected virtual void OnDisable() { }
+        protected virtual void OnDisable()
+        {
+            // Deactivating the GameObject stops every coroutine on it, so no queued routine can
+            // still release its lock.
+            if (!gameObject.activeInHierarchy) { LockedCoroutineQueue = null; }
+        }
         protected virtual void OnDestroy() { }        
 
         protected virtual void Update() { }
