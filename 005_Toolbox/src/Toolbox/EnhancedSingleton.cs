@@ -42,6 +42,9 @@ namespace Toolbox
                             return m_pInstance;
                         }
 
+                        if (instances.Length == 1)
+                            m_pInstance = instances[0];
+
                         if (m_pInstance == null)
                         {
                             // Once the quitting flag is set, this returns null instead of creating
@@ -100,7 +103,7 @@ namespace Toolbox
         {
             if (m_pInstance != null)
             {
-            if (m_pInstance.GetInstanceID() != base.GetInstanceID())
+            if (m_pInstance.GetInstanceID() == base.GetInstanceID())
             {  m_bApplicationIsQuitting = true; }
             }   
             yield return null;
