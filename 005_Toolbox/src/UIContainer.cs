@@ -298,11 +298,11 @@ public class UIContainer : MonoBehaviour, IContainerItem {
 		if( item.gameObject.activeSelf ) {
 			// Get the bounds
 			if( m_UserCollider ) {
-				// Uses the world-space collider bounds, scaled by the local scale. If no collider
-				// is found, the size is 0.
+				// Uses the world-space collider bounds, which already include the scale. If no
+				// collider is found, the size is 0.
 				Collider collider = item.gameObject.GetComponentInChildren<Collider>();
 				if( collider != null )
-					return collider.bounds.size[axis] * item.gameObject.transform.localScale[axis];
+					return collider.bounds.size[axis];
 			}
 			else {
 				Transform item_transform = item.gameObject.transform;
