@@ -320,6 +320,10 @@ public class UIPopupManager
                 }
             }
         }
+        else
+        {
+            itemToBeRemovedProps = null;
+        }
 
         if (pPopup.gameObject != null)
         {
