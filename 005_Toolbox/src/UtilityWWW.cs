@@ -78,7 +78,9 @@ public class UtilityWWW : MonoBehaviour {
 					m_lThingsToDo.RemoveAt(i);	
 					downloader.CompleteLoad();
 					
-					SaveDownloader(downloader);
+					if (!downloader.HasError()){
+						SaveDownloader(downloader);
+					}
 					
 					downloader.ClearObjects();
 					
