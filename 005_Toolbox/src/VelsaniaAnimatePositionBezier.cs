@@ -134,7 +134,7 @@ public class VelsaniaAnimatePositionBezier : EZAnimation
 		}
 		else
 		{
-			Start(sub, parms.mode, sub.transform.localPosition, parms.vec, 
+			Start(sub, parms.mode, sub.transform.localPosition, parms.vec, parms.vec2,
 					GetInterpolator(parms.easing), parms.duration, parms.delay, null, parms.transition.OnAnimEnd);
 		}
 
