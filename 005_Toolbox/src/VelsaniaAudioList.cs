@@ -270,9 +270,9 @@ public class VelsaniaAudioList : MonoBehaviour
         AudioItem pItem = GetAudioByName(sAudioName);
         if (pItem != null)
         {
-            // This goes through GetAudioSource, so a pooled item spawns an instance and a
-            // non-pooled one creates its shared copy.
-            AudioSource pSource = pItem.GetAudioSource();
+            // A pooled item reads its template source; a non-pooled one goes through
+            // GetAudioSource and creates its shared copy.
+            AudioSource pSource = pItem.m_IsPool ? pItem.m_AudioSource : pItem.GetAudioSource();
             if (pSource != null)
             {
                 AudioClip pAudioClip = pSource.clip;
@@ -355,7 +355,7 @@ public class VelsaniaAudioList : MonoBehaviour
             // Pooled items cannot be stopped here, so the result stays false.
             if (pAudioItem.m_IsPool)
             {
-                Debug.LogWarning("Stop audio Pool is not supported yet!", pAudioItem.GetAudioPool().gameObject);
+                Debug.LogWarning("Stop audio Pool is not supported yet!", pAudioItem.GetAudioPool() != null ? pAudioItem.GetAudioPool().gameObject : null);
             }
             else
             {
