@@ -63,7 +63,10 @@ public class AnimateSize : EZAnimation
 		if ( ( Mode == ANIM_MODE.By || Mode == ANIM_MODE.To ) && m_pSprite != null )
 		{
 			m_vStart = GetValue();
-			m_vEnd = m_vStart + m_vDelta;
+			if ( Mode == ANIM_MODE.To )
+				m_vDelta = m_vEnd - m_vStart;
+			else
+				m_vEnd = m_vStart + m_vDelta;
 		}
 	}
 

@@ -66,9 +66,16 @@ public class VelsaniaAnimatePositionBezier : EZAnimation
 			if (m_tSubTrans != null)
 			{	
 				// After the delay, start is re-read from the current position so moves made while
-				// waiting are kept, and end is rebuilt from the same delta.
+				// waiting are kept; To keeps its end, By rebuilds it from the same delta.
 				m_vStart = m_tSubTrans.localPosition;
-				m_vEnd = m_vStart + m_vDelta;
+				if (Mode == ANIM_MODE.To)
+				{
+					m_vDelta = m_vEnd - m_vStart;
+				}
+				else
+				{
+					m_vEnd = m_vStart + m_vDelta;
+				}
 			}
 		}
 	}

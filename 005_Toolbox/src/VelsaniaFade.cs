@@ -107,7 +107,14 @@ public class VelsaniaFade : EZAnimation
 				// Start is re-read after the delay so colour changes made while waiting are
 				// respected.
 				start = GetColor();
-				end = start + delta;
+				if (Mode == ANIM_MODE.To)
+				{
+					delta = end - start;
+				}
+				else
+				{
+					end = start + delta;
+				}
 			}
 		}
 	}
