@@ -564,8 +564,8 @@ public class VelsaniaSpriteText : SpriteTextBase
             case Anchor_Pos.Upper_Left:
             case Anchor_Pos.Middle_Left:
             case Anchor_Pos.Lower_Left:
-                m_unclippedTopLeft.x = m_size.x;
-                m_unclippedBottomRight.x = 0;
+                m_unclippedTopLeft.x = 0;
+                m_unclippedBottomRight.x = m_size.x;
                 break;
             case Anchor_Pos.Upper_Right:
             case Anchor_Pos.Middle_Right:
@@ -1267,7 +1267,7 @@ public class VelsaniaSpriteText : SpriteTextBase
             iStartIndex = m_vPageIndex[iPage - 1] + 1;
         }
 
-        int iEndSeperator = m_vPageIndex[iPage] - 1;
+        int iEndSeperator = m_vPageIndex[iPage];
 
         int iSubstringLength = iEndSeperator - iStartIndex;
 
