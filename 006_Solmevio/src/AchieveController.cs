@@ -100,21 +100,17 @@ public class AchieveController
 
 	
 	/// <summary>
-	/// On failure the callback fires only for ERROR_NO_DATA, so any other error leaves the sync
-	/// caller waiting.
+	/// On failure the callback fires for every error, without applying any progress.
 	/// </summary>
 	private void OnSyncPlayerAchievements(int passed , string act , string result ,JsonObjectHelper resultJson)
 	{
 		if(passed == 0)
 		{
 			Debug.Log("result:" + result);
-			if (result == "ERROR_NO_DATA")
+			if (m_SyncCallback != null)
 			{
-				if (m_SyncCallback != null)
-				{
-					m_SyncCallback.Invoke();
-					m_SyncCallback = null;
-				}
+				m_SyncCallback.Invoke();
+				m_SyncCallback = null;
 			}
 			
 			return;
