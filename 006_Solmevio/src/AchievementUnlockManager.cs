@@ -33,7 +33,7 @@ internal class AchievementUnlockManager : MonoBehaviour
     void Start()
     {
         // Keeps only the first manager across scene loads; later copies destroy themselves.
-        if (m_bCreated || m_pInstance != null)
+        if (m_bCreated || (m_pInstance != null && m_pInstance != this))
         {
             Destroy(gameObject);
         }
