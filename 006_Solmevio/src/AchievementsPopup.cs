@@ -771,20 +771,27 @@ public class AchievementsPopup : DorvenexPopupBase
 			// from pAchieve. Unlike UpdateRecommended, this version does not replace "<goal>" in
 			// the description.
 			Achievement recommended = AchieveController.GetInstance().GetRecommended();
-			((Component)m_RecommendedItem).gameObject.SetActive(true);
-			m_RecommendedItem.SetTitle(Lokaki.GetText(int.Parse(recommended.NameTextId)));
-			m_RecommendedItem.SetDescription(Lokaki.GetText(int.Parse(recommended.DescriptionTextId)));
-			m_RecommendedItem.SetQuestGoal(recommended.Goal);
-			m_RecommendedItem.SetQuestProgress(recommended.Progress, recommended.Goal);
-			m_RecommendedItem.SetId(recommended.ID);
-			if (!recommended.IsCollected)
+			if (recommended != null)
 			{
-				m_RecommendedItem.SetReward(recommended.RewardType, recommended.RewardValue);
-				m_RecommendedItem.SetCollectEnabled(recommended.Unlocked);
-				if (recommended.Unlocked && IsResourceFull(AchieveResourceToType(recommended.RewardType)))
+				((Component)m_RecommendedItem).gameObject.SetActive(true);
+				m_RecommendedItem.SetTitle(Lokaki.GetText(int.Parse(recommended.NameTextId)));
+				m_RecommendedItem.SetDescription(Lokaki.GetText(int.Parse(recommended.DescriptionTextId)));
+				m_RecommendedItem.SetQuestGoal(recommended.Goal);
+				m_RecommendedItem.SetQuestProgress(recommended.Progress, recommended.Goal);
+				m_RecommendedItem.SetId(recommended.ID);
+				if (!recommended.IsCollected)
 				{
-					m_RecommendedItem.SetFull();
+					m_RecommendedItem.SetReward(recommended.RewardType, recommended.RewardValue);
+					m_RecommendedItem.SetCollectEnabled(recommended.Unlocked);
+					if (recommended.Unlocked && IsResourceFull(AchieveResourceToType(recommended.RewardType)))
+					{
+						m_RecommendedItem.SetFull();
+					}
 				}
+			}
+			else
+			{
+				SetRecommendedVisible(false);
 			}
 		}
 		for (int i = 0; i < m_ScrollListView.Count; i++)
