@@ -74,8 +74,7 @@ public class AudioManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Stops every source made for this name but keeps it in the lists; a stopped looping source is
-	/// never removed by ClearAudioSources.
+	/// Stops every source made for this name, destroys its object and removes it from the lists.
 	/// </summary>
 	public void StopSound(string sName)
 	{
@@ -86,6 +85,10 @@ public class AudioManager : MonoBehaviour
 				AudioSource audioToStop = createdSoundsSource[i];
 				
 				audioToStop.Stop();
+				Destroy(audioToStop.gameObject);
+				createdSoundsSource.RemoveAt(i);
+				createdSoundsClipsName.RemoveAt(i);
+				i--;
 			}
 			
 		}
