@@ -65,7 +65,14 @@ public class BarInfoItem : UIContainer
 	}
 	public void SetProgressBonusBarVisible(bool bValue)
 	{
-		SetBonusBar(-1, false);
+		if(!bValue)
+		{
+			SetBonusBar(-1, false);
+		}
+		else if(m_barBonusValue != null)
+		{
+			m_barBonusValue.gameObject.SetActive(true);
+		}
 	}
 	public void SetProgressBarValue(float fPercentage, bool bAnimate = true)
 	{
