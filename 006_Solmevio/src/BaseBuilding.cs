@@ -1303,7 +1303,7 @@ public abstract class BaseBuilding : BaseUnity, IJsonObject, IPoolObject, IProgr
         // and the stored m_iUpgradeDuration is ignored.
         if (m_bDefsIsBuildingTaskDurationXml)
         {
-            if (IsFirstUpgrade())
+            if (IsFirstUpgrade() || IsTrash())
             {
                 return m_pBuildingSettings.GetUpgradeTime();
             }
