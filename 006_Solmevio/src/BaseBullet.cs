@@ -183,6 +183,8 @@ public abstract class BaseBullet : BaseMonoBehaviour, IPoolObject
 			// caso o disparo acerte o target, entao define a unity como target, caso contrario, joga para uma posicao aleatoria dentro do splash, com isso o disparo nao fara nenhum dano
 			if(pCanHit)
 			{
+				m_bUsingFinalPosition = false;
+				SetFakeBullet(false);
 				SetTarget(target);
 			}
 			else
