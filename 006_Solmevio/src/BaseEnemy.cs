@@ -445,9 +445,9 @@ public class BaseEnemy : BaseCharacter, IPoolObject, IControllerInputReceiver
 
     public override void SetAnimation(string pName, bool bInvokeOnComplete = false, bool bSmooth = true, bool bRandomTime = false)
     {
-        // Returns at once when the clip is missing, which means the null-clip branch below is
-        // never reached.
-        if (m_bLockAnimation || GetAnimation() == null || !GetAnimation().GetClip(pName)) return;
+        // A missing clip is handled by the null-clip branch below, which still fires the
+        // completion callback when one is requested.
+        if (m_bLockAnimation || GetAnimation() == null) return;
         AnimationClip anim_clip = GetAnimation().GetClip(pName);
         if (anim_clip == null)
         {
