@@ -493,7 +493,7 @@ public abstract class BaseHero : BaseEnemy, IBulletShooter, IProgressObject
         {
             // Half the target's collider radius counts toward range, so an attack starts a little
             // before the centre is reached.
-            if( IsInAttackRange( TargetUnity.GetPosition(), TargetUnity.GetColliderRadius() / 2.0f ) )
+            if( TargetUnity != null && IsInAttackRange( TargetUnity.GetPosition(), TargetUnity.GetColliderRadius() / 2.0f ) )
             {
                 ATTACKAction();
                 return;
