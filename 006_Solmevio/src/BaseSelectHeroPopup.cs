@@ -162,7 +162,7 @@ public abstract class BaseSelectHeroPopup : BeltaroFullPopup
 		// hero is passed again.
 		m_eCurrentHero = HeroType.NOT_DEFINED;
 
-		m_bIsHeroLocked = IsHeroLocked(m_eCurrentHero);
+		m_bIsHeroLocked = false;
 		if (m_spriteHeroChange != null)
 		{
 			m_spriteHeroChange.gameObject.SetActive(false);
@@ -268,7 +268,7 @@ public abstract class BaseSelectHeroPopup : BeltaroFullPopup
 		bool bLocked = false;
 
 		//Posición del heroe en el arreglo de Heroes de este jugador, no está bloqueado
-		for (int i  = 0, f = m_vAvailableHero.Length; i < f; ++i)
+		for (int i  = 0, f = (m_vAvailableHero != null) ? m_vAvailableHero.Length : 0; i < f; ++i)
 		{
 			if (eHero == m_vAvailableHero[i])
 			{
@@ -976,7 +976,7 @@ public abstract class BaseSelectHeroPopup : BeltaroFullPopup
 		{
 			// Only during a TRY_HERO event and only for heroes in that event; pHeroInfo is read
 			// only after that check passes.
-			if (MayShowEventRemaining() && pHeroInfo.IsEventHero())
+			if (MayShowEventRemaining() && pHeroInfo != null && pHeroInfo.IsEventHero())
 			{
 				m_labelHeroEventRemaining.gameObject.SetActive(true);
 				UpdateEventRemaining();
