@@ -638,9 +638,9 @@ public class BaseTower : BaseBuilding, IBulletShooter
             {
                 for(int i = 0; i < m_lOffensiveBehaviour.Count; ++i)
                 {
-                    pBehaviour = m_lOffensiveBehaviour[i];
-                    if(pBehaviour.GetType() == type)
+                    if(m_lOffensiveBehaviour[i].GetType() == type)
                     {
+                        pBehaviour = m_lOffensiveBehaviour[i];
                         m_lOffensiveBehaviour.RemoveAt(i);
                         break;
                     }
@@ -650,16 +650,15 @@ public class BaseTower : BaseBuilding, IBulletShooter
             {
                 for (int i = 0; i < m_lDefensiveBehaviour.Count; ++i)
                 {
-                    pBehaviour = m_lDefensiveBehaviour[i];
-                    if (pBehaviour.GetType() == type)
+                    if (m_lDefensiveBehaviour[i].GetType() == type)
                     {
+                        pBehaviour = m_lDefensiveBehaviour[i];
                         m_lDefensiveBehaviour.RemoveAt(i);
                         break;
                     }
                 }
             }
-            // pBehaviour holds the last item checked, so SetOwner(null) is also called on a
-            // behaviour that did not match but stayed in the list.
+            // pBehaviour holds the removed behaviour, if any, so only it loses its owner.
             if(pBehaviour != null)
             {
                 pBehaviour.SetOwner(null);
