@@ -30,7 +30,8 @@ public class BattleCalculatorBossEvent : BattleCalculatorTotalDestruction
 
         // Level is zero-based, so one is added. Example: 0.5 damage, level index 2, bonus 4,
         // factor 1.5 gives ceil(50*3*4*1.5)=900.
-        int iLevel = GetMainBuilding().GetLevel() + 1;
+        BaseBuilding pMainBuilding = GetMainBuilding();
+        int iLevel = (pMainBuilding != null) ? pMainBuilding.GetLevel() + 1 : 0;
         int iEventBonus = Mathf.CeilToInt(fDamagePercentage * 100 * iLevel * iBonus * fMedalBonus);
 
 
