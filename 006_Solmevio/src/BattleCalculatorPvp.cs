@@ -163,8 +163,8 @@ public class BattleCalculatorPvp : BaseBattleCalculator
             return true;
         }
 
-        // Throws if no main hall was found.
-        if (this.GetMainBuilding().IsDead())
+        // Skipped if no main hall was found.
+        if (this.GetMainBuilding() != null && this.GetMainBuilding().IsDead())
         {
             return true;
         }
