@@ -58,8 +58,8 @@ public class BattleCalculatorTotalDestruction : BaseMissionCalculator
             return true;
         }
 
-        // Throws if the mission has no main hall.
-        if (GetMainBuilding().IsDead())
+        // A mission without a main hall skips this check.
+        if (GetMainBuilding() != null && GetMainBuilding().IsDead())
         {
             return true;
         }
