@@ -42,8 +42,8 @@ public class BattleCalculatorTreasureHunt : BaseMissionCalculator {
                     break;
                 }
             }
-            // Reads gameObject from the pick, so a null pick throws here.
-            Debug.LogWarning("No candidates for Treasure in this Mission! Assigning a random building as treasure: " + treasureBuilding, treasureBuilding.gameObject);
+            // Uses the pick's gameObject as log context when there is a pick.
+            Debug.LogWarning("No candidates for Treasure in this Mission! Assigning a random building as treasure: " + treasureBuilding, treasureBuilding != null ? treasureBuilding.gameObject : null);
         }
         else {
             float[] probabilityTable = GetBuildingsRate(vValidSinglePlayerTreasure);
