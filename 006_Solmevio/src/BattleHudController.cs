@@ -415,6 +415,7 @@ public class BattleHudController : PanelControllerBase, IProfileGUI
         if ((GameModeChanger.IsSinglePlayer() && !GameModeChanger.IsBossEvent()) || TutorialBattle.IsRunningOnFindMatch())
         {
             SetTimerIgnored(true);
+            StartTimer();
         }
 
         if (BattleInspector.GetInstance().IsWarBattle())
@@ -743,7 +744,7 @@ public class BattleHudController : PanelControllerBase, IProfileGUI
         //revisar si es que el numero resultante de la resta es menos que los min trofeos
         if (iPlayerTrophies - iLoseAmount < iMinTrophies)
         {
-            iLoseAmount = iMinTrophies - iPlayerTrophies;
+            iLoseAmount = iPlayerTrophies - iMinTrophies;
         }
 
         SetSugarResults(iWinAmount, iLoseAmount);
@@ -2699,9 +2700,9 @@ public class BattleHudController : PanelControllerBase, IProfileGUI
 
     public Transform GetTutorialHeroTroopItem()
     {
-        if(m_pTroopSelectionHelper != null)
+        if(m_pTroopSelectionHelper != null && m_pTroopSelectionHelper.GetHeroButtonData() != null)
         {
-            return m_pTroopSelectionHelper.GetTutorialFirstTroopButton();
+            return m_pTroopSelectionHelper.GetHeroButtonData().transform;
         }
 
         return null;
