@@ -312,9 +312,14 @@ public class BattleTroopSelectionHelper : MonoBehaviour
     {
         if (m_vTroopItems != null)
         {
-            // Slot zero is null when the first enemy type has no troops, and this line then
-            // throws.
-            return m_vTroopItems[0].transform;
+            // Slots for types with no troops stay null, so the first filled slot is returned.
+            for (int i = 0; i < m_vTroopItems.Length; ++i)
+            {
+                if (m_vTroopItems[i] != null)
+                {
+                    return m_vTroopItems[i].transform;
+                }
+            }
         }
 
         return null;
