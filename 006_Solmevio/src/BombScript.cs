@@ -92,7 +92,7 @@ public class BombScript : BaseMonoBehaviour, IPoolObject
 		// so the horizontal path comes out as final / travelTime * t.
 		velocityX 			=  finalX / (m_travelTime * Mathf.Cos(launchAngle* Mathf.Deg2Rad));
 
-		velocityY 			= (finalY - initialY + 0.5f * m_pGravity * m_travelTime*m_travelTime)/(m_travelTime * Mathf.Sin(launchAngle * Mathf.Deg2Rad));
+		velocityY 			= (finalY + 0.5f * m_pGravity * m_travelTime*m_travelTime)/(m_travelTime * Mathf.Sin(launchAngle * Mathf.Deg2Rad));
 		
 		velocityZ 			= finalZ / (m_travelTime * Mathf.Cos(launchAngle * Mathf.Deg2Rad));
 	}
@@ -151,7 +151,7 @@ public class BombScript : BaseMonoBehaviour, IPoolObject
 			
 			Vector3 vNewPosition = new Vector3();
 			vNewPosition.x = velocityX * m_currentTravelTime 									* 	Mathf.Cos(Mathf.Deg2Rad * launchAngle);
-			vNewPosition.y = initialY + (velocityY * m_currentTravelTime  * Mathf.Sin(Mathf.Deg2Rad * launchAngle) 		- 	0.5f * m_pGravity * m_currentTravelTime * m_currentTravelTime);
+			vNewPosition.y = (velocityY * m_currentTravelTime  * Mathf.Sin(Mathf.Deg2Rad * launchAngle) 		- 	0.5f * m_pGravity * m_currentTravelTime * m_currentTravelTime);
 			vNewPosition.z = velocityZ * m_currentTravelTime 									* 	Mathf.Cos(Mathf.Deg2Rad * launchAngle);
 			
 			// The position moves by the change since the last frame, so the arc is applied
