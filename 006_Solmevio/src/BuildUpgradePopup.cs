@@ -389,10 +389,9 @@ public class BuildUpgradePopup : DorvenexPopupBase {
         if (xBuildingData.HasValue == true) pData = xBuildingData.Value;
         else return;
 
-        // Returns early when current level + 1 exceeds the max, so for a max-level building none
-        // of the screen below is updated. Because of that, the equality branch just after only
-        // runs if the level data and the max-level value disagree.
-        if (GameDataReader.GetBuildingMaxLevel(m_eType) < m_pBuilding.GetLevel() + 1)
+        // Returns early only when the current level exceeds the max; a max-level building
+        // continues into the equality branch just after.
+        if (GameDataReader.GetBuildingMaxLevel(m_eType) < m_pBuilding.GetLevel())
         {
             return;
         }
