@@ -96,8 +96,8 @@ public class BuildingModelTower : BuildingModel
 		else
 		{
 			// Without a target it turns back to the start rotation at a capped number of degrees
-			// per second, scaled by the time scale.
-			qGunRotation = Quaternion.RotateTowards(tGun.rotation, qGunRotation, GetRotationSpeed() * GetTimeScale() * Time.deltaTime);
+			// per second, scaled by the time scale. The local start rotation is taken through the parent.
+			qGunRotation = Quaternion.RotateTowards(tGun.rotation, tGun.parent != null ? tGun.parent.rotation * qGunRotation : qGunRotation, GetRotationSpeed() * GetTimeScale() * Time.deltaTime);
 	}
 
 		tGun.rotation = qGunRotation;
@@ -126,7 +126,7 @@ public class BuildingModelTower : BuildingModel
 		fSpeed /= GetTimeScale();
 
 		AnimatePosition anim = AnimatePosition.Do(GetGun().gameObject, 
-			EZAnimation.ANIM_MODE.By, vPos2, vPos1,
+			EZAnimation.ANIM_MODE.FromTo, vPos1, vPos2,
 			EZAnimation.linear, fSpeed, 0f, null, null); 
 		anim.pingPong = true;
 		anim.pingPongAmount = 1;
