@@ -240,6 +240,7 @@ public class BuildingModelTrap : BuildingModelAnimated
                 m_lParticles[i].Despawn(false);
             }
         }
+        m_lParticles.Clear();
     }
 
     #endregion
@@ -303,8 +304,7 @@ public class BuildingModelTrap : BuildingModelAnimated
     {
         if (VelsaniaAudioList.GetInstance() != null)
         {
-            // The explode sound is played here and again further down when the name is set, so a
-            // set name plays twice.
+            // The explode sound is played once here.
             VelsaniaAudioList.GetInstance().Play(m_sAudioOnExplode);
         }
 
@@ -332,11 +332,6 @@ public class BuildingModelTrap : BuildingModelAnimated
             }
 
             m_lParticles.Remove(pObject); // no need to despawn it later, it's a singleshot
-        }
-
-        if (!string.IsNullOrEmpty(m_sAudioOnExplode))
-        {
-            VelsaniaAudioList.GetInstance().Play(m_sAudioOnExplode);
         }
 
         if (m_eDestroyType == DESTROY_TYPE.Hidden)
@@ -503,7 +498,8 @@ public class BuildingModelTrap : BuildingModelAnimated
         {
             for (int i = 0; i < materials.Length; ++i)
             {
-                materials[i].SetTextureOffset("_MainTex", vOffset);
+                if (materials[i] != null)
+                    materials[i].SetTextureOffset("_MainTex", vOffset);
             }
         }
     }
@@ -525,7 +521,7 @@ public class BuildingModelTrap : BuildingModelAnimated
         {
             Transform[] lights = m_vLight;
             // The materials are cached on first use and indexed like the lights. A null light
-            // leaves a null slot, and SetLightOffset does not check for it.
+            // leaves a null slot, which SetLightOffset skips.
             m_vLightMaterial = new Material[lights.Length];
             for (int i = 0; i < lights.Length; ++i)
             {
