@@ -245,12 +245,24 @@ public class BuildingSettings
     }
     
     /// <summary>
-    /// Only the type and level are copied. Cached values already on this object are kept as they
-    /// are.
+    /// Only the type and level are copied. Cached values already on this object are kept only when
+    /// the type and level stay the same.
     /// </summary>
     public void CopyFrom(BuildingSettings another)
     {
+        bool bChanged = m_eBuildingType != another.m_eBuildingType || m_iTowerLevel != another.m_iTowerLevel;
         m_eBuildingType = another.m_eBuildingType;
         m_iTowerLevel = another.m_iTowerLevel;
+        if (bChanged)
+        {
+            m_iPriceThorium = null;
+            m_iPriceNano = null;
+            m_iSize = null;
+            m_fUpgradeTime = null;
+            m_iRequiredMainHallLevel = null;
+            m_fRequiredUpgradeTime = null;
+            m_iRequiredPriceThorium = null;
+            m_iRequiredPriceNano = null;
+        }
     }
 }
