@@ -148,7 +148,7 @@ public class BuildingsInfoManager {
         }
 
         // A tower is also kept in its own list, and so is a defensor factory, besides its per-type
-        // list. RemoveBuilding removes a building only from the per-type list.
+        // list. RemoveBuilding removes a building from all of these lists.
         switch (pBuilding.GetUnityType())
         {
             case UnityType.Tower:
@@ -177,6 +177,15 @@ public class BuildingsInfoManager {
         if (pBuilding == null)
         {
             return false;
+        }
+
+        if (pBuilding is BaseTower)
+        {
+            m_lTowerList.Remove((BaseTower)pBuilding);
+        }
+        if (pBuilding is DefensorFactory)
+        {
+            m_lDefensorFactory.Remove((DefensorFactory)pBuilding);
         }
 
         EncodedList<BaseBuilding> pList = GetBuildingList(pBuilding.GetBuildingType());
@@ -728,7 +737,7 @@ public class BuildingsInfoManager {
                 }
 
                 iRealResuourceAmount = Mathf.Min(pAllStoreBuildings[iTo].GetResourceCapacity(eResourceType), iLeftResourceAmount);
-                pAllStoreBuildings[iTo].SetResource(iLeftResourceAmount, eResourceType);
+                pAllStoreBuildings[iTo].SetResource(iRealResuourceAmount, eResourceType);
                 iLeftResourceAmount -= iRealResuourceAmount;
             }
             else
@@ -744,7 +753,7 @@ public class BuildingsInfoManager {
 
         // Anything the warehouses could not take, or everything when this resource type has no
         // warehouses, is added back onto the headquarters on top of what was already set.
-        if (iLeftResourceAmount > 0)
+        if (iLeftResourceAmount > 0 && pMainHall != null)
         {
             pMainHall.AddResource(iLeftResourceAmount, eResourceType);
         }
