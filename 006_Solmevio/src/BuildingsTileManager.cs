@@ -613,7 +613,7 @@ public class BuildingsTileManager
             for (int x = -1; x <= 1; x++)
             {
                 tile = GetTileBuilding(point.x + x, point.y + y);
-                if (tile != null)
+                if (tile != null || (x == 0 && y == 0))
                 {
                     // Ignore own fragments, which have same position at the center
                     if (x == 0 && y == 0)
