@@ -158,6 +158,7 @@ public class ChatController
 				&& pItem.GetChatType().Has(pChatType))
 			{
 				m_lChatItem.Remove(pItem);
+				this.RemoveChatItemIndex(pItem.GetChatType());
 			}
 		}
 	}
@@ -298,7 +299,10 @@ public class ChatController
 
 	public void RemoveChatItem(ChatItem pItem)
 	{
-		this.m_lChatItem.Remove (pItem);
+		if(this.m_lChatItem.Remove (pItem))
+		{
+			this.RemoveChatItemIndex(pItem.GetChatType());
+		}
 	}
 
 	/// <summary>
