@@ -34,8 +34,9 @@ public class ChatExtension
 
     public void RequestChatHistory(string sRoomName, int iRoomID, int iLastReadIdx, ChatHistoryReceivedCallback pCallback)
     {
-        // The listener is added on every request and removed only after a response for the
-        // matching room, so repeated requests before a reply can stack listeners.
+        // The listener is removed and added again on every request, so only one is ever
+        // registered; it is removed after a response for the matching room.
+        m_pSmartFox.RemoveEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
         m_pSmartFox.AddEventListener(SFSEvent.EXTENSION_RESPONSE, OnExtensionResponse);
         m_pHistoryReceived = pCallback;
         m_iRequestRoomID = iRoomID;
