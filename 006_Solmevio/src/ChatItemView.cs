@@ -54,6 +54,10 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 
 	private IPool m_pool;
 
+	private InGameChatMessage m_pInviteContent;
+
+	private InGameChatMessage m_pFriendContent;
+
 	protected override void Awake()
 	{
 		base.Awake();
@@ -406,11 +410,11 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 				{
 					// Mentoring is only offered between a "new" player and a "veteran", with the
 					// request type depending on which side the local player is on.
-					if (chatRoleInfo.IsPatent("new") && content.GetChatRole().IsPatent("veteran"))
+					if (chatRoleInfo.IsPatent("new") && content.GetChatRole() != null && content.GetChatRole().IsPatent("veteran"))
 					{
 						list.Add(GFP_RequestTutoring.PushCallback(OnRequestTutoringClick));
 					}
-					else if (chatRoleInfo.IsPatent("veteran") && content.GetChatRole().IsPatent("new"))
+					else if (chatRoleInfo.IsPatent("veteran") && content.GetChatRole() != null && content.GetChatRole().IsPatent("new"))
 					{
 						list.Add(GFP_RequestRecruit.PushCallback(OnRequestRecruitClick));
 					}
@@ -452,6 +456,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		{
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
 			InGameChatMessage content = ((ChatController.ChatItem)base.Data).GetContent();
+			m_pFriendContent = content;
 			WebServiceHandler.GetInstance().AddFriend(content.GetId(), OnFriendRequestResponse);
 			CloseFloatingMenu();
 		}
@@ -475,6 +480,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		{
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
 			InGameChatMessage content = ((ChatController.ChatItem)base.Data).GetContent();
+			m_pInviteContent = content;
 			WebServiceHandler.GetInstance().InviteClanMember(content.GetId(), OnJoinToMyClanRequestResponse);
 			CloseFloatingMenu();
 		}
@@ -550,16 +556,16 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 			}
 			return;
 		}
-		// Reads Data when the response arrives, so a row that was despawned or rebound by then
-		// would show another name.
-		InGameChatMessage content = ((ChatController.ChatItem)base.Data).GetContent();
+		// Uses the message captured when the invite was sent, so a row that was despawned or
+		// rebound by then still shows the invited name.
+		InGameChatMessage content = m_pInviteContent;
 		GenericPopup genericPopup2 = GenericPopup.Spawn();
 		genericPopup2.ShowConfirm(Lokaki.GetText(850), Lokaki.GetText(878).Replace("<Player>", content.GetName()), null);
 	}
 
 	private void OnFriendRequestResponse(int passed, string act, string result, JsonObjectHelper resultJson)
 	{
-		InGameChatMessage content = ((ChatController.ChatItem)base.Data).GetContent();
+		InGameChatMessage content = m_pFriendContent;
 		GenericPopup genericPopup = GenericPopup.Spawn();
 		// Here passed == 0 shows text 1312/1311, the opposite pairing from the clan invite
 		// response above.
