@@ -388,6 +388,7 @@ public class ClanBank : AutoReferenceMonoBehaviour {
 		// is.
 		if (m_iNextWar > 0 && m_iNextDonation <= 0)
 		{
+			StopCoroutine("_UpdateNextWarTimer");
 			StartCoroutine("_UpdateNextWarTimer");
 		}
 		else 
