@@ -219,8 +219,10 @@ public class ClanChatSystemMessagesController
         string sLokaki = string.Empty;
         sLokaki += TagWord(1194.ToString(), PATTERN_MESSAGE_LOKAKI_ID_TAG);
         sLokaki += TagWord(m_sClanEnemyName, PATTERN_CLAN_NAME_TAG);
-        // sLokaki is built here but never passed to SendMessage, so nothing is sent.
+        // sLokaki is built here and then passed to SendMessage.
         sLokaki += TagWord(messageToSend, PATTERN_TIME_TAG);
+
+        SendMessage(sLokaki);
 
         ResetInfos();
     }
