@@ -245,6 +245,7 @@ public class ClanDetailsPopup : BeltaroFullPopup {
 		else {
 			if (m_pEnemyWarIcon != null) {
 				m_pEnemyWarIcon.Despawn();
+				m_pEnemyWarIcon = null;
 			}
 			m_spriteAtWarClanIcon.gameObject.SetActive(false);
 		}
