@@ -207,7 +207,7 @@ public class ClanInfoController
             {
                 return leagueData != null && this.m_iClanFunds >= leagueData.MaxPool && this.MembersAmount >= WebServiceHandler.GetInstance().m_ServerDefs.GetMinWarMembers();
             }
-            return this.m_iClanFunds >= leagueData.MaxPool / WebServiceHandler.GetInstance().m_ServerDefs.GetBlitzEventDonationMult() && this.MembersAmount >= WebServiceHandler.GetInstance().m_ServerDefs.GetMinWarMembers();
+            return leagueData != null && this.m_iClanFunds >= leagueData.MaxPool / WebServiceHandler.GetInstance().m_ServerDefs.GetBlitzEventDonationMult() && this.MembersAmount >= WebServiceHandler.GetInstance().m_ServerDefs.GetMinWarMembers();
         }
     }
 
@@ -345,10 +345,21 @@ public class ClanInfoController
     /// <summary>
     /// Handles the clan info reply: copies the clan fields, sets permissions from the player's
     /// role, updates the menu and notifications, then asks for the league ranking. It is called on
-    /// failure too, because the callback is passed to the server without a check on passed.
+    /// failure too, because the callback is passed to the server without a check on passed. On
+    /// failure it only calls the caller back and keeps the previous clan fields.
     /// </summary>
     private void OnGetClanInfoFinish(int passed, string act, string result, JsonObjectHelper resultJson)
     {
+        if (passed == 0)
+        {
+            if (m_delOnGetClanInfoFinish != null)
+            {
+                m_delOnGetClanInfoFinish(passed, act, result, resultJson);
+                m_delOnGetClanInfoFinish = null;
+            }
+
+            return;
+        }
         // Set before parsing, so IsInitialized is true even when the reply is missing fields.
         m_bInitialized = true;
         JsonObjectHelper helper = new JsonObjectHelper(result);
