@@ -174,6 +174,7 @@ public class ClanJoinListPopup : BeltaroFullPopup
 			if(m_pLoadingItem != null)
 			{
 				m_scrollClanList.RemoveItem(m_scrollClanList.Count - 1, true);
+				m_pLoadingItem = null;
 			}
 			return;
 		}
@@ -230,11 +231,11 @@ public class ClanJoinListPopup : BeltaroFullPopup
 	{
 		Log("GetClanInfo" );
 
-		// The request starts from the current row count, not m_iOffSet, so the loading row must
-		// already be removed or added as expected; m_iOffSet is only logged.
+		// The request starts from the current row count, not m_iOffSet, excluding any loading
+		// row; m_iOffSet is only logged.
 		m_iOffSet += OFFSET_STEP;
 		Log("REQUESTING From:" + (m_iOffSet - OFFSET_STEP) + " To:" + m_iOffSet);
-		WebServiceHandler.GetInstance ().RequestClanJoinList (m_scrollClanList.Count, OFFSET_STEP, OnGetClanJoinListResponse);
+		WebServiceHandler.GetInstance ().RequestClanJoinList (m_scrollClanList.Count - (m_pLoadingItem != null ? 1 : 0), OFFSET_STEP, OnGetClanJoinListResponse);
 		Log ("Setting Clan OffSet:" + m_iOffSet);
 	}
 
@@ -295,7 +296,7 @@ public class ClanJoinListPopup : BeltaroFullPopup
             }
 			else if(m_bSearch == true)
 			{
-				pItem.SetClanRanking(m_scrollClanList.Count + 1);
+				pItem.SetClanRanking(m_scrollClanList.Count);
 			}
 		}
 
@@ -320,6 +321,7 @@ public class ClanJoinListPopup : BeltaroFullPopup
 			// The loading row is despawned on its own first; it may also still be in the scroll
 			// list.
 			m_pClanItemPool.Despawn(m_pLoadingItem.gameObject);
+			m_pLoadingItem = null;
 		}
 
 		for(int i = 0; i < m_scrollClanList.Count; i++)
