@@ -296,7 +296,7 @@ public class ClanManagement : MonoBehaviour
             // Update player thorium balance
             Player.GetInstance().GetData().SetThorium(int.Parse(hashTable["gold"].ToString()));
             // Update player clan id
-            Player.GetInstance().GetData().SetClanId(resultJson.GetInt("clan_id"));
+            Player.GetInstance().GetData().SetClanId(int.Parse(hashTable["clan_id"].ToString()));
             
             // Update clancomponent and menu
             if (m_pMenuReference != null)
