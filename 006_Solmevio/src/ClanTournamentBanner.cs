@@ -101,7 +101,7 @@ public class ClanTournamentBanner : MonoBehaviour
 		}
 		else
 		{
-			m_lblTournamentLeftTime.text	= string.Empty;
+			m_lblTournamentLeftTime.Text	= string.Empty;
 		}
 	}
 	private void UpdateTournamentLeftTime()

@@ -169,7 +169,7 @@ public class ClanWarProgress : MonoBehaviour
             }
             else
             {
-                m_lblWarEndTime.text = string.Empty;
+                m_lblWarEndTime.Text = string.Empty;
                 m_gWarEndClock.SetActive( false );
             }
         }

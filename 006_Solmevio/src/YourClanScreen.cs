@@ -455,7 +455,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		m_lblClanWarTarget.Text = string.Empty;
 		m_lblClanLeaderValue.Text = string.Empty;
 		m_lblWarVictoriesValue.Text = string.Empty;
-		m_lblSugarValue.text = string.Empty;
+		m_lblSugarValue.Text = string.Empty;
 		m_btnManageClan.gameObject.SetActive(false);
 		m_btnWarRequests.gameObject.SetActive(false);
 		m_spriteClanWarTargetIcon.gameObject.SetActive(false);
@@ -683,7 +683,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		m_lblClanWarTarget.Text = string.Empty;
 		m_lblClanLeaderValue.Text = string.Empty;
 		m_lblWarVictoriesValue.Text = string.Empty;
-		m_lblSugarValue.text = string.Empty;
+		m_lblSugarValue.Text = string.Empty;
 		m_scrollMembersInfo.ClearList(bDestroyObjects: false);
 		m_btnManageClan.gameObject.SetActive(false);
 		m_btnWarRequests.gameObject.SetActive(false);
