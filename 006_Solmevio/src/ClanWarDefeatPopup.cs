@@ -95,14 +95,14 @@ public class ClanWarDefeatPopup : SummaryPopup
 
     public void SetWinnerClanIcon(Texture2D pTex)
     {
-        if(m_pWinnerClanIcon != null)
+        if(m_pWinnerClanIcon != null && pTex == null)
         {
-            // Any icon already present is despawned first, so there is never more than one winner
-            // icon at a time.
+            // Any icon already present is despawned when no texture is given, so there is never
+            // more than one winner icon at a time.
             m_pWinnerClanIcon.Despawn();
+            m_pWinnerClanIcon = null;
         }
-        // Only sets the texture when an icon reference is still held, and that reference was
-        // despawned just above.
+        // Only sets the texture when an icon reference is held; that icon is kept and reused.
         if(pTex != null && m_pWinnerClanIcon != null)
         {
             m_pWinnerClanIcon.SetTexture(pTex);
