@@ -168,6 +168,7 @@ public class ClanWarLeagueSearchItem : UIListItemContainer, IPoolObject
         if (this.m_pClanIcon != null)
         {
             this.m_pClanIcon.Despawn();
+            this.m_pClanIcon = null;
         }
     }
 
@@ -211,6 +212,7 @@ public class ClanWarLeagueSearchItem : UIListItemContainer, IPoolObject
             if (this.m_pClanIcon != null)
             {
                 this.m_pClanIcon.Despawn();
+                this.m_pClanIcon = null;
             }
             ClanIcon newComponent = ClanIconFactory.GetInstance().SpawnClanIcon(1, sPath);
             if (newComponent != null)
