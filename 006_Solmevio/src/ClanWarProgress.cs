@@ -190,7 +190,7 @@ public class ClanWarProgress : MonoBehaviour
 
         // The bar holds the player's share of the combined total; for example 300 against 100
         // gives 0.75.
-        m_pWarProgressBar.Value = (float)m_iPlayerWarSugarAmount / (float)iWarTotalSugar;
+        m_pWarProgressBar.Value = iWarTotalSugar > 0 ? (float)m_iPlayerWarSugarAmount / (float)iWarTotalSugar : 0.5f;
 
         Vector3 vPos = m_imgWarProgressDivider.transform.localPosition;
         // The divider's x is measured from the bar's centre. With a width of 200 and a value of
