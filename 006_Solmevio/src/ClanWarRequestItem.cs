@@ -55,6 +55,7 @@ public class ClanWarRequestItem : UIListItemContainer
 		// previous request's state.
 		m_spriteSelector.gameObject.SetActive( false );
 		m_lblWaitingInfo.gameObject.SetActive( false );
+		m_btnAccept.gameObject.SetActive( true );
 	}
 	public int GetClanId()
 	{
