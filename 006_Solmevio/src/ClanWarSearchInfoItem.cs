@@ -38,6 +38,7 @@ public class ClanWarSearchInfoItem : UIListItemContainer, IPoolObject
 	
 	public void OnDespawn()
     {
+		m_delOnEnable=null;
     }
 
 	public void OnDespawnIn(float fTime)
