@@ -71,6 +71,7 @@ public class ClanWarSearchPopup : BeltaroFullPopup
 	{
 		base.OnWake();
 		m_iOffSet=0;
+		m_bSearch=false;
 		GetClanInfo();	
 		// Set after the first request is sent; nothing in this class reads it back.
 		m_bLoadedSprites=true;
@@ -292,9 +293,9 @@ public class ClanWarSearchPopup : BeltaroFullPopup
 		m_iOffSet+=OFFSET_STEP;
 		
 		Log("REQUESTING From:"+(m_iOffSet-OFFSET_STEP)+" To:"+m_iOffSet+" iSugar:"+m_iClanSugarvalue);
-		// The server offset is the current row count, not m_iOffSet; m_iOffSet only picks the
-		// stripe colour.
-		WebServiceHandler.GetInstance().RequestClanWarList(m_iClanSugarvalue,m_scrollClanList.Count,OFFSET_STEP,OnGetClanWarInfoResponse);
+		// The server offset is the current count of clan rows, leaving out the loading row, not
+		// m_iOffSet; m_iOffSet only picks the stripe colour.
+		WebServiceHandler.GetInstance().RequestClanWarList(m_iClanSugarvalue,m_scrollClanList.Count-(m_pLoadingItem!=null?1:0),OFFSET_STEP,OnGetClanWarInfoResponse);
 		
 		Log("Setting Clan OffSet:"+m_iOffSet);
 
@@ -305,6 +306,7 @@ public class ClanWarSearchPopup : BeltaroFullPopup
 		if(m_pLoadingItem!=null)
 		{
 			m_pClanItemPool.Despawn(m_pLoadingItem.gameObject);
+			m_pLoadingItem=null;
 		}
 		
 		// Rows are despawned one by one before ClearList(true), so the scroll list does not
