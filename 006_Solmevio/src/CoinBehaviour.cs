@@ -104,9 +104,8 @@ public class CoinBehaviour : MonoBehaviour, IPoolObject
 	{
 		VelsaniaAudioList.GetInstance().Play("GettingThorium", 0.0f, null);
 	
-		// The currency paid is a random value from 5 to 14; the maximum of Range for ints is
-		// excluded.
-		int iValue = UnityEngine.Random.Range(5, 15);
+		// The currency paid is the value given to the coin in Initialize.
+		int iValue = m_iCoinValue;
 		Player.EarnThorium(iValue);
 
 		CancelInvoke("OnFinish");
