@@ -146,7 +146,7 @@ public class CollectResourceBalloon : BaseSceneIcon
                 // 객체가 카메라 가까이에 있으니까 강제시킨다.(NGUI보다 인게임이 가까이 있으니까 혼선)
                 m_fPosZ = UIPanelManager.instance.transform.position.z + 20.0f;
             }
-            return m_fPosZ.Value;
+            return m_fPosZ ?? 0.0f;
         }
         return 0.0f;
     }
