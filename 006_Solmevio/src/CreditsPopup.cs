@@ -107,6 +107,11 @@ public class CreditsPopup : BeltaroFullPopup
 						// searching, so each entry line must start exactly with ";_POSITION="
 						// right after the previous newline.
 						num = num2 + ";_POSITION=".Length + 1;
+						if (num > text.Length)
+						{
+							num = text.Length;
+							break;
+						}
 						num2 = text.IndexOf(";_TEXT=", num);
 						if (num2 == -1)
 						{
