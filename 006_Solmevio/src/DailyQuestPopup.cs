@@ -157,7 +157,7 @@ public class DailyQuestPopup : DorvenexPopupBase {
             }
 
             // #2
-            if( (vQuestData.Length > 1) && (m_scrollQuests != null) ) {
+            if( (vQuestData.Length > 0) && (m_scrollQuests != null) ) {
                 for(int i = 1; i < vQuestData.Length; ++i) {
                     if(vQuestData[i] != null) {
 
@@ -227,14 +227,14 @@ public class DailyQuestPopup : DorvenexPopupBase {
     }
 
     /// <summary>
-    /// Entries are not null-checked here, so every slot must hold a view.
+    /// Empty slots are skipped.
     /// </summary>
     public QuestDataView GetQuestDataViewById(int iQuestId) {
         QuestDataView pQuestDataView = null;
 
         if(m_vQuestDataViews != null) {
             for(int i = 0; i < m_vQuestDataViews.Length; ++i) {
-                if( (m_vQuestDataViews[i].GetQuestData() != null) &&  (m_vQuestDataViews[i].GetQuestData().GetQuestId() == iQuestId) ) {
+                if( (m_vQuestDataViews[i] != null) && (m_vQuestDataViews[i].GetQuestData() != null) &&  (m_vQuestDataViews[i].GetQuestData().GetQuestId() == iQuestId) ) {
                     pQuestDataView = m_vQuestDataViews[i];
                     break;
                 }
