@@ -14,8 +14,7 @@ public class DefensorFactory : NanoBotsFactory , IDonationCamp
     }
 
     /// <summary>
-    /// Every unit this factory has spawned; it only grows here and is compared with the latest
-    /// spawn to count deaths for analytics.
+    /// Every unit this factory has spawned; it only grows here and gates the death analytics.
     /// </summary>
     private readonly ArmyData m_pArmyDataUsed = new ArmyData();
     /// <summary>
@@ -583,7 +582,7 @@ public class DefensorFactory : NanoBotsFactory , IDonationCamp
 
                 EnemyType eEnemyType = pArmyInfo.m_eUnitType;
 
-                int iAliveCount = GetSpawnedArmyData().GetAmountByType(eEnemyType);
+                int iAliveCount = m_pArmyDataAlive.GetAmountByType(eEnemyType);
 
                 // Example: 6 spawned and 2 still counted leaves 4 deaths reported.
                 int iDeaths = pArmyInfo.m_iCount - iAliveCount;
