@@ -38,6 +38,7 @@ namespace Dorvenex.GUI.Leaderboards
 			if(m_pClanIcon != null)
 			{
 				m_pClanIcon.Despawn();
+				m_pClanIcon = null;
 			}
 		}
 		
