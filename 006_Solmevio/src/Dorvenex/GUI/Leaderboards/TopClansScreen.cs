@@ -161,6 +161,7 @@ namespace Dorvenex.GUI.Leaderboards
 		{
 			if(passed==0)
 			{
+				m_bAddTop = false;
 				m_btnSearch.SetControlState(UIButton.CONTROL_STATE.NORMAL);
 				m_btnFindMe.blockInput = false;
 				return;
@@ -234,6 +235,7 @@ namespace Dorvenex.GUI.Leaderboards
 		{
 			if(passed == 0)
 			{
+				OnFinishAddList();
 				return;
 			}
 			
@@ -356,11 +358,11 @@ namespace Dorvenex.GUI.Leaderboards
 		/// </summary>
 		IEnumerator _AddTop()
 		{
+			m_bAddTop = false;
 			// A negative top offset means rank 1 is already loaded.
 			if(m_iOffSetTop < 0)
 				yield break;
 			
-			m_bAddTop = false;
 			yield return null;
 			
 			// Moves the scroll away from the very top so the new first row is not in view at once
