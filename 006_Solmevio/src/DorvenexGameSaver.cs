@@ -157,7 +157,7 @@ public abstract class DorvenexGameSaver : GameSaver
     /// </summary>
     protected static int GetPlayerId()
     {
-        if (Player.HasInstance())
+        if (Player.HasInstance() && Player.GetInstance().GetData() != null)
         {
             return Player.GetInstance().GetData().GetId();
         }
