@@ -48,16 +48,19 @@ public class DorvenexResourcesPopup : DorvenexPopupBase {
     }
 
     /// <summary>
-    /// Unsubscribes the handlers added on wake so a sleeping popup gets no updates. Unlike wake,
-    /// this has no null check on the player data.
+    /// Unsubscribes the handlers added on wake so a sleeping popup gets no updates. Like wake,
+    /// this does nothing when there is no player data.
     /// </summary>
     protected override void OnSleep() {
         base.OnSleep();
 
         // Unsubscribe resource change
-        Player.GetInstance().GetData().RemoveThoriumChangeDel(OnChangeThorium);
-        Player.GetInstance().GetData().RemoveNanoChangeDel(OnChangeNano);
-        Player.GetInstance().GetData().RemoveCashChangeDel(OnChangeCash);
+        PlayerInfo pInfo = Player.GetInstance().GetData();
+        if(pInfo != null) {
+            pInfo.RemoveThoriumChangeDel(OnChangeThorium);
+            pInfo.RemoveNanoChangeDel(OnChangeNano);
+            pInfo.RemoveCashChangeDel(OnChangeCash);
+        }
     }
 
     protected void SetThoriumAmount(int iAmount, bool bAnimate = false) {
