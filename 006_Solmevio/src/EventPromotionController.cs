@@ -229,7 +229,7 @@ public class EventPromotionController : SingletonComponent<EventPromotionControl
 
     protected void OnGameRestart(RenrenorTriggerEvent pEvent)
     {
-        OnlineRewardController.SetEnabled(false);
+        EventPromotionController.SetEnabled(false);
     }
 }
 
