@@ -48,8 +48,8 @@ public class FSM_ExplodeAction : FSM_BaseAction
         if(m_pExplodeAttackComplonent != null)
             m_vEnemiesAround = m_pExplodeAttackComplonent.GetEnemiesAroundForced().ToArray();
 
-        // A negative delay schedules nothing; a zero delay is handled frame by frame in OnUpdate.
-        if (m_fDelay < 0)
+        // A zero or negative delay schedules nothing; it is handled frame by frame in OnUpdate.
+        if (m_fDelay <= 0)
         {
         }
         else
