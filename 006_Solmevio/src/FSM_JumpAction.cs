@@ -147,7 +147,7 @@ public class FSM_JumpAction : FSM_BaseAction
     }
     public void DoBlink()
     {
-        m_pOwner.StartCoroutine(_DoBlink());
+        m_pBlinkRoutine = m_pOwner.StartCoroutine(_DoBlink());
     }
     private IEnumerator _DoBlink()
     {		
@@ -158,6 +158,7 @@ public class FSM_JumpAction : FSM_BaseAction
         Vector3 pOffset = new Vector3(0,4,0);
         Vector3 pStart  =  m_pOwner.GetTransform().position + pOffset;
         GameObject pBlinkFx = GetBlinkParticle(pStart);
+        m_pBlinkFx = pBlinkFx;
         ParticleSystem pPartSys = pBlinkFx.GetComponentInChildren<ParticleSystem>();
         yield return new WaitForSeconds(0.1f);
         GetOwner().SetUnityRender(false);	
@@ -171,7 +172,9 @@ public class FSM_JumpAction : FSM_BaseAction
         GetOwner().GetTransform().position = m_vFinishPosition;
         yield return null;
         GetBlinkPool().Despawn(pBlinkFx);
+        m_pBlinkFx = null;
         GetBlinkPool().Despawn(pBlinkFx2,0.3f);	   
+        m_pBlinkRoutine = null;
         Finish();
         AddDebug("==> Finish Blink");
     }
@@ -200,6 +203,18 @@ public class FSM_JumpAction : FSM_BaseAction
     }
     public override void OnCancel ()
     {
+        if(m_pBlinkRoutine != null)
+        {
+            m_pOwner.StopCoroutine(m_pBlinkRoutine);
+            m_pBlinkRoutine = null;
+            GetOwner().SetUnityRender(true);
+            if(m_pBlinkFx != null)
+            {
+                iTween.Stop(m_pBlinkFx);
+                GetBlinkPool().Despawn(m_pBlinkFx);
+                m_pBlinkFx = null;
+            }
+        }
         base.OnCancel ();
         m_pOwner.SetAnimation(GetOwner().GetIdleAnim(),false,true,false);
     }
@@ -226,4 +241,5 @@ public class FSM_JumpAction : FSM_BaseAction
     public float m_fHalfJumpTime;
     bool m_bUseBlink;
     GameObject m_pBlinkFx;
+    Coroutine m_pBlinkRoutine;
 }

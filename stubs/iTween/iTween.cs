@@ -1,5 +1,5 @@
 // Stand-in for the iTween animation library (`iTween`: Hash, ValueTo, MoveTo, ScaleTo, RotateAdd, FadeTo,
-// EaseType). Each call adds an iTween component to the target GameObject; its Update moves the value
+// Stop, EaseType). Each call adds an iTween component to the target GameObject; its Update moves the value
 // over the engine loop's time (after the optional delay) with the chosen easing, sends "onupdate" with
 // the current value, and at the end sends "oncomplete" and removes itself.
 using System;
@@ -57,6 +57,15 @@ public class iTween : MonoBehaviour
 	public static void FadeTo(GameObject target, float alpha, float time)
 	{
 		Launch(target, Hash("alpha", alpha, "time", time), TweenType.Fade);
+	}
+
+	/// <summary>Stops every tween running on the target, leaving its values where they are.</summary>
+	public static void Stop(GameObject target)
+	{
+		foreach (iTween pTween in target.GetComponents<iTween>())
+		{
+			Destroy(pTween);
+		}
 	}
 
 	#endregion
