@@ -457,9 +457,9 @@ public class FindMatchPopup : HeroesSkinPopup
 			m_eCurrentSection = MENU_SECTION.None;
 			CheckChangeButtons();
 			// The model stays hidden until AfterWake turns it on and plays its intro animation.
-			m_pHeroInstance.SetActive(false);
 			if (m_pHeroInstance != null)
 			{
+				m_pHeroInstance.SetActive(false);
 				m_pHeroInstance.transform.localEulerAngles = new Vector3(0f, 180f, 0f);
 				RollBackColor();
 			}
@@ -527,12 +527,6 @@ public class FindMatchPopup : HeroesSkinPopup
 		base.OnSleep();
 		if (m_iPlayerToLoad != -2)
 		{
-			if (m_iPlayerToLoad == -42)
-			{
-				while (true)
-				{
-				}
-			}
 			GameModeChanger.GetInstance().MatchMaking(m_iPlayerToLoad, true, m_bIsRevenge);
 		}
 		ClearEnemyList();
@@ -1100,9 +1094,9 @@ public class FindMatchPopup : HeroesSkinPopup
 			}
 			AvailableSkin currentHeroSkin = SingletonClass<UnitsSkinManager>.GetInstance().GetCurrentHeroSkin(m_eCurrentHeroSinglePlayer);
 			Texture2D textureForHeroPortrait = DorvenexUtility.GetTextureForHeroPortrait(m_eCurrentHeroSinglePlayer, currentHeroSkin, flag, false, true);
-			m_pHeroIconSprite.SetTexture(textureForHeroPortrait);
 			if (m_pHeroIconSprite != null)
 			{
+				m_pHeroIconSprite.SetTexture(textureForHeroPortrait);
 				m_pHeroIcon = m_pHeroIconSprite.gameObject;
 				Transform transform = m_pHeroIconSprite.transform;
 				transform.parent = m_tHeroImageParent;
