@@ -33,6 +33,11 @@ public class FindMatchSkillIcon : MonoBehaviour
         Clear();
     }
 
+    private void OnDestroy()
+    {
+        OnDestroyed();
+    }
+
     //--------------------------------------
     // ACTIONS
     //--------------------------------------   
@@ -142,12 +147,12 @@ public class FindMatchSkillIcon : MonoBehaviour
 
         if (m_pSkillIcon != null)
         {           
-            AnimateScale.Do(m_pSkillIcon.gameObject, EZAnimation.ANIM_MODE.To, Vector3.zero, Vector3.one, EZAnimation.expOut, fTime, 0.0f);
+            AnimateScale.Do(m_pSkillIcon.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.zero, Vector3.one, EZAnimation.expOut, fTime, 0.0f);
         }
 
         if (m_imgBackground != null)
         {
-            AnimateScale.Do(m_imgBackground.gameObject, EZAnimation.ANIM_MODE.To, Vector3.zero, Vector3.one, EZAnimation.expOut, 0.5f, 0.0f);
+            AnimateScale.Do(m_imgBackground.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.zero, Vector3.one, EZAnimation.expOut, 0.5f, 0.0f);
         }
     }
 }
