@@ -166,8 +166,8 @@ public class FriendsManager
     {
         foreach (int key in m_vFriendsList.Keys)
         {
-            // Entries added from the server response are Hashtables, not JsonObjectHelper, so this
-            // cast matches only those added through AddFriend as JsonObjectHelper.
+            // Entries added from the server response are JsonObjectHelper, so this cast matches
+            // them and those added through AddFriend as JsonObjectHelper.
             JsonObjectHelper jsonObject = m_vFriendsList[key] as JsonObjectHelper;
 
             if (jsonObject != null && jsonObject.GetString("fb_id") == iFacebookId)
@@ -213,7 +213,7 @@ public class FriendsManager
                         
                         if (!m_vFriendsList.ContainsKey(jsonObject.GetInt("id", -1)))
                         {
-                            m_vFriendsList.Add(jsonObject.GetInt("id", -1), obj);
+                            m_vFriendsList.Add(jsonObject.GetInt("id", -1), jsonObject);
                         }
                     }
                 }
