@@ -133,11 +133,13 @@ public class GCLoginManager
     }
     else if (sUniqueIdentifier == GetGameCenterId() && sPlayerId == Player.GetInstance().GetData().GetId().ToString())
     {
+      LoadingScreen.CloseLoading();
       this.OnFinishFlowWithSuccess();
     }
     else
     {
       this.ShowErrorPopup("Not sure what happened..");
+      LoadingScreen.CloseLoading();
     }
 
     this.Log("OnLoginSuccess Finish");
@@ -162,6 +164,7 @@ public class GCLoginManager
       return;
     }
 
+    LoadingScreen.CloseLoading();
     this.OnFinishFlow(false);
 
     this.Log("OnLoginFail Finish");
