@@ -57,6 +57,7 @@ public class GUIMaterialManager:MonoBehaviour
         if (bForce)
         {
             DeletePrefabInstance();
+            m_pPrefabInstance = null;
         }
         
         if (m_pPrefabInstance == null)
