@@ -180,7 +180,7 @@ public class GameDataDownloader
 		int.TryParse(GameDataReader.GetServerDefsValue("MaxPausedTime"), out maxGamePauseSeconds);
 		
 		fStoleableOilPercentage					= GameDataReader.GetServerDefsValue("StealablePercentOil").ToFloat(fStoleableOilPercentage);
-		fStoleableThoriumPercentage				= GameDataReader.GetServerDefsValue("StealablePercentOil").ToFloat(fStoleableThoriumPercentage);
+		fStoleableThoriumPercentage				= GameDataReader.GetServerDefsValue("StealablePercentThorium").ToFloat(fStoleableThoriumPercentage);
 		int[] maxStealableOil					= ParseIntArray(GameDataReader.GetServerDefsValue("MaxStealableOil"));	
 		int[] maxStealableThorium				= ParseIntArray(GameDataReader.GetServerDefsValue("MaxStealableThorium"));
 		Defs.BUILDINGS_STEAL_PERCENT_OIL		= fStoleableOilPercentage;
