@@ -86,7 +86,7 @@ public class GameDataDownloaderClass
 	/// <summary>
 	/// Server callback for one RequestConfigFile call. The response names its file, so matching
 	/// goes by m_sFullFileName and not by the order of the requests. When passed is not 1 no entry
-	/// is marked complete, and ProcessDownload2 keeps waiting on that file.
+	/// is marked complete; the request's own callback in PrepareDataLoad2 marks that file failed.
 	/// </summary>
 	public void OnDataDownloadResponse(int passed, string act, string result, JsonObjectHelper resultJson)
 	{
@@ -251,7 +251,7 @@ public class GameDataDownloaderClass
 
 
 	/// <summary>
-	/// Polls once per frame until every file in the list has m_bDownloadCompleted set. The scan
+	/// Polls once per frame until every file in the list has m_bDownloadCompleted or m_bDownloadFailed set. The scan
 	/// stops at the first file that is not done, so m_iDownloadProgress counts leading completed
 	/// files, not all completed ones. With an empty list it finishes on the first check. A null
 	/// list throws.
@@ -266,7 +266,7 @@ public class GameDataDownloaderClass
 			bAllFilesDone		= false;
 			for (int i=0;i<vXmlsToDownload.Count;++i)
 			{
-				if (vXmlsToDownload[i].m_bDownloadCompleted)
+				if (vXmlsToDownload[i].m_bDownloadCompleted || vXmlsToDownload[i].m_bDownloadFailed)
 				{
 					m_iDownloadProgress++;
 				}
@@ -360,8 +360,14 @@ public class GameDataDownloaderClass
 			DynamicFile df = m_pDynamicFile[i];
 			if (df.m_bLoaded == false || df.m_bSaved == false || df.LoadedType == DynamicFile.LoadType.Binary)
 			{
+				df.m_bDownloadFailed = false;
 				vXmlsToDownload.Add(df);
-				WebServiceHandler.GetInstance().RequestConfigFile(df.m_sFullFileName, OnDataDownloadResponse);
+				WebServiceHandler.GetInstance().RequestConfigFile(df.m_sFullFileName, (passed, act, result, resultJson) =>
+				{
+					OnDataDownloadResponse(passed, act, result, resultJson);
+					if (passed != 1)
+						df.m_bDownloadFailed = true;
+				});
 			}
 		}
 
@@ -516,6 +522,7 @@ public class DynamicFile
 	bool								m_bLoadFromBynary	= false;
 
 	public bool							m_bDownloadCompleted= false;
+	public bool							m_bDownloadFailed	= false;
 
 	public DynamicFile(GameDataDownloader.FILES eDlFile, bool bUseServerFiles)
 	{
