@@ -98,8 +98,11 @@ public class GameEventsManager : SingletonClass<GameEventsManager>
                 }
             }
 
-			// Only the fields for the parsed type are set; values left by an earlier event of
-			// another type are not cleared.
+			// Values left by an earlier event are cleared, then only the fields for the parsed type are set.
+			m_fBattleExpMult = 1f;
+			m_vCoffeHeroes = null;
+			m_vEventHeroes = null;
+			m_fFreeHeroExpBoost = 0F;
 			switch( parsedEvent ) 
 			{
 			// A missing "mult" stores -1, which GetXpEventMultiplier treats as 1.
@@ -414,7 +417,7 @@ public class GameEventsManager : SingletonClass<GameEventsManager>
                 //set boost factor to hero
                 if (this.m_fFreeHeroExpBoost > 1F)
                 {
-                    // The boost lasts for the event's remaining time.
+                    // The boost lasts for the event's remaining time, in ticks as SetBoostFactor takes it.
                     long remainingSeconds = this.CurrentEventRemainingTime();
                     newHero.SetBoostFactor(this.m_fFreeHeroExpBoost, remainingSeconds);
                 }
