@@ -797,11 +797,12 @@ public class GameModeChanger : MonoBehaviour
 					// The welcome screen is requested once per session.
 					if ( iCurrentSession != iLatestSession )
 					{
-						// The coroutine waits on this flag. It is cleared only on success, so a
-						// failed request keeps the loop waiting.
+						// The coroutine waits on this flag. It is cleared when the response arrives,
+						// whatever the result.
 						bool bIsRequesting = true;
 						WebServiceHandler.GetInstance().RequestWhatsNew( new WebServiceScript.ResultHandler( delegate( int passed, string act, string result, JsonObjectHelper resultJson)
 						{
+							bIsRequesting = false;
 							if( passed == 1 )
 							{
 								bIsRequesting = false;
@@ -1887,6 +1888,9 @@ public class GameModeChanger : MonoBehaviour
 				// Its clan war match
 				if ( iClanId > 0 && iClanId == ClanInfoController.Instance.ClanWarTargetId )
 				{
+					if ( UIPopupManager.GetPopup<SceneChangingPopup>( false )!= null )
+						UIPopupManager.GetPopup<SceneChangingPopup>( false ).Close();
+					m_iAttacklogID = -1;
 					GenericPopup generic = GenericPopup.Spawn();
 					string sText = Lokaki.GetText( "Attack_Label_Error_OpponentInWar" );
 					string sNext = Lokaki.GetText( "GlobalLabel_OK" );
