@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Singleton pop-up that reuses a fixed pool of buttons found under the container at wake; it never
-/// grows the pool, so a list longer than the pool fails.
+/// Singleton pop-up that reuses a pool of buttons found under the container at wake; it grows the
+/// pool from the reference button when a list is longer than the pool.
 /// </summary>
 public class GenericFloatingPopup : SingletonComponent<GenericFloatingPopup>
 {
@@ -125,11 +125,12 @@ public class GenericFloatingPopup : SingletonComponent<GenericFloatingPopup>
         // The title is added to the container before the buttons so it sits first in the layout.
         SetTitle(sTitle);
 
-        // Button i uses pool slot i, so the list must be no longer than the pool or the index goes
-        // out of range.
+        // Button i uses pool slot i; the pool is grown when the list is longer than it.
         for (int i = 0; i < pBtnListConfig.Count; ++i)
         {
             GenericFloatingPopupButton pItemAux = pBtnListConfig[i];
+            if (i >= m_UIBtnPool.Count)
+                m_UIBtnPool.Add(CreateBtn().gameObject);
             UIButton pUIButtonAux = m_UIBtnPool[i].GetComponent<UIButton>();
             if (pUIButtonAux != null)
             {
