@@ -294,7 +294,7 @@ public class GenericPlayerActionPopup : DorvenexPopupBase
                 Vector3 vPosition = m_tContent.localPosition;
                 // Keeps the bottom edge of the background within 160 units of the centre. For
                 // example, y = -100 with a height of 200 gives 200, so y moves up by 40 to -60.
-                float fNewY = (Mathf.Abs(vPosition.y) + vContainerSize.y * 0.5f);
+                float fNewY = (-vPosition.y + vContainerSize.y * 0.5f);
 
                 if (fNewY > 160)
                 {
