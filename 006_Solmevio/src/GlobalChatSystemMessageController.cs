@@ -120,6 +120,7 @@ public class GlobalChatSystemMessageController
             {
                 string lokakiText = Lokaki.GetText(Convert.ToInt32(lokakiIdString));
                 MatchCollection tags = ExtractTagsFromLakakiText(lokakiText);
+                sDecodedMessage = lokakiText;
                 if (tags != null)
                 {
                     List<string> tagForPattern = new List<string>();
