@@ -40,7 +40,7 @@ public class GraphicsTest : MonoBehaviour {
 	{
 		Application.targetFrameRate = 60;
 		
-		if (ChangeList == null) 
+		if (ChangeList == null || ChangeList.Length == 0) 
 		{
 			StoreChangers();
 		}
@@ -171,7 +171,7 @@ public class GraphicsTest : MonoBehaviour {
 					goObj.transform.position = thisObject.transform.position;
 					// The cube is parented to the original's parent, so it follows the same
 					// hierarchy while the original is inactive.
-					goObj.transform.parent = thisObject.transform.parent.transform;
+					goObj.transform.parent = thisObject.transform.parent;
 				}
 			}	
 		}
@@ -267,9 +267,9 @@ public class GraphicsTest : MonoBehaviour {
 					continue;
 				mesh.enabled = false;
 				Vector3 vTemp = mesh.gameObject.transform.position;
-				// The key joins name, type and full position; two scripts with the same key make
-				// Add throw and stop the loop part way.
-				string sName = mesh.name + mesh.GetType() + vTemp.x + vTemp.y + vTemp.z;
+				// The key joins name, type, full position and instance id, so every disabled
+				// script gets its own entry.
+				string sName = mesh.name + mesh.GetType() + vTemp.x + vTemp.y + vTemp.z + mesh.GetInstanceID();
 				m_Scripts.Add(sName, mesh);
 			}	
 		} 
@@ -340,7 +340,7 @@ public class GraphicsTest : MonoBehaviour {
 			// Only found objects are cached; a missing name is searched again on each call and
 			// logged as an error.
 			if(go != null)
-				m_Objs.Add (sName, go);
+				m_Objs[sName] = go;
 		}
 
 		if (go) 
