@@ -26,6 +26,7 @@ public class GridManager
 	
 	
 	private GameObject m_dropAreaGO;
+	private GameObject m_dropAreaManagementGO;
 	private Transform m_dropAreaTransform;
 	private SpawnPool m_dropAreaEffectPool;
 	
@@ -263,12 +264,12 @@ public class GridManager
 	}
 	
 	/// <summary>
-	/// Shares m_dropAreaGO with GetDropAreaGO, so whichever object is found first is returned by
-	/// both.
+	/// Caches the management drop-area object separately from the one returned by
+	/// GetDropAreaGO.
 	/// </summary>
 	public GameObject GetDropAreaManagementGO()
 	{
-        if (m_dropAreaGO == null)
+        if (m_dropAreaManagementGO == null)
         {
             FS_ShadowManagerMesh[] _meshes = (FS_ShadowManagerMesh[])GameObject.FindObjectsOfType(typeof(FS_ShadowManagerMesh));
 
@@ -276,14 +277,14 @@ public class GridManager
             {
                 if (_mesh.gameObject.name.Contains("DropAreaMaterial_Management"))
                 {
-                    m_dropAreaGO = _mesh.gameObject;
+                    m_dropAreaManagementGO = _mesh.gameObject;
 
                     break;
                 }
             }
         }
 		
-		return m_dropAreaGO;
+		return m_dropAreaManagementGO;
 	}
 	#endregion
 }
