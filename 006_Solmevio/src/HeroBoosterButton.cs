@@ -106,6 +106,7 @@ public class HeroBoosterButton : MonoBehaviour
             // The server duration is in ticks; TimeSpan turns it into hours for the text.
             TimeSpan tHeroBoostTime = new TimeSpan(WebServiceHandler.GetInstance().m_ServerDefs.GetHeroExpBoosterDuration());
             string sDuration = Lokaki.GetText("Guild_Boost_Hour_Template").Replace("<value>", Extensions.toStringD(tHeroBoostTime.TotalHours, 0f));
+            m_labelDuration.Text = sDuration;
         }
 
         UpdateState();
