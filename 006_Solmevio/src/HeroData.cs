@@ -406,9 +406,9 @@ public class HeroData : IJsonObject {
 			HeroType eFirstHero = GetFirstHero();
 
 			int i = 0;
-			// If the first hero is UNKNOWN, or is not in the game list, the array ends with slots
-			// left at the enum default value.
-			if (eFirstHero != HeroType.UNKNOWN)
+			// If the first hero is UNKNOWN, or is not in the game list, the order is the game list
+			// as it stands.
+			if (eFirstHero != HeroType.UNKNOWN && System.Array.IndexOf(vHeroList, eFirstHero) >= 0)
 			{
 				vOrdered[i++] = eFirstHero;
 			}
