@@ -145,9 +145,9 @@ public class HeroInfo : IBoostable, IJsonObject
             }
             m_iBoostProductionStart = data.GetLong("bss", -1);
             m_iBoostProductionDuration = data.GetLong("bsd", -1);
-            // bsf is written as a float but read back through GetLong, so any fractional part of
-            // the factor is lost on load (1.5 loads as 1).
-            m_fBoostProductionFactor = data.GetLong("bsf", -1);
+            // bsf is written as a float and read back as a float, keeping any fractional part of
+            // the factor (1.5 loads as 1.5).
+            m_fBoostProductionFactor = data.GetFloat("bsf", -1);
 
             // Skills are replaced, not merged. Entries that are not JSON objects (for example the
             // empty tables written for null skills) are skipped.

@@ -229,7 +229,7 @@ public class ResourceColletor : BaseBuilding, IStealableBuilding, IBoostable, IC
 				m_iLatestCollectTime = data.GetLong("lc", -1);
 				m_iBoostProductionStart = data.GetLong("bss", -1);
 				m_iBoostProductionDuration = data.GetLong("bsd", -1);
-				m_fBoostProductionFactor = data.GetLong("bsf", -1);
+				m_fBoostProductionFactor = data.GetFloat("bsf", -1);
 				break;
 			default:
 				Debug.LogError("Version " + iVersion + " not compatible", gameObject);
