@@ -268,9 +268,9 @@ public class HeroManagement : UnitManagement
 		}
 
 		BuildingModelHeroesHall _heroHall = GetHeroHall();
-		// GetHeroHall returns null when home is not a heroes hall with that model, and this call
-		// has no check for that.
-		if (_heroHall.GetCup() != null)
+		// GetHeroHall returns null when home is not a heroes hall with that model, and that case
+		// is skipped here.
+		if (_heroHall != null && _heroHall.GetCup() != null)
 		{
 			if (bDrink)
 			{
@@ -291,7 +291,7 @@ public class HeroManagement : UnitManagement
 		}
 
 		BuildingModelHeroesHall _heroHall = GetHeroHall();
-		if (_heroHall.GetChair() != null)
+		if (_heroHall != null && _heroHall.GetChair() != null)
 		{
 			if (bAttach)
 			{
