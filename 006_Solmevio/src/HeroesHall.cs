@@ -306,13 +306,13 @@ public class HeroesHall : BaseBuilding
 				}
 				else
 				{
-					// With NONE every shown hero is despawned, but the array slots keep their
-					// references.
+					// With NONE every shown hero is despawned and its array slot is cleared.
 					for(int i = 0;i < m_vAllHero.Length; i++)
 					{
 						if (m_vAllHero[i] != null)
 						{
 							m_vAllHero[i].PoolOwner.Despawn(m_vAllHero[i].gameObject);
+							m_vAllHero[i] = null;
 						}
 					}
 				}
@@ -375,9 +375,8 @@ public class HeroesHall : BaseBuilding
 	
 	protected HeroManagement SpawnHero (HeroType eHero)
 	{
-		// The hero is spawned with the defender hero's info whatever eHero is, and nothing is
-		// spawned when the player has no available hero.
-		HeroInfo pInfo = GetDefenderHeroInfo();
+		// The hero is spawned with its own info, and nothing is spawned when that info is missing.
+		HeroInfo pInfo = SceneBuildingInfo.GetHeroData().GetHeroInfo(eHero);
 		if (pInfo != null) {
 			return UnitsFactory.SpawnManagementHero(eHero, pInfo, this);
 		}
