@@ -425,8 +425,8 @@ public class HeroesHallPopup : BaseSelectHeroPopup
         if (m_bIsHeroLocked) return;
 
         HeroData pHeroData = Player.GetInstance().GetHeroData();
-        HeroInfo pHeroInfo = pHeroData.GetHeroInfo(m_eCurrentHero);
-        if (pHeroData == null)
+        HeroInfo pHeroInfo = pHeroData != null ? pHeroData.GetHeroInfo(m_eCurrentHero) : null;
+        if (pHeroInfo == null)
         {
             return;
         }
@@ -465,9 +465,8 @@ public class HeroesHallPopup : BaseSelectHeroPopup
                 {
                     m_SkillUpgradeList[i].SetLocked(false);
                     m_SkillUpgradeList[i].SetUpgraded(true, false);
-                    // This always rebuilds slot 0, whichever slot i is being handled. Slot i's own
-                    // rows keep the reset states set just above.
-                    SetSkillUpgrades(0);
+                    // This rebuilds slot i's own rows from its reset level.
+                    SetSkillUpgrades(i);
                 }
             }
         }
