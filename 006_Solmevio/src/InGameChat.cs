@@ -230,7 +230,7 @@ public class InGameChat : MonoBehaviour
 			}
 
 			// These listeners are added on every ForceInit. After Clear and Init the same SmartFox
-			// instance is reused, and Disconnect removes only three of these five listeners.
+			// instance is reused, and Disconnect removes all five of these listeners.
 			m_pSmartFox.AddEventListener( SFSEvent.CONNECTION_LOST         , OnConnectionLost );
 			m_pSmartFox.AddEventListener( SFSEvent.PUBLIC_MESSAGE          , OnPublicMessage );
 			m_pSmartFox.AddEventListener( SFSEvent.ADMIN_MESSAGE           , OnAdminMessage );
@@ -253,7 +253,7 @@ public class InGameChat : MonoBehaviour
 		/// </summary>
 		public void Connect()
 		{
-			m_bIsConnecting = false;
+			m_bIsConnecting = true;
 			m_bIsConnected = false;
 			m_pSmartFox.AddEventListener( SFSEvent.CONNECTION, OnConnection );
 
@@ -639,6 +639,8 @@ public class InGameChat : MonoBehaviour
 				m_pSmartFox.RemoveEventListener( SFSEvent.CONNECTION_LOST         , OnConnectionLost );
 				m_pSmartFox.RemoveEventListener( SFSEvent.PUBLIC_MESSAGE          , OnPublicMessage );
 				m_pSmartFox.RemoveEventListener( SFSEvent.ADMIN_MESSAGE           , OnAdminMessage );
+				m_pSmartFox.RemoveEventListener( SFSEvent.LOGOUT                  , OnLogout );
+				m_pSmartFox.RemoveEventListener( SFSEvent.ROOM_FIND_RESULT  	   , OnRoomList );
 
 				IRequest request = new LogoutRequest();
 				m_pSmartFox.Send( request );
