@@ -19,10 +19,14 @@ public class InboxPlayerItem : UIListItemContainer
 
 	void Awake()
 	{
+		m_imgCheckbox.SetInputDelegate( OnClickCheck );
+	}
+
+	void OnEnable()
+	{
 		m_bChecked = false;
 		m_imgCheck.gameObject.SetActive( false );
 		m_labelClanName.Text = string.Empty;
-		m_imgCheckbox.SetInputDelegate( OnClickCheck );
 	}
 
 	public bool IsChecked()
