@@ -81,7 +81,10 @@ public abstract class InviteScreen : MonoBehaviour
 			}
 			else
 			{
-				FriendsManager.Instance.RemoveFriend(m_pLastSelectedItem.GetPlayerId());
+				if(m_pLastSelectedItem != null)
+				{
+					FriendsManager.Instance.RemoveFriend(m_pLastSelectedItem.GetPlayerId());
+				}
 				m_pLastSelectedItem = null;
 			}
 		}
