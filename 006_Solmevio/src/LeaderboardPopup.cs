@@ -70,9 +70,8 @@ public class LeaderboardPopup : BeltaroFullPopup
 
 		base.Start();
 
-		// Because of this seed, the first UpdateView only rebuilds if the chosen tab differs from
-		// tournament.
-		m_eCurrentView = LeaderboardView.Tournament;
+		// Because of this seed, the first UpdateView always rebuilds the chosen tab.
+		m_eCurrentView = LeaderboardView.None;
 
 		// Setup buttons tabs
 		for (int i = 0; i < m_Tabs.Length; ++i)
