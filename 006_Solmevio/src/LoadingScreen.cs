@@ -140,8 +140,7 @@ public class LoadingScreen : AutoReferenceMonoBehaviour
         CommonDefs.SimpleCommand cancelDelegate = null,
         int iProgressTotal = 0)
     {
-        // Read before activation, so it tells whether the overlay was already open and input
-        // already locked.
+        // Read before activation, so it tells whether the overlay was already open.
         bool bShowing = IsShowing();
         // Activate GameObject
         gameObject.SetActive(true);
@@ -169,17 +168,20 @@ public class LoadingScreen : AutoReferenceMonoBehaviour
         SetTotal( iProgressTotal );
         StartCoroutine(UpdateTextAnim(ANIMATION_INTERVAL));
 
+        // Input is held locked only while an open overlay is in BlockAll mode.
+        bool bInputLocked = bShowing && m_InputMode == INPUT_MODE.BlockAll;
+
         // Check to see if we need to lock input.
         m_InputMode = inputMode;
 
-        // Input is locked only on the first BlockAll show; Close unlocks once, so locks and
-        // unlocks stay paired.
+        // Input is locked only when a BlockAll show finds it not already locked; Close unlocks
+        // once, so locks and unlocks stay paired.
         if( inputMode == INPUT_MODE.BlockAll)
         {
             // A fully blocking overlay cannot be cancelled, so any earlier cancel callback is
             // dropped.
             m_delCancelDelegate = null;
-            if (!bShowing) 
+            if (!bInputLocked) 
             {
                 UIManager.instance.LockInput();
             }
@@ -194,6 +196,10 @@ public class LoadingScreen : AutoReferenceMonoBehaviour
         }
         else
         {
+            if (bInputLocked)
+            {
+                UIManager.instance.UnlockInput();
+            }
             m_delCancelDelegate = cancelDelegate;
             // The background collider decides whether clicks reach the UI behind: a huge box
             // catches every click, a zero box lets them all through.
