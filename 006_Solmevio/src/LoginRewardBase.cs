@@ -64,7 +64,12 @@ public abstract class LoginRewardBase{
 
 				// restore Old Hero...
                 Player.GetInstance().GetHeroData().FromJson(sOldHeroJson);
-            }
+            }else{
+				m_bRequesting = false;
+				m_delOnComplete = null;
+				m_pRewardData = null;
+				return false;
+			}
 		}else{
 			string sJson = DorvenexUtility.GetLoginRewardJson(iId, true, iGroup);
 			m_sNewJson = sJson;
@@ -189,8 +194,10 @@ public abstract class LoginRewardBase{
 		m_sNewHeroJson = null;
 
 		CallOnComplete(bSuccess);
-		m_delOnComplete = null;
-		m_pRewardData = null;
+		if( !m_bRequesting ){
+			m_delOnComplete = null;
+			m_pRewardData = null;
+		}
     }
 
 	protected virtual void CallOnComplete( bool bSuccess ){
