@@ -114,13 +114,13 @@ public class LoginRewardData
                 LoginRewardInfo pRewardInfo = new LoginRewardInfo();
                 pRewardInfo.SetAttributes(rewardsNodeList[iReward].Attributes);
 
-                // The last child decides the hero reward. A later non-hero child resets it to
+                // The last hero child decides the hero reward. A non-hero first child sets it to
                 // NOT_DEFINED.
                 if (pRewardInfo.IsRewardType<HeroType>())
                 {
                     m_eHeroReward = pRewardInfo.GetRewardEnum<HeroType>();
                 }
-                else
+                else if (iReward == 0)
                 {
                     m_eHeroReward = HeroType.NOT_DEFINED;
                 }
@@ -329,11 +329,11 @@ public class LoginRewardData
 
         int iRemainingDays = m_eDay - stDateReference.Value.DayOfWeek;
         // Days ahead, wrapping the week. Example: event Monday (1) seen on Wednesday (3) gives
-        // -2+6=4.
+        // -2+7=5.
         if (m_eDay < stDateReference.Value.DayOfWeek)
         {
             //Warning assuming 1 week remaining
-            iRemainingDays += 6;
+            iRemainingDays += 7;
         }
 
         // Counts from local DateTime.Now, not from the reference date. Only the day difference
