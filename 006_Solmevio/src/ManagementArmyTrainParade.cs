@@ -192,9 +192,12 @@ public class ManagementArmyTrainParade
 			else if(m_eState == STATE.Preparing)
 			{
 				this.PopNext();
-				// PopNext may have set Ended when no camp exists; this overwrite keeps the loop
-				// waiting instead of exiting.
-				m_eState = STATE.Spawning;
+				// PopNext may have set Ended when no camp exists; that state is kept so the loop
+				// exits on the next poll.
+				if(m_eState != STATE.Ended)
+				{
+					m_eState = STATE.Spawning;
+				}
 				continue;
 			}
 
@@ -377,13 +380,13 @@ public class ManagementArmyTrainParade
 	{
 		var pDest = GetDestination();
 
-		if(m_qEnemy == null)
+		if(m_qEnemy == null || m_qEnemy.Count == 0)
 		{
 			return;
 		}
 
-		// Dequeue throws if the queue was emptied, e.g. by Clear, while the elevator was
-		// animating.
+		// The queue may have been emptied, e.g. by Clear, while the elevator was animating;
+		// that case returns above.
 		var eEnemy = m_qEnemy.Dequeue();
 		SpawnUnit(eEnemy , m_pOwner.transform, pDest, false);
 
