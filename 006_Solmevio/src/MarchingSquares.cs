@@ -207,9 +207,16 @@ public class MarchingSquares : MonoBehaviour
             case 8:
                 m_nextStep = StepDirection.DOWN;
                 break;
-            // The other diagonal, 9, always goes up.
+            // The other diagonal, 9, also uses the previous direction to stay on one outline.
             case 9:
-                m_nextStep = StepDirection.UP;
+                if (m_prevStep == StepDirection.RIGHT)
+                {
+                    m_nextStep = StepDirection.UP;
+                }
+                else
+                {
+                    m_nextStep = StepDirection.DOWN;
+                }
                 break;
             case 10:
                 m_nextStep = StepDirection.DOWN;
