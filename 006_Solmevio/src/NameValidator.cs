@@ -223,7 +223,7 @@ public class NameValidator
    public static void RegisterBadwords(string sTxtDoc)
    {
 
-      m_sBadWordsAsset = sTxtDoc;
+      m_sBadWordsAsset = string.Join("\n", sTxtDoc.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
       // Wrapping happens before newlines become '|'. For example, "foo\nbar" becomes
       // \b([_\d])*(foo|bar)([_\d])*\b, so "foo_1" and "2bar" match but "foobar" does not.
       m_sBadWordsAsset = (m_sBadWordsAsset).Insert(0, "\\b([_\\d])*(") + ")([_\\d])*\\b";
