@@ -471,14 +471,13 @@ public class NanoBotsFactory : BaseBuilding
 					info.SetAmount(info.GetAmount() + iTrainAmount);
 					if (pUnitData.Value.HasPriceThorium())
 					{
-						// The price is charged on the requested amount, not on the clamped amount
-						// that was actually added.
-						int iPrice = m_pTrainingTask.GetSpentGold() + iAmount * pUnitData.Value.GetPriceThorium();
+						// The price is charged on the clamped amount that was actually added.
+						int iPrice = m_pTrainingTask.GetSpentGold() + iTrainAmount * pUnitData.Value.GetPriceThorium();
 						m_pTrainingTask.SetSpentGold(iPrice);
 					}
 					else if (pUnitData.Value.HasPriceNano())
 					{
-						int iPrice = m_pTrainingTask.GetSpentElixir() + iAmount * pUnitData.Value.GetPriceNano();
+						int iPrice = m_pTrainingTask.GetSpentElixir() + iTrainAmount * pUnitData.Value.GetPriceNano();
 						m_pTrainingTask.SetSpentElixir(iPrice);
 					}
 				}
@@ -1111,7 +1110,7 @@ public class NanoBotsFactory : BaseBuilding
 			EZAnimator.instance.Stop(pElevator.gameObject);
 			// Moves the elevator down by 5 units. On completion it goes back up through
 			// AnimateElevatorUp.
-			AnimatePosition.Do(pElevator.gameObject, EZAnimation.ANIM_MODE.By, model.GetElevatorInitPos(), model.GetElevatorInitPos() - new Vector3(0,5f,0), new EZAnimation.Interpolator(EZAnimation.backIn), 1f, 0.5f, null, AnimateElevatorUp);
+			AnimatePosition.Do(pElevator.gameObject, EZAnimation.ANIM_MODE.FromTo, model.GetElevatorInitPos(), model.GetElevatorInitPos() - new Vector3(0,5f,0), new EZAnimation.Interpolator(EZAnimation.backIn), 1f, 0.5f, null, AnimateElevatorUp);
 		}
 	}
 	
