@@ -318,7 +318,8 @@ public class OfferItemData
             SetRunning(true);
 
             ManagementMenu pManagementMenu = PanelControllerBase.GetPanel<ManagementMenu>();
-            pManagementMenu.GetOfferMenuButton().TryInitialize();
+            if (pManagementMenu != null && pManagementMenu.GetOfferMenuButton() != null)
+                pManagementMenu.GetOfferMenuButton().TryInitialize();
         }
 
         // When disabling, the button is refreshed only if the menu and button exist.
