@@ -65,6 +65,7 @@ public class OfferMenuButton : ManagementMenuEventIcon {
         }
         else
         {
+            m_bIsActivated = false;
             Close();
         }        
     }
