@@ -164,9 +164,8 @@ public class OfferRequisitesDataClass
     {
         if (FreeWorkers == null ) return true;
 
-        // The value is busy workers minus the player's worker amount, taken as it stands. Its sign
-        // depends on what those two getters return.
-        int iFreeWorkers    = BuildingsInfoManager.GetInstance().GetBusyWorkersAmount() - Player.GetInstance().GetData().GetWorkerAmount();
+        // The value is the player's worker amount minus busy workers.
+        int iFreeWorkers    = Player.GetInstance().GetData().GetWorkerAmount() - BuildingsInfoManager.GetInstance().GetBusyWorkersAmount();
 
         return IsInRange (FreeWorkers, iFreeWorkers);
     }
