@@ -34,6 +34,7 @@ public class OnlineRewardInfoView : AutoReferenceMonoBehaviour
     //-------------------------------------------------------------------------
     protected void OnDestroy()
     {
+        RenrenorTriggerManager.RemoveEvent(RenrenorTriggerManager.EVENT.OnOnlineRewardCollected, OnOnlineRewardCollected);
     }
 
     //-------------------------------------------------------------------------
