@@ -76,6 +76,10 @@ namespace Optimization {
           m_pBarriersBkp[i].renderer.enabled = false;
         }
         m_pSubMeshArray.Insert ( m_pSubMeshDictinary, m_pNnewbounds);
+        // Pieces left out of a full array keep their own renderer.
+        for ( int i = 0; i < m_pBarriersBkp.Length; i++ ) {
+          m_pBarriersBkp[i].renderer.enabled = !m_pSubMeshArray.IsSubMeshRegistered ( m_pBarriersBkp[i].transform.parent.gameObject );
+        }
       }
 
       m_pGameObject.renderer.enabled = true;
@@ -100,6 +104,10 @@ namespace Optimization {
       if ( m_pSubMeshArray.IsThereSpaceLeft() ) {
         SetSubMeshDictionary ( vBaseBuildings );
         m_pSubMeshArray.Insert ( m_pSubMeshDictinary, pNewBounds );
+        for ( int i = 0; i < vBaseBuildings.Length; i++ ) {
+          if ( !IsRegistered ( vBaseBuildings[i] ) )
+            vBaseBuildings[i].GetBuildingModel().gameObject.renderer.enabled = true;
+        }
       }
       return;
     }

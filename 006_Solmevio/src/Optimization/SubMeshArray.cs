@@ -124,7 +124,11 @@ namespace Optimization
                     // Slots are handed out in first-seen order and never reused. The index is
                     // stored boxed, so it is cast back to int.
                     if (!m_pObjToIndex.ContainsKey(lSubMeshPair[i].key))
+                    {
+                        if (isInsertion && !IsThereSpaceLeft())
+                            continue;
                         m_pObjToIndex.Add(lSubMeshPair[i].key, m_pObjToIndex.Count);
+                    }
                     iIndex = (int)m_pObjToIndex[lSubMeshPair[i].key];
 
                     // Slot base offset. For slot 3 with a biggest mesh of 24 vertices, this slot's
