@@ -74,9 +74,14 @@ public class PathFinder
         pStartPos = this.GetNearestPathPosition(pStartPos);
         m_pLastSeekUnityInfo = pUnit;
         m_pOnFound = pOnFound;
-        // Finishing is asynchronous. OnSinglePathComplete reads m_pLastSeekUnityInfo, so a later
-        // call made before completion redirects the result.
-        ABPath pPath = ABPath.Construct(pStartPos, pUnit.GetPosition(), OnSinglePathComplete);
+        // Finishing is asynchronous. The unit and callback of this call are restored when its path
+        // completes, before OnSinglePathComplete reads them.
+        ABPath pPath = ABPath.Construct(pStartPos, pUnit.GetPosition(), delegate(Path p)
+        {
+            m_pLastSeekUnityInfo = pUnit;
+            m_pOnFound = pOnFound;
+            OnSinglePathComplete(p);
+        });
         AstarPath.StartPath(pPath, false);
     }
 
@@ -138,8 +143,14 @@ public class PathFinder
             vTargets[i] = m_pUnits[i].GetPosition();
             sPrint += "(" + vTargets[i].x + "," + vTargets[i].y + vTargets[i].z + ") ";
         }
-        // The target indices match m_pUnits, so iBestPath can index that list directly.
-        MultiTargetPath pPath = MultiTargetPath.Construct(pStartPos, vTargets, null, OnMultiplePathComplete);
+        // The target indices match m_pUnits, so iBestPath can index that list directly. The units
+        // and callback of this call are restored when its path completes, as in FindNearestSingle.
+        MultiTargetPath pPath = MultiTargetPath.Construct(pStartPos, vTargets, null, delegate(Path p)
+        {
+            m_pUnits = pUnits;
+            m_pOnFound = pOnFound;
+            OnMultiplePathComplete(p);
+        });
         AstarPath.StartPath(pPath, false);
     }
 
@@ -169,7 +180,7 @@ public class PathFinder
         for (int nPath = 0; nPath < paths.Length; ++nPath)
         {
             List<Vector3> pArrayPath = paths[nPath];
-            if (paths == null || pArrayPath == null || pArrayPath.Count < 1)
+            if (paths == null || pArrayPath == null || pArrayPath.Count < 1 || m_pUnits[nPath] == null)
             {
                 continue;
             }
@@ -177,10 +188,8 @@ public class PathFinder
             float fDistance = 0.0f;
             for (int nVector = 0; nVector < pArrayPath.Count - 1; ++nVector)
             {
-                // Adds squared XZ segment lengths rather than lengths. Segments of 3 and 4 score 9
-                // + 16 = 25, while one straight segment of 7 scores 49, so paths with many short
-                // segments rank as shorter.
-                fDistance += RenrenorMath.XZSqrMagnitude(pArrayPath[nVector], pArrayPath[nVector + 1]);
+                // Adds XZ segment lengths.
+                fDistance += Mathf.Sqrt(RenrenorMath.XZSqrMagnitude(pArrayPath[nVector], pArrayPath[nVector + 1]));
                 UnityEngine.Debug.DrawLine(pArrayPath[nVector], pArrayPath[nVector + 1], pColors[nPath % pColors.Length], 4.0f);
             }
 
