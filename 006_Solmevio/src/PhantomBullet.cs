@@ -57,11 +57,13 @@ public class PhantomBullet : DirectShootBullet
                 m_particleEmmiter.ClearParticles();
             }
 
-            // A missing owner or target is only logged, and execution continues into the damage
-            // code.
+            // A missing owner is logged and the bullet despawns without dealing damage. A missing
+            // target is only logged, and execution continues into the damage code.
             if (!m_Owner)
             {
                 Debug.Log("Bullet has no OWNER!");
+                Despawn();
+                return;
             }
             if (!m_Target)
             {

@@ -54,10 +54,13 @@ public class TeslaBullet : DirectShootBullet
                 m_particleEmmiter.	ClearParticles();
             }
 
-            // Missing references are logged, but the code still proceeds to ApplyDamage.
+            // A missing owner is logged and the bullet despawns without dealing damage. A missing
+            // target is only logged, and the code still proceeds to ApplyDamage.
             if (!m_Owner)
             {
                 Debug.Log("Bullet has no OWNER!");
+                Despawn();
+                return;
             }
             if (!m_Target)
             {
