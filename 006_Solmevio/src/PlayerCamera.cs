@@ -64,6 +64,11 @@ public class PlayerCamera : BaseCamera
             // Linear decay per frame: 0.1 at 0.002 lasts 50 frames. Shaking stops once the
             // intensity reaches zero or below.
             m_pShakeIntensity -=m_fShakeDecay;
+            // The shake's end puts the origin rotation back, so the next shake starts from it.
+            if (m_pShakeIntensity <= 0)
+            {
+                GetTransform().rotation = m_pOriginRotation;
+            }
          
         }
        
@@ -71,10 +76,14 @@ public class PlayerCamera : BaseCamera
 
     public override void Shake(float fShakeIntensity = 0.1f)
     {
-        // A new shake replaces the current one and saves the present rotation as the base.
+        // A new shake replaces the current one; the present rotation becomes the base only
+        // when no shake is running.
         m_pOriginPosition = GetTransform().position;
         
-        m_pOriginRotation = GetTransform().rotation;
+        if (m_pShakeIntensity <= 0)
+        {
+            m_pOriginRotation = GetTransform().rotation;
+        }
 
         m_pShakeIntensity = fShakeIntensity;
         // Decay is reset to 0.002 on every shake.
