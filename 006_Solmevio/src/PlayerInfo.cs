@@ -563,9 +563,9 @@ public class PlayerInfo : IJsonObject {
 
 	public string GetImageURL()
 	{
-		if(m_sFacebook != null)
+		if(m_sImageURL != null)
 		{
-            return m_sFacebook;
+            return m_sImageURL;
 		}
 		return string.Empty;
 	}
