@@ -326,6 +326,8 @@ public class PlayerSegmentSystem : SingletonClass<PlayerSegmentSystem>
                 return new string[0];
 			}
 			m_iGetTagCount = 1;
+			try
+			{
 
 			m_lTagResult = new List<string>(m_vSegments.Length);
 			
@@ -370,7 +372,11 @@ public class PlayerSegmentSystem : SingletonClass<PlayerSegmentSystem>
 				}
 			}
 			
-			m_iGetTagCount = 0;
+			}
+			finally
+			{
+				m_iGetTagCount = 0;
+			}
 			return m_lTagResult.ToArray();
 		}
 		
