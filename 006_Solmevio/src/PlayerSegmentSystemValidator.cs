@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -208,7 +209,7 @@ public abstract class PlayerSegmentSystemValidator
 							{
 								double fValueData;				//The value for validation
 								// A value that does not parse as a number fails the range.
-								if(double.TryParse(pValue.ToString(), out fValueData))
+								if(double.TryParse(Convert.ToString(pValue, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fValueData))
 								{
 									string sMinimumFormula;	//minimum formula
 									string sMaximumFormula;	//maximum formula
@@ -224,7 +225,7 @@ public abstract class PlayerSegmentSystemValidator
 									else
 									{
 										// A non-numeric bound makes double.Parse throw.
-										double fMinimumValue = double.Parse(sMinimumFormula);
+										double fMinimumValue = double.Parse(sMinimumFormula, CultureInfo.InvariantCulture);
 										if(fValueData >= fMinimumValue)
 										{
 											bPassMinimum = true;
@@ -241,7 +242,7 @@ public abstract class PlayerSegmentSystemValidator
 									}
 									else
 									{
-										double fMaximumValue = double.Parse(sMaximumFormula);
+										double fMaximumValue = double.Parse(sMaximumFormula, CultureInfo.InvariantCulture);
 										if(fValueData <= fMaximumValue)
 										{
 											bPassMaximum = true;
