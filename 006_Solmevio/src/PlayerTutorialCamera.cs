@@ -78,6 +78,7 @@ public class PlayerTutorialCamera : PlayerCamera, ITutorialStep
         m_Animation.Play(m_sCurrentAnimName);
         // Completion is timed by clip length via Invoke rather than polled, so a clip stopped
         // early still triggers OnFinishAnimationclip when the timer expires.
+        CancelInvoke("OnFinishAnimationclip");
         Invoke("OnFinishAnimationclip", m_Animation[m_sCurrentAnimName].length);
     }
 
@@ -139,7 +140,7 @@ public class PlayerTutorialCamera : PlayerCamera, ITutorialStep
 
     /// <summary>
     /// Order matters: the animating flag is cleared and the rotation reset before the callback, so
-    /// the callback sees a movable camera; the callback is cleared after it runs so it fires at
+    /// the callback sees a movable camera; the callback is cleared before it runs so it fires at
     /// most once.
     /// </summary>
     void OnFinishAnimationclip()
@@ -153,12 +154,13 @@ public class PlayerTutorialCamera : PlayerCamera, ITutorialStep
         // Forces the rotation to a fixed angle after every clip, whatever angle the clip ended on.
         GetTransform().localEulerAngles = new Vector3(60f, 135f, 0);
 
-        if (m_pOnFinishAnim != null)
-        {
-            m_pOnFinishAnim();
-        }
-
+        CommonDefs.SimpleCommand pOnFinish = m_pOnFinishAnim;
         m_pOnFinishAnim = null;
+
+        if (pOnFinish != null)
+        {
+            pOnFinish();
+        }
 
         // The tutorial end delegate fires after every clip once a setting has been given,
         // including clips started outside StartStep.
