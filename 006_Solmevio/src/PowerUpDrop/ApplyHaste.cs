@@ -53,6 +53,7 @@ namespace PowerUpDrop
 					if(m_pParticleFX != null)
 					{
 						m_pParticleFX.Despawn(false);
+						m_pParticleFX = null;
 					}
 					break;
 				}
