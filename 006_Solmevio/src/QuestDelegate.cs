@@ -537,7 +537,7 @@ public class QuestFinishQuest : QuestDelegate
             {
                 if (vExcludeIds != null)
                 {
-                    bool bAllow = Array.Exists(vExcludeIds, iId => iId == m_pQuestData.GetId());
+                    bool bAllow = Array.Exists(vExcludeIds, iId => iId == pQuest.GetId());
                     if (bAllow == true)
                     {
                         vList.Add(pQuest);
