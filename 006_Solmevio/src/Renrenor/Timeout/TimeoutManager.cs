@@ -14,6 +14,10 @@ public class TimeoutManager
     {
         // A label that is already running is refused with false. The existing timer is left
         // untouched, not restarted.
+        if (m_TimerList.ContainsKey(sLabel) && m_TimerList[sLabel] == null)
+        {
+            RemoveTimeoutObject(sLabel);
+        }
         if (!m_TimerList.ContainsKey(sLabel))
         {
             GameObject pObject = new GameObject("TimeoutObject (Generated)");
@@ -30,6 +34,10 @@ public class TimeoutManager
     }
     public static bool CreateTimeout(string sLabel, float fTime, CommonDefs.StringParameterCommand delOnTimeout, bool bShowLoadScreen = false)
     {
+        if (m_TimerList.ContainsKey(sLabel) && m_TimerList[sLabel] == null)
+        {
+            RemoveTimeoutObject(sLabel);
+        }
         if (!m_TimerList.ContainsKey(sLabel))
         {
             GameObject pObject = new GameObject("TimeoutObject (Generated)");
@@ -52,8 +60,7 @@ public class TimeoutManager
 			{
 				m_TimerList[sLabel].StopTimeout();
 			}
-			// Removal happens even when the TimeoutObj is already destroyed, but
-			// RemoveTimeoutObject only drops entries whose object is still alive.
+			// Removal happens even when the TimeoutObj is already destroyed.
 			RemoveTimeoutObject(sLabel);
 		}
 	}
@@ -77,6 +84,10 @@ public class TimeoutManager
 				{
 					UnityEngine.Object.Destroy(pObject);
 				}
+			}
+			else
+			{
+				m_TimerList.Remove(sLabel);
 			}
 		}
 	}
