@@ -153,6 +153,7 @@ public class RenrenorAds : SingletonComponent<RenrenorAds> , IPausable
                 if(ad.ShowIntertitial())
                 {
                     m_pCurrentAd     = ad;
+                    StoreLastShowTime();
                     // The list rotates only under ForceShow; with a fixed network, that network
                     // stays where it is.
                     if (m_eAdAvailabilityConfig == AdAvailabilityConfig.ForceShow) {
@@ -188,6 +189,7 @@ public class RenrenorAds : SingletonComponent<RenrenorAds> , IPausable
                 if(ad.ShowRewardIntertitial())
                 {
                     m_pCurrentAd     = ad;
+                    StoreLastShowTime();
                     if (m_eAdAvailabilityConfig == AdAvailabilityConfig.ForceShow) {
                         UpdateList(ad);
                     }
@@ -437,12 +439,11 @@ public class RenrenorAds : SingletonComponent<RenrenorAds> , IPausable
 
     private bool IsAvailableByCooldown()
     {
-        // Both sides are whole dates, so the gap is always a multiple of 86400 seconds: any
-        // cooldown up to a day passes after a date change and fails within the same date.
-        DateTime today = DateTime.Today;
+        // Both sides carry the time of day, so the gap is measured in seconds since the last show.
+        DateTime today = DateTime.Now;
         // With no stored date the default is yesterday, so the first check passes for cooldowns up
         // to 86400 seconds.
-        DateTime lastShow = RenrenorPlayerPrefs.LoadDate("RenrenorAds_LastShow", DateTime.Today.AddDays(-1));
+        DateTime lastShow = RenrenorPlayerPrefs.LoadDate("RenrenorAds_LastShow", DateTime.Now.AddDays(-1));
 
         double dSecs = today.Subtract(lastShow).TotalSeconds;
         if (dSecs >= m_iAdCooldown)
@@ -454,7 +455,7 @@ public class RenrenorAds : SingletonComponent<RenrenorAds> , IPausable
 
     private void StoreLastShowTime()
     {
-        RenrenorPlayerPrefs.StoreDate("RenrenorAds_LastShow", DateTime.Today);
+        RenrenorPlayerPrefs.StoreDate("RenrenorAds_LastShow", DateTime.Now);
     }
     #endregion
 
