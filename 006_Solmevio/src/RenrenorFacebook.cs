@@ -166,10 +166,10 @@ public class RenrenorFacebook : BaseSDKBehaviour
         if (!string.IsNullOrEmpty(sGender)) { sGender = sGender.Substring(0, 1); }
         int age = 0;
 
-        if (!string.IsNullOrEmpty(sBirth))
+        if (!string.IsNullOrEmpty(sBirth) && sBirth.Split('/').Length == 3)
         {
             string[] splitedDate = sBirth.Split('/');
-            var yesterday = new DateTime(Convert.ToInt32(splitedDate[2]), Convert.ToInt32(splitedDate[1]), Convert.ToInt32(splitedDate[0]));
+            var yesterday = new DateTime(Convert.ToInt32(splitedDate[2]), Convert.ToInt32(splitedDate[0]), Convert.ToInt32(splitedDate[1]));
             var today = DateTime.Today;
             age = today.Year - yesterday.Year;
             if (yesterday > today.AddYears(-age)) age--;
