@@ -335,7 +335,7 @@ public class RenrenorGameCenter : IRenrenorSDK
             m_pOnFailedAuthenticate(sError, bBlock);
 
         // Not logged in.
-        m_bHasAuthenticated = true;
+        m_bHasAuthenticated = false;
         m_bAuthenticationFailled = true;
 
         ClearEvents();
