@@ -143,7 +143,7 @@ public class RenrenorQualitySettings
 		// a level attribute throws here.
 		lQualityLevelSet.level 				= RenrenorStringExtensions.ToInt(pNode.Attributes["level"].Value, 0); 		// Level
 		lQualityLevelSet.pixelLightCount 	= Int(pNode, "pixelLightCount");// How many simultaneous Per-Pixel lights are rendered.
-		lQualityLevelSet.textureQuality 	= (TextureLimit) Int(pNode, "textureQuality");// Size of texture bigmaps.
+		lQualityLevelSet.textureQuality 	= (TextureLimit) Int(pNode, "textureQuality", (int)lQualityLevelSet.textureQuality);// Size of texture bigmaps.
 		lQualityLevelSet.anisotropicFiltering = (AnisotropicFiltering)Int(pNode, "anisotropicFiltering");// Anisotropic filtering mode.
 		lQualityLevelSet.antiAliasing 		=(AntiAliasingLevel)Int(pNode, "antiAliasing");// Anti aliasing combination 
 		lQualityLevelSet.shadow = (ShadowLevel)Int(pNode, "shadow");// Shadowding preset.
@@ -153,11 +153,11 @@ public class RenrenorQualitySettings
 		// Defaults to 1 instead of 0 when the attribute is missing.
 		lQualityLevelSet.blendWeights 		= (BlendWeights) Int(pNode, "blendWeights", 1);// The amount of bone influences per vertex for a mesh.	
 		lQualityLevelSet.vSyncCount 		= (VSyncCount)Int(pNode, "vSyncCount");// Should VSync be enabled.
-		lQualityLevelSet.lodBias 			= Float(pNode, "lodBias");// The LOD bias.
+		lQualityLevelSet.lodBias 			= Float(pNode, "lodBias", lQualityLevelSet.lodBias);// The LOD bias.
 		lQualityLevelSet.maximumLODLevel 	= Int(pNode, "maximumLODLevel");// The maximum LOD level.
-		lQualityLevelSet.particleRaycastBudget = Int(pNode, "particleRaycastBudget");// How many raycasts are allocated to particles.
-		// Also read directly, so a missing metalParticles attribute throws.
-		lQualityLevelSet.metalParticles 	= RenrenorStringExtensions.ToBoolean(pNode.Attributes["metalParticles"].Value, true);// MetalAPI especific setting to particle world space/local space settings
+		lQualityLevelSet.particleRaycastBudget = Int(pNode, "particleRaycastBudget", lQualityLevelSet.particleRaycastBudget);// How many raycasts are allocated to particles.
+		// A missing metalParticles attribute keeps the default value.
+		if (pNode.Attributes["metalParticles"] != null) lQualityLevelSet.metalParticles 	= RenrenorStringExtensions.ToBoolean(pNode.Attributes["metalParticles"].Value, true);// MetalAPI especific setting to particle world space/local space settings
 
 		m_pQualityList.Add(lQualityLevelSet);
 	}
