@@ -81,10 +81,14 @@ public class ReplayEnemyInfoController : ReplayPlayerInfoController
         }
         else
         {
-            // A live None shows Copper, and a live Bronze leaves the current medal unchanged.
+            // A live None shows no medal, and a live Bronze shows Copper.
             MEDAL _currentMedal = BattleInspector.GetInstance().GetMedalAchieved();
 
             if (_currentMedal == MEDAL.None)
+            {
+                m_pEnemyBaseDmg.SetMedal(EnemyDamageItemData.EnemyDamageLevel.None);
+            }
+            else if (_currentMedal == MEDAL.Bronze)
             {
                 m_pEnemyBaseDmg.SetMedal(EnemyDamageItemData.EnemyDamageLevel.Copper);
             }
