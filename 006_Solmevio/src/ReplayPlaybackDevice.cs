@@ -132,9 +132,9 @@ public class ReplayPlaybackDevice
         //Sort all actions by time (To make sure they are played in ascending time order)
         m_pRecordingToPlay.m_lActions.Sort(delegate(ReplayBattleAction action1, ReplayBattleAction action2)
         {
-            // Sign maps any nonzero difference to ±1 so fractional time gaps are not truncated to
-            // 0 by the int cast.
-            return (int)Mathf.Sign(action1.m_iOccurredTime - action2.m_iOccurredTime);
+            // CompareTo gives a consistent ordering, so fractional time gaps are not truncated to
+            // 0 and equal times compare as equal.
+            return action1.m_iOccurredTime.CompareTo(action2.m_iOccurredTime);
         });
 
         // Random scopes are seeded from the recording before anything is built, so replayed
