@@ -815,6 +815,10 @@ public class ReplayVCR
 		// may stay null, since ToJson writes null for it.
 		m_pSpawnHeroUnitData = new UnitData();
 		m_pSpawnHeroInfo = null;
+		m_pSpawnDefensorHeroUnitData = new UnitData();
+		m_pSpawnDefensorHeroInfo = null;
+		m_sDefensorJsonData = string.Empty;
+		m_sClanDefensorJsonData = string.Empty;
 		m_sArmyDataJson = string.Empty;
 		m_sBuildingLayoutJson = string.Empty;
 		// Start stamp for CurrentRecordingTime.
