@@ -219,7 +219,7 @@ public class ReportSocialItem : UIListItemContainer {
         }
         else
         {
-            FriendsManager.Instance.AddFriend(m_iInviterId, "hue");
+            FriendsManager.Instance.AddFriend(m_iInviterId, m_sInviterName);
         }
         RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnFriendAdd, m_iInviterId);
 
