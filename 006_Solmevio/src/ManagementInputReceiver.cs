@@ -2023,9 +2023,9 @@ public class ManagementInputReceiver : BaseInputReceiver
 
         WebServiceHandler.GetInstance().SpeedUp(iRemainingTime, OnValidadeSpeedUp);
 
-        // PUSH mode charges and completes the building locally right away. SERVER mode completes
-        // it in OnValidadeSpeedUp once the server answers.
-        if (iSSO == WebServiceHandler.SSO_PUSH)
+        // LOCAL and PUSH modes charge and complete the building locally right away. SERVER mode
+        // completes it in OnValidadeSpeedUp once the server answers.
+        if (iSSO == WebServiceHandler.SSO_LOCAL || iSSO == WebServiceHandler.SSO_PUSH)
         {
             Player.GetInstance().GetData().RemoveCash(iSpeedUpPrice);
             ConfirmeSpeedUpBuilding();

@@ -768,7 +768,7 @@ public class ResearchCenterPopup : DorvenexResourcesPopup
 
                 WebServiceHandler.GetInstance().SpeedUp(iSeconds, OnValidadeFinishNow);
 
-                if (iSSOPaymentMode == 2)
+                if (iSSOPaymentMode == 0 || iSSOPaymentMode == 2)
                 {
                     Player.GetInstance().GetData().RemoveCash(iHcCost);
                     AnalyticsEventsProxy.LogCrystalSpendSpeedUp("Research Center", iHcCost, "Research Unit " + pResearching.GetResearchingEnemy());
@@ -839,8 +839,8 @@ public class ResearchCenterPopup : DorvenexResourcesPopup
 
         a.x = r.x;
         a.y = newH - r.height - r.y;
-       a.width = 0;
-       a.height = 0;
+       a.width = r.width;
+       a.height = r.height;
         m_pCamera.pixelRect = a;
     }
 

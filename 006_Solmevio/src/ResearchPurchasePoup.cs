@@ -27,13 +27,13 @@ public class ResearchPurchasePoup : BaseQuickPurchasePopup
 		{			
 			int iResearchTimeSecs = DorvenexUtility.TicksToSeconds( m_pBuilding.GetResearchRemainingTime() );
 			
-			// The SSO value decides the flow. With 2, cash is removed and the speed-up applied
+			// The SSO value decides the flow. With 0 or 2, cash is removed and the speed-up applied
 			// right away, before the server answers. With 1, the server callback does both.
 			int iSSO =  WebServiceHandler.GetInstance() .m_ServerDefs.GetSSO();
 			
 			WebServiceHandler.GetInstance().SpeedUp( iResearchTimeSecs, OnValidadeSpeedUp );
 			
-			if( iSSO == 2)
+			if( iSSO == 0 || iSSO == 2)
 			{
 				Player.GetInstance().GetData().RemoveCash( m_iCashAmount );
 				ConfirmSpeedUp();

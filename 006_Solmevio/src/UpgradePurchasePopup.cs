@@ -37,11 +37,11 @@ public class UpgradePurchasePopup : BaseQuickPurchasePopup {
             int iSecondsToComplete = DorvenexUtility.TicksToSeconds(m_pBuilding.GetUpgradeRemainingTicks());
             int iSSO = WebServiceHandler.GetInstance().m_ServerDefs.GetSSO();
 
-            // The speed-up request is always sent first; under SIMPLE_HC2SC cash is removed and
-            // the upgrade completes locally without waiting for the reply.
+            // The speed-up request is always sent first; under local payment (0) and SIMPLE_HC2SC
+            // cash is removed and the upgrade completes locally without waiting for the reply.
             WebServiceHandler.GetInstance().SpeedUp(iSecondsToComplete,
                                                     new WebServiceScript.ResultHandler(OnValidadeSpeedUp));
-            if (iSSO == (int)WebServiceScript.ServerSerciveOption.SIMPLE_HC2SC)
+            if (iSSO == 0 || iSSO == (int)WebServiceScript.ServerSerciveOption.SIMPLE_HC2SC)
             {
                 Player.GetInstance().GetData().RemoveCash(m_iCashAmount);
                 ConfirmSpeedUp();
