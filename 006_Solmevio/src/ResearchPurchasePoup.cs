@@ -116,9 +116,9 @@ public class ResearchPurchasePoup : BaseQuickPurchasePopup
 	public void	SetDefaultTarget()
 	{
 		ResearchCenter	pResearchCenter = BuildingsInfoManager.GetInstance().GetFirstBuilding<ResearchCenter>( BUILDING_TYPE.ResearchCenter );
-		// Assumes a research center exists. The "upgrading" state is what decides whether there is
+		// Assumes a research center exists. The "researching" state is what decides whether there is
 		// anything to show.
-		if( pResearchCenter.IsUpgrading()  )
+		if( pResearchCenter.IsResearching()  )
 		{
 			SetBuildingTarget( pResearchCenter );
 		}
