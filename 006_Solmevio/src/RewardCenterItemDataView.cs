@@ -216,9 +216,9 @@ public class RewardCenterItemDataView : AutoReferenceMonoBehaviour
       }
     }
 
-    // Runs for a failure on any row, not only this one, so a failure brings back the button on
-    // every row, collected ones too.
-    if (!bSuccess && m_buttonCollect != null)
+    // Runs only for a failure on this row, so a failure brings back the button only where the
+    // request was sent.
+    if (!bSuccess && m_buttonCollect != null && m_pItemData != null && m_pItemData.GetId() == iRewardDefId)
     {
       m_buttonCollect.gameObject.SetActive(true);
     }
