@@ -40,11 +40,11 @@ public class SceneBuildingInfo
 			Debug.LogError("base wiped:incompatible with current build");
 
 			string localSave = DorvenexGameSaver.GetPlayerBuildingsSave();
-			if(localSave != string.Empty)
+			if(localSave != string.Empty && localSave != sJson)
 			{
 				Debug.LogError("Restoring from local save");
-				// Recurses on the local save; if that save is unreadable too it recurses again, so
-				// the local save has to be readable or blank.
+				// Recurses on the local save; if that save is unreadable too, the next call sees
+				// the same text and wipes the base instead.
 				return LoadBuildings(localSave, team, bForceLoad);
 			} 
 
@@ -260,7 +260,7 @@ public class SceneBuildingInfo
 				{
 					// On the welcome-screen path, repair is left to a scheduled check. Otherwise a
 					// hidden report popup is queued that starts the repair when it closes.
-					if(WebServiceHandler.GetInstance().m_ServerDefs.IsWelcomeScreenEnabled())
+					if(WebServiceHandler.GetInstance().m_ServerDefs != null && WebServiceHandler.GetInstance().m_ServerDefs.IsWelcomeScreenEnabled())
 						Scheduler.Execute(SocialReportPopup._DoubleCheckRepairBase());
 					else
 					{
@@ -718,7 +718,7 @@ public class SceneBuildingInfo
 		bool isDef = DorvenexUtility.IsEnemyTypeDefensor(eEnemy);
 		if(isDef){
 			EncodedList<BaseBuilding> vBuildings = BuildingsInfoManager.GetInstance().GetBuildingList(new BUILDING_TYPE[]{ BUILDING_TYPE.DefensorFactory  });
-			for(int i = 0; i < vBuildings.Count; i++){
+			for(int i = 0; vBuildings != null && i < vBuildings.Count; i++){
 				if(vBuildings[i] is DefensorFactory ){
 					DefensorFactory pFactory = (DefensorFactory)vBuildings[i];
 					pFactory.GetAvailableArmyData().ClipUnits();
