@@ -90,7 +90,7 @@ public class SeekUnityInfo
         get
         {
             // Returns the zero vector when there is no path. An empty non-null path counts as
-            // having one and throws here.
+            // having none.
             return this.HasPath() ? this.m_pPathPositions[this.m_pPathPositions.Count - 1] : Vector3.zero;
         }
     }
@@ -139,8 +139,8 @@ public class SeekUnityInfo
 
     public bool HasPath()
     {
-      // A list count is never negative, so any non-null list, even an empty one, counts as a path.
-      return this.m_pPathPositions != null && !(this.m_pPathPositions.Count < 0);
+      // Only a non-null list with at least one position counts as a path.
+      return this.m_pPathPositions != null && this.m_pPathPositions.Count > 0;
     }
 
     public bool IsUnit()
