@@ -296,11 +296,11 @@ public class ServerDefs : BaseSettingsData
 		if (m_ServerDefs != null)
 		{
 			// Reads through the base GetString path rather than m_ServerDefs, but only when the
-			// JSON store exists. Otherwise url stays empty and is returned without the fallback.
+			// JSON store exists. Otherwise url stays empty and the default site is returned.
 			url = GetString("PrivacyPolicyURL",string.Empty);
 		}
 
-		if (url == null || url == "null") 
+		if (string.IsNullOrEmpty(url) || url == "null") 
 		{
 			url = "http://www.solmeviogames.example";
 		}
