@@ -33,11 +33,10 @@ public class ShieldCooldownData : JsonObjectData
         if(m_pShoppingInfo == null)
         {
             ShoppingInfo[] vInfo = GameDataReader.GetAllShoppingItemInfo(false, SHOPPING_MISC.Shield);
-            // Matching on "id;" with Contains can also match a longer id that ends in the same
-            // digits, for example "12;" inside "112;".
+            // The data starts with "id;", so "12;" does not match inside "112;".
             string sDataMatch = m_iId.ToString() + ";";
             m_pShoppingInfo = Array.Find(vInfo, delegate(ShoppingInfo obj) {
-                return obj.GetData().Contains(sDataMatch);
+                return obj.GetData().StartsWith(sDataMatch, StringComparison.Ordinal);
             });
         }
         return m_pShoppingInfo;
