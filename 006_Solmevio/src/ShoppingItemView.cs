@@ -758,12 +758,11 @@ public class ShoppingItemView : AutoReferenceMonoBehaviour
                 m_btnBuyButton.SetLocked(false);
             	
                 StoreProduct productInfo = RenrenorDirect.Store.GetProductByName(pInfo.GetCurrentProductName());
-                // A missing or disabled product leaves the method early: the name, image, buy
-                // state and background set at the end are skipped for this card.
+                // A missing or disabled product makes the card unbuyable and locks its buy button.
                 if (productInfo == null || !productInfo.IsEnabled())
                 {
                     bCanBeBought = false;
-                    return;
+                    m_btnBuyButton.SetLocked(true);
                 }
 
                 // Pack price.
