@@ -64,8 +64,7 @@ public class SkillImproveDamage : BaseSkill
     {
         for (int i = 0; i < m_lAffectedBuildings.Count; i++)
         {
-            // The armour taken from every building still in the list is given back. The dictionary
-            // is not cleared here.
+            // The armour taken from every building still in the list is given back.
             m_lAffectedBuildings[i].SetArmor(m_lAffectedBuildings[i].GetArmor() + (float)m_fSkillDamageBoost);
         }
 
@@ -75,6 +74,7 @@ public class SkillImproveDamage : BaseSkill
         }
 
         m_lAffectedBuildings.Clear();
+        m_dEffectsDictionary.Clear();
     }
 
     #endregion
@@ -130,7 +130,11 @@ public class SkillImproveDamage : BaseSkill
 
         for (int i = 0; i < oOverLappingObjects.Count; i++)
         {
-            SetBuildingAffected(oOverLappingObjects[i], true);
+            // Only buildings, as OnTriggerEnter and OnTriggerExit take.
+            if (oOverLappingObjects[i] is BaseBuilding)
+            {
+                SetBuildingAffected(oOverLappingObjects[i], true);
+            }
         }
     }
 
