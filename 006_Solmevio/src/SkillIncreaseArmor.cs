@@ -32,20 +32,20 @@ public class SkillIncreaseArmor : BaseSkill
         SetUseMode(SkillUseMode.Passive);
 
         // Delegates are removed before being added so repeated initialization never registers a
-        // handler twice; the first call only records the base armour.
+        // handler twice; the absorb handler is registered whether or not damage is reflected.
         if (m_bHasInitialized && (float)m_fSkillDamageReturnPercentual > 0)
         {
             GetHero().RemoveOnTakeDamageDelegate(this.OnTakeDamageReflect);
             GetHero().AddOnTakeDamageDelegate(this.OnTakeDamageReflect);
-            
-            GetHero().RemoveOnTakeDamageDelegate(this.OnTakeDamageAbsorb);
-            GetHero().AddOnTakeDamageDelegate(this.OnTakeDamageAbsorb);
         }
         else
         {
             m_bHasInitialized = true;
             m_defaultHeroArmor = (EncodedFloat)GetHero().GetArmor();
         }
+
+        GetHero().RemoveOnTakeDamageDelegate(this.OnTakeDamageAbsorb);
+        GetHero().AddOnTakeDamageDelegate(this.OnTakeDamageAbsorb);
 
      
 
