@@ -8,6 +8,7 @@ public class SkillIncreaseAttackRange : BaseSkill
 	//Skill attributes
 	EncodedFloat m_fSkillAttackRangeBonus;
 	EncodedFloat m_initialRange;
+	bool m_bInitialRangeRead;
 
 	#region implementation of parent
 	public override void Initialize (BaseUnity pOwner)
@@ -29,13 +30,16 @@ public class SkillIncreaseAttackRange : BaseSkill
 		
 		base.LoadAttributes (pType);
 		
+		// Base range is read once; Initialize then sets base plus bonus.
+		if (!m_bInitialRangeRead) {
+			m_initialRange = GetOwner ().GetAttackRange ();
+			m_bInitialRangeRead = true;
+		}
 		if (m_pData.HasValue) {
 			m_fSkillAttackRangeBonus = m_pData.Value.GetAttributeBonus01 () / 100;
 			// Example: a bonus of 20 and range 10 gives an added 2.
-			m_fSkillAttackRangeBonus = GetOwner ().GetAttackRange () * m_fSkillAttackRangeBonus;
+			m_fSkillAttackRangeBonus = m_initialRange * m_fSkillAttackRangeBonus;
 		}
-		// Read after the bonus is computed; Initialize then sets base plus bonus.
-		m_initialRange = GetOwner ().GetAttackRange ();
 	}
 	
 	#endregion
