@@ -11,6 +11,7 @@ public class SkillIncreaseEvasion : BaseSkill
 
     private EncodedFloat m_fEvasionBonus;
     private EncodedFloat m_fStartingEvasion;
+    private bool m_bBonusApplied;
 
 
     public SkillIncreaseEvasion()
@@ -46,15 +47,16 @@ public class SkillIncreaseEvasion : BaseSkill
 	{
         base.LoadAttributes(pType);
 
+		float fAppliedBonus = m_bBonusApplied ? (float)m_fEvasionBonus : 0f;
+
 		if (m_pData.HasValue)
 		{
 			var pData = m_pData.Value;
 			m_fEvasionBonus = pData.GetAttributeBonus01() * 0.01f;
 		}
 
-		// The base evasion is read here; if LoadAttributes runs after the bonus is applied, the
-		// bonus is counted into the base.
-		m_fStartingEvasion = GetOwner().GetEvasionChance();
+		// The base evasion is read here, without the bonus that is currently applied.
+		m_fStartingEvasion = GetOwner().GetEvasionChance() - fAppliedBonus;
     }
 
     protected void ApplyEvasion()
@@ -62,6 +64,7 @@ public class SkillIncreaseEvasion : BaseSkill
     	if (GetOwner() != null)
     	{
     		GetOwner().SetEvasion(m_fStartingEvasion + m_fEvasionBonus);
+    		m_bBonusApplied = true;
     	}
     }
 
@@ -77,6 +80,7 @@ public class SkillIncreaseEvasion : BaseSkill
 				// temporarily remove the Evasion buff for this unit.
 				// this Evasion buff should be temporary until the cooldown is expired
 				pTarget.SetEvasion(m_fStartingEvasion);
+				m_bBonusApplied = false;
 				// Each dodge during the cooldown starts another reapply, and an earlier one may
 				// restore the bonus before the latest cooldown ends.
 				StartCoroutine(ReapplyEvasion());
