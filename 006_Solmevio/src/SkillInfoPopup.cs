@@ -458,7 +458,7 @@ public class SkillInfoPopup : DorvenexPopupBase
                                 Lokaki.GetText(774).Replace("<Value>", Defs.GUI_LIGHT_YELLOW_COLOR + DorvenexUtility.ToRangeFormat(pSkillData.GetRange())),
                                 Lokaki.GetText(793).Replace("<Value>", Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(pSkillData.GetAttributeBonus01(), false))
                                 );
-                SetBarValues(0.0f, f2, f4);
+                SetBarValues(0.0f, f2, f3, f4);
             }
             break;
             case SkillType.DASH:
