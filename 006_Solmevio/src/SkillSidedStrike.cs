@@ -464,7 +464,7 @@ public class SkillSidedStrike : ConsumableSkill
 
     /// <summary>
     /// End can be reached from the strike loop and from OnEnemyKilled. The nulled start pose and
-    /// the cleared list keep a second call from restoring or recording again.
+    /// the reset used time keep a second call from restoring or recording again.
     /// </summary>
     protected void End()
     {
@@ -472,13 +472,14 @@ public class SkillSidedStrike : ConsumableSkill
 
         // While recording, the whole cast is written as one action when it ends. This is why
         // automatic recording is switched off in Initialize.
-        if (ReplaySystem.Instance.IsRecording)
+        if (ReplaySystem.Instance.IsRecording && m_fUsedTime >= 0)
         {
             ReplaySystem.Instance.ReplayRecorder.RecordAction(ReplayBattleActionType.SKILL_USED, m_fUsedTime, GetSkillType(), GetOwner().m_iDuringBattleId, m_vUsedPosition, m_vUsedRotation, m_lSelectedTargets.ToArray());
         }
 
         //Always reset this list
         m_lSelectedTargets.Clear();
+        m_fUsedTime = -1;
 
         if (m_pParticleLoop != null)
         {
