@@ -80,9 +80,12 @@ public class SkillStanceChange : ConsumableSkill
 			RenrenorTriggerManager.AddEvent(RenrenorTriggerManager.EVENT.OnEnemyKilled, OnEnemyKilled);
 		}
 
-		// Recreated on every initialization; effects held by the previous list are not destroyed
-		// here.
-		m_lStanceEffects = new List<AttackEffect>();
+		// Created once and kept across initializations, so CancelBuffs still reaches effects
+		// added before a later call.
+		if(m_lStanceEffects == null)
+		{
+			m_lStanceEffects = new List<AttackEffect>();
+		}
 
 		base.Initialize(pOwner);
 
