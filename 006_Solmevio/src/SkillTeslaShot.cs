@@ -117,7 +117,10 @@ public class SkillTeslaShot : ConsumableSkill
 
                 for (int i = 0; i < m_lParticlesInUnities.Count; i++)
                 {
-                    m_lParticlesInUnities[i].Despawn();                                        
+                    if (m_lParticlesInUnities[i] != null)
+                    {
+                        m_lParticlesInUnities[i].Despawn();
+                    }
                 }
                 m_lAffectedUnities.Clear();
                 m_lParticlesInUnities.Clear();
@@ -133,10 +136,13 @@ public class SkillTeslaShot : ConsumableSkill
             {
                 // m_lAffectedUnities and m_lParticlesInUnities are parallel lists; an index must
                 // refer to the same target in both, so removals always hit both at the same index.
-                if (m_lAffectedUnities[i].IsDead() || !m_lParticlesInUnities[i].enabled)
+                if (m_lAffectedUnities[i].IsDead() || m_lParticlesInUnities[i] == null || !m_lParticlesInUnities[i].enabled)
                 {
                     m_lAffectedUnities.RemoveAt(i);
-                    m_lParticlesInUnities[i].Despawn();
+                    if (m_lParticlesInUnities[i] != null)
+                    {
+                        m_lParticlesInUnities[i].Despawn();
+                    }
                     m_lParticlesInUnities.RemoveAt(i);
                 }
             }
