@@ -155,7 +155,7 @@ public class SkillVodoo : TriggerableSkill
         }
 
         AttackEffect slowEffect = new SlowEffect(m_pDamageCauser, m_moveSpeed, m_fSkillDuration, GetOwner());
-        AttackEffect armorEffect = new ArmorEffect(m_pDamageCauser, -m_amorEffect, m_fSkillDamage, GetOwner());
+        AttackEffect armorEffect = new ArmorEffect(m_pDamageCauser, -m_amorEffect, m_fSkillDuration, GetOwner());
 
         // One wait object is reused, and the enemy gets a new random destination every 0.7 s.
         WaitForSeconds busyWait = new WaitForSeconds(0.7f);
