@@ -131,15 +131,15 @@ public class SocialReportPopup : DorvenexPopupBase
 
     protected override void OnSleep()
     {
-        // The flag is cleared before repairing so a second sleep does not repair twice.
-        // CheckTutorialShield runs after this and reads the flag, so it always sees false here.
+        // The flag is cleared after the shield check so a second sleep does not repair twice.
+        // CheckTutorialShield runs before the flag is cleared, since it reads the flag.
         if (this.m_bStartRepairOnClose)
         {
-            this.m_bStartRepairOnClose = false;
             SceneBuildingInfo.RepairAllBuildings();
         }
         base.OnSleep();
         this.CheckTutorialShield();
+        this.m_bStartRepairOnClose = false;
         RenrenorTriggerManager.RemoveEvent(this);
     }
 
@@ -479,6 +479,7 @@ public class SocialReportPopup : DorvenexPopupBase
 		{
 			return;
 		}
+		SetLoading( false );
 
 		if (passed == 0)
 		{
@@ -537,6 +538,7 @@ public class SocialReportPopup : DorvenexPopupBase
             m_pInboxTab.ShowComposeFor(m_pMessage);
             m_pMessage = null;
         }
+        SetLoading( false );
      }
 
     private void OnTabPress(ref POINTER_INFO ptr)
