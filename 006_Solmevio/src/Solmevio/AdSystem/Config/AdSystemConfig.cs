@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using UnityEngine;
 
@@ -21,9 +22,8 @@ namespace Solmevio.AdSystem.Config
             {
                 var adConversionRateStr         = xConfig.Element(XML_KEY_AD_CONVERSION_RATE).Value;
                 var adConversionRateVal         = -1.0f;
-                // float.TryParse follows the current thread culture, so the accepted decimal
-                // separator depends on it.
-                if (float.TryParse(adConversionRateStr, out adConversionRateVal))
+                // Parsed with the invariant culture, so the decimal separator is always a dot.
+                if (float.TryParse(adConversionRateStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out adConversionRateVal))
                 {
                     this.AdConversionRate       = adConversionRateVal;
                 }
@@ -161,7 +161,7 @@ namespace Solmevio.AdSystem.Config
                 var adCooldown                  = 0.0;
                 var elemAdCooldown              = elemAdEvent.Element(XML_KEY_AD_COOLDOWN);
                 if (elemAdCooldown != null &&
-                    double.TryParse(elemAdCooldown.Value, out adCooldown))
+                    double.TryParse(elemAdCooldown.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out adCooldown))
                 {
                     // In minutes, as compared in AdEvent.IsInAdCooldown.
                     loadedAdEvent.AdCooldown    = adCooldown;
@@ -171,7 +171,7 @@ namespace Solmevio.AdSystem.Config
                 // This key is written inline rather than through an XML_KEY constant.
                 var elemStartupAdCooldown       = elemAdEvent.Element("StartupAdCooldown");
                 if (elemStartupAdCooldown != null &&
-                    double.TryParse(elemStartupAdCooldown.Value, out startupAdCooldown))
+                    double.TryParse(elemStartupAdCooldown.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out startupAdCooldown))
                 {
                     loadedAdEvent.StartupAdCooldown = startupAdCooldown;
                 }
