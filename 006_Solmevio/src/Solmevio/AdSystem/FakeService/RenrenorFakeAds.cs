@@ -110,7 +110,9 @@ namespace Solmevio.AdSystem.FakeService
 
         public void InitializeAd(AdSystemConfig pConfiguration)
         {
-            m_bIsAdInitialized              = false;
+            m_pAdDisplay                    = this.gameObject.AddComponent<RenrenorFakeAdsUI>();
+            m_pAdDisplay.FakeAdsProvider    = this;
+            m_bIsAdInitialized              = true;
         }
 
         public bool IsAdInitialized()
@@ -162,7 +164,8 @@ namespace Solmevio.AdSystem.FakeService
 
         public void InitializeBanner(AdSystemConfig pConfiguration)
         {
-            m_bIsBannerInitialized = false;
+            m_pBannerDisplay = this.gameObject.AddComponent<RenrenorFakeBannersUI>();
+            m_bIsBannerInitialized = true;
         }
 
         public bool IsBannerInitialized()
@@ -237,9 +240,11 @@ namespace Solmevio.AdSystem.FakeService
 
         protected void OnEnable()
         {
-            // Deactivates its own GameObject whenever enabled. While inactive, preload requests
-            // take the immediate "Not available" branch.
+            // Outside the editor, deactivates its own GameObject whenever enabled. While inactive,
+            // preload requests take the immediate "Not available" branch.
+#if !UNITY_EDITOR
             this.gameObject.SetActive(false);
+#endif
         }
     }
 }
