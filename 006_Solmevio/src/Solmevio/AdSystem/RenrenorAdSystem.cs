@@ -257,8 +257,8 @@ namespace Solmevio.AdSystem
             
             AdEvent pEvent;
             // Unlike other entry points this does not call ValidateRenrenorAdSystem first, so before
-            // Initialize m_pConfiguration is null.
-            if (!m_pConfiguration.AdEvents.TryGetValue(sAdEventName, out pEvent))
+            // Initialize m_pConfiguration is null and is treated like an unmapped event.
+            if (m_pConfiguration == null || !m_pConfiguration.AdEvents.TryGetValue(sAdEventName, out pEvent))
             {
                 Debug.LogWarning( DEBUG_TITLE + "Trying to show ad without a mapped AdEvent.");
 
