@@ -47,7 +47,7 @@ namespace Solmevio.DataCollection
         public override Hashtable SerializeData()
         {
             // Returns null when neither the saved nor the live counts hold an error, so a run with
-            // requests but no errors writes and reports nothing.
+            // requests but no errors reports nothing.
             if (m_iErrorCount + WebServiceScript.GetInstance().ErrorCount > 0)
             {
                 Hashtable htable = new Hashtable();
@@ -96,14 +96,14 @@ namespace Solmevio.DataCollection
                 // Adds into the field itself, so merging the same hashtable twice counts its
                 // values twice.
                 m_iErrorCount += iError;
-                hashStored["error_count"] = m_iErrorCount;
+                hashStored["error_count"] = m_iErrorCount + WebServiceScript.GetInstance().ErrorCount;
             }
             
             if (hashToMerge.ContainsKey("total_requests"))
             {
                 int iTotalRequests = int.Parse(hashToMerge["total_requests"].ToString());
                 m_iTotalRequest += iTotalRequests;
-                hashStored["total_requests"] = m_iTotalRequest;
+                hashStored["total_requests"] = m_iTotalRequest + WebServiceScript.GetInstance().RequestCount;
             }
             return hashStored;
         }
@@ -111,6 +111,12 @@ namespace Solmevio.DataCollection
         public override string GetSave()
         {
             Hashtable hash = SerializeData();
+            if (hash == null)
+            {
+                hash = new Hashtable();
+                hash["error_count"] = m_iErrorCount + WebServiceScript.GetInstance().ErrorCount;
+                hash["total_requests"] = m_iTotalRequest + WebServiceScript.GetInstance().RequestCount;
+            }
             return MiniJSON.JsonEncode(hash);
         }
 

@@ -60,8 +60,9 @@ namespace Solmevio.DataCollection
             }
 
 
-            // SerializeData may return null, and that result is still encoded and written.
-            Hashtable hashToSave = SerializeData();
+            // What GetSave gives is written, so a collector keeps its counts there even when
+            // SerializeData returns null.
+            string sSave = GetSave();
 
             string sDataPath = Application.persistentDataPath + "/" + BASE_DATA_PATH;
             
@@ -71,7 +72,7 @@ namespace Solmevio.DataCollection
             }
 
             FileManager.WriteAllBytes(sDataPath + sDataType + ".dat",
-                                      ByteConversor.StringToByte(MiniJSON.JsonEncode(hashToSave), false));
+                                      ByteConversor.StringToByte(sSave, false));
         }
 
         protected virtual Hashtable MergeData(Hashtable hashToMerge)
