@@ -68,7 +68,8 @@ namespace Solmevio.DataCollection
                     nStoredCount = int.Parse(hashStored[sKey].ToString());
                 }
 
-                newHash[sKey] = nDeviceCount + nStoredCount;
+                // Init has already added the stored count into m_iFailCloseCount.
+                newHash[sKey] = System.Math.Max(nDeviceCount, nStoredCount);
             }
 
             return newHash;
