@@ -17,6 +17,7 @@ namespace Solmevio.DataCollection
         private Queue<float> m_queueSamples;
         private float m_fAvarageFps;
         private int m_iTimeBetweenFPSUpdates = 5;
+        private Coroutine m_collectRoutine;
 
         private void Start()
         {
@@ -60,7 +61,7 @@ namespace Solmevio.DataCollection
                 }
 
                 // The collecting of fps is frame based, so we need to call it as a coroutine        
-                StartCoroutine(_CollectFPS());
+                m_collectRoutine = StartCoroutine(_CollectFPS());
             }
         }
 
@@ -87,7 +88,15 @@ namespace Solmevio.DataCollection
             m_bIsEnabled = bEnabled;
             if (!bEnabled)
             {
-                StopCoroutine(_CollectFPS());
+                if (null != m_collectRoutine)
+                {
+                    StopCoroutine(m_collectRoutine);
+                    m_collectRoutine = null;
+                }
+            }
+            else if (null == m_collectRoutine && null != m_queueSamples)
+            {
+                m_collectRoutine = StartCoroutine(_CollectFPS());
             }
         }
 
