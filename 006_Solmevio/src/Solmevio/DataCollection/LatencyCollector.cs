@@ -192,21 +192,24 @@ namespace Solmevio.DataCollection
 
         IEnumerator _CollectLatency()
         {
-            // Runs once per start: it waits one interval and issues at most one test.
-            yield return new UnityEngine.WaitForSeconds(m_iTimeBetweenPings);
-            // if is not waiting for mercury ack then we're free
-            if (m_fTimeStart < 0)
+            // Runs while enabled: each interval it issues at most one test.
+            while (IsEnabled())
             {
-                // A new test starts only when no earlier one is pending.
-                m_fTimeStart = UnityEngine.Time.realtimeSinceStartup;
-
-                WebServiceHandler.GetInstance().TestLatency((int passed, string act, string result, JsonObjectHelper resultJson) =>
+                yield return new UnityEngine.WaitForSeconds(m_iTimeBetweenPings);
+                // if is not waiting for mercury ack then we're free
+                if (m_fTimeStart < 0)
                 {
-                    // Measured from the start to the callback, so callback delivery time is
-                    // included.
-                    CollectLatencyData((UnityEngine.Time.realtimeSinceStartup - m_fTimeStart) * 1000);
-                    m_fTimeStart = -1;
-                });
+                    // A new test starts only when no earlier one is pending.
+                    m_fTimeStart = UnityEngine.Time.realtimeSinceStartup;
+
+                    WebServiceHandler.GetInstance().TestLatency((int passed, string act, string result, JsonObjectHelper resultJson) =>
+                    {
+                        // Measured from the start to the callback, so callback delivery time is
+                        // included.
+                        CollectLatencyData((UnityEngine.Time.realtimeSinceStartup - m_fTimeStart) * 1000);
+                        m_fTimeStart = -1;
+                    });
+                }
             }
         }
 
