@@ -430,6 +430,17 @@ namespace Solmevio.Tests
 			VelsaniaSound.SetSoundGroupEnabled(SOUND_GROUP.Sfx, false);
 			Assert.Equal(0f, VelsaniaAudioList.GetInstance().Play("Coin").volume);
 
+			// A pooled object given back early and taken again stays out: the timed return of its
+			// first use does not take it back during the second.
+			SpawnPool pPool = SpawnPool.Create(new GameObject("Spark"), 1);
+			GameObject pSpark = pPool.Spawn();
+			pPool.Despawn(pSpark, 1f);
+			pPool.Despawn(pSpark);
+			Assert.Same(pSpark, pPool.Spawn());
+			float fLater = Time.time + 1.5f;
+			RunUntil(() => Time.time >= fLater);
+			Assert.True(pSpark.activeSelf);
+
 			// A download: the image lands on its sprite, which shows; the same address again comes
 			// from the cache; a file that is not there leaves its sprite hidden.
 			string sUrl = "file://" + WritePng("banner.png");
