@@ -333,6 +333,28 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AMissionHasNoPreBattleCountdownSoItWaitsForTheFirstDrop()
+		{
+			BootNewPlayer();
+			FindMatchPopup pPopup = OpenFindMatch();
+			Tap(pPopup, "OnClickSinglePlayer");
+			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			Tap(pPopup, "OnClickMissionGo");
+			WaitBattleScene();
+
+			// Past the 60 seconds of a find match's countdown, nothing dropped: the mission stays.
+			for (int i = 0; i < 70 * 30; i++)
+			{
+				EnginePlayer.Step();
+				if (i % 30 == 0)
+					TapDialogues();
+			}
+			Assert.Equal("PrototypeScene", Application.loadedLevelName);
+			Assert.False(GameModeChanger.GetInstance().IsLoadingLevel());
+			Assert.Equal(BattleHudController.BattleHudState.ConfirmAttack, GameWorld.GetInstance().GetCombatHud().m_eHudState);
+		}
+
+		[Fact]
 		public void MosquitoesShotsAndFireBeetlesFlamesTakeTheEnemyBaseDown()
 		{
 			BootNewPlayer();
