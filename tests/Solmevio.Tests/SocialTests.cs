@@ -1051,6 +1051,21 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AChatClearedOfItsTypeKeepsTheMessagesSaidAfter()
+		{
+			BootToBase();
+			ChatController pChat = ChatController.GetInstance();
+			for (int i = 0; i < 51; i++)
+				pChat.AddChatItem(new ChatController.ChatItem(CHAT_ITEM_TYPE.Clan, "", new InGameChatMessage("m" + i, "Other")));
+			Assert.Equal(50, ChatMessages(CHAT_ITEM_TYPE.Clan).Length);
+
+			pChat.ClearChat(CHAT_ITEM_TYPE.Clan);
+			for (int i = 0; i < 3; i++)
+				pChat.AddChatItem(new ChatController.ChatItem(CHAT_ITEM_TYPE.Clan, "", new InGameChatMessage("n" + i, "Other")));
+			Assert.Equal(new[] { "n0", "n1", "n2" }, ChatMessages(CHAT_ITEM_TYPE.Clan));
+		}
+
+		[Fact]
 		public void APlayerWhoJoinsTheChatLaterGetsWhatWasSaidBefore()
 		{
 			OtherChatClient pEarly = new OtherChatClient(UniqueName("Early"), "global");
