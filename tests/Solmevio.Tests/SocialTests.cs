@@ -281,6 +281,24 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void TheJoinListRanksTheClansFoundByASearchFromOne()
+		{
+			string sClan = UniqueName("Ranked");
+			int iClan = new OtherPlayer("RankedLeader").CreateClan(sClan);
+			BootToBase();
+
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Field<UITextField>(pList, "m_txtFieldSearch").Text = sClan;
+			pList.OnClickSearch();
+			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
+			Assert.Equal("1", Field<SpriteText>(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_lblClanRanking").Text);
+		}
+
+		[Fact]
 		public void TheLeaderLetsInAPlayerWhoAskedFromTheRequestsOfTheManagementScreen()
 		{
 			BootToBase();
