@@ -299,6 +299,27 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void TheJoinListsNextPageGoesOnFromTheLastClanShown()
+		{
+			for (int i = 0; i < 16; i++)
+				new OtherPlayer("Pager" + i).CreateClan(UniqueName("Page"));
+			BootToBase();
+
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
+			RunUntilReal(() => pClans.Count == 15, 10f);
+			// The last row coming into view asks for the next page.
+			GameObject pLast = pClans.GetItem(14).gameObject;
+			pLast.SetActive(false);
+			pLast.SetActive(true);
+			List<int> lServer = new OtherPlayer("Reader").CallJson("clanJoinList", "offset", "0", "limit", "30").AsArray().Select(c => (int)c["id"]).ToList();
+			RunUntilReal(() => pClans.Count > 15 && pClans.GetItem(pClans.Count - 1).gameObject.GetComponent<ClanSearchInfoItem>() != Field<ClanSearchInfoItem>(pList, "m_pLoadingItem"), 10f);
+			Assert.Equal(lServer, Enumerable.Range(0, pClans.Count).Select(i => pClans.GetItem(i).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId()));
+		}
+
+		[Fact]
 		public void TheLeaderLetsInAPlayerWhoAskedFromTheRequestsOfTheManagementScreen()
 		{
 			BootToBase();
