@@ -29,5 +29,22 @@ namespace Solmevio.Tests
 			Assert.Equal(iPlayer, Player.GetInstance().GetData().GetId());
 			Assert.Equal(vFirst, Buildings());
 		}
+
+		/// <summary>
+		/// A server that does not answer fails each data file's request: the download ends on the
+		/// game's bundled files.
+		/// </summary>
+		[Fact]
+		public void WithNoServerTheBootEndsItsDownloadOnTheBundledGameData()
+		{
+			System.Net.Sockets.TcpListener pProbe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			pProbe.Start();
+			int iPort = ((System.Net.IPEndPoint)pProbe.LocalEndpoint).Port;
+			pProbe.Stop();
+			Scenes.ServerList = new string[] { "http://127.0.0.1:" + iPort + "/" };
+			Scenes.BuildLevel("Loadmap");
+			RunUntilReal(() => GameDataDownloader.GetInstance().IsDownloadComplete(), 30f);
+			Assert.NotNull(GameDataReader.GetHeroData(HeroType.HERO_MAXIMUS, 1));
+		}
 	}
 }
