@@ -160,6 +160,18 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void ALoadingScreenShownAgainWithoutBlockingFreesTheInputWhenClosed()
+		{
+			BootToBase();
+			CloseStartPopups();
+			LoadingScreen.ShowLoading();
+			LoadingScreen.ShowLoading(null, LoadingScreen.INPUT_MODE.OnlyThis);
+			LoadingScreen.CloseLoading();
+			LoadingScreen.CloseLoading();
+			Assert.False(LoadingScreen.IsShowing() || UIManager.instance.IsInputLocked());
+		}
+
+		[Fact]
 		public void RewardedAdButtonsReportNoAdAvailable()
 		{
 			BootToBase();
@@ -297,6 +309,21 @@ namespace Solmevio.Tests
 			Assert.Equal(0, RenrenorQualitySettings.QualityLevel);
 			Assert.Equal(0, QualitySettings.GetQualityLevel());
 			Assert.Equal(Lokaki.LANGUAGES.BR, Lokaki.GetCurrentLanguage());
+		}
+
+		[Fact]
+		public void ABadWordsListEndingInANewLineStarsOnlyTheBadWords()
+		{
+			NameValidator.RegisterBadwords("admin\nbadword\n");
+			try
+			{
+				Assert.Equal("hello **** world", NameValidator.ReplaceBadWords("hello admin world"));
+				Assert.Equal("hello world", NameValidator.ReplaceBadWords("hello world"));
+			}
+			finally
+			{
+				typeof(NameValidator).GetField("m_sBadWordsAsset", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			}
 		}
 
 		/// <summary>A generic popup queued with a priority, as the game queues its messages.</summary>
