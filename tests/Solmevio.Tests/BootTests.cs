@@ -46,5 +46,15 @@ namespace Solmevio.Tests
 			RunUntilReal(() => GameDataDownloader.GetInstance().IsDownloadComplete(), 30f);
 			Assert.NotNull(GameDataReader.GetHeroData(HeroType.HERO_MAXIMUS, 1));
 		}
+
+		[Fact]
+		public void ABaseSaveOfAnOldBuildAlsoKeptAsTheLocalSaveIsWipedToAMainHall()
+		{
+			BootToBase();
+			string sOld = "{\"_version\":1,\"_iBuildCount\":3}";
+			DorvenexGameSaver.SavePlayerBuildings(sOld);
+			BaseBuilding[] vLoaded = SceneBuildingInfo.LoadBuildings(sOld, TeamType.TEAM_1);
+			Assert.Equal(new[] { BUILDING_TYPE.MainHall }, vLoaded.Select(b => b.GetBuildingType()).ToArray());
+		}
 	}
 }
