@@ -56,5 +56,19 @@ namespace Solmevio.Tests
 			BaseBuilding[] vLoaded = SceneBuildingInfo.LoadBuildings(sOld, TeamType.TEAM_1);
 			Assert.Equal(new[] { BUILDING_TYPE.MainHall }, vLoaded.Select(b => b.GetBuildingType()).ToArray());
 		}
+
+		[Fact]
+		public void ATimeoutWhoseObjectWasDestroyedLeavesItsLabelFreeForTheNextOne()
+		{
+			BootToBase();
+			GameObject[] vBefore = Object.FindObjectsOfType<GameObject>();
+			Assert.True(TimeoutManager.CreateTimeout("Test", 1f, () => { }));
+			// Its object goes as a level load takes it.
+			Object.Destroy(Object.FindObjectsOfType<GameObject>().Except(vBefore).Single(o => o.name == "TimeoutObject (Generated)"));
+			EnginePlayer.Step();
+			bool bFired = false;
+			Assert.True(TimeoutManager.CreateTimeout("Test", 1f, () => bFired = true));
+			RunUntil(() => bFired, 90);
+		}
 	}
 }
