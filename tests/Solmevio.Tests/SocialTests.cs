@@ -512,6 +512,20 @@ namespace Solmevio.Tests
 			Assert.Equal(Player.ID, (int)Assert.Single(pBuddy.Call("loadFriendList").AsArray())["id"]);
 		}
 
+		[Fact]
+		public void TheSocialReportsLoadingTextGoesOnceItsSocialTabIsListedAndOnItsInbox()
+		{
+			BootToBase();
+			OtherPlayer pBuddy = new OtherPlayer("Caller");
+			pBuddy.Call("addFriend", "friend_id", Player.ID.ToString());
+			SocialRow();
+			SocialReportPopup pReport = UIPopupManager.GetPopup<SocialReportPopup>(true);
+			SpriteText pLoading = Field<SpriteText>(pReport, "m_labelLoadingText");
+			Assert.False(pLoading.gameObject.activeSelf);
+			Press(pReport.m_spriteInboxTab);
+			Assert.False(pLoading.gameObject.activeSelf);
+		}
+
 		/// <summary>A base that does every recruit quest of VeteranSystemConfigs.</summary>
 		const string QUESTS_BASE = "{\"a\":{\"eBuildingType\":\"ResearchCenter\",\"iLevel\":0},\"b\":{\"eBuildingType\":\"NanoBotsFactory\",\"iLevel\":2},\"c\":{\"eBuildingType\":\"HeroesHall\",\"iLevel\":1}}";
 
