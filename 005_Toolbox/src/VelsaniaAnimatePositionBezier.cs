@@ -66,9 +66,16 @@ public class VelsaniaAnimatePositionBezier : EZAnimation
 			if (m_tSubTrans != null)
 			{	
 				// After the delay, start is re-read from the current position so moves made while
-				// waiting are kept, and end is rebuilt from the same delta.
+				// waiting are kept; To keeps its end, By rebuilds it from the same delta.
 				m_vStart = m_tSubTrans.localPosition;
-				m_vEnd = m_vStart + m_vDelta;
+				if (Mode == ANIM_MODE.To)
+				{
+					m_vDelta = m_vEnd - m_vStart;
+				}
+				else
+				{
+					m_vEnd = m_vStart + m_vDelta;
+				}
 			}
 		}
 	}
@@ -134,7 +141,7 @@ public class VelsaniaAnimatePositionBezier : EZAnimation
 		}
 		else
 		{
-			Start(sub, parms.mode, sub.transform.localPosition, parms.vec, 
+			Start(sub, parms.mode, sub.transform.localPosition, parms.vec, parms.vec2,
 					GetInterpolator(parms.easing), parms.duration, parms.delay, null, parms.transition.OnAnimEnd);
 		}
 

@@ -27,13 +27,13 @@ public class ResearchPurchasePoup : BaseQuickPurchasePopup
 		{			
 			int iResearchTimeSecs = DorvenexUtility.TicksToSeconds( m_pBuilding.GetResearchRemainingTime() );
 			
-			// The SSO value decides the flow. With 2, cash is removed and the speed-up applied
+			// The SSO value decides the flow. With 0 or 2, cash is removed and the speed-up applied
 			// right away, before the server answers. With 1, the server callback does both.
 			int iSSO =  WebServiceHandler.GetInstance() .m_ServerDefs.GetSSO();
 			
 			WebServiceHandler.GetInstance().SpeedUp( iResearchTimeSecs, OnValidadeSpeedUp );
 			
-			if( iSSO == 2)
+			if( iSSO == 0 || iSSO == 2)
 			{
 				Player.GetInstance().GetData().RemoveCash( m_iCashAmount );
 				ConfirmSpeedUp();
@@ -116,9 +116,9 @@ public class ResearchPurchasePoup : BaseQuickPurchasePopup
 	public void	SetDefaultTarget()
 	{
 		ResearchCenter	pResearchCenter = BuildingsInfoManager.GetInstance().GetFirstBuilding<ResearchCenter>( BUILDING_TYPE.ResearchCenter );
-		// Assumes a research center exists. The "upgrading" state is what decides whether there is
+		// Assumes a research center exists. The "researching" state is what decides whether there is
 		// anything to show.
-		if( pResearchCenter.IsUpgrading()  )
+		if( pResearchCenter.IsResearching()  )
 		{
 			SetBuildingTarget( pResearchCenter );
 		}

@@ -160,6 +160,18 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void ALoadingScreenShownAgainWithoutBlockingFreesTheInputWhenClosed()
+		{
+			BootToBase();
+			CloseStartPopups();
+			LoadingScreen.ShowLoading();
+			LoadingScreen.ShowLoading(null, LoadingScreen.INPUT_MODE.OnlyThis);
+			LoadingScreen.CloseLoading();
+			LoadingScreen.CloseLoading();
+			Assert.False(LoadingScreen.IsShowing() || UIManager.instance.IsInputLocked());
+		}
+
+		[Fact]
 		public void RewardedAdButtonsReportNoAdAvailable()
 		{
 			BootToBase();
@@ -299,6 +311,21 @@ namespace Solmevio.Tests
 			Assert.Equal(Lokaki.LANGUAGES.BR, Lokaki.GetCurrentLanguage());
 		}
 
+		[Fact]
+		public void ABadWordsListEndingInANewLineStarsOnlyTheBadWords()
+		{
+			NameValidator.RegisterBadwords("admin\nbadword\n");
+			try
+			{
+				Assert.Equal("hello **** world", NameValidator.ReplaceBadWords("hello admin world"));
+				Assert.Equal("hello world", NameValidator.ReplaceBadWords("hello world"));
+			}
+			finally
+			{
+				typeof(NameValidator).GetField("m_sBadWordsAsset", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			}
+		}
+
 		/// <summary>A generic popup queued with a priority, as the game queues its messages.</summary>
 		static GenericPopup QueueMessage(string sTitle, int iPriority)
 		{
@@ -429,6 +456,17 @@ namespace Solmevio.Tests
 			Assert.Equal(1f, pSound.volume);
 			VelsaniaSound.SetSoundGroupEnabled(SOUND_GROUP.Sfx, false);
 			Assert.Equal(0f, VelsaniaAudioList.GetInstance().Play("Coin").volume);
+
+			// A pooled object given back early and taken again stays out: the timed return of its
+			// first use does not take it back during the second.
+			SpawnPool pPool = SpawnPool.Create(new GameObject("Spark"), 1);
+			GameObject pSpark = pPool.Spawn();
+			pPool.Despawn(pSpark, 1f);
+			pPool.Despawn(pSpark);
+			Assert.Same(pSpark, pPool.Spawn());
+			float fLater = Time.time + 1.5f;
+			RunUntil(() => Time.time >= fLater);
+			Assert.True(pSpark.activeSelf);
 
 			// A download: the image lands on its sprite, which shows; the same address again comes
 			// from the cache; a file that is not there leaves its sprite hidden.

@@ -281,6 +281,45 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void TheJoinListRanksTheClansFoundByASearchFromOne()
+		{
+			string sClan = UniqueName("Ranked");
+			int iClan = new OtherPlayer("RankedLeader").CreateClan(sClan);
+			BootToBase();
+
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
+			RunUntilReal(() => pClans.Count > 0, 10f);
+			Field<UITextField>(pList, "m_txtFieldSearch").Text = sClan;
+			pList.OnClickSearch();
+			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
+			Assert.Equal("1", Field<SpriteText>(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_lblClanRanking").Text);
+		}
+
+		[Fact]
+		public void TheJoinListsNextPageGoesOnFromTheLastClanShown()
+		{
+			for (int i = 0; i < 16; i++)
+				new OtherPlayer("Pager" + i).CreateClan(UniqueName("Page"));
+			BootToBase();
+
+			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
+			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
+			RunUntilReal(() => pClans.Count == 15, 10f);
+			// The last row coming into view asks for the next page.
+			GameObject pLast = pClans.GetItem(14).gameObject;
+			pLast.SetActive(false);
+			pLast.SetActive(true);
+			List<int> lServer = new OtherPlayer("Reader").CallJson("clanJoinList", "offset", "0", "limit", "30").AsArray().Select(c => (int)c["id"]).ToList();
+			RunUntilReal(() => pClans.Count > 15 && pClans.GetItem(pClans.Count - 1).gameObject.GetComponent<ClanSearchInfoItem>() != Field<ClanSearchInfoItem>(pList, "m_pLoadingItem"), 10f);
+			Assert.Equal(lServer, Enumerable.Range(0, pClans.Count).Select(i => pClans.GetItem(i).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId()));
+		}
+
+		[Fact]
 		public void TheLeaderLetsInAPlayerWhoAskedFromTheRequestsOfTheManagementScreen()
 		{
 			BootToBase();
@@ -471,6 +510,20 @@ namespace Solmevio.Tests
 			GameTest.Tap(pRow, "OnClickAccept");
 			RunUntilReal(() => FriendsManager.Instance.IsFriend(pBuddy.m_iId), 10f);
 			Assert.Equal(Player.ID, (int)Assert.Single(pBuddy.Call("loadFriendList").AsArray())["id"]);
+		}
+
+		[Fact]
+		public void TheSocialReportsLoadingTextGoesOnceItsSocialTabIsListedAndOnItsInbox()
+		{
+			BootToBase();
+			OtherPlayer pBuddy = new OtherPlayer("Caller");
+			pBuddy.Call("addFriend", "friend_id", Player.ID.ToString());
+			SocialRow();
+			SocialReportPopup pReport = UIPopupManager.GetPopup<SocialReportPopup>(true);
+			SpriteText pLoading = Field<SpriteText>(pReport, "m_labelLoadingText");
+			Assert.False(pLoading.gameObject.activeSelf);
+			Press(pReport.m_spriteInboxTab);
+			Assert.False(pLoading.gameObject.activeSelf);
 		}
 
 		/// <summary>A base that does every recruit quest of VeteranSystemConfigs.</summary>
@@ -1048,6 +1101,21 @@ namespace Solmevio.Tests
 			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			pGlobal.Leave();
 			pClan.Leave();
+		}
+
+		[Fact]
+		public void AChatClearedOfItsTypeKeepsTheMessagesSaidAfter()
+		{
+			BootToBase();
+			ChatController pChat = ChatController.GetInstance();
+			for (int i = 0; i < 51; i++)
+				pChat.AddChatItem(new ChatController.ChatItem(CHAT_ITEM_TYPE.Clan, "", new InGameChatMessage("m" + i, "Other")));
+			Assert.Equal(50, ChatMessages(CHAT_ITEM_TYPE.Clan).Length);
+
+			pChat.ClearChat(CHAT_ITEM_TYPE.Clan);
+			for (int i = 0; i < 3; i++)
+				pChat.AddChatItem(new ChatController.ChatItem(CHAT_ITEM_TYPE.Clan, "", new InGameChatMessage("n" + i, "Other")));
+			Assert.Equal(new[] { "n0", "n1", "n2" }, ChatMessages(CHAT_ITEM_TYPE.Clan));
 		}
 
 		[Fact]
