@@ -59,17 +59,24 @@ public class BuildingSettings
         if (m_iTowerLevel != iLevel)
         {
             m_iTowerLevel = iLevel;
-
-            m_iPriceThorium = null;
-            m_iPriceNano = null;
-            m_iSize = null;
-            m_fUpgradeTime = null;
-            
-            m_iRequiredMainHallLevel = null;
-            m_fRequiredUpgradeTime = null;
-            m_iRequiredPriceThorium = null;
-            m_iRequiredPriceNano = null;
+            ClearCache();
         }
+    }
+
+    /// <summary>
+    /// Drops the cached values, so they are read again for the current type and level.
+    /// </summary>
+    private void ClearCache()
+    {
+        m_iPriceThorium = null;
+        m_iPriceNano = null;
+        m_iSize = null;
+        m_fUpgradeTime = null;
+        
+        m_iRequiredMainHallLevel = null;
+        m_fRequiredUpgradeTime = null;
+        m_iRequiredPriceThorium = null;
+        m_iRequiredPriceNano = null;
     }
 
     public int GetPriceThorium()
@@ -255,14 +262,7 @@ public class BuildingSettings
         m_iTowerLevel = another.m_iTowerLevel;
         if (bChanged)
         {
-            m_iPriceThorium = null;
-            m_iPriceNano = null;
-            m_iSize = null;
-            m_fUpgradeTime = null;
-            m_iRequiredMainHallLevel = null;
-            m_fRequiredUpgradeTime = null;
-            m_iRequiredPriceThorium = null;
-            m_iRequiredPriceNano = null;
+            ClearCache();
         }
     }
 }
