@@ -14,11 +14,7 @@ public class TimeoutManager
     {
         // A label that is already running is refused with false. The existing timer is left
         // untouched, not restarted.
-        if (m_TimerList.ContainsKey(sLabel) && m_TimerList[sLabel] == null)
-        {
-            RemoveTimeoutObject(sLabel);
-        }
-        if (!m_TimerList.ContainsKey(sLabel))
+        if (!IsLabelTaken(sLabel))
         {
             GameObject pObject = new GameObject("TimeoutObject (Generated)");
 
@@ -34,11 +30,7 @@ public class TimeoutManager
     }
     public static bool CreateTimeout(string sLabel, float fTime, CommonDefs.StringParameterCommand delOnTimeout, bool bShowLoadScreen = false)
     {
-        if (m_TimerList.ContainsKey(sLabel) && m_TimerList[sLabel] == null)
-        {
-            RemoveTimeoutObject(sLabel);
-        }
-        if (!m_TimerList.ContainsKey(sLabel))
+        if (!IsLabelTaken(sLabel))
         {
             GameObject pObject = new GameObject("TimeoutObject (Generated)");
 
@@ -50,6 +42,18 @@ public class TimeoutManager
             return true;
         }
         return false;
+    }
+
+    /// <summary>
+    /// Whether a live timer holds the label; an entry whose object was destroyed is dropped first.
+    /// </summary>
+    static bool IsLabelTaken(string sLabel)
+    {
+        if (m_TimerList.ContainsKey(sLabel) && m_TimerList[sLabel] == null)
+        {
+            RemoveTimeoutObject(sLabel);
+        }
+        return m_TimerList.ContainsKey(sLabel);
     }
 
 	public static void StopTimeout(string sLabel)
