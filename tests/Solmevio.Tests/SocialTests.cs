@@ -179,15 +179,28 @@ namespace Solmevio.Tests
 		static ClanMenuPopup TapJoin(int iClan, string sName)
 		{
 			ClanMenuPopup pMenu = OpenClanMenu();
+			Tap(SearchJoinList(pMenu, iClan, sName), "m_btnAction", 60);
+			return pMenu;
+		}
+
+		/// <summary>The join list, opened from the clan menu, once its first clans are listed.</summary>
+		static ClanJoinListPopup OpenJoinList(ClanMenuPopup pMenu)
+		{
 			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
 			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			RunUntilReal(() => Field<UIScrollList>(pList, "m_scrollClanList").Count > 0, 10f);
+			return pList;
+		}
+
+		/// <summary>The clan's row, alone in the join list searched by the clan's name.</summary>
+		static ClanSearchInfoItem SearchJoinList(ClanMenuPopup pMenu, int iClan, string sName)
+		{
+			ClanJoinListPopup pList = OpenJoinList(pMenu);
 			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
-			RunUntilReal(() => pClans.Count > 0, 10f);
 			Field<UITextField>(pList, "m_txtFieldSearch").Text = sName;
 			pList.OnClickSearch();
 			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
-			Tap(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_btnAction", 60);
-			return pMenu;
+			return pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>();
 		}
 
 		[Fact]
@@ -287,15 +300,8 @@ namespace Solmevio.Tests
 			int iClan = new OtherPlayer("RankedLeader").CreateClan(sClan);
 			BootToBase();
 
-			ClanMenuPopup pMenu = OpenClanMenu();
-			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
-			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
-			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
-			RunUntilReal(() => pClans.Count > 0, 10f);
-			Field<UITextField>(pList, "m_txtFieldSearch").Text = sClan;
-			pList.OnClickSearch();
-			RunUntilReal(() => pClans.Count == 1 && pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>().GetClanId() == iClan, 10f);
-			Assert.Equal("1", Field<SpriteText>(pClans.GetItem(0).gameObject.GetComponent<ClanSearchInfoItem>(), "m_lblClanRanking").Text);
+			ClanSearchInfoItem pRow = SearchJoinList(OpenClanMenu(), iClan, sClan);
+			Assert.Equal("1", Field<SpriteText>(pRow, "m_lblClanRanking").Text);
 		}
 
 		[Fact]
@@ -305,9 +311,7 @@ namespace Solmevio.Tests
 				new OtherPlayer("Pager" + i).CreateClan(UniqueName("Page"));
 			BootToBase();
 
-			ClanMenuPopup pMenu = OpenClanMenu();
-			Tap(pMenu.GetNotInClanScreenItem(), "m_btnJoinClan");
-			ClanJoinListPopup pList = WaitForPopup<ClanJoinListPopup>();
+			ClanJoinListPopup pList = OpenJoinList(OpenClanMenu());
 			UIScrollList pClans = Field<UIScrollList>(pList, "m_scrollClanList");
 			RunUntilReal(() => pClans.Count == 15, 10f);
 			// The last row coming into view asks for the next page.
