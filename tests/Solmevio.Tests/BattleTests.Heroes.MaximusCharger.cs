@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -96,6 +97,12 @@ namespace Solmevio.Tests
 			// loses its damage, and the hall's queen is stunned for its duration.
 			BaseSkill pShake = pHero.GetSkill<SkillGroundShake>();
 			RunUntil(() => pShake.CanBeUsed() && pHero.GetTarget() == pMainHall && pHero.IsAnimatingAttack(), 3600);
+			// Special Move, by its chance at a strike, would stun the queen anew: it is held off
+			// until the shake's stun has ended.
+			FieldInfo pMoveChance = typeof(SkillSpecialMove).GetField("m_fSkillAttackChancePercentual", BindingFlags.Instance | BindingFlags.NonPublic);
+			SkillSpecialMove pMove = pHero.GetSkill<SkillSpecialMove>();
+			object pChance = pMoveChance.GetValue(pMove);
+			pMoveChance.SetValue(pMove, (EncodedFloat)0f);
 			TapSkillIcon(pHero, SkillType.GROUND_SHAKE);
 			Dictionary<BaseUnity, float> vLosses = LossesOfTheFrame(pHero, l => pShake.GetCooldownProgress() < pShake.GetCooldown(), 60);
 			Assert.Contains(pMainHall, vLosses.Keys);
@@ -105,6 +112,7 @@ namespace Solmevio.Tests
 			float fStunEnd = Time.time + SkillData(SkillType.GROUND_SHAKE).GetDuration();
 			RunUntil(() => !pQueen.IsStunned(), 300);
 			Assert.True(Time.time >= fStunEnd);
+			pMoveChance.SetValue(pMove, pChance);
 
 			// Special Move, after a strike now and then (its chance, a percent): the attack and its
 			// bonus (a percent) again, on the target.
