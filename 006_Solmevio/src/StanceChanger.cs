@@ -153,8 +153,11 @@ public class StanceChanger : BaseHero
 
 		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnHeroChangeStance, this);
 
-		// Uses m_pModel directly, which is null if no model component exists.
-		SetCurrentRunAnimation(m_pModel.GetAnimationRun());
+		// Run animation comes from the model, so it is only set when a model component exists.
+		if (_model != null)
+		{
+			SetCurrentRunAnimation(_model.GetAnimationRun());
+		}
 		// Clearing the cached attack list forces a rebuild with the new stance prefix.
 		m_vAttackAnimations = null;
 	}
