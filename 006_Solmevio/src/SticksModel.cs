@@ -33,9 +33,10 @@ public class SticksModel : BaseUnityModel
 				ParticlePoolObject pFx = pPool.Spawn<ParticlePoolObject>();
 				if(pFx != null)
 				{
-					// Passing false keeps local values, so the effect sits at the dummy's local
-					// origin.
+					// Passing false keeps local values, which are then reset so the effect sits at
+					// the dummy's local origin.
 					pFx.GetTransform().SetParent(m_vWeaponHands[i],false);
+					pFx.GetTransform().localPosition = Vector3.zero;
 					pFx.GetTransform().localEulerAngles = Vector3.zero;
 					pFx.GetTransform().localScale = Vector3.one;
 					m_vWeaponParticles[i] = pFx;
