@@ -617,12 +617,17 @@ public class StoreBuilding : BaseBuilding, IStealableBuilding, ICapacityBuilding
     {
         base.OnBuffAdded(pEffect);
 
-        // On a main hall, buffs are sent on to the queen so they act on her.
+        // On a main hall, buffs are sent on to the queen so they act on her; a hall without a queen
+        // keeps them.
         if (GetBuildingType() == BUILDING_TYPE.MainHallBoss ||
             GetBuildingType() == BUILDING_TYPE.MainHall)
         {
-            pEffect.m_pTarget = GetQueen();
-            pEffect.Initialize();
+            AntHillQueen pQueen = GetQueen();
+            if (pQueen != null)
+            {
+                pEffect.m_pTarget = pQueen;
+                pEffect.Initialize();
+            }
         }
     }
 
@@ -633,8 +638,12 @@ public class StoreBuilding : BaseBuilding, IStealableBuilding, ICapacityBuilding
         if (GetBuildingType() == BUILDING_TYPE.MainHallBoss ||
             GetBuildingType() == BUILDING_TYPE.MainHall)
         {
-            // This assumes the main hall model has a queen; GetQueen returns null otherwise.
-            GetQueen().RemoveAttackEffect(pEffect);
+            // The main hall model may have no queen; GetQueen returns null in that case.
+            AntHillQueen pQueen = GetQueen();
+            if (pQueen != null)
+            {
+                pQueen.RemoveAttackEffect(pEffect);
+            }
         }
     }
 
