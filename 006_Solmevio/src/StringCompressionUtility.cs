@@ -7,9 +7,8 @@ public static class StringCompressionUtility
 {
    public static bool IsCompressed(string sString)
    {
-      // Base64 of gzip data starts with 'H', because of the gzip header bytes. Any plain string
-      // starting with 'H' also passes this check.
-      return sString != null && sString.Length > 0 && sString[0] == 'H';
+      // Base64 of gzip data starts with "H4sI", because of the gzip header bytes (1F 8B 08).
+      return sString != null && sString.StartsWith("H4sI", StringComparison.Ordinal);
    } 
 
    public static string Compress(string sString)
