@@ -48,7 +48,7 @@ public class StunEffect : AttackEffect
 		base.Destroy();
 		if(m_pParticle != null)
 		{
-			// Can run after OnDieUnity has already despawned the same particle.
+			// Skipped when OnDieUnity has already despawned the particle.
 			m_pParticle.Despawn();
 		}
 	}
@@ -58,6 +58,7 @@ public class StunEffect : AttackEffect
 		if(m_pParticle != null)
 		{
 			m_pParticle.Despawn();
+			m_pParticle = null;
 		}
 	}
 }
