@@ -175,13 +175,13 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
 			m_pInterstitialAd.AdFailedToLoad -= OnInterstitialAdFailedToLoad;
 			m_pInterstitialAd.AdLoaded -= OnInterstitialAdLoaded;
 			m_pInterstitialAd.Destroy();
+			m_pInterstitialAd = null;
 		}
 
 		if (m_dOnAvailabilityResponse != null)
 		{
-			// Reads IsLoaded on the instance that has just been destroyed, after which
-			// m_pInterstitialAd still holds it.
-			m_dOnAvailabilityResponse(m_pInterstitialAd.IsLoaded(), e.Message);
+			// The instance has been destroyed and released, so no ad is loaded.
+			m_dOnAvailabilityResponse(false, e.Message);
 			m_dOnAvailabilityResponse = null;
 		}
 	}
@@ -201,6 +201,7 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
 			m_pInterstitialAd.AdFailedToLoad -= OnInterstitialAdFailedToLoad;
 			m_pInterstitialAd.AdLoaded -= OnInterstitialAdLoaded;
 			m_pInterstitialAd.Destroy();
+			m_pInterstitialAd = null;
 		}
 
 		// Rewarded user
@@ -282,8 +283,7 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
     }
     
     /// <summary>
-    /// Destroys the view but keeps the reference, so ShowBanner can still find a non-null view
-    /// afterwards.
+    /// Destroys the view and releases the reference, so a new preload is needed before showing.
     /// </summary>
     public void HideBanner()
 	{
@@ -294,6 +294,7 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
 			m_pBannerView.AdClosed -= BannerClosed;
 
             m_pBannerView.Destroy();
+            m_pBannerView = null;
 		}
 
 		m_bIsPlayingBanner = false;
@@ -308,6 +309,8 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
 			m_bIsPreloadingBanner = true;
 
 			m_dOnBannerAvailabilityResponse = dOnBannerAvailabilityResponse;
+
+			HideBanner();
 
 			// A new view is created per preload, fixed to the smart size at the bottom of the
 			// screen.
@@ -332,8 +335,8 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
     }
 
 	/// <summary>
-	/// The banner response callback is not cleared here, so a later load or failure on the same
-	/// view calls it again.
+	/// The banner response callback is cleared after one use so a later load on the same view
+	/// does not answer an old request.
 	/// </summary>
 	private void OnBannerLoaded(object sender, EventArgs e)
 	{
@@ -341,11 +344,15 @@ public class TalmeBex : MonoBehaviour, IRenrenorAdvertisement, IRenrenorBanner
 		m_bIsBannerLoaded = true;
 
 		// Hide banner in case it has been called before load
-		m_pBannerView.Hide();
+		if (!m_bIsPlayingBanner)
+		{
+			m_pBannerView.Hide();
+		}
 
         if (m_dOnBannerAvailabilityResponse != null)
 		{
             m_dOnBannerAvailabilityResponse(m_bIsBannerLoaded, string.Empty);
+            m_dOnBannerAvailabilityResponse = null;
         }
     }
 
