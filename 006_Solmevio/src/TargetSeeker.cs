@@ -307,10 +307,10 @@ public class TargetSeeker : MonoBehaviour
 
     private void OnFindFinish()
     {
-        CallFinishCallback();
         m_bFindGoalStarted  = false;
         m_bSeekStarted  = false;
         RemoveOneSeeker(m_pOwner);
+        CallFinishCallback();
         
         AddDebug("FindGoal finished");
     }
@@ -322,7 +322,7 @@ public class TargetSeeker : MonoBehaviour
 
         AddDebug("==> FindGoal m_bFindGoalStarted[" + m_bFindGoalStarted + "] m_iSeekCounter[" + m_iSeekCounter + " / " + IADefs.SEEK_PROCESS_LIMIT + "]");
 
-        if (m_bFindGoalStarted)
+        if (m_bFindGoalStarted || m_bSeekStarted)
         {
             Debug.LogError("FindGoal -> Already finding...");
             return;
@@ -1033,8 +1033,8 @@ public class TargetSeeker : MonoBehaviour
             
         m_eReachWay = eReachWay;
         SearchCompleted();
-        // Clears the flag before the coroutine ends, so FindGoal could start another search while
-        // the finish steps are still running.
+        // Clears the flag before the coroutine ends; FindGoal still refuses another search while
+        // m_bSeekStarted shows the finish steps are running.
         m_bFindGoalStarted = false;
     }
 
@@ -1090,10 +1090,10 @@ public class TargetSeeker : MonoBehaviour
 
     private void OnFindWithGoalFinish()
     {
-        CallFinishCallback();
         m_bFindGoalStarted = false;
         m_bSeekStarted = false;
         RemoveOneSeeker(m_pOwner);
+        CallFinishCallback();
 
         AddDebug("OnFindWithGoalFinish finished");
     }
@@ -1252,9 +1252,9 @@ public class TargetSeeker : MonoBehaviour
         FillObstacleList(pTarget, pFirstCollidedUnity.GetUnity() as BaseBuilding, ref pUnityList);
 
         int i = 0;
-        // Iterates the current Targets and not the new pUnityList. Selections are staggered by 0.2
+        // Iterates the new pUnityList. Selections are staggered by 0.2
         // seconds per entry, so the third entry is selected at 0.4.
-        foreach (SeekUnityInfo unit in Targets)
+        foreach (SeekUnityInfo unit in pUnityList)
         {
             m_pOwner.SelectTarget(unit.GetUnity().gameObject, (i * 0.2f));
             ++i;
