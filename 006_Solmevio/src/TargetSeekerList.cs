@@ -95,6 +95,20 @@ public class TargetSeekerList
 			if ( m_pTowerList[ iBuild ] == null || m_pTowerList[ iBuild ].IsDead() || m_pTowerList[ iBuild ].IsInvencible() )
 			m_pTowerList.RemoveAt(iBuild);
 		}
+
+		// Remove all items null
+		for ( int iBuild = m_pResourcesStorage.Count - 1; iBuild >= 0 ; iBuild-- )
+		{
+			if ( m_pResourcesStorage[ iBuild ] == null || m_pResourcesStorage[ iBuild ].IsDead() || m_pResourcesStorage[ iBuild ].IsInvencible() )
+				m_pResourcesStorage.RemoveAt(iBuild);
+		}
+
+		// Remove all items null
+		for ( int iBuild = m_pDefendersFactory.Count - 1; iBuild >= 0 ; iBuild-- )
+		{
+			if ( m_pDefendersFactory[ iBuild ] == null || m_pDefendersFactory[ iBuild ].IsDead() || m_pDefendersFactory[ iBuild ].IsInvencible() )
+				m_pDefendersFactory.RemoveAt(iBuild);
+		}
 	}
 	
 	/// <summary>
