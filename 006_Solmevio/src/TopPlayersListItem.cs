@@ -112,6 +112,7 @@ public class TopPlayersListItem : UIListItemContainer, IPoolObject
 			if ((bool)m_pClanIcon)
 			{
 				m_pClanIcon.Despawn();
+				m_pClanIcon = null;
 			}
 		}
 		else if ((bool)m_spriteClanIcon)
