@@ -28,6 +28,7 @@ public class TournamentScreen : MonoBehaviour
 	protected TopClansLeagueIconItem				m_pCurrentSelectedLeagueIcon;
 	protected List<LeagueClanDatas>					m_lWinnerClansDatas;
 	protected LeagueClanDatas						m_pFirstPlaceClanData;
+	private int										m_iWinnersRequestId;
 	
 	/// <summary>
 	/// The winner list is created lazily because ClearAllClansDatas calls Clear on it without a
@@ -224,7 +225,15 @@ public class TournamentScreen : MonoBehaviour
 		
 		// Requests the top three clans of the selected league; the clan id of -1 means the request
 		// targets no particular clan.
-		WebServiceHandler.GetInstance().RequestClanLeague(-1,m_pCurrentLeagueInfos.Level, 3, 0 , OnLoadWinnersComplete);
+		int iRequestId = ++m_iWinnersRequestId;
+		WebServiceHandler.GetInstance().RequestClanLeague(-1,m_pCurrentLeagueInfos.Level, 3, 0 , delegate(int passed, string act, string result, JsonObjectHelper resultJson)
+		{
+			// Only the response to the latest request is applied.
+			if(iRequestId == m_iWinnersRequestId)
+			{
+				OnLoadWinnersComplete(passed, act, result, resultJson);
+			}
+		});
 	}
 	
 	protected void OnLoadWinnersComplete(int passed, string act, string result, JsonObjectHelper resultJson)
