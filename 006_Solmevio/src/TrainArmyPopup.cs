@@ -59,6 +59,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   protected VelsaniaTimingChecker m_pTrainingTimer;
   protected VelsaniaTimingChecker m_pTaskRunningTimer;
   protected EnemyType m_eQueuedEnemy;
+  private Vector3? m_vFinishNowPriceOrigin;
 
   protected override void Awake()
   {
@@ -938,12 +939,14 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       int totalTimeLeft;
       this.CalcTimeAndCashPrice(armyInfoArray, out iCashPrice, out totalTimeLeft);
       this.m_labelFinishNowPrice.Text = UtilityScript.ThousandFormat((long) iCashPrice, false);
-      Vector3 localPosition = this.m_labelFinishNowPrice.transform.localPosition;
+      if (!this.m_vFinishNowPriceOrigin.HasValue)
+        this.m_vFinishNowPriceOrigin = this.m_labelFinishNowPrice.transform.localPosition;
+      Vector3 localPosition = this.m_vFinishNowPriceOrigin.Value;
       // The gem sits to the left of the centred price, and the price is then nudged right by a
       // quarter of the gem's width so the pair stays centred.
       localPosition.x += -(this.m_labelFinishNowPrice.TotalWidth * 0.5f) - this.m_imgGem.width * 0.5f;
       this.m_imgGem.transform.localPosition = localPosition;
-      this.m_labelFinishNowPrice.transform.localPosition += new Vector3(this.m_imgGem.width * 0.25f, 0.0f, 0.0f);
+      this.m_labelFinishNowPrice.transform.localPosition = this.m_vFinishNowPriceOrigin.Value + new Vector3(this.m_imgGem.width * 0.25f, 0.0f, 0.0f);
       this.SetAdsEnabled(false);
       // Finish-now needs a price above zero and room in the camp. Ads are offered only when the
       // price is no higher than the ad conversion rate. Example: with a rate of 30, a price of 25
