@@ -424,14 +424,11 @@ public class TrainPopupItem : UIListItemContainer
             // An out-of-range index or a missing queue does nothing: no refund, no sound, no log.
             if ((trainingList != null) && iArrayPos >= 0 && iArrayPos < trainingList.Count)
             {
-                // The refund is granted whenever the index is in range. This happens before the
-                // entry's remaining amount is checked.
-                Player.EarnThorium(Data.Value.GetPriceThorium());
-                WebServiceHandler.GetInstance().AddPendingResource(RESOURCE_TYPE.Thorium, Data.Value.GetPriceThorium());
-
-                // Removal and the cancel sound only happen while the entry still has units left.
+                // Refund, removal and the cancel sound only happen while the entry still has units left.
                 if (trainingList[iArrayPos] != null && trainingList[iArrayPos].GetRemainingAmount() > 0)
                 {
+                    Player.EarnThorium(Data.Value.GetPriceThorium());
+                    WebServiceHandler.GetInstance().AddPendingResource(RESOURCE_TYPE.Thorium, Data.Value.GetPriceThorium());
                     pfactory.RemoveTrainUnit(trainingList[iArrayPos].m_eEnemyType, (int)trainingList[iArrayPos].m_iLevel, 1, iArrayPos, true);
                     bPlaySound = true;
                 }
@@ -453,13 +450,15 @@ public class TrainPopupItem : UIListItemContainer
             UnitData? Data = GameDataReader.GetEnemyData((EnemyType)iItemID, iBotLevel);
             if ((trainingList != null) && iArrayPos >= 0 && iArrayPos < trainingList.Count)
             {
-                Player.EarnNano(Data.Value.GetPriceNano());
-				WebServiceHandler.GetInstance().AddPendingResource(RESOURCE_TYPE.Nano, Data.Value.GetPriceNano());
-
                 int iAmount = 0;
                 if (trainingList[iArrayPos] != null)
                 {
                     iAmount = trainingList[iArrayPos].GetRemainingAmount();
+                    if (iAmount > 0)
+                    {
+                        Player.EarnNano(Data.Value.GetPriceNano());
+                        WebServiceHandler.GetInstance().AddPendingResource(RESOURCE_TYPE.Nano, Data.Value.GetPriceNano());
+                    }
                     pfactory.RemoveTrainUnit(trainingList[iArrayPos].m_eEnemyType, (int)trainingList[iArrayPos].m_iLevel, 1, iArrayPos, true);
                 }
 
