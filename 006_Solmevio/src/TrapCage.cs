@@ -19,6 +19,8 @@ public class TrapCage : BaseTrap
         m_isActive = true;
         m_enemyTraped = null;
         m_trigger = GetGameObject().GetComponent<SphereCollider>();
+        if (m_cageCollider != null)
+            m_cageCollider.enabled = false;
     }
 
     //************************
@@ -51,7 +53,9 @@ public class TrapCage : BaseTrap
         // Moves the trap onto the enemy so the cage and its box collider surround it rather than
         // the trigger origin.
         GetTransform().position = m_enemyTraped.GetTransform().position;
-        m_cageCollider = GetGameObject().AddComponent<BoxCollider>();
+        if (m_cageCollider == null)
+            m_cageCollider = GetGameObject().AddComponent<BoxCollider>();
+        m_cageCollider.enabled = true;
         // Box side equals the trigger radius, so with a radius of 2 the cage collider is a 2x2x2
         // box.
         m_cageCollider.size = new Vector3(m_triggerRadius, m_triggerRadius, m_triggerRadius);
