@@ -508,10 +508,13 @@ public static partial class Scenes
 			pBuilding.m_pBuildingSettings = new BuildingSettings(eType, 0);
 			pBuilding.m_KillWhenHasNoLife = true;
 			// Its body: the box CreateColliders gives it (2.5 units a tile on each side) and a
-			// kinematic rigidbody; a trap has none, its trigger instead.
+			// kinematic rigidbody; a trap has none, its trigger instead (the glue adds its own).
 			float fHalf = 2.5f * pBuilding.m_pBuildingSettings.GetTileSize();
 			if (pBuilding is BaseTrap)
-				TrapTrigger(pPrefab, eType);
+			{
+				if (!(pBuilding is TrapGlue))
+					TrapTrigger(pPrefab, eType);
+			}
 			else
 			{
 				BoxCollider pBody = pPrefab.AddComponent<BoxCollider>();

@@ -142,8 +142,8 @@ public class TrapGlue : BaseTrap
             m_boxTrigger = GetGameObject().AddComponent<BoxCollider>();
 
         m_boxTrigger.isTrigger = true;
-        // Size is zero here.
-        m_boxTrigger.size = Vector3.zero;
+        // Size covers the trigger radius on every side.
+        m_boxTrigger.size = Vector3.one * (m_triggerRadius * 2f);
     }
 
     #endregion
