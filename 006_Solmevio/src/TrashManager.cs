@@ -423,6 +423,8 @@ public class TrashManager: SingletonClass<TrashManager>, IJsonObject
                     int iReminder = Mathf.Abs(GetRemainingCooldown()) - (iTrashToCreate - 1) * m_iRespawnCooldown;
                     m_iLatest = DorvenexUtility.GetServerTime() - DorvenexUtility.SecondsToTick(iReminder);
                 }
+
+                UpdatePlayer();
             }
         }
     }
