@@ -156,8 +156,8 @@ public class TroopDonationFloatMenu : DorvenexPopupBase
 	{
 		base.OnClose();
 		// Closing with anything donated commits it, so cancel and the X also send the troops
-		// picked so far. After confirm the count is still above 0 when Close runs, so OnClose
-		// reaches CommitDonation again.
+		// picked so far. Confirm commits itself and sets the count to 0 before Close runs, so
+		// OnClose does not commit again.
 		if((int)m_iDonatedCount > 0)
 			CommitDonation();
 
@@ -382,6 +382,7 @@ public class TroopDonationFloatMenu : DorvenexPopupBase
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
 			
 			CommitDonation();
+			m_iDonatedCount = (EncodedInt)0;
 
 			Close();
 		}
