@@ -174,7 +174,7 @@ public class TroopInfoPopup : DorvenexPopupBase
 			Log("3");
 			m_Items[2].SetLabelInfo("Speed:");
 			m_Items[2].SetLabelValue( string.Format("{0:0}", m_pUnit.GetSpeed()) );
-			m_Items[2].SetProgressBarValue(m_pUnit.GetArmor()/b.GetArmor(), true);
+			m_Items[2].SetProgressBarValue(m_pUnit.GetSpeed()/b.GetSpeed(), true);
 			
 			Log("4");
 			m_Items[3].SetLabelInfo("Range:");
