@@ -17,7 +17,7 @@ public class TroopsIcon : MonoBehaviour
         
         // Portrait is drawn through the SimpleSprite on the renderer's object; without one the
         // call does nothing.
-        SimpleSprite pSprite = m_imgHeroIcon.GetComponent<SimpleSprite>();
+        SimpleSprite pSprite = m_imgHeroIcon != null ? m_imgHeroIcon.GetComponent<SimpleSprite>() : null;
         if( pSprite != null )
         {
             pSprite.SetTexture(pTex);
