@@ -62,6 +62,9 @@ public abstract class Tutorial
         TutorialPopup pTutorialPopup = UIPopupManager.GetPopup<TutorialPopup>(true);
 
         // Ends the tutorial by clearing the popup; does nothing when none is running.
-        pTutorialPopup.Clear();
+        if(pTutorialPopup != null)
+        {
+            pTutorialPopup.Clear();
+        }
     }
 }
