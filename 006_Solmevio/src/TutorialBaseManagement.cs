@@ -616,7 +616,7 @@ public class TutorialBaseManagement
 	
 	protected void OnStartCollectNano()
 	{
-		ResourceColletor pCollector = BuildingsInfoManager.GetInstance().GetFirstBuilding<ResourceColletor>(m_eBuildingToPlace);
+		ResourceColletor pCollector = BuildingsInfoManager.GetInstance().GetFirstBuilding<ResourceColletor>(BUILDING_TYPE.ExtractorNano);
 		if (pCollector)
 		{
 			pCollector.AddResource(pCollector.GetResourceCapacity());
@@ -732,6 +732,10 @@ public class TutorialBaseManagement
 		float iInterval = 2.0f;
 		yield return new WaitForSeconds(0.1f);
 		m_pTutorialSelection.Init();
+		if (vTargets.Length == 0)
+		{
+			yield break;
+		}
 		while(true)
 		{
 			for (int i = 0; i < vTargets.Length; ++i)
