@@ -108,7 +108,7 @@ public class TutorialBattle : SingletonComponent<TutorialBattle>
 	/// <summary>
 	/// Reuses a manager already in the scene. Otherwise it loads the prefab, or builds a bare
 	/// object when the prefab is missing; a bare object has no end screen assigned, which Load
-	/// reads next.
+	/// then skips.
 	/// </summary>
 	private static TutorialBattle GetTutorialPrefab()
 	{
@@ -147,7 +147,8 @@ public class TutorialBattle : SingletonComponent<TutorialBattle>
 
 	private void Load()
 	{
-		m_EndScreen.gameObject.SetActive(false);
+		if (m_EndScreen != null)
+			m_EndScreen.gameObject.SetActive(false);
 
 		m_iTutorialIndex = 0;
 

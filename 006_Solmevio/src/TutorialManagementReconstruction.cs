@@ -60,7 +60,10 @@ public class TutorialManagementReconstruction : TutorialBattleBase
         Player.GetInstance().GetData().SetNano(Player.GetInstance().GetData().GetMaximumNano() - RESOURCE_AMOUNT);
         Player.GetInstance().GetData().SetThorium(Player.GetInstance().GetData().GetMaximumThorium() - RESOURCE_AMOUNT);
 
-        TutorialBattle.GetInstance().GetEndScreen().gameObject.SetActive(false);
+        if (TutorialBattle.GetInstance().GetEndScreen() != null)
+        {
+            TutorialBattle.GetInstance().GetEndScreen().gameObject.SetActive(false);
+        }
 
         TutorialPopup.InitArrowPool();
 
@@ -440,6 +443,10 @@ public class TutorialManagementReconstruction : TutorialBattleBase
         ManagementMenu pMenu = PanelControllerBase.GetPanel<ManagementMenu>();
 
         PanelControllerBase pEndScreen = TutorialBattle.GetInstance().GetEndScreen();
+        if (pEndScreen == null)
+        {
+            return;
+        }
         Vector3 vPos = pEndScreen.transform.position;
         // Puts the end screen 5 units closer in z than the menu so it draws over it during the
         // fade.
