@@ -13,6 +13,7 @@ public class TutorialLine
     [SerializeField] protected SpriteRoot m_imgLine = null;
     protected Transform m_tLine = null;
     protected bool m_bInitialized = false;
+    private int m_iPulseChain = 0;
 
     protected void Init()
     {
@@ -108,6 +109,7 @@ public class TutorialLine
         // Earlier animations on the line are stopped first so a repeated show does not pile up
         // competing tweens.
         EZAnimator.instance.Stop(m_imgLine);
+        m_iPulseChain++;
         AnimateShowSize();
         VelsaniaFade.DoAlpha(m_imgLine, EZAnimation.ANIM_MODE.FromTo, 0f, 1f, EZAnimation.linear, 0.3f, 0f, null, OnEndAnimateShow);
     }
@@ -118,7 +120,7 @@ public class TutorialLine
     /// </summary>
     protected void AnimateShowSize()
     {
-        if(!m_imgLine.gameObject.activeSelf)
+        if(m_imgLine == null || !m_imgLine.gameObject.activeSelf)
         {
             return;
         }
@@ -129,7 +131,8 @@ public class TutorialLine
         AnimateSize pAnimSize = AnimateSize.Do(m_imgLine, EZAnimation.ANIM_MODE.FromTo, new Vector3(vInitialSize.x, Mathf.Min(vInitialSize.y * 0.1f, MINIMUN_SIZE)), new Vector3(vInitialSize.x, vInitialSize.y), EZAnimation.quadraticInOut, 0.4f);
         if(m_imgLine.gameObject.activeSelf)
         {
-            Scheduler.Execute(AnimateShowSize, LOOP_INTERVAL);
+            int iChain = m_iPulseChain;
+            Scheduler.Execute(() => { if(iChain == m_iPulseChain) AnimateShowSize(); }, LOOP_INTERVAL);
         }
     }
 
