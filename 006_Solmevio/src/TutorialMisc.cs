@@ -281,8 +281,9 @@ public class TutorialMisc
             }
         }
 
-        // Camera movement stays locked from here until OnDropHeroTutorial or
-        // OnStartWaitGiveInstructions unlocks it, even when no battle HUD was found.
+        // Camera movement stays locked from here until OnDropHeroTutorial,
+        // OnStartWaitGiveInstructions or OnEndTutorialBattle unlocks it, even when no battle HUD
+        // was found.
         SetSceneInputLocked(true);
     }
 	
@@ -480,6 +481,7 @@ public class TutorialMisc
 	
 	protected void OnEndTutorialBattle()
 	{
+		SetSceneInputLocked(false);
 		CompleteTutorial(TUTORIAL_TYPE.Battle);
 	}
 	
