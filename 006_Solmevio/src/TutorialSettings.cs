@@ -317,7 +317,8 @@ public class TutorialSettings
 				bool bCheck = (m_eLockCamera == Toogler.True);
 				pCamera.SetLocked(bCheck);
 				CameraInputReceiver pInput = GameWorld.GetInstance().GetMainCamera().m_TargetToFollow.GetComponent<CameraInputReceiver>();
-				pInput.SetLockMovement(bCheck);
+				if (pInput)
+					pInput.SetLockMovement(bCheck);
 			}
 		}
 		if (m_fZoomPercentValue >= 0)
