@@ -100,7 +100,7 @@ public class TutorialSettingsCollectResource : TutorialSettings, ITutorialStep
                         TutorialArrow[] vArrows = pool.GetAllActiveInstances<TutorialArrow>();
                         for(int iArrow = 0; iArrow < vArrows.Length; ++iArrow)
                         {
-                            if(vArrows[iArrow] != null && vArrows[iArrow].GetTarget() == pCollector.GetBalloonView().GetBackgroundImage().transform)
+                            if(vArrows[iArrow] != null && pCollector.GetBalloonView() != null && vArrows[iArrow].GetTarget() == pCollector.GetBalloonView().GetBackgroundImage().transform)
                             {
                                 vArrows[iArrow].SetTarget(null);
                                 pool.Despawn(vArrows[iArrow].gameObject);
