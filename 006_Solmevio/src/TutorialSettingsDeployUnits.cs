@@ -280,9 +280,9 @@ public class TutorialSettingsDeployUnits : TutorialSettings, ITutorialStep
 		TrainArmyPopup pPopup = UIPopupManager.GetPopup<TrainArmyPopup>( true );
 		if( pPopup != null && pPopup.IsOpen() )
 		{
-			// SpeedUp needs units still training; if all are already trained it stays at
-			// DeployUnity, whose loop exits at once.
-			if( this.GetDeployingAmount() > 0 && 
+			// SpeedUp needs units still training, or all already trained so that it finishes at
+			// once.
+			if( ( this.GetDeployingAmount() > 0 || this.GetDeployedAmount() >= m_iAmount ) && 
 			    (this.GetDeployedAmount()+this.GetDeployingAmount()) >= m_iAmount )
 			{
 				m_eFase = Fase.SpeedUp;
