@@ -57,10 +57,11 @@ public class TutorialSettingsPurchaseBuilding : TutorialSettings, ITutorialStep
 
 		// Place command to move building to next shopping step
 		ShoppingPopup popup = UIPopupManager.GetPopup<ShoppingPopup>(false);
-		// The popup is fetched only once, so if it was null here this loop never sees a later one.
+		// The popup is fetched again each frame until it exists and has an item selected.
 		while (!popup || !popup.GetSelectedItem())
 		{
 			yield return null;
+			popup = UIPopupManager.GetPopup<ShoppingPopup>(false);
 		}
 
 		ShoppingBuyButton pBuyButton = popup.GetSelectedItem().GetBuyButton();
