@@ -98,6 +98,8 @@ public class TutorialSettingsSeeAchievements : TutorialSettings, ITutorialStep
 				if (!m_bShowRecommended)
 					break;
 			}
+			if (vTargets.Length == 0)
+				yield return null;
 		}
 		m_pTutorialSelection.SetVisible(false, false);
 	}
