@@ -39,6 +39,7 @@ namespace UI
             // and to be完全に確実, we have to write into the array directly.
             for (; pos < length; pos += src.Read(dest.GetBuffer(), pos, length - pos));
             // ↑Yeah, an empty loop. Whitespace ftw.
+            dest.Position = length;
          }
          else
          {
