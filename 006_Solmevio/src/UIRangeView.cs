@@ -69,8 +69,8 @@ public class UIRangeView : AutoReferenceMonoBehaviour, IColorable, IPoolObject
 
 	public void		SetRadius(float fRadius)
 	{
-		// The radius is used directly as the sprite width and height.
-		Vector2		vSize = new Vector2(fRadius, fRadius);
+		// The diameter is used as the sprite width and height.
+		Vector2		vSize = new Vector2(fRadius * 2.0f, fRadius * 2.0f);
 
 		SetSize(vSize);
 	}
