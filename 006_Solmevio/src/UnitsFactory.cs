@@ -42,14 +42,14 @@ public class UnitsFactory
     }
 
     /// <summary>
-    /// eHeroType must be at least as long as eEnemyType. Its default of null throws as soon as the
-    /// loop runs.
+    /// eHeroType, when given, must be at least as long as eEnemyType. Its default of null uses
+    /// HeroType.NOT_DEFINED for every entry.
     /// </summary>
     public static void CreatePool(int iEnemyAmount, int iLimitInstance, EnemyType[] eEnemyType, HeroType[] eHeroType = null)
     {
         for (int i = 0; i < eEnemyType.Length; i++)
         {
-            CreatePool(iEnemyAmount, iLimitInstance, eEnemyType[i], eHeroType[i]);
+            CreatePool(iEnemyAmount, iLimitInstance, eEnemyType[i], eHeroType != null ? eHeroType[i] : HeroType.NOT_DEFINED);
         }
     }
 
