@@ -204,7 +204,13 @@ public class UnitsSkinManager : SingletonClass<UnitsSkinManager>
     {
         // The lookup matches on data name first and then uses CollectableItemData.Equal. Only the
         // first equal entry is marked, and items with an unknown name are ignored.
-        foreach (KeyValuePair<string, CollectableItemData[]> pSet in GetSkinInfoList())
+        Dictionary<string, CollectableItemData[]> pSkinInfoList = GetSkinInfoList();
+        if (pSkinInfoList == null)
+        {
+            return;
+        }
+
+        foreach (KeyValuePair<string, CollectableItemData[]> pSet in pSkinInfoList)
         {
             if (pSet.Key == pItem.m_sDataName)
             {
