@@ -34,8 +34,8 @@ public class VeteranPopupSectionBase : AutoReferenceMonoBehaviour
 	}
 
 	/// <summary>
-	/// Empty input passes as a reset; input at or under the minimum name length passes; anything
-	/// longer shows the name-length message instead of searching.
+	/// Empty input passes as a reset; input under the minimum name length shows the name-length
+	/// message instead of searching; anything else passes.
 	/// </summary>
 	protected void OnCommitTextField (IKeyFocusable control) {
 		string s = control.Content;
@@ -44,7 +44,7 @@ public class VeteranPopupSectionBase : AutoReferenceMonoBehaviour
 		if (string.IsNullOrEmpty (s)) {
 			bReset = true;
 		} 
-		else if (s.Length <= NameValidator.GetCharactersMin ()) {
+		else if (s.Length < NameValidator.GetCharactersMin ()) {
 			bReset = false;
 		}
 		else {
