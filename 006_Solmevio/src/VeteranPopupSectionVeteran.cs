@@ -78,6 +78,8 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 
 	protected VeteranPlayerData m_pRemovingPlayerData;
 
+	protected VeteranPlayerData m_pGraduatingPlayerData;
+
 	protected void Awake()
 	{
 		// -1 marks that no tab has been shown yet, so the first OnFocus opens tab 0 and the first
@@ -291,6 +293,7 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 		VelsaniaAudioList.GetInstance().Play("Click_Positive");
 		if (m_pPlayerProgressData != null)
 		{
+			m_pGraduatingPlayerData = m_pPlayerProgressData;
 			SingletonClass<VeteranSystemController>.GetInstance().RequestGraduate(m_pPlayerProgressData.GetId());
 			if (m_buttonGraduate != null)
 			{
@@ -626,8 +629,8 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 			{
 				l_sMessage = Lokaki.GetText("sorry_not_enough_stats_to_graduat_message");
 			}
-			// This needs m_pPlayerProgressData, which OnClickGraduate sets before the request.
-			l_sMessage = l_sMessage.Replace("<PlayerName>", m_pPlayerProgressData.GetName());
+			// This needs m_pGraduatingPlayerData, which OnClickGraduate sets before the request.
+			l_sMessage = l_sMessage.Replace("<PlayerName>", (m_pGraduatingPlayerData != null) ? m_pGraduatingPlayerData.GetName() : string.Empty);
 			l_pGenericPopup.ShowConfirm(l_sMessage);
 		}
 	}
