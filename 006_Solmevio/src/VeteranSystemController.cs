@@ -60,14 +60,15 @@ public class VeteranSystemController : SingletonClass<VeteranSystemController>
     /// <param name="resultJson">Decoded result into JsonObjectHelper</param>
     protected void OnRequestVeteranPlayerListResponse(int passed, string act, string result, JsonObjectHelper resultJson)
     {
-        // A failed request fires no receive event, so listeners waiting since the start event get
-        // no reply.
+        // A failed request fires the receive event with an empty list, so listeners waiting since
+        // the start event still get a reply.
+        var vListResult = new VeteranPlayerData[0];
         if (passed == 1)
         {
-            var vListResult = ProcessResponsePlayer(resultJson);
-
-            RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnVeteranPlayerListReceive, new object[] { vListResult });
+            vListResult = ProcessResponsePlayer(resultJson);
         }
+
+        RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnVeteranPlayerListReceive, new object[] { vListResult });
     }
     #endregion
 
