@@ -122,13 +122,20 @@ public class VisitingMenu : BaseViewer
 		{
 			int clanId = pPlayerInfo.GetClanId();
 			// Member data is static, so it outlives scene reloads; the list is fetched again only
-			// when the clan changes.
-			if (VisitingMenu.m_pClanData == null || VisitingMenu.m_pClanData.GetClanId() != clanId)
+			// when the clan changes or no members have arrived yet.
+			if (VisitingMenu.m_pClanData == null || VisitingMenu.m_pClanData.GetClanId() != clanId || !VisitingMenu.m_pClanData.HasData())
 			{
-				// New data is created before the request, so a later visit within the same clan
-				// can find it without members yet.
-				VisitingMenu.m_pClanData = new VisitingMenuClanData(clanId);
-				WebServiceHandler.GetInstance().RequestClanMembers(clanId, new WebServiceScript.ResultHandler(this.OnRequestClanMembers));
+				// New data is created before the request; only the reply for the data still held
+				// fills it, so a reply after Clear or for another clan is dropped.
+				VisitingMenuClanData pClanData = new VisitingMenuClanData(clanId);
+				VisitingMenu.m_pClanData = pClanData;
+				WebServiceHandler.GetInstance().RequestClanMembers(clanId, new WebServiceScript.ResultHandler(delegate(int passed, string act, string result, JsonObjectHelper resultJson)
+				{
+					if (VisitingMenu.m_pClanData == pClanData)
+					{
+						this.OnRequestClanMembers(passed, act, result, resultJson);
+					}
+				}));
 			}
 			else
 			{
