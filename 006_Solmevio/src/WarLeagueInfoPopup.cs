@@ -127,9 +127,10 @@ public class WarLeagueInfoPopup : BaseInfoPopup
                 break;
         }
 
-        // Adds the war content for the league type as well, where SetupToLeagueInfo has made it
-        // inactive.
-        m_scrollList.AddItem (m_pWarInfoContent);
+        // Adds the war content only for the war types; for the league type SetupToLeagueInfo has
+        // made it inactive.
+        if (eType != InfoType.LEAGUE)
+            m_scrollList.AddItem (m_pWarInfoContent);
 
     }
 
