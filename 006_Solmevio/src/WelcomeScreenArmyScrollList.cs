@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
 /// Fills a scroll list or a container with one pooled item per enemy type. If m_bAutoUpdate is set,
@@ -26,6 +27,8 @@ public class WelcomeScreenArmyScrollList : AutoReferenceMonoBehaviour
 	protected  VelsaniaTimingChecker				m_pTimerArmy;
 
 	protected ArmyData							m_pArmyData;
+
+	private List<EnemyType>					m_listItemTypes = new List<EnemyType>();
 
 	protected void Awake()
 	{
@@ -86,6 +89,7 @@ public class WelcomeScreenArmyScrollList : AutoReferenceMonoBehaviour
 		{
 			m_poolArmyItem.DespawnAll();
 		}
+		m_listItemTypes.Clear();
 		m_bInitialized= false;
 	}
 
@@ -155,7 +159,7 @@ public class WelcomeScreenArmyScrollList : AutoReferenceMonoBehaviour
 			{
 				bool bCreate = true;
 				// With m_bCreateOnlyNeeded, types with zero units get no item. Later passes look
-				// items up by the index of the type, so those indices can point at the wrong item.
+				// items up by the order in which their types were added.
 				if(m_bCreateOnlyNeeded && iTroopAmount <= 0)
 				{
 					bCreate = false;
@@ -167,6 +171,7 @@ public class WelcomeScreenArmyScrollList : AutoReferenceMonoBehaviour
 					
 					if(pItemArmy != null)
 					{
+						m_listItemTypes.Add(_troopType);
 						pItemArmy.SetIcon(_troopType, eAvailableSkin);
 
 						if(m_bFadeInOnCreate == true)
@@ -181,13 +186,14 @@ public class WelcomeScreenArmyScrollList : AutoReferenceMonoBehaviour
 			} 
 			else
 			{
-				// Items already created. Only those with units are looked up.
-				if (iTroopAmount > 0 )
+				// Items already created. Only types that got an item are looked up.
+				int iItemIndex = m_listItemTypes.IndexOf(_troopType);
+				if (iItemIndex >= 0 )
 				{
 					if (m_pContainer!=null)
-						pItemArmy = m_pContainer.GetItem<WelcomeScreenArmyItemView>(iTroopIndex);
+						pItemArmy = m_pContainer.GetItem<WelcomeScreenArmyItemView>(iItemIndex);
 					else if (m_scrollList!=null)
-						pItemArmy = (WelcomeScreenArmyItemView)m_scrollList.GetItem(iTroopIndex);
+						pItemArmy = (WelcomeScreenArmyItemView)m_scrollList.GetItem(iItemIndex);
 				}
 			}
 
