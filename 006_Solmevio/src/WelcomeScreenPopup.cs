@@ -416,9 +416,9 @@ public class WelcomeScreenPopup : DorvenexPopupBase
     }
     protected void OnClickRankingClan()
     {
-        // Switching back to the clan view is ignored until the friend list has loaded, so the two
+        // Switching back to the clan view is ignored while a friend request is pending, so the two
         // views cannot be swapped while a request is pending.
-        if (m_pLeagueDataFriends != null && m_pLeagueDataFriends.m_vNew != null)
+        if (m_pLeagueDataFriends == null || m_pLeagueDataFriends.m_vNew != null)
         {
             VelsaniaAudioList.GetInstance().Play("Click_Positive");
             FlurryEventClick("RankingClan");
@@ -1306,10 +1306,20 @@ public class WelcomeScreenPopup : DorvenexPopupBase
         // Unity's overloaded comparison for destroyed objects.
         if (this == null || IsOpen() == false)
         {
+            m_pLeagueDataFriends = null;
+            if (this != null)
+            {
+                SetRankingLoadingGifVisible(false);
+            }
             return;
         }
 
-        if (passed == 1)
+        if (passed != 1)
+        {
+            m_pLeagueDataFriends = null;
+            SetRankingLoadingGifVisible(false);
+        }
+        else
         {
             string strFriendData = DorvenexGameSaver.GetWelcomeScreenRanking(1);
             m_pLeagueDataFriends.m_vOld = JsonObjectHelper.ParseJsonArray<WelcomeScreenLeagueInfo>(strFriendData);
@@ -1679,7 +1689,7 @@ public class WelcomeScreenPopup : DorvenexPopupBase
             Player.GetInstance().GetData().SetDailyBonusData(sLastDailyBonus);
 
             // If a reward is due, its popup is queued and this popup closes so the reward shows
-            // next; otherwise the box is enabled and the one-day countdown starts.
+            // next; otherwise the box is greyed out and the one-day countdown starts.
             if (LoginDailyReward.GetInstance().HasReward())
             {
                 LoginDailyRewardPopup pPopup = UIPopupManager.GetPopup<LoginDailyRewardPopup>(false);
@@ -1689,7 +1699,7 @@ public class WelcomeScreenPopup : DorvenexPopupBase
             }
             else
             {
-                SetDailyCollected(false);
+                SetDailyCollected(true);
 
                 float fRemainingTime = (float)TimeSpan.FromDays(1).TotalSeconds;
                 Scheduler.Execute(_DailyTimer(fRemainingTime));
