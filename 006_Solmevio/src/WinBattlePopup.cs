@@ -132,8 +132,15 @@ public class WinBattlePopup : SummaryPopup
 
     private void RequestBonus()
     {
-        // This relies on a battle log being present. OnWake offers the ad only outside single
-        // player and tutorial.
+        // The reward is asked for the battle log's attack; without a log only the loading screen
+        // closes. OnWake offers the ad only outside single player and tutorial.
+        if (BattleInspector.GetInstance().GetBattleLog() == null)
+        {
+            if (LoadingScreen.IsShowing())
+                LoadingScreen.CloseLoading();
+            return;
+        }
+
         WebServiceHandler.GetInstance().RequestRewardableAdsAttackBonusReward(BattleInspector.GetInstance().GetBattleLog().GetId(), delegate (int passed, string act, string result, JsonObjectHelper resultJson)
         {
             if (LoadingScreen.IsShowing())
