@@ -210,15 +210,15 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		{
 			m_spriteClanWarTargetIcon.gameObject.SetActive(false);
 		}
-		// While at war the placeholder sprite ends up hidden. The enemy icon, if one exists, is
-		// despawned and then given the placeholder's parent, position and size.
+		// While at war any previous enemy icon is despawned and a new one is spawned, taking the
+		// placeholder's parent, position and size. The placeholder is hidden once the icon spawns.
 		if (m_bIsAtWar)
 		{
 			if ((UnityEngine.Object)m_pEnemyWarIcon != (UnityEngine.Object)null)
 			{
 				m_pEnemyWarIcon.Despawn();
 			}
-			m_spriteClanWarTargetIcon.gameObject.SetActive(false);
+			m_pEnemyWarIcon = ClanIconFactory.GetInstance().SpawnClanIcon(0, ClanInfoController.Instance.WarTargetBadgePath);
 			if ((UnityEngine.Object)m_pEnemyWarIcon != (UnityEngine.Object)null)
 			{
 				m_pEnemyWarIcon.transform.parent = m_spriteClanWarTargetIcon.transform.parent;
@@ -232,6 +232,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		{
 			m_spriteClanWarTargetIcon.gameObject.SetActive(false);
 			m_pEnemyWarIcon.Despawn();
+			m_pEnemyWarIcon = null;
 		}
 		SetScreen();
 		// The join request notification is shown only to members allowed to accept requests. Tab 1
