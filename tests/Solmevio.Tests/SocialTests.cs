@@ -1217,5 +1217,36 @@ namespace Solmevio.Tests
 			Assert.Equal(2, pGiven.GetAmountByType(EnemyType.ENEMY_BEETLE));
 			pMemberChat.Leave();
 		}
+
+		[Fact]
+		public void AVeteranWhoGoesBackBeforeTheGraduationsAnswerStillGetsItsMessage()
+		{
+			// The player's base makes him a veteran; a newcomer takes his offer.
+			BootToBase();
+			new OtherPlayer(Player.ID).Call("savePlayerProgress", "building_save", QUESTS_BASE);
+			string sName = UniqueName("Rec");
+			OtherPlayer pRecruit = new OtherPlayer(sName);
+			new OtherPlayer(Player.ID).Call("ProcessVSRequest", "recipient_id", pRecruit.m_iId.ToString(), "type", ((int)ServerMessageType.VSYSTEM_VETERAN_RECRUIT).ToString());
+			pRecruit.Call("ProcessAcceptVSRequest", "request_id", pRecruit.Call("socialPendingRequestsList")[0]["id"].ToString(), "accept", "1");
+			ClearGame();
+			BootToBase();
+
+			// His recruits' tab, the recruit's progress, then graduate and back before the answer.
+			VeteranPopup pPopup = OpenFromMenu<VeteranPopup>("OnClickVeteran");
+			Assert.Equal(VeteranPopup.SECTION.Veteran, pPopup.GetCurrentSection());
+			VeteranPopupSectionBase pSection = Field<VeteranPopupSectionBase[]>(pPopup, "m_vSection")[(int)VeteranPopup.SECTION.Veteran];
+			GameTest.Tap(pSection, "OnClickTab", 1);
+			UIScrollList pList = Field<UIScrollList>(pPopup, "m_scrollPlayers");
+			RunUntilReal(() => Rows<VeteranPlayerDataView>(pList, "m_labelName").SequenceEqual(new[] { sName }), 10f);
+			GameTest.Tap(pPopup, "OnClickPlayer", pList.GetItem(0).gameObject.GetComponent<VeteranPlayerDataView>());
+			Frames(30);
+			GameTest.Tap(pSection, "OnClickGraduate");
+			GameTest.Tap(pSection, "OnClickBack");
+
+			// The answer names the recruit.
+			RunUntilReal(() => UIPopupManager.GetInstance().GetCurrentPopup() is GenericPopup, 10f);
+			Assert.Equal(Lokaki.GetText("sorry_not_enough_stats_to_graduat_message").Replace("<PlayerName>", sName),
+				Field<SpriteTextBase>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_labelDescription").Text);
+		}
 	}
 }
