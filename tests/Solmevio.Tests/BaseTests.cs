@@ -631,5 +631,30 @@ namespace Solmevio.Tests
 			BattleTests.WaitBattleScene();
 			Assert.False((bool)new OtherPlayer(iMe).CallJson("requestPlayerSaveData")["shield_enabled"]);
 		}
+
+		[Fact]
+		public void TrashThatCameBackWhileThePlayerWasAwayIsNotCreatedAgainAtHisNextStart()
+		{
+			Arrive();
+			int iTrash = BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash);
+			for (int i = 0; i < 2; i++)
+			{
+				BaseBuilding pTrash = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.Trash).OrderBy(b => b.GetLevel()).First();
+				Select(pTrash);
+				Tap(Menu(), "OnClickRemoveTrash");
+				RunUntil(() => !pTrash.gameObject.activeInHierarchy, 1200);
+				Frames(30);
+			}
+			Assert.Equal(iTrash - 2, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+
+			// Away for one respawn time: one piece is back when he returns, and only that one at his next start.
+			int iRespawn = WebServiceHandler.GetInstance().m_ServerDefs.GetTrashBuildingRespawn();
+			System.Func<long> delClock = GameServer.ServerState.Clock;
+			GameServer.ServerState.Clock = () => delClock() + iRespawn + 600;
+			Restart();
+			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+			Restart();
+			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
+		}
 	}
 }
