@@ -1248,5 +1248,27 @@ namespace Solmevio.Tests
 			Assert.Equal(Lokaki.GetText("sorry_not_enough_stats_to_graduat_message").Replace("<PlayerName>", sName),
 				Field<SpriteTextBase>(UIPopupManager.GetInstance().GetCurrentPopup(), "m_labelDescription").Text);
 		}
+
+		[Fact]
+		public void ATournamentLeagueTappedBeforeTheFormerLeaguesWinnersArriveShowsOnlyItsOwn()
+		{
+			// Every clan is in the lowest league (10); league 9 has none.
+			new OtherPlayer("Woodman").CreateClan(UniqueName("Woodclan"));
+			BootToBase();
+			LeaderboardPopup pBoard = OpenFromMenu<LeaderboardPopup>("OnClickLeaderBoard");
+			Press(Field<UITiledSprite[]>(pBoard, "m_Tabs")[0]);
+			TournamentScreen pTournament = Field<TournamentScreen>(pBoard, "m_pTournamentScreen");
+			UIScrollList pLeagues = Field<UIScrollList>(pTournament, "m_scrollAvaiableLeagues");
+			// League 10, then league 9 at once, before the first answer comes.
+			foreach (int iLevel in new[] { 10, 9 })
+			{
+				POINTER_INFO ptr = new POINTER_INFO();
+				ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+				Enumerable.Range(0, pLeagues.Count).Select(i => pLeagues.GetItem(i).gameObject.GetComponent<TopClansLeagueIconItem>()).First(c => c.LeagueLevel == iLevel).OnInput(ref ptr);
+			}
+			System.Diagnostics.Stopwatch pClock = System.Diagnostics.Stopwatch.StartNew();
+			RunUntilReal(() => pClock.Elapsed.TotalSeconds > 3, 10f);
+			Assert.False(Field<TournamentWinnerItem[]>(pTournament, "m_vWinners")[0].gameObject.activeSelf);
+		}
 	}
 }
