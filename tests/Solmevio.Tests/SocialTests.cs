@@ -1270,5 +1270,23 @@ namespace Solmevio.Tests
 			RunUntilReal(() => pClock.Elapsed.TotalSeconds > 3, 10f);
 			Assert.False(Field<TournamentWinnerItem[]>(pTournament, "m_vWinners")[0].gameObject.activeSelf);
 		}
+
+		[Fact]
+		public void TheClanScreenOfAClanAtWarShowsTheEnemyClansBadge()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Captain");
+			string sClan = UniqueName("Badged");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			JoinClan(iClan, sClan);
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			ReadyForWar(pEnemyLeader.CreateClan(UniqueName("Blazons")));
+			WarDeclaredAndTaken(pEnemyLeader, pLeader, iClan);
+
+			UIPopupManager.GetInstance().CloseAllPopups();
+			ClanMenuPopup pMenu = OpenClanMenu();
+			RunUntilReal(() => Field<ClanIcon>(pMenu.GetClanScreenItem(), "m_pEnemyWarIcon") != null, 10f);
+		}
 	}
 }
