@@ -733,6 +733,25 @@ namespace Solmevio.Tests
 			pLeader.Call("acceptWarRequest", "request_id", ((int)pRequest["id"]).ToString(), "accepted", "1");
 		}
 
+		/// <summary>
+		/// The player, at the base, joins a new clan of the captain's, on which the warlord's new clan
+		/// has declared a war that it has taken, with no popup open; the warlord is handed back.
+		/// </summary>
+		OtherPlayer InAClanAtWar()
+		{
+			OtherPlayer pLeader = new OtherPlayer("Captain");
+			string sClan = UniqueName("Fallen");
+			int iClan = pLeader.CreateClan(sClan);
+			BootToBase();
+			JoinClan(iClan, sClan);
+			ReadyForWar(iClan);
+			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
+			ReadyForWar(pEnemyLeader.CreateClan(UniqueName("Keepers")));
+			WarDeclaredAndTaken(pEnemyLeader, pLeader, iClan);
+			UIPopupManager.GetInstance().CloseAllPopups();
+			return pEnemyLeader;
+		}
+
 		static JsonObject GameServerDefs()
 		{
 			return (JsonObject)JsonNode.Parse((string)new OtherPlayer(-1).Send("requestServerDefs")["result"]);
@@ -923,18 +942,9 @@ namespace Solmevio.Tests
 		[Fact]
 		public void AWarBattleLostUnderTheTrophiesFloorGivesItsSugarToTheDefendersSide()
 		{
-			OtherPlayer pLeader = new OtherPlayer("Captain");
-			string sClan = UniqueName("Fallen");
-			int iClan = pLeader.CreateClan(sClan);
-			BootToBase();
-			JoinClan(iClan, sClan);
-			ReadyForWar(iClan);
-			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
-			ReadyForWar(pEnemyLeader.CreateClan(UniqueName("Keepers")));
-			WarDeclaredAndTaken(pEnemyLeader, pLeader, iClan);
+			OtherPlayer pEnemyLeader = InAClanAtWar();
 
 			// The player, with no trophies, attacks the enemy leader from the war list and retreats.
-			UIPopupManager.GetInstance().CloseAllPopups();
 			OpenClanMenu();
 			RunUntilReal(() => ClanInfoController.Instance.WarParticipant, 10f);
 			BattleTests.Retreat(AttackWarEnemy(pEnemyLeader.m_iId));
@@ -1274,17 +1284,7 @@ namespace Solmevio.Tests
 		[Fact]
 		public void TheClanScreenOfAClanAtWarShowsTheEnemyClansBadge()
 		{
-			OtherPlayer pLeader = new OtherPlayer("Captain");
-			string sClan = UniqueName("Badged");
-			int iClan = pLeader.CreateClan(sClan);
-			BootToBase();
-			JoinClan(iClan, sClan);
-			ReadyForWar(iClan);
-			OtherPlayer pEnemyLeader = new OtherPlayer("Warlord");
-			ReadyForWar(pEnemyLeader.CreateClan(UniqueName("Blazons")));
-			WarDeclaredAndTaken(pEnemyLeader, pLeader, iClan);
-
-			UIPopupManager.GetInstance().CloseAllPopups();
+			InAClanAtWar();
 			ClanMenuPopup pMenu = OpenClanMenu();
 			RunUntilReal(() => Field<ClanIcon>(pMenu.GetClanScreenItem(), "m_pEnemyWarIcon") != null, 10f);
 		}
