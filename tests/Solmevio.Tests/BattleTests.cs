@@ -104,6 +104,17 @@ namespace Solmevio.Tests
 		}
 
 		/// <summary>
+		/// The find match popup on its single player tab, once a mission is selected.
+		/// </summary>
+		static FindMatchPopup OpenMissions()
+		{
+			FindMatchPopup pPopup = OpenFindMatch();
+			Tap(pPopup, "OnClickSinglePlayer");
+			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			return pPopup;
+		}
+
+		/// <summary>
 		/// The retreat button, confirmed: the battle ends on its summary popup.
 		/// </summary>
 		internal static void Retreat(BattleHudController pHud)
@@ -283,9 +294,7 @@ namespace Solmevio.Tests
 		public void TheFirstMissionsTrapAndTowerHitTheHeroAndATreasureMedalUnlocksTheNextMission()
 		{
 			BootNewPlayer();
-			FindMatchPopup pPopup = OpenFindMatch();
-			Tap(pPopup, "OnClickSinglePlayer");
-			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			FindMatchPopup pPopup = OpenMissions();
 			Assert.Equal(0, pPopup.GetSelectedMission().GetData().GetLevel());
 			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
 
@@ -325,9 +334,7 @@ namespace Solmevio.Tests
 			DismissPopups();
 
 			// The server keeps the medal: the list now has the first mission done, the next to do.
-			pPopup = OpenFindMatch();
-			Tap(pPopup, "OnClickSinglePlayer");
-			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			pPopup = OpenMissions();
 			Assert.Equal(1, pPopup.GetSelectedMission().GetData().GetLevel());
 			Assert.Equal(MissionInfo.STATE.Todo, pPopup.GetSelectedMission().GetData().GetState());
 		}
@@ -336,9 +343,7 @@ namespace Solmevio.Tests
 		public void AMissionHasNoPreBattleCountdownSoItWaitsForTheFirstDrop()
 		{
 			BootNewPlayer();
-			FindMatchPopup pPopup = OpenFindMatch();
-			Tap(pPopup, "OnClickSinglePlayer");
-			RunUntilReal(() => pPopup.GetSelectedMission() != null, 20);
+			FindMatchPopup pPopup = OpenMissions();
 			Tap(pPopup, "OnClickMissionGo");
 			WaitBattleScene();
 
