@@ -50,16 +50,24 @@ namespace Solmevio.DataCollection
             // requests but no errors reports nothing.
             if (m_iErrorCount + WebServiceScript.GetInstance().ErrorCount > 0)
             {
-                Hashtable htable = new Hashtable();
-                htable["error_count"] = m_iErrorCount + WebServiceScript.GetInstance().ErrorCount;
-                // The request total uses the same saved-plus-live sum. For example, 3 saved and 2
-                // live errors with 40 saved and 60 live requests give 5 errors out of 100.
-                htable["total_requests"] = m_iTotalRequest + WebServiceScript.GetInstance().RequestCount;
-
-                return htable;
+                return GetCounts();
             }
              
             return null;
+        }
+
+        /// <summary>
+        /// The saved-plus-live counts, errors or not.
+        /// </summary>
+        private Hashtable GetCounts()
+        {
+            Hashtable htable = new Hashtable();
+            htable["error_count"] = m_iErrorCount + WebServiceScript.GetInstance().ErrorCount;
+            // The request total uses the same saved-plus-live sum. For example, 3 saved and 2
+            // live errors with 40 saved and 60 live requests give 5 errors out of 100.
+            htable["total_requests"] = m_iTotalRequest + WebServiceScript.GetInstance().RequestCount;
+
+            return htable;
         }
 
         public override int GetDataCollectorType()
@@ -110,14 +118,7 @@ namespace Solmevio.DataCollection
 
         public override string GetSave()
         {
-            Hashtable hash = SerializeData();
-            if (hash == null)
-            {
-                hash = new Hashtable();
-                hash["error_count"] = m_iErrorCount + WebServiceScript.GetInstance().ErrorCount;
-                hash["total_requests"] = m_iTotalRequest + WebServiceScript.GetInstance().RequestCount;
-            }
-            return MiniJSON.JsonEncode(hash);
+            return MiniJSON.JsonEncode(GetCounts());
         }
 
         public override void ClearSave()
