@@ -1,683 +1,450 @@
 using System;
-using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
-[DefineInFile("XmlDownloader")]
-public class GameDataDownloaderClass
+/// <summary>
+/// Singleton that owns one DynamicFile per FILES value. It runs the startup download, then applies
+/// the server definitions that depend on it.
+/// </summary>
+public class GameDataDownloader
 {
+	/// <summary>
+	/// Enum attribute that overrides the default ".xml" extension and "GameSettings/" directory. A
+	/// leading dot and a trailing slash are added when missing.
+	/// </summary>
+	public class FileExtension : System.Attribute
+	{
+		public string m_sExtensionName;
+		public string m_sPathDir;
+
+		public FileExtension(string sExtensionName)
+		{
+			if (sExtensionName.StartsWith("."))
+				m_sExtensionName = sExtensionName;
+			else
+				m_sExtensionName = "." + sExtensionName;
+		}
+
+		public FileExtension(string sExtensionName, string sPathDir)
+			: this(sExtensionName)
+		{
+			if (sPathDir.EndsWith("/"))
+				m_sPathDir = sPathDir;
+			else
+				m_sPathDir = sPathDir + "/";
+		}
+	}
+
+	/// <summary>
+	/// Server names and save names come from these enum names, so renaming a member changes which
+	/// file is requested and stored.
+	/// </summary>
+	public enum FILES
+	{
+		None = 0,
+		BuildingConfigs,
+		BuildingLimitsConfigs,
+		EnemyConfigs,
+		HeroConfigs,
+		SkillConfigs,
+		ResearchConfigs,
+		ShoppingInfo,
+		ShoppingRecommended,
+		MissionConfigs,
+		TowerConfigs,
+		AchievementConfig,
+		LeagueDataConfig,
+		EndWarRewardsConfig,
+		WarAttackRewards,
+		DailyReward,
+		TimeReward,
+		ScoreEventParamsConfig,
+		WarlordRewardsConfig,
+		ServerDefs,
+        ServerDefsOverride,
+		VipConfigs,
+		Headlines,
+		PowerupConfigs,
+		[FileExtension("txt", "Lokaki/")]
+		Lokakit,
+		Collectables,
+		OfferPopup,
+		UnitsConfig,
+		IAPInfo,
+		[FileExtension("txt")]
+		BadWords,
+		QualitySettings,
+		AppConfig,
+		IgnoreAppsList,
+		OnlineRewardsConfig,
+		ChatRoleInfoConfigs,
+        VeteranSystemConfigs,
+		AdSystemConfig,
+		BoaCompraConfig,
+		Segment,
+		SegmentValidators,
+		ActionMapConfigs,
+	}
+
+	FILES[] FirstLoaded = new FILES[]
+	{
+		FILES.QualitySettings,
+		FILES.Lokakit,
+		FILES.AppConfig,
+	};
+
 	const string RESOURCES_PATH = "GameSettings/";
 
-	List<DynamicFile>			m_pDynamicFile = null;
-	GameDataDownloader.FILES[]	m_vFilesToDownload = null;
-	bool						m_bDownloadComplete = false;
 
-	bool						m_bDownloadSuccess = true;
-	int							m_iDownloadProgress = 0;
-	int							m_iDownloadTotal = 1;
 
-	int							m_iCurrentAttempt = 0;
-	float						m_fDownloadStartTime = 0;
+
+	protected bool			m_bDownloadComplete		= false;
+	protected bool			m_bDownloadSuccess		= false;
+
+	public DynamicFile[]	m_pDynamicFile;
+	protected bool			m_bAllFilesDone			= false;
+	
+	protected int			m_iCurrentAttempt		= 0;
+	protected int			m_iDownloadProgress		= 0;
+	protected int			m_iDownloadTotal		= 0;
+
+	protected FILES[]		m_vAvailableFiles;
+
+
+
+	//==========================================================
+	//		Singleton
+	//==========================================================
+	private static GameDataDownloader		m_instance	= null;
+
+	public GameDataDownloader()
+	{
+	}
+
+	public static GameDataDownloader GetInstance()
+	{
+		if(m_instance == null)
+		{
+			m_instance = new GameDataDownloader();
+		}
+
+		return m_instance;
+	}
 
 	/// <summary>
-	/// Keeps only the DynamicFile entries whose m_eFile appears in vFilesToDownload. A file listed
-	/// twice in pDynamicFile is kept twice, and the server response handler then fills both
-	/// entries.
+	/// Clears the array slots and drops the instance, so the next GetInstance starts with no file
+	/// state.
 	/// </summary>
-	public GameDataDownloaderClass(GameDataDownloader.FILES[] vFilesToDownload, DynamicFile[] pDynamicFile)
+	public static void		Clear()
 	{
-		m_vFilesToDownload	= vFilesToDownload;
-		m_pDynamicFile		= new List<DynamicFile>();
-		foreach(DynamicFile df in pDynamicFile)
+		if (m_instance != null && m_instance.m_pDynamicFile != null)
 		{
-			bool bTarget = false;
-			foreach(GameDataDownloader.FILES eFile in vFilesToDownload)
-			{
-				if (eFile == df.m_eFile)
-					bTarget = true;
-			}
-			if(bTarget)
-				m_pDynamicFile.Add(df);
+			for (int i = m_instance.m_pDynamicFile.Length - 1; i >= 0; --i)
+				m_instance.m_pDynamicFile[i] = null;
 		}
-	}
-	public bool DownloadSuccess
-	{
-		get{return m_bDownloadSuccess;}
-		set{m_bDownloadSuccess=value;}
-	}
-	public bool DownloadComplete
-	{
-		get{return m_bDownloadComplete;}
-		set{m_bDownloadComplete=value;}
+
+		m_instance = null;
 	}
 
-	//====================================================
-	//	Init/Event Handler
-	//====================================================
-	void OnDownloadStarted()
+	//===========================================================
+	//			Public
+	//===========================================================
+	public IEnumerator InitDownloadCoroutine(MonoBehaviour pMono)
 	{
-		// Clears the reader cache so nothing read before this pass survives. Every counter and
-		// flag is then reset, so the same instance can be run again.
-		GameDataReader.ClearCache();
-		m_fDownloadStartTime = Time.realtimeSinceStartup;
-
-		m_bDownloadComplete = false;
-		m_bDownloadSuccess	= true;
-		m_iDownloadProgress = 0;
-		m_iCurrentAttempt	= 0;
-		m_iDownloadTotal	= 1;
-	}
-	void OnDownloadFinished()
-	{
+		CreateDefaultFileList();		
+		FILES[] vFilesToDownload = GetFileList();
+			
+		GameDataDownloaderClass pDownloader = new GameDataDownloaderClass(vFilesToDownload, m_pDynamicFile);
+		yield return pMono.StartCoroutine(pDownloader.Download(pMono, LoadsFromServer()));
 		m_bDownloadComplete	= true;
-		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnFileDownloadFinish, "xml");
+		m_bDownloadSuccess	= pDownloader.DownloadSuccess;
+
+
+
+		OnDownloadComplete();
 	}
 
-
-	void OnLoadText(IObjectToLoad loadedObj)
+	protected void OnDownloadComplete()
 	{
-	}
-	void OnFailDownload(IObjectToLoad loadedObj)
-	{
-		Debug.LogError("internal OnFailDownload");
-	}
 
-	/// <summary>
-	/// Server callback for one RequestConfigFile call. The response names its file, so matching
-	/// goes by m_sFullFileName and not by the order of the requests. When passed is not 1 no entry
-	/// is marked complete; the request's own callback in PrepareDataLoad2 marks that file failed.
-	/// </summary>
-	public void OnDataDownloadResponse(int passed, string act, string result, JsonObjectHelper resultJson)
-	{
-		if (passed == 1)
-		{
-			JsonObjectHelper json = new JsonObjectHelper(resultJson.GetHastable("result"));
-			string data = json.GetString("content");
-			string fileName = json.GetString("file");
-			for (int i = 0; i < m_pDynamicFile.Count; ++i)
-			{
-				DynamicFile df = m_pDynamicFile[i];
-				if (df.m_sFullFileName == fileName)
-				{
-					// m_bDownloadCompleted is what ProcessDownload2 polls to finish its wait.
-					df.m_bDownloadCompleted = true;
-					df.m_sFileData = data;
+		float fStoleableOilPercentage			= Defs.BUILDINGS_MAX_STEAL_DEFAULT;
+		float fStoleableThoriumPercentage		= Defs.BUILDINGS_MAX_STEAL_DEFAULT;
+		int maxEnemyCount						= (int)Defs.MAX_BOT_SPAWN;
+		int maxGamePauseSeconds					= Defs.MAX_PAUSED_TIME;
 
-					// Saves the data to the device and sets LoadType.Server. ProcessDataLoad2
-					// calls SetServerData again on the same data.
-					df.SetServerData(data);
-				}
-			}
-		}
-		else
-		{
-			Debug.LogError(string.Format("OnDataDownloadResponse act[{0}] result[{1}]", act, result));
-		}
-	}
-
-
-	/// <summary>
-	/// Order matters here. Stored copies are loaded first so PrepareDataLoad2 can skip files whose
-	/// saved change date still matches. The server wait comes next, and bundled files are used only
-	/// if that pass fails or is skipped.
-	/// </summary>
-	public IEnumerator Download(MonoBehaviour pMono, bool bLoadFromServer)
-	{
-		OnDownloadStarted();
-		bool bLoaded = false;
-
-		if(bLoadFromServer)
-		{
-			if(HasValidDownlaodPath())
-			{
-                // Leaves with yield break, so OnDownloadFinished never runs and DownloadComplete
-                // stays false.
-                if (m_vFilesToDownload == null || m_vFilesToDownload.Length <= 0)
-                {
-                    Debug.LogError("Has no files to download..");
-                    yield break;
-                }
-
-				string sBuff = string.Empty;
-                foreach(GameDataDownloader.FILES file in m_vFilesToDownload)
-					sBuff += "[" + file + "] ";
-				string sRoot = GetDownloadPath();
-				
-				TryLoadLocalFiles();
-
-				List<DynamicFile> vXmlsToDownload = PrepareDataLoad2(sRoot);
-
-				// Server-side start is signalled only when at least one request was sent. The
-				// finish event always fires.
-				if (vXmlsToDownload != null && vXmlsToDownload.Count > 0)
-					RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnFileDownloadStart, "xml");
-
-				yield return null;
-
-				// Blocks until every requested file has a response. There is no timeout here.
-				yield return pMono.StartCoroutine(ProcessDownload2(vXmlsToDownload));
-				bLoaded = ProcessDataLoad2(vXmlsToDownload);
-
-				yield return null;
-			}
-			else
-			{
-				Debug.LogError("Provided Download path is not right.. should be downloaded locally");
-			}
-		}
-		// Also covers the case where the server path is invalid or server loading is off.
-		// LoadFromBinary fills only the files that are not yet loaded, so stored or downloaded
-		// data is kept.
-		if(!bLoaded)
-			LoadFromBinary();
-
-		OnDownloadFinished();
-	}
-
-
-	/// <summary>
-	/// Loads the bundled Resources copy of each file that is still unloaded. A file counts as
-	/// loaded only if its bundled text passes IsValidDownlodedData, which means not null, not empty
-	/// and not "ERROR_NO_DATA".
-	/// </summary>
-	void LoadFromBinary()
-	{
-		string sBuff = string.Empty;
-
-		foreach(GameDataDownloader.FILES eFile in m_vFilesToDownload)
-		{
-			DynamicFile pDf = null;
-			foreach(DynamicFile df in m_pDynamicFile)
-			{
-				if(eFile == df.m_eFile)
-					pDf = df;
-			}
-			if(pDf!=null && pDf.m_bLoaded==false)
-			{
-				pDf.LoadBinaryData();
-				if(pDf.LoadedType == DynamicFile.LoadType.Binary)
-				{
-					OnFileLoaded(pDf);
-					sBuff += "\nfile [" + eFile + "]";
-				}
-				else
-					Debug.LogError("Invalid data file[" + pDf.m_sFileName + "] Dump: " + pDf.Dump());
-			}
-		}
-	}
-
-	/// <summary>
-	/// Pushes loaded data into the consumers that cache it, the language database and the bad-word
-	/// list. It must run after every load path so these consumers see the newest data.
-	/// </summary>
-	void OnFileLoaded(DynamicFile pDynamicFile)
-	{
-		// The comparison is by enum name string, which here is the same as comparing the values.
-		if (pDynamicFile.m_eFile.ToString() == GameDataDownloader.FILES.Lokakit.ToString())
-			Lokaki.SetLanguageDatabase(pDynamicFile.m_sFileData);
-
-		if(pDynamicFile.m_eFile == GameDataDownloader.FILES.BadWords)
-		{
-			NameValidator.RegisterBadwords(pDynamicFile.m_sFileData);
-		}
-	}
-
-
-	/// <summary>
-	/// Loads only entries marked saved, which CheckChangeDate sets when the stored date equals the
-	/// server's date. A stored file that is unreadable or invalid clears m_bSaved inside
-	/// LoadStoredData, and that forces a download.
-	/// </summary>
-	void TryLoadLocalFiles()
-	{
-        string sBuff = string.Empty;
-		for(int i=0;i<m_pDynamicFile.Count;++i)
-		{
-			DynamicFile pDf = m_pDynamicFile[i];
-			if(pDf.m_bSaved)
-			{
-				pDf.LoadStoredData();
-				if(pDf.LoadedType == DynamicFile.LoadType.Stored)
-				{
-					OnFileLoaded(pDf);
-					sBuff += "\n==> Successfully Loaded file[" + pDf.m_sFullSaveFileName + "] date[" + pDf.m_sChangeDate + "]";
-				}
-				else
-					pDf.m_sFileData	= string.Empty;
-			}
-		}
-	}
-
-
-	/// <summary>
-	/// Polls once per frame until every file in the list has m_bDownloadCompleted or m_bDownloadFailed set. The scan
-	/// stops at the first file that is not done, so m_iDownloadProgress counts leading completed
-	/// files, not all completed ones. With an empty list it finishes on the first check. A null
-	/// list throws.
-	/// </summary>
-	protected IEnumerator ProcessDownload2(List<DynamicFile> vXmlsToDownload)
-	{
-		bool bAllFilesDone	= false;
+		// TryParse writes 0 on failure, which replaces the default. A missing MaxUnitiesPerTime
+		// therefore gives MAX_BOT_SPAWN 0. MaxPausedTime is guarded below.
+		int.TryParse(GameDataReader.GetServerDefsValue("MaxUnitiesPerTime"), out maxEnemyCount);
+		int.TryParse(GameDataReader.GetServerDefsValue("MaxPausedTime"), out maxGamePauseSeconds);
 		
-		while(bAllFilesDone==false)
+		fStoleableOilPercentage					= GameDataReader.GetServerDefsValue("StealablePercentOil").ToFloat(fStoleableOilPercentage);
+		fStoleableThoriumPercentage				= GameDataReader.GetServerDefsValue("StealablePercentThorium").ToFloat(fStoleableThoriumPercentage);
+		int[] maxStealableOil					= ParseIntArray(GameDataReader.GetServerDefsValue("MaxStealableOil"));	
+		int[] maxStealableThorium				= ParseIntArray(GameDataReader.GetServerDefsValue("MaxStealableThorium"));
+		Defs.BUILDINGS_STEAL_PERCENT_OIL		= fStoleableOilPercentage;
+		Defs.BUILDINGS_STEAL_PERCENT_THORIUM	= fStoleableThoriumPercentage;
+		// A null return, from a missing value or one shorter than 3 characters, keeps the existing
+		// arrays.
+		Defs.BUILDINGS_MAX_STEAL_OIL			= maxStealableOil		== null ? Defs.BUILDINGS_MAX_STEAL_OIL : maxStealableOil;
+		Defs.BUILDINGS_MAX_STEAL_THORIUM		= maxStealableThorium	== null ? Defs.BUILDINGS_MAX_STEAL_THORIUM : maxStealableThorium;
+		Defs.MAX_BOT_SPAWN						= new EncodedInt(maxEnemyCount);
+
+		// Zero or negative values, including failed parses, keep the default.
+		if (maxGamePauseSeconds > 0)
 		{
-			m_iDownloadProgress = 0;
-			bAllFilesDone		= false;
-			for (int i=0;i<vXmlsToDownload.Count;++i)
-			{
-				if (vXmlsToDownload[i].m_bDownloadCompleted || vXmlsToDownload[i].m_bDownloadFailed)
-				{
-					m_iDownloadProgress++;
-				}
-				else
-				{
-					bAllFilesDone = false;
-					break;
-				}
-			}
+			Defs.MAX_PAUSED_TIME					= maxGamePauseSeconds;
+		}
 
-			if(m_iDownloadProgress == vXmlsToDownload.Count)
-			{
-				bAllFilesDone = true;
-				break;
-			}
+        OffersManager.GetInstance().Initialize();
 
-			yield return null;
+		string sfontSizeExtra		= GameDataReader.GetServerDefsValue("GlobalFont_ExtraSize");
+		string sfontSizeFactor		= GameDataReader.GetServerDefsValue("GlobalFont_Factor");
+		// Defaults are 0 extra size and a factor of 1, which leave font sizes unchanged when the
+		// keys are missing.
+		SpriteTextBase.GlobalCharacterExtraSize		= sfontSizeExtra.ToFloat(0);
+		SpriteTextBase.GlobalCharacterFactorSize	= sfontSizeFactor.ToFloat(1);
+
+        WebServiceScript.LoadConfigs();
+
+		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnServerDefsReady);
+
+		GraphicSettings.SetQuality();
+
+
+		if (RenrenorDirect.Ads != null && WebServiceHandler.GetInstance().m_ServerDefs.IsRewardableAdsEnabled())
+		{
+			var adSystemConfig = GetAdSystemConfig();
+			RenrenorDirect.Ads.Initialize(adSystemConfig);
+		}
+		RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnAdSystemInitialized, RenrenorDirect.Ads != null && RenrenorDirect.Ads.IsInitialized);
+
+		if (RenrenorDirect.LocalPayments != null)
+		{
+			RenrenorBoaCompraConfig boaCompraConfig = null;
+			// A bad config only logs a warning. Local payments are still initialised, with a null
+			// config.
+			try
+			{
+				string boaCompraConfigString = GetInstance().GetFile(FILES.BoaCompraConfig, true);
+				boaCompraConfig = new RenrenorBoaCompraConfig(boaCompraConfigString);
+			}
+			catch (Exception e)
+			{
+				Debug.LogWarning("[GameDataDownloader]: An exception prevented the initialization of " +
+					"Local Payments! Exception Message - " + e.Message);
+			}
+			RenrenorDirect.LocalPayments.Initialize(boaCompraConfig);
 		}
 	}
-	protected IEnumerator ProcessDownload(List<DynamicFile> vXmlsToDownload)
+
+	Solmevio.AdSystem.Config.AdSystemConfig GetAdSystemConfig()
 	{
-		bool bAllFilesDone	= false;
+		try
+		{
+			var configString = GetInstance().GetFile(FILES.AdSystemConfig, true);
+			var config = new Solmevio.AdSystem.Config.AdSystemConfig(configString);
+			return config;
+		}
+		catch (Exception e)
+		{
+			Debug.LogWarning(e.Message);
+			return null;
+		}
+	}
+
+
+
+	/// <summary>
+	/// Turns "10,20,30" into {10,20,30}. Entries that fail to parse become 0, so "5,x" gives {5,0}.
+	/// </summary>
+	int[] ParseIntArray(string sStr)
+	{
+		if (sStr == null || sStr.Length < 3) return null;
 		
-		while(bAllFilesDone==false)
-		{
-			m_iDownloadProgress = 0;
-			bAllFilesDone		= true;
-			for(int i=0;i<vXmlsToDownload.Count;++i)
-			{
-				if(vXmlsToDownload[i].m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.Loading)
-				{
-					bAllFilesDone	= false;
-					break;
-				}
-				else if(vXmlsToDownload[i].m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.DoneError)
-				{
-					OnFailDownload(vXmlsToDownload[i].m_dlText);
-				}
-				else if(vXmlsToDownload[i].m_dlText.GetLoadState()!=UtilityWWW.LOAD_STATE.DoneSuccess)
-				{
-					bAllFilesDone	= false;
-					break;
-				}
-				else
-					m_iDownloadProgress++;
-			}
-
-			yield return null;
-		}
-	}
-
-	/// <summary>
-	/// Requests the file with "?ci=" plus the version info appended.
-	/// </summary>
-	protected List<DynamicFile> PrepareDataLoad(string sRoot)
-	{
-		if(m_pDynamicFile==null || m_pDynamicFile.Count<=0) return null;
+		string[] sSplits = sStr.Split(',');
+		int[] iRet = new int[sSplits.Length];
 		
-		string sBuff					= string.Empty;
-		List<DynamicFile> vXmlsToDownload = new List<DynamicFile>();
-		for(int i=0;i<m_pDynamicFile.Count;++i)
+		int ix = 0;
+		for(int i=0;i<sSplits.Length;++i)
 		{
-			DynamicFile df = m_pDynamicFile[i];
-			// A file is requested when it is not loaded, when its stored copy is stale, or when it
-			// came from the bundled build. So a valid stored copy is the only thing that skips the
-			// network.
-			if(df.m_bLoaded==false || df.m_bSaved==false || df.LoadedType==DynamicFile.LoadType.Binary)
-			{
-				string sUrl = sRoot + df.m_sFullFileName + "?ci=" + WebServiceScript.GetInstance().VersionInfo;
-				df.m_dlText = new TextToDownload(OnLoadText, sUrl);
-				UtilityWWW.AddToList(df.m_dlText);
-				vXmlsToDownload.Add(df);
-				sBuff += "\n[" + df.m_sFullFileName + "]  date[" + df.m_sChangeDate + "] sUrl[" + sUrl + "]";
-			}
+			Int32.TryParse(sSplits[i], out ix);
+			iRet[i] = ix;
+			ix = 0;
 		}
-		return vXmlsToDownload;
-	}
-	/// <summary>
-	/// Same selection rule as PrepareDataLoad. Requests go through WebServiceHandler, and responses
-	/// arrive in OnDataDownloadResponse. An entry is added to the wait list before its request is
-	/// sent, so a response that arrives at once still finds it.
-	/// </summary>
-	protected List<DynamicFile> PrepareDataLoad2(string sRoot)
-	{
-		if (m_pDynamicFile == null || m_pDynamicFile.Count <= 0) return null;
-
-		string sBuff = string.Empty;
-		List<DynamicFile> vXmlsToDownload = new List<DynamicFile>();
-		for (int i = 0; i < m_pDynamicFile.Count; ++i)
-		{
-			DynamicFile df = m_pDynamicFile[i];
-			if (df.m_bLoaded == false || df.m_bSaved == false || df.LoadedType == DynamicFile.LoadType.Binary)
-			{
-				df.m_bDownloadFailed = false;
-				vXmlsToDownload.Add(df);
-				WebServiceHandler.GetInstance().RequestConfigFile(df.m_sFullFileName, (passed, act, result, resultJson) =>
-				{
-					OnDataDownloadResponse(passed, act, result, resultJson);
-					if (passed != 1)
-						df.m_bDownloadFailed = true;
-				});
-			}
-		}
-
-		return vXmlsToDownload;
+		return iRet;
 	}
 
 	/// <summary>
-	/// Applies downloaded data and reports overall success. A failed file marks the pass as failed
-	/// only if nothing else loaded it earlier. A file that keeps its stored copy is logged but
-	/// still counts as a success.
+	/// Built once from every FILES value except None, in declaration order.
 	/// </summary>
-	protected bool ProcessDataLoad2(List<DynamicFile> vXmlsToDownload)
+	protected FILES[] GetFileList()
 	{
-		for(int i=0;i<vXmlsToDownload.Count;++i)
+		if (m_vAvailableFiles == null)
 		{
-			DynamicFile df	= vXmlsToDownload[i];
-			bool bLoaded	= false;
-			if(df.m_bDownloadCompleted)
-			{
-				string sData	= df.m_sFileData;
-				bLoaded			= true;
-
-				df.SetServerData(sData);
-
-				OnFileLoaded(df);
-			}
-			
-			if(bLoaded==false)
-			{
-				if(df.m_bLoaded==false)
-				{
-					m_bDownloadSuccess = false;
-				}
-				Debug.LogError("Download Failed [" + df.m_sFullFileName + "] " + df.m_sFileData);
-			}
+			FILES[] files = (FILES[])Enum.GetValues(typeof(FILES));
+			List<FILES> list = new List<FILES>();
+			list.AddRange(files);
+			list.Remove(FILES.None);
+			m_vAvailableFiles = list.ToArray();
 		}
-		return m_bDownloadSuccess;
+
+		return m_vAvailableFiles;
 	}
-	
+
 	/// <summary>
-	/// When the payload ends with "ERROR_NO_DATA", the server had nothing for that file, and the
-	/// entry keeps whatever it already had.
+	/// Returns the data already held unless bForceLoad is set or server loading is off. In those
+	/// cases it first fills any missing data from the stored copy or the bundled file. Unknown
+	/// files and None return null.
 	/// </summary>
-	protected bool ProcessDataLoad(List<DynamicFile> vXmlsToDownload)
+	public string GetFile(FILES eFile, bool bForceLoad = false)
 	{
-		for(int i=0;i<vXmlsToDownload.Count;++i)
+		if (m_pDynamicFile == null)
+			CreateDefaultFileList();
+
+		if (eFile == FILES.None) return null;
+		
+		for(int i=0;i<m_pDynamicFile.Length;++i)
 		{
-			DynamicFile df	= vXmlsToDownload[i];
-			bool bLoaded	= false;
-			if(df.m_dlText.GetLoadState()==UtilityWWW.LOAD_STATE.DoneSuccess)
+			if(m_pDynamicFile[i].m_eFile == eFile)
 			{
-				string sData = (string)df.m_dlText.GetTarget();
-				if(sData.EndsWith("ERROR_NO_DATA"))
+				if(bForceLoad || !LoadsFromServer())
 				{
-					Debug.LogWarning("No Data: " + df.m_sFileName);
+					m_pDynamicFile[i].LoadAnyWheyProtein();
 				}
-				else
-				{
-					bLoaded	= true;
-					df.SetServerData(sData);
-					OnFileLoaded(df);
-				}
-			}
-			
-			if(bLoaded==false)
-			{
-				if(df.m_bLoaded==false)
-				{
-					m_bDownloadSuccess = false;
-				}
-				Debug.LogError("Download Failed [" + df.m_sFullFileName + "] " + df.m_dlText.GetLoadState());
+				return m_pDynamicFile[i].m_sFileData;
 			}
 		}
-		return m_bDownloadSuccess;
+		return null;
 	}
-	
-	
-	public static string GetLocalFile(string sFullPathName)
+
+	public static string GetLocalFile(string sName)
 	{
-		TextAsset txt = (TextAsset)Resources.Load(sFullPathName, typeof(TextAsset));
-		if(txt!=null)
+		string sResourcesPath = RESOURCES_PATH + sName;
+		TextAsset txt = (TextAsset)Resources.Load(sResourcesPath, typeof(TextAsset));
+		if (txt != null)
 			return txt.ToString();
 		return null;
 	}
 	
-
-
-
-	/// <summary>
-	/// The server URL "none" turns off downloading, and every file then comes from the bundled
-	/// build.
-	/// </summary>
-	bool HasValidDownlaodPath()
+	public string GetFile(string sFileName)
 	{
-		return WebServiceScript.GetInstance().GetServerUrl()!="none";
-	}
-	/// <summary>
-	/// The URL has the form "&lt;server&gt;downloadConfig/&lt;CTag&gt;/", and file names are
-	/// appended to it.
-	/// </summary>
-	string GetDownloadPath()
-	{
-		int iUserID = Player.GetInstance().GetData().GetId();
-		string sUrl = WebServiceScript.GetInstance().GetServerUrl() + "downloadConfig/"+WebServiceScript.GetInstance().CTag+"/";
-		return sUrl;
-	}	
-	
-	public static bool IsValidDownlodedData(string sData)
-	{
-		// "ERROR_NO_DATA" is the server's empty reply and is treated like a missing file.
-		return sData != null && sData != string.Empty && sData != "ERROR_NO_DATA";
-	}
-
-	[System.Diagnostics.Conditional("DEBUG")] private static void Log (string sStr) {WW.debug.log(WW.debug.cat.DATA, ">>" + sStr);}
-}
-
-
-
-/// <summary>
-/// One config file's state: its names, its current text, where that text came from (LoadType), and
-/// whether the copy on the device matches the server's change date.
-/// </summary>
-public class DynamicFile
-{
-	public bool		m_bSaved			= false;
-	public string	m_sFileName			= null;
-	public string	m_sFullFileName		= null;
-	public string	m_sFullSaveFileName	= null;
-	public bool		m_bLoaded			= false;
-
-	public bool		m_bIdUpdated		= false;
-
-	public string	m_sFileData			= null;
-	public string	m_sChangeDate		= null;
-	public TextToDownload m_dlText		= null;
-
-
-	public enum LoadType
-	{
-		None	= 0,
-		Binary	= 1,
-		Stored	= 2,
-		Server	= 3,
-	}
-
-	private LoadType					m_eLoadType;
-
-	public GameDataDownloader.FILES		m_eFile				= GameDataDownloader.FILES.None;
-	public bool							m_bLoadLocally		= false;
-
-	public bool							m_bUseServerFiles	= false;
-	bool								m_bLoadFromBynary	= false;
-
-	public bool							m_bDownloadCompleted= false;
-	public bool							m_bDownloadFailed	= false;
-
-	public DynamicFile(GameDataDownloader.FILES eDlFile, bool bUseServerFiles)
-	{
-		m_eFile				= eDlFile;
-		m_bUseServerFiles	= bUseServerFiles;
-		m_sFileName			= m_eFile.ToString();
-		m_sFullFileName		= GameDataDownloaderFileExtension.GetFullName(m_eFile);
-		m_sFullSaveFileName	= MakeSaveFileName(m_eFile.ToString());
-		m_bLoaded			= false;
-		m_sFileData			= string.Empty;
-		m_dlText			= null;
-		m_sChangeDate		= null;
-	}
-
-	public LoadType LoadedType
-	{
-		get { return m_eLoadType; }
-		set { m_eLoadType = value; }
-	}
-
-	public string Dump()
-	{
-		string sDump = ("DUMP File[" + m_eFile + "]\n" +
-						"bSaved[" + m_bSaved + "]\n" +
-						"sFileName[" + m_sFileName + "]\n" +
-						"sFullFileName[" + m_sFullFileName + "]\n" +
-						"bLoaded[" + m_bLoaded + "]\n" +
-						"m_sChangeDate[" + m_sChangeDate + "]\n" +
-						"m_eLoadType[" + m_eLoadType + "]\n" +
-						"sData[" + m_sFileData + "]"
-						);
-		return sDump;
-	}
-
-
-	//====================================================
-	//			Handle dates
-	//====================================================
-	public void SetChangeDate(string sChangeDate)
-	{
-		// The date is stored even when it is empty. CheckChangeDate then treats an empty date as
-		// "not saved", so the file is downloaded.
-		m_sChangeDate = sChangeDate;
-		if (sChangeDate == null || sChangeDate == string.Empty)
-			Debug.LogError("[" + m_eFile + "] MUST include the change time on SERVER side");
-	}
-
-	//====================================================
-	//			Handle File Data
-	//====================================================
-	public static string MakeSaveFileName(string sFileName)				{ return sFileName+".dat"; }
-	public bool HasValidData()											{ return IsValidDownlodedData(m_sFileData); }
-	public string GetFileData()											{ return m_sFileData; }
-
-
-	/// <summary>
-	/// Writes the file to the device and records its change date. Set the date with SetChangeDate
-	/// before calling this, or the stored copy will not match later.
-	/// </summary>
-	public void SetServerData(string sData)
-	{
-		m_eLoadType = LoadType.Server;
-		SetData(sData);
-		Save();
-	}
-
-	public void SetData(string sData)
-	{
-		m_sFileData	= sData;
-		m_bLoaded	= true;
-	}
-
-	public string GetSavePefKey()
-	{
-		return "DynFile" + m_sFileName;
-	}
-
-	/// <summary>
-	/// Fills the data only if the current data is invalid. It tries the stored copy first when
-	/// server loading is on, then the bundled file.
-	/// </summary>
-	public void LoadAnyWheyProtein()
-	{
-		if(GameDataDownloader.LoadsFromServer())
+		FILES eFile = FILES.None;
+		if(Enum.IsDefined(typeof(FILES), sFileName))
 		{
-			if(!HasValidData()){ LoadStoredData(); }
-		}
-		
-		if(!HasValidData()){ LoadBinaryData(); }
-	}
-	//====================================================
-	//	Load Stored Data
-	//====================================================
-	public void LoadStoredData()
-	{
-		string sData = FileManager.LoadFile(m_sFullSaveFileName);
-		if(IsValidDownlodedData(sData))
-		{
-			m_eLoadType = LoadType.Stored;
-			SetData(sData);
+			eFile = (FILES)Enum.Parse(typeof(FILES), sFileName);
 		}
 		else
-			m_bSaved = false;
+		{
+			Debug.LogWarning("File Type \"" + sFileName + "\" to download is not defined!");
+		}
+		return GetFile(eFile, false);
+	}
+	
+
+	public bool IsDownloadComplete()
+	{
+		if(LoadsFromServer())
+		{
+			return m_bDownloadComplete;
+		}
+		return true;
+	}
+
+	public bool IsDownloadSuccess()
+	{
+		return m_bDownloadSuccess;
+	}
+
+	public bool IsReady()
+	{
+		if(LoadsFromServer())
+		{
+			return IsDownloadComplete() && IsDownloadSuccess();
+		}
+		return true;
+	}
+
+	public float GetDownloadProgress()
+	{
+		if(LoadsFromServer())
+		{
+			// m_iDownloadProgress and m_iDownloadTotal are never set in this class, so the result
+			// stays 0 whenever server loading is on.
+			return (float)m_iDownloadProgress/(float)m_iDownloadTotal;
+		}
+		return 1;
+	}
+
+	void OnLoadText(IObjectToLoad loadedObj)
+	{
 	}
 
 	/// <summary>
-	/// The resource is loaded without an extension, because Resources.Load takes paths without one.
+	/// A 404 counts as the final attempt, so that file is never retried. Other errors are re-queued
+	/// until 5 attempts, and the count is shown on the loading screen.
 	/// </summary>
-	public void LoadBinaryData()
+	void OnFailDownload(IObjectToLoad loadedObj)
 	{
-		TextAsset txt = (TextAsset)Resources.Load(m_eFile.GetFullPathName(false), typeof(TextAsset));
-		if (txt != null)
+		int iAttemptCount = loadedObj.GetAttemptCount();
+		if(loadedObj.GetLoader().GetError().StartsWith("404") == true)
 		{
-			string sData = txt.ToString();
-			if(IsValidDownlodedData(sData))
+			iAttemptCount = 5;
+		}
+		else if(iAttemptCount > m_iCurrentAttempt)
+		{
+			m_iCurrentAttempt = iAttemptCount;
+			if(m_iCurrentAttempt != 5)
 			{
-				m_eLoadType = LoadType.Binary;
-				SetData(sData);
+				LoadingScreen.GetInstance().SetAdditionalInfo(Lokaki.GetText("LoadingScreen_ADD_3").Replace("<AttemptCount>", m_iCurrentAttempt.ToString()).Replace("<MaxAttempts>", 5.ToString()));
 			}
 		}
+		if(iAttemptCount < 5)
+		{
+			m_bAllFilesDone		= false;
+			UtilityWWW.AddToList(loadedObj);
+		}
 	}
 
-	//====================================================
-	//	Save To Device
-	//====================================================
-	public void Save()
+	public static bool LoadsFromServer()
 	{
-		FileManager.SaveFile(m_sFullSaveFileName, m_sFileData);
-		PlayerPrefs.SetString(GetSavePefKey(), m_sChangeDate);
+		return true;
+	}
+
+	private void CreateDefaultFileList()
+	{
+		if(m_pDynamicFile != null) return;
+
+		FILES[] pFiles = GameDataDownloader.GetInstance().GetFileList();
+		m_pDynamicFile = new DynamicFile[pFiles.Length];
+		for(int i=0;i<pFiles.Length;++i)
+		{
+			DynamicFile pDF = new DynamicFile(pFiles[i], LoadsFromServer());
+			m_pDynamicFile[i] = pDF;
+		}
 	}
 
 	/// <summary>
-	/// A stored date of 2 characters or fewer counts as absent. The copy on the device is reused
-	/// only when its date equals the server's exactly.
+	/// Reads each file's server change date, keyed by its full file name, and decides whether its
+	/// stored copy can be reused.
 	/// </summary>
-	public void CheckChangeDate()
+	public void SetFileChangeDate(JsonObjectHelper bundle)
 	{
-		string sDate	= PlayerPrefs.GetString(GetSavePefKey(), string.Empty);
-		bool bExist		= sDate.Length>2;
-		bool bSame		= sDate==m_sChangeDate;
-		if(bExist==false || bSame==false)
-		{
-			m_bSaved = false;
-		}
-		else
-		{
-			m_bSaved = true;
-		}
-	}
+		CreateDefaultFileList();
 
-	//====================================================
-	//			Static
-	//====================================================
-	public static bool IsValidDownlodedData(string sData)
-	{
-		return sData != null && sData != string.Empty && sData != "ERROR_NO_DATA";
+		for (int i = 0; i < m_pDynamicFile.Length; ++i)
+		{
+			DynamicFile pDF = m_pDynamicFile[i];
+			if (pDF == null)
+				Debug.LogError("NULL DynamicFile idx[" + i + "]");
+			else
+			{
+				pDF.SetChangeDate(bundle.GetString(pDF.m_sFullFileName));
+
+				pDF.CheckChangeDate();
+				m_pDynamicFile[i] = pDF;
+			}
+		}
 	}
 }
