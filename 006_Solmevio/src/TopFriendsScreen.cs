@@ -233,19 +233,19 @@ public class TopFriendsScreen : TopPlayersScreen
 	protected void OnFriendRemove(RenrenorTriggerEvent pEvent)
 	{
 		// The list can be destroyed while this handler is still subscribed.
-		if (!(m_scrollList != null))
+		if (m_scrollList == null)
 		{
 			return;
 		}
-		int param = pEvent.GetParam<int>(0);
+		int iPlayerId = pEvent.GetParam<int>(0);
 		for (int i = 0; i < m_scrollList.Count; i++)
 		{
 			if (m_scrollList.GetItem(i) == null)
 			{
 				continue;
 			}
-			TopPlayersListItem component = m_scrollList.GetItem(i).gameObject.GetComponent<TopPlayersListItem>();
-			if (!(component == null) && component.GetPlayerId() == param)
+			TopPlayersListItem pItem = m_scrollList.GetItem(i).gameObject.GetComponent<TopPlayersListItem>();
+			if (pItem != null && pItem.GetPlayerId() == iPlayerId)
 			{
 				m_scrollList.RemoveItem(i);
 				// Only the first row with that id is removed.

@@ -721,8 +721,8 @@ public class TopPlayersScreen : InviteScreen
   {
     if(m_scrollList.Count > MAX_TO_LOAD)
     {
-      int num = m_scrollList.Count - MAX_TO_LOAD;
-      for(int i = 0; i < num; i++)
+      int iExtraRows = m_scrollList.Count - MAX_TO_LOAD;
+      for(int i = 0; i < iExtraRows; i++)
       {
         m_scrollList.RemoveItem(0, true);
       }

@@ -122,7 +122,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     TutorialBaseManagement.Finish("TapBotFactory_WaitFinishOpenPopup");
     // A scroll position of 0.001 rather than 0 places the card list just off its start on each
     // wake.
-    if ((UnityEngine.Object) this.m_UIList != (UnityEngine.Object) null)
+    if (this.m_UIList != null)
       this.m_UIList.ScrollPosition = 1f / 1000f;
     // ENEMY_NAE means no unit is queued for focus. The queued type is reset before scrolling so a
     // later wake without a request does not scroll again.
@@ -130,7 +130,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       return;
     IUIListObject itemByType = this.GetItemByType(this.m_eQueuedEnemy);
     this.m_eQueuedEnemy = EnemyType.ENEMY_NAE;
-    if (itemByType == null || (UnityEngine.Object) itemByType.GetScrollList() == (UnityEngine.Object) null)
+    if (itemByType == null || itemByType.GetScrollList() == null)
       return;
     itemByType.GetScrollList().ScrollToItem(itemByType, 0.4f);
   }
@@ -140,7 +140,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     base.OnClose();
     // With no input receiver, for example during scene teardown, the tutorial step, the server
     // sync and the notification refresh are all skipped.
-    if ((UnityEngine.Object) ManagementInputReceiver.GetInstance() == (UnityEngine.Object) null)
+    if (ManagementInputReceiver.GetInstance() == null)
       return;
     TutorialBaseManagement.Finish("TapBotFactory_WaitClosePopup");
     // Queued training is sent to the server on close, so changes made while the popup was open
@@ -156,7 +156,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     this.ClearList();
     // The factory reference is cleared on sleep so the next SetFactory always rebuilds, even when
     // the same building is opened again.
-    this.m_pFactory = (NanoBotsFactory) null;
+    this.m_pFactory = null;
   }
 
   /// <summary>
@@ -167,16 +167,16 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     for (int index = 0; index < this.m_vItemRefs.Length; ++index)
     {
-      if ((UnityEngine.Object) this.m_vItemRefs[index] != (UnityEngine.Object) null)
+      if (this.m_vItemRefs[index] != null)
         this.m_vItemRefs[index].DespawnAll();
     }
-    if ((UnityEngine.Object) this.m_UIList != (UnityEngine.Object) null)
+    if (this.m_UIList != null)
       this.m_UIList.ClearList(bDestroy);
-    if ((UnityEngine.Object) this.m_UIBuldingList != (UnityEngine.Object) null)
+    if (this.m_UIBuldingList != null)
       this.m_UIBuldingList.ClearList(bDestroy);
     for (int index = 0; index < this.m_vItemRefs.Length; ++index)
     {
-      if ((UnityEngine.Object) this.m_vItemRefs[index] != (UnityEngine.Object) null)
+      if (this.m_vItemRefs[index] != null)
         this.m_vItemRefs[index].Clear(!bDestroy);
     }
   }
@@ -194,8 +194,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     this.transform.localScale = new Vector3(0.001f, 0.001f, 0.001f);
     // The popup slides down 10 units while it grows. OnShow runs when the position animation ends,
     // not the scale one.
-    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition + new Vector3(0.0f, 10f), localPosition, (EZAnimation.Interpolator) new EZAnimation.Interpolator(EZAnimation.backOut), this.GetShowAnimDur(), 0.0f, (EZAnimation.CompletionDelegate) null, new EZAnimation.CompletionDelegate(this.OnShow));
-    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, this.transform.localScale, Vector3.one, (EZAnimation.Interpolator) new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition + new Vector3(0.0f, 10f), localPosition, new EZAnimation.Interpolator(EZAnimation.backOut), this.GetShowAnimDur(), 0.0f, (EZAnimation.CompletionDelegate) null, new EZAnimation.CompletionDelegate(this.OnShow));
+    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, this.transform.localScale, Vector3.one, new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
   }
 
   protected override void DoHideAnimation()
@@ -209,8 +209,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     Vector3 localPosition = this.transform.localPosition;
     // This mirrors the show animation: it rises 10 units and shrinks to 0.001, and OnHide fires
     // when the position animation ends.
-    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition + new Vector3(0.0f, 10f), (EZAnimation.Interpolator) new EZAnimation.Interpolator(EZAnimation.backIn), this.GetHideAnimDur(), 0.0f, (EZAnimation.CompletionDelegate) null, new EZAnimation.CompletionDelegate(this.OnHide));
-    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.one, new Vector3(0.001f, 0.001f, 0.001f), (EZAnimation.Interpolator) new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition + new Vector3(0.0f, 10f), new EZAnimation.Interpolator(EZAnimation.backIn), this.GetHideAnimDur(), 0.0f, (EZAnimation.CompletionDelegate) null, new EZAnimation.CompletionDelegate(this.OnHide));
+    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.one, new Vector3(0.001f, 0.001f, 0.001f), new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
   }
 
   protected override float GetHideAnimDur()
@@ -251,7 +251,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   /// </summary>
   public void SetItens(bool bLightVersion)
   {
-    if ((UnityEngine.Object) this.m_pFactory == (UnityEngine.Object) null)
+    if (this.m_pFactory == null)
       return;
     this.m_bIsFinishNow = false;
     if (!bLightVersion)
@@ -269,7 +269,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
         this.CreateCardClan();
       }
       if (this.m_vItem != null && this.m_vItem.Length > 0)
-        Array.Clear((Array) this.m_vItem, 0, this.m_vItem.Length - 1);
+        Array.Clear(this.m_vItem, 0, this.m_vItem.Length - 1);
       EnemyType[] enemyTypesList = DorvenexUtility.GetEnemyTypesList();
       // There is one card per enemy type, in the order of GetEnemyTypesList. GetOptionItem(0) and
       // the tutorial check rely on that order.
@@ -330,7 +330,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     // If the finish-now confirmation is still open after a rebuild, its unit count and price are
     // refreshed in place so the player never confirms a stale price. When nothing is left to pay
     // for, the text is left unchanged.
-    if (!((UnityEngine.Object) this.m_pConfirmFinishNowPopup != (UnityEngine.Object) null) || !this.m_pConfirmFinishNowPopup.IsOpen())
+    if (this.m_pConfirmFinishNowPopup == null || !this.m_pConfirmFinishNowPopup.IsOpen())
       return;
     int iTotalTimeLeft;
     bool bEqualToZero;
@@ -384,13 +384,13 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       if (trainingArmyInfo.Count > 0)
       {
         if (this.m_vTrainingItens != null && this.m_vTrainingItens.Length > 0)
-          Array.Clear((Array) this.m_vTrainingItens, 0, this.m_vTrainingItens.Length - 1);
+          Array.Clear(this.m_vTrainingItens, 0, this.m_vTrainingItens.Length - 1);
         // The item in the producing spot is parented outside the list, so clearing the list does
         // not remove it. It is destroyed here before a new one takes its place.
-        if ((UnityEngine.Object) this.m_pCurrentProducingUnit != (UnityEngine.Object) null)
+        if (this.m_pCurrentProducingUnit != null)
         {
           UnityEngine.Object.Destroy((UnityEngine.Object) this.m_pCurrentProducingUnit.gameObject);
-          this.m_pCurrentProducingUnit = (TrainPopupItem) null;
+          this.m_pCurrentProducingUnit = null;
         }
         this.m_vTrainingItens = new TrainPopupItem[trainingArmyInfo.Count];
         this.m_workingGroup.gameObject.SetActive(true);
@@ -454,7 +454,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   public void RemoveTrainingUnit(int iArrayPos = 0)
   {
-    if (!((UnityEngine.Object) this.m_pFactory != (UnityEngine.Object) null))
+    if (this.m_pFactory == null)
       return;
     List<NanoBotsFactory.TrainingArmyInfo> trainingArmyInfo = this.m_pFactory.GetTrainingArmyInfo();
     if (trainingArmyInfo.Count <= 0)
@@ -469,7 +469,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     else
     {
       TrainPopupItem waitingItem = this.m_UIBuldingList.GetItem(iArrayPos - 1) as TrainPopupItem;
-      if ((UnityEngine.Object) waitingItem != (UnityEngine.Object) null)
+      if (waitingItem != null)
         waitingItem.SetUnitBuldingAmount(Lokaki.GetText(371).Replace("<Amount>", remainingAmount.ToString()));
     }
     this.UpdateOverallState();
@@ -488,8 +488,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     if (WebServiceHandler.GetInstance().m_ServerDefs.GetSSO() != 1 || passed == 0)
       return;
     Hashtable hastable = resultJson.GetHastable("result");
-    int num = int.Parse(hastable["new_value"].ToString());
-    Player.GetInstance().GetData().SetCash(num);
+    int iNewCash = int.Parse(hastable["new_value"].ToString());
+    Player.GetInstance().GetData().SetCash(iNewCash);
     this.ConfirmFinishNow();
   }
 
@@ -600,7 +600,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     iCashPrice = 0;
     iTotalTimeLeft = 0;
-    int num = 0;
+    int iUnitCount = 0;
     if (vInfo != null)
     {
       for (int index = 0; index < vInfo.Length; ++index)
@@ -609,7 +609,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
         UnitData? enemyData = GameDataReader.GetEnemyData(armyInfo.m_eUnitType, (int) armyInfo.m_iLevel);
         if (enemyData.HasValue)
         {
-          num += (int) armyInfo.m_iCount;
+          iUnitCount += (int) armyInfo.m_iCount;
           int buildTime = enemyData.Value.GetBuildTime();
           int unitAmountAmount = (int) armyInfo.m_iCount;
           iTotalTimeLeft += buildTime * unitAmountAmount;
@@ -617,7 +617,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       }
       iCashPrice = WebServiceHandler.GetInstance().m_ServerDefs.ConvertTimeToHC(iTotalTimeLeft);
     }
-    return num;
+    return iUnitCount;
   }
 
   private void OnClickNextFactory()
@@ -692,7 +692,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   protected override void Update()
   {
     base.Update();
-    if (!((UnityEngine.Object) this.m_pFactory != (UnityEngine.Object) null))
+    if (this.m_pFactory == null)
       return;
     // The two timers limit the remaining-time labels and the finish-now state to their own delay
     // rates instead of running every frame.
@@ -717,7 +717,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       this.m_bShowingErrorAnim = true;
       this.m_errorMessage.SetActive(true);
       this.m_labelErrorMessage.Text = error;
-      if ((UnityEngine.Object) this.m_imgErrorMessage != (UnityEngine.Object) null)
+      if (this.m_imgErrorMessage != null)
       {
         Vector3 size = new Vector3(this.m_imgErrorMessage.width, this.m_imgErrorMessage.height);
         // The background height follows the text's rendered height plus one line of padding, so
@@ -731,10 +731,10 @@ public class TrainArmyPopup : DorvenexResourcesPopup
         (IColorable) this.m_labelErrorMessage,
         (IColorable) this.m_spriteErrorBackground
       };
-      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 0.0f, 1f, (EZAnimation.Interpolator) new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
-      yield return (object) new WaitForSeconds(2f);
-      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 1f, 0.0f, (EZAnimation.Interpolator) new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
-      yield return (object) new WaitForSeconds(1f);
+      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 0.0f, 1f, new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+      yield return new WaitForSeconds(2f);
+      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 1f, 0.0f, new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+      yield return new WaitForSeconds(1f);
       this.HideErrorMessage();
     }
   }
@@ -749,14 +749,14 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     // This returns null when there is no factory or nothing is training, otherwise the task in
     // production.
-    return (UnityEngine.Object) this.m_pFactory == (UnityEngine.Object) null || !this.m_pFactory.IsTraining() ? (NanoBotsFactory.TrainingArmyInfo) null : this.m_pFactory.GetTrainingArmyInfo()[0];
+    return this.m_pFactory == null || !this.m_pFactory.IsTraining() ? (NanoBotsFactory.TrainingArmyInfo) null : this.m_pFactory.GetTrainingArmyInfo()[0];
   }
 
   protected void TutorialCheck()
   {
     if (!TutorialBaseManagement.IsRunningTutorial(TUTORIAL_TYPE.TapBotFactory))
       return;
-    if ((UnityEngine.Object) this.m_pFactory != (UnityEngine.Object) null && this.m_pFactory.IsTraining())
+    if (this.m_pFactory != null && this.m_pFactory.IsTraining())
     {
       NanoBotsFactory.TrainingArmyInfo trainingArmyInfo = this.m_pFactory.GetTrainingArmyInfo()[0];
       // After six units have been created in the tutorial, the hint step finishes and the queue is
@@ -768,7 +768,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     {
       for (int index = 0; index < this.m_vTrainingItens.Length; ++index)
       {
-        if ((UnityEngine.Object) this.m_vTrainingItens[index] != (UnityEngine.Object) null && (UnityEngine.Object) this.m_vTrainingItens[index].m_btnRemoveButton != (UnityEngine.Object) null)
+        if (this.m_vTrainingItens[index] != null && this.m_vTrainingItens[index].m_btnRemoveButton != null)
         {
           // During the tutorial the remove buttons on queued items are hidden so the player cannot
           // undo the required training.
@@ -780,7 +780,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     if (!this.IsOpen() || this.IsAnimating() || this.m_vItem.Length <= 0)
       return;
     TrainPopupItem optionItem = this.GetOptionItem(0);
-    if (!((UnityEngine.Object) optionItem.m_buttonTrainUnit != (UnityEngine.Object) null) || optionItem.m_buttonTrainUnit.controlState == UIButton.CONTROL_STATE.DISABLED)
+    if (optionItem.m_buttonTrainUnit == null || optionItem.m_buttonTrainUnit.controlState == UIButton.CONTROL_STATE.DISABLED)
       return;
     EnemyType[] enemyTypesList = DorvenexUtility.GetEnemyTypesList();
     EnemyType eType = enemyTypesList[0];
@@ -788,11 +788,11 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     UnitData? enemyData = GameDataReader.GetEnemyData(eType, botLevel);
     if (!enemyData.HasValue)
       return;
-    bool flag = true;
+    bool bCanAfford = true;
     // When the player cannot afford the first unit, its train button is disabled for the tutorial.
     if (!DorvenexUtility.PlayerMayPurchase(enemyData.Value))
-      flag = false;
-    if (flag)
+      bCanAfford = false;
+    if (bCanAfford)
       return;
     optionItem.SetTrainEnabled(false);
   }
@@ -801,13 +801,13 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     // An out-of-range index gives null rather than throwing.
     if (iIndex < 0 || iIndex >= this.m_vItem.Length)
-      return (TrainPopupItem) null;
+      return null;
     return this.m_vItem[iIndex];
   }
 
   public void SendTasksToServer()
   {
-    if ((UnityEngine.Object) this.m_pFactory == (UnityEngine.Object) null)
+    if (this.m_pFactory == null)
       return;
     this.m_pFactory.SendTasksToServer();
   }
@@ -818,40 +818,40 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     if (this.m_vTrainingItens != null)
     {
       for (int index = this.m_vTrainingItens.Length - 1; index >= 0; --index)
-        this.m_vTrainingItens[index] = (TrainPopupItem) null;
+        this.m_vTrainingItens[index] = null;
     }
     this.m_vTrainingItens = (TrainPopupItem[]) null;
     if (this.m_vItem != null)
     {
       for (int index = this.m_vItem.Length - 1; index >= 0; --index)
-        this.m_vItem[index] = (TrainPopupItem) null;
+        this.m_vItem[index] = null;
     }
     this.m_vItem = (TrainPopupItem[]) null;
     for (int index = 0; index < this.m_vItemRefs.Length; ++index)
     {
-      if ((UnityEngine.Object) this.m_vItemRefs[index] != (UnityEngine.Object) null)
+      if (this.m_vItemRefs[index] != null)
         this.m_vItemRefs[index].DespawnAll();
     }
     if ((bool) (UnityEngine.Object) this.m_UIList)
       this.m_UIList.ClearList(true);
-    this.m_UIList = (UIScrollList) null;
+    this.m_UIList = null;
     if ((bool) (UnityEngine.Object) this.m_UIBuldingList)
       this.m_UIBuldingList.ClearList(true);
-    this.m_UIBuldingList = (UIScrollList) null;
+    this.m_UIBuldingList = null;
     for (int index = 0; index < this.m_vItemRefs.Length; ++index)
     {
-      if ((UnityEngine.Object) this.m_vItemRefs[index] != (UnityEngine.Object) null)
+      if (this.m_vItemRefs[index] != null)
         UnityEngine.Object.Destroy((UnityEngine.Object) ((Component) this.m_vItemRefs[index]).gameObject);
     }
     this.m_vItemRefs = (ManagedSpawnPool[]) null;
-    this.m_workingGroup = (GameObject) null;
-    this.m_labelProductionMessage = (GameObject) null;
-    this.m_errorMessage = (GameObject) null;
-    this.m_labelRemainingTime = (SpriteText) null;
-    this.m_labelTotalUnits = (SpriteText) null;
-    this.m_labelMaxCamp = (SpriteText) null;
-    this.m_labelErrorMessage = (SpriteText) null;
-    this.m_pFactory = (NanoBotsFactory) null;
+    this.m_workingGroup = null;
+    this.m_labelProductionMessage = null;
+    this.m_errorMessage = null;
+    this.m_labelRemainingTime = null;
+    this.m_labelTotalUnits = null;
+    this.m_labelMaxCamp = null;
+    this.m_labelErrorMessage = null;
+    this.m_pFactory = null;
   }
 
   private string ToDateFormat(long iTicks)
@@ -887,24 +887,24 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   protected void SetCampStatePercentage(float fPercentage)
   {
-    if (!((UnityEngine.Object) this.m_barOverallState != (UnityEngine.Object) null))
+    if (this.m_barOverallState == null)
       return;
     // The fill snaps to six steps: under 1% gives 0, under 25% gives 0.2, and so on up to 1 at 99%
     // or more. Example: 0.6 gives 0.6 and 0.8 gives 0.8.
-    float num = 0.0f;
-    if ((double) fPercentage < 0.00999999977648258)
-      num = 0.0f;
-    else if ((double) fPercentage < 0.25)
-      num = 0.2f;
-    else if ((double) fPercentage < 0.5)
-      num = 0.4f;
-    else if ((double) fPercentage < 0.75)
-      num = 0.6f;
-    else if ((double) fPercentage < 0.99000000953674316)
-      num = 0.8f;
+    float fFill = 0.0f;
+    if (fPercentage < 0.01f)
+      fFill = 0.0f;
+    else if (fPercentage < 0.25f)
+      fFill = 0.2f;
+    else if (fPercentage < 0.5f)
+      fFill = 0.4f;
+    else if (fPercentage < 0.75f)
+      fFill = 0.6f;
+    else if (fPercentage < 0.99f)
+      fFill = 0.8f;
     else
-      num = 1f;
-    this.m_barOverallState.Value = num;
+      fFill = 1f;
+    this.m_barOverallState.Value = fFill;
   }
 
   protected void UpdateTrainingTime()
@@ -976,7 +976,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       float fPercentage = (float) totalSpace / (float) maxBotsCapacity;
       this.SetCampStatePercentage(fPercentage);
     }
-    if (!((UnityEngine.Object) this.m_labelTotalUnits != (UnityEngine.Object) null))
+    if (this.m_labelTotalUnits == null)
       return;
     this.m_labelTotalUnits.Text = Lokaki.GetText(369).Replace("<Value>", DorvenexUtility.ToHealthFormat(this.m_pFactory.GetTrainingAmount())).Replace("<MaxValue>", DorvenexUtility.ToHealthFormat(this.m_pFactory.GetCapacity()));
   }
@@ -1009,14 +1009,14 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     string message = Lokaki.GetText(1097).Replace("<UnitAmount>", Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormat((long) iUnitAmount, false) + "[#]").Replace("<PriceAmount>", resourceColor + UtilityScript.ThousandFormat((long) iCashPrice, false) + "[#]").Replace("<ResourceType>", resourceColor + DorvenexUtility.ResourceTypeToString(resourceType) + "[#]");
     // An open confirmation is reused and only its text changes, so repeated clicks never stack
     // popups.
-    if ((UnityEngine.Object) this.m_pConfirmFinishNowPopup != (UnityEngine.Object) null && this.m_pConfirmFinishNowPopup.IsOpen())
+    if (this.m_pConfirmFinishNowPopup != null && this.m_pConfirmFinishNowPopup.IsOpen())
     {
       this.m_pConfirmFinishNowPopup.SetDescription(message);
     }
     else
     {
       GenericPopup genericPopup = GenericPopup.Spawn();
-      if (!((UnityEngine.Object) genericPopup != (UnityEngine.Object) null))
+      if (genericPopup == null)
         return;
       genericPopup.ShowYesCancel(Lokaki.GetText(1098), message, new CommonDefs.SimpleCommand(this.RequestFinishNow), new CommonDefs.SimpleCommand(this.OnCancelClick), string.Empty, string.Empty);
       genericPopup.SetClickCloseDelegate(new CommonDefs.SimpleCommand(this.OnCancelClick));
@@ -1033,24 +1033,24 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   protected void OnCloseConfirmSpeedupPopup()
   {
-    this.m_pConfirmFinishNowPopup = (GenericPopup) null;
+    this.m_pConfirmFinishNowPopup = null;
   }
 
   protected void ShowConfirmWatchAdsToSpeedupPopup(int iUnitAmount)
   {
     string message = Lokaki.GetText(1634);
     string newValue = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormat((long) iUnitAmount, false) + "[#]";
-    string str = message.Replace("<UnitAmount>", newValue);
-    if ((UnityEngine.Object) this.m_pConfirmWatchAdsFinishNowPopup != (UnityEngine.Object) null && this.m_pConfirmWatchAdsFinishNowPopup.IsOpen())
+    string sDescription = message.Replace("<UnitAmount>", newValue);
+    if (this.m_pConfirmWatchAdsFinishNowPopup != null && this.m_pConfirmWatchAdsFinishNowPopup.IsOpen())
     {
-      this.m_pConfirmWatchAdsFinishNowPopup.SetDescription(str);
+      this.m_pConfirmWatchAdsFinishNowPopup.SetDescription(sDescription);
     }
     else
     {
       GenericPopup genericPopup = GenericPopup.Spawn();
-      if (!((UnityEngine.Object) genericPopup != (UnityEngine.Object) null))
+      if (genericPopup == null)
         return;
-      genericPopup.ShowYesCancel(Lokaki.GetText(1098), str, new CommonDefs.SimpleCommand(this.RequestAdToFinishNow), (CommonDefs.SimpleCommand) null, string.Empty, string.Empty);
+      genericPopup.ShowYesCancel(Lokaki.GetText(1098), sDescription, new CommonDefs.SimpleCommand(this.RequestAdToFinishNow), (CommonDefs.SimpleCommand) null, string.Empty, string.Empty);
       CommonDefs.SimpleCommand onCloseDelegate = (CommonDefs.SimpleCommand) (() => this.m_pConfirmWatchAdsFinishNowPopup = (GenericPopup) null);
       genericPopup.SetOnCloseDelegate(onCloseDelegate);
       this.m_pConfirmWatchAdsFinishNowPopup = genericPopup;
@@ -1060,14 +1060,14 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   protected void ShowAdsUnavailablePopup()
   {
     string message = Lokaki.GetText(1637);
-    if ((UnityEngine.Object) this.m_pAdsUnavailablePopup != (UnityEngine.Object) null && this.m_pAdsUnavailablePopup.IsOpen())
+    if (this.m_pAdsUnavailablePopup != null && this.m_pAdsUnavailablePopup.IsOpen())
     {
       this.m_pAdsUnavailablePopup.SetDescription(message);
     }
     else
     {
       GenericPopup genericPopup = GenericPopup.Spawn();
-      if (!((UnityEngine.Object) genericPopup != (UnityEngine.Object) null))
+      if (genericPopup == null)
         return;
       genericPopup.ShowMessage(Lokaki.GetText(268), message, (CommonDefs.SimpleCommand) null, string.Empty);
       CommonDefs.SimpleCommand onCloseDelegate = (CommonDefs.SimpleCommand) (() => this.m_pAdsUnavailablePopup = (GenericPopup) null);
@@ -1078,7 +1078,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   protected void SetFinishEnabled(bool bEnable)
   {
-    if (!((UnityEngine.Object) this.m_BtnFinishNow != (UnityEngine.Object) null))
+    if (this.m_BtnFinishNow == null)
       return;
     this.m_BtnFinishNow.SetControlEnabled(bEnable);
     DorvenexUtility.SetButtonColor(this.m_BtnFinishNow, bEnable);
@@ -1087,7 +1087,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   private void SetAdsEnabled(bool bEnable)
   {
     // The ad button is never enabled during the tutorial, but it can always be disabled.
-    if (bEnable && GameModeChanger.IsTutorial() || !((UnityEngine.Object) this.m_pBtnWatchAds != (UnityEngine.Object) null))
+    if (bEnable && GameModeChanger.IsTutorial() || this.m_pBtnWatchAds == null)
       return;
     this.m_pBtnWatchAds.SetControlEnabled(bEnable);
   }
@@ -1096,10 +1096,10 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     // No clan card is made when the server settings turn off donation armies, in the tutorial, or
     // when the clan pool is missing. Settings that are not loaded do not block it.
-    if (WebServiceHandler.GetInstance().m_ServerDefs != null && !WebServiceHandler.GetInstance().m_ServerDefs.IsDonationArmyEnabled() || GameModeChanger.IsTutorial() || !((UnityEngine.Object) this.m_pItemRefClan != (UnityEngine.Object) null))
+    if (WebServiceHandler.GetInstance().m_ServerDefs != null && !WebServiceHandler.GetInstance().m_ServerDefs.IsDonationArmyEnabled() || GameModeChanger.IsTutorial() || this.m_pItemRefClan == null)
       return;
     TrainPopupItemClan trainPopupItemClan = this.m_pItemRefClan.Spawn<TrainPopupItemClan>();
-    if (!((UnityEngine.Object) trainPopupItemClan != (UnityEngine.Object) null))
+    if (trainPopupItemClan == null)
       return;
     trainPopupItemClan.SetArmyType(BUILDING_TYPE.NanoBotsCamp);
     trainPopupItemClan.SetTitleText(Lokaki.GetText(1365));
@@ -1111,10 +1111,10 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     // A pool is reused by its name plus the "Pool" suffix. It is created from the bundle prefab
     // only when absent, and stays null if the prefab fails to load.
     ManagedSpawnPool managedSpawnPool = PoolManager.Pools.GetPool<ManagedSpawnPool>(sName + "Pool");
-    if ((UnityEngine.Object) managedSpawnPool == (UnityEngine.Object) null)
+    if (managedSpawnPool == null)
     {
       UIListItemContainer bundle = DorvenexBundles.Load<UIListItemContainer>(DorvenexBundles.BUNDLES.Popups, sName);
-      if ((UnityEngine.Object) bundle != (UnityEngine.Object) null)
+      if (bundle != null)
         managedSpawnPool = SpawnPool.Create<ManagedSpawnPool>(bundle.gameObject, sName + "Pool");
     }
     return managedSpawnPool;
@@ -1132,7 +1132,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       for (int index = 0; index < buildingList.Count; ++index)
       {
         BaseBuilding baseBuilding = buildingList[index];
-        if ((UnityEngine.Object) baseBuilding != (UnityEngine.Object) null && baseBuilding.IsActive())
+        if (baseBuilding != null && baseBuilding.IsActive())
           baseBuildingList.Add(baseBuilding);
       }
       return baseBuildingList.ToArray();
@@ -1145,9 +1145,9 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     for (int iIndex = 0; iIndex < this.m_vItem.Length; ++iIndex)
     {
-      if ((UnityEngine.Object) this.m_vItem[iIndex] != (UnityEngine.Object) null && this.m_vItem[iIndex].GetEnemyType() == eEnemyType)
+      if (this.m_vItem[iIndex] != null && this.m_vItem[iIndex].GetEnemyType() == eEnemyType)
         return this.m_vItem[iIndex];
     }
-    return (TrainPopupItem) null;
+    return null;
   }
 }

@@ -275,7 +275,7 @@ public class TroopsManager : BaseMonoBehaviour, IControllerInputReceiver, ITrigg
         {
             GetBaseCamera().m_bLockCameraPosition = true;
 
-            List<BaseEnemy> list = m_selectionArea.GetUnitsAround( 10.0f );
+            List<BaseEnemy> vUnitsAround = m_selectionArea.GetUnitsAround( 10.0f );
 			
             if ( tBaseEnemy.m_EnemyType == EnemyType.ENEMY_HERO )
             {
@@ -283,10 +283,10 @@ public class TroopsManager : BaseMonoBehaviour, IControllerInputReceiver, ITrigg
             }
             else
             {
-                for ( int i = 0; i < list.Count; ++i )
+                for ( int i = 0; i < vUnitsAround.Count; ++i )
                 {
-                    if ( list[ i ].GetUnityTeam() == TeamType.TEAM_1 ) {
-                        AddSelectedUnity( list[ i ] );
+                    if ( vUnitsAround[ i ].GetUnityTeam() == TeamType.TEAM_1 ) {
+                        AddSelectedUnity( vUnitsAround[ i ] );
                     }
                 }
             }

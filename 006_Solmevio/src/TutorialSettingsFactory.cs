@@ -252,12 +252,12 @@ public class TutorialSettingsFactory
     /// </summary>
     protected TutorialSettings[] GetTutorialLogin()
     {
-		TutorialSettings[]    list     =         new TutorialSettings[]
+		TutorialSettings[]    tList     =         new TutorialSettings[]
            {
 				new   TutorialSettings( "Login_WaitSuccessLogin").AddAnalytic( ANALYTIC_TYPE.TUTORIAL_START, 6.0f ).AddAnalytic( ANALYTIC_TYPE.TUTORIAL_END, 6.0f ),            // 0
             };
 
-        return list;
+        return tList;
     }
 
     /// <summary>

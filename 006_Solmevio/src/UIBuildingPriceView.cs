@@ -83,10 +83,10 @@ public class UIBuildingPriceView : AutoReferenceMonoBehaviour, IContainerItem
 
 	public void SetValues(string sAction, RESOURCE_TYPE eResourceType, int iPrice)
 	{
-		string text = UtilityScript.ThousandFormat((long)iPrice, false);
+		string sPrice = UtilityScript.ThousandFormat((long)iPrice, false);
 		// Wraps the price in the resource's color tag; "[#]" ends the color again.
-		text = DorvenexUtility.GetResourceColor(eResourceType) + text + "[#]";
-		this.SetValues(sAction, eResourceType, text);
+		sPrice = DorvenexUtility.GetResourceColor(eResourceType) + sPrice + "[#]";
+		this.SetValues(sAction, eResourceType, sPrice);
 	}
 
 	public ContainerAlignment.Alignment_Type GetAlignment(int axis)

@@ -31,13 +31,13 @@ public class UIDragInputChat
 	{
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG)
 		{
-			Vector3 vector = ptr.devicePos - ptr.origPos;
-			float num = UIManager.instance.dragThreshold;
+			Vector3 vDrag = ptr.devicePos - ptr.origPos;
+			float fThreshold = UIManager.instance.dragThreshold;
 			// A move counts as a drag once it is no longer a tap or has passed the UI drag
 			// threshold on either axis.
-			if (!ptr.isTap || Mathf.Abs(vector.x) >= num || Mathf.Abs(vector.y) >= num)
+			if (!ptr.isTap || Mathf.Abs(vDrag.x) >= fThreshold || Mathf.Abs(vDrag.y) >= fThreshold)
 			{
-				bool flag = false;
+				bool bDragging = false;
 				if (!this.m_bStartedDrag)
 				{
 					// Only a downward drag starts closing an open chat, and only an upward drag
@@ -45,22 +45,22 @@ public class UIDragInputChat
 					// starts.
 					if (UIPopupManager.IsOpen<ChatPopup>())
 					{
-						if (vector.y < 0f)
+						if (vDrag.y < 0f)
 						{
 							this.m_bStartedDrag = true;
 							UIPopupManager.GetPopup<ChatPopup>(false).AnimateBorders(false);
 						}
 					}
-					else if (vector.y > 0f)
+					else if (vDrag.y > 0f)
 					{
 						this.m_bStartedDrag = true;
 					}
 				}
 				if (this.m_bStartedDrag)
 				{
-					flag = true;
+					bDragging = true;
 				}
-				if (flag)
+				if (bDragging)
 				{
 					// Clearing isTap keeps the release from also firing as a tap on the sprite.
 					ptr.isTap = false;
@@ -76,8 +76,7 @@ public class UIDragInputChat
 						}
 						// The reference ratio only moves after a change greater than 0.05. This
 						// filters jitter, so the release compares against a recent real movement.
-						float num2 = Mathf.Abs(this.m_fLatestRatio.Value - ratio);
-						if (num2 > 0.05f)
+						if (Mathf.Abs(this.m_fLatestRatio.Value - ratio) > 0.05f)
 						{
 							this.m_fLatestRatio = new float?(ratio);
 						}
@@ -87,24 +86,24 @@ public class UIDragInputChat
 		}
 		else if (this.m_bStartedDrag && (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE || ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE_OFF || ptr.evt == POINTER_INFO.INPUT_EVENT.TAP))
 		{
-			float ratio2 = this.GetChatDragRatio(ref ptr);
+			float fReleaseRatio = this.GetChatDragRatio(ref ptr);
 			bool a_open;
 			// Finishing above the last recorded ratio means the finger was moving up, so the chat
 			// opens. Otherwise it closes and the ratio is mirrored. When no ratio was ever
 			// recorded, the chat always closes.
-			if (this.m_fLatestRatio != null && ratio2 > this.m_fLatestRatio.Value)
+			if (this.m_fLatestRatio != null && fReleaseRatio > this.m_fLatestRatio.Value)
 			{
 				a_open = true;
 			}
 			else
 			{
 				a_open = false;
-				ratio2 = 1f - ratio2;
+				fReleaseRatio = 1f - fReleaseRatio;
 			}
 			ChatPopup popup = UIPopupManager.GetPopup<ChatPopup>(true);
 			if (popup != null)
 			{
-				popup.FinishDrag(a_open, ratio2);
+				popup.FinishDrag(a_open, fReleaseRatio);
 			}
 			this.Reset();
 		}
@@ -129,18 +128,18 @@ public class UIDragInputChat
 	/// </summary>
 	protected float GetChatDragRatio(ref POINTER_INFO ptr)
 	{
-		float num = 0f;
+		float fRatio = 0f;
 		if (UIManager.HasInstance())
 		{
 			Camera camera = UIManager.instance.GetDefaultUICamera().camera;
 			if (camera != null)
 			{
-				Vector3 vector = camera.ScreenToWorldPoint(ptr.devicePos);
+				Vector3 vWorldPos = camera.ScreenToWorldPoint(ptr.devicePos);
 				float orthographicSize = camera.orthographicSize;
-				num = (vector.y + orthographicSize) / (orthographicSize * 2f);
+				fRatio = (vWorldPos.y + orthographicSize) / (orthographicSize * 2f);
 			}
 		}
-		return num;
+		return fRatio;
 	}
 
 	protected BaseViewer GetBaseViewer()

@@ -54,17 +54,17 @@ public class UIResourcesBar : AutoReferenceMonoBehaviour
 		{
 			// A max of zero gives a float division by zero, which yields infinity or NaN rather
 			// than an exception.
-			float num = (float)this.m_iAmount / (float)this.m_iMax;
+			float fFill = (float)this.m_iAmount / (float)this.m_iMax;
 			if (this.m_bAnimate)
 			{
 				// The running tween is cancelled first so two animations never drive the bar at
 				// once.
 				EZAnimator.instance.Cancel(this.m_barFilled);
-				AnimateFloatValue.Do(this.m_barFilled, EZAnimation.ANIM_MODE.To, num, EZAnimation.cubicInOut, 0.6f, 0f, null, null);
+				AnimateFloatValue.Do(this.m_barFilled, EZAnimation.ANIM_MODE.To, fFill, EZAnimation.cubicInOut, 0.6f, 0f, null, null);
 			}
 			else
 			{
-				this.m_barFilled.Value = num;
+				this.m_barFilled.Value = fFill;
 			}
 		}
 	}

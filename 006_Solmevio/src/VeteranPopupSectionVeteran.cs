@@ -229,23 +229,23 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 			// m_vQuestInfoView[i] matches quest i of GetVeteranQuestInfoAll, and the progress
 			// flags are later applied by that same index.
 			m_pAlignQuests.Clear(true);
-			Transform transform = m_pAlignQuests.transform;
+			Transform tContainer = m_pAlignQuests.transform;
 			m_vQuestInfoView = new VeteranQuestInfoView[l_array.Length];
 			for (int i = 0; i < l_array.Length; i++)
 			{
 				GameObject l_clone = (GameObject)UnityEngine.Object.Instantiate(m_pSampleVeteranQuestInfoView.gameObject);
-				Transform transform2 = l_clone.transform;
+				Transform tClone = l_clone.transform;
 				l_clone.SetActive(value: true);
-				VeteranQuestInfoView component = l_clone.GetComponent<VeteranQuestInfoView>();
-				component.SetQuestInfo(l_array[i]);
-				component.SetCompleted(bCompleted: false);
+				VeteranQuestInfoView pQuestView = l_clone.GetComponent<VeteranQuestInfoView>();
+				pQuestView.SetQuestInfo(l_array[i]);
+				pQuestView.SetCompleted(bCompleted: false);
 				m_pAlignQuests.AddItem(l_clone);
 				// The clone is reparented after AddItem, then its scale and position are reset so
 				// it sits at the container origin at scale 1.
-				transform2.parent = transform;
-				transform2.localScale = Vector3.one;
-				transform2.localPosition = Vector3.zero;
-				m_vQuestInfoView[i] = component;
+				tClone.parent = tContainer;
+				tClone.localScale = Vector3.one;
+				tClone.localPosition = Vector3.zero;
+				m_vQuestInfoView[i] = pQuestView;
 			}
 			m_pAlignQuests.UpdatePosition();
 		}
@@ -328,7 +328,7 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 	{
 		// The change flag is taken before m_iCurrentTab is overwritten. Reselecting the current
 		// tab refreshes visibility without requesting data again.
-		bool flag = m_iCurrentTab != iIndex;
+		bool bTabChanged = m_iCurrentTab != iIndex;
 		m_iCurrentTab = iIndex;
 		VeteranPopup popup = UIPopupManager.GetPopup<VeteranPopup>();
 		if (popup != null)
@@ -381,7 +381,7 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 			}
 			break;
 		}
-		if (flag)
+		if (bTabChanged)
 		{
 			OnTabChange(iIndex);
 		}
@@ -504,18 +504,18 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 	{
 		if (m_spriteKnob != null && m_pContainerFilledBar != null)
 		{
-			float num;
+			float fFill;
 			// 40 training counts fill the bar. The knob stops at 37/40 of it. For example, 20 puts
 			// the knob at the centre, and 50 clamps to 0.925, which is 0.425 of the width right of
 			// centre. Negative counts are not clamped and place the knob left of the bar.
-			float num2 = 40f;
-			float num3 = 37f;
-			num = (float)iAmount / num2;
-			num = Mathf.Min(num, num3 / num2);
+			float fFullCount = 40f;
+			float fKnobMaxCount = 37f;
+			fFill = (float)iAmount / fFullCount;
+			fFill = Mathf.Min(fFill, fKnobMaxCount / fFullCount);
 			Vector3 size = m_pContainerFilledBar.GetSize();
 			Vector3 localPosition = m_spriteKnob.GetTransform().localPosition;
-			float num4 = size.x * 0.5f;
-			localPosition.x = Mathf.Lerp(0f - num4, num4, num);
+			float fHalfWidth = size.x * 0.5f;
+			localPosition.x = Mathf.Lerp(0f - fHalfWidth, fHalfWidth, fFill);
 			m_spriteKnob.GetTransform().localPosition = localPosition;
 		}
 		if (m_labelTrainedCount != null)
@@ -531,9 +531,9 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 		m_pRemovingPlayerData = pData;
 		if (pData != null)
 		{
-			string text = Lokaki.GetText("a_x");
-			string text2 = Lokaki.GetText("remov_y_from_you_mail_list_prote_message").Replace("<PlayerName>", Defs.GUI_LIGHT_YELLOW_COLOR + pData.GetName() + "[#]");
-			GenericPopup.Spawn().ShowYesCancel(text, text2, OnAcceptRemvoveLink, null, Lokaki.GetText("uppercase_cancel"), Lokaki.GetText("uppercase_remove"), 0f);
+			string sTitle = Lokaki.GetText("a_x");
+			string sMessage = Lokaki.GetText("remov_y_from_you_mail_list_prote_message").Replace("<PlayerName>", Defs.GUI_LIGHT_YELLOW_COLOR + pData.GetName() + "[#]");
+			GenericPopup.Spawn().ShowYesCancel(sTitle, sMessage, OnAcceptRemvoveLink, null, Lokaki.GetText("uppercase_cancel"), Lokaki.GetText("uppercase_remove"), 0f);
 		}
 	}
 
@@ -673,10 +673,10 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 			l_sMessage = Lokaki.GetText("an_error_occured_removing_x_message");
 		}
 		// The literal text "null" is used as the name when no removal target is stored.
-		string text = "null";
+		string sPlayerName = "null";
 		if (m_pRemovingPlayerData != null)
 		{
-			text = m_pRemovingPlayerData.GetName();
+			sPlayerName = m_pRemovingPlayerData.GetName();
 			VeteranPopup popup = UIPopupManager.GetPopup<VeteranPopup>();
 			if (popup != null)
 			{
@@ -684,7 +684,7 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 				popup.RemovePlayerList(m_pRemovingPlayerData.GetId());
 			}
 		}
-		l_sMessage = l_sMessage.Replace("<PlayerName>", Defs.GUI_LIGHT_YELLOW_COLOR + text + "[#]");
+		l_sMessage = l_sMessage.Replace("<PlayerName>", Defs.GUI_LIGHT_YELLOW_COLOR + sPlayerName + "[#]");
 		GenericPopup.Spawn().ShowMessage(Lokaki.GetText("a_x"), l_sMessage);
 	}
 }

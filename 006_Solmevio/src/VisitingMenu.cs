@@ -177,8 +177,7 @@ public class VisitingMenu : BaseViewer
 			if (this.m_labelVisitMembers != null)
 			{
 				// Shows a 1-based position, for example index 2 of 5 members reads 3 and 5.
-				string text = Lokaki.GetText(1417).Replace("<Current>", UtilityScript.ThousandFormat((long)(currentIndex + 1), false)).Replace("<Max>", UtilityScript.ThousandFormat((long)maxMembers, false));
-				this.m_labelVisitMembers.Text = text;
+				this.m_labelVisitMembers.Text = Lokaki.GetText(1417).Replace("<Current>", UtilityScript.ThousandFormat((long)(currentIndex + 1), false)).Replace("<Max>", UtilityScript.ThousandFormat((long)maxMembers, false));
 			}
 		}
 	}

@@ -15,15 +15,15 @@ public class VisitingMenuClanData : IJsonObject
 
 	public int GetPlayerIdNext(bool bStep = false)
 	{
-		int num = this.m_iCurentIndex;
+		int iIndex = this.m_iCurentIndex;
 		int id;
 		// Loops forever if the list is empty or every member is the local player; GetMaxMembers
 		// gives -1 without data.
 		for (;;)
 		{
 			// Wraps around; for example, index 4 of 5 goes to 0.
-			num = (num + 1) % this.GetMaxMembers();
-			id = this.m_vMembers[num].GetId();
+			iIndex = (iIndex + 1) % this.GetMaxMembers();
+			id = this.m_vMembers[iIndex].GetId();
 			if (id != Player.GetInstance().GetData().GetId())
 			{
 				break;
@@ -31,27 +31,27 @@ public class VisitingMenuClanData : IJsonObject
 		}
 		if (bStep)
 		{
-			this.m_iCurentIndex = num;
+			this.m_iCurentIndex = iIndex;
 		}
 		return id;
 	}
 
 	public int GetPlayerIdPrev(bool bStep = false)
 	{
-		int num = this.m_iCurentIndex;
+		int iIndex = this.m_iCurentIndex;
 		int id;
 		for (;;)
 		{
 			// Wraps from the first member to the last one.
-			if (num <= 0)
+			if (iIndex <= 0)
 			{
-				num = this.GetMaxMembers() - 1;
+				iIndex = this.GetMaxMembers() - 1;
 			}
 			else
 			{
-				num--;
+				iIndex--;
 			}
-			id = this.m_vMembers[num].GetId();
+			id = this.m_vMembers[iIndex].GetId();
 			if (id != Player.GetInstance().GetData().GetId())
 			{
 				break;
@@ -59,7 +59,7 @@ public class VisitingMenuClanData : IJsonObject
 		}
 		if (bStep)
 		{
-			this.m_iCurentIndex = num;
+			this.m_iCurentIndex = iIndex;
 		}
 		return id;
 	}
@@ -107,14 +107,14 @@ public class VisitingMenuClanData : IJsonObject
 	public void FromJsonObject(JsonObjectHelper pData)
 	{
 		string jsonString = pData.GetString("result", null);
-		List<VisitingMenuClanData.PlayerData> list = new List<VisitingMenuClanData.PlayerData>(JsonObjectHelper.ParseJsonArray<VisitingMenuClanData.PlayerData>(jsonString));
+		List<VisitingMenuClanData.PlayerData> vMembers = new List<VisitingMenuClanData.PlayerData>(JsonObjectHelper.ParseJsonArray<VisitingMenuClanData.PlayerData>(jsonString));
 		// Sorts in descending order, highest trophies first.
-		list.Sort(delegate(VisitingMenuClanData.PlayerData x, VisitingMenuClanData.PlayerData y)
+		vMembers.Sort(delegate(VisitingMenuClanData.PlayerData x, VisitingMenuClanData.PlayerData y)
 		{
 			int j = x.GetSugar();
 			return y.GetSugar().CompareTo(j);
 		});
-		this.m_vMembers = list.ToArray();
+		this.m_vMembers = vMembers.ToArray();
 	}
 
 	public void SetPlayerIndex(int iPlayerID)

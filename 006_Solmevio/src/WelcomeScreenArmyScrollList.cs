@@ -275,11 +275,11 @@ public class WelcomeScreenArmyScrollList : AutoReferenceMonoBehaviour
 			return null;
 		}
 		
-		IUIListObject obj = m_scrollList.GetItem(iIndex);
+		IUIListObject pListItem = m_scrollList.GetItem(iIndex);
 		
-		if(obj is WelcomeScreenArmyItemView)
+		if(pListItem is WelcomeScreenArmyItemView)
 		{
-			return (WelcomeScreenArmyItemView)obj;
+			return (WelcomeScreenArmyItemView)pListItem;
 		}
 		
 		return null;

@@ -130,7 +130,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 
 	private void Start()
 	{
-		if ((UnityEngine.Object)m_pMemberItemPool == (UnityEngine.Object)null)
+		if (m_pMemberItemPool == null)
 		{
 			m_pMemberItemPool = SpawnPool.Create<ManagedSpawnPool>(m_ClanMemberItem, "ClanMemberInfoItemPoolBkp", destroyOnLoad: false);
 		}
@@ -214,12 +214,12 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		// placeholder's parent, position and size. The placeholder is hidden once the icon spawns.
 		if (m_bIsAtWar)
 		{
-			if ((UnityEngine.Object)m_pEnemyWarIcon != (UnityEngine.Object)null)
+			if (m_pEnemyWarIcon != null)
 			{
 				m_pEnemyWarIcon.Despawn();
 			}
 			m_pEnemyWarIcon = ClanIconFactory.GetInstance().SpawnClanIcon(0, ClanInfoController.Instance.WarTargetBadgePath);
-			if ((UnityEngine.Object)m_pEnemyWarIcon != (UnityEngine.Object)null)
+			if (m_pEnemyWarIcon != null)
 			{
 				m_pEnemyWarIcon.transform.parent = m_spriteClanWarTargetIcon.transform.parent;
 				m_pEnemyWarIcon.transform.localScale = Vector3.one;
@@ -228,7 +228,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				m_spriteClanWarTargetIcon.gameObject.SetActive(false);
 			}
 		}
-		else if ((UnityEngine.Object)m_pEnemyWarIcon != (UnityEngine.Object)null)
+		else if (m_pEnemyWarIcon != null)
 		{
 			m_spriteClanWarTargetIcon.gameObject.SetActive(false);
 			m_pEnemyWarIcon.Despawn();
@@ -261,13 +261,13 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		if (!PlayerPrefsX.GetBool("HasShownWarInfoPopup") && m_iWarId > 0 && ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE)
 		{
 			ClanWarStartInfoPopup popup = UIPopupManager.GetPopup<ClanWarStartInfoPopup>();
-			if ((UnityEngine.Object)popup != (UnityEngine.Object)null)
+			if (popup != null)
 			{
 				popup.Open(ClanInfoController.Instance.ClanName, ClanInfoController.Instance.WarTargetName, ClanInfoController.Instance.ClanBadgePath, ClanInfoController.Instance.WarTargetBadgePath);
 				PlayerPrefsX.SetBool("HasShownWarInfoPopup", value: true);
 			}
 		}
-		if ((UnityEngine.Object)m_pWarInfoAligner != (UnityEngine.Object)null)
+		if (m_pWarInfoAligner != null)
 		{
 			m_pWarInfoAligner.UpdatePosition();
 		}
@@ -409,14 +409,14 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 	/// </summary>
 	public void SetScreen()
 	{
-		if ((UnityEngine.Object)m_pPreviousSelectedMember != (UnityEngine.Object)null)
+		if (m_pPreviousSelectedMember != null)
 		{
 			SetItemSelected(m_pPreviousSelectedMember, bSelected: false);
 			m_pPreviousSelectedMember.SetSelected(bSelected: false);
 			m_pPreviousSelectedMember = null;
 		}
 		m_spriteNotification.gameObject.SetActive(false);
-		if ((UnityEngine.Object)m_pClanICon != (UnityEngine.Object)null)
+		if (m_pClanICon != null)
 		{
 			m_pClanICon.SetTexture(m_pClanICon.GetTexture());
 		}
@@ -472,12 +472,12 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 	/// </summary>
 	public void SetClanIcon(string sResourcePath)
 	{
-		if ((UnityEngine.Object)m_pClanICon != (UnityEngine.Object)null)
+		if (m_pClanICon != null)
 		{
 			m_pClanICon.Despawn();
 		}
 		m_pClanICon = ClanIconFactory.GetInstance().SpawnClanIcon(0, sResourcePath);
-		if ((UnityEngine.Object)m_pClanICon != (UnityEngine.Object)null)
+		if (m_pClanICon != null)
 		{
 			m_spriteClanIcon.gameObject.SetActive(true);
 			m_pClanICon.transform.parent = m_spriteClanIcon.transform.parent;
@@ -549,17 +549,17 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		for (int i = 0; i < pMembers.Count; i++)
 		{
 			JsonObjectHelper jsonObj = new JsonObjectHelper(pMembers[i].GetHastable("player"));
-			MemberInfoItem component = m_pMemberItemPool.Spawn(Vector3.zero).GetComponent<MemberInfoItem>();
-			component.SetInfo(pMembers[i].GetHastable("player"));
-			component.ClanRole = pMembers[i].GetInt("role", -1);
+			MemberInfoItem pMemberItem = m_pMemberItemPool.Spawn(Vector3.zero).GetComponent<MemberInfoItem>();
+			pMemberItem.SetInfo(pMembers[i].GetHastable("player"));
+			pMemberItem.ClanRole = pMembers[i].GetInt("role", -1);
 			m_iClanTotalSugar += jsonObj.GetInt("throphies", -1);
-			if (component.GetPlayerId() == Player.GetInstance().GetData().GetId())
+			if (pMemberItem.GetPlayerId() == Player.GetInstance().GetData().GetId())
 			{
-				component.SetSelectorColor(Color.white);
-				component.SetSelected(bSelected: true);
+				pMemberItem.SetSelectorColor(Color.white);
+				pMemberItem.SetSelected(bSelected: true);
 				// Roles 1 and 2 mark the local player as admin on the menu. Any other role,
 				// including -1 for a missing role, clears it.
-				if (component.ClanRole < 3 && component.ClanRole >= 1)
+				if (pMemberItem.ClanRole < 3 && pMemberItem.ClanRole >= 1)
 				{
 					m_pMenuReference.IsAdmin = true;
 				}
@@ -570,17 +570,17 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			}
 			else
 			{
-				component.SetSelected(bSelected: false);
+				pMemberItem.SetSelected(bSelected: false);
 			}
-			component.SetRanking(i + 1);
-			component.SetDelegate(m_delOnClickMember);
+			pMemberItem.SetRanking(i + 1);
+			pMemberItem.SetDelegate(m_delOnClickMember);
 			// Odd rows get the dark frame, so the list alternates from the second row. Each row's
 			// fade-in starts 0.075s after the one before it.
 			if (i % 2 == 1)
 			{
-				component.SetFrameColor(Defs.GUI_LIST_DARK_COLOR);
+				pMemberItem.SetFrameColor(Defs.GUI_LIST_DARK_COLOR);
 			}
-			m_scrollMembersInfo.AddItemFading(component, 0.075f, 0.075f * (float)i);
+			m_scrollMembersInfo.AddItemFading(pMemberItem, 0.075f, 0.075f * (float)i);
 		}
 		SetCaptainsAmount(ClanInfoController.Instance.CaptainCount);
 		yield return null;
@@ -606,15 +606,15 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 	public void AddScrollItem(string sName, int iSugar, int iDharma, Defs.CLAN_PATENTS ePatent = Defs.CLAN_PATENTS.NONE)
 	{
 		// The new row's rank is one more than the current row count.
-		int num = m_scrollMembersInfo.Count + 1;
+		int iRank = m_scrollMembersInfo.Count + 1;
 		m_pMemberItemPool = PoolManager.GetInstance().GetPool<ManagedSpawnPool>("MemberInfoPool");
-		MemberInfoItem component = m_pMemberItemPool.Spawn(Vector3.zero).GetComponent<MemberInfoItem>();
-		component.SetDharma(iDharma);
-		component.SetSugar(iSugar);
-		component.SetName(sName);
-		component.SetRanking(num);
-		component.ClanRole = (int)ePatent;
-		m_scrollMembersInfo.AddItem(component.gameObject);
+		MemberInfoItem pMemberItem = m_pMemberItemPool.Spawn(Vector3.zero).GetComponent<MemberInfoItem>();
+		pMemberItem.SetDharma(iDharma);
+		pMemberItem.SetSugar(iSugar);
+		pMemberItem.SetName(sName);
+		pMemberItem.SetRanking(iRank);
+		pMemberItem.ClanRole = (int)ePatent;
+		m_scrollMembersInfo.AddItem(pMemberItem.gameObject);
 	}
 
 	/// <summary>
@@ -629,7 +629,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		}
 		if (bDestroy)
 		{
-			if ((UnityEngine.Object)m_pMemberItemPool != (UnityEngine.Object)null)
+			if (m_pMemberItemPool != null)
 			{
 				m_pMemberItemPool.Clear();
 			}
@@ -664,11 +664,11 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 
 	public void ClearSprites()
 	{
-		if ((UnityEngine.Object)m_pClanICon != (UnityEngine.Object)null)
+		if (m_pClanICon != null)
 		{
 			m_pClanICon.Despawn();
 		}
-		if ((UnityEngine.Object)m_pEnemyWarIcon != (UnityEngine.Object)null)
+		if (m_pEnemyWarIcon != null)
 		{
 			m_pEnemyWarIcon.Despawn();
 		}
@@ -718,14 +718,14 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 	public void AddChatItem(ChatController.ChatItem pChatItem)
 	{
 		SpawnPool poolClanChat = m_poolClanChat;
-		if ((UnityEngine.Object)poolClanChat != (UnityEngine.Object)null)
+		if (poolClanChat != null)
 		{
 			ChatItemView chatItemView = null;
 			if (pChatItem.GetContent().GetChatItemType() > 0 && pChatItem.GetContent().IsDonationMessage() && pChatItem.GetContent().GetId() != Player.ID)
 			{
 				chatItemView = DorvenexPools.SpawnClanChatItemView();
 				ClanChatItemView clanChatItemView = chatItemView as ClanChatItemView;
-				if ((UnityEngine.Object)clanChatItemView != (UnityEngine.Object)null)
+				if (clanChatItemView != null)
 				{
 					// Any donation type other than DonateTroop is treated as a hero donation.
 					clanChatItemView.DonationType = ((pChatItem.GetContent().GetChatItemType() != CHAT_ITEM_TYPE.DonateTroop) ? TroopDonationType.DEFENDER : TroopDonationType.UNIT);
@@ -745,7 +745,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			{
 				chatItemView = DorvenexPools.SpawnChatItemView();
 			}
-			if ((UnityEngine.Object)chatItemView != (UnityEngine.Object)null)
+			if (chatItemView != null)
 			{
 				if ((pChatItem.GetChatType() & CHAT_ITEM_TYPE.System) != 0)
 				{
@@ -839,7 +839,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 		MemberInfoItem memberInfoItem = (MemberInfoItem)ptr.targetObj.Data;
 		if (memberInfoItem.GetPlayerId() != Player.GetInstance().GetData().GetId())
 		{
-			if ((UnityEngine.Object)m_pPreviousSelectedMember != (UnityEngine.Object)null)
+			if (m_pPreviousSelectedMember != null)
 			{
 				SetItemSelected(m_pPreviousSelectedMember, bSelected: false);
 				m_pPreviousSelectedMember = null;
@@ -851,7 +851,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				m_pPreviousSelectedMember = memberInfoItem;
 			}
 			GenericPlayerActionPopup popup = UIPopupManager.GetPopup<GenericPlayerActionPopup>();
-			if ((UnityEngine.Object)popup != (UnityEngine.Object)null)
+			if (popup != null)
 			{
 				popup.SetPlayerTarget(new PlayerInfo(memberInfoItem.GetPlayerId(), memberInfoItem.GetPlayerName(), ClanInfoController.Instance.ClanId));
 				popup.SetUITarget(memberInfoItem.gameObject);
@@ -880,12 +880,12 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			GenericPopup genericPopup = GenericPopup.Spawn();
 			// The cooldown interval is turned into whole hours by integer division. For example,
 			// 86400 becomes 24 and 5400 becomes 1.
-			int num = WebServiceHandler.GetInstance().m_ServerDefs.GetClanCooldownInterval() / 3600;
-			string text = Lokaki.GetText(1327);
-			text = text.Replace("<Value>", num.ToString());
-			if ((UnityEngine.Object)genericPopup != (UnityEngine.Object)null)
+			int iCooldownHours = WebServiceHandler.GetInstance().m_ServerDefs.GetClanCooldownInterval() / 3600;
+			string sMessage = Lokaki.GetText(1327);
+			sMessage = sMessage.Replace("<Value>", iCooldownHours.ToString());
+			if (genericPopup != null)
 			{
-				genericPopup.ShowYesCancel(Lokaki.GetText(13), text, OnLeaveConfirm);
+				genericPopup.ShowYesCancel(Lokaki.GetText(13), sMessage, OnLeaveConfirm);
 			}
 		}
 	}
@@ -897,17 +897,17 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 
 	protected void OnClickRemove()
 	{
-		string text = Lokaki.GetText(340);
+		string sMessage = Lokaki.GetText(340);
 		// During a war, the kick prompt also shows the minimum number of members a war needs.
 		if (ClanInfoController.Instance.ClanWarId > 0)
 		{
 			int minWarMembers = WebServiceHandler.GetInstance().m_ServerDefs.GetMinWarMembers();
-			text = text + "\n" + Lokaki.GetText(1080).Replace("<value>", minWarMembers.ToString());
+			sMessage = sMessage + "\n" + Lokaki.GetText(1080).Replace("<value>", minWarMembers.ToString());
 		}
 		GenericPopup genericPopup = GenericPopup.Spawn();
-		if ((UnityEngine.Object)genericPopup != (UnityEngine.Object)null)
+		if (genericPopup != null)
 		{
-			genericPopup.ShowYesCancel(Lokaki.GetText(13), text, OnConfirmPopupKick);
+			genericPopup.ShowYesCancel(Lokaki.GetText(13), sMessage, OnConfirmPopupKick);
 		}
 	}
 
@@ -977,14 +977,14 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 	{
 		if (!bSelected)
 		{
-			if ((UnityEngine.Object)m_imgSelector != (UnityEngine.Object)null)
+			if (m_imgSelector != null)
 			{
 				m_imgSelector.transform.parent = base.transform;
 				m_imgSelector.gameObject.SetActive(false);
 				pItem.RemoveChild(m_imgSelector.gameObject);
 			}
 		}
-		else if ((UnityEngine.Object)pItem != (UnityEngine.Object)null)
+		else if (pItem != null)
 		{
 			m_imgSelector.transform.position = pItem.transform.position - new Vector3(0f, 0f, 1f);
 			m_imgSelector.transform.parent = pItem.transform;
@@ -1061,8 +1061,8 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				if (SingletonClass<ClanTroopDonationsController>.GetInstance().IsItemValid(clanChatItemView.GetChatItemData().GetContent().GetDonationID()))
 				{
 					int donationID = clanChatItemView.GetChatItemData().GetContent().GetDonationID();
-					int[] array = SingletonClass<ClanTroopDonationsController>.GetInstance().CheckRequestInHistory(donationID);
-					if (array != null && array[0] >= WebServiceHandler.ServerDefs.GetClanMaxTroopDonation(clanChatItemView.DonationType))
+					int[] vDonationHistory = SingletonClass<ClanTroopDonationsController>.GetInstance().CheckRequestInHistory(donationID);
+					if (vDonationHistory != null && vDonationHistory[0] >= WebServiceHandler.ServerDefs.GetClanMaxTroopDonation(clanChatItemView.DonationType))
 					{
 						clanChatItemView.SetDonationBtnEnabled(false);
 						SingletonClass<ClanTroopDonationsController>.GetInstance().RemoveValidItem(donationID);
@@ -1079,7 +1079,7 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 
 	protected void ResetSelectedItem()
 	{
-		if ((UnityEngine.Object)m_pPreviousSelectedMember != (UnityEngine.Object)null)
+		if (m_pPreviousSelectedMember != null)
 		{
 			SetItemSelected(m_pPreviousSelectedMember, bSelected: false);
 			m_pPreviousSelectedMember.SetSelected(bSelected: false);
@@ -1088,38 +1088,38 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 
 	protected void AddClanActions(GenericPlayerActionPopup popup)
 	{
-		List<GenericPlayerActionPopup.PlayerAction> list = new List<GenericPlayerActionPopup.PlayerAction>();
+		List<GenericPlayerActionPopup.PlayerAction> vActions = new List<GenericPlayerActionPopup.PlayerAction>();
 		GenericPlayerActionPopup.PlayerAction playerAction = null;
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
-		ClanPermissionsController instance = ClanPermissionsController.Instance;
+		bool bCanPromote = false;
+		bool bCanDemote = false;
+		bool bCanKick = false;
+		ClanPermissionsController pPermissions = ClanPermissionsController.Instance;
 		MemberInfoItem pMemberSelected = m_pMemberSelected;
 		// Promotion to captain is offered only while the captain limit is not reached. Other
 		// promotions depend only on permission.
-		if (instance.CanPromote(pMemberSelected.ClanPatent))
+		if (pPermissions.CanPromote(pMemberSelected.ClanPatent))
 		{
-			if (instance.GetNextPatent(pMemberSelected.ClanPatent) == Defs.CLAN_PATENTS.CAPTAIN)
+			if (pPermissions.GetNextPatent(pMemberSelected.ClanPatent) == Defs.CLAN_PATENTS.CAPTAIN)
 			{
 				if (!ClanInfoController.Instance.IsMaxCaptainsReached())
 				{
-					flag = true;
+					bCanPromote = true;
 				}
 			}
 			else
 			{
-				flag = true;
+				bCanPromote = true;
 			}
 		}
-		if (instance.CanDemote(pMemberSelected.ClanPatent))
+		if (pPermissions.CanDemote(pMemberSelected.ClanPatent))
 		{
-			flag2 = true;
+			bCanDemote = true;
 		}
-		if (instance.CanKickFromClan(pMemberSelected.ClanPatent))
+		if (pPermissions.CanKickFromClan(pMemberSelected.ClanPatent))
 		{
-			flag3 = true;
+			bCanKick = true;
 		}
-		if (flag)
+		if (bCanPromote)
 		{
 			playerAction = new GenericPlayerActionPopup.PlayerAction();
 			playerAction.m_iLokakiId = 250;
@@ -1129,9 +1129,9 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				ClanChatSystemMessagesController.Instance.PlayerName = pPlayerInfo.GetName();
 				WebServiceHandler.GetInstance().PromoteClanMember(pPlayerInfo.GetClanId(), pPlayerInfo.GetId(), OnPromoteComplete);
 			};
-			list.Add(playerAction);
+			vActions.Add(playerAction);
 		}
-		if (flag2)
+		if (bCanDemote)
 		{
 			playerAction = new GenericPlayerActionPopup.PlayerAction();
 			playerAction.m_iLokakiId = 251;
@@ -1141,9 +1141,9 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 				ClanChatSystemMessagesController.Instance.PlayerName = pPlayerInfo.GetName();
 				WebServiceHandler.GetInstance().DemoteClanMember(pPlayerInfo.GetClanId(), pPlayerInfo.GetId(), OnDemoteComplete);
 			};
-			list.Add(playerAction);
+			vActions.Add(playerAction);
 		}
-		if (flag3)
+		if (bCanKick)
 		{
 			playerAction = new GenericPlayerActionPopup.PlayerAction();
 			playerAction.m_iLokakiId = 252;
@@ -1152,8 +1152,8 @@ public class YourClanScreen : AutoReferenceMonoBehaviour
 			{
 				OnClickRemove();
 			};
-			list.Add(playerAction);
+			vActions.Add(playerAction);
 		}
-		popup.AddAction(list.ToArray(), true);
+		popup.AddAction(vActions.ToArray(), true);
 	}
 }

@@ -131,32 +131,30 @@ public class uScriptAct_SpawnEnemyGroup
 	/// </summary>
 	private BaseEnemy GetNewEnemy()
 	{
-		BaseEnemy up = null;
-		string str = string.Empty;
-		EnemyType type = this.m_eEnemy;
-		if (type == EnemyType.ENEMY_HERO)
+		BaseEnemy pEnemy = null;
+		string sPoolName = string.Empty;
+		if (this.m_eEnemy == EnemyType.ENEMY_HERO)
 		{
-			object[] objArray1 = new object[] {this.m_eEnemy, "_", this.m_eHero, "_Pool"};
-			str = string.Concat(objArray1);
+			sPoolName = string.Concat(new object[] {this.m_eEnemy, "_", this.m_eHero, "_Pool"});
 		}
 		else
 		{
-			str = this.m_eEnemy + "Pool";
+			sPoolName = this.m_eEnemy + "Pool";
 		}
-		if (str != string.Empty)
+		if (sPoolName != string.Empty)
 		{
-			SpawnPool pool = PoolManager.GetInstance().GetPool<SpawnPool>(str);
+			SpawnPool pool = PoolManager.GetInstance().GetPool<SpawnPool>(sPoolName);
 			if (pool != null)
 			{
 				// Null position, rotation and parent leave placement to the pool.
-				GameObject obj3 = pool.Spawn(new Vector3?(), new Quaternion?(), (Transform)null);
-				if (obj3 != null)
+				GameObject pSpawned = pool.Spawn(new Vector3?(), new Quaternion?(), (Transform)null);
+				if (pSpawned != null)
 				{
-					up = obj3.GetComponentInChildren<BaseEnemy>();
+					pEnemy = pSpawned.GetComponentInChildren<BaseEnemy>();
 				}
 			}
 		}
-		return up;
+		return pEnemy;
 	}
 
 	public class WaveEventArgs : EventArgs
