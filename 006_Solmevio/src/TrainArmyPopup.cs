@@ -389,7 +389,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
         // not remove it. It is destroyed here before a new one takes its place.
         if (this.m_pCurrentProducingUnit != null)
         {
-          UnityEngine.Object.Destroy((UnityEngine.Object) this.m_pCurrentProducingUnit.gameObject);
+          UnityEngine.Object.Destroy(this.m_pCurrentProducingUnit.gameObject);
           this.m_pCurrentProducingUnit = null;
         }
         this.m_vTrainingItens = new TrainPopupItem[trainingArmyInfo.Count];

@@ -655,7 +655,7 @@ public class TutorialMisc
                 if (pUnit is BaseEnemy)
                 {
                     // Only enemies that are not on the treasure's team are sent to attack it.
-                    if (!(pTreasure.IsSameTeam(pUnit.GetUnityTeam())))
+                    if (!pTreasure.IsSameTeam(pUnit.GetUnityTeam()))
                     {
                         ((BaseEnemy)pUnit).SetSpecificTarget(pTreasure);
                     }

@@ -35,13 +35,13 @@ public class WarLeagueInfoPopup : BaseInfoPopup
     // Private members
     private WarLeagueInfoPopup.InfoType m_eInfoType;
 
-    private const float LEAGUE_INFO_UPPER_MASK_POSITION_Y = (float)50.17533;
-    private const float LEAGUE_INFO_SCROLL_POSITION_Y = (float)-13.62323;
-    private const float LEAGUE_INFO_SCROLL_HEIGHT = (float)126.8;
+    private const float LEAGUE_INFO_UPPER_MASK_POSITION_Y = 50.17533f;
+    private const float LEAGUE_INFO_SCROLL_POSITION_Y = -13.62323f;
+    private const float LEAGUE_INFO_SCROLL_HEIGHT = 126.8f;
 
-    private const float WAR_INFO_UPPER_MASK_POSITION_Y = (float)61.91602;
-    private const float WAR_INFO_SCROLL_POSITION_Y = (float)-8.3;
-    private const float WAR_INFO_SCROLL_HEIGHT = (float)139.5;
+    private const float WAR_INFO_UPPER_MASK_POSITION_Y = 61.91602f;
+    private const float WAR_INFO_SCROLL_POSITION_Y = -8.3f;
+    private const float WAR_INFO_SCROLL_HEIGHT = 139.5f;
 
     private const float WAR_INFO_SLIDER_SIZE = 140.0f;
     private const float LEAGUE_INFO_SLIDER_SIZE = 133.0f;

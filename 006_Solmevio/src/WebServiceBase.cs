@@ -420,7 +420,7 @@ public class WebServiceBase : MonoBehaviour, IWebService {
 		}
 		else
 		{
-			bool bHasBackFocus = !(RenrenorPausable.GetInstance().IsExecuting());
+			bool bHasBackFocus = !RenrenorPausable.GetInstance().IsExecuting();
 
 			if(bHasBackFocus && Application.internetReachability == NetworkReachability.NotReachable &&
 				!GameModeChanger.IsBattlePaused())
