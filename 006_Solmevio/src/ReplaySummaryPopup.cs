@@ -42,12 +42,12 @@ public class ReplaySummaryPopup : DorvenexPopupBase
 
 	protected IEnumerator _DoShowAnimation()
 	{
-		AnimatePositionData[] array = this.m_vAnimations;
-		foreach (AnimatePositionData animatePositionData in array)
+		AnimatePositionData[] vAnimations = this.m_vAnimations;
+		foreach (AnimatePositionData pAnimation in vAnimations)
 		{
-			if (animatePositionData != null)
+			if (pAnimation != null)
 			{
-				animatePositionData.Do(null, false);
+				pAnimation.Do(null, false);
 			}
 		}
 		// Waits a frame plus 0.2 seconds so every animation has started before IsFinished is
@@ -59,9 +59,9 @@ public class ReplaySummaryPopup : DorvenexPopupBase
 		{
 			yield return null;
 			bAllFinished = true;
-			foreach (AnimatePositionData animatePositionData2 in array)
+			foreach (AnimatePositionData pAnimation in vAnimations)
 			{
-				if (animatePositionData2 != null && !animatePositionData2.IsFinished())
+				if (pAnimation != null && !pAnimation.IsFinished())
 				{
 					bAllFinished = false;
 					break;

@@ -13,76 +13,76 @@ public class ResourceDefs
 	/// </summary>
 	public static string GetSkillPrefab(SkillType eType)
 	{
-		StringBuilder stringBuilder = new StringBuilder("Prefabs/Skills/", 128);
+		StringBuilder sbPath = new StringBuilder(SKILLS_DIR, 128);
 		switch (eType)
 		{
 		case SkillType.HELIX:
-			return stringBuilder.Append("Activate_Helix").ToString();
+			return sbPath.Append("Activate_Helix").ToString();
 		case SkillType.INVISIBILITY:
-			return stringBuilder.Append("Activate_Invisibility").ToString();
+			return sbPath.Append("Activate_Invisibility").ToString();
 		case SkillType.OMNISLASH:
-			return stringBuilder.Append("Activate_Omnislash").ToString();
+			return sbPath.Append("Activate_Omnislash").ToString();
 		case SkillType.DOUBLE_DAMAGE:
-			return stringBuilder.Append("Activate_DoubleDamage").ToString();
+			return sbPath.Append("Activate_DoubleDamage").ToString();
 		case SkillType.GROUND_SHAKE:
-			return stringBuilder.Append("Activate_GroundShake").ToString();
+			return sbPath.Append("Activate_GroundShake").ToString();
 		case SkillType.FURY:
-			return stringBuilder.Append("Activate_Fury").ToString();
+			return sbPath.Append("Activate_Fury").ToString();
 		case SkillType.IRON_FURY:
-			return stringBuilder.Append("Activate_IronFury").ToString();
+			return sbPath.Append("Activate_IronFury").ToString();
 		case SkillType.GRENADE:
-			return stringBuilder.Append("Activate_Grenade").ToString();
+			return sbPath.Append("Activate_Grenade").ToString();
 		case SkillType.KAGE_BUSHIN:
-			return stringBuilder.Append("Activate_KageBushin").ToString();
+			return sbPath.Append("Activate_KageBushin").ToString();
 		// BLINK loads the same prefab as SPECIAL_MOVE.
 		case SkillType.BLINK:
-			return stringBuilder.Append("Passive_SpecialMove").ToString();
+			return sbPath.Append("Passive_SpecialMove").ToString();
 		case SkillType.BLINK_STRIKE:
-			return stringBuilder.Append("Target_BlinkStrike").ToString();
+			return sbPath.Append("Target_BlinkStrike").ToString();
 		case SkillType.THORIUM_BOMB:
-			return stringBuilder.Append("Target_ThoriumBomb").ToString();
+			return sbPath.Append("Target_ThoriumBomb").ToString();
 		case SkillType.THORIUM_LANCE:
-			return stringBuilder.Append("Target_ThoriumLance").ToString();
+			return sbPath.Append("Target_ThoriumLance").ToString();
 		case SkillType.INCREASE_ARMOR:
-			return stringBuilder.Append("Passive_IncreaseArmor").ToString();
+			return sbPath.Append("Passive_IncreaseArmor").ToString();
 		case SkillType.INCREASE_ATTACKSPEED:
-			return stringBuilder.Append("Passive_IncreaseAttackSpeed").ToString();
+			return sbPath.Append("Passive_IncreaseAttackSpeed").ToString();
 		case SkillType.INCREASE_CRITICAL:
-			return stringBuilder.Append("Passive_IncreaseCritical").ToString();
+			return sbPath.Append("Passive_IncreaseCritical").ToString();
 		case SkillType.BLAST_SHOT:
-			return stringBuilder.Append("Passive_BlastShot").ToString();
+			return sbPath.Append("Passive_BlastShot").ToString();
 		case SkillType.INCREASE_ATTACKRANGE:
-			return stringBuilder.Append("Passive_IncreaseAttackRange").ToString();
+			return sbPath.Append("Passive_IncreaseAttackRange").ToString();
 		case SkillType.TESLA_SHOT:
-			return stringBuilder.Append("Activate_TeslaShot").ToString();
+			return sbPath.Append("Activate_TeslaShot").ToString();
 		case SkillType.PAYBACK:
-			return stringBuilder.Append("Passive_Payback").ToString();
+			return sbPath.Append("Passive_Payback").ToString();
 		case SkillType.LAST_HIT:
-			return stringBuilder.Append("Passive_LastHit").ToString();
+			return sbPath.Append("Passive_LastHit").ToString();
 		case SkillType.LIFE_STEAL:
-			return stringBuilder.Append("Passive_LifeSteal").ToString();
+			return sbPath.Append("Passive_LifeSteal").ToString();
 		case SkillType.ELECTRIC_CURRENT:
-			return stringBuilder.Append("Activate_ElectricCurrent").ToString();
+			return sbPath.Append("Activate_ElectricCurrent").ToString();
 		case SkillType.EXPLODING_SHIELD:
-			return stringBuilder.Append("Activate_ExplodingShield").ToString();
+			return sbPath.Append("Activate_ExplodingShield").ToString();
 		case SkillType.DASH:
-			return stringBuilder.Append("Activate_Dash").ToString();
+			return sbPath.Append("Activate_Dash").ToString();
 		case SkillType.DAMAGE_BOOST:
-			return stringBuilder.Append("Passive_DamageBoost").ToString();
+			return sbPath.Append("Passive_DamageBoost").ToString();
 		case SkillType.SPECIAL_MOVE:
-			return stringBuilder.Append("Passive_SpecialMove").ToString();
+			return sbPath.Append("Passive_SpecialMove").ToString();
 		case SkillType.HOLDING:
-			return stringBuilder.Append("Activate_Holding").ToString();
+			return sbPath.Append("Activate_Holding").ToString();
 		case SkillType.CALL_TO_WAR:
-			return stringBuilder.Append("Activate_CallToWar").ToString();
+			return sbPath.Append("Activate_CallToWar").ToString();
 		case SkillType.VODOO:
-			return stringBuilder.Append("Passive_Vodoo").ToString();
+			return sbPath.Append("Passive_Vodoo").ToString();
 		case SkillType.NEARBY_CURE:
-			return stringBuilder.Append("Passive_NearbyCure").ToString();
+			return sbPath.Append("Passive_NearbyCure").ToString();
 		}
 		// A skill type not listed above falls back to its enum name. Resources.Load then returns
 		// null if no prefab has that name.
-		return stringBuilder.Append(eType.ToString()).ToString();
+		return sbPath.Append(eType.ToString()).ToString();
 	}
 
 	/// <summary>
@@ -103,13 +103,13 @@ public class ResourceDefs
 	/// </summary>
 	public static string GetItemPrefab(ItemType eType)
 	{
-		StringBuilder stringBuilder = new StringBuilder("Prefabs/Item/PreviewItem/", 128);
+		StringBuilder sbPath = new StringBuilder(ITEMS_DIR, 128);
 		switch (eType)
 		{
 		case ItemType.TRAP:
-			return stringBuilder.Append("CageItem").ToString();
+			return sbPath.Append("CageItem").ToString();
 		case ItemType.GLUE:
-			return stringBuilder.Append("GlueItem").ToString();
+			return sbPath.Append("GlueItem").ToString();
 		default:
 			return string.Empty;
 		}
@@ -121,39 +121,39 @@ public class ResourceDefs
 	/// </summary>
 	private static GameObject LoadResource(string sDir, string sResourceName)
 	{
-		StringBuilder stringBuilder = new StringBuilder(sDir, 128);
+		StringBuilder sbPath = new StringBuilder(sDir, 128);
 		// A null name passes this check. Append then adds nothing, so the directory path alone
 		// gets loaded.
 		if (sResourceName != string.Empty)
 		{
-			GameObject gameObject = null;
-			stringBuilder = stringBuilder.Append(sResourceName);
+			GameObject pPrefab = null;
+			sbPath = sbPath.Append(sResourceName);
 			if (GraphicSettings.IsMetalAPI())
 			{
-				stringBuilder = stringBuilder.Append("_Metal");
-				gameObject = (GameObject)UnityEngine.Resources.Load(stringBuilder.ToString());
-				if (gameObject == null)
+				sbPath = sbPath.Append("_Metal");
+				pPrefab = (GameObject)UnityEngine.Resources.Load(sbPath.ToString());
+				if (pPrefab == null)
 				{
 					if (GraphicSettings.IsMetalDebug())
 					{
-						UnityEngine.Debug.LogError("Has NO Metal version for: " + stringBuilder.ToString());
+						UnityEngine.Debug.LogError("Has NO Metal version for: " + sbPath.ToString());
 					}
 					// Removes the suffix before the fallback load. Replace removes every "_Metal"
 					// in the path, so a resource name that itself contains "_Metal" would change
 					// too.
-					stringBuilder = stringBuilder.Replace("_Metal", string.Empty);
+					sbPath = sbPath.Replace("_Metal", string.Empty);
 				}
 				else if (GraphicSettings.IsMetalDebug())
 				{
-					UnityEngine.Debug.LogError("==> Metal version for: " + stringBuilder.ToString());
+					UnityEngine.Debug.LogError("==> Metal version for: " + sbPath.ToString());
 				}
 			}
 			// Also handles the non-Metal case, where no load has happened yet.
-			if (gameObject == null)
+			if (pPrefab == null)
 			{
-				gameObject = (GameObject)UnityEngine.Resources.Load(stringBuilder.ToString());
+				pPrefab = (GameObject)UnityEngine.Resources.Load(sbPath.ToString());
 			}
-			return gameObject;
+			return pPrefab;
 		}
 		// Logged for an empty name. The text says "Null string" even though the check is against
 		// empty.
@@ -163,12 +163,12 @@ public class ResourceDefs
 
 	public static GameObject GetBulletPrefab(string pName)
 	{
-		return ResourceDefs.LoadResource("Prefabs/Bullets/", pName);
+		return ResourceDefs.LoadResource(BULLETS_DIR, pName);
 	}
 
 	public static GameObject GetParticlesPrefab(string pName)
 	{
-		return ResourceDefs.LoadResource("Prefabs/Particle/", pName);
+		return ResourceDefs.LoadResource(PARTICLES_DIR, pName);
 	}
 
 	/// <summary>
@@ -177,12 +177,11 @@ public class ResourceDefs
 	/// </summary>
 	public static Material GetMaterial(string sName)
 	{
-		StringBuilder stringBuilder = new StringBuilder("Prefabs/Materials/", 128);
+		StringBuilder sbPath = new StringBuilder(MATERIALS_DIR, 128);
 		if (sName != string.Empty)
 		{
-			stringBuilder = stringBuilder.Append(sName);
-			Material material = (Material)UnityEngine.Resources.Load(stringBuilder.ToString());
-			return material;
+			sbPath = sbPath.Append(sName);
+			return (Material)UnityEngine.Resources.Load(sbPath.ToString());
 		}
 		return null;
 	}
@@ -223,20 +222,18 @@ public class ResourceDefs
 	/// </summary>
 	public static string GetHeroPrefabName(HeroType eHeroType, int iGamb)
 	{
-		string[] array = new string[]
+		string[] vPrefixes = new string[]
 		{
 			"Battle_",
 			"Management_",
 			"_",
 			"LevelUp_"
 		};
-		if (iGamb < 0 || iGamb >= array.Length)
+		if (iGamb < 0 || iGamb >= vPrefixes.Length)
 		{
 			return string.Empty;
 		}
-		string str = array[iGamb];
-		string str2 = eHeroType.ToString();
-		return str + str2;
+		return vPrefixes[iGamb] + eHeroType.ToString();
 	}
 
 	/// <summary>

@@ -413,32 +413,32 @@ public class SocialReportPopup : DorvenexPopupBase
 		}
 		// The attack list comes as a JSON string nested inside the "result" field, so it is parsed
 		// a second time.
-		JsonObjectHelper jsonObjectHelper = new JsonObjectHelper(resultJson.GetString("result", null));
-		ArrayList arrayList = jsonObjectHelper.ToArray(null);
-        if (arrayList == null || arrayList.Count == 0)
+		JsonObjectHelper pAttackListJson = new JsonObjectHelper(resultJson.GetString("result", null));
+		ArrayList vAttackLogs = pAttackListJson.ToArray(null);
+        if (vAttackLogs == null || vAttackLogs.Count == 0)
         {
             string sText = Lokaki.GetText(57);
             SetSearchNoResultsVisible(true, sText);
         }
 		else
 		{
-			int num = 0;
-			foreach (Hashtable i in arrayList)
+			int iRow = 0;
+			foreach (Hashtable pLogData in vAttackLogs)
 			{
                 ReportAttackItem instance = this.m_pReportAttackPool.Spawn<ReportAttackItem>();
                 if (instance != null)
                 {
-                    BattleLog battleLog = new BattleLog();
-                    battleLog.FromJsonObject(new JsonObjectHelper(i));
-                    if ( battleLog != null )
+                    BattleLog pBattleLog = new BattleLog();
+                    pBattleLog.FromJsonObject(new JsonObjectHelper(pLogData));
+                    if ( pBattleLog != null )
                     {
-                        instance.SetBattleLogInfo(battleLog);
-                        instance.ClanId = battleLog.GetAttackerClanId();
+                        instance.SetBattleLogInfo(pBattleLog);
+                        instance.ClanId = pBattleLog.GetAttackerClanId();
                         m_lReportAttackItems.Add(instance);
-						// Each row fades in 0.075 s after the previous one: the fourth row (num 3)
+						// Each row fades in 0.075 s after the previous one: the fourth row (iRow 3)
 						// starts at 0.225 s.
-						RenrenorClassExtensions.AddItemFading(this.m_pScrollList, instance, 0.075f, 0.075f * num++);
-						CheckReportAchivements(battleLog);
+						RenrenorClassExtensions.AddItemFading(this.m_pScrollList, instance, 0.075f, 0.075f * iRow++);
+						CheckReportAchivements(pBattleLog);
                     }
 					else
 					{
@@ -487,9 +487,9 @@ public class SocialReportPopup : DorvenexPopupBase
             SetSearchNoResultsVisible(true, sText);
 			return;
 		}
-		int num = 0;
-		ArrayList arrayList = resultJson.ToArray("result");
-        if (arrayList == null || arrayList.Count == 0)
+		int iItemIndex = 0;
+		ArrayList vRequests = resultJson.ToArray("result");
+        if (vRequests == null || vRequests.Count == 0)
         {
             string sText = Lokaki.GetText(841);
             SetSearchNoResultsVisible(true, sText);
@@ -499,18 +499,18 @@ public class SocialReportPopup : DorvenexPopupBase
             // Clears again because the list may have gained items between the request and this
             // reply.
             this.ClearTabsContent();
-            int num2 = 0;
-            foreach (Hashtable hashtable in arrayList)
+            int iRow = 0;
+            foreach (Hashtable pRequest in vRequests)
             {
                 // Inbox messages and incentivized friend entries come in the same pending list but
-                // are not visitor rows; num only counts the rows actually shown.
-                if (hashtable["type"].ToString() != "inbox_message" && hashtable["type"].ToString() != "incentivizedFriend")
+                // are not visitor rows; iItemIndex only counts the rows actually shown.
+                if (pRequest["type"].ToString() != "inbox_message" && pRequest["type"].ToString() != "incentivizedFriend")
                 {
-                    ReportSocialItem reportSocialItem = this.m_pReportVisitPool.Spawn<ReportSocialItem>(null, null, null);
-                    reportSocialItem.SetItem(hashtable);
-                    reportSocialItem.SetItemIndex(num);
-                    num++;
-                    RenrenorClassExtensions.AddItemFading(this.m_pScrollList, reportSocialItem, 0.075f, 0.075f * num2++);
+                    ReportSocialItem pItem = this.m_pReportVisitPool.Spawn<ReportSocialItem>(null, null, null);
+                    pItem.SetItem(pRequest);
+                    pItem.SetItemIndex(iItemIndex);
+                    iItemIndex++;
+                    RenrenorClassExtensions.AddItemFading(this.m_pScrollList, pItem, 0.075f, 0.075f * iRow++);
                 }
             }
         }
@@ -637,14 +637,14 @@ public class SocialReportPopup : DorvenexPopupBase
         if (passed == 0)
             return;
 
-        ArrayList arrayList = resultJson.ToArray("result");
-        if (arrayList == null)
+        ArrayList vRequests = resultJson.ToArray("result");
+        if (vRequests == null)
             return;
                     
-        foreach (Hashtable hashtable in arrayList)
+        foreach (Hashtable pRequest in vRequests)
         {
             // One inbox message among the pending requests is enough to show the unread marker.
-            if (hashtable["type"].ToString() == "inbox_message")
+            if (pRequest["type"].ToString() == "inbox_message")
             {
                 m_imgInboxExclamation.gameObject.SetActive(true);
                 break;
@@ -680,9 +680,9 @@ public class SocialReportPopup : DorvenexPopupBase
 
 		if (!pLog.IsAttackerWon())
 		{
-			ArmyData armyData = new ArmyData();
-			armyData.FromJson(pLog.GetArmy());
-			int defenceSuccessfulyCount = armyData.GetTotalArmyCount();
+			ArmyData pArmy = new ArmyData();
+			pArmy.FromJson(pLog.GetArmy());
+			int defenceSuccessfulyCount = pArmy.GetTotalArmyCount();
 			AchieveController.GetInstance().UpdateAchievement(AchievementDefs.EVENT_TYPE.DEFENDER_DESTROYED, defenceSuccessfulyCount);
 
 			pLog.SetAlreadyRead(true);

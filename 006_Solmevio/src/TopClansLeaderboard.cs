@@ -222,16 +222,16 @@ public class TopClansLeaderboard : MonoBehaviour
 		{
 			TopClansLeagueIconItem pItem = m_pTopClansLeagueIconItemPool.Spawn<TopClansLeagueIconItem>();
 			pItem.SetInputDelegate(OnClickLeagueIcon);
-			LeagueData leagueData = GameDataReader.GetLeagueData(i + 1);
+			LeagueData pLeagueData = GameDataReader.GetLeagueData(i + 1);
 			// When the league data is null, the item is still added to the list, but without an
 			// icon or level.
-			if (leagueData != null)
+			if (pLeagueData != null)
 			{
-				if (leagueData.MinSugar < 0)
+				if (pLeagueData.MinSugar < 0)
 				{
 					continue;
 				}
-				pItem.SetIcon(leagueData.Icon, leagueData.Level);
+				pItem.SetIcon(pLeagueData.Icon, pLeagueData.Level);
 			}
 			m_scrollLeagueList.AddItem(pItem);
 		}
@@ -244,13 +244,13 @@ public class TopClansLeaderboard : MonoBehaviour
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
 			if (ptr.targetObj is TopClansLeagueIconItem)
 			{
-				TopClansLeagueIconItem topClansLeagueIconItem = ptr.targetObj as TopClansLeagueIconItem;
+				TopClansLeagueIconItem pIconItem = ptr.targetObj as TopClansLeagueIconItem;
 				// Tapping the league that is already shown does nothing, which avoids a reload
 				// that would reset the list and its scroll position.
-				if (topClansLeagueIconItem.LeagueLevel != m_pLeagueDatas.Level)
+				if (pIconItem.LeagueLevel != m_pLeagueDatas.Level)
 				{
-					UpdateLeagueIconSelection(topClansLeagueIconItem);
-					UpdateLeagueDatas(topClansLeagueIconItem.LeagueLevel);
+					UpdateLeagueIconSelection(pIconItem);
+					UpdateLeagueDatas(pIconItem.LeagueLevel);
 				}
 			}
 		}
@@ -275,8 +275,8 @@ public class TopClansLeaderboard : MonoBehaviour
 			SetCanSearch(true);
 			return;
 		}
-		Hashtable hastable = resultJson.GetHastable("result");
-		foreach (Hashtable item in hastable["league_data"] as ArrayList)
+		Hashtable pResult = resultJson.GetHastable("result");
+		foreach (Hashtable item in pResult["league_data"] as ArrayList)
 		{
 			m_lClanDatasList.Add(new LeagueClanDatas(item));
 		}
@@ -297,10 +297,10 @@ public class TopClansLeaderboard : MonoBehaviour
 		// last item already in the list is skipped.
 		for (int i = 0; i < m_lClanDatasList.Count; i++)
 		{
-			TopClansItem topClansItem = CreateTopClanItem(m_lClanDatasList[i]);
-			if (topClansItem != null)
+			TopClansItem pClanItem = CreateTopClanItem(m_lClanDatasList[i]);
+			if (pClanItem != null)
 			{
-				AddItemToClanScrollList(topClansItem);
+				AddItemToClanScrollList(pClanItem);
 			}
 		}
 		if (m_bIsFindingMe)
@@ -360,11 +360,11 @@ public class TopClansLeaderboard : MonoBehaviour
 	{
 		if (m_scrollTopClansList.Count > 0)
 		{
-			for (int num = m_scrollTopClansList.Count - 1; num >= 0; num--)
+			for (int i = m_scrollTopClansList.Count - 1; i >= 0; i--)
 			{
-				if (m_scrollTopClansList.GetItem(num) is TopClansItem)
+				if (m_scrollTopClansList.GetItem(i) is TopClansItem)
 				{
-					return (TopClansItem)m_scrollTopClansList.GetItem(num);
+					return (TopClansItem)m_scrollTopClansList.GetItem(i);
 				}
 			}
 		}
@@ -398,11 +398,11 @@ public class TopClansLeaderboard : MonoBehaviour
 		{
 			return;
 		}
-		Hashtable hastable = resultJson.GetHastable("result");
+		Hashtable pResult = resultJson.GetHastable("result");
 		// Only the new page is kept in the data list, because the populate step uses its Count to
 		// restore the scroll position.
 		ClearClanDatasList();
-		foreach (Hashtable item in hastable["league_data"] as ArrayList)
+		foreach (Hashtable item in pResult["league_data"] as ArrayList)
 		{
 			m_lClanDatasList.Add(new LeagueClanDatas(item));
 		}
@@ -414,12 +414,12 @@ public class TopClansLeaderboard : MonoBehaviour
 	{
 		// The loop walks backwards and inserts each row at index 0, so the final order stays
 		// ascending. Every insert removes the last row, which keeps the list size fixed.
-		for (int num = m_lClanDatasList.Count - 1; num >= 0; num--)
+		for (int i = m_lClanDatasList.Count - 1; i >= 0; i--)
 		{
-			TopClansItem topClansItem = CreateTopClanItem(m_lClanDatasList[num]);
-			if (topClansItem != null)
+			TopClansItem pClanItem = CreateTopClanItem(m_lClanDatasList[i]);
+			if (pClanItem != null)
 			{
-				AddItemToClanScrollList(topClansItem, LoadListDirection.TOP);
+				AddItemToClanScrollList(pClanItem, LoadListDirection.TOP);
 				RemoveItemFromClanScrollList(m_scrollTopClansList.Count - 1, false);
 			}
 		}
@@ -441,9 +441,9 @@ public class TopClansLeaderboard : MonoBehaviour
 		{
 			return;
 		}
-		Hashtable hastable = resultJson.GetHastable("result");
+		Hashtable pResult = resultJson.GetHastable("result");
 		ClearClanDatasList();
-		foreach (Hashtable item in hastable["league_data"] as ArrayList)
+		foreach (Hashtable item in pResult["league_data"] as ArrayList)
 		{
 			m_lClanDatasList.Add(new LeagueClanDatas(item));
 		}
@@ -457,10 +457,10 @@ public class TopClansLeaderboard : MonoBehaviour
 		// list size fixed.
 		for (int i = 0; i < m_lClanDatasList.Count; i++)
 		{
-			TopClansItem topClansItem = CreateTopClanItem(m_lClanDatasList[i]);
-			if (topClansItem != null)
+			TopClansItem pClanItem = CreateTopClanItem(m_lClanDatasList[i]);
+			if (pClanItem != null)
 			{
-				AddItemToClanScrollList(topClansItem);
+				AddItemToClanScrollList(pClanItem);
 				RemoveItemFromClanScrollList(0, false);
 			}
 		}
@@ -487,8 +487,8 @@ public class TopClansLeaderboard : MonoBehaviour
 		{
 			if (m_scrollTopClansList.GetItem(i) is TopClansItem)
 			{
-				TopClansItem topClansItem = (TopClansItem)m_scrollTopClansList.GetItem(i);
-				if (topClansItem.ClanID == ClanInfoController.Instance.ClanId)
+				TopClansItem pClanItem = (TopClansItem)m_scrollTopClansList.GetItem(i);
+				if (pClanItem.ClanID == ClanInfoController.Instance.ClanId)
 				{
 					return i;
 				}
@@ -553,85 +553,85 @@ public class TopClansLeaderboard : MonoBehaviour
 
 	private void InsertTopBadge(int iClanPosition, LoadListDirection eDirection)
 	{
-		ClanWarLeagueTopBadgeItem clanWarLeagueTopBadgeItem;
+		ClanWarLeagueTopBadgeItem pBadge;
 		if (iClanPosition == 1)
 		{
-			clanWarLeagueTopBadgeItem = CreateTopBadge(BadgeType.TOP06);
+			pBadge = CreateTopBadge(BadgeType.TOP06);
 		}
 		else if (iClanPosition == 7)
 		{
-			clanWarLeagueTopBadgeItem = CreateTopBadge(BadgeType.TOP12);
+			pBadge = CreateTopBadge(BadgeType.TOP12);
 		}
 		else if (iClanPosition == 13)
 		{
-			clanWarLeagueTopBadgeItem = CreateTopBadge(BadgeType.TOP24);
+			pBadge = CreateTopBadge(BadgeType.TOP24);
 		}
 		else if (iClanPosition == 25)
 		{
-			clanWarLeagueTopBadgeItem = CreateTopBadge(BadgeType.OTHERS);
+			pBadge = CreateTopBadge(BadgeType.OTHERS);
 		}
 		else
 		{
-			clanWarLeagueTopBadgeItem = null;
+			pBadge = null;
 		}
-		if (clanWarLeagueTopBadgeItem != null)
+		if (pBadge != null)
 		{
 			if (eDirection == LoadListDirection.TOP)
 			{
 				// The clan row was just inserted at 0, so inserting the badge at 0 places it above
 				// that row.
-				m_scrollTopClansList.InsertItem(clanWarLeagueTopBadgeItem, 0);
+				m_scrollTopClansList.InsertItem(pBadge, 0);
 			}
 			else
 			{
 				// The clan row was just appended as the last item, so Count - 1 places the badge
 				// right before it.
-				m_scrollTopClansList.InsertItem(clanWarLeagueTopBadgeItem, m_scrollTopClansList.Count - 1);
+				m_scrollTopClansList.InsertItem(pBadge, m_scrollTopClansList.Count - 1);
 			}
 		}
 	}
 
 	private ClanWarLeagueTopBadgeItem CreateTopBadge(BadgeType eType)
 	{
-		ClanWarLeagueTopBadgeItem clanWarLeagueTopBadgeItem = m_pTopClansBadgeItemPool.Spawn<ClanWarLeagueTopBadgeItem>();
-		clanWarLeagueTopBadgeItem.SetLeagueIcon(m_pLeagueDatas.Icon);
+		ClanWarLeagueTopBadgeItem pBadge = m_pTopClansBadgeItemPool.Spawn<ClanWarLeagueTopBadgeItem>();
+		pBadge.SetLeagueIcon(m_pLeagueDatas.Icon);
 		switch (eType)
 		{
 		case BadgeType.TOP06:
-			clanWarLeagueTopBadgeItem.SetTopNumber(6);
-			clanWarLeagueTopBadgeItem.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.GOLDEN);
+			pBadge.SetTopNumber(6);
+			pBadge.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.GOLDEN);
 			break;
 		case BadgeType.TOP12:
-			clanWarLeagueTopBadgeItem.SetTopNumber(12);
-			clanWarLeagueTopBadgeItem.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.BLUE);
+			pBadge.SetTopNumber(12);
+			pBadge.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.BLUE);
 			break;
 		case BadgeType.TOP24:
-			clanWarLeagueTopBadgeItem.SetTopNumber(24);
-			clanWarLeagueTopBadgeItem.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.BLUE);
+			pBadge.SetTopNumber(24);
+			pBadge.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.BLUE);
 			break;
 		case BadgeType.OTHERS:
-			clanWarLeagueTopBadgeItem.SetTitle(Lokaki.GetText(1004));
-			clanWarLeagueTopBadgeItem.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.BLUE);
+			pBadge.SetTitle(Lokaki.GetText(1004));
+			pBadge.SetBadgeColor(ClanWarLeagueTopBadgeItem.BadgeColor.BLUE);
 			break;
 		}
-		return clanWarLeagueTopBadgeItem;
+		return pBadge;
 	}
 
 	private TopClansItem CreateTopClanItem(LeagueClanDatas pDatas)
 	{
 		// This is the display rank relative to the first loaded clan. For example, with a base of
 		// 1, rank 9 shows as 9. With a base of 41, rank 45 shows as 5.
-		int num = pDatas.Rank - m_iFirstClanGlobalPosition + 1;
+		int iRank = pDatas.Rank - m_iFirstClanGlobalPosition + 1;
 		// This check only compares against the first and last rows, which is enough to drop the
 		// overlapping edge row that paging can return again.
-		if (!IsPositionRepeat(num))
+		if (!IsPositionRepeat(iRank))
 		{
-			TopClansItem topClansItem = m_pTopClansItemPool.Spawn<TopClansItem>();
-			topClansItem.Initialize();
-			topClansItem.SetInfos(pDatas);
-			topClansItem.SetRank(num);
-			topClansItem.SetInputDelegate(OnClickItem);
-			return topClansItem;
+			TopClansItem pClanItem = m_pTopClansItemPool.Spawn<TopClansItem>();
+			pClanItem.Initialize();
+			pClanItem.SetInfos(pDatas);
+			pClanItem.SetRank(iRank);
+			pClanItem.SetInputDelegate(OnClickItem);
+			return pClanItem;
 		}
 		return null;
 	}
@@ -686,17 +686,17 @@ public class TopClansLeaderboard : MonoBehaviour
 	{
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.RELEASE && ptr.targetObj.Data is TopClansItem)
 		{
-			TopClansItem topClansItem = ptr.targetObj.Data as TopClansItem;
+			TopClansItem pClanItem = ptr.targetObj.Data as TopClansItem;
 			// The player's own clan cannot be selected, so it never opens the menu.
-			if (topClansItem.ClanID != ClanInfoController.Instance.ClanId)
+			if (pClanItem.ClanID != ClanInfoController.Instance.ClanId)
 			{
 				VelsaniaAudioList.GetInstance().Play("Click_Positive");
 				if (m_pCurrentItemSelected != null)
 				{
 					m_pCurrentItemSelected.Select(false);
 				}
-				topClansItem.Select(true);
-				m_pCurrentItemSelected = topClansItem;
+				pClanItem.Select(true);
+				m_pCurrentItemSelected = pClanItem;
 				bool canJoinClan = ClanInfoController.Instance.CanJoinClan();
 				// Button 2 is the Join option. It is shown only when the player is allowed to join
 				// a clan.
@@ -708,8 +708,8 @@ public class TopClansLeaderboard : MonoBehaviour
 				{
 					m_pFloatMenu.SetButtonVisible(2, true);
 				}
-				m_pFloatMenu.SetData(topClansItem);
-				m_pFloatMenu.Open(topClansItem.transform.position);
+				m_pFloatMenu.SetData(pClanItem);
+				m_pFloatMenu.Open(pClanItem.transform.position);
 				OnFlurryEventClick("Item");
 			}
 		}
@@ -749,9 +749,9 @@ public class TopClansLeaderboard : MonoBehaviour
 			// highlight, not the menu's data.
 			if (m_pFloatMenu != null && m_pFloatMenu.GetData() is TopClansItem)
 			{
-				TopClansItem topClansItem = m_pFloatMenu.GetData() as TopClansItem;
+				TopClansItem pClanItem = m_pFloatMenu.GetData() as TopClansItem;
 				ClanDetailsPopup popup = UIPopupManager.GetPopup<ClanDetailsPopup>();
-				popup.Open(topClansItem.ClanID, ClanInfoController.Instance.IsClanLeader(Player.GetInstance().GetData().GetId()));
+				popup.Open(pClanItem.ClanID, ClanInfoController.Instance.IsClanLeader(Player.GetInstance().GetData().GetId()));
 			}
 			OnFlurryEventClick("Details");
 		}
@@ -769,9 +769,9 @@ public class TopClansLeaderboard : MonoBehaviour
 			}
 			if (m_pFloatMenu != null && m_pFloatMenu.GetData() is TopClansItem)
 			{
-				TopClansItem topClansItem = m_pFloatMenu.GetData() as TopClansItem;
+				TopClansItem pClanItem = m_pFloatMenu.GetData() as TopClansItem;
 				ClanChatSystemMessagesController.Instance.PlayerName = Player.GetInstance().GetData().GetName();
-				ClanInfoController.Instance.RequestJoinClan(topClansItem.ClanID, OnSendJoinClanRequestComplete);
+				ClanInfoController.Instance.RequestJoinClan(pClanItem.ClanID, OnSendJoinClanRequestComplete);
 			}
 			OnFlurryEventClick("Join");
 		}
@@ -781,15 +781,15 @@ public class TopClansLeaderboard : MonoBehaviour
 	{
 		if (passed == 0)
 		{
-			GenericPopup genericPopup = GenericPopup.Spawn();
+			GenericPopup pPopup = GenericPopup.Spawn();
 			// A full clan gets its own message. Every other failure shares a generic one.
 			if (result == "ERROR_CLAN_IS_FULL")
 			{
-				genericPopup.ShowConfirm(Lokaki.GetText(409));
+				pPopup.ShowConfirm(Lokaki.GetText(409));
 			}
 			else
 			{
-				genericPopup.ShowConfirm(Lokaki.GetText(456));
+				pPopup.ShowConfirm(Lokaki.GetText(456));
 			}
 		}
 		else if (int.Parse(result) > 0)
@@ -834,8 +834,8 @@ public class TopClansLeaderboard : MonoBehaviour
 			SetCanSearch(true);
 			return;
 		}
-		Hashtable hastable = resultJson.GetHastable("result");
-		foreach (Hashtable item in hastable["league_data"] as ArrayList)
+		Hashtable pResult = resultJson.GetHastable("result");
+		foreach (Hashtable item in pResult["league_data"] as ArrayList)
 		{
 			m_lClanDatasList.Add(new LeagueClanDatas(item));
 		}
@@ -870,8 +870,8 @@ public class TopClansLeaderboard : MonoBehaviour
 			m_bIsFindingMe = false;
 			return;
 		}
-		Hashtable hastable = resultJson.GetHastable("result");
-		foreach (Hashtable item in hastable["league_data"] as ArrayList)
+		Hashtable pResult = resultJson.GetHastable("result");
+		foreach (Hashtable item in pResult["league_data"] as ArrayList)
 		{
 			m_lClanDatasList.Add(new LeagueClanDatas(item));
 		}
@@ -895,8 +895,8 @@ public class TopClansLeaderboard : MonoBehaviour
 			m_bIsFindingMe = false;
 			return;
 		}
-		Hashtable hastable = resultJson.GetHastable("result");
-		foreach (Hashtable item in hastable["league_data"] as ArrayList)
+		Hashtable pResult = resultJson.GetHastable("result");
+		foreach (Hashtable item in pResult["league_data"] as ArrayList)
 		{
 			m_lClanDatasList.Add(new LeagueClanDatas(item));
 		}
@@ -983,10 +983,10 @@ public class TopClansLeaderboard : MonoBehaviour
 		{
 			if (m_scrollLeagueList.GetItem(i) is TopClansLeagueIconItem)
 			{
-				TopClansLeagueIconItem topClansLeagueIconItem = m_scrollLeagueList.GetItem(i) as TopClansLeagueIconItem;
-				if (topClansLeagueIconItem.LeagueLevel == iLevel)
+				TopClansLeagueIconItem pIconItem = m_scrollLeagueList.GetItem(i) as TopClansLeagueIconItem;
+				if (pIconItem.LeagueLevel == iLevel)
 				{
-					pItem = topClansLeagueIconItem;
+					pItem = pIconItem;
 					break;
 				}
 			}
