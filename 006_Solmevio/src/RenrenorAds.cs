@@ -61,16 +61,16 @@ public class RenrenorAds : SingletonComponent<RenrenorAds> , IPausable
     /// </summary>
     public void CollectComponent()
     {
-        List<MonoBehaviour> list = new List<MonoBehaviour>();
+        List<MonoBehaviour> vFound = new List<MonoBehaviour>();
 
-        MonoBehaviour[] objs = GameObject.FindObjectsOfType<MonoBehaviour>();
-        foreach (MonoBehaviour obj in objs)
+        MonoBehaviour[] vMonos = GameObject.FindObjectsOfType<MonoBehaviour>();
+        foreach (MonoBehaviour pMono in vMonos)
         {
-            if (obj is IRenrenorAd)
-                list.Add(obj);
+            if (pMono is IRenrenorAd)
+                vFound.Add(pMono);
         }
 
-        m_MonoRefList = list.ToArray();
+        m_MonoRefList = vFound.ToArray();
     }
 
     protected override void Awake()
@@ -82,8 +82,8 @@ public class RenrenorAds : SingletonComponent<RenrenorAds> , IPausable
         // type-checked before use.
         if (m_MonoRefList != null)
         {
-            foreach (var obj in m_MonoRefList)
-            if (obj is IRenrenorAd) m_AdList.Add(obj as IRenrenorAd);
+            foreach (var pMono in m_MonoRefList)
+            if (pMono is IRenrenorAd) m_AdList.Add(pMono as IRenrenorAd);
         }
 
         InitializePausable();

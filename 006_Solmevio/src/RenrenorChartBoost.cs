@@ -184,38 +184,38 @@ public class RenrenorChartBoost : BaseSDKBehaviour, IRenrenorAd
     #endregion
 
     #region Chartboost
-    void Chartboost_didDisplayInterstitial (ChartboostSDK.CBLocation obj)
+    void Chartboost_didDisplayInterstitial (ChartboostSDK.CBLocation pLocation)
     {
         m_bInterstitalDisplayerd = true;
         if( m_pOnAdOpen != null )
             m_pOnAdOpen.Invoke();
     }
 
-    void Chartboost_didFailToLoadInterstitial (ChartboostSDK.CBLocation arg1, ChartboostSDK.CBImpressionError arg2)
+    void Chartboost_didFailToLoadInterstitial (ChartboostSDK.CBLocation pLocation, ChartboostSDK.CBImpressionError eError)
     {
         string sError = "none";
         try{
             // A value outside the table is caught and logged, and the message is not used further.
-            sError = ErrorsList[ (int)arg2 ];
+            sError = ErrorsList[ (int)eError ];
         }
         catch( Exception ) { Debug.LogError("Chartboost_didFailToLoadInterstitial error with array.."); }
 
         if( m_pOnAdFail != null ) m_pOnAdFail.Invoke();
     }
 
-    void Chartboost_didCloseInterstitial (ChartboostSDK.CBLocation obj)
+    void Chartboost_didCloseInterstitial (ChartboostSDK.CBLocation pLocation)
     {
         if( m_pOnAdClose != null )
             m_pOnAdClose.Invoke();
     }
 
-    void Chartboost_didClickInterstitial (ChartboostSDK.CBLocation obj)
+    void Chartboost_didClickInterstitial (ChartboostSDK.CBLocation pLocation)
     {
         if( m_pOnAdClick != null )
             m_pOnAdClick.Invoke();
     }
 
-    void Chartboost_didCacheInterstitial (ChartboostSDK.CBLocation obj)
+    void Chartboost_didCacheInterstitial (ChartboostSDK.CBLocation pLocation)
     {
     }
 

@@ -370,14 +370,14 @@ public class RenrenorFacebook : BaseSDKBehaviour
 
     #region events handlers
 
-    void FacebookManager_graphRequestFailedEvent(P31Error obj)
+    void FacebookManager_graphRequestFailedEvent(P31Error pError)
     {
-        Debug.Log("-- FacebookManager_graphRequestFailedEvent mess[" + obj.message + "] ");
+        Debug.Log("-- FacebookManager_graphRequestFailedEvent mess[" + pError.message + "] ");
     }
 
-    void FacebookManager_graphRequestCompletedEvent(object obj)
+    void FacebookManager_graphRequestCompletedEvent(object pResult)
     {
-        Debug.Log("-- FacebookManager_graphRequestCompletedEvent mess[" + obj + "] ");
+        Debug.Log("-- FacebookManager_graphRequestCompletedEvent mess[" + pResult + "] ");
     }
 
     void FacebookManager_sessionOpenedEvent()
@@ -385,26 +385,26 @@ public class RenrenorFacebook : BaseSDKBehaviour
         Debug.Log("-- FacebookManager_sessionOpenedEvent");
     }
 
-    void FacebookManager_shareDialogSucceededEvent(Dictionary<string, object> obj)
+    void FacebookManager_shareDialogSucceededEvent(Dictionary<string, object> dicResult)
     {
         Debug.Log("-- FacebookManager_shareDialogSucceededEvent");
     }
 
-    void FacebookManager_shareDialogFailedEvent(P31Error obj)
+    void FacebookManager_shareDialogFailedEvent(P31Error pError)
     {
-        RenrenorDirect.AnalyticsManager.LogEventWithParam("[SOCIAL] e. Facebook share", "Share Image Error", obj.ToString());
+        RenrenorDirect.AnalyticsManager.LogEventWithParam("[SOCIAL] e. Facebook share", "Share Image Error", pError.ToString());
         Debug.Log("-- FacebookManager_shareDialogFailedEvent");
     }
 
-    void FacebookManager_facebookComposerCompletedEvent(bool obj)
+    void FacebookManager_facebookComposerCompletedEvent(bool bResult)
     {
         Debug.Log("-- FacebookManager_facebookComposerCompletedEvent");
     }
 
-    void FacebookManager_dialogFailedEvent(P31Error obj)
+    void FacebookManager_dialogFailedEvent(P31Error pError)
     {
         Debug.Log("-- FacebookManager_dialogFailedEvent");
-        if (m_pOnInviteCallback != null) { m_pOnInviteCallback(null, null, obj.message); }
+        if (m_pOnInviteCallback != null) { m_pOnInviteCallback(null, null, pError.message); }
         m_pOnInviteCallback = null;
     }
 
@@ -464,7 +464,7 @@ public class RenrenorFacebook : BaseSDKBehaviour
         m_pAuthorizationCallback = null;
     }
 
-    void FacebookManager_reauthorizationFailedEvent(P31Error obj)
+    void FacebookManager_reauthorizationFailedEvent(P31Error pError)
     {
         if (m_pAuthorizationCallback != null) { m_pAuthorizationCallback(false); }
         m_pAuthorizationCallback = null;

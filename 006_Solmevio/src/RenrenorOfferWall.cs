@@ -31,16 +31,16 @@ public class RenrenorOfferWall : SingletonComponent<RenrenorOfferWall>, IPausabl
     #region Unity methods
     public void CollectComponent()
     {
-        List<MonoBehaviour> list = new List<MonoBehaviour>();
+        List<MonoBehaviour> vFound = new List<MonoBehaviour>();
 
-        MonoBehaviour[] objs = GameObject.FindObjectsOfType<MonoBehaviour>();
-        foreach (MonoBehaviour obj in objs)
+        MonoBehaviour[] vMonos = GameObject.FindObjectsOfType<MonoBehaviour>();
+        foreach (MonoBehaviour pMono in vMonos)
         {
-            if (obj is IRenrenorOfferWall)
-                list.Add(obj);
+            if (pMono is IRenrenorOfferWall)
+                vFound.Add(pMono);
         }
 
-        m_MonoRefList = list.ToArray();
+        m_MonoRefList = vFound.ToArray();
     }
 
 
@@ -53,8 +53,8 @@ public class RenrenorOfferWall : SingletonComponent<RenrenorOfferWall>, IPausabl
         {
             // Entries are cast with as, so a component that does not implement the interface ends
             // up as null; the null checks below skip those.
-            foreach (var obj in m_MonoRefList)
-                m_OfferWallList.Add(obj as IRenrenorOfferWall);
+            foreach (var pMono in m_MonoRefList)
+                m_OfferWallList.Add(pMono as IRenrenorOfferWall);
         }
 
         // Cleared after copying so the serialized references are held only in the typed list.

@@ -35,17 +35,17 @@ public class ReplayHudController : PanelControllerBase
         RenrenorTriggerManager.AddEvent(RenrenorTriggerManager.EVENT.OnReplayHeroSpawned, OnReplayHeroSpawned);
     }
 
-    private void OnReplayHeroSpawned(RenrenorTriggerEvent obj)
+    private void OnReplayHeroSpawned(RenrenorTriggerEvent pEvent)
     {
         m_pSpawnedUnitList.GetHeroButtonData().SetReady(false);
     }
 
-    private void OnReplayHeroDestroyed(RenrenorTriggerEvent obj)
+    private void OnReplayHeroDestroyed(RenrenorTriggerEvent pEvent)
     {
         m_pSpawnedUnitList.GetHeroButtonData().SetNotReady();
     }
 
-    private void OnReplayStarted(RenrenorTriggerEvent obj)
+    private void OnReplayStarted(RenrenorTriggerEvent pEvent)
     {
         Initialize();
     }
@@ -122,27 +122,27 @@ public class ReplayHudController : PanelControllerBase
         return 0;
     }
 
-    private void OnReplayArmyChanged(RenrenorTriggerEvent obj)
+    private void OnReplayArmyChanged(RenrenorTriggerEvent pEvent)
     {
         // Event params are the troop type, two ints passed through to the army data, and whether
         // the troop spawned (true) or was removed (false).
-        bool _isSpawned = obj.GetParam<bool>(3);
+        bool bIsSpawned = pEvent.GetParam<bool>(3);
 
-        if (_isSpawned)
+        if (bIsSpawned)
         {
             m_pSpawnedArmyData.AddTroop(
-                obj.GetParam<EnemyType>(0),
-                obj.GetParam<int>(1),
-                obj.GetParam<int>(2), 
+                pEvent.GetParam<EnemyType>(0),
+                pEvent.GetParam<int>(1),
+                pEvent.GetParam<int>(2), 
                 AvailableSkin.Default,
                 HeroType.NOT_DEFINED);
         }
         else
         {
             m_pSpawnedArmyData.RemoveTroop(
-                obj.GetParam<EnemyType>(0),
-                obj.GetParam<int>(1),
-                obj.GetParam<int>(2));
+                pEvent.GetParam<EnemyType>(0),
+                pEvent.GetParam<int>(1),
+                pEvent.GetParam<int>(2));
         }
 
         m_pSpawnedUnitList.SetArmyData(m_pSpawnedArmyData);

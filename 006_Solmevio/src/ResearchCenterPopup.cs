@@ -191,7 +191,7 @@ public class ResearchCenterPopup : DorvenexResourcesPopup
             System.Array.Clear(pListItens, 0, pListItens.Length - 1);
         }
 
-        ArmyData.ArmyInfo[] m_kArmyArray = Player.GetInstance().GetArmyData().GetAllArmy((int)ArmyContainer.CONTAINER_STATE.READY_TO_FIGHT, false);
+        ArmyData.ArmyInfo[] vReadyArmy = Player.GetInstance().GetArmyData().GetAllArmy((int)ArmyContainer.CONTAINER_STATE.READY_TO_FIGHT, false);
 
         UnitData? pData;
         EnemyType[] pList = DorvenexUtility.GetEnemyTypesList();

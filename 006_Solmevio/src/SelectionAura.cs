@@ -62,19 +62,19 @@ public class SelectionAura : BaseMonoBehaviour
 
 		for(int i = 0; i<units.Length; ++i)
 		{
-			BaseEnemy bu = units[i].transform.GetComponent<BaseEnemy>();
-			if(bu != null)
+			BaseEnemy pEnemy = units[i].transform.GetComponent<BaseEnemy>();
+			if(pEnemy != null)
 			{
-				m_unitsAround.Add(bu);
+				m_unitsAround.Add(pEnemy);
 			}
 		}
 
 		for(int i = 0; i<aereo_units.Length; ++i)
 		{
-			BaseEnemy bu = aereo_units[i].transform.GetComponent<BaseEnemy>();
-			if(bu != null)
+			BaseEnemy pEnemy = aereo_units[i].transform.GetComponent<BaseEnemy>();
+			if(pEnemy != null)
 			{
-				m_unitsAround.Add(bu);
+				m_unitsAround.Add(pEnemy);
 			}
 		}
 		

@@ -61,15 +61,15 @@ public class ServerDefs : BaseSettingsData
 			WebServiceScript.GetInstance().CacheEnabled = true;
 			// CANA holds a JSON array of action names. Each name goes to the web service as an
 			// action that must not be served from cache.
-			JsonObjectHelper j = new JsonObjectHelper(CachedActionNotAllowed());
+			JsonObjectHelper pActionsJson = new JsonObjectHelper(CachedActionNotAllowed());
 			// A missing or "null" list falls back to "[]", so an empty array simply registers
 			// nothing.
-			if (j.IsInitialized() == true)
+			if (pActionsJson.IsInitialized() == true)
 			{
-				ArrayList _a = j.ToArray();
-				foreach (string _s in _a)
+				ArrayList vActions = pActionsJson.ToArray();
+				foreach (string sAction in vActions)
 				{
-					WebServiceScript.GetInstance().AddCachedActionNotAllowed(_s);
+					WebServiceScript.GetInstance().AddCachedActionNotAllowed(sAction);
 				}
 			}
 		}
@@ -473,8 +473,7 @@ public class ServerDefs : BaseSettingsData
 
 	public string ClearCacheTriggers()
 	{
-		string list = GetString("ClearCacheTriggers", string.Empty);
-		return list;
+		return GetString("ClearCacheTriggers", string.Empty);
 	}
 
 	public bool IsLocalSyncEnabled()
@@ -927,10 +926,10 @@ public class ServerDefs : BaseSettingsData
 			{
 				// A hero absent from PH defaults to Cash. An unparsable name maps to Undefined
 				// instead.
-				object obj = heroMode[hero.ToString()];
-				if (obj != null)
+				object pMode = heroMode[hero.ToString()];
+				if (pMode != null)
 				{
-					string s = obj.ToString();
+					string s = pMode.ToString();
 					type =  UtilityScript.ConvertEnum(s, RESOURCE_TYPE.Undefined);
 				}
 				else

@@ -241,11 +241,11 @@ public class ShoppingPopup : BeltaroFullPopup
 		if (Player.GetInstance().GetData() != null)
 		{
 			// Visit data is saved and synced only when it changed during this visit.
-			ShopVisitData m_pShopVistData = Player.GetInstance().GetData().GetShopVisitData();
+			ShopVisitData pShopVisitData = Player.GetInstance().GetData().GetShopVisitData();
 
-			if (m_pShopVistData != null)
+			if (pShopVisitData != null)
 			{
-				if (m_pShopVistData.HasChanged())
+				if (pShopVisitData.HasChanged())
 				{
 					Player.SerializePlayer();
 					WebServiceHandler.GetInstance().SyncServer(-1, null);
@@ -392,16 +392,16 @@ public class ShoppingPopup : BeltaroFullPopup
 	{
 		UIManager.instance.UnlockInput();
 
-		System.Collections.Hashtable list = resultJson.GetHastable("result");
+		System.Collections.Hashtable resultHash = resultJson.GetHastable("result");
 		if (passed == 0)
 		{
-			Debug.Log(list["msg"].ToString());
+			Debug.Log(resultHash["msg"].ToString());
 		}
 		else
 		{
-			int elixir = int.Parse(list["elixir"].ToString());
-			int gold = int.Parse(list["gold"].ToString());
-			int cash = int.Parse(list["preemium"].ToString());
+			int elixir = int.Parse(resultHash["elixir"].ToString());
+			int gold = int.Parse(resultHash["gold"].ToString());
+			int cash = int.Parse(resultHash["preemium"].ToString());
 
 			string msg;
 			string title = Lokaki.GetText("Shop_ResourceBought_Title");
@@ -448,7 +448,7 @@ public class ShoppingPopup : BeltaroFullPopup
 			Player.GetInstance().GetData().SetThorium(gold);
 			Player.GetInstance().GetData().SetCash(cash);
 
-			if (list["msg"].ToString() == "RES_OPERATION_SUCCESS")
+			if (resultHash["msg"].ToString() == "RES_OPERATION_SUCCESS")
 			{
 				VelsaniaAudioList.GetInstance().Play("UI_FillingBar");
 				RefreshSection();

@@ -19,7 +19,7 @@ public class  TargetListSeeker
 		// Clearing here means callers holding the last result see it emptied; copy it if it must
 		// outlive the next call.
 		m_pCurrnetSeekList.Clear();
-		UnitsManager unitmanager = GameWorld.GetUnitsManager();
+		UnitsManager pUnitsManager = GameWorld.GetUnitsManager();
 
 		if( pPriority.HasUnit(UnityType.Barrier) )
 		{
@@ -48,7 +48,7 @@ public class  TargetListSeeker
 
 		if( pPriority.HasUnit(UnityType.Player) )
 		{
-            m_pCurrnetSeekList.AddRange(unitmanager.GetPlayer());
+            m_pCurrnetSeekList.AddRange(pUnitsManager.GetPlayer());
 		}
 
 		if( pPriority.HasUnit(UnityType.Enemy) )
@@ -57,11 +57,11 @@ public class  TargetListSeeker
 			// defensors instead.
 			if( m_pOwner.m_IsDefender || !m_pOwner.IsPlayersUnit() )
 			{
-                m_pCurrnetSeekList.AddRange(unitmanager.GetEnemies());
+                m_pCurrnetSeekList.AddRange(pUnitsManager.GetEnemies());
 			}
 			else
 			{
-                m_pCurrnetSeekList.AddRange(unitmanager.GetDefensors());
+                m_pCurrnetSeekList.AddRange(pUnitsManager.GetDefensors());
 			}
 		}
 
@@ -76,28 +76,28 @@ public class  TargetListSeeker
 			return null;
 		}
 		m_pSeekUnityInfo.Clear();
-		BaseUnity basunit = null;
-		SeekUnityInfo seekinfo ;
+		BaseUnity pUnit = null;
+		SeekUnityInfo pInfo ;
 		Vector3 vOwnerPos = m_pOwner.GetTransform().position;
 
 		for( int i = 0; i < pUnityList.Count; ++i )
 		{	
-			basunit = pUnityList[i];
+			pUnit = pUnityList[i];
 
 			// A null priority skips this filter and keeps every candidate.
-			if(pPriority != null && !pPriority.Matches(basunit) )
+			if(pPriority != null && !pPriority.Matches(pUnit) )
 				continue;
 
-			if(!basunit.IsAlive() || 
-			   !m_pOwner.CanAttackUnity(basunit) 
-			   || basunit.IsInvencible())
+			if(!pUnit.IsAlive() || 
+			   !m_pOwner.CanAttackUnity(pUnit) 
+			   || pUnit.IsInvencible())
 			{
 				continue;
 			}
-			seekinfo = new SeekUnityInfo();
-			seekinfo.fDistance = IAHelper.Distance2D(vOwnerPos,basunit.GetTransform().position);
-			seekinfo.SetTargetUnit(basunit);
-			m_pSeekUnityInfo.Add(seekinfo);
+			pInfo = new SeekUnityInfo();
+			pInfo.fDistance = IAHelper.Distance2D(vOwnerPos,pUnit.GetTransform().position);
+			pInfo.SetTargetUnit(pUnit);
+			m_pSeekUnityInfo.Add(pInfo);
 		}
 
 		if(m_pSeekUnityInfo.Count < 0)

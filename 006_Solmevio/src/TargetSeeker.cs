@@ -87,8 +87,8 @@ public class TargetSeeker : MonoBehaviour
             return "null";
 
         string sFind = string.Empty;
-        foreach (SeekUnityInfo suikas in pList)
-            sFind += "[" + suikas.name + "] ";
+        foreach (SeekUnityInfo pInfo in pList)
+            sFind += "[" + pInfo.name + "] ";
 
         return sFind;
 
@@ -1507,15 +1507,15 @@ public class TargetSeeker : MonoBehaviour
 
         // Get the distance between unit and and the first
         RegionStorege pResult = null;
-        foreach (RegionStorege obj in pDistanceStorege)
+        foreach (RegionStorege pRegion in pDistanceStorege)
         {
             // Uses the squared XZ distance, which is enough for comparing and avoids a square
             // root.
-            obj.fDistance = RenrenorMath.XZSqrMagnitude(vPositionOwner, obj.pNodeIn.GetPosition());
+            pRegion.fDistance = RenrenorMath.XZSqrMagnitude(vPositionOwner, pRegion.pNodeIn.GetPosition());
             if (pResult == null)
-                pResult = obj;
-            else if (obj.fDistance < pResult.fDistance)
-                pResult = obj;
+                pResult = pRegion;
+            else if (pRegion.fDistance < pResult.fDistance)
+                pResult = pRegion;
         }
 
         if (pResult != null)

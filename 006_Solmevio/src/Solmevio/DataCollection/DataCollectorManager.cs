@@ -31,9 +31,9 @@ namespace Solmevio.DataCollection
             // can claim the instance.
             if (SingletonComponent<DataCollectorManager>.GetInstance() == null)
             {
-                DataCollectorManager intance = GameObject.FindObjectOfType<DataCollectorManager>();
-                if (intance != null && !object.ReferenceEquals(this, intance))
-                    DestroyImmediate(intance);
+                DataCollectorManager pOther = GameObject.FindObjectOfType<DataCollectorManager>();
+                if (pOther != null && !object.ReferenceEquals(this, pOther))
+                    DestroyImmediate(pOther);
             }
 
             base.Awake();
@@ -146,9 +146,9 @@ namespace Solmevio.DataCollection
                     if (m_listDataCollectors[i].IsEnabled())
                     {
                         string sDataCollectorType = ((RenrenorDataCollectType)m_listDataCollectors[i].GetDataCollectorType()).ToString();
-                        Hashtable obj = m_listDataCollectors[i].SerializeData();
-                        if (obj != null && obj.Count > 0)
-                            hash[sDataCollectorType] = MiniJSON.JsonEncode(obj);
+                        Hashtable hashData = m_listDataCollectors[i].SerializeData();
+                        if (hashData != null && hashData.Count > 0)
+                            hash[sDataCollectorType] = MiniJSON.JsonEncode(hashData);
                     }
                 }
                 if (hash.Count > 0)
@@ -170,7 +170,7 @@ namespace Solmevio.DataCollection
                 m_iSendTimeInterval = WebServiceHandler.GetInstance().m_ServerDefs.GetReportTimeInterval(300);
                 string[] enabledCollectors = WebServiceHandler.GetInstance().m_ServerDefs.GetDataCollectorsEnabled();
 
-                List<RenrenorDataCollectType> list = new List<RenrenorDataCollectType>();
+                List<RenrenorDataCollectType> lEnabledTypes = new List<RenrenorDataCollectType>();
                 if (enabledCollectors != null)
                 {
                     for (int i = 0; i < enabledCollectors.Length; i++)
@@ -180,7 +180,7 @@ namespace Solmevio.DataCollection
                         if (Enum.IsDefined(typeof(RenrenorDataCollectType), enabledCollectors[i]))
                         {
                             RenrenorDataCollectType type = (RenrenorDataCollectType)Enum.Parse(typeof(RenrenorDataCollectType), enabledCollectors[i]);
-                            list.Add(type);
+                            lEnabledTypes.Add(type);
                         }
                     }
                 }
@@ -190,7 +190,7 @@ namespace Solmevio.DataCollection
                 for (int i = 0; i < m_listDataCollectors.Length; i++)
                 {
                     IDataCollector collector = m_listDataCollectors[i];
-                    bool bEnabled = list.Contains((RenrenorDataCollectType)collector.GetDataCollectorType());
+                    bool bEnabled = lEnabledTypes.Contains((RenrenorDataCollectType)collector.GetDataCollectorType());
                     collector.SetEnabled(bEnabled);
                 }
 

@@ -157,15 +157,15 @@ namespace Solmevio.DataCollection
             if (null != m_queueSamples && m_queueSamples.Count > 0)
             {
                 Hashtable htable = new Hashtable();
-                List<string> list = new List<string>();
+                List<string> lSamples = new List<string>();
 
-                foreach (var item in m_queueSamples)
+                foreach (var fSample in m_queueSamples)
                 {
                     // Samples are rounded to whole milliseconds.
-                    list.Add(item.ToString("n0"));
+                    lSamples.Add(fSample.ToString("n0"));
                 }
 
-                htable["samples"] = MiniJSON.JsonEncode(list.ToArray());
+                htable["samples"] = MiniJSON.JsonEncode(lSamples.ToArray());
                 htable["average_latency"] = (m_queueSamples.Sum() / m_queueSamples.Count).ToString("0.00");
 
                 // Scaled by 1000 so request times are in milliseconds, like the pings.
