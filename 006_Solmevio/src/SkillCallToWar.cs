@@ -152,14 +152,14 @@ public class SkillCallToWar : ConsumableSkill
 
     private ParticlePoolObject SpawnTargetFX(BaseUnity unit)
     {
-        ParticlePoolObject so = m_CureFXPool.Spawn<ParticlePoolObject>(Vector3.zero, Quaternion.identity, unit.gameObject.transform);
-        so.SetLifeTime(m_fSkillDuration);
+        ParticlePoolObject pFX = m_CureFXPool.Spawn<ParticlePoolObject>(Vector3.zero, Quaternion.identity, unit.gameObject.transform);
+        pFX.SetLifeTime(m_fSkillDuration);
         // The particle is scaled by the skill range.
-        so.SetSize(m_fSkillRange);
-        so.GetTransform().parent = unit.GetTransform();
-        so.GetTransform().position = unit.GetTransform().position + m_VertOffset;
+        pFX.SetSize(m_fSkillRange);
+        pFX.GetTransform().parent = unit.GetTransform();
+        pFX.GetTransform().position = unit.GetTransform().position + m_VertOffset;
 
-        return so;
+        return pFX;
     }
 
     private ParticlePoolObject SpawnSoundWaveFX()

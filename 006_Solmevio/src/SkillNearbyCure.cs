@@ -95,18 +95,18 @@ public class SkillNearbyCure : BaseSkill {
 	}
 
 	private void HealAlliesInRange() {
-		IList<BaseUnity> munits;
+		IList<BaseUnity> lUnits;
 		if(IamDefender()) {
-			munits = GameWorld.GetUnitsManager().GetDefensors();
+			lUnits = GameWorld.GetUnitsManager().GetDefensors();
 		} else {
-			munits = GameWorld.GetUnitsManager().GetEnemies();
+			lUnits = GameWorld.GetUnitsManager().GetEnemies();
 		}
 		float fH = this.m_fHealPercentage;
 		// Compared against the squared ground distance from SqrDistance, which avoids a square
 		// root per unit.
 		float fMaxDist = this.m_fSkillRange * this.m_fSkillRange;
-		for(int i = 0, icount = munits.Count; i < icount; i++) {
-			BaseUnity pCurrentUnit = munits[i];
+		for(int i = 0, icount = lUnits.Count; i < icount; i++) {
+			BaseUnity pCurrentUnit = lUnits[i];
 			if(pCurrentUnit.IsSameTeam(this.GetOwner().GetUnityTeam()) && SqrDistance(this.GetOwner(), pCurrentUnit) < fMaxDist) {
 				ApplyHeal(pCurrentUnit, fH);
 			}
