@@ -199,9 +199,9 @@ public class FriendsManager
             // and entries without an id are stored under -1.
             m_vFriendsList.Clear();
 
-            foreach (Object obj in arr)
+            foreach (Object pEntry in arr)
             {
-                Hashtable friendHashTable = obj as Hashtable;
+                Hashtable friendHashTable = pEntry as Hashtable;
 
                 if (friendHashTable != null)
                 {

@@ -284,10 +284,10 @@ public class GameDataDownloader
 		if (m_vAvailableFiles == null)
 		{
 			FILES[] files = (FILES[])Enum.GetValues(typeof(FILES));
-			List<FILES> list = new List<FILES>();
-			list.AddRange(files);
-			list.Remove(FILES.None);
-			m_vAvailableFiles = list.ToArray();
+			List<FILES> vFiles = new List<FILES>();
+			vFiles.AddRange(files);
+			vFiles.Remove(FILES.None);
+			m_vAvailableFiles = vFiles.ToArray();
 		}
 
 		return m_vAvailableFiles;

@@ -3,11 +3,11 @@ using UnityEngine;
 public class GameDebugUI : MonoBehaviour
 {
     Rect[,] Rects;
-    int BUTTON_WIDTH    = (int)150;
-    int BUTTON_HEIGHT   = (int)50 ;
+    int BUTTON_WIDTH    = 150;
+    int BUTTON_HEIGHT   = 50 ;
     
-    public int  WIDTH_MAX     =  (int)8;
-    public int  HEIGHT_MAX    =  (int)10;
+    public int  WIDTH_MAX     =  8;
+    public int  HEIGHT_MAX    =  10;
     
     bool m_bShowUI = false;
 

@@ -258,8 +258,8 @@ public class GameModeChanger : MonoBehaviour
             return true;
 		}
 
-		SceneChangingPopup popup1 = UIPopupManager.OpenPopup<SceneChangingPopup>();
-		popup1.AddDelegateOnOpen(callback);
+		SceneChangingPopup pNewPopup = UIPopupManager.OpenPopup<SceneChangingPopup>();
+		pNewPopup.AddDelegateOnOpen(callback);
 
 		return false;
 	}

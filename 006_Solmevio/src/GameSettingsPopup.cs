@@ -136,7 +136,7 @@ public class GameSettingsPopup : DorvenexPopupBase
         }
     }
 
-    void FacebookManager_loginFailedEvent(P31Error obj)
+    void FacebookManager_loginFailedEvent(P31Error pError)
     {
         m_bRequestedLogin = false;
     }
@@ -654,13 +654,13 @@ public class GameSettingsPopup : DorvenexPopupBase
         }
     }
 
-    protected void OnChangeAudioSlider(IUIObject obj)
+    protected void OnChangeAudioSlider(IUIObject pControl)
     {
-        if (obj is UISlider && ((IEZDragDrop)obj).Data is CONTROL_TYPE)
+        if (pControl is UISlider && ((IEZDragDrop)pControl).Data is CONTROL_TYPE)
         {
-            CONTROL_TYPE type = (CONTROL_TYPE)((IEZDragDrop)obj).Data;
+            CONTROL_TYPE type = (CONTROL_TYPE)((IEZDragDrop)pControl).Data;
 
-            float newValue = ((UISlider)obj).Value;
+            float newValue = ((UISlider)pControl).Value;
 
             if (type == CONTROL_TYPE.Sfx)
             {

@@ -37,34 +37,34 @@ public class GameWebServiceSetup : MonoBehaviour
 	}
 		
 	/// <summary>
-	/// obj is the route; actions marked invisible never block input with the loading screen.
+	/// pRoute is the route; actions marked invisible never block input with the loading screen.
 	/// </summary>
-	private void ShowLoading( object obj )
+	private void ShowLoading( object pRoute )
 	{
-		if( !WebServiceScript.GetInstance().IsActionInvisible( obj.ToString() ) )
+		if( !WebServiceScript.GetInstance().IsActionInvisible( pRoute.ToString() ) )
 		{
 			LoadingScreen.ShowLoading( Lokaki.GetText( 133 ), LoadingScreen.INPUT_MODE.BlockAll );
 		}
 	}
 	
-	private void CloseLoading( object obj )
+	private void CloseLoading( object pRoute )
 	{
-		if( !WebServiceScript.GetInstance().IsActionInvisible( obj.ToString() ) )
+		if( !WebServiceScript.GetInstance().IsActionInvisible( pRoute.ToString() ) )
 		{
 			LoadingScreen.CloseLoading();
 		}
 	}
 	
-	private void ShowRetry( object obj )
+	private void ShowRetry( object pRequest )
 	{
 		WebServiceHandler.CallConnectionLostPopup(
 			Lokaki.GetText( 13 ),
 			Lokaki.GetText( 131 ),
 			Lokaki.GetText( 382 ),
-			() => { OnConfirmRetry( obj ); } );
+			() => { OnConfirmRetry( pRequest ); } );
 	}
 	
-	private void ShowReload( object obj )
+	private void ShowReload( object pRequest )
 	{
 		WebServiceHandler.CallConnectionLostPopup(
 			Lokaki.GetText( 13 ),
@@ -74,11 +74,11 @@ public class GameWebServiceSetup : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Resends the same request object; obj must be an HTTPRequest, otherwise the cast throws.
+	/// Resends the same request object; pRequest must be an HTTPRequest, otherwise the cast throws.
 	/// </summary>
-	public void OnConfirmRetry( object obj )
+	public void OnConfirmRetry( object pRequest )
 	{
-		( (HTTPRequest)obj ).Send();
+		( (HTTPRequest)pRequest ).Send();
 	}
 	
 	public void OnConfirmReload()

@@ -113,9 +113,9 @@ public class GenericFloatingPopup : SingletonComponent<GenericFloatingPopup>
     {
         // Every pooled button is hidden first, so a shorter list does not leave buttons from the
         // last show visible.
-        foreach (GameObject obj in m_UIBtnPool)
+        foreach (GameObject pButton in m_UIBtnPool)
         {
-            obj.SetActive(false);
+            pButton.SetActive(false);
         }
 
         m_UIBtnCurrentObjList.Clear();

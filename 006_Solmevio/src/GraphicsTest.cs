@@ -26,11 +26,11 @@ public class GraphicsTest : MonoBehaviour {
 		// kept as given.
 		GameObject[] toChanges = (GameObject[]) FindObjectsOfType (typeof(GameObject));	
 		List<GameObject> lst = new List<GameObject> ();
-		foreach (GameObject obj in toChanges)
+		foreach (GameObject pObject in toChanges)
 		{
-			if (obj.tag == "Bullet")
+			if (pObject.tag == "Bullet")
 			{
-				lst.Add(obj);
+				lst.Add(pObject);
 			}
 		}
 		ChangeList = lst.ToArray ();
@@ -314,9 +314,9 @@ public class GraphicsTest : MonoBehaviour {
 
 	void ToggleEnable (string[] sName)
 	{
-		foreach (string bla in sName) 
+		foreach (string sEntry in sName) 
 		{
-			ToggleEnable(bla);
+			ToggleEnable(sEntry);
 		}
 	}
 

@@ -143,22 +143,22 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 	protected override void AfterWake()
 	{
 		base.AfterWake();
-		if (!(m_buttonSecondarySkill != null) || !HasSecondarySkill())
+		if (m_buttonSecondarySkill == null || !HasSecondarySkill())
 		{
 			return;
 		}
 		m_buttonSecondarySkill.gameObject.SetActive(true);
 		float duration = 0.5f;
-		Vector3 localPosition = m_buttonSecondarySkill.GetTransform().localPosition;
-		Vector3 localPosition2 = localPosition;
+		Vector3 vStartPos = m_buttonSecondarySkill.GetTransform().localPosition;
+		Vector3 vRestPos = vStartPos;
 		// The button starts one collider width to the right of its resting position and slides
 		// back into place. Without a collider it does not move.
 		if (m_buttonSecondarySkill.gameObject.collider != null)
 		{
 			Bounds bounds = m_buttonSecondarySkill.gameObject.collider.bounds;
-			localPosition.x += bounds.size.x;
+			vStartPos.x += bounds.size.x;
 		}
-		AnimatePosition.Do(m_buttonSecondarySkill.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition2, EZAnimation.quadraticOut, duration, 0f, null, null);
+		AnimatePosition.Do(m_buttonSecondarySkill.gameObject, EZAnimation.ANIM_MODE.FromTo, vStartPos, vRestPos, EZAnimation.quadraticOut, duration, 0f, null, null);
 	}
 
 	protected override void OnDestroy()
@@ -221,8 +221,7 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 			SetUpgrading(true);
 			SetSkillPropertiesBonus(m_iLevel, m_iStartLevel, eSkillType);
 			// The cost always comes from the levels given to Open, whichever variant is on screen.
-			int newValue = CalcCost(m_iStartLevel, m_iLevel);
-			SetUpgradeCost(newValue);
+			SetUpgradeCost(CalcCost(m_iStartLevel, m_iLevel));
 		}
 		else
 		{
@@ -233,11 +232,11 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 
 	protected override void DoShowAnimation()
 	{
-		Vector3 localPosition = base.transform.localPosition;
+		Vector3 vRestPos = base.transform.localPosition;
 		// The scale is set to almost zero before the tween starts, so nothing appears at full size
 		// for a frame. The popup also drops 10 units into place.
 		base.transform.localScale = CommonDefs.Vector3AlmostZero;
-		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition + new Vector3(0f, 10f), localPosition, EZAnimation.backOut, GetShowAnimDur(), 0f, null, OnShow);
+		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, vRestPos + new Vector3(0f, 10f), vRestPos, EZAnimation.backOut, GetShowAnimDur(), 0f, null, OnShow);
 		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, CommonDefs.Vector3AlmostZero, Vector3.one, EZAnimation.linear, 0f, GetDefaultAnimDelay(), null, null);
 	}
 
@@ -249,8 +248,8 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 
 	private void _DoHideAnimation()
 	{
-		Vector3 localPosition = base.transform.localPosition;
-		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition + new Vector3(0f, 10f), EZAnimation.backIn, GetHideAnimDur(), 0f, null, OnHide);
+		Vector3 vRestPos = base.transform.localPosition;
+		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, vRestPos, vRestPos + new Vector3(0f, 10f), EZAnimation.backIn, GetHideAnimDur(), 0f, null, OnHide);
 		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.one, CommonDefs.Vector3AlmostZero, EZAnimation.linear, 0f, GetDefaultAnimDelay(), null, null);
 	}
 
@@ -336,16 +335,16 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 	private void SetUpgradeCost(int iCostValue)
 	{
 		HeroInfo heroInfo = Player.GetInstance().GetHeroInfo();
-		int num = 0;
+		int iRemainingPoints = 0;
 		if (heroInfo != null)
 		{
-			num = heroInfo.GetRemainingSkillPoints();
+			iRemainingPoints = heroInfo.GetRemainingSkillPoints();
 		}
 		if (m_btnUpgrade != null)
 		{
 			// Example: with 3 points remaining, a cost of 3 leaves the button enabled and a cost
 			// of 4 disables it. With no hero info the remaining points count as 0.
-			if (num >= iCostValue)
+			if (iRemainingPoints >= iCostValue)
 			{
 				m_btnUpgrade.SetControlState(UIButton.CONTROL_STATE.NORMAL);
 			}
@@ -360,7 +359,7 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 		}
 		if (m_labelTotalSkillPoints != null)
 		{
-			m_labelTotalSkillPoints.Text = Lokaki.GetText(1530).Replace("<SkillPoints>", Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormat(num) + "[#]");
+			m_labelTotalSkillPoints.Text = Lokaki.GetText(1530).Replace("<SkillPoints>", Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormat(iRemainingPoints) + "[#]");
 		}
 	}
 
@@ -372,24 +371,24 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 		string[] skillProperties = DorvenexUtility.GetSkillProperties(eType);
 		StringBuilder stringBuilder = new StringBuilder(string.Empty);
 		UnitData? skillData = GameDataReader.GetSkillData(eType, m_iLevel);
-		string[] array = new string[MAX_ATTRIBUTES];
+		string[] vValueTexts = new string[MAX_ATTRIBUTES];
 		if (skillData.HasValue)
 		{
-			array[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown()) + "[#]";
-			array[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack()) + "[#]";
-			array[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration()) + "[#]";
+			vValueTexts[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown()) + "[#]";
+			vValueTexts[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack()) + "[#]";
+			vValueTexts[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration()) + "[#]";
 			// Range is shown divided by 5. For example, 50 displays as 10. This must match the
 			// bonus view and AppendToAttributes.
-			array[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f) + "[#]";
-			array[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01()) + "[#]";
-			array[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02()) + "[#]";
-			array[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03()) + "[#]";
-			array[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04()) + "[#]";
-			array[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05()) + "[#]";
-			array[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed()) + "[#]";
-			array[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed()) + "[#]";
+			vValueTexts[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f) + "[#]";
+			vValueTexts[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01()) + "[#]";
+			vValueTexts[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02()) + "[#]";
+			vValueTexts[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03()) + "[#]";
+			vValueTexts[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04()) + "[#]";
+			vValueTexts[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05()) + "[#]";
+			vValueTexts[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed()) + "[#]";
+			vValueTexts[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed()) + "[#]";
 			// Armor is rounded to a whole number before it is formatted.
-			array[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor())) + "[#]";
+			vValueTexts[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor())) + "[#]";
 		}
 		for (int i = 0; i < skillProperties.Length; i++)
 		{
@@ -399,7 +398,7 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 				{
 					stringBuilder.Append('\n');
 				}
-				stringBuilder.Append(skillProperties[i].Replace("<Value>", array[i]));
+				stringBuilder.Append(skillProperties[i].Replace("<Value>", vValueTexts[i]));
 			}
 		}
 		m_lblSkillProperties.Text = stringBuilder.ToString();
@@ -420,125 +419,125 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 	{
 		string[] skillProperties = DorvenexUtility.GetSkillProperties(eSkillType);
 		StringBuilder stringBuilder = new StringBuilder(string.Empty);
-		StringBuilder stringBuilder2 = new StringBuilder(string.Empty);
+		StringBuilder upgradeInfoBuilder = new StringBuilder(string.Empty);
 		// Negative start levels are clamped to 0 before the data lookup.
 		iStartLevel = Mathf.Max(0, iStartLevel);
-		UnitData? skillData = GameDataReader.GetSkillData(eSkillType, iStartLevel);
-		UnitData? skillData2 = GameDataReader.GetSkillData(eSkillType, iLevel);
-		float[] array = new float[MAX_ATTRIBUTES];
-		float[] array2 = new float[MAX_ATTRIBUTES];
-		string[] array3 = new string[MAX_ATTRIBUTES];
+		UnitData? startSkillData = GameDataReader.GetSkillData(eSkillType, iStartLevel);
+		UnitData? targetSkillData = GameDataReader.GetSkillData(eSkillType, iLevel);
+		float[] vTargetValues = new float[MAX_ATTRIBUTES];
+		float[] vChanges = new float[MAX_ATTRIBUTES];
+		string[] vValueTexts = new string[MAX_ATTRIBUTES];
 		// When the target level is above 0, the current stats are shown with the orange change
 		// appended. Example: attack 10 rising to 14 shows "10" followed by "+4".
 		if (m_iLevel > 0)
 		{
-			if (skillData.HasValue)
+			if (startSkillData.HasValue)
 			{
-				array3[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown());
-				array3[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack());
-				array3[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration());
-				array3[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f);
-				array3[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01());
-				array3[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02());
-				array3[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03());
-				array3[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04());
-				array3[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05());
-				array3[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed());
-				array3[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed());
-				array3[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor()));
+				vValueTexts[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetCooldown());
+				vValueTexts[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttack());
+				vValueTexts[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetDuration());
+				vValueTexts[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetRange() / 5f);
+				vValueTexts[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus01());
+				vValueTexts[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus02());
+				vValueTexts[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus03());
+				vValueTexts[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus04());
+				vValueTexts[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus05());
+				vValueTexts[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttackSpeed());
+				vValueTexts[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetSpeed());
+				vValueTexts[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(startSkillData.Value.GetArmor()));
 			}
-			if (skillData.HasValue && skillData2.HasValue)
+			if (startSkillData.HasValue && targetSkillData.HasValue)
 			{
-				array2[0] = skillData2.Value.GetCooldown() - skillData.Value.GetCooldown();
-				array2[1] = skillData2.Value.GetAttack() - skillData.Value.GetAttack();
-				array2[2] = skillData2.Value.GetDuration() - skillData.Value.GetDuration();
-				array2[3] = skillData2.Value.GetRange() / 5f - skillData.Value.GetRange() / 5f;
-				array2[4] = skillData2.Value.GetAttributeBonus01() - skillData.Value.GetAttributeBonus01();
-				array2[5] = skillData2.Value.GetAttributeBonus02() - skillData.Value.GetAttributeBonus02();
-				array2[6] = skillData2.Value.GetAttributeBonus03() - skillData.Value.GetAttributeBonus03();
-				array2[7] = skillData2.Value.GetAttributeBonus04() - skillData.Value.GetAttributeBonus04();
-				array2[8] = skillData2.Value.GetAttributeBonus05() - skillData.Value.GetAttributeBonus05();
-				array2[9] = skillData2.Value.GetAttackSpeed() - skillData.Value.GetAttackSpeed();
-				array2[10] = skillData2.Value.GetSpeed() - skillData.Value.GetSpeed();
+				vChanges[0] = targetSkillData.Value.GetCooldown() - startSkillData.Value.GetCooldown();
+				vChanges[1] = targetSkillData.Value.GetAttack() - startSkillData.Value.GetAttack();
+				vChanges[2] = targetSkillData.Value.GetDuration() - startSkillData.Value.GetDuration();
+				vChanges[3] = targetSkillData.Value.GetRange() / 5f - startSkillData.Value.GetRange() / 5f;
+				vChanges[4] = targetSkillData.Value.GetAttributeBonus01() - startSkillData.Value.GetAttributeBonus01();
+				vChanges[5] = targetSkillData.Value.GetAttributeBonus02() - startSkillData.Value.GetAttributeBonus02();
+				vChanges[6] = targetSkillData.Value.GetAttributeBonus03() - startSkillData.Value.GetAttributeBonus03();
+				vChanges[7] = targetSkillData.Value.GetAttributeBonus04() - startSkillData.Value.GetAttributeBonus04();
+				vChanges[8] = targetSkillData.Value.GetAttributeBonus05() - startSkillData.Value.GetAttributeBonus05();
+				vChanges[9] = targetSkillData.Value.GetAttackSpeed() - startSkillData.Value.GetAttackSpeed();
+				vChanges[10] = targetSkillData.Value.GetSpeed() - startSkillData.Value.GetSpeed();
 				// Both armor values are rounded before subtracting, so 9.6 to 10.4 gives a change
 				// of 0 and is not shown.
-				array2[11] = Mathf.RoundToInt(skillData2.Value.GetArmor()) - Mathf.RoundToInt(skillData.Value.GetArmor());
-				array[0] = skillData2.Value.GetCooldown();
-				array[1] = skillData2.Value.GetAttack();
-				array[2] = skillData2.Value.GetDuration();
-				array[3] = skillData2.Value.GetRange() / 5f;
-				array[4] = skillData2.Value.GetAttributeBonus01();
-				array[5] = skillData2.Value.GetAttributeBonus02();
-				array[6] = skillData2.Value.GetAttributeBonus03();
-				array[7] = skillData2.Value.GetAttributeBonus04();
-				array[8] = skillData2.Value.GetAttributeBonus05();
-				array[9] = skillData2.Value.GetAttackSpeed();
-				array[10] = skillData2.Value.GetSpeed();
-				array[11] = Mathf.RoundToInt(skillData2.Value.GetArmor());
+				vChanges[11] = Mathf.RoundToInt(targetSkillData.Value.GetArmor()) - Mathf.RoundToInt(startSkillData.Value.GetArmor());
+				vTargetValues[0] = targetSkillData.Value.GetCooldown();
+				vTargetValues[1] = targetSkillData.Value.GetAttack();
+				vTargetValues[2] = targetSkillData.Value.GetDuration();
+				vTargetValues[3] = targetSkillData.Value.GetRange() / 5f;
+				vTargetValues[4] = targetSkillData.Value.GetAttributeBonus01();
+				vTargetValues[5] = targetSkillData.Value.GetAttributeBonus02();
+				vTargetValues[6] = targetSkillData.Value.GetAttributeBonus03();
+				vTargetValues[7] = targetSkillData.Value.GetAttributeBonus04();
+				vTargetValues[8] = targetSkillData.Value.GetAttributeBonus05();
+				vTargetValues[9] = targetSkillData.Value.GetAttackSpeed();
+				vTargetValues[10] = targetSkillData.Value.GetSpeed();
+				vTargetValues[11] = Mathf.RoundToInt(targetSkillData.Value.GetArmor());
 			}
-			for (int i = 0; i < array3.Length; i++)
+			for (int i = 0; i < vValueTexts.Length; i++)
 			{
 				// Changes smaller than 0.001 either way count as unchanged and get no suffix.
-				if (skillProperties[i] != string.Empty && !IsApproximatelyZero(array2[i]))
+				if (skillProperties[i] != string.Empty && !IsApproximatelyZero(vChanges[i]))
 				{
-					array3[i] += "[#FF771F] " + UtilityScript.ThousandFormatFloat(array2[i], true);
+					vValueTexts[i] += "[#FF771F] " + UtilityScript.ThousandFormatFloat(vChanges[i], true);
 				}
 			}
 		}
-		else if (skillData2.HasValue)
+		else if (targetSkillData.HasValue)
 		{
-			array3[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetCooldown());
-			array3[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttack());
-			array3[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetDuration());
-			array3[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetRange() / 5f);
-			array3[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus01());
-			array3[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus02());
-			array3[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus03());
-			array3[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus04());
-			array3[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttributeBonus05());
-			array3[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetAttackSpeed());
-			array3[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData2.Value.GetSpeed());
-			array3[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData2.Value.GetArmor()));
-			// The -1 fill makes array2 non-positive, so the level-0 branch below adds no gain
+			vValueTexts[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetCooldown());
+			vValueTexts[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttack());
+			vValueTexts[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetDuration());
+			vValueTexts[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetRange() / 5f);
+			vValueTexts[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttributeBonus01());
+			vValueTexts[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttributeBonus02());
+			vValueTexts[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttributeBonus03());
+			vValueTexts[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttributeBonus04());
+			vValueTexts[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttributeBonus05());
+			vValueTexts[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetAttackSpeed());
+			vValueTexts[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(targetSkillData.Value.GetSpeed());
+			vValueTexts[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(targetSkillData.Value.GetArmor()));
+			// The -1 fill makes vChanges non-positive, so the level-0 branch below adds no gain
 			// lines.
-			for (int j = 0; j < array2.Length; j++)
+			for (int j = 0; j < vChanges.Length; j++)
 			{
-				array2[j] = -1f;
-				array[j] = -1f;
+				vChanges[j] = -1f;
+				vTargetValues[j] = -1f;
 			}
 		}
-		else if (skillData.HasValue)
+		else if (startSkillData.HasValue)
 		{
-			array3[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetCooldown());
-			array3[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttack());
-			array3[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetDuration());
-			array3[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetRange() / 5f);
-			array3[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus01());
-			array3[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus02());
-			array3[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus03());
-			array3[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus04());
-			array3[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttributeBonus05());
-			array3[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetAttackSpeed());
-			array3[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(skillData.Value.GetSpeed());
-			array3[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(skillData.Value.GetArmor()));
-			for (int k = 0; k < array2.Length; k++)
+			vValueTexts[0] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetCooldown());
+			vValueTexts[1] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttack());
+			vValueTexts[2] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetDuration());
+			vValueTexts[3] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetRange() / 5f);
+			vValueTexts[4] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus01());
+			vValueTexts[5] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus02());
+			vValueTexts[6] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus03());
+			vValueTexts[7] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus04());
+			vValueTexts[8] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttributeBonus05());
+			vValueTexts[9] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetAttackSpeed());
+			vValueTexts[10] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(startSkillData.Value.GetSpeed());
+			vValueTexts[11] = Defs.GUI_LIGHT_YELLOW_COLOR + UtilityScript.ThousandFormatFloat(Mathf.RoundToInt(startSkillData.Value.GetArmor()));
+			for (int k = 0; k < vChanges.Length; k++)
 			{
-				array2[k] = -1f;
-				array[k] = -1f;
+				vChanges[k] = -1f;
+				vTargetValues[k] = -1f;
 			}
 		}
 		else
 		{
-			for (int l = 0; l < array2.Length; l++)
+			for (int l = 0; l < vChanges.Length; l++)
 			{
-				array3[l] = string.Empty;
-				array2[l] = -1f;
-				array[l] = -1f;
+				vValueTexts[l] = string.Empty;
+				vChanges[l] = -1f;
+				vTargetValues[l] = -1f;
 			}
 		}
 		for (int m = 0; m < skillProperties.Length; m++)
 		{
-			if (!(skillProperties[m] != string.Empty))
+			if (skillProperties[m] == string.Empty)
 			{
 				continue;
 			}
@@ -546,42 +545,42 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 			{
 				stringBuilder.Append('\n');
 			}
-			stringBuilder.Append("[#FFFFFF]").Append(skillProperties[m].Replace("<Value>", array3[m]));
-			string text = string.Empty;
+			stringBuilder.Append("[#FFFFFF]").Append(skillProperties[m].Replace("<Value>", vValueTexts[m]));
+			string sUpgradeLine = string.Empty;
 			if (m_iLevel > 0)
 			{
-				if (!IsApproximatelyZero(array2[m]))
+				if (!IsApproximatelyZero(vChanges[m]))
 				{
 					// The upgrade info line shows the target value, not the change. Any change
 					// that is not near zero is listed, including drops.
-					text = "[#FF771F]" + skillProperties[m].Replace("<Value>", UtilityScript.ThousandFormatFloat(array[m]) + string.Empty) + "[#FFFFFF]";
+					sUpgradeLine = "[#FF771F]" + skillProperties[m].Replace("<Value>", UtilityScript.ThousandFormatFloat(vTargetValues[m]) + string.Empty) + "[#FFFFFF]";
 				}
 			}
-			else if (array2[m] > 0f)
+			else if (vChanges[m] > 0f)
 			{
-				text = "[#FF771F]" + skillProperties[m].Replace("<Value>", UtilityScript.ThousandFormatFloat(array[m]) + string.Empty) + "[#FFFFFF]";
+				sUpgradeLine = "[#FF771F]" + skillProperties[m].Replace("<Value>", UtilityScript.ThousandFormatFloat(vTargetValues[m]) + string.Empty) + "[#FFFFFF]";
 			}
-			if (text != string.Empty)
+			if (sUpgradeLine != string.Empty)
 			{
-				if (stringBuilder2.Length > 0)
+				if (upgradeInfoBuilder.Length > 0)
 				{
-					stringBuilder2.Append('\n');
+					upgradeInfoBuilder.Append('\n');
 				}
-				stringBuilder2.Append(text);
+				upgradeInfoBuilder.Append(sUpgradeLine);
 			}
 		}
 		m_lblSkillProperties.Text = stringBuilder.ToString();
-		m_lblUpgradeInfo.Text = stringBuilder2.ToString();
+		m_lblUpgradeInfo.Text = upgradeInfoBuilder.ToString();
 		if (m_pUpgradeIcon != null)
 		{
 			m_pUpgradeIcon.Despawn();
 			m_pUpgradeIcon = null;
 		}
-		if (skillData2.HasValue)
+		if (targetSkillData.HasValue)
 		{
 			// The upgrade data names which icon to show. UPGRADE_SKILL_ICON means the skill's own
 			// icon is used.
-			SkillType skillType = DorvenexUtility.UpgradeStringToEnum(skillData2.Value.GetUpgradeType());
+			SkillType skillType = DorvenexUtility.UpgradeStringToEnum(targetSkillData.Value.GetUpgradeType());
 			if (skillType == SkillType.UPGRADE_SKILL_ICON)
 			{
 				skillType = eSkillType;
@@ -637,9 +636,9 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 			m_pUpgradeInfoObjs.SetActive(true);
 			if (m_btnUpgrade != null)
 			{
-				Vector3 localPosition = BACK_BUTTON_INIT_POS;
-				localPosition.x = m_btnUpgrade.transform.localPosition.x;
-				m_btnBack.transform.localPosition = localPosition;
+				Vector3 vBackPos = BACK_BUTTON_INIT_POS;
+				vBackPos.x = m_btnUpgrade.transform.localPosition.x;
+				m_btnBack.transform.localPosition = vBackPos;
 			}
 			m_btnUpgrade.gameObject.SetActive(true);
 			m_btnBack.gameObject.SetActive(true);
@@ -650,8 +649,7 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 	{
 		// There is a minimum of one point. Example: start 2 and final 5 cost 3, while final less
 		// than or equal to start costs 1.
-		int val = iFinalLevel - iStartLevel;
-		return Mathf.Max(1, val);
+		return Mathf.Max(1, iFinalLevel - iStartLevel);
 	}
 
 	protected bool IsApproximatelyZero(float fValue)
@@ -684,15 +682,13 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 		if (m_vSkillTypes != null && iIndex >= 0 && iIndex < m_vSkillTypes.Length)
 		{
 			m_iSkillIndex = iIndex;
-			SkillType skill = m_vSkillTypes[iIndex];
-			SetVisibleSkillData(skill);
+			SetVisibleSkillData(m_vSkillTypes[iIndex]);
 			if (HasSecondarySkill())
 			{
 				// The secondary button always shows the variant that the next click would switch
 				// to.
-				int iIndex2 = (iIndex + 1) % m_vSkillTypes.Length;
-				SkillType eSkillType = m_vSkillTypes[iIndex2];
-				SetSecondarySkill(eSkillType);
+				int iNextIndex = (iIndex + 1) % m_vSkillTypes.Length;
+				SetSecondarySkill(m_vSkillTypes[iNextIndex]);
 			}
 		}
 	}
@@ -706,17 +702,17 @@ public class HeroesHallSkillPopup : DorvenexPopupBase
 		}
 		if (eSkillType != SkillType.NOT_DEFINED)
 		{
-			Transform transform = null;
+			Transform pButtonTransform = null;
 			if (m_buttonSecondarySkill != null)
 			{
-				transform = m_buttonSecondarySkill.GetTransform();
+				pButtonTransform = m_buttonSecondarySkill.GetTransform();
 			}
-			if (transform != null)
+			if (pButtonTransform != null)
 			{
 				SkillIcon skillIcon = SkillIconFactory.GetInstance().SpawnSkillIcon(eSkillType, 0, 0);
 				if (skillIcon != null)
 				{
-					skillIcon.GetTransform().parent = transform;
+					skillIcon.GetTransform().parent = pButtonTransform;
 					// z of -1 places the icon in front of the button face.
 					skillIcon.GetTransform().localPosition = new Vector3(0f, 0f, -1f);
 					skillIcon.GetTransform().localScale = Vector3.one;

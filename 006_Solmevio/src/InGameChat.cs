@@ -424,10 +424,10 @@ public class InGameChat : MonoBehaviour
 			{
 				m_fLastPingTime = Time.time;
 
-				ISFSObject obj = new SFSObject();
-				obj.PutUtfString( "kind", "ping" );
+				ISFSObject pParams = new SFSObject();
+				pParams.PutUtfString( "kind", "ping" );
 
-				IRequest request = new ExtensionRequest( "ping" , obj );
+				IRequest request = new ExtensionRequest( "ping" , pParams );
 				m_pSmartFox.Send( request );
 			}
 		}

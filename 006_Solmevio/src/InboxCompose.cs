@@ -460,9 +460,9 @@ public class InboxCompose : InboxContentBase
     /// <summary>
     /// Send is enabled exactly when the body text is non-empty.
     /// </summary>
-    protected void OnInputTextMessage(IUIObject obj)
+    protected void OnInputTextMessage(IUIObject pControl)
     {
-        if (obj is UITextField)
+        if (pControl is UITextField)
         {
             if (m_textfieldBodyMessage.Text != string.Empty)
             {
@@ -509,7 +509,7 @@ public class InboxCompose : InboxContentBase
 
         if (bFullScreen)
         {
-            Vector3 v = (float)9999 * Vector3.one;
+            Vector3 v = 9999f * Vector3.one;
             v.z = m_vDropSubjectsColliderSize[iGambIndex].Value.z;
             g.size =  v;
         }

@@ -273,8 +273,8 @@ public class InboxSearch : InboxContentBase
 			return;
 		}
 
-		JsonObjectHelper obj = new JsonObjectHelper( result );
-		ArrayList dataList = obj.ToArray();
+		JsonObjectHelper pJson = new JsonObjectHelper( result );
+		ArrayList dataList = pJson.ToArray();
 
 		// The results are added to whatever the list already holds; callers clear it before each
 		// search.

@@ -129,9 +129,9 @@ public class InfoAnimation {
 		if(pText == null || !pText.gameObject.active){
 			return;
 		}
-		Color color =  cStartColor;
-		color.a = 0f;
-		FadeText.Do(pText, EZAnimation.ANIM_MODE.FromTo, cStartColor , color, new EZAnimation.Interpolator( EZAnimation.linear ), 0.5f, fDelay, null);
+		Color cEndColor =  cStartColor;
+		cEndColor.a = 0f;
+		FadeText.Do(pText, EZAnimation.ANIM_MODE.FromTo, cStartColor , cEndColor, new EZAnimation.Interpolator( EZAnimation.linear ), 0.5f, fDelay, null);
 		// The extra 0.1 s over the 0.5 s fade lets the fade finish before the object returns to
 		// the pool.
 		m_TextsPool.Despawn(pText.gameObject, fDelay + 0.6f);

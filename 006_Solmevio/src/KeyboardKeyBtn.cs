@@ -111,8 +111,8 @@ public class KeyboardKeyBtn : MonoBehaviour
             // leave the key scaled up.
             gameObject.transform.localScale = m_Scale;
 
-            Vector3 vector = new Vector3( m_UIAnimPunch, m_UIAnimPunch,  m_UIAnimPunch) ;
-            m_pPunch = PunchScale.Do(gameObject, vector, fPunchTime, 0);
+            Vector3 vPunchScale = new Vector3( m_UIAnimPunch, m_UIAnimPunch,  m_UIAnimPunch) ;
+            m_pPunch = PunchScale.Do(gameObject, vPunchScale, fPunchTime, 0);
             m_fLastPunch = Time.time;
         }
     }

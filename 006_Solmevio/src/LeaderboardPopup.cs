@@ -223,7 +223,7 @@ public class LeaderboardPopup : BeltaroFullPopup
 			{
 				VelsaniaAudioList.GetInstance().Play("Click_Positive");
 				// Update Pages
-				int iTabIndex = (int)((int)ptr.targetObj.Data);
+				int iTabIndex = (int)ptr.targetObj.Data;
 				SetCurrentTab(iTabIndex);
 				UpdateView();
 			}

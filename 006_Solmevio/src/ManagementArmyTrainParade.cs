@@ -368,9 +368,9 @@ public class ManagementArmyTrainParade
 		return null;
 	}
 
-	private NanoBotsFactory GetFactoryComponent(GameObject obj)
+	private NanoBotsFactory GetFactoryComponent(GameObject pObject)
 	{
-		return obj.GetComponent<NanoBotsFactory>();
+		return pObject.GetComponent<NanoBotsFactory>();
 	}
 
 	/// <summary>

@@ -273,7 +273,7 @@ public class ManagementMenu : BaseViewer, IBuildingsInfoGUI, IProfileGUI
 		{
 			if (m_buttonVip.spriteText is SpriteText)
 			{
-				SpriteText spriteText = (SpriteText)m_buttonVip.spriteText;
+				SpriteText spriteText = m_buttonVip.spriteText;
 				spriteText.SetSubColor(new RenrenorColor("#f5d8a0"));
 			}
 		}

@@ -99,8 +99,7 @@ public class NanoBotsFactory : BaseBuilding
 		{
 			if (pData != null && pData.IsInitialized())
 			{
-				Hashtable hashtable = pData.ToHashtable();
-				m_pHashtable = hashtable;
+				m_pHashtable = pData.ToHashtable();
 				
 				m_eEnemyType = pData.GetEnum<EnemyType>("eTrainingEnemy");
 				m_iLevel = pData.GetInt("iLevel", -1);
@@ -452,16 +451,16 @@ public class NanoBotsFactory : BaseBuilding
 
 					if (info == null)
 					{
-						Hashtable hashtable = new Hashtable();
+						Hashtable pDetails = new Hashtable();
 						info = new TrainingArmyInfo(eEnemy, iLevel);
-						info.m_pHashtable = hashtable;
+						info.m_pHashtable = pDetails;
 						info.m_iDuration = pUnitData.Value.GetBuildTime();
 						info.UpdateHashtable();
 						m_lTrainingArmyInfo.Add(info);
 						
 						// The info and the task detail share one Hashtable, so SetAmount and
 						// SetProducedCount also update what the task saves.
-						m_pTrainingTask.GetTaskDetails().Add(hashtable);
+						m_pTrainingTask.GetTaskDetails().Add(pDetails);
 						// This runs on every new entry, so the same task can be added to
 						// m_lBuildingTask more than once.
 						m_lBuildingTask.Add(m_pTrainingTask);
@@ -1159,8 +1158,8 @@ public class NanoBotsFactory : BaseBuilding
 
 	private void InitFX()
 	{
-		GameObject prefab1 = ResourceDefs.GetParticlesPrefab("FX_factoryUnit");
-		GameObject pFx = UnityEngine.Object.Instantiate(prefab1) as GameObject;
+		GameObject pPrefab = ResourceDefs.GetParticlesPrefab("FX_factoryUnit");
+		GameObject pFx = UnityEngine.Object.Instantiate(pPrefab) as GameObject;
 		m_pOnSpawnFX = pFx.GetComponent<ParticleSystem>();
 		if (m_pOnSpawnFX != null)
 		{

@@ -259,10 +259,10 @@ public class PromotionEventsButton : ManagementMenuEventIcon, IContainerItem
     {
         if (m_imgBackground != null)
         {            
-            Collider collider =  m_imgBackground.collider;
-            if (collider != null)
+            Collider pCollider =  m_imgBackground.collider;
+            if (pCollider != null)
             {
-                return collider.bounds.size;
+                return pCollider.bounds.size;
             }
             
         }

@@ -143,14 +143,14 @@ namespace QuabeBex {
       if( m_pStoreProducts == null )
         return "null";
 
-      string s = string.Empty;
+      string sResume = string.Empty;
       foreach( StoreProduct p in m_pStoreProducts ) {
         if( p == null )
           continue;
 
-        s += "[" + p.Name + "/" + ( p.IsEnabled() ? "1" : "0" ) + "] ";
+        sResume += "[" + p.Name + "/" + ( p.IsEnabled() ? "1" : "0" ) + "] ";
       }
-      return s;
+      return sResume;
     }
 
     /// <summary>

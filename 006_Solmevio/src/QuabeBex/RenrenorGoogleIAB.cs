@@ -77,7 +77,7 @@ namespace QuabeBex
 			GoogleIAB.init(m_sGamePublicKey);
 		}
 
-		void GoogleIABManager_billingNotSupportedEvent (string obj)
+		void GoogleIABManager_billingNotSupportedEvent (string sError)
 		{
 			this.m_bIsIABSupported = false;
 		}
