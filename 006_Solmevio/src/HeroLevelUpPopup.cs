@@ -184,7 +184,7 @@ public class HeroLevelUpPopup : BeltaroFullPopup
         
     	int iRewardTotal = 0;
         int iSkillTotal = 0;
-        for (int i = 0; i < (int)iLevelDiff; ++i)
+        for (int i = 0; i < iLevelDiff; ++i)
 		{
         	iRewardTotal += GameDataReader.GetLevelUplReward(m_eHeroType, (iCurLevel - i));
             iSkillTotal++;

@@ -476,15 +476,15 @@ public class InboxCompose : InboxContentBase
     }    
 
     /// <summary>
-    /// iGambIndex 0 is the friends drop button and 1 the subjects drop button; any other index does
+    /// iButtonIndex 0 is the friends drop button and 1 the subjects drop button; any other index does
     /// nothing. On the first call the button's real size is stored so it can be restored later.
     /// Full screen makes x and y 9999 and keeps the original z, for example (120, 30, 1) becomes
     /// (9999, 9999, 1).
     /// </summary>
-    protected void SetFullScreenCollider(int iGambIndex, bool bFullScreen)
+    protected void SetFullScreenCollider(int iButtonIndex, bool bFullScreen)
     {
         UIButton btn=null;
-        switch (iGambIndex)
+        switch (iButtonIndex)
         {
             case 0:
                 btn = m_btnDropFriends;
@@ -499,21 +499,21 @@ public class InboxCompose : InboxContentBase
         if (btn == null)
             return;
 
-        BoxCollider g = btn.GetComponent<BoxCollider>();
+        BoxCollider pCollider = btn.GetComponent<BoxCollider>();
 
-        if (g == null)
+        if (pCollider == null)
             return;
 
-        if (!m_vDropSubjectsColliderSize[iGambIndex].HasValue)
-            m_vDropSubjectsColliderSize[iGambIndex] = g.size;
+        if (!m_vDropSubjectsColliderSize[iButtonIndex].HasValue)
+            m_vDropSubjectsColliderSize[iButtonIndex] = pCollider.size;
 
         if (bFullScreen)
         {
             Vector3 v = 9999f * Vector3.one;
-            v.z = m_vDropSubjectsColliderSize[iGambIndex].Value.z;
-            g.size =  v;
+            v.z = m_vDropSubjectsColliderSize[iButtonIndex].Value.z;
+            pCollider.size =  v;
         }
         else
-            g.size = m_vDropSubjectsColliderSize[iGambIndex].Value;
+            pCollider.size = m_vDropSubjectsColliderSize[iButtonIndex].Value;
     }
 }

@@ -287,8 +287,8 @@ public class LoginDailyRewardPopup : BaseLoginRewardPopup
         {
             if (resultJson != null)
             {
-                Hashtable hastable = resultJson.GetHastable("result");
-                object objGroup = hastable["group"];
+                Hashtable pResult = resultJson.GetHastable("result");
+                object objGroup = pResult["group"];
                 int iGroup;
                 // A group sent back by the server overrides the locally rolled one. Applying it
                 // shows the box contents and switches the button to Claim.

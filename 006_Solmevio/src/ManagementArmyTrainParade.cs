@@ -279,11 +279,11 @@ public class ManagementArmyTrainParade
 		bool bAsParticle
 	)
 	{
-		var oolEnemy = DorvenexPools.CreateOrGetManagementPool(eEnemy);
+		var pEnemyPool = DorvenexPools.CreateOrGetManagementPool(eEnemy);
 
-		if(oolEnemy != null)
+		if(pEnemyPool != null)
 		{
-			var pUnit = oolEnemy.Spawn<UnitManagement>();
+			var pUnit = pEnemyPool.Spawn<UnitManagement>();
 
 			if(pUnit == null)
 			{
@@ -419,11 +419,11 @@ public class ManagementArmyTrainParade
 				pModel.AnimateSquash();
 			}
 
-			var oolUnit = DorvenexPools.CreateOrGetManagementPool(pUnit.m_EnemyType);
+			var pUnitPool = DorvenexPools.CreateOrGetManagementPool(pUnit.m_EnemyType);
 
-			if(oolUnit != null)
+			if(pUnitPool != null)
 			{
-				oolUnit.Despawn(pEnemy.gameObject);
+				pUnitPool.Despawn(pEnemy.gameObject);
 			}
 			else
 			{

@@ -648,11 +648,11 @@ public class NanoBotsFactory : BaseBuilding
 		}
 	}
 	
-	public void RemoveFromTraining(TrainingArmyInfo info, bool bGamb = false)
+	public void RemoveFromTraining(TrainingArmyInfo info, bool bResetTimeOnlyIfHead = false)
 	{
 		bool bContinue = false;
 		
-		if(bGamb)
+		if(bResetTimeOnlyIfHead)
 		{
 			// The requested time is reset only when the removed entry is at the head of the queue.
 			// That head entry is the one whose timer is running.

@@ -122,13 +122,13 @@ public class QuestDataView : AutoReferenceMonoBehaviour, IContainerItem, IPoolOb
     {
         if (pQuestData != null)
         {
-            bool bChanged = false;
-            // Despite its name, bChanged is true when the incoming quest has the same id as the
+            bool bSameQuest = false;
+            // bSameQuest is true when the incoming quest has the same id as the
             // one already shown, so title and rewards are rebuilt only when the row switches to
             // another quest.
             if (m_pQuestData != null && m_pQuestData.GetId() == pQuestData.GetId())
             {
-                bChanged = true;
+                bSameQuest = true;
             }
 
             string sTitle = pQuestData.GetDescription(true);
@@ -139,7 +139,7 @@ public class QuestDataView : AutoReferenceMonoBehaviour, IContainerItem, IPoolOb
 
             // Only change the data if it's not the same as the old one, 
             // this allows us to animate the progress stuff.
-            if (false == bChanged)
+            if (false == bSameQuest)
             {
                 SetTitle(sTitle);
 
