@@ -477,23 +477,23 @@ public abstract class GameBundles
         // Averages only non-null slots, so slots dropped for retry leave the average. Example:
         // slots at 1.0, 0.5 and null give 0.75.
         float fProgress = 0;
-        float iValidDownloaders = 0;
+        float fValidDownloaders = 0;
         for (int i = 0; i < m_vDownloaders.Length; ++i)
         {
             if (m_vDownloaders[i] != null)
             {
                 fProgress += m_vDownloaders[i].progress;
-                ++iValidDownloaders;
+                ++fValidDownloaders;
             }
         }
 
-        if (iValidDownloaders == 0)
+        if (fValidDownloaders == 0)
         {
             fProgress = 1;
         }
         else
         {
-            fProgress /= iValidDownloaders;
+            fProgress /= fValidDownloaders;
         }
         return fProgress;
     }

@@ -34,9 +34,7 @@ public abstract class ObjectToDownloadBase : IObjectToLoad {
 	}
 
 	public virtual UtilityWWW.ADD_RESULT StartDownload() {
-		UtilityWWW.ADD_RESULT result = UtilityWWW.AddToList(this);
-
-		return result;
+		return UtilityWWW.AddToList(this);
 	}
 
 	/// <summary>

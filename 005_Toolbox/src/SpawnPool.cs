@@ -696,40 +696,40 @@ public class SpawnPool : MonoBehaviour, IPool
 	/// <summary> Instance Event - OnSpawn </summary>
 	protected virtual void OnSpawn(GameObject instance)
 	{
-		IPoolObject component = GetPoolObject(instance);
-		if (component != null)
+		IPoolObject pPoolObject = GetPoolObject(instance);
+		if (pPoolObject != null)
 		{
-			component.OnSpawn();
+			pPoolObject.OnSpawn();
 		}
 	}
 
 	/// <summary> Instance Event - OnDespawn </summary>
 	protected virtual void OnDespawn(GameObject instance)
 	{
-		IPoolObject component = GetPoolObject(instance);
-		if (component != null)
+		IPoolObject pPoolObject = GetPoolObject(instance);
+		if (pPoolObject != null)
 		{
-			component.OnDespawn();
+			pPoolObject.OnDespawn();
 		}
 	}
 
 	/// <summary> Instance Event - OnDespawnIn </summary>
 	protected virtual void OnDespawnIn(GameObject instance, float fTime)
 	{
-		IPoolObject component = GetPoolObject(instance);
-		if (component != null)
+		IPoolObject pPoolObject = GetPoolObject(instance);
+		if (pPoolObject != null)
 		{
-			component.OnDespawnIn(fTime);
+			pPoolObject.OnDespawnIn(fTime);
 		}
 	}
 
 	/// <summary> Instance Event - OnCreate </summary>
 	protected virtual void OnCreate(GameObject instance)
 	{
-		IPoolObject component = GetPoolObject(instance);
-		if (component != null)
+		IPoolObject pPoolObject = GetPoolObject(instance);
+		if (pPoolObject != null)
 		{
-			component.PoolOwner = this;
+			pPoolObject.PoolOwner = this;
 		}
 	}
 
@@ -764,16 +764,16 @@ public class SpawnPool : MonoBehaviour, IPool
 		where T : SpawnPool
 	{
 		GameObject go = new GameObject(sName);
-		T component = go.AddComponent<T>();
-		component.m_Prefab = prefab;
-		component.m_PoolName = sName;
-		component.m_PreloadInstances = bPreload;
-		component.m_PreloadAmount = iPreloadAmount;
-		component.m_LimitInstances = iLimitInstances;
-		component.m_Persistent = !destroyOnLoad;
+		T pPool = go.AddComponent<T>();
+		pPool.m_Prefab = prefab;
+		pPool.m_PoolName = sName;
+		pPool.m_PreloadInstances = bPreload;
+		pPool.m_PreloadAmount = iPreloadAmount;
+		pPool.m_LimitInstances = iLimitInstances;
+		pPool.m_Persistent = !destroyOnLoad;
 		if (bReparent)
 			prefab.transform.parent = go.transform;
-		return component;
+		return pPool;
 	}
 
 	/// <summary> Static Pool Construction. </summary>

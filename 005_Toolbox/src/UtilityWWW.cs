@@ -169,9 +169,9 @@ public class UtilityWWW : MonoBehaviour {
 		
 		// A request for a URL already in flight joins that Downloader and shares its result.
 		for (int i=0; i<m_lThingsToDo.Count; ++i) {
-			Downloader i2 = m_lThingsToDo[i];
-			if (i2.m_sURL.Equals(sUrl)) {
-				i2.AddObjectToLoad(objectToLoad);
+			Downloader pDownloader = m_lThingsToDo[i];
+			if (pDownloader.m_sURL.Equals(sUrl)) {
+				pDownloader.AddObjectToLoad(objectToLoad);
 				
 				return ADD_RESULT.AddedToList;
 			}
@@ -179,9 +179,9 @@ public class UtilityWWW : MonoBehaviour {
 		
 		if (objectToLoad.bUseCache) {
 			for (int i=0; i<m_lCache.Count; ++i) {
-				Downloader i2 = m_lCache[i];
-				if (i2.m_sURL.Equals(sUrl)) {
-					objectToLoad.ApplyContentValue(i2.GetCacheValue());
+				Downloader pDownloader = m_lCache[i];
+				if (pDownloader.m_sURL.Equals(sUrl)) {
+					objectToLoad.ApplyContentValue(pDownloader.GetCacheValue());
 					
 					if (objectToLoad is ObjectToDownloadBase){
 						((ObjectToDownloadBase) objectToLoad).OnLoadFromCache();

@@ -42,11 +42,11 @@ public class VelsaniaEZUILayerManager : MonoBehaviour {
 		
 		// find all UI elements (expensive!)
 		UnityEngine.GameObject go = m_PanelManager.transform.root.gameObject;
-		m_vAllUI			= GetAllIGUIBaseWithoutWarningAtUnityConsole( go ) as UnityEngine.Transform[];
+		m_vAllUI			= GetAllIGUIBaseWithoutWarningAtUnityConsole( go );
 		
 		// also find resource preview
 		go				= UnityEngine.GameObject.Find("Resources (Editor)");
-		if(go != null) m_vAllUI =  UtilityScript.Merge(new UnityEngine.Transform[][] {m_vAllUI, GetAllIGUIBaseWithoutWarningAtUnityConsole( go ) as UnityEngine.Transform[] } ) as UnityEngine.Transform[];
+		if(go != null) m_vAllUI =  UtilityScript.Merge(new UnityEngine.Transform[][] {m_vAllUI, GetAllIGUIBaseWithoutWarningAtUnityConsole( go ) } );
 	}
 	
 	// set latest z positions according to this pattern:
@@ -107,7 +107,7 @@ public class VelsaniaEZUILayerManager : MonoBehaviour {
 			if(!( comp is IGUIBase)) continue;
 			result.Add(comp.transform);
 		}
-		return result.ToArray() as UnityEngine.Transform[];
+		return result.ToArray();
 	}
 
 	protected void SetEnabledIfPopup( UnityEngine.GameObject uiGameObject, bool bEnabled){

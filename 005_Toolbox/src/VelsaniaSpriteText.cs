@@ -840,22 +840,22 @@ public class VelsaniaSpriteText : SpriteTextBase
     {
         // The copy joins this object's layer and hierarchy at unit scale and zero position. The
         // result is null if the prefab has no TextMesh.
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(GetPrefabText().gameObject);
-        if (gameObject == null)
+        GameObject pCopy = (GameObject)UnityEngine.Object.Instantiate(GetPrefabText().gameObject);
+        if (pCopy == null)
         {
             return null;
         }
-        TextMesh component = gameObject.GetComponent<TextMesh>();
-        if (component == null)
+        TextMesh pTextMesh = pCopy.GetComponent<TextMesh>();
+        if (pTextMesh == null)
         {
             return null;
         }
-        Transform transform = gameObject.transform;
-        gameObject.layer = base.gameObject.layer;
-        transform.parent = base.gameObject.transform;
-        transform.localScale = Vector3.one;
-        transform.localPosition = Vector3.zero;
-        return component;
+        Transform tCopy = pCopy.transform;
+        pCopy.layer = base.gameObject.layer;
+        tCopy.parent = base.gameObject.transform;
+        tCopy.localScale = Vector3.one;
+        tCopy.localPosition = Vector3.zero;
+        return pTextMesh;
     }
 
     protected TextMesh GetPrefabText()
@@ -879,10 +879,10 @@ public class VelsaniaSpriteText : SpriteTextBase
 		ConstructorInfo constructorInfo = type.GetConstructor(Type.EmptyTypes);
 		if (constructorInfo != null)
 		{
-			object obj = constructorInfo.Invoke(null);
-			if (obj is VelsaniaSpriteTextTagInfo)
+			object pInstance = constructorInfo.Invoke(null);
+			if (pInstance is VelsaniaSpriteTextTagInfo)
 			{
-				return (VelsaniaSpriteTextTagInfo)obj;
+				return (VelsaniaSpriteTextTagInfo)pInstance;
 			}
 		}
 		return null;
