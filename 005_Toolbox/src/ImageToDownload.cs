@@ -90,16 +90,16 @@ public class ImageToDownload : GameObjectToDownloadBase, ISerializableWWW {
 		base.OnLoadDone (obj);
 
 		if (IsLoadable()){
-			Transform texture_parent = m_Target.transform.parent;
-			bool is_visible = false;
+			Transform tParent = m_Target.transform.parent;
+			bool bShow = false;
 			// After loading, the target shows if its parent is active. With no parent, it returns
 			// to its state before loading.
-			if (texture_parent!=null && texture_parent.gameObject.active){
-				is_visible = true;
-			} else if (m_bWasActive && texture_parent == null){
-				is_visible = true;
+			if (tParent!=null && tParent.gameObject.active){
+				bShow = true;
+			} else if (m_bWasActive && tParent == null){
+				bShow = true;
 			}
-			SetTargetVisible(is_visible);
+			SetTargetVisible(bShow);
 		}
 
 		ApplyContentValue(obj);

@@ -203,7 +203,7 @@ public abstract class RenrenorKeyboardBase
             int iPosition = 0;
             // Writes the keyboard text into the field and commits it. The field must implement
             // IKeyFocusable, or the cast throws.
-            string sText = ((IKeyFocusable)m_InputField).SetInputText(this.text, ref iPosition);
+            ((IKeyFocusable)m_InputField).SetInputText(this.text, ref iPosition);
             ((IKeyFocusable)m_InputField).Commit();
         }//    if
     }//    virtual void CloseIt()

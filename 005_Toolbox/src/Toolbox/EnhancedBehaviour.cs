@@ -353,10 +353,10 @@ namespace Toolbox
             /// </summary>
             public bool First(string lockID, IEnumerator coroutine)
             {
-                bool callOnce = false;
+                bool bFirst = false;
                 if(Contains(lockID) && LockedCoroutines[lockID].Count > 0)
-                { callOnce = LockedCoroutines[lockID][0] == coroutine; }
-                return callOnce;
+                { bFirst = LockedCoroutines[lockID][0] == coroutine; }
+                return bFirst;
             }
 
             public void Add(string lockID, IEnumerator coroutine)

@@ -102,14 +102,14 @@ namespace Toolbox
             {
                 for (int i = 0; i < m_lSpriteRenderers.Length; i++)
                 {
-                    SpriteRenderer rMesh = m_lSpriteRenderers[i];
+                    SpriteRenderer rSprite = m_lSpriteRenderers[i];
                     
-                    if (rMesh != null)
+                    if (rSprite != null)
                     {
                         // Only alpha changes, and the sprite's RGB tint is kept.
-                        Color currentColour = rMesh.color;
+                        Color currentColour = rSprite.color;
                         currentColour.a = m_fAlpha;
-                        rMesh.color = currentColour;
+                        rSprite.color = currentColour;
                     }
                 }
             }
