@@ -305,8 +305,8 @@ public class UIContainer : MonoBehaviour, IContainerItem {
 					return collider.bounds.size[axis];
 			}
 			else {
-				Transform item_transform = item.gameObject.transform;
-				return item.GetSize()[axis] * item_transform.localScale[axis];
+				Transform tItem = item.gameObject.transform;
+				return item.GetSize()[axis] * tItem.localScale[axis];
 			}
 		}
 		

@@ -110,10 +110,10 @@ public class UIPopupManager
             return null;
         }
 
-        UIPopup objInstance;
+        UIPopup pInstance;
         // A destroyed instance compares equal to null under Unity's check, so a new one is
         // instantiated.
-        if (m_dInstances.TryGetValue(type, out objInstance) && (objInstance != null))
+        if (m_dInstances.TryGetValue(type, out pInstance) && (pInstance != null))
         {
 
         }
@@ -123,15 +123,15 @@ public class UIPopupManager
             if (pPrefab != null)
             {
                 var pNewInstance = (GameObject)UnityEngine.Object.Instantiate(pPrefab);
-                objInstance = (UIPopup)pNewInstance.GetComponent(type);
-                m_dInstances[type] = objInstance;
+                pInstance = (UIPopup)pNewInstance.GetComponent(type);
+                m_dInstances[type] = pInstance;
             }
         }
         // Only an exact type match is returned, so a component of a derived type found on the
         // prefab yields null.
-        if (objInstance != null && objInstance.GetType() == type)
+        if (pInstance != null && pInstance.GetType() == type)
         {
-            result = objInstance;
+            result = pInstance;
         }
         return result;
     }
@@ -304,10 +304,10 @@ public class UIPopupManager
         bool bFoundAtLeastOne = true;
         bool bAnyRemoved = false;
 
-        UIPopup itemToBeRemovedProps = null;
+        UIPopup pRegisteredPopup = null;
         // Only the registered instance of its type touches the dictionary; any other instance is
         // destroyed and reports false.
-        if (m_dInstances.TryGetValue(pPopup.GetType(), out itemToBeRemovedProps) && itemToBeRemovedProps != null && object.ReferenceEquals(itemToBeRemovedProps, pPopup))
+        if (m_dInstances.TryGetValue(pPopup.GetType(), out pRegisteredPopup) && pRegisteredPopup != null && object.ReferenceEquals(pRegisteredPopup, pPopup))
         {
             if (!bForceRemove)
             {
@@ -316,13 +316,13 @@ public class UIPopupManager
                 {
                     // Unless forced, an open or queued popup keeps its dictionary entry, and the
                     // call reports false.
-                    itemToBeRemovedProps = null;
+                    pRegisteredPopup = null;
                 }
             }
         }
         else
         {
-            itemToBeRemovedProps = null;
+            pRegisteredPopup = null;
         }
 
         if (pPopup.gameObject != null)
@@ -330,9 +330,9 @@ public class UIPopupManager
             UnityEngine.Object.Destroy(pPopup.gameObject);
         }
 
-        if (itemToBeRemovedProps != null)
+        if (pRegisteredPopup != null)
         {
-            bAnyRemoved = m_dInstances.Remove(itemToBeRemovedProps.GetType());
+            bAnyRemoved = m_dInstances.Remove(pRegisteredPopup.GetType());
             bFoundAtLeastOne = true;
         }
         else
@@ -368,8 +368,7 @@ public class UIPopupManager
     public static UIPopup GetPopup(string sPopupName)
     {
         Type pPopupType = GetPopupType(sPopupName);
-        var popup = GetPopup(pPopupType);
-        return popup;
+        return GetPopup(pPopupType);
     }
 
     public static void ClosePopup(string sPopupName)
@@ -572,10 +571,10 @@ public class UIPopupManager
     /// </summary>
     public UIPopup GetCurrentPopup()
     {
-        int lastPopup = m_lPopups.Count;
-        if (lastPopup > 0)
+        int iCount = m_lPopups.Count;
+        if (iCount > 0)
         {
-            return m_lPopups[lastPopup - 1];
+            return m_lPopups[iCount - 1];
         }
         return null;
     }

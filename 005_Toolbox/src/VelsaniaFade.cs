@@ -62,14 +62,14 @@ public class VelsaniaFade : EZAnimation
 			}
 			else if (other is Array)
 			{
-				Array arr = (Array)other;
+				Array vOther = (Array)other;
 				
 				// Arrays of several objects count as the same subject when the lengths match and
 				// the first elements are the same object, e.g. two lists of 3 starting with the
 				// same sprite.
-				if(vSprites.Length > 0 && arr.Length == vSprites.Length)
+				if(vSprites.Length > 0 && vOther.Length == vSprites.Length)
 				{
-					return ReferenceEquals(vSprites[0], arr.GetValue(0));
+					return ReferenceEquals(vSprites[0], vOther.GetValue(0));
 					
 				}
 			}
@@ -252,18 +252,18 @@ public class VelsaniaFade : EZAnimation
 		}
 		
 		// Includes inactive children, so every colourable under the object fades together.
-		Component[] GOScripts = sub.GetComponentsInChildren( typeof(IColorable), true);
+		Component[] vComponents = sub.GetComponentsInChildren( typeof(IColorable), true);
 		
-		if (GOScripts == null || GOScripts.Length == 0)
+		if (vComponents == null || vComponents.Length == 0)
 		{
 			return false;
 		}
 		
-		IColorable[] list = new IColorable[GOScripts.Length];
+		IColorable[] vColorables = new IColorable[vComponents.Length];
 		
-		for (int i = 0; i < GOScripts.Length; ++i)
+		for (int i = 0; i < vComponents.Length; ++i)
 		{
-			list[i] = (IColorable) GOScripts[i];
+			vColorables[i] = (IColorable) vComponents[i];
 		}
 
 		pingPong = parms.pingPong;
@@ -273,12 +273,12 @@ public class VelsaniaFade : EZAnimation
 		
 		if (parms.mode == ANIM_MODE.FromTo)
 		{
-			Start( list, parms.mode, parms.color, parms.color2, GetInterpolator( parms.easing ), parms.duration, parms.delay, null, parms.transition.OnAnimEnd );
+			Start( vColorables, parms.mode, parms.color, parms.color2, GetInterpolator( parms.easing ), parms.duration, parms.delay, null, parms.transition.OnAnimEnd );
 		}
 		else
 		{
 			// Other modes begin from the colour of the first colourable found.
-			Start( list, parms.mode, list[0].Color, parms.color, GetInterpolator( parms.easing ), parms.duration, parms.delay, null, parms.transition.OnAnimEnd );
+			Start( vColorables, parms.mode, vColorables[0].Color, parms.color, GetInterpolator( parms.easing ), parms.duration, parms.delay, null, parms.transition.OnAnimEnd );
 		}
 		
 		return true;
