@@ -486,7 +486,7 @@ public class VelsaniaAudioList : MonoBehaviour
 
     public void ClearRunTimeAudio()
     {
-        List<AudioItem> RemoveItem = new List<AudioItem>(Mathf.Max(0, m_dAudio.Count - m_Audios.Length));
+        List<AudioItem> vRemoveItems = new List<AudioItem>(Mathf.Max(0, m_dAudio.Count - m_Audios.Length));
 
 
         // Items are collected first because removing entries while enumerating the dictionary
@@ -495,13 +495,13 @@ public class VelsaniaAudioList : MonoBehaviour
         {
             if (item.m_bIsRunTime)
             {
-                RemoveItem.Add(item);
+                vRemoveItems.Add(item);
             }
         }
 
-        for (int i = 0; i < RemoveItem.Count; ++i)
+        for (int i = 0; i < vRemoveItems.Count; ++i)
         {
-            RemoveAudioItem(RemoveItem[i]);
+            RemoveAudioItem(vRemoveItems[i]);
         }
     }
 

@@ -274,17 +274,17 @@ public class VelsaniaSpriteText : SpriteTextBase
             // "80".
             string alphaHexString = Mathf.RoundToInt(a * 255).ToString("x2"); // Format to hex color alpha, 2 decimals
 
-            string TextValue = m_pTextMesh.text;
-            StringBuilder strColorAlphaResult = new StringBuilder(TextValue);
+            string sTextValue = m_pTextMesh.text;
+            StringBuilder strColorAlphaResult = new StringBuilder(sTextValue);
             int lastColorTagEndIndex = 0;
 
-            int count = 0;
+            int iInsertCount = 0;
 
             while (true)
             {
                 // Tags are searched in the unmodified text, while edits go into the builder. Every
-                // 2-char insertion shifts later tags in the builder, and count tracks that shift.
-                int tagStart = TextValue.IndexOf("<color=#", lastColorTagEndIndex);
+                // 2-char insertion shifts later tags in the builder, and iInsertCount tracks that shift.
+                int tagStart = sTextValue.IndexOf("<color=#", lastColorTagEndIndex);
 
                 if (tagStart == -1)
                 {
@@ -293,12 +293,12 @@ public class VelsaniaSpriteText : SpriteTextBase
 
                 // "<color=#" is 8 chars and RRGGBB is 6 more, so for "<color=#ff0000>" the '>'
                 // sits at tagStart + 14. An 8-digit colour puts it at + 16.
-                int hecColorSeparatorCharIndex = tagStart + 14;
-                if (TextValue[hecColorSeparatorCharIndex] != '>')
+                int iHexColorEndIndex = tagStart + 14;
+                if (sTextValue[iHexColorEndIndex] != '>')
                 {
                     // Expecting AARRGGBB (base:16) after our "<color=#" were AA = Alpha, RR = Red, GG = Green, BB = Blue
-                    hecColorSeparatorCharIndex = tagStart + 16;
-                    if (TextValue[hecColorSeparatorCharIndex] != '>')
+                    iHexColorEndIndex = tagStart + 16;
+                    if (sTextValue[iHexColorEndIndex] != '>')
                     {
                         // A malformed tag stops the scan. Edits already made to earlier tags are
                         // still applied below.
@@ -307,17 +307,17 @@ public class VelsaniaSpriteText : SpriteTextBase
                     }
                     // The last two digits before '>' are replaced with the new alpha, at the
                     // position shifted by earlier insertions.
-                    hecColorSeparatorCharIndex += count * 2;
-                    strColorAlphaResult[hecColorSeparatorCharIndex - 2] = alphaHexString[0];
-                    strColorAlphaResult[hecColorSeparatorCharIndex - 1] = alphaHexString[1];
+                    iHexColorEndIndex += iInsertCount * 2;
+                    strColorAlphaResult[iHexColorEndIndex - 2] = alphaHexString[0];
+                    strColorAlphaResult[iHexColorEndIndex - 1] = alphaHexString[1];
                     lastColorTagEndIndex = tagStart + 17;
                 }
                 else
                 {
                     // Inserts the alpha before '>', turning #RRGGBB into #RRGGBBAA. For example,
                     // "#ff0000" at 0.5 becomes "#ff000080".
-                    strColorAlphaResult.Insert(hecColorSeparatorCharIndex + count * 2, alphaHexString);
-                    ++count;
+                    strColorAlphaResult.Insert(iHexColorEndIndex + iInsertCount * 2, alphaHexString);
+                    ++iInsertCount;
                     lastColorTagEndIndex = tagStart + 15;
                 }
             }
@@ -367,12 +367,12 @@ public class VelsaniaSpriteText : SpriteTextBase
 
         int iStartIndex = 0;
 
-        int whileTest = 0;
-        // whileTest is not reset per tag type, so this caps the total number of matches across all
+        int iIterations = 0;
+        // iIterations is not reset per tag type, so this caps the total number of matches across all
         // tag types.
-        int testValue = 91987;
+        int iMaxIterations = 91987;
 
-        VelsaniaSpriteTextTagInfo search;
+        VelsaniaSpriteTextTagInfo pTag;
 
         List<VelsaniaSpriteTextTagInfo> vTagList = new List<VelsaniaSpriteTextTagInfo>();
 
@@ -380,19 +380,19 @@ public class VelsaniaSpriteText : SpriteTextBase
         for (int i = 0; i < m_vTagsToSearch.Length; i++)
         {
             iStartIndex = 0;
-            while (whileTest++ < testValue)
+            while (iIterations++ < iMaxIterations)
             {
                 // A fresh instance is needed per match because each tag object holds exactly one
                 // found position.
-                search = InstantiateTag(m_vTagsToSearch[i]);
+                pTag = InstantiateTag(m_vTagsToSearch[i]);
                 // With rich text off, Unity tags are left in the text and shown literally.
-                if (!IsRichText() && search is VelsaniaUnityRichTextTag) break;
+                if (!IsRichText() && pTag is VelsaniaUnityRichTextTag) break;
 
-                if (search.Match(sText, iStartIndex))
+                if (pTag.Match(sText, iStartIndex))
                 {
                     // The next search resumes where this tag's end marker begins.
-                    iStartIndex = search.GetFoundEndTagIndex();
-                    vTagList.Add(search);
+                    iStartIndex = pTag.GetFoundEndTagIndex();
+                    vTagList.Add(pTag);
                 }
                 else
                 {
@@ -416,7 +416,7 @@ public class VelsaniaSpriteText : SpriteTextBase
             // m_DisplayingString must hold the stripped text before BuildString, because
             // BuildString copies it into the mesh.
             m_DisplayingString = ClearStyle(sText);
-            sText = m_DisplayingString.ToString();
+            sText = m_DisplayingString;
         }
         else
         {
@@ -501,29 +501,29 @@ public class VelsaniaSpriteText : SpriteTextBase
         {
             VelsaniaSpriteTextTagInfo pCurrentTag = m_vTags[i];
 
-            if (((pCurrentTag as VelsaniaUnityRichTextTag) != null))
+            if (pCurrentTag is VelsaniaUnityRichTextTag)
             {
-                int offset = pCurrentTag.GetFoundBeginTagIndex();
+                int iInsertIndex = pCurrentTag.GetFoundBeginTagIndex();
                 // Tags that lie before the section start are stacked at its front in order, and
                 // limit grows by each tag's length.
-                if (offset - iOffset < limit)
+                if (iInsertIndex - iOffset < limit)
                 {
-                    offset = limit;
+                    iInsertIndex = limit;
                     limit += pCurrentTag.GetFoundTag().Length;
                 }
                 else
                 {
-                    offset -= iOffset;
+                    iInsertIndex -= iOffset;
                 }
 
                 // Tags past the end of the section are appended.
-                if (offset >= realLength)
+                if (iInsertIndex >= realLength)
                 {
                     buffer.Append(pCurrentTag.GetFoundTag());
                 }
                 else
                 {
-                    buffer.Insert(offset, pCurrentTag.GetFoundTag());
+                    buffer.Insert(iInsertIndex, pCurrentTag.GetFoundTag());
                     realLength = buffer.Length + limit;
                 }
             }
@@ -627,8 +627,8 @@ public class VelsaniaSpriteText : SpriteTextBase
                 if (multiline) // this method reduces calculation time by calculating break lines by required chars rather than by all chars.
                 {
                     int iLineBreakIndex = -1;
-                    int whileTest = 0;
-                    int testValue = 982;
+                    int iIterations = 0;
+                    int iMaxIterations = 982;
                     MatchCollection lineMatchCol = Regex.Matches(textMesh.text, "\n");
                     int[] vi32MatchIndices = null;
 
@@ -649,7 +649,7 @@ public class VelsaniaSpriteText : SpriteTextBase
                     int iLastFoundBreakLine = 0;
 
                     // The iteration cap bounds the loop even if a break never shrinks the width.
-                    while (whileTest++ < testValue && textMeshBound.size.x >= maxWidth)
+                    while (iIterations++ < iMaxIterations && textMeshBound.size.x >= maxWidth)
                     {
                         iLineBreakIndex = FindBreakLineIndex(textMesh, maxWidth, iLineBreakIndex + 1, vi32MatchIndices != null ? vi32MatchIndices[iLastFoundBreakLine] : -1, ref iLastFoundBreakLine);
 
@@ -896,12 +896,12 @@ public class VelsaniaSpriteText : SpriteTextBase
 
         for (int i = 0; i < m_vTags.Length; i++)
         {
-            VelsaniaSpriteTextTagInfo currentTag = m_vTags[i];
-            if (currentTag.GetFoundBeginTagIndex() - iAccumulatedCharCount > iIndex)
+            VelsaniaSpriteTextTagInfo pCurrentTag = m_vTags[i];
+            if (pCurrentTag.GetFoundBeginTagIndex() - iAccumulatedCharCount > iIndex)
             {
-                currentTag.SetOffset(currentTag.GetOffset() + iOffset);
+                pCurrentTag.SetOffset(pCurrentTag.GetOffset() + iOffset);
             }
-            iAccumulatedCharCount += currentTag.GetFoundTag().Length;
+            iAccumulatedCharCount += pCurrentTag.GetFoundTag().Length;
         }
     }
 
@@ -1281,19 +1281,19 @@ public class VelsaniaSpriteText : SpriteTextBase
     protected int[] GetLineIndices(string sText)
     {
         // Records the position of every newline; the result is empty when there is none.
-        List<int> cil = new List<int>(10);
+        List<int> vIndices = new List<int>(10);
 
-        int index = 0;
-        while (index != -1)
+        int iIndex = 0;
+        while (iIndex != -1)
         {
-            index = sText.IndexOf('\n', index);
-            if (index != -1)
+            iIndex = sText.IndexOf('\n', iIndex);
+            if (iIndex != -1)
             {
-                cil.Add(index);
-                ++index;
+                vIndices.Add(iIndex);
+                ++iIndex;
             }
         }
 
-        return cil.ToArray();
+        return vIndices.ToArray();
     }
 }
