@@ -271,10 +271,10 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
 
         }
 
-        public LanguageException( Lokaki.LANGUAGES m_eLanguage, float m_fBonusScale )
+        public LanguageException( Lokaki.LANGUAGES eLanguage, float fBonusScale )
         {
-            this.m_eLanguage    = m_eLanguage;
-            this.m_fBonusScale  = m_fBonusScale;
+            this.m_eLanguage    = eLanguage;
+            this.m_fBonusScale  = fBonusScale;
         }
 
         public void SetLanguage( Lokaki.LANGUAGES eLanguage )
@@ -577,8 +577,7 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
     {
         if ( SpriteStyleManager.HasInstance() )
         {
-            SpriteStyle s = SpriteStyleManager.GetInstance().GetStyle( m_sStyleName );
-            return s;
+            return SpriteStyleManager.GetInstance().GetStyle( m_sStyleName );
         }
 
         return null;
@@ -768,9 +767,9 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
                 hexA = Int32.Parse( str.Substring( 6, 2 ), NumberStyles.AllowHexSpecifier );
             }
 
-            Color color = new Color( (float)hexR / 255.0f, (float)hexG / 255.0f, (float)hexB / 255.0f, (float)hexA / 255.0f );
-            color.a *= this.color.a;
-            return color;
+            Color cParsed = new Color( (float)hexR / 255.0f, (float)hexG / 255.0f, (float)hexB / 255.0f, (float)hexA / 255.0f );
+            cParsed.a *= this.color.a;
+            return cParsed;
         }
         catch
         {
@@ -846,22 +845,22 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
             return false;
 
         LanguageException[] vTemp = new LanguageException[ m_vLanguageException.Length - 1 ];
-        bool bRemovd = false;
-        int index = 0;
+        bool bRemoved = false;
+        int iNext = 0;
 
         for ( int i = 0; i < m_vLanguageException.Length; i++ )
         {
             if ( i == iIndex )
             {
-                bRemovd = true;
+                bRemoved = true;
                 continue;
             }
 
-            vTemp[ index++ ] = m_vLanguageException[i];
+            vTemp[ iNext++ ] = m_vLanguageException[i];
         }
 
         this.m_vLanguageException = vTemp;
-        return bRemovd;
+        return bRemoved;
     }
 
     public LanguageException[] GetLanguageException()
@@ -897,21 +896,21 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
     /// </summary>
     protected void UpdateLokakiName()
     {
-        string name = this.name;
+        string sName = this.name;
         if ( this.name.Contains( m_sLokakiNameSuffix ) )
         {
-            name = this.name.Substring( 0, this.name.IndexOf( m_sLokakiNameSuffix ) );
+            sName = this.name.Substring( 0, this.name.IndexOf( m_sLokakiNameSuffix ) );
         }
 
         if ( this.useLokakiText )
         {
-            string newName = name;
-            newName += m_sLokakiNameSuffix + this.lokakiTextId + ")";
-            name = newName;
+            string sNewName = sName;
+            sNewName += m_sLokakiNameSuffix + this.lokakiTextId + ")";
+            sName = sNewName;
         }
 
-        if ( name != this.name )
-            this.name = name;
+        if ( sName != this.name )
+            this.name = sName;
     }
     #endregion Lokaki name updating
 
@@ -964,7 +963,7 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
             float fHeight = this.maxHeight;
             // Without maxHeight a placeholder height of 15 is used. Only the side edges are drawn,
             // plus a middle line instead of top and bottom, to show that height is unbounded.
-            bool map = fHeight <= 0.0f;
+            bool bNoMaxHeight = fHeight <= 0.0f;
             if ( fHeight <= 0.0f )
             {
                 fHeight = 15.0f; // arbitrary number 
@@ -987,7 +986,7 @@ public abstract class SpriteTextBase : MonoBehaviour, IPagedSpriteText, IContain
 
             Gizmos.DrawLine( ul , ll );
             Gizmos.DrawLine( lr , ur );
-            if ( !map )
+            if ( !bNoMaxHeight )
             {
                 Gizmos.DrawLine( ll , lr );
                 Gizmos.DrawLine( ur , ul );

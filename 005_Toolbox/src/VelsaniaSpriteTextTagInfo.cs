@@ -105,9 +105,9 @@ abstract internal class VelsaniaSpriteTextTagInfo : IComparable
     {
         if (obj is VelsaniaSpriteTextTagInfo)
         {
-            VelsaniaSpriteTextTagInfo ti = (VelsaniaSpriteTextTagInfo)obj;
+            VelsaniaSpriteTextTagInfo pOther = (VelsaniaSpriteTextTagInfo)obj;
             // Negating the reversed comparison gives ascending order by begin index.
-            return -ti.GetFoundBeginTagIndex().CompareTo(GetFoundBeginTagIndex());
+            return -pOther.GetFoundBeginTagIndex().CompareTo(GetFoundBeginTagIndex());
         }
         // Objects that are not tags always compare as smaller.
         return -1;
@@ -150,11 +150,11 @@ internal class VelsaniaColorTag : VelsaniaSpriteTextTagInfo
 
     public override void ProcessValue(string str)
     {
-        string[] vs = str.Split(',');
+        string[] vParts = str.Split(',');
         // Exactly four comma-separated parts are required; anything else leaves the value null.
-        if (vs.Length != 4)
+        if (vParts.Length != 4)
             return;
-        m_Value = new Color(vs[0].ToFloat(), vs[1].ToFloat(), vs[2].ToFloat(), vs[3].ToFloat());
+        m_Value = new Color(vParts[0].ToFloat(), vParts[1].ToFloat(), vParts[2].ToFloat(), vParts[3].ToFloat());
     }
 
     public override object GetValue()
