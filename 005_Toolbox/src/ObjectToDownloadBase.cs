@@ -63,9 +63,7 @@ public abstract class ObjectToDownloadBase : IObjectToLoad {
 	/// <summary> Need to be called to check if load start accept is possible. </summary>
 	public virtual bool IsLoadable() {
 		// Null or empty URLs are not loadable.
-		bool bResult = sUrl != null && sUrl != "";
-
-		return bResult;
+		return sUrl != null && sUrl != "";
 	}
 
 	/// <summary> Called on the start of the load. </summary>

@@ -43,18 +43,18 @@ public class UtilityWWW : MonoBehaviour {
 	public static UtilityWWW Instance{
 		get {
 			if (m_Instance == null){
-				GameObject objGO = new GameObject("UtilityWWW");
-				m_Instance = objGO.AddComponent<UtilityWWW>();
+				GameObject pObject = new GameObject("UtilityWWW");
+				m_Instance = pObject.AddComponent<UtilityWWW>();
 			}
 			return m_Instance;
 		}
 	}
 	
-	protected static void AddImageLoader(Downloader i) {
+	protected static void AddImageLoader(Downloader pDownloader) {
 		// Updater runs only while the queue is non-empty and deactivates the object when the queue
 		// drains. The first add after that restarts it.
 		bool bWasEmpty = m_lThingsToDo.Count <= 0;
-		m_lThingsToDo.Add(i);
+		m_lThingsToDo.Add(pDownloader);
 		if (bWasEmpty) {
 			Instance.gameObject.active = true;
 			Instance.StartCoroutine(Updater());
@@ -213,9 +213,9 @@ public class UtilityWWW : MonoBehaviour {
 			}
 		}
 		
-		Downloader Downloader = new Downloader(sUrl, true);
-		Downloader.AddObjectToLoad(objectToLoad);
-		AddImageLoader(Downloader);
+		Downloader pNewDownloader = new Downloader(sUrl, true);
+		pNewDownloader.AddObjectToLoad(objectToLoad);
+		AddImageLoader(pNewDownloader);
 		
 		return ADD_RESULT.CreatedNew;
 	}
@@ -233,8 +233,7 @@ public class UtilityWWW : MonoBehaviour {
 	public static string GetPersistentUrlName(string sUrl)
 	{
 		string sFileName = ComputeHash(sUrl);
-		string sFinalFileName = Path.Combine(DATA_FOLDER, sFileName);
-		return sFinalFileName;
+		return Path.Combine(DATA_FOLDER, sFileName);
 	}
 	public static string ComputeHash(string s){
 		HashAlgorithm alg = null;
@@ -247,12 +246,12 @@ public class UtilityWWW : MonoBehaviour {
 
 		// The 16-byte MD5 becomes 32 hex characters. Encoding.Default depends on the platform, so
 		// non-ASCII URLs can map to different names on different platforms.
-		byte[] hash = alg.ComputeHash(System.Text.Encoding.Default.GetBytes(s));
+		byte[] vHash = alg.ComputeHash(System.Text.Encoding.Default.GetBytes(s));
 
-		if (hash != null) {
+		if (vHash != null) {
 			StringBuilder sb = new StringBuilder (string.Empty);
-			for (int i = 0; i < hash.Length; ++i)
-				sb.Append(hash[i].ToString("x2"));
+			for (int i = 0; i < vHash.Length; ++i)
+				sb.Append(vHash[i].ToString("x2"));
 			return sb.ToString ();
 		} else {
 			return s;
@@ -271,10 +270,10 @@ public class UtilityWWW : MonoBehaviour {
 				ISerializableWWW serializableObject = objectReference as ISerializableWWW;
 				
 
-				byte[] bytes = serializableObject.ToBytes(pDownloader.GetCacheValue());
+				byte[] vBytes = serializableObject.ToBytes(pDownloader.GetCacheValue());
 				
-				string name = GetPersistentUrlName(pDownloader.m_sURL);
-				bool bResult = FileManager.SaveFile(name, bytes);
+				string sName = GetPersistentUrlName(pDownloader.m_sURL);
+				FileManager.SaveFile(sName, vBytes);
 			}
 		}
 	}

@@ -67,12 +67,12 @@ public class VelsaniaEZUILayerManager : MonoBehaviour {
 		// first place inactive UIs at the z-distance of 20
 		if(m_vAllUI == null || m_vAllUI.Length <= 0 || m_vActiveUI == null || m_vActiveUI.Length <= 0) return;
 		int iActive = 0;
-		foreach( UnityEngine.Transform go in m_vAllUI){
-			if(go == null) continue; // skip if null
+		foreach( UnityEngine.Transform tUI in m_vAllUI){
+			if(tUI == null) continue; // skip if null
 			// Nulls do not advance the count. With defaults, z is 20, 23, 26.
 			UnityEngine.Vector3 pos		= new UnityEngine.Vector3(BasePosition.x, BasePosition.y, InactiveZPos + (iActive * ZDistance));
-			go.localPosition	= pos;	
-			SetEnabledIfPopup( go.gameObject, false);
+			tUI.localPosition	= pos;	
+			SetEnabledIfPopup( tUI.gameObject, false);
 			iActive++;
 		}
 		
