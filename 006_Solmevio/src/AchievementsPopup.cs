@@ -333,13 +333,13 @@ public class AchievementsPopup : DorvenexPopupBase
 		if (ptr.targetObj.Data is int)
 		{
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
-			int num = (int)ptr.targetObj.Data;
-			m_eCurrentView = IndexToViewType(num);
+			int iTabIndex = (int)ptr.targetObj.Data;
+			m_eCurrentView = IndexToViewType(iTabIndex);
 			// Pressing the active tab again does nothing, which avoids a needless rebuild and
 			// scroll reset.
 			if (m_eCurrentView != m_eLastview)
 			{
-				SetCurrentTab(num);
+				SetCurrentTab(iTabIndex);
 				UpdateView();
 				m_eLastview = m_eCurrentView;
 			}
@@ -360,9 +360,9 @@ public class AchievementsPopup : DorvenexPopupBase
 			Vector3 localPosition = m_Tabs[i].GetTransform().localPosition;
 			m_Tabs[i].GetTransform().localPosition = new Vector3(localPosition.x, localPosition.y, 0f);
 		}
-		Vector3 localPosition2 = m_Tabs[iIndex].GetTransform().localPosition;
+		Vector3 vActivePosition = m_Tabs[iIndex].GetTransform().localPosition;
 		m_Tabs[iIndex].SetState(0);
-		m_Tabs[iIndex].GetTransform().localPosition = new Vector3(localPosition2.x, localPosition2.y, -1f);
+		m_Tabs[iIndex].GetTransform().localPosition = new Vector3(vActivePosition.x, vActivePosition.y, -1f);
 		// This logs the current view, not iIndex. From AfterWake that is Quests. From Start it is
 		// the default None.
 		OnAnalyticsEventClick(m_eCurrentView.ToString());
@@ -456,7 +456,7 @@ public class AchievementsPopup : DorvenexPopupBase
 		// has its own panel.
 		for (int i = 0; i < m_vAchieveList.Count; i++)
 		{
-			if ((UnityEngine.Object)m_RecommendedItem != null)
+			if (m_RecommendedItem != null)
 			{
 				if (m_iRecommendedId == m_vAchieveList[i].ID)
 				{
@@ -476,93 +476,93 @@ public class AchievementsPopup : DorvenexPopupBase
 				group_list[key].Add(m_vAchieveList[i]);
 			}
 		}
-		Dictionary<AchievementDefs.GROUP_TYPE, List<Achievement>>.KeyCollection.Enumerator enumerator = group_list.Keys.GetEnumerator();
+		Dictionary<AchievementDefs.GROUP_TYPE, List<Achievement>>.KeyCollection.Enumerator groupEnumerator = group_list.Keys.GetEnumerator();
 		try
 		{
-			while (enumerator.MoveNext())
+			while (groupEnumerator.MoveNext())
 			{
-				AchievementDefs.GROUP_TYPE key2 = enumerator.Current;
+				AchievementDefs.GROUP_TYPE eGroup = groupEnumerator.Current;
 				// Each group adds a title row, then a separator, then its items.
-				GameObject gameObject = m_pAchievementsGroupPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
-				AchievementTitleItem component = gameObject.GetComponent<AchievementTitleItem>();
+				GameObject pRowObject = m_pAchievementsGroupPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
+				AchievementTitleItem pTitleItem = pRowObject.GetComponent<AchievementTitleItem>();
 				if (m_eCurrentView == AchievementsView.Achievements)
 				{
-					component.SetGroup(key2);
+					pTitleItem.SetGroup(eGroup);
 				}
 				else
 				{
-					component.SetQuestTitle();
+					pTitleItem.SetQuestTitle();
 				}
-				gameObject.SetActiveRecursively(true);
-				m_ScrollListView.AddItem(gameObject.GetComponent<UIListItemContainer>(), false);
+				pRowObject.SetActiveRecursively(true);
+				m_ScrollListView.AddItem(pRowObject.GetComponent<UIListItemContainer>(), false);
 				// In the quests view, the static non-recommended rows are added after every group
 				// title, not just the first one.
 				if (m_eCurrentView == AchievementsView.Quests)
 				{
 					for (int j = 0; j < m_vNonRecommendedItems.Length; j++)
 					{
-						UIListItemContainer component2 = m_vNonRecommendedItems[j].GetComponent<UIListItemContainer>();
-						if ((UnityEngine.Object)component2 != null)
+						UIListItemContainer pContainer = m_vNonRecommendedItems[j].GetComponent<UIListItemContainer>();
+						if (pContainer != null)
 						{
-							m_ScrollListView.AddItem(component2);
+							m_ScrollListView.AddItem(pContainer);
 						}
 					}
 				}
-				gameObject = m_pAchievementsSeparatorPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
-				gameObject.SetActiveRecursively(true);
+				pRowObject = m_pAchievementsSeparatorPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
+				pRowObject.SetActiveRecursively(true);
 				// The separator is activated recursively and then its root is switched off. It
 				// still takes a slot in the list.
-				gameObject.SetActive(false);
-				m_ScrollListView.AddItem(gameObject.GetComponent<UIListItemContainer>(), false);
+				pRowObject.SetActive(false);
+				m_ScrollListView.AddItem(pRowObject.GetComponent<UIListItemContainer>(), false);
 				m_ScrollListView.Refresh();
-				for (int i = 0; i < group_list[key2].Count; i++)
+				for (int i = 0; i < group_list[eGroup].Count; i++)
 				{
-					gameObject = m_pAchievementsPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
-					AchievementItem component3 = gameObject.GetComponent<AchievementItem>();
-					gameObject.SetActive(true);
-					component3.SetQuestGoal(group_list[key2][i].Goal);
-					component3.SetQuestProgress(group_list[key2][i].Progress, group_list[key2][i].Goal);
-					component3.SetId(group_list[key2][i].ID);
+					pRowObject = m_pAchievementsPool.Spawn(pParent: m_ScrollListView.contentPivot).gameObject;
+					AchievementItem pAchievementItem = pRowObject.GetComponent<AchievementItem>();
+					pRowObject.SetActive(true);
+					pAchievementItem.SetQuestGoal(group_list[eGroup][i].Goal);
+					pAchievementItem.SetQuestProgress(group_list[eGroup][i].Progress, group_list[eGroup][i].Goal);
+					pAchievementItem.SetId(group_list[eGroup][i].ID);
 					// Even and odd rows alternate in color, and the count restarts at 0 for each
 					// group.
 					if (i % 2 == 0)
 					{
-						component3.SetBackgroundColor(Defs.GUI_LIST_DARK_COLOR);
+						pAchievementItem.SetBackgroundColor(Defs.GUI_LIST_DARK_COLOR);
 					}
 					else
 					{
-						component3.SetBackgroundColor(UnityEngine.Color.white);
+						pAchievementItem.SetBackgroundColor(UnityEngine.Color.white);
 					}
-					component3.SetReward(group_list[key2][i].RewardType, group_list[key2][i].RewardValue);
+					pAchievementItem.SetReward(group_list[eGroup][i].RewardType, group_list[eGroup][i].RewardValue);
 					// NameTextId and DescriptionTextId must parse as ints, or int.Parse throws and
 					// the population stops.
-					component3.SetTitle(Lokaki.GetText(int.Parse(group_list[key2][i].NameTextId)));
-					component3.SetDescription(Lokaki.GetText(int.Parse(group_list[key2][i].DescriptionTextId)).Replace("<goal>", group_list[key2][i].Goal.ToString()));
-					if (group_list[key2][i].Type == AchievementDefs.ACHIEVEMENT_TYPE.ACHIEVEMENT)
+					pAchievementItem.SetTitle(Lokaki.GetText(int.Parse(group_list[eGroup][i].NameTextId)));
+					pAchievementItem.SetDescription(Lokaki.GetText(int.Parse(group_list[eGroup][i].DescriptionTextId)).Replace("<goal>", group_list[eGroup][i].Goal.ToString()));
+					if (group_list[eGroup][i].Type == AchievementDefs.ACHIEVEMENT_TYPE.ACHIEVEMENT)
 					{
-						component3.SetItemType(AchievementItem.AchieveItemType.Achievement);
-						component3.SetGroupType(ConvertToEnumGroup(group_list[key2][i].Group), group_list[key2][i].Unlocked);
+						pAchievementItem.SetItemType(AchievementItem.AchieveItemType.Achievement);
+						pAchievementItem.SetGroupType(ConvertToEnumGroup(group_list[eGroup][i].Group), group_list[eGroup][i].Unlocked);
 					}
-					else if (m_iRecommendedId != group_list[key2][i].ID)
+					else if (m_iRecommendedId != group_list[eGroup][i].ID)
 					{
-						component3.SetItemType(AchievementItem.AchieveItemType.Quest);
+						pAchievementItem.SetItemType(AchievementItem.AchieveItemType.Quest);
 					}
-					if (!group_list[key2][i].IsCollected)
+					if (!group_list[eGroup][i].IsCollected)
 					{
-						component3.SetCollectEnabled(group_list[key2][i].Unlocked);
-						component3.SetCompleted(false);
+						pAchievementItem.SetCollectEnabled(group_list[eGroup][i].Unlocked);
+						pAchievementItem.SetCompleted(false);
 						// A reward is marked full only when it is unlocked and the player's target
 						// resource is already at its cap. Cash never counts as full.
-						if (group_list[key2][i].Unlocked && IsResourceFull(AchieveResourceToType(group_list[key2][i].RewardType)))
+						if (group_list[eGroup][i].Unlocked && IsResourceFull(AchieveResourceToType(group_list[eGroup][i].RewardType)))
 						{
-							component3.SetFull();
+							pAchievementItem.SetFull();
 						}
 					}
 					else
 					{
-						component3.SetCompleted(true);
+						pAchievementItem.SetCompleted(true);
 					}
-					m_ScrollListView.AddItem(gameObject.GetComponent<UIListItemContainer>(), false);
+					m_ScrollListView.AddItem(pRowObject.GetComponent<UIListItemContainer>(), false);
 				}
 				// This yields once per group, which spreads the spawning over several frames.
 				yield return null;
@@ -570,7 +570,7 @@ public class AchievementsPopup : DorvenexPopupBase
 		}
 		finally
 		{
-			((IDisposable)enumerator).Dispose();
+			((IDisposable)groupEnumerator).Dispose();
 		}
 		// This final refresh only runs when the coroutine finishes. Stopping it early skips the
 		// refresh.
@@ -640,7 +640,7 @@ public class AchievementsPopup : DorvenexPopupBase
 
 	public void UpdateRecommended()
 	{
-		if (m_eCurrentView != AchievementsView.Quests || !(m_RecommendedItem != null))
+		if (m_eCurrentView != AchievementsView.Quests || m_RecommendedItem == null)
 		{
 			return;
 		}
@@ -649,7 +649,7 @@ public class AchievementsPopup : DorvenexPopupBase
 		for (int i = 0; i < m_ScrollListView.Count; i++)
 		{
 			AchievementItem achievementItem = m_ScrollListView.GetItem(i) as AchievementItem;
-			if (!(achievementItem != null) || achievementItem.GetId() != m_RecommendedItem.GetId())
+			if (achievementItem == null || achievementItem.GetId() != m_RecommendedItem.GetId())
 			{
 				continue;
 			}
@@ -708,31 +708,31 @@ public class AchievementsPopup : DorvenexPopupBase
 		{
 			m_ResourceEmitter.SetEmitter(pItem.GetResourceIcon().gameObject);
 			GameObject iconTarget;
-			float num;
+			float fRewardShare;
 			if (pItem.m_eResource == RESOURCE_TYPE.Nano)
 			{
 				iconTarget = PanelControllerBase.GetPanel<ManagementMenu>().GetIconNano().gameObject;
-				// num is the reward as a share of capacity, and it sets how many particles fly.
+				// fRewardShare is the reward as a share of capacity, and it sets how many particles fly.
 				// Cash is divided by the current balance instead of a maximum.
-				num = (float)pItem.GetRewardValue() / (float)Player.GetInstance().GetData().GetMaximumNano();
+				fRewardShare = (float)pItem.GetRewardValue() / (float)Player.GetInstance().GetData().GetMaximumNano();
 			}
 			else if (pItem.m_eResource == RESOURCE_TYPE.Thorium)
 			{
 				iconTarget = PanelControllerBase.GetPanel<ManagementMenu>().GetIconThorium().gameObject;
-				num = (float)pItem.GetRewardValue() / (float)Player.GetInstance().GetData().GetMaximumThorium();
+				fRewardShare = (float)pItem.GetRewardValue() / (float)Player.GetInstance().GetData().GetMaximumThorium();
 			}
 			else
 			{
 				iconTarget = PanelControllerBase.GetPanel<ManagementMenu>().GetCashPosition();
-				num = (float)pItem.GetRewardValue() / (float)Player.GetInstance().GetData().GetCash();
+				fRewardShare = (float)pItem.GetRewardValue() / (float)Player.GetInstance().GetData().GetCash();
 			}
 			m_ResourceEmitter.SetResourceTarget(iconTarget);
 			m_ResourceEmitter.SetResourceType(pItem.m_eResource);
 			// The count is the share times 10, capped at 10, with a floor of 3. Example: 400 of
 			// 1000 gives 0.4, which is 4 particles. Any share of 1 or more gives 10.
-			int num2 = Mathf.RoundToInt(10f * Mathf.Min(1f, num));
-			num2 = Mathf.Max(3, num2);
-			m_ResourceEmitter.StartEmitter(num2, pItem.GetRewardValue());
+			int iParticles = Mathf.RoundToInt(10f * Mathf.Min(1f, fRewardShare));
+			iParticles = Mathf.Max(3, iParticles);
+			m_ResourceEmitter.StartEmitter(iParticles, pItem.GetRewardValue());
 			// The counter goes up locally without rereading the controller. m_iTotalAchievements
 			// is never set in this class, so the bar keeps its old value, and only the label
 			// changes.
@@ -907,8 +907,8 @@ public class AchievementsPopup : DorvenexPopupBase
 	protected void UpdateBadges(bool bAnimate)
 	{
 		ManagementMenu panel = PanelControllerBase.GetPanel<ManagementMenu>();
-		int iAmount = 0;
-		int iAmount2 = 0;
+		int iQuestAmount = 0;
+		int iAchievementAmount = 0;
 		bool bAchievements = false;
 		foreach (Achievement achieve in AchieveController.GetInstance().AchievementList)
 		{
@@ -917,11 +917,11 @@ public class AchievementsPopup : DorvenexPopupBase
 				bAchievements = true;
 				if (achieve.Type == AchievementDefs.ACHIEVEMENT_TYPE.ACHIEVEMENT)
 				{
-					iAmount2++;
+					iAchievementAmount++;
 				}
 				else if (achieve.Type == AchievementDefs.ACHIEVEMENT_TYPE.QUEST)
 				{
-					iAmount++;
+					iQuestAmount++;
 				}
 			}
 		}
@@ -931,11 +931,11 @@ public class AchievementsPopup : DorvenexPopupBase
 		}
 		if (m_pBadgeAchievement != null)
 		{
-			m_pBadgeAchievement.SetAmount(iAmount2, bAnimate);
+			m_pBadgeAchievement.SetAmount(iAchievementAmount, bAnimate);
 		}
 		if (m_pBadgeQuest != null)
 		{
-			m_pBadgeQuest.SetAmount(iAmount, bAnimate);
+			m_pBadgeQuest.SetAmount(iQuestAmount, bAnimate);
 		}
 	}
 

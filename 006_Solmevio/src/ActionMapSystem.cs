@@ -348,9 +348,9 @@ public class ActionMapSystem : SingletonClass<ActionMapSystem>
 
 			// Saved lists are matched by name; saved entries for lists no longer configured are
 			// ignored.
-			ActionMapActionListData pItem = Array.Find( pArray, delegate( ActionMapActionListData obj )
+			ActionMapActionListData pItem = Array.Find( pArray, delegate( ActionMapActionListData pSaved )
 			{
-				return ( obj.GetName() == pActionListData.GetName() );
+				return ( pSaved.GetName() == pActionListData.GetName() );
 			} );
 
 			if ( pItem != null )

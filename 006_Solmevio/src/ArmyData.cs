@@ -85,14 +85,14 @@ public class ArmyData : IJsonObject
         Hashtable data = new Hashtable();
         foreach (var kvp in m_dArmy)
         {
-            Hashtable[] val = new Hashtable[kvp.Value.Count];
-            for (int i = 0; i < val.Length; i++)
-                val[i] = kvp.Value[i].ToJsonHashtable(bCompress);
+            Hashtable[] troops = new Hashtable[kvp.Value.Count];
+            for (int i = 0; i < troops.Length; i++)
+                troops[i] = kvp.Value[i].ToJsonHashtable(bCompress);
 
             // Compressed keys are the numeric enum value, e.g. "5". Uncompressed keys are the enum
             // name.
             string key = bCompress ? ((int)kvp.Key).ToString() : kvp.Key.ToString();
-            data[key] = val;
+            data[key] = troops;
         }
         return data;
     }
@@ -138,30 +138,30 @@ public class ArmyData : IJsonObject
 
                 for (int i = 0; i < listJson.Count; i++)
                 {
-                    JsonObjectHelper obj = new JsonObjectHelper(listJson[i]);
+                    JsonObjectHelper troopJson = new JsonObjectHelper(listJson[i]);
 
                     int lvl = 0, amount = 0, skin = 0;
                     HeroType heroType = HeroType.NOT_DEFINED;
 
                     // Entries without "l" fall back to the long keys even in compressed mode, so
                     // both formats load.
-                    if (bCompress && obj.ContainsKey("l"))
+                    if (bCompress && troopJson.ContainsKey("l"))
                     {
-                        lvl = obj.GetInt("l", -1);
-                        amount = obj.GetInt("c", -1);
-                        skin = obj.GetInt("sk", -1);
+                        lvl = troopJson.GetInt("l", -1);
+                        amount = troopJson.GetInt("c", -1);
+                        skin = troopJson.GetInt("sk", -1);
                         // Hero type is read only for ENEMY_HERO entries. Other types keep
                         // NOT_DEFINED.
                         if (eType == EnemyType.ENEMY_HERO)
-                            heroType = (HeroType)obj.GetInt("he", -1);
+                            heroType = (HeroType)troopJson.GetInt("he", -1);
                     }
                     else
                     {
-                        lvl = obj.GetInt("iLevel", -1);
-                        amount = obj.GetInt("iCount", -1);
-                        skin = obj.GetInt("iSkin", -1);
+                        lvl = troopJson.GetInt("iLevel", -1);
+                        amount = troopJson.GetInt("iCount", -1);
+                        skin = troopJson.GetInt("iSkin", -1);
                         if (eType == EnemyType.ENEMY_HERO)
-                            heroType = (HeroType)obj.GetInt("iHero", -1);
+                            heroType = (HeroType)troopJson.GetInt("iHero", -1);
                     }
 
                     // Entries with a missing or non-positive count are dropped by AddTroop.

@@ -430,10 +430,10 @@ public class BaseCharacter : BaseAIPath
 
 		if (pPool == null)
 		{
-			GameObject obj = ResourceDefs.GetParticlesPrefab(m_sDeathEffect);
-			if (obj != null)
+			GameObject pPrefab = ResourceDefs.GetParticlesPrefab(m_sDeathEffect);
+			if (pPrefab != null)
 			{
-				pPool = SpawnPool.Create(obj, 5);
+				pPool = SpawnPool.Create(pPrefab, 5);
 				pPool.Start();
 			}
 			else

@@ -491,16 +491,16 @@ public class BaseEnemy : BaseCharacter, IPoolObject, IControllerInputReceiver
         {
             string attackPrefix = GetAttackAnimationPrefix();
             const int AMOUNT_OF_ATTACKS = 3;
-            List<string> list = new List<string>(AMOUNT_OF_ATTACKS);
+            List<string> vAttacks = new List<string>(AMOUNT_OF_ATTACKS);
             for (int i = 0; i < AMOUNT_OF_ATTACKS; i++)
             {
                 // Attack clips are named by prefix plus 1 to 3, such as "Attack01". Only clips
                 // that exist are kept, and the list is cached on first call.
                 string s = attackPrefix + (i + 1);
                 if (GetAnimation().GetClip(s) != null)
-                    list.Add(s);
+                    vAttacks.Add(s);
             }
-            m_vAttackAnimations = list.ToArray();
+            m_vAttackAnimations = vAttacks.ToArray();
         }
         return m_vAttackAnimations;
     }

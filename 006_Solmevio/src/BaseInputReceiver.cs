@@ -169,13 +169,13 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 	public void MoveToTarget()
 	{
 		m_vPrevPosition = GetTransform().position;
-		float num = m_smoothOnDrag;
+		float fSmooth = m_smoothOnDrag;
 		if (m_bDidTranslate)
 		{
 			// After a drag has started the camera follows 1.5 times faster, e.g. 15 becomes 22.5.
-			num *= 1.5f;
+			fSmooth *= 1.5f;
 		}
-		GetTransform().position = Vector3.Lerp(GetTransform().position, m_vTargetPosition, Time.deltaTime * num);
+		GetTransform().position = Vector3.Lerp(GetTransform().position, m_vTargetPosition, Time.deltaTime * fSmooth);
 	}
 
 	public void SetLockMovement(bool bLock)
@@ -195,15 +195,15 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 
 	protected void CalcSnap()
 	{
-		float num = 1f;
-		float num2 = 0.2f;
+		float fMinDuration = 1f;
+		float fDecay = 0.2f;
 		if (WebServiceHandler.GetInstance().m_ServerDefs != null)
 		{
 			float[] cameraSnapValues = WebServiceHandler.GetInstance().m_ServerDefs.GetCameraSnapValues();
-			num = cameraSnapValues[0];
-			num2 = cameraSnapValues[1];
+			fMinDuration = cameraSnapValues[0];
+			fDecay = cameraSnapValues[1];
 			// A zero decay factor would divide by zero below, so the snap is skipped entirely.
-			if (Mathf.Approximately(num2, 0f))
+			if (Mathf.Approximately(fDecay, 0f))
 			{
 				return;
 			}
@@ -211,11 +211,11 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 		Bound currentBound = GetCurrentBound();
 		// Velocity is the last frame's step; m_vPrevPosition is set only in MoveToTarget, so that
 		// must have run before a release.
-		Vector3 vector = GetTransform().localPosition - m_vPrevPosition.Value;
+		Vector3 vStep = GetTransform().localPosition - m_vPrevPosition.Value;
 		Vector3 localPosition = GetTransform().localPosition;
-		float num3 = -1f;
-		float num4 = currentBound.maxX;
-		float num5 = Mathf.Log10(0.2f);
+		float fDuration = -1f;
+		float fLimit = currentBound.maxX;
+		float fLogStopStep = Mathf.Log10(0.2f);
 		// Only x and z are projected; y (height) keeps its current value.
 		for (int i = 0; i < 3; i++)
 		{
@@ -223,34 +223,34 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 			{
 				continue;
 			}
-			float num6 = m_vTargetPosition[i];
-			float num7 = vector[i];
-			float num8 = 0f;
-			float num9;
-			if (Mathf.Approximately(num7, 0f))
+			float fTarget = m_vTargetPosition[i];
+			float fVelocity = vStep[i];
+			float fDestination = 0f;
+			float fAxisDuration;
+			if (Mathf.Approximately(fVelocity, 0f))
 			{
-				num9 = num;
-				num8 = num6;
+				fAxisDuration = fMinDuration;
+				fDestination = fTarget;
 			}
 			else
 			{
 				// Glide distance is velocity divided by decay, e.g. step 2 with decay 0.2 carries
 				// 10 units past the target.
-				num8 = num6 + num7 / num2;
-				float num10 = Mathf.Abs(num7);
+				fDestination = fTarget + fVelocity / fDecay;
+				float fStep = Mathf.Abs(fVelocity);
 				// Duration is the number of fixed steps for a step decaying by (1 - decay) to
 				// shrink to 0.2, never below the minimum duration.
-				num9 = Time.fixedDeltaTime * (num5 - Mathf.Log10(num10)) / Mathf.Log10((num10 - num10 * num2) / num10);
-				num9 = Mathf.Max(num9, num);
+				fAxisDuration = Time.fixedDeltaTime * (fLogStopStep - Mathf.Log10(fStep)) / Mathf.Log10((fStep - fStep * fDecay) / fStep);
+				fAxisDuration = Mathf.Max(fAxisDuration, fMinDuration);
 			}
-			num3 = Mathf.Max(num3, num9);
+			fDuration = Mathf.Max(fDuration, fAxisDuration);
 			// Both axes clamp to the symmetric x extent; this is valid because GetCurrentBound
 			// makes the x and z limits equal.
-			localPosition[i] = Mathf.Clamp(num8, 0f - num4, num4);
+			localPosition[i] = Mathf.Clamp(fDestination, 0f - fLimit, fLimit);
 		}
 		m_vTargetPosition = localPosition;
 		m_bIsSnapping = true;
-		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.To, localPosition, new EZAnimation.Interpolator(EZAnimation.expOut), num3, 0f, null, new EZAnimation.CompletionDelegate(delegate(EZAnimation anim)
+		AnimatePosition.Do(base.gameObject, EZAnimation.ANIM_MODE.To, localPosition, new EZAnimation.Interpolator(EZAnimation.expOut), fDuration, 0f, null, new EZAnimation.CompletionDelegate(delegate(EZAnimation anim)
 		{
 			m_bIsSnapping = false;
 		}));
@@ -290,15 +290,15 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 
 	protected Bound GetCurrentBound()
 	{
-		float num = GetBaseCamera().GetZoomPercentual();
+		float fZoom = GetBaseCamera().GetZoomPercentual();
 		Bound bound = new Bound();
 		// At 100% zoom the bound shrinks by a third: 130 - 130/3 ≈ 86.7.
-		num = num / 100f * (bound.bounds / m_fTestZoomFactor);
-		float num2 = bound.bounds - num;
-		bound.maxX = num2;
-		bound.minX = 0f - num2;
-		bound.maxZ = num2;
-		bound.minZ = 0f - num2;
+		fZoom = fZoom / 100f * (bound.bounds / m_fTestZoomFactor);
+		float fExtent = bound.bounds - fZoom;
+		bound.maxX = fExtent;
+		bound.minX = 0f - fExtent;
+		bound.maxZ = fExtent;
+		bound.minZ = 0f - fExtent;
 		return bound;
 	}
 
@@ -306,28 +306,28 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 	{
 		Vector3 result = vClickPos - m_vLatestHit;
 		Bound currentBound = GetCurrentBound();
-		Vector3 vector = m_vTargetPosition + result;
-		float num = 1f;
-		if (vector.x > currentBound.maxX && result.x < 0f)
+		Vector3 vNewTarget = m_vTargetPosition + result;
+		float fFactorX = 1f;
+		if (vNewTarget.x > currentBound.maxX && result.x < 0f)
 		{
-			num = CalculateScrollFactor(vector.x, currentBound.maxX);
+			fFactorX = CalculateScrollFactor(vNewTarget.x, currentBound.maxX);
 		}
-		else if (vector.x < currentBound.minX && result.x > 0f)
+		else if (vNewTarget.x < currentBound.minX && result.x > 0f)
 		{
 			// Negating both values lets the min side reuse the max-side formula.
-			num = CalculateScrollFactor(0f - vector.x, 0f - currentBound.minX);
+			fFactorX = CalculateScrollFactor(0f - vNewTarget.x, 0f - currentBound.minX);
 		}
-		result.x *= num;
-		float num2 = 1f;
-		if (vector.z > currentBound.maxZ && result.z < 0f)
+		result.x *= fFactorX;
+		float fFactorZ = 1f;
+		if (vNewTarget.z > currentBound.maxZ && result.z < 0f)
 		{
-			num2 = CalculateScrollFactor(vector.z, currentBound.maxZ);
+			fFactorZ = CalculateScrollFactor(vNewTarget.z, currentBound.maxZ);
 		}
-		else if (vector.z < currentBound.minZ && result.z > 0f)
+		else if (vNewTarget.z < currentBound.minZ && result.z > 0f)
 		{
-			num2 = CalculateScrollFactor(0f - vector.z, 0f - currentBound.minZ);
+			fFactorZ = CalculateScrollFactor(0f - vNewTarget.z, 0f - currentBound.minZ);
 		}
-		result.z *= num2;
+		result.z *= fFactorZ;
 		return result;
 	}
 
@@ -335,8 +335,7 @@ public class BaseInputReceiver : MonoBehaviour, IControllerInputReceiver
 	{
 		// The factor falls linearly with overshoot and reaches 0 at fMax*(2 - allowance) past the
 		// edge, e.g. 0.5*fMax.
-		float num = (fMax - (fValue - fMax)) / (fMax * m_fOverscrollAllowance);
-		return Mathf.Clamp01(num);
+		return Mathf.Clamp01((fMax - (fValue - fMax)) / (fMax * m_fOverscrollAllowance));
 	}
 
 	protected void Translate(Vector3 pDelta)

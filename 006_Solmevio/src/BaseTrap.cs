@@ -947,9 +947,9 @@ public class TrapHoldEffect
         {
             if (pBaseUnity.IsAlive() == true)
             {
-                int iIndex = System.Array.FindIndex(m_vTargets, delegate (BaseUnity obj)
+                int iIndex = System.Array.FindIndex(m_vTargets, delegate (BaseUnity pTarget)
                 {
-                    return object.ReferenceEquals(obj, pBaseUnity);
+                    return object.ReferenceEquals(pTarget, pBaseUnity);
                 });
 
                 if (iIndex >= 0)

@@ -3067,7 +3067,7 @@ public class BattleHudController : PanelControllerBase, IProfileGUI
     /// The prices are filled in when the battle-start event fires, not at Init. Until then both
     /// stay at their default values.
     /// </summary>
-    private void OnBattleStarted(RenrenorTriggerEvent obj)
+    private void OnBattleStarted(RenrenorTriggerEvent pEvent)
     {
         if (gameObject != null)
         {

@@ -100,7 +100,7 @@ public class BattleInspector
 
 	public static bool HasInstance()
 	{
-		return !(BattleInspector.m_instance == null);
+		return BattleInspector.m_instance != null;
 	}
 
 	public void OnPlayerBaseLoaded()
@@ -344,7 +344,7 @@ public class BattleInspector
 			// This assumes mission info is present in single-player and boss modes. A null here
 			// would throw.
 			missionInfo.AddAttempt(1);
-			bool flag = false;
+			bool bProgressSent = false;
 			if (this.IsAttackerWin())
 			{
 				int level = missionInfo.GetLevel();
@@ -352,10 +352,10 @@ public class BattleInspector
 				MEDAL medalAchieved = this.GetMedalAchieved();
 				// Progress is sent to the server only when UpdateProgress reports a change.
 				// Otherwise the fallback further down sends -1 placeholders.
-				bool flag2 = Player.GetInstance().GetMissionData().UpdateProgress(level, medalAchieved);
-				if (flag2 && GameModeChanger.IsSinglePlayer())
+				bool bProgressChanged = Player.GetInstance().GetMissionData().UpdateProgress(level, medalAchieved);
+				if (bProgressChanged && GameModeChanger.IsSinglePlayer())
 				{
-					flag = true;
+					bProgressSent = true;
 					string missionsJson = string.Empty;
 					WebServiceHandler.GetInstance().SaveSPProgress(missionsJson, (int)currentMedal, (int)medalAchieved, level, null);
 				}
@@ -367,7 +367,7 @@ public class BattleInspector
 				});
 				BattleInspector.LastCompletedSP = level;
 			}
-			if (!flag && GameModeChanger.IsSinglePlayer())
+			if (!bProgressSent && GameModeChanger.IsSinglePlayer())
 			{
 				string missionsJson = string.Empty;
 				WebServiceHandler.GetInstance().SaveSPProgress(missionsJson, -1, -1, -1, null);
@@ -383,14 +383,14 @@ public class BattleInspector
 			if (Player.GetInstance().GetMissionInfo() != null)
 			{
 				this.CalculateStars();
-				MissionInfo missionInfo2 = Player.GetInstance().GetMissionInfo();
-				int level2 = missionInfo2.GetLevel();
+				MissionInfo missionInfo = Player.GetInstance().GetMissionInfo();
+				int level = missionInfo.GetLevel();
 				MEDAL medal = this.m_eMedalAchieved;
 				if (SingletonClass<GameEventsManager>.GetInstance().GetCurrentEventType() == GameEventsManager.EVENT_TYPE.BOSS)
 				{
 					int event_id = SingletonClass<GameEventsManager>.GetInstance().GetEventId();
 					ArmyData usedArmy = TroopsManager.GetInstance().GetUsedArmy();
-					WebServiceHandler.GetInstance().UpdatePlayerEventScore(GameEventsManager.EVENT_TYPE.BOSS, event_id, this.m_fDamagedPercentage, (int)medal, level2, usedArmy.ToJson(), null);
+					WebServiceHandler.GetInstance().UpdatePlayerEventScore(GameEventsManager.EVENT_TYPE.BOSS, event_id, this.m_fDamagedPercentage, (int)medal, level, usedArmy.ToJson(), null);
 				}
 			}
 			else
@@ -401,10 +401,10 @@ public class BattleInspector
 			EventsHelper.OnBossEventFinish(this.IsAttackerWin());
 			if (RenrenorDirect.Everyplay != null)
 			{
-				ArmyData usedArmy2 = TroopsManager.GetInstance().GetUsedArmy();
-				MEDAL medalAchieved2 = this.GetMedalAchieved();
-				RenrenorDirect.Everyplay.SetMetadata("Medal", medalAchieved2.ToString());
-				RenrenorDirect.Everyplay.SetMetadata("Total Unities", usedArmy2.GetAmountByType(EnemyType.ENEMY_BEETLE) + usedArmy2.GetAmountByType(EnemyType.ENEMY_MOSQUITO) + usedArmy2.GetAmountByType(EnemyType.ENEMY_SPIDER) + usedArmy2.GetAmountByType(EnemyType.ENEMY_TICK));
+				ArmyData usedArmy = TroopsManager.GetInstance().GetUsedArmy();
+				MEDAL medalAchieved = this.GetMedalAchieved();
+				RenrenorDirect.Everyplay.SetMetadata("Medal", medalAchieved.ToString());
+				RenrenorDirect.Everyplay.SetMetadata("Total Unities", usedArmy.GetAmountByType(EnemyType.ENEMY_BEETLE) + usedArmy.GetAmountByType(EnemyType.ENEMY_MOSQUITO) + usedArmy.GetAmountByType(EnemyType.ENEMY_SPIDER) + usedArmy.GetAmountByType(EnemyType.ENEMY_TICK));
 				RenrenorDirect.Everyplay.SetMetadata("Hero", EventsHelper.GetHeroName(HeroType.NOT_DEFINED));
 				RenrenorDirect.Everyplay.SetMetadata("Stolen Thorium", BattleInspector.GetInstance().GetStolenThoriumTotal());
 				RenrenorDirect.Everyplay.SetMetadata("Stolen Nano", BattleInspector.GetInstance().GetStolenNanoTotal());
@@ -423,11 +423,11 @@ public class BattleInspector
 		{
 			if (RenrenorDirect.Everyplay != null)
 			{
-				ArmyData usedArmy3 = TroopsManager.GetInstance().GetUsedArmy();
-				MEDAL medalAchieved3 = this.GetMedalAchieved();
+				ArmyData usedArmy = TroopsManager.GetInstance().GetUsedArmy();
+				MEDAL medalAchieved = this.GetMedalAchieved();
 				RenrenorDirect.Everyplay.SetMetadata("Single player Level", Player.GetInstance().GetMissionInfo().GetLevel() + 1);
-				RenrenorDirect.Everyplay.SetMetadata("Medal", medalAchieved3.ToString());
-				RenrenorDirect.Everyplay.SetMetadata("Total Unities", usedArmy3.GetAmountByType(EnemyType.ENEMY_BEETLE) + usedArmy3.GetAmountByType(EnemyType.ENEMY_MOSQUITO) + usedArmy3.GetAmountByType(EnemyType.ENEMY_SPIDER) + usedArmy3.GetAmountByType(EnemyType.ENEMY_TICK));
+				RenrenorDirect.Everyplay.SetMetadata("Medal", medalAchieved.ToString());
+				RenrenorDirect.Everyplay.SetMetadata("Total Unities", usedArmy.GetAmountByType(EnemyType.ENEMY_BEETLE) + usedArmy.GetAmountByType(EnemyType.ENEMY_MOSQUITO) + usedArmy.GetAmountByType(EnemyType.ENEMY_SPIDER) + usedArmy.GetAmountByType(EnemyType.ENEMY_TICK));
 				RenrenorDirect.Everyplay.StopRecordingInTime(0.6f);
 				RenrenorDirect.Everyplay.EnableTestGuis();
 			}
@@ -488,12 +488,12 @@ public class BattleInspector
 		{
 			return new BattleInspector.BuildingInfo[0];
 		}
-		BattleInspector.BuildingInfo[] array = new BattleInspector.BuildingInfo[vBuildings.Length];
+		BattleInspector.BuildingInfo[] vBuildingInfo = new BattleInspector.BuildingInfo[vBuildings.Length];
 		for (int i = 0; i < vBuildings.Length; i++)
 		{
-			array[i] = new BattleInspector.BuildingInfo(vBuildings[i], this.GetTowerHpFactor());
+			vBuildingInfo[i] = new BattleInspector.BuildingInfo(vBuildings[i], this.GetTowerHpFactor());
 		}
-		return array;
+		return vBuildingInfo;
 	}
 
 	public void SetPlayers(PlayerInfo pDefender, PlayerInfo pAttacker, int warBattle = 0)
@@ -542,22 +542,22 @@ public class BattleInspector
 		}
 		if (!GameModeChanger.IsSinglePlayer() && !this.IsWarBattle())
 		{
-			int num = this.m_stStolenResource.GetTotalThorium() - stolenResource.GetTotalThorium();
-			if (num > 0)
+			int iStolenIncrease = this.m_stStolenResource.GetTotalThorium() - stolenResource.GetTotalThorium();
+			if (iStolenIncrease > 0)
 			{
 				RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnResourceSteal, new object[]
 				{
 					RESOURCE_TYPE.Thorium,
-					num
+					iStolenIncrease
 				});
 			}
-			num = this.m_stStolenResource.GetTotalNano() - stolenResource.GetTotalNano();
-			if (num > 0)
+			iStolenIncrease = this.m_stStolenResource.GetTotalNano() - stolenResource.GetTotalNano();
+			if (iStolenIncrease > 0)
 			{
 				RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnResourceSteal, new object[]
 				{
 					RESOURCE_TYPE.Nano,
-					num
+					iStolenIncrease
 				});
 			}
 		}
@@ -591,25 +591,25 @@ public class BattleInspector
 
 	protected virtual float CalculateDamagePercentage()
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float fMaxHP = 0f;
+		float fCurrentHP = 0f;
 		for (int i = 0; i < this.m_vInfoEnd.Length; i++)
 		{
 			if (!this.m_vInfoEnd[i].IsIgnoredAtDamage())
 			{
-				num += this.m_vInfoEnd[i].GetMaxHP();
-				num2 += Mathf.Max(0f, this.m_vInfoEnd[i].GetCurrentHP());
+				fMaxHP += this.m_vInfoEnd[i].GetMaxHP();
+				fCurrentHP += Mathf.Max(0f, this.m_vInfoEnd[i].GetCurrentHP());
 			}
 		}
 		// With no buildings that count toward damage, both sums are zero, and the base counts as
 		// fully destroyed rather than dividing by zero.
-		if (num == 0f && num2 == 0f)
+		if (fMaxHP == 0f && fCurrentHP == 0f)
 		{
 			return 1f;
 		}
 		// Damage is the share of total HP lost: max 1000, current 250 gives 1 - 0.25 = 0.75. The
 		// clamp keeps overhealed or negative sums inside 0..1.
-		return 1f - Mathf.Clamp01(num2 / num);
+		return 1f - Mathf.Clamp01(fCurrentHP / fMaxHP);
 	}
 
 	protected virtual void CalculateStars()
@@ -643,17 +643,16 @@ public class BattleInspector
 		{
 			return;
 		}
-		bool flag = false;
-		bool flag2 = DorvenexUtility.UsesHeroStamina();
-		if (flag2)
+		bool bTired = false;
+		if (DorvenexUtility.UsesHeroStamina())
 		{
 			if (pInfo.IsIgnoreTiredEnabled())
 			{
-				flag = false;
+				bTired = false;
 			}
 			else if (SingletonClass<GameEventsManager>.GetInstance().IsHeroInCoffee(pInfo.GetHeroType()))
 			{
-				flag = false;
+				bTired = false;
 			}
 			else
 			{
@@ -666,24 +665,24 @@ public class BattleInspector
 					// ignore-tired flag and the coffee state always leave the hero rested.
 					if (amountByType > 1)
 					{
-						flag = true;
+						bTired = true;
 					}
 					else if (amountByType == 1)
 					{
 						if (GameWorld.HasInstance())
 						{
-							flag = true;
+							bTired = true;
 							foreach (BaseUnity current in GameWorld.GetUnitsManager().GetPlayer())
 							{
 								if (current != null && current.IsSameTeam(TeamType.TEAM_1))
 								{
 									if (current.IsAlive())
 									{
-										flag = false;
+										bTired = false;
 									}
 									else
 									{
-										flag = true;
+										bTired = true;
 									}
 									break;
 								}
@@ -692,12 +691,12 @@ public class BattleInspector
 					}
 					else
 					{
-						flag = false;
+						bTired = false;
 					}
 				}
 			}
 		}
-		if (flag)
+		if (bTired)
 		{
 			pInfo.SetTired(true);
 		}
@@ -780,17 +779,17 @@ public class BattleInspector
 
 	public float GetBattleDuration()
 	{
-		float num;
+		float fEndTime;
 		// While the battle is running, or before an end time is set, the duration runs up to now.
 		if (this.m_fBattleEndedTime <= this.m_fBattleStartedTime)
 		{
-			num = this.GetCurrentTime();
+			fEndTime = this.GetCurrentTime();
 		}
 		else
 		{
-			num = this.m_fBattleEndedTime;
+			fEndTime = this.m_fBattleEndedTime;
 		}
-		return num - this.m_fBattleStartedTime;
+		return fEndTime - this.m_fBattleStartedTime;
 	}
 
 	public bool IsWarBattle()
@@ -819,25 +818,25 @@ public class BattleInspector
 		{
 			return 40;
 		}
-		float num = 0f;
+		float fTrophies = 0f;
 		if (this.IsAttackerWin())
 		{
 			// A win scales the maximum reward by damage. 0.6 damage with a 30 trophy maximum gives
 			// 18, which RoundToInt turns into the returned value.
-			num = this.GetDamagePercentage() * (float)this.GetMaxWinTrophy();
+			fTrophies = this.GetDamagePercentage() * (float)this.GetMaxWinTrophy();
 		}
 		else
 		{
 			// A loss always costs the full maximum loss, whatever the damage.
-			num = (float)(-(float)this.GetMaxLoseTrophy());
+			fTrophies = -(float)this.GetMaxLoseTrophy();
 		}
 		// The trophy change is floored so the player never drops below m_iMinPlayerTrophies. With
 		// 25 at start, a loss of 10 and a minimum of 20, the change becomes 20 - 25 = -5.
-		if (this.m_playerTrophiesOnStart + num < (float)this.m_iMinPlayerTrophies)
+		if (this.m_playerTrophiesOnStart + fTrophies < (float)this.m_iMinPlayerTrophies)
 		{
-			num = (float)this.m_iMinPlayerTrophies - (float)this.m_playerTrophiesOnStart;
+			fTrophies = (float)this.m_iMinPlayerTrophies - (float)this.m_playerTrophiesOnStart;
 		}
-		return Mathf.RoundToInt(num);
+		return Mathf.RoundToInt(fTrophies);
 	}
 
 	public int GetMaxWinTrophy()
@@ -861,11 +860,11 @@ public class BattleInspector
 		{
 			return this.m_vMaxMinSugar[0];
 		}
-		int trophyCount = this.m_pDefenderInfo.Value.GetTrophyCount();
-		int trophyCount2 = this.m_pAttackerInfo.Value.GetTrophyCount();
+		int iDefenderTrophies = this.m_pDefenderInfo.Value.GetTrophyCount();
+		int iAttackerTrophies = this.m_pAttackerInfo.Value.GetTrophyCount();
 		// Win uses defender minus attacker trophies. Loss uses the reverse difference and passes 1
 		// as the last argument.
-		int diffTrophies = trophyCount - trophyCount2;
+		int diffTrophies = iDefenderTrophies - iAttackerTrophies;
 		return DorvenexUtility.CalculateTrophyAmount(diffTrophies, this.IsWarBattle(), defenderMainHall.GetLevel(), 0);
 	}
 
@@ -1013,10 +1012,10 @@ public class BattleInspector
 			string buildingJson = SceneBuildingInfo.SaveBuildings(buildings, null);
 			string defenseJson = SceneBuildingInfo.SaveDefendersFactory(ARMY_TYPE.Default);
 			string clanDefenseJson = SceneBuildingInfo.SaveDefendersFactory(ARMY_TYPE.Clan);
-			string text = string.Empty;
+			string clanArmyJson = string.Empty;
 			if (TroopsManager.GetInstance().GetAvailableArmyClan() != null)
 			{
-				text = TroopsManager.GetInstance().GetAvailableArmyClan().ToJson();
+				clanArmyJson = TroopsManager.GetInstance().GetAvailableArmyClan().ToJson();
 			}
 			// Only the increment since the last successful save is sent. A stolen total of 500
 			// with 300 already sent sends 200.
@@ -1031,7 +1030,7 @@ public class BattleInspector
 			this.m_iTempStolenThorium = this.GetStolenThoriumTotal();
 			// This blocks overlapping saves until OnCompleteSave runs and sets it back to true.
 			this.m_bUpdateBattleRead = false;
-			WebServiceHandler.GetInstance().UpdateAttackLog(this.m_pBattleLog.ToJson(), armyJson, heroJson, buildingJson, defenseJson, clanDefenseJson, text, Player.GetInstance().GetData().GetMaximumThorium(), Player.GetInstance().GetData().GetMaximumNano(), iThorium, iNano, iAttackerTrophies, iDefenderTrophies, revengeLogId, new WebServiceScript.ResultHandler(this.OnCompleteSave), this.m_bBattleFinished);
+			WebServiceHandler.GetInstance().UpdateAttackLog(this.m_pBattleLog.ToJson(), armyJson, heroJson, buildingJson, defenseJson, clanDefenseJson, clanArmyJson, Player.GetInstance().GetData().GetMaximumThorium(), Player.GetInstance().GetData().GetMaximumNano(), iThorium, iNano, iAttackerTrophies, iDefenderTrophies, revengeLogId, new WebServiceScript.ResultHandler(this.OnCompleteSave), this.m_bBattleFinished);
 		}
 	}
 
@@ -1050,18 +1049,17 @@ public class BattleInspector
 			}
 			if (WebServiceHandler.GetInstance().m_ServerDefs != null)
 			{
-				bool flag = WebServiceHandler.GetInstance().m_ServerDefs.IsBattleReconnectionEnabled();
-				if (flag)
+				if (WebServiceHandler.GetInstance().m_ServerDefs.IsBattleReconnectionEnabled())
 				{
-					float num = 60f;
+					float fMaxPauseTime = 60f;
 					float elapsedPauseTime = GameModeChanger.GetInstance().GetElapsedPauseTime();
 					if (WebServiceHandler.GetInstance().m_ServerDefs != null)
 					{
-						num = WebServiceHandler.GetInstance().m_ServerDefs.GetBattleReconnectionMaxTime();
+						fMaxPauseTime = WebServiceHandler.GetInstance().m_ServerDefs.GetBattleReconnectionMaxTime();
 					}
 					// Remaining reconnect time shown to the player. A 60 second maximum with 15
 					// seconds already paused shows 45.
-					float seconds = num - elapsedPauseTime;
+					float seconds = fMaxPauseTime - elapsedPauseTime;
 					long tick = DorvenexUtility.SecondsToTick(seconds);
 					string additionalInfo = Lokaki.GetText(1503).Replace("<RemainingTime>", DorvenexUtility.ToDateFormat(tick, false, 0, false));
 					if (!GameModeChanger.IsBattlePaused())
@@ -1072,7 +1070,7 @@ public class BattleInspector
 						LoadingScreen.SetBackgroundVisible(true);
 						LoadingScreen.GetInstance().GetLocker().Lock("BattleInspector");
 					}
-					else if (num > 0f && elapsedPauseTime > num && WebServiceScript.GetInstance() != null)
+					else if (fMaxPauseTime > 0f && elapsedPauseTime > fMaxPauseTime && WebServiceScript.GetInstance() != null)
 					{
 						Debug.Log("Too much paused time" + elapsedPauseTime + ". restarting.");
 						WebServiceScript.GetInstance().RestartApplication();
@@ -1101,10 +1099,10 @@ public class BattleInspector
 			this.m_iSentStolenThorium = this.m_iTempStolenThorium;
 			int id = int.Parse(hashtable["id"].ToString());
 			DateTime date = new DateTime(DorvenexUtility.GetServerTime());
-			JsonObjectHelper obj = new JsonObjectHelper(hashtable["player_save"].ToString());
+			JsonObjectHelper pPlayerSave = new JsonObjectHelper(hashtable["player_save"].ToString());
 			// The server's player save replaces local player data. The pending local Player and
 			// Builds saves are cleared so they do not overwrite it.
-			Player.GetInstance().GetData().FromJsonObject(obj, action == "updateAttackLog");
+			Player.GetInstance().GetData().FromJsonObject(pPlayerSave, action == "updateAttackLog");
 			WebServiceHandler.GetInstance().ClearSave(WebServiceHandler.SaveType_e.Player);
 			WebServiceHandler.GetInstance().ClearSave(WebServiceHandler.SaveType_e.Builds);
 			// The first successful reply assigns the server id and date to the log. Revenge,
@@ -1259,15 +1257,15 @@ public class BattleInspector
 		{
 			this.m_sBuildingId = pBuilding.GetBuildingId();
 			this.m_eBuildingType = pBuilding.GetBuildingType();
-			float num = 1f;
+			float fHPFactor = 1f;
 			// Main halls, towers and the defensor factory have their HP scaled by the server tower
 			// factor, which changes their weight in the damage share.
 			if (pBuilding.IsMainHall() || pBuilding.IsTower() || pBuilding.GetBuildingType() == BUILDING_TYPE.DefensorFactory)
 			{
-				num = fHPFactorTower;
+				fHPFactor = fHPFactorTower;
 			}
-			this.m_fMaxHP = pBuilding.GetMaxHealth() * num;
-			this.m_fCurrentHP = pBuilding.GetHealth() * num;
+			this.m_fMaxHP = pBuilding.GetMaxHealth() * fHPFactor;
+			this.m_fCurrentHP = pBuilding.GetHealth() * fHPFactor;
 			// Barriers, fake drop areas, indestructible buildings, and buildings already dead when
 			// a replay finishes are left out of the damage total.
 			if (pBuilding.IsBarrier() || pBuilding.IsFakeDropArea() || pBuilding is IIndestructibleBuilding || (ReplaySystem.Instance.IsFinished && pBuilding.IsDead()))

@@ -856,8 +856,8 @@ public class BuildingInfoPopup : DorvenexPopupBase
 
         m_Tabs[iTabIndex].SetState(0);
 
-        SpriteText text = m_Tabs[iTabIndex].GetComponentInChildren<SpriteText>();
-        text.Color = Defs.GUI_LIGHT_YELLOW_COLOR;
+        SpriteText pTabLabel = m_Tabs[iTabIndex].GetComponentInChildren<SpriteText>();
+        pTabLabel.Color = Defs.GUI_LIGHT_YELLOW_COLOR;
 
         float fHealth = 0;
         float fDamage = 0;

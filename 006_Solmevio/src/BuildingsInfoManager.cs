@@ -140,11 +140,11 @@ public class BuildingsInfoManager {
             return;
         }
 
-        EncodedList<BaseBuilding> list = GetBuildingList(pBuilding.GetBuildingType());
-        if (list == null)
+        EncodedList<BaseBuilding> pTypeList = GetBuildingList(pBuilding.GetBuildingType());
+        if (pTypeList == null)
         {
-            list = new EncodedList<BaseBuilding>();
-            m_dBuildingInfo.Add(pBuilding.GetBuildingType(), list);
+            pTypeList = new EncodedList<BaseBuilding>();
+            m_dBuildingInfo.Add(pBuilding.GetBuildingType(), pTypeList);
         }
 
         // A tower is also kept in its own list, and so is a defensor factory, besides its per-type
@@ -165,7 +165,7 @@ public class BuildingsInfoManager {
                 break;
         }
 
-        list.Add(pBuilding);
+        pTypeList.Add(pBuilding);
     }
 
     /// <summary>
@@ -387,28 +387,28 @@ public class BuildingsInfoManager {
             return pBuildingList;
         }
 
-        EncodedList<BaseBuilding> list = new EncodedList<BaseBuilding>();
+        EncodedList<BaseBuilding> pMergedList = new EncodedList<BaseBuilding>();
         for (int i = 0; i < vBuildings.Length; i++)
         {
             EncodedList<BaseBuilding> sublist = GetBuildingList(vBuildings[i]);
             if (sublist != null)
             {
-                list.AddRange(sublist);
+                pMergedList.AddRange(sublist);
             }
         }
 
-        return list;
+        return pMergedList;
     }
 
 	public BaseBuilding[] GetActiveBuildingAll(BUILDING_TYPE eBuildings)
 	{
-		EncodedList<BaseBuilding> list = GetInstance().GetBuildingList(eBuildings);
-		if (list != null) {
+		EncodedList<BaseBuilding> pTypeList = GetInstance().GetBuildingList(eBuildings);
+		if (pTypeList != null) {
 			
-			List<BaseBuilding> listReturn = new List<BaseBuilding>(list.Count);
+			List<BaseBuilding> listReturn = new List<BaseBuilding>(pTypeList.Count);
 			
-			for (int i= 0; i<list.Count; i++) {
-				BaseBuilding pBuilding = list[i];
+			for (int i= 0; i<pTypeList.Count; i++) {
+				BaseBuilding pBuilding = pTypeList[i];
 				if (pBuilding != null && pBuilding.IsActive()) {
 					listReturn.Add(pBuilding);
 				}
@@ -838,16 +838,16 @@ public class BuildingsInfoManager {
         // Buildings under upgrade come first, followed by the research, bot and defensor
         // producers. A building can appear in both groups, so duplicate tasks are filtered out
         // later.
-        EncodedList<BaseBuilding> list = m_lUpgradingBuilding;
-        if (list != null)
+        EncodedList<BaseBuilding> pSourceList = m_lUpgradingBuilding;
+        if (pSourceList != null)
         {
-            pCandidateList.AddRange(list);
+            pCandidateList.AddRange(pSourceList);
         }
 
-        list = GetBuildingList(BUILDING_TYPE.ResearchCenter, BUILDING_TYPE.NanoBotsFactory, BUILDING_TYPE.DefensorFactory);
+        pSourceList = GetBuildingList(BUILDING_TYPE.ResearchCenter, BUILDING_TYPE.NanoBotsFactory, BUILDING_TYPE.DefensorFactory);
 
-        if(list!=null && list.Count>0){
-            pCandidateList.AddRange(list);
+        if(pSourceList!=null && pSourceList.Count>0){
+            pCandidateList.AddRange(pSourceList);
         }
 
         return pCandidateList;

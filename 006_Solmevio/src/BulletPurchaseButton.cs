@@ -37,9 +37,9 @@ public class BulletPurchaseButton : UIContainer
 		{
 			int price = this.m_stBulletPackInfo.m_iPrice;
 			int amount = this.m_stBulletPackInfo.m_iAmount;
-			string text = Lokaki.GetText(0x72f).Replace("<Amount>", UtilityScript.ThousandFormat(amount, false));
+			string sMessage = Lokaki.GetText(0x72f).Replace("<Amount>", UtilityScript.ThousandFormat(amount, false));
 			genericPopup.SetConfirmResource(RESOURCE_TYPE.Cash);
-			genericPopup.ShowConfirm(Lokaki.GetText(0xa), text, new CommonDefs.SimpleCommand(this.AskBullets), UtilityScript.ThousandFormat(price, false));
+			genericPopup.ShowConfirm(Lokaki.GetText(0xa), sMessage, new CommonDefs.SimpleCommand(this.AskBullets), UtilityScript.ThousandFormat(price, false));
 		}
 	}
 
@@ -57,19 +57,19 @@ public class BulletPurchaseButton : UIContainer
 		this.m_stBulletPackInfo = WebServiceHandler.GetInstance().m_ServerDefs.GetBulletPack(iPack);
 		if (this.m_labelTitle != null)
 		{
-			string text;
+			string sTitle;
 			// Picks the plural or singular title text by amount; an amount of 1 or less uses the
 			// singular.
 			if (this.m_stBulletPackInfo.m_iAmount > 1)
 			{
-				text = Lokaki.GetText(0x4d4);
+				sTitle = Lokaki.GetText(0x4d4);
 			}
 			else
 			{
-				text = Lokaki.GetText(0x4d3);
+				sTitle = Lokaki.GetText(0x4d3);
 			}
-			text = text.Replace("<Amount>", UtilityScript.ThousandFormat(this.m_stBulletPackInfo.m_iAmount, false));
-			this.m_labelTitle.Text = text;
+			sTitle = sTitle.Replace("<Amount>", UtilityScript.ThousandFormat(this.m_stBulletPackInfo.m_iAmount, false));
+			this.m_labelTitle.Text = sTitle;
 		}
 		this.UpdateState();
 	}

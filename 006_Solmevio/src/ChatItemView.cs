@@ -61,7 +61,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 	protected override void Awake()
 	{
 		base.Awake();
-		if (!(m_labelContent != null))
+		if (m_labelContent == null)
 		{
 			return;
 		}
@@ -77,11 +77,11 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		base.Start();
 		if (m_vSprites == null)
 		{
-			Component[] componentsInChildren = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
-			m_vSprites = new IColorable[componentsInChildren.Length];
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			Component[] vColorables = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
+			m_vSprites = new IColorable[vColorables.Length];
+			for (int i = 0; i < vColorables.Length; i++)
 			{
-				m_vSprites[i] = (IColorable)componentsInChildren[i];
+				m_vSprites[i] = (IColorable)vColorables[i];
 			}
 		}
 	}
@@ -131,12 +131,12 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 				{
 					SetColor(Color.white);
 				}
-				BoxCollider component = GetComponent<BoxCollider>();
-				if (component != null)
+				BoxCollider pCollider = GetComponent<BoxCollider>();
+				if (pCollider != null)
 				{
 					// Fixed hit area, independent of how tall the wrapped text is.
-					component.center = new Vector3(111f, 0f, 0f);
-					component.size = new Vector3(240f, 25f, 1f);
+					pCollider.center = new Vector3(111f, 0f, 0f);
+					pCollider.size = new Vector3(240f, 25f, 1f);
 				}
 			}
 		}
@@ -165,23 +165,23 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		}
 		if (m_labelContent != null)
 		{
-			float num = 0f;
+			float fPortraitsWidth = 0f;
 			// Portrait space is only reserved, and the portrait parent only toggled, when both
 			// portrait sprites are assigned.
 			if (m_imgHeroPortrait != null && m_imgPlayerRole != null)
 			{
 				if (bHasHero)
 				{
-					num = DEFAULT_PORTRAIT_SIZE * 2f;
+					fPortraitsWidth = DEFAULT_PORTRAIT_SIZE * 2f;
 				}
 				if (m_pPortraitsParent != null)
 				{
 					m_pPortraitsParent.SetActive(bHasHero);
 				}
 			}
-			m_labelContent.maxWidth = fMaxWidth - 2f * m_fSpacing - num;
+			m_labelContent.maxWidth = fMaxWidth - 2f * m_fSpacing - fPortraitsWidth;
 			Vector3 localPosition = m_labelContent.transform.localPosition;
-			localPosition.x = m_fSpacing + num;
+			localPosition.x = m_fSpacing + fPortraitsWidth;
 			m_labelContent.transform.localPosition = localPosition;
 			if (bRealign)
 			{
@@ -194,7 +194,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 
 	public void SetSingleLineMessage(bool bSingleLine)
 	{
-		if (!(m_labelContent == null))
+		if (m_labelContent != null)
 		{
 			if (bSingleLine)
 			{
@@ -220,23 +220,23 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		m_labelContent.Text = sText;
 		// Without a timestamp or separator there is nothing to place below the text, so measuring
 		// is skipped.
-		if (!(m_labelTimeStamp != null) && !(m_imgSeparator != null))
+		if (m_labelTimeStamp == null && m_imgSeparator == null)
 		{
 			return;
 		}
-		float num;
-		float num2;
+		float fHeight;
+		float fOffsetY;
 		// The two label kinds measure differently. A SpriteText offset is its full height plus
 		// spacing, while other labels use half the height plus 1, e.g. height 30 gives y = -16.
 		if (m_labelContent is SpriteText)
 		{
-			num = ((SpriteText)(object)m_labelContent).GetSize().y;
-			num2 = 0f - (num + m_fSpacing);
+			fHeight = ((SpriteText)m_labelContent).GetSize().y;
+			fOffsetY = 0f - (fHeight + m_fSpacing);
 		}
 		else
 		{
-			num = m_labelContent.GetSize().y * 0.5f + 1f;
-			num2 = 0f - num;
+			fHeight = m_labelContent.GetSize().y * 0.5f + 1f;
+			fOffsetY = 0f - fHeight;
 		}
 		if (m_labelTimeStamp != null)
 		{
@@ -244,20 +244,20 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 			// The timestamp is pinned to the right edge, so SetMaxWidth must run before this for
 			// the x to be current.
 			localPosition.x = m_fMaxWidth;
-			localPosition.y = num2;
+			localPosition.y = fOffsetY;
 			m_labelTimeStamp.transform.localPosition = localPosition;
 		}
 		if (m_imgSeparator != null)
 		{
-			Vector3 localPosition2 = m_imgSeparator.transform.localPosition;
-			localPosition2.y = num2;
-			m_imgSeparator.transform.localPosition = localPosition2;
+			Vector3 vSeparatorPosition = m_imgSeparator.transform.localPosition;
+			vSeparatorPosition.y = fOffsetY;
+			m_imgSeparator.transform.localPosition = vSeparatorPosition;
 		}
 	}
 
 	protected void SetTimeStamp(string sText)
 	{
-		if (!(m_labelTimeStamp == null))
+		if (m_labelTimeStamp != null)
 		{
 			m_labelTimeStamp.Text = sText;
 		}
@@ -265,7 +265,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 
 	protected void SetColor(Color cColor)
 	{
-		if (!(m_labelContent == null) && m_labelContent is IColorable)
+		if (m_labelContent != null && m_labelContent is IColorable)
 		{
 			((IColorable)m_labelContent).Color = cColor;
 		}
@@ -397,12 +397,12 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		}
 		else
 		{
-			List<GenericFloatingPopupButton> list = new List<GenericFloatingPopupButton>();
+			List<GenericFloatingPopupButton> vButtons = new List<GenericFloatingPopupButton>();
 			// The static buttons are shared by all rows. PushCallback binds this row's handlers
 			// each time the menu opens.
-			list.Add(GFP_AddFriend.PushCallback(OnAddFriendClick));
-			list.Add(GFP_Visit.PushCallback(OnVisitClick));
-			list.Add(GFP_PvtMessage.PushCallback(OnPrivateMessageClick));
+			vButtons.Add(GFP_AddFriend.PushCallback(OnAddFriendClick));
+			vButtons.Add(GFP_Visit.PushCallback(OnVisitClick));
+			vButtons.Add(GFP_PvtMessage.PushCallback(OnPrivateMessageClick));
 			if (WebServiceHandler.GetInstance().m_ServerDefs.IsVeteranSystemEnabled())
 			{
 				ChatRoleInfo chatRoleInfo = Player.GetInstance().GetData().GetChatRoleInfo();
@@ -412,31 +412,31 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 					// request type depending on which side the local player is on.
 					if (chatRoleInfo.IsPatent("new") && content.GetChatRole() != null && content.GetChatRole().IsPatent("veteran"))
 					{
-						list.Add(GFP_RequestTutoring.PushCallback(OnRequestTutoringClick));
+						vButtons.Add(GFP_RequestTutoring.PushCallback(OnRequestTutoringClick));
 					}
 					else if (chatRoleInfo.IsPatent("veteran") && content.GetChatRole() != null && content.GetChatRole().IsPatent("new"))
 					{
-						list.Add(GFP_RequestRecruit.PushCallback(OnRequestRecruitClick));
+						vButtons.Add(GFP_RequestRecruit.PushCallback(OnRequestRecruitClick));
 					}
 				}
 			}
 			if (content.HasClan())
 			{
-				list.Add(GFP_ClanDetail.PushCallback(OnClanDetailClick));
+				vButtons.Add(GFP_ClanDetail.PushCallback(OnClanDetailClick));
 			}
 			// The invite button only appears when the local player has a clan and permission, and
 			// the sender has no clan.
 			if (Player.GetInstance().GetData().HasClan() && ClanPermissionsController.Instance.CanInviteToClan && !content.HasClan())
 			{
-				list.Add(GFP_ClanInvite.PushCallback(OnClanInviteClick));
+				vButtons.Add(GFP_ClanInvite.PushCallback(OnClanInviteClick));
 			}
 			// Fills the placeholders of the localized header with the sender's stats.
-			string val = Lokaki.GetText(1310).Replace("<QueenLevel>", content.GetQueenLevel().ToLevelFormat()).Replace("<Sugar>", content.GetSugarAmount()
+			string sHeader = Lokaki.GetText(1310).Replace("<QueenLevel>", content.GetQueenLevel().ToLevelFormat()).Replace("<Sugar>", content.GetSugarAmount()
 				.ToString())
 				.Replace("<HeroType>", DorvenexUtility.HeroTypeToString(content.GetHeroType()))
 				.Replace("<Language>", UtilityScript.GetEnumLokakiText(content.GetLanguage()));
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
-			SingletonComponent<GenericFloatingPopup>.GetInstance().Show(list, val);
+			SingletonComponent<GenericFloatingPopup>.GetInstance().Show(vButtons, sHeader);
 			Vector3 position = SingletonComponent<GenericFloatingPopup>.GetInstance().gameObject.transform.position;
 			// Lines the popup up vertically with this row while keeping its own x.
 			position.y = base.gameObject.transform.position.y;
@@ -559,8 +559,8 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 		// Uses the message captured when the invite was sent, so a row that was despawned or
 		// rebound by then still shows the invited name.
 		InGameChatMessage content = m_pInviteContent;
-		GenericPopup genericPopup2 = GenericPopup.Spawn();
-		genericPopup2.ShowConfirm(Lokaki.GetText(850), Lokaki.GetText(878).Replace("<Player>", content.GetName()), null);
+		GenericPopup pResultPopup = GenericPopup.Spawn();
+		pResultPopup.ShowConfirm(Lokaki.GetText(850), Lokaki.GetText(878).Replace("<Player>", content.GetName()), null);
 	}
 
 	private void OnFriendRequestResponse(int passed, string act, string result, JsonObjectHelper resultJson)
@@ -582,7 +582,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 	private void SetHeroPortrait(ChatPortraitType eType)
 	{
 		Texture2D textureForChatPortrait = DorvenexUtility.GetTextureForChatPortrait(eType, true);
-		if (!(m_imgHeroPortrait != null))
+		if (m_imgHeroPortrait == null)
 		{
 			return;
 		}
@@ -606,7 +606,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 	private void SetHeroPortrait(HeroType eType, AvailableSkin eSkin)
 	{
 		Texture2D textureForChatPortrait = DorvenexUtility.GetTextureForChatPortrait(eType, eSkin, true);
-		if (!(m_imgHeroPortrait != null))
+		if (m_imgHeroPortrait == null)
 		{
 			return;
 		}
@@ -626,7 +626,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 	private void SetRolePortrait(ChatRoleInfo pRole)
 	{
 		Texture2D textureForChatRole = DorvenexUtility.GetTextureForChatRole(pRole);
-		if (!(m_imgPlayerRole != null))
+		if (m_imgPlayerRole == null)
 		{
 			return;
 		}
@@ -647,7 +647,7 @@ public class ChatItemView : UIListItemContainer, IPoolObject
 	private void SetVipRolePortrait(int iVipRank)
 	{
 		Texture2D vipTexture = DorvenexUtility.GetVipTexture(iVipRank);
-		if (!(m_imgPlayerRole != null))
+		if (m_imgPlayerRole == null)
 		{
 			return;
 		}

@@ -219,21 +219,21 @@ public class ChooseNickPopup : DorvenexPopupBase
 		}
 		else
 		{
-			string text = this.m_fieldName.Text;
-			bool flag = true;
-			if (this.IsValidName(text))
+			string sName = this.m_fieldName.Text;
+			bool bValidName = true;
+			if (this.IsValidName(sName))
 			{
-				flag = true;
+				bValidName = true;
 			}
 			else
 			{
-				flag = false;
+				bValidName = false;
 			}
-			if (flag)
+			if (bValidName)
 			{
 				// The server may alter or reject the name. The result handler receives the name
 				// actually stored.
-				WebServiceHandler.GetInstance().UpdatePlayerName(text, new WebServiceScript.ResultHandler(this.OnConfirmValidName));
+				WebServiceHandler.GetInstance().UpdatePlayerName(sName, new WebServiceScript.ResultHandler(this.OnConfirmValidName));
 				if (TutorialBattle.IsRunning())
 				{
 					EventsHelper.OnFinishBattleTutorialStep("Step 2: Connect with name");
@@ -271,11 +271,11 @@ public class ChooseNickPopup : DorvenexPopupBase
 		return;
 	}
 
-	protected void OnChangeInputField(IUIObject obj)
+	protected void OnChangeInputField(IUIObject pControl)
 	{
-		if (obj is UITextField)
+		if (pControl is UITextField)
 		{
-			DorvenexUtility.UpdateLabelLimits(this.m_labelTextFieldStatus, obj as UITextField);
+			DorvenexUtility.UpdateLabelLimits(this.m_labelTextFieldStatus, pControl as UITextField);
 		}
 		return;
 	}
@@ -436,15 +436,15 @@ public class ChooseNickPopup : DorvenexPopupBase
 		long serverTime = DorvenexUtility.GetServerTime();
 		long ticks = serverTime - nameChangeDate;
 		TimeSpan timeSpan = new TimeSpan(ticks);
-		int num = 7 - (int)Math.Floor(timeSpan.TotalDays);
-		Debug.Log("iRemainingDays = " + num);
-		if (num <= 0)
+		int iRemainingDays = 7 - (int)Math.Floor(timeSpan.TotalDays);
+		Debug.Log("iRemainingDays = " + iRemainingDays);
+		if (iRemainingDays <= 0)
 		{
 			this.m_bDateVerify = false;
 		}
 		else
 		{
-			this.SetErrorMessage(Briromex.GetText(0x59).Replace("<DayAmount>", 7.ToString()).Replace("<RemainingDay>", num.ToString()));
+			this.SetErrorMessage(Briromex.GetText(0x59).Replace("<DayAmount>", 7.ToString()).Replace("<RemainingDay>", iRemainingDays.ToString()));
 		}
 		return;
 	}
@@ -460,15 +460,15 @@ public class ChooseNickPopup : DorvenexPopupBase
 		}
 		else
 		{
-			string text = result;
+			string sNewName = result;
 			// The name-change event is skipped during the tutorial, so the first choice is not
 			// reported as a change.
 			if (!Tutorial.IsRunning())
 			{
 				string name = Player.GetInstance().GetData().GetName();
-				EventsHelper.OnChangeNameSetting(name, text);
+				EventsHelper.OnChangeNameSetting(name, sNewName);
 			}
-			this.SelectName(text);
+			this.SelectName(sNewName);
 			RenrenorDirect.AnalyticsManager.LogEvent("[SOCIAL] b. Player Name");
 			this.Close();
 		}
@@ -516,26 +516,26 @@ public class ChooseNickPopup : DorvenexPopupBase
 	/// </summary>
 	protected bool GetServerBoolDef(string sKey, bool vDefault = true)
 	{
-		bool flag;
-		string text = GameDataReader.GetServerDefsValue(sKey);
-		int num = 0;
+		bool bValue;
+		string sValue = GameDataReader.GetServerDefsValue(sKey);
+		int iPart = 0;
 		try
 		{
-			num = 1;
-			text = text.Split(new char[]
+			iPart = 1;
+			sValue = sValue.Split(new char[]
 			{
 				','
-			})[num];
+			})[iPart];
 		}
 		catch (Exception)
 		{
 			return vDefault;
 		}
-		if (text != null && bool.TryParse(text, out flag))
+		if (sValue != null && bool.TryParse(sValue, out bValue))
 		{
-			return flag;
+			return bValue;
 		}
-		if (text == "1" || text == "True")
+		if (sValue == "1" || sValue == "True")
 		{
 			return true;
 		}

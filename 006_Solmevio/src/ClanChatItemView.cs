@@ -48,14 +48,14 @@ public class ClanChatItemView : ChatItemView
 		}
 		if (this.m_labelContent != null)
 		{
-			float num = 0f;
+			float fPortraitsWidth = 0f;
 			if (this.m_imgHeroPortrait != null && this.m_imgPlayerRole != null)
 			{
 				if (bHasHero)
 				{
 					// Two portraits side by side. For example, with a portrait size of 20 the text
 					// shifts right by 40 and loses 40 of width.
-					num = this.DEFAULT_PORTRAIT_SIZE * 2f;
+					fPortraitsWidth = this.DEFAULT_PORTRAIT_SIZE * 2f;
 				}
 				if (this.m_pPortraitsParent != null)
 				{
@@ -64,16 +64,16 @@ public class ClanChatItemView : ChatItemView
 			}
 			// Spacing is reserved on both sides. For example, a width 300, spacing 10 and no hero
 			// gives a label width of 280.
-			this.m_labelContent.maxWidth = fMaxWidth - 2f * this.m_fSpacing - num;
-			Vector3 vector = this.m_labelContent.transform.localPosition;
-			vector.x = this.m_fSpacing + num;
+			this.m_labelContent.maxWidth = fMaxWidth - 2f * this.m_fSpacing - fPortraitsWidth;
+			Vector3 vLabelPosition = this.m_labelContent.transform.localPosition;
+			vLabelPosition.x = this.m_fSpacing + fPortraitsWidth;
 			if (this.m_btnClanDonation != null)
 			{
-				Vector3 vector2 = this.m_btnClanDonation.transform.localPosition;
-				vector2.x = fMaxWidth / 2f;
-				this.m_btnClanDonation.transform.localPosition = vector2;
+				Vector3 vButtonPosition = this.m_btnClanDonation.transform.localPosition;
+				vButtonPosition.x = fMaxWidth / 2f;
+				this.m_btnClanDonation.transform.localPosition = vButtonPosition;
 			}
-			this.m_labelContent.transform.localPosition = vector;
+			this.m_labelContent.transform.localPosition = vLabelPosition;
 			if (bRealign)
 			{
 				// Re-applying the same text recomputes the vertical layout against the new width.
@@ -92,7 +92,7 @@ public class ClanChatItemView : ChatItemView
 		this.m_labelContent.Text = sText;
 		if (this.m_labelTimeStamp != null || this.m_imgSeparator != null)
 		{
-			float num;
+			float fLabelHeight;
 			Vector3 localPosition;
 			float y;
 			// A SpriteText measures its full height, so the footer goes below it plus spacing.
@@ -100,15 +100,15 @@ public class ClanChatItemView : ChatItemView
 			// height is added, so the timestamp and separator sit under the button.
 			if (this.m_labelContent is SpriteText)
 			{
-				float a_height = (this.m_labelContent as SpriteText).GetSize().y;
-				num = a_height;
-				y = -(a_height + this.m_fSpacing + ((!(this.m_btnClanDonation != null)) ? 0f : ((SpriteRoot)this.m_btnClanDonation).height));
+				float fHeight = (this.m_labelContent as SpriteText).GetSize().y;
+				fLabelHeight = fHeight;
+				y = -(fHeight + this.m_fSpacing + ((this.m_btnClanDonation == null) ? 0f : this.m_btnClanDonation.height));
 			}
 			else
 			{
-				float a_height2 = this.m_labelContent.GetSize().y * 0.5f + 1f;
-				num = a_height2;
-				y = -a_height2 - ((!(this.m_btnClanDonation != null)) ? 0f : ((SpriteRoot)this.m_btnClanDonation).height);
+				float fHalfHeight = this.m_labelContent.GetSize().y * 0.5f + 1f;
+				fLabelHeight = fHalfHeight;
+				y = -fHalfHeight - ((this.m_btnClanDonation == null) ? 0f : this.m_btnClanDonation.height);
 			}
 			if (this.m_labelTimeStamp != null)
 			{

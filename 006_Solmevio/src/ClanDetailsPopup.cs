@@ -162,8 +162,8 @@ public class ClanDetailsPopup : BeltaroFullPopup {
 		// Replaced rather than appended, so a repeated members response does not duplicate rows.
 		m_vPlayerList.Clear();
 
-		foreach(Hashtable obj in jsonResultPlayerArray) {
-			Hashtable htPlayerResult = (Hashtable)obj["player"];
+		foreach(Hashtable htPlayerEntry in jsonResultPlayerArray) {
+			Hashtable htPlayerResult = (Hashtable)htPlayerEntry["player"];
 
 			m_vPlayerList.Add(htPlayerResult);
 		}

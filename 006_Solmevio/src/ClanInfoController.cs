@@ -902,7 +902,7 @@ public class ClanInfoController
         
         JsonObjectHelper warArray = new JsonObjectHelper(result);
         
-        ArrayList array = warArray.ToArray();
+        ArrayList vWars = warArray.ToArray();
         
         if (m_pWarReportsList == null)
         {
@@ -923,7 +923,7 @@ public class ClanInfoController
         // before refilling or ids would repeat.
         ClearWarRequestsList();
 
-        foreach (Hashtable _war in array)
+        foreach (Hashtable _war in vWars)
         {             
             m_pWarReportsList.Add(_war);
         }
