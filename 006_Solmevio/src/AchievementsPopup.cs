@@ -421,7 +421,7 @@ public class AchievementsPopup : DorvenexPopupBase
 		{
 			((Component)m_RecommendedItem).gameObject.SetActive(bVisible);
 		}
-		if ((UnityEngine.Object)m_ScrollListView != null)
+		if (m_ScrollListView != null)
 		{
 			if (bVisible)
 			{
@@ -435,7 +435,7 @@ public class AchievementsPopup : DorvenexPopupBase
 			}
 			m_ScrollListView.UpdateCamera();
 		}
-		if ((UnityEngine.Object)m_spriteScrollEdgeTop != null)
+		if (m_spriteScrollEdgeTop != null)
 		{
 			if (bVisible)
 			{

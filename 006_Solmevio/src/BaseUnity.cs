@@ -1616,14 +1616,14 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
 
     public bool HasEvasion()
     {
-        bool b = false;
+        bool bHasEvasion = false;
 
         if (this.GetEvasionChance() > 0)
         {
-            b = true;
+            bHasEvasion = true;
         }
 
-        return b;
+        return bHasEvasion;
     }
 
     /// <summary>
@@ -1632,7 +1632,7 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
     /// </summary>
     public bool TryEvade()
     {
-        bool b = false;
+        bool bEvaded = false;
         RenrenorRandom pRandom = PRNGOrganizer.Instance.GetRNGScope("Evasion");
         float fChance = 0;
 
@@ -1644,12 +1644,12 @@ public class BaseUnity : BaseMonoBehaviour, IWeaponTrail, IHealthBarInfo
 
         if (fChance < this.GetEvasionChance())
         {
-            b = true;
+            bEvaded = true;
             ShowHitDamage(new HitDamageInfo(0f, DamageType.EVASION, this));
             RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnEnemyEvade, this);
         }
 
-        return b;
+        return bEvaded;
     }
 
     public float GetEvasionChance()

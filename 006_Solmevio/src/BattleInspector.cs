@@ -672,11 +672,11 @@ public class BattleInspector
 						if (GameWorld.HasInstance())
 						{
 							bTired = true;
-							foreach (BaseUnity current in GameWorld.GetUnitsManager().GetPlayer())
+							foreach (BaseUnity pUnit in GameWorld.GetUnitsManager().GetPlayer())
 							{
-								if (current != null && current.IsSameTeam(TeamType.TEAM_1))
+								if (pUnit != null && pUnit.IsSameTeam(TeamType.TEAM_1))
 								{
-									if (current.IsAlive())
+									if (pUnit.IsAlive())
 									{
 										bTired = false;
 									}
@@ -1092,14 +1092,14 @@ public class BattleInspector
 				LoadingScreen.SetBackgroundVisible(false);
 				LoadingScreen.CloseLoading();
 			}
-			Hashtable hashtable = resultJson.GetHastable("result");
+			Hashtable htResult = resultJson.GetHastable("result");
 			// Sent totals advance only on success, so the next save sends just the amount stolen
 			// since the last accepted save.
 			this.m_iSentStolenNano = this.m_iTempStolenNano;
 			this.m_iSentStolenThorium = this.m_iTempStolenThorium;
-			int id = int.Parse(hashtable["id"].ToString());
+			int id = int.Parse(htResult["id"].ToString());
 			DateTime date = new DateTime(DorvenexUtility.GetServerTime());
-			JsonObjectHelper pPlayerSave = new JsonObjectHelper(hashtable["player_save"].ToString());
+			JsonObjectHelper pPlayerSave = new JsonObjectHelper(htResult["player_save"].ToString());
 			// The server's player save replaces local player data. The pending local Player and
 			// Builds saves are cleared so they do not overwrite it.
 			Player.GetInstance().GetData().FromJsonObject(pPlayerSave, action == "updateAttackLog");
@@ -1115,9 +1115,9 @@ public class BattleInspector
 				{
 					EventsHelper.OnBulletUsed();
 				}
-				if (hashtable.Contains("powerups"))
+				if (htResult.Contains("powerups"))
 				{
-					PowerUpDrop.Ruller.Receive((ArrayList)hashtable["powerups"]);
+					PowerUpDrop.Ruller.Receive((ArrayList)htResult["powerups"]);
 				}
 				ReplaySystem.Instance.ReplayRecorder.RecordBattleId(id);
 			}

@@ -536,21 +536,21 @@ public class BuildingInfoPopup : DorvenexPopupBase
         UnitData DataMax = GameDataReader.GetBuildingData(m_eType, GameDataReader.GetBuildingMaxLevel(m_eType)).Value;
         UnitData Data = GameDataReader.GetBuildingData(m_eType, m_pBuilding.GetLevel()).Value;
 
-        // x counts the rows in use, so each stat the trap type has at max level takes the next
+        // iRow counts the rows in use, so each stat the trap type has at max level takes the next
         // free row and rows are never left empty between them.
-        int x = 0;
+        int iRow = 0;
         if (DataMax.GetAttack() > 0)
         {
             float fDamage = Data.GetAttack();
             float fMaxDamage = DataMax.GetAttack();
-            SetItemInfo(true, x++, Lokaki.GetText(1709), DorvenexUtility.ToGenericFloatFormat(fDamage), fDamage / fMaxDamage);
+            SetItemInfo(true, iRow++, Lokaki.GetText(1709), DorvenexUtility.ToGenericFloatFormat(fDamage), fDamage / fMaxDamage);
         }
 
         if (DataMax.GetRadiusAttack() > 0)
         {
             float fRange = Data.GetRadiusAttack();
             float fMaxRange = DataMax.GetRadiusAttack();
-            SetItemInfo(true, x++, Lokaki.GetText(206), DorvenexUtility.ToRangeFormat(fRange, true), fRange / fMaxRange);
+            SetItemInfo(true, iRow++, Lokaki.GetText(206), DorvenexUtility.ToRangeFormat(fRange, true), fRange / fMaxRange);
 
         }
 
@@ -558,7 +558,7 @@ public class BuildingInfoPopup : DorvenexPopupBase
         {
             float fTick = Data.GetAttackSpeed();
             float fMaxTick = DataMax.GetAttackSpeed();
-            SetItemInfo(true, x++, Lokaki.GetText(1843), DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(fTick), false, 0, false), fTick / fMaxTick);
+            SetItemInfo(true, iRow++, Lokaki.GetText(1843), DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(fTick), false, 0, false), fTick / fMaxTick);
         }
 
         // Slow and armor penetration are shown together, only when the max-level data reports
@@ -567,26 +567,26 @@ public class BuildingInfoPopup : DorvenexPopupBase
         {
             float fSlow = Data.GetSlow();
             float fMaxSlow = DataMax.GetSlow();
-            SetItemInfo(true, x++, Lokaki.GetText(1842), fSlow.ToString("0%"), fSlow / fMaxSlow);
+            SetItemInfo(true, iRow++, Lokaki.GetText(1842), fSlow.ToString("0%"), fSlow / fMaxSlow);
 
 
             float fPenatration = Data.GetArmorPenetration();
             float fMaxPenatration = DataMax.GetArmorPenetration();
-            SetItemInfo(true, x++, Lokaki.GetText(1845), DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(Data.GetArmorPenetration()), false, 0, false), fPenatration / fMaxPenatration);
+            SetItemInfo(true, iRow++, Lokaki.GetText(1845), DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(Data.GetArmorPenetration()), false, 0, false), fPenatration / fMaxPenatration);
         }
 
         if (DataMax.GetCapacity() > 0)
         {
             float fCapacity = Data.GetCapacity();
             float fMaxCapacity = DataMax.GetCapacity();
-            SetItemInfo(true, x++, Lokaki.GetText(1844), DorvenexUtility.ToGenericFloatFormat(fCapacity), fCapacity / fMaxCapacity);
+            SetItemInfo(true, iRow++, Lokaki.GetText(1844), DorvenexUtility.ToGenericFloatFormat(fCapacity), fCapacity / fMaxCapacity);
         }
 
         // Rows not used by this trap type, up to index 3, are hidden so values from an earlier
         // building do not remain.
-        for (; x < 4; x++)
+        for (; iRow < 4; iRow++)
         {
-            SetItemInfo(false, x, string.Empty, string.Empty, -1);
+            SetItemInfo(false, iRow, string.Empty, string.Empty, -1);
         }
 
         m_lblTargetValue.gameObject.SetActive(true);
