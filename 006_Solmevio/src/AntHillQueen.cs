@@ -431,14 +431,13 @@ public class AntHillQueen : BaseUnity, IBulletShooter, IProgressObject
 			m_pTarget = null;
 		}
 
-		List<BaseUnity> m_pList = IAHelper.GetEnemiesAround(GetPosition(), GetAttackRange(), GetUnityTeam(), GetEnemyLayer(), false);
-		if(m_pList != null && m_pList.Count > 0){
-			int iRandom = 0;
-			// After an exit, the first enemy in the list returned is used. Despite the variable
-			// name, it is not chosen at random.
-			BaseUnity pClosest = m_pList[iRandom];
-			RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnTowerChangeTarget, this, pClosest );
-			m_pTarget = pClosest ;
+		List<BaseUnity> pEnemiesAround = IAHelper.GetEnemiesAround(GetPosition(), GetAttackRange(), GetUnityTeam(), GetEnemyLayer(), false);
+		if(pEnemiesAround != null && pEnemiesAround.Count > 0){
+			// After an exit, the first enemy in the list returned is used; it is not chosen at
+			// random.
+			BaseUnity pFirst = pEnemiesAround[0];
+			RenrenorTriggerManager.TriggerEvent(RenrenorTriggerManager.EVENT.OnTowerChangeTarget, this, pFirst );
+			m_pTarget = pFirst ;
 		}
 
 		DirectCrossFade(GetIdleAnim(), 0);
@@ -678,9 +677,9 @@ public class AntHillQueen : BaseUnity, IBulletShooter, IProgressObject
 			if(m_pPreviousTarget != null && !m_pPreviousTarget.IsDead()){
 				m_pTarget = m_pPreviousTarget;
 			}else{
-				List<BaseUnity> m_pList = IAHelper.GetEnemiesAround(GetPosition(), GetAttackRange(), GetUnityTeam(), GetEnemyLayer(), false);
-				if(m_pList != null && m_pList.Count > 0){
-					m_pTarget = m_pList[0];
+				List<BaseUnity> pEnemiesAround = IAHelper.GetEnemiesAround(GetPosition(), GetAttackRange(), GetUnityTeam(), GetEnemyLayer(), false);
+				if(pEnemiesAround != null && pEnemiesAround.Count > 0){
+					m_pTarget = pEnemiesAround[0];
 				}
 			}
 			m_pPreviousTarget = null;

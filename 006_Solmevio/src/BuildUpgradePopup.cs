@@ -1574,12 +1574,12 @@ public class BuildUpgradePopup : DorvenexPopupBase {
 		
 		pCurrentText.Color = Defs.GUI_LIGHT_YELLOW_COLOR;
 
-        float fAntiInfantryLifeFactor = 0f;
-        float fAntiVehicleLifeFactor = 0f;
-        float fAntiAirLifeFactor = 0f;
-        float fAntiInfantryAttackFactor = 0f;
-        float fAntiVehicleAttackFactor = 0f;
-        float fAntiAirAttackFactor = 0f;
+        float fAttackNorm = 0f;
+        float fNextAttackNorm = 0f;
+        float fNextHealthNorm = 0f;
+        float fHealthNorm = 0f;
+        float fSpeedNorm = 0f;
+        float fNextSpeedNorm = 0f;
 
 		EnemyType eEnemyType;
 
@@ -1597,18 +1597,18 @@ public class BuildUpgradePopup : DorvenexPopupBase {
 		UnitData? xNext			= GameDataReader.GetEnemyData(eEnemyType, m_pBuilding.GetLevel() + 1);
 		UnitData? xMax			= GameDataReader.GetEnemyData(eEnemyType, iMaxLevel);
 		// A max value of 0 is replaced by -1, which avoids dividing by zero but gives a negative
-		// ratio. Despite the names, these fields hold: attack ratio, health ratio, speed ratio,
-		// then the next-level deltas of each.
-		fAntiInfantryLifeFactor 	= (xCurrent.Value.GetAttack()/ ((xMax.Value.GetAttack() == 0) ?-1:xMax.Value.GetAttack()));
-		fAntiInfantryAttackFactor 	= (xCurrent.Value.GetHealth() / ((xMax.Value.GetHealth() == 0) ?-1:xMax.Value.GetHealth()));
-		fAntiVehicleAttackFactor	 	= (xCurrent.Value.GetSpeed() / ((xMax.Value.GetSpeed() == 0) ?-1:xMax.Value.GetSpeed()));
-		fAntiVehicleLifeFactor 		= (xNext.Value.GetAttack()/((xMax.Value.GetAttack() == 0) ?-1:xMax.Value.GetAttack()) - fAntiInfantryLifeFactor);
-		fAntiAirLifeFactor 			= (xNext.Value.GetHealth() /((xMax.Value.GetHealth() == 0 )?-1:xMax.Value.GetHealth()) - fAntiInfantryAttackFactor);
-        fAntiAirAttackFactor 		= (xNext.Value.GetRange() /((xMax.Value.GetSpeed() == 0) ? -1:xMax.Value.GetSpeed()) - fAntiVehicleAttackFactor);
+		// ratio. These hold the attack, health and speed ratios, then the next-level deltas of
+		// each.
+		fAttackNorm 	= (xCurrent.Value.GetAttack()/ ((xMax.Value.GetAttack() == 0) ?-1:xMax.Value.GetAttack()));
+		fHealthNorm 	= (xCurrent.Value.GetHealth() / ((xMax.Value.GetHealth() == 0) ?-1:xMax.Value.GetHealth()));
+		fSpeedNorm	 	= (xCurrent.Value.GetSpeed() / ((xMax.Value.GetSpeed() == 0) ?-1:xMax.Value.GetSpeed()));
+		fNextAttackNorm 		= (xNext.Value.GetAttack()/((xMax.Value.GetAttack() == 0) ?-1:xMax.Value.GetAttack()) - fAttackNorm);
+		fNextHealthNorm 			= (xNext.Value.GetHealth() /((xMax.Value.GetHealth() == 0 )?-1:xMax.Value.GetHealth()) - fHealthNorm);
+        fNextSpeedNorm 		= (xNext.Value.GetRange() /((xMax.Value.GetSpeed() == 0) ? -1:xMax.Value.GetSpeed()) - fSpeedNorm);
 
-		SetItemInfo(true, 1, Lokaki.GetText(215), DorvenexUtility.ToHealthFormat(xCurrent.Value.GetHealth()), UtilityScript.ThousandFormatFloat((xNext.Value.GetHealth() - xCurrent.Value.GetHealth()), true), fAntiInfantryAttackFactor, fAntiAirLifeFactor);
-		SetItemInfo(true, 2, Lokaki.GetText(216), DorvenexUtility.ToGenericFloatFormat(xCurrent.Value.GetAttack()), UtilityScript.ThousandFormatFloat(xNext.Value.GetAttack() - xCurrent.Value.GetAttack(), true), fAntiInfantryLifeFactor, fAntiVehicleLifeFactor);
-		SetItemInfo(true, 3, Lokaki.GetText(217), DorvenexUtility.ToGenericFloatFormat(xCurrent.Value.GetSpeed()), UtilityScript.ThousandFormatFloat(xNext.Value.GetSpeed() - xCurrent.Value.GetSpeed(), true), fAntiVehicleAttackFactor, fAntiAirAttackFactor);
+		SetItemInfo(true, 1, Lokaki.GetText(215), DorvenexUtility.ToHealthFormat(xCurrent.Value.GetHealth()), UtilityScript.ThousandFormatFloat((xNext.Value.GetHealth() - xCurrent.Value.GetHealth()), true), fHealthNorm, fNextHealthNorm);
+		SetItemInfo(true, 2, Lokaki.GetText(216), DorvenexUtility.ToGenericFloatFormat(xCurrent.Value.GetAttack()), UtilityScript.ThousandFormatFloat(xNext.Value.GetAttack() - xCurrent.Value.GetAttack(), true), fAttackNorm, fNextAttackNorm);
+		SetItemInfo(true, 3, Lokaki.GetText(217), DorvenexUtility.ToGenericFloatFormat(xCurrent.Value.GetSpeed()), UtilityScript.ThousandFormatFloat(xNext.Value.GetSpeed() - xCurrent.Value.GetSpeed(), true), fSpeedNorm, fNextSpeedNorm);
 
 	}
 
