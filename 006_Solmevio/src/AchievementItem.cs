@@ -366,8 +366,7 @@ public class AchievementItem : UIListItemContainer, IPoolObject
 
     string AchieveEnumToPath(AchievementDefs.GROUP_TYPE eType, bool bEnabled = true)
     {
-        string sPath = DorvenexUtility.GetAchievementIconPath(eType, bEnabled);
-        return sPath;
+        return DorvenexUtility.GetAchievementIconPath(eType, bEnabled);
     }
 #endregion
 

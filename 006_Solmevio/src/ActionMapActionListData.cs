@@ -444,8 +444,7 @@ public class ActionMapActionListData : JsonObjectData
 		if ( SingletonClass<ActionMapSystem>.HasInstance() == true )
 		{
 			string sActionMapName = SingletonClass<ActionMapSystem>.GetInstance().GetCurrentActionName();
-			ActionItem pActionItem = RecordAction( sActionMapName );
-			return pActionItem;
+			return RecordAction( sActionMapName );
 		}
 		return null;
 	}
@@ -611,8 +610,7 @@ public class ActionMapActionListData : JsonObjectData
 				sStatus = "NotStarted";
 			}
 
-			string sFormat = string.Format( "\"{0}\" - {1}", GetName(), sStatus );
-			return sFormat;
+			return string.Format( "\"{0}\" - {1}", GetName(), sStatus );
 		}
 	}
 }

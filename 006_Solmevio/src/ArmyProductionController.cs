@@ -404,8 +404,7 @@ public class ArmyProductionController
             }
         }
 
-        long lMaxTime = iTempTime;
-        return lMaxTime;
+        return iTempTime;
     }
 
     protected virtual int GetMaxCreateCapacity()

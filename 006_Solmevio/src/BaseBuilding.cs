@@ -2693,8 +2693,7 @@ public abstract class BaseBuilding : BaseUnity, IJsonObject, IPoolObject, IProgr
 	}
 	public static bool AreaContainsBaseUnity(Vector3 vPos, float fRadius)
 	{
-		bool bContains = Physics.CheckSphere(vPos, fRadius, GetInvalidLayers());
-		return bContains;
+		return Physics.CheckSphere(vPos, fRadius, GetInvalidLayers());
 	}
 
 	protected static int GetInvalidLayers()

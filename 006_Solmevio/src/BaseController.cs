@@ -318,8 +318,7 @@ public class BaseController : BaseMonoBehaviour
     /// </summary>
     protected int GetPressFrameCount()
     {
-        int press_frame_count = m_iPressFrameEnd - m_iPressFrameStart;
-        return press_frame_count;
+        return m_iPressFrameEnd - m_iPressFrameStart;
     }
 
     protected void _Debug(string sMessage)

@@ -659,8 +659,7 @@ public class BaseEnemy : BaseCharacter, IPoolObject, IControllerInputReceiver
 
     protected virtual UnitConfig GetUnitConfig()
     {
-        UnitConfig pConfig = GameDataReader.GetUnitsConfig(m_EnemyType);
-        return pConfig;
+        return GameDataReader.GetUnitsConfig(m_EnemyType);
     }
 
     public virtual void SetVisualModel()

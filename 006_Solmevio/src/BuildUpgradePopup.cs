@@ -278,8 +278,7 @@ public class BuildUpgradePopup : DorvenexPopupBase {
 	
 	public override bool Close()
 	{
-		bool bClosed = base.Close();
-		return bClosed;
+		return base.Close();
 	}
 	
 	protected override void OnSleep ()
