@@ -262,8 +262,7 @@ public class FindMatchPopup : HeroesSkinPopup
 		// hidden. Otherwise a fallback pool is built from m_pEnemyItemObject.
 		if (m_poolEnemy != null)
 		{
-			GameObject gameObject = m_poolEnemy.GetPrefab().gameObject;
-			gameObject.SetActive(false);
+			m_poolEnemy.GetPrefab().gameObject.SetActive(false);
 		}
 		else
 		{
@@ -338,13 +337,13 @@ public class FindMatchPopup : HeroesSkinPopup
 		}
 		if (m_btnWarList != null)
 		{
-			bool flag = false;
+			bool bWarActive = false;
 			if (Player.GetInstance().GetData().GetClanId() > 0 && ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE && ClanInfoController.Instance.ClanWarId > 0)
 			{
-				flag = true;
+				bWarActive = true;
 				m_btnWarList.SetControlState(UIButton.CONTROL_STATE.NORMAL);
 			}
-			if (!flag)
+			if (!bWarActive)
 			{
 				m_btnWarList.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 			}
@@ -552,11 +551,11 @@ public class FindMatchPopup : HeroesSkinPopup
 	/// </summary>
 	protected override void ReloadSkinIconView()
 	{
-		bool flag = false;
+		bool bSkinsLoaded = false;
 		if (!m_bLoadedHeroSkins)
 		{
 			m_bLoadedHeroSkins = true;
-			flag = false;
+			bSkinsLoaded = false;
 			base.ReloadSkinIconView();
 			if (m_pPages != null)
 			{
@@ -565,9 +564,9 @@ public class FindMatchPopup : HeroesSkinPopup
 		}
 		else
 		{
-			flag = true;
+			bSkinsLoaded = true;
 		}
-		if (!(m_listSkinIcon != null) || !(m_pSkinViewSelected != null) || !flag)
+		if (m_listSkinIcon == null || m_pSkinViewSelected == null || !bSkinsLoaded)
 		{
 			return;
 		}
@@ -703,7 +702,7 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	protected void OnClickVisitSelected()
 	{
-		if (!(m_pSelectedItemEnemy != null))
+		if (m_pSelectedItemEnemy == null)
 		{
 			return;
 		}
@@ -716,7 +715,7 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	protected void OnClickSkillIcon(SkillIcon pSkillIcon)
 	{
-		if (!(pSkillIcon == null))
+		if (pSkillIcon != null)
 		{
 			SkillInfoPopup popup = UIPopupManager.GetPopup<SkillInfoPopup>(false);
 			if (popup != null)
@@ -734,7 +733,7 @@ public class FindMatchPopup : HeroesSkinPopup
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP && ptr.targetObj is FindMatchEnemyViewItem)
 		{
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
-			FindMatchEnemyViewItem pItemView = (FindMatchEnemyViewItem)(object)ptr.targetObj;
+			FindMatchEnemyViewItem pItemView = (FindMatchEnemyViewItem)ptr.targetObj;
 			SetSelectedEnemyItem(pItemView);
 		}
 	}
@@ -772,7 +771,7 @@ public class FindMatchPopup : HeroesSkinPopup
 		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP && ptr.targetObj is FindMatchMissionViewItem)
 		{
 			VelsaniaAudioList.GetInstance().Play("Click_Positive");
-			FindMatchMissionViewItem pViewItem = (FindMatchMissionViewItem)(object)ptr.targetObj;
+			FindMatchMissionViewItem pViewItem = (FindMatchMissionViewItem)ptr.targetObj;
 			SetSelectedMission(pViewItem);
 		}
 	}
@@ -834,20 +833,20 @@ public class FindMatchPopup : HeroesSkinPopup
 		FlurryEventClick(eSection.ToString());
 		MENU_SECTION previousSection = m_eCurrentSection;
 		m_eCurrentSection = eSection;
-		int num = -1;
+		int iSectionIndex = -1;
 		switch (eSection)
 		{
 		case MENU_SECTION.Hero:
-			num = 0;
+			iSectionIndex = 0;
 			// Coming back from single player shows the hero picked there on the 3D model. SetHero
 			// only runs while m_eCurrentSection is Hero, which has already been set above.
 			if (previousSection == MENU_SECTION.SinglePlayer)
 			{
 				DespawnHero(m_eCurrentHero);
 				m_eCurrentHero = HeroType.NOT_DEFINED;
-				if (m_vSections[num] != null)
+				if (m_vSections[iSectionIndex] != null)
 				{
-					m_vSections[num].SetActive(true);
+					m_vSections[iSectionIndex].SetActive(true);
 				}
 				SetHero(m_eCurrentHeroSinglePlayer, IsHeroLocked(m_eCurrentHeroSinglePlayer));
 				if (m_pHeroInstance != null)
@@ -860,7 +859,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			break;
 		case MENU_SECTION.EnemyList:
 		case MENU_SECTION.WarList:
-			num = 1;
+			iSectionIndex = 1;
 			ClearEnemyList();
 			m_lblWarEnemiesMessage.gameObject.SetActive(false);
 			if (eSection == MENU_SECTION.EnemyList)
@@ -923,7 +922,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			}
 			break;
 		case MENU_SECTION.SinglePlayer:
-			num = 2;
+			iSectionIndex = 2;
 			SetBotSetRelativeTo(m_tBotParentSinglePlayer);
 			SetHeroSinglePlayer(m_eCurrentHero, true);
 			if (GetFindMatchButton() != null)
@@ -938,7 +937,7 @@ public class FindMatchPopup : HeroesSkinPopup
 		{
 			if (m_vSections[i] != null)
 			{
-				if (i == num)
+				if (i == iSectionIndex)
 				{
 					m_vSections[i].SetActive(true);
 				}
@@ -978,27 +977,27 @@ public class FindMatchPopup : HeroesSkinPopup
 			GenericPopup genericPopup = GenericPopup.Spawn();
 			if (genericPopup != null)
 			{
-				string text = Lokaki.GetText(384);
-				string text2 = Lokaki.GetText(385);
-				genericPopup.ShowYesCancel(text, text2, GoToBattle, PrepareBattleCancel);
+				string sTitle = Lokaki.GetText(384);
+				string sDescription = Lokaki.GetText(385);
+				genericPopup.ShowYesCancel(sTitle, sDescription, GoToBattle, PrepareBattleCancel);
 				genericPopup.SetClickCloseDelegate(PrepareBattleCancel);
 			}
 		}
 		else
 		{
-			bool flag = false;
+			bool bCheckTired = false;
 			if (m_eCurrentSection == MENU_SECTION.WarList)
 			{
-				flag = false;
+				bCheckTired = false;
 			}
 			else
 			{
-				flag = true;
+				bCheckTired = true;
 			}
 			// The tired-hero check is skipped for war-list attacks. When the hero is tired,
 			// IsHeroTired takes GoToBattle as its continuation, so GoToBattle is not called here
 			// directly.
-			if (!flag || !DorvenexUtility.IsHeroTired(m_eCurrentHero, GoToBattle))
+			if (!bCheckTired || !DorvenexUtility.IsHeroTired(m_eCurrentHero, GoToBattle))
 			{
 				GoToBattle();
 			}
@@ -1082,7 +1081,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			return;
 		}
 		m_eCurrentHeroSinglePlayer = eHero;
-		bool flag = !IsHeroLocked(eHero);
+		bool bUnlocked = !IsHeroLocked(eHero);
 		string newHeroPortraitPath = DorvenexUtility.GetNewHeroPortraitPath(3, eHero);
 		if (!string.IsNullOrEmpty(newHeroPortraitPath))
 		{
@@ -1093,7 +1092,7 @@ public class FindMatchPopup : HeroesSkinPopup
 				m_pHeroIconSprite = UtilityScript.SafeInstantiateResource<SimpleSprite>(newHeroPortraitPath);
 			}
 			AvailableSkin currentHeroSkin = SingletonClass<UnitsSkinManager>.GetInstance().GetCurrentHeroSkin(m_eCurrentHeroSinglePlayer);
-			Texture2D textureForHeroPortrait = DorvenexUtility.GetTextureForHeroPortrait(m_eCurrentHeroSinglePlayer, currentHeroSkin, flag, false, true);
+			Texture2D textureForHeroPortrait = DorvenexUtility.GetTextureForHeroPortrait(m_eCurrentHeroSinglePlayer, currentHeroSkin, bUnlocked, false, true);
 			if (m_pHeroIconSprite != null)
 			{
 				m_pHeroIconSprite.SetTexture(textureForHeroPortrait);
@@ -1105,7 +1104,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			}
 		}
 		HeroInfo heroInfo = null;
-		if (flag)
+		if (bUnlocked)
 		{
 			heroInfo = Player.GetInstance().GetHeroData().GetHeroInfo(eHero);
 		}
@@ -1114,7 +1113,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			heroInfo = HeroInfo.CreateDefaultHero(eHero);
 		}
 		UnitData value = GameDataReader.GetHeroData(eHero, heroInfo.GetLevel()).Value;
-		if (flag)
+		if (bUnlocked)
 		{
 			RESOURCE_TYPE eType;
 			int amount;
@@ -1140,7 +1139,7 @@ public class FindMatchPopup : HeroesSkinPopup
 		for (int i = 0; i < allSkillInfo.Length; i++)
 		{
 			int iLevel;
-			if (!flag)
+			if (!bUnlocked)
 			{
 				iLevel = -1;
 			}
@@ -1182,10 +1181,10 @@ public class FindMatchPopup : HeroesSkinPopup
 	/// </summary>
 	protected void FindEnemies()
 	{
-		int num = 10;
+		int iPageSize = 10;
 		int count = m_pEnemyScrollList.Count;
 		Debug.Log("REQUESTING FROM:" + count + " TO:" + (count + 10));
-		WebServiceHandler.GetInstance().RequestEnemyList(m_eCurrentSection, count, num, OnRequestEnemyListResponse);
+		WebServiceHandler.GetInstance().RequestEnemyList(m_eCurrentSection, count, iPageSize, OnRequestEnemyListResponse);
 	}
 
 	/// <summary>
@@ -1205,31 +1204,31 @@ public class FindMatchPopup : HeroesSkinPopup
 		{
 			return;
 		}
-		FindMatchEnemyData[] array = new FindMatchEnemyData[arrayList.Count];
+		FindMatchEnemyData[] vEnemies = new FindMatchEnemyData[arrayList.Count];
 		for (int i = 0; i < arrayList.Count; i++)
 		{
 			Hashtable data = (Hashtable)arrayList[i];
-			array[i] = new FindMatchEnemyData();
-			array[i].FromJsonObject(new JsonObjectHelper(data));
-			bool flag = false;
+			vEnemies[i] = new FindMatchEnemyData();
+			vEnemies[i].FromJsonObject(new JsonObjectHelper(data));
+			bool bDuplicate = false;
 			for (int j = 0; j < m_vEnemiesList.Count; j++)
 			{
-				if (m_vEnemiesList[j].GetPlayerId() == array[i].GetPlayerId())
+				if (m_vEnemiesList[j].GetPlayerId() == vEnemies[i].GetPlayerId())
 				{
-					array[i] = null;
-					flag = true;
+					vEnemies[i] = null;
+					bDuplicate = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!bDuplicate)
 			{
-				m_vEnemiesList.Add(array[i]);
+				m_vEnemiesList.Add(vEnemies[i]);
 			}
 		}
 		// Restarting the coroutine cancels any page still loading. Its remaining rows are not
 		// spawned, even though their data was already added to m_vEnemiesList.
 		StopCoroutine("LoadEnemyData");
-		StartCoroutine("LoadEnemyData", array);
+		StartCoroutine("LoadEnemyData", vEnemies);
 	}
 
 	/// <summary>
@@ -1352,8 +1351,8 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	protected override Vector3 GetHeroModelScale()
 	{
-		float num = 18f;
-		return new Vector3(num, num, num);
+		float fScale = 18f;
+		return new Vector3(fScale, fScale, fScale);
 	}
 
 	protected override Vector3 GetHeroModelInitPos()
@@ -1395,7 +1394,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			{
 				yield break;
 			}
-			if (!(m_vSkillIcon[i] != null))
+			if (m_vSkillIcon[i] == null)
 			{
 				continue;
 			}
@@ -1403,7 +1402,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			IColorable[] vSprites = new IColorable[vComponents.Length];
 			for (int iComp = 0; iComp < vComponents.Length; iComp++)
 			{
-				vSprites[iComp] = (IColorable)(object)vComponents[iComp];
+				vSprites[iComp] = (IColorable)vComponents[iComp];
 			}
 			float fDuration = 0.3f;
 			VelsaniaFade.DoAlpha(vSprites, EZAnimation.ANIM_MODE.To, 1f, EZAnimation.linear, fDuration, m_fSKillAnimTime);
@@ -1415,16 +1414,16 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	protected void AnimateHideSkillIcons()
 	{
-		List<IColorable> list = new List<IColorable>();
+		List<IColorable> vColorables = new List<IColorable>();
 		for (int i = 0; i < m_vSkillIcon.Length; i++)
 		{
-			Component[] componentsInChildren = m_vSkillIcon[i].GetComponentsInChildren(typeof(IColorable), true);
-			for (int j = 0; j < componentsInChildren.Length; j++)
+			Component[] vComponents = m_vSkillIcon[i].GetComponentsInChildren(typeof(IColorable), true);
+			for (int j = 0; j < vComponents.Length; j++)
 			{
-				list.Add((IColorable)(object)componentsInChildren[j]);
+				vColorables.Add((IColorable)vComponents[j]);
 			}
 		}
-		VelsaniaFade.DoAlpha(list.ToArray(), EZAnimation.ANIM_MODE.To, 0f, EZAnimation.quadraticIn, 0.3f, 0f);
+		VelsaniaFade.DoAlpha(vColorables.ToArray(), EZAnimation.ANIM_MODE.To, 0f, EZAnimation.quadraticIn, 0.3f, 0f);
 	}
 
 	private IEnumerator _AnimateAllTexts()
@@ -1484,8 +1483,8 @@ public class FindMatchPopup : HeroesSkinPopup
 			{
 				if (m_vGreenButton[i] as UIButton != null)
 				{
-					UIButton uIButton = m_vGreenButton[i] as UIButton;
-					uIButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
+					UIButton pButton = m_vGreenButton[i] as UIButton;
+					pButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 				}
 			}
 		}
@@ -1495,19 +1494,19 @@ public class FindMatchPopup : HeroesSkinPopup
 			{
 				if (m_vGreenButton[j] as UIButton != null)
 				{
-					UIButton uIButton2 = m_vGreenButton[j] as UIButton;
-					uIButton2.SetControlState(UIButton.CONTROL_STATE.NORMAL);
+					UIButton pButton = m_vGreenButton[j] as UIButton;
+					pButton.SetControlState(UIButton.CONTROL_STATE.NORMAL);
 				}
 			}
 			if (m_btnWarList != null)
 			{
-				bool flag = false;
+				bool bWarActive = false;
 				if (Player.GetInstance().GetData().GetClanId() > 0 && ClanInfoController.Instance.WarState == ClanInfoController.WarState_e.WAR_ACTIVE && ClanInfoController.Instance.ClanWarId > 0)
 				{
-					flag = true;
+					bWarActive = true;
 					m_btnWarList.SetControlState(UIButton.CONTROL_STATE.NORMAL);
 				}
-				if (!flag)
+				if (!bWarActive)
 				{
 					m_btnWarList.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 				}
@@ -1519,7 +1518,7 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	protected void SetSelectionRelativeTo(Component pTarget)
 	{
-		if (!(m_tSectionButtonSelection == null))
+		if (m_tSectionButtonSelection != null)
 		{
 			if (pTarget == null)
 			{
@@ -1627,53 +1626,53 @@ public class FindMatchPopup : HeroesSkinPopup
 			return;
 		}
 		UnitData[] missionInfoAll = GameDataReader.GetMissionInfoAll(MISSION.TotalDestruction, MISSION.TreasureHunt);
-		MissionInfo[] array = new MissionInfo[missionInfoAll.Length];
+		MissionInfo[] vMissions = new MissionInfo[missionInfoAll.Length];
 		for (int i = 0; i < missionInfoAll.Length; i++)
 		{
 			MissionInfo missionInfo = new MissionInfo();
 			missionInfo.SetData(missionInfoAll[i]);
 			missionInfo.SetIndex(i);
-			array[i] = missionInfo;
+			vMissions[i] = missionInfo;
 		}
 		// A non-empty PlayerPrefs value under this key replaces the server result.
-		string @string = PlayerPrefs.GetString("test", null);
-		if (!string.IsNullOrEmpty(@string))
+		string sTestResult = PlayerPrefs.GetString("test", null);
+		if (!string.IsNullOrEmpty(sTestResult))
 		{
-			result = @string;
+			result = sTestResult;
 		}
-		MissionInfo[] array2 = JsonObjectHelper.ParseJsonArray<MissionInfo>(result);
-		bool flag = true;
-		MissionInfo missionInfo2 = null;
-		for (int j = 0; j < array.Length; j++)
+		MissionInfo[] vSaved = JsonObjectHelper.ParseJsonArray<MissionInfo>(result);
+		bool bNoTodoYet = true;
+		MissionInfo pPrevious = null;
+		for (int j = 0; j < vMissions.Length; j++)
 		{
-			MissionInfo missionInfo3 = array[j];
-			int level = missionInfo3.GetLevel();
-			MissionInfo missionInfo4 = Array.Find(array2, (MissionInfo pMission) => pMission.GetLevel() == level);
-			if (missionInfo4 == null)
+			MissionInfo pCurrent = vMissions[j];
+			int level = pCurrent.GetLevel();
+			MissionInfo pSaved = Array.Find(vSaved, (MissionInfo pMission) => pMission.GetLevel() == level);
+			if (pSaved == null)
 			{
-				missionInfo3.SetMedal(MEDAL.None);
-				missionInfo3.SetState(MissionInfo.STATE.Locked);
+				pCurrent.SetMedal(MEDAL.None);
+				pCurrent.SetState(MissionInfo.STATE.Locked);
 			}
 			else
 			{
-				missionInfo3.CopyFrom(missionInfo4);
+				pCurrent.CopyFrom(pSaved);
 			}
-			if (missionInfo3.IsLocked())
+			if (pCurrent.IsLocked())
 			{
-				if (missionInfo2 == null)
+				if (pPrevious == null)
 				{
-					missionInfo3.SetState(MissionInfo.STATE.Todo);
-					flag = false;
+					pCurrent.SetState(MissionInfo.STATE.Todo);
+					bNoTodoYet = false;
 				}
-				else if (flag && missionInfo2.GetState() == MissionInfo.STATE.Completed)
+				else if (bNoTodoYet && pPrevious.GetState() == MissionInfo.STATE.Completed)
 				{
-					missionInfo3.SetState(MissionInfo.STATE.Todo);
-					flag = false;
+					pCurrent.SetState(MissionInfo.STATE.Todo);
+					bNoTodoYet = false;
 				}
 			}
-			missionInfo2 = missionInfo3;
+			pPrevious = pCurrent;
 		}
-		LoadMission(array);
+		LoadMission(vMissions);
 	}
 
 	private void OnRequestMissionListResponseOld(int passed, string action, string result, JsonObjectHelper resultJson)
@@ -1689,7 +1688,7 @@ public class FindMatchPopup : HeroesSkinPopup
 		{
 			return;
 		}
-		List<MissionInfo> list = new List<MissionInfo>(arrayList.Count);
+		List<MissionInfo> vMissions = new List<MissionInfo>(arrayList.Count);
 		for (int i = 0; i < arrayList.Count; i++)
 		{
 			Hashtable data = (Hashtable)arrayList[i];
@@ -1697,41 +1696,41 @@ public class FindMatchPopup : HeroesSkinPopup
 			missionInfo.FromJsonObject(new JsonObjectHelper(data));
 			if (missionInfo.GetMissionType() != MISSION.BossEvent)
 			{
-				list.Add(missionInfo);
+				vMissions.Add(missionInfo);
 			}
 		}
-		MissionInfo[] vDatas = list.ToArray();
+		MissionInfo[] vDatas = vMissions.ToArray();
 		LoadMission(vDatas);
 	}
 
 	public void LoadMission(MissionInfo[] vDatas)
 	{
-		FindMatchMissionViewItem findMatchMissionViewItem = null;
+		FindMatchMissionViewItem pTodoItem = null;
 		for (int i = 0; i < vDatas.Length; i++)
 		{
-			FindMatchMissionViewItem findMatchMissionViewItem2 = m_pMissionViewItemPool.Spawn<FindMatchMissionViewItem>();
+			FindMatchMissionViewItem pItemView = m_pMissionViewItemPool.Spawn<FindMatchMissionViewItem>();
 			MissionInfo missionInfo = vDatas[i];
-			if (findMatchMissionViewItem2 != null)
+			if (pItemView != null)
 			{
-				findMatchMissionViewItem2.SetData(missionInfo);
-				findMatchMissionViewItem2.SetIndexView(i);
-				m_pMissionViewItemScrollList.AddItem(findMatchMissionViewItem2);
-				if (findMatchMissionViewItem2.GetData().GetState() == MissionInfo.STATE.Todo)
+				pItemView.SetData(missionInfo);
+				pItemView.SetIndexView(i);
+				m_pMissionViewItemScrollList.AddItem(pItemView);
+				if (pItemView.GetData().GetState() == MissionInfo.STATE.Todo)
 				{
-					findMatchMissionViewItem = findMatchMissionViewItem2;
+					pTodoItem = pItemView;
 				}
-				findMatchMissionViewItem2.SetInputDelegate(OnInputMissionViewItem);
+				pItemView.SetInputDelegate(OnInputMissionViewItem);
 			}
 		}
-		if (findMatchMissionViewItem == null)
+		if (pTodoItem == null)
 		{
 			IUIListObject item = m_pMissionViewItemScrollList.GetItem(m_pMissionViewItemScrollList.Count - 1);
 			if (item is FindMatchMissionViewItem)
 			{
-				findMatchMissionViewItem = (FindMatchMissionViewItem)(object)item;
+				pTodoItem = (FindMatchMissionViewItem)item;
 			}
 		}
-		SetSelectedMission(findMatchMissionViewItem, true);
+		SetSelectedMission(pTodoItem, true);
 	}
 
 	public FindMatchMissionViewItem GetSelectedMission()
@@ -1771,10 +1770,10 @@ public class FindMatchPopup : HeroesSkinPopup
 				m_tMissionSelection.localPosition = Vector3.zero;
 				m_tMissionSelection.localScale = Vector3.one;
 				pViewItem.AddChild(m_tMissionSelection.gameObject);
-				SpriteRoot component = m_tMissionSelection.GetComponent<SpriteRoot>();
-				if (component.IsHidden())
+				SpriteRoot pSelectionSprite = m_tMissionSelection.GetComponent<SpriteRoot>();
+				if (pSelectionSprite.IsHidden())
 				{
-					component.Hide(false);
+					pSelectionSprite.Hide(false);
 				}
 			}
 			if (m_labelMissionDescription != null)
@@ -1792,12 +1791,12 @@ public class FindMatchPopup : HeroesSkinPopup
 				m_pMissionOngoingStuff.SetActive(true);
 				// A reward row counts as already earned when its index is at or below the current
 				// medal value. Only the higher medals show their rewards.
-				int num = (int)pViewItem.GetData().GetMedal();
+				int iMedal = (int)pViewItem.GetData().GetMedal();
 				for (int i = 0; i < m_vMissionRewards.Length; i++)
 				{
 					if (m_vMissionRewards[i] != null)
 					{
-						if (num < i)
+						if (iMedal < i)
 						{
 							m_vMissionRewards[i].SetRewards(pViewItem.GetData(), (MEDAL)i, true);
 							m_vMissionRewards[i].SetCompleted(false);
@@ -1850,7 +1849,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			m_buttonStartMission.SetColor(Color.white);
 			if (m_buttonStartMission.spriteText != null)
 			{
-				((SpriteText)(object)m_buttonStartMission.spriteText).SetColor(Color.white);
+				m_buttonStartMission.spriteText.SetColor(Color.white);
 			}
 		}
 		else
@@ -1859,7 +1858,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			m_buttonStartMission.SetColor(Color.gray);
 			if (m_buttonStartMission.spriteText != null)
 			{
-				((SpriteText)(object)m_buttonStartMission.spriteText).SetColor(Color.gray);
+				m_buttonStartMission.spriteText.SetColor(Color.gray);
 			}
 		}
 	}
@@ -1927,9 +1926,9 @@ public class FindMatchPopup : HeroesSkinPopup
 	/// </summary>
 	public void SetFindMatchEnabled(bool bEnabled, bool bAutoCheck = true)
 	{
-		if (!(GetFindMatchLockLabel() == null))
+		if (GetFindMatchLockLabel() != null)
 		{
-			if (!(GetFindMatchButton() == null))
+			if (GetFindMatchButton() != null)
 			{
 				if (bAutoCheck && !TutorialBattleSave.IsFindDungeonCompleted())
 				{
@@ -1948,7 +1947,7 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	public void SetEnemyListEnabled(bool bEnabled)
 	{
-		if (!(GetEnemyListButton() == null))
+		if (GetEnemyListButton() != null)
 		{
 			if (!TutorialBattleSave.IsFindDungeonCompleted())
 			{
@@ -1979,26 +1978,26 @@ public class FindMatchPopup : HeroesSkinPopup
 				UnityEngine.Object.Destroy(m_vBullet[i].gameObject);
 			}
 		}
-		if (!(m_sampleBullet == null))
+		if (m_sampleBullet != null)
 		{
-			float num = 2f;
-			float num2 = m_sampleBullet.GetSize().x + num;
+			float fBulletGap = 2f;
+			float fBulletSpacing = m_sampleBullet.GetSize().x + fBulletGap;
 			m_vBullet = new UISimpleSprite[iBulletAmount];
 			for (int j = 0; j < iBulletAmount; j++)
 			{
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(m_sampleBullet.gameObject);
-				gameObject.SetActive(true);
-				UISimpleSprite component2 = gameObject.GetComponent<UISimpleSprite>();
-				Vector3 position = new Vector3((float)j * num2, 0f, 0f);
-				component2.GetTransform().parent = m_tBulletParent;
-				component2.GetTransform().localScale = Vector3.one;
-				component2.GetTransform().localPosition = position;
-				m_vBullet[j] = component2;
+				GameObject pBullet = (GameObject)UnityEngine.Object.Instantiate(m_sampleBullet.gameObject);
+				pBullet.SetActive(true);
+				UISimpleSprite pBulletSprite = pBullet.GetComponent<UISimpleSprite>();
+				Vector3 position = new Vector3((float)j * fBulletSpacing, 0f, 0f);
+				pBulletSprite.GetTransform().parent = m_tBulletParent;
+				pBulletSprite.GetTransform().localScale = Vector3.one;
+				pBulletSprite.GetTransform().localPosition = position;
+				m_vBullet[j] = pBulletSprite;
 			}
 			if (m_labelBulletEmptyInfo != null)
 			{
 				Vector3 localPosition = m_labelBulletEmptyInfo.GetTransform().localPosition;
-				localPosition.x = ((float)iBulletAmount * num2 - num) * 0.5f;
+				localPosition.x = ((float)iBulletAmount * fBulletSpacing - fBulletGap) * 0.5f;
 				m_labelBulletEmptyInfo.GetTransform().localPosition = localPosition;
 			}
 		}
@@ -2030,20 +2029,19 @@ public class FindMatchPopup : HeroesSkinPopup
 				m_labelBulletEmptyInfo.gameObject.SetActive(false);
 			}
 		}
-		int num = 0;
+		int iAnimatedCount = 0;
 		for (int i = 0; i < m_vBullet.Length; i++)
 		{
-			bool flag = i < iAmount;
-			if (flag)
+			if (i < iAmount)
 			{
 				int state = m_vBullet[i].GetState();
-				int num2 = 1;
-				if (bAnimate && state != num2)
+				int iFullState = 1;
+				if (bAnimate && state != iFullState)
 				{
-					StartCoroutine(SetBulletEnabled(m_vBullet[i], 0.07f * (float)num++));
+					StartCoroutine(SetBulletEnabled(m_vBullet[i], 0.07f * (float)iAnimatedCount++));
 					continue;
 				}
-				m_vBullet[i].SetToggleState(num2, false);
+				m_vBullet[i].SetToggleState(iFullState, false);
 				m_vBullet[i].SetSizeScale(m_vBullet[i].GetStartSizeScale());
 			}
 			else
@@ -2098,24 +2096,24 @@ public class FindMatchPopup : HeroesSkinPopup
 	/// </summary>
 	protected void UpdateAttackButton()
 	{
-		if (!(m_btnAttackEnemie == null))
+		if (m_btnAttackEnemie != null)
 		{
-			bool bEnabled = true;
-			bool bEnabled2 = true;
+			bool bAttackEnabled = true;
+			bool bVisitEnabled = true;
 			if (m_pSelectedItemEnemy == null)
 			{
-				bEnabled = false;
-				bEnabled2 = false;
+				bAttackEnabled = false;
+				bVisitEnabled = false;
 			}
 			else if (m_eCurrentSection == MENU_SECTION.EnemyList && Player.GetInstance().GetData().GetBullet() <= 0)
 			{
-				bEnabled = false;
+				bAttackEnabled = false;
 			}
 			if (m_btnAttackEnemie.HasStyleName())
 			{
-				m_btnAttackEnemie.SetControlEnabled(bEnabled);
+				m_btnAttackEnemie.SetControlEnabled(bAttackEnabled);
 			}
-			else if (bEnabled)
+			else if (bAttackEnabled)
 			{
 				m_btnAttackEnemie.SetControlEnabled(true);
 				m_btnAttackEnemie.SetColor(Defs.GUI_BUTTON_PURPLE);
@@ -2127,7 +2125,7 @@ public class FindMatchPopup : HeroesSkinPopup
 			}
 			if (m_buttonVisitEnemy != null)
 			{
-				m_buttonVisitEnemy.SetControlEnabled(bEnabled2);
+				m_buttonVisitEnemy.SetControlEnabled(bVisitEnabled);
 			}
 		}
 	}
@@ -2202,7 +2200,7 @@ public class FindMatchPopup : HeroesSkinPopup
 
 	protected void SetHasNewSkinVisible(bool bVisible)
 	{
-		if (!(m_imgNewSkinIcon == null))
+		if (m_imgNewSkinIcon != null)
 		{
 			m_imgNewSkinIcon.gameObject.SetActive(bVisible);
 		}
@@ -2243,10 +2241,10 @@ public class FindMatchPopup : HeroesSkinPopup
 	/// </summary>
 	private void CreateEnemyPool()
 	{
-		GameObject gameObject = GameObject.Find("EnemyItemPoolBackup");
-		if (gameObject != null)
+		GameObject pOldPool = GameObject.Find("EnemyItemPoolBackup");
+		if (pOldPool != null)
 		{
-			UnityEngine.Object.Destroy(gameObject.gameObject);
+			UnityEngine.Object.Destroy(pOldPool.gameObject);
 		}
 		m_poolEnemy = SpawnPool.Create<ManagedSpawnPool>(m_pEnemyItemObject.gameObject, "EnemyItemPoolBackup");
 	}
