@@ -42,16 +42,16 @@ public class ClanLoserRewardInfoPopup : BaseInfoPopup
 			// Rows are added in dictionary key order.
 			foreach(string sKey in m_InfoItens.Keys)
 			{
-				string str = string.Empty;
+				string sInfo = string.Empty;
 				if(sKey == "Top")
 				{
 					// The Top row's text has its Value placeholder replaced with the number of top
 					// loser members rewarded, from the server definitions.
-					str = (Lokaki.GetText(m_InfoItens[sKey]).Replace( "<Value>", WebServiceHandler.GetInstance().m_ServerDefs.GetWarTopLoserMembersRewarded().ToString() ));
+					sInfo = (Lokaki.GetText(m_InfoItens[sKey]).Replace( "<Value>", WebServiceHandler.GetInstance().m_ServerDefs.GetWarTopLoserMembersRewarded().ToString() ));
 				}
 				else
 				{
-					str = Lokaki.GetText(m_InfoItens[sKey]);
+					sInfo = Lokaki.GetText(m_InfoItens[sKey]);
 				}
 
 				if(m_poolRewardInfo != null)
@@ -68,7 +68,7 @@ public class ClanLoserRewardInfoPopup : BaseInfoPopup
 						EnemyType pEnemy = (EnemyType) Enum.Parse(typeof(EnemyType), sKey);
 						pItem.SetTroopType(pEnemy, GameDataReader.GetLoserEndWarRewards(sKey, 0));
 						pItem.SetMedal("None");
-						str = str.Replace( "<Unit>", DorvenexUtility.EnemyTypeToString(pEnemy));
+						sInfo = sInfo.Replace( "<Unit>", DorvenexUtility.EnemyTypeToString(pEnemy));
 					}
 					else
 					{
@@ -84,7 +84,7 @@ public class ClanLoserRewardInfoPopup : BaseInfoPopup
 						}
 					}
 					
-					pItem.SetName(str);
+					pItem.SetName(sInfo);
 					// Alternates backgrounds 0 and 1 by the row count before this row is added.
 					pItem.SetBackgroundState(m_scrollList.Count % 2);
 					m_scrollList.AddItem(pItem);

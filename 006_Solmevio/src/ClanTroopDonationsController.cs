@@ -376,12 +376,12 @@ public class ClanTroopDonationsController : SingletonClass<ClanTroopDonationsCon
 		// PlayerPrefs.
 		if (m_dictHistory.Count > 0)
 		{
-			ArrayList array = new ArrayList();
+			ArrayList vHistory = new ArrayList();
 			foreach (int key in m_dictHistory.Keys)
-				array.Add(m_dictHistory[key]);
+				vHistory.Add(m_dictHistory[key]);
 
 			// The key is scoped per player by appending Player.ID.
-			PlayerPrefs.SetString(HISTORY_KEY + Player.ID, MiniJSON.JsonEncode(array));
+			PlayerPrefs.SetString(HISTORY_KEY + Player.ID, MiniJSON.JsonEncode(vHistory));
 		}
 	}
 
@@ -671,7 +671,7 @@ public class ClanTroopDonationsController : SingletonClass<ClanTroopDonationsCon
 
 	public void ConsumeDefender(EnemyType eType, int iCount)
 	{
-		EncodedList<BaseBuilding> list = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.DefensorFactory);
+		EncodedList<BaseBuilding> vFactories = BuildingsInfoManager.GetInstance().GetBuildingList(BUILDING_TYPE.DefensorFactory);
 		
 		int j = 0;
 		// j counts units removed. A pass through all factories that finds none still increments j,
@@ -681,9 +681,9 @@ public class ClanTroopDonationsController : SingletonClass<ClanTroopDonationsCon
 			bool bRemoved = false;
 			// Removes at most one unit per factory in each pass, spreading the removal across
 			// factories.
-			for( int i = 0 ; i < list.Count && j < iCount;++i)
+			for( int i = 0 ; i < vFactories.Count && j < iCount;++i)
 			{
-				DefensorFactory DefFactory = list[i] as DefensorFactory;
+				DefensorFactory DefFactory = vFactories[i] as DefensorFactory;
 				ArmyData data = DefFactory.GetAvailableArmyData();
 
 				if (data.HasTroop( eType ))

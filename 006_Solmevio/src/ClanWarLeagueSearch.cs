@@ -464,8 +464,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 		SetCanSearch(false);
 		ClearLeagueClansList();
 		// A clan id of -1 asks for the plain league ranking and not a page around a given clan.
-		// The 50 matches FIRST_LOAD_LIMIT.
-		WebServiceHandler.GetInstance().RequestClanLeague(-1, ClanInfoController.Instance.LeagueLevel, 50, 0, OnLoadLeagueTopClansComplete);
+		WebServiceHandler.GetInstance().RequestClanLeague(-1, ClanInfoController.Instance.LeagueLevel, FIRST_LOAD_LIMIT, 0, OnLoadLeagueTopClansComplete);
 	}
 
 	private void OnLoadLeagueTopClansComplete(int passed, string act, string result, JsonObjectHelper resultJson)
@@ -498,7 +497,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 		SetCanSearch(false);
 		m_bIsFindingMe = true;
 		ClearLeagueClansList();
-		WebServiceHandler.GetInstance().RequestClanLeague(ClanInfoController.Instance.ClanId, ClanInfoController.Instance.LeagueLevel, 50, 0, OnFindMeComplete);
+		WebServiceHandler.GetInstance().RequestClanLeague(ClanInfoController.Instance.ClanId, ClanInfoController.Instance.LeagueLevel, FIRST_LOAD_LIMIT, 0, OnFindMeComplete);
 	}
 
 	private void OnFindMeComplete(int passed, string act, string result, JsonObjectHelper resultJson)
@@ -668,17 +667,17 @@ public class ClanWarLeagueSearch : MonoBehaviour
 		// Converts the server's global rank into a 1-based position within the loaded league, e.g.
 		// top clan rank 140 and this clan rank 146 gives position 7. The badge checks and the
 		// load-more offsets all depend on this relative position.
-		int num = pDatas.Rank - m_iTopClanGlobalRankPosition + 1;
+		int iPosition = pDatas.Rank - m_iTopClanGlobalRankPosition + 1;
 		// Only the first and last list entries are compared, so a clan is skipped when a page
 		// overlaps either end of the list, and a duplicate in the middle is not caught.
-		if (!IsPositionRepeat(num))
+		if (!IsPositionRepeat(iPosition))
 		{
-			ClanWarLeagueSearchItem clanWarLeagueSearchItem = m_pClanWarLeagueItemPool.Spawn<ClanWarLeagueSearchItem>();
-			clanWarLeagueSearchItem.transform.localPosition = Vector3.zero;
-			clanWarLeagueSearchItem.SetDatas(pDatas);
-			clanWarLeagueSearchItem.SetPosition(num);
-			clanWarLeagueSearchItem.SetInputDelegate(OnClickItem);
-			return clanWarLeagueSearchItem;
+			ClanWarLeagueSearchItem pItem = m_pClanWarLeagueItemPool.Spawn<ClanWarLeagueSearchItem>();
+			pItem.transform.localPosition = Vector3.zero;
+			pItem.SetDatas(pDatas);
+			pItem.SetPosition(iPosition);
+			pItem.SetInputDelegate(OnClickItem);
+			return pItem;
 		}
 		return null;
 	}
@@ -766,22 +765,22 @@ public class ClanWarLeagueSearch : MonoBehaviour
 	private void LoadMoreToTop()
 	{
 		Debug.Log("loading to top");
-		int num;
+		int iCount;
 		// The page is capped at LOAD_MORE_LIMIT and trimmed near the top. With first offset 12 it
 		// fetches 12 clans from offset 0, and with offset 45 it fetches 20 from offset 25.
-		if (m_iFirstOffset >= 20)
+		if (m_iFirstOffset >= LOAD_MORE_LIMIT)
 		{
-			num = 20;
+			iCount = LOAD_MORE_LIMIT;
 		}
 		else
 		{
-			num = m_iFirstOffset;
+			iCount = m_iFirstOffset;
 		}
-		int num2 = m_iFirstOffset - num;
+		int iOffset = m_iFirstOffset - iCount;
 		// At offset 0 the top of the league is already shown, so no request is made.
-		if (num > 0)
+		if (iCount > 0)
 		{
-			WebServiceHandler.GetInstance().RequestClanLeague(-1, ClanInfoController.Instance.LeagueLevel, num, num2, OnLoadMoreToTopComplete);
+			WebServiceHandler.GetInstance().RequestClanLeague(-1, ClanInfoController.Instance.LeagueLevel, iCount, iOffset, OnLoadMoreToTopComplete);
 		}
 	}
 
@@ -833,7 +832,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 	{
 		// Asks for the next page right after the last loaded clan. The last item at position 50
 		// has offset 49, so this page starts at offset 50.
-		WebServiceHandler.GetInstance().RequestClanLeague(-1, ClanInfoController.Instance.LeagueLevel, 20, m_iLastOffset + 1, OnLoadMoreToBottomComplete);
+		WebServiceHandler.GetInstance().RequestClanLeague(-1, ClanInfoController.Instance.LeagueLevel, LOAD_MORE_LIMIT, m_iLastOffset + 1, OnLoadMoreToBottomComplete);
 	}
 
 	private void OnLoadMoreToBottomComplete(int passed, string act, string result, JsonObjectHelper resultJson)
@@ -892,11 +891,11 @@ public class ClanWarLeagueSearch : MonoBehaviour
 	{
 		if (m_scrollList.Count > 0)
 		{
-			for (int num = m_scrollList.Count - 1; num >= 0; num--)
+			for (int i = m_scrollList.Count - 1; i >= 0; i--)
 			{
-				if (m_scrollList.GetItem(num) is ClanWarLeagueSearchItem)
+				if (m_scrollList.GetItem(i) is ClanWarLeagueSearchItem)
 				{
-					return (ClanWarLeagueSearchItem)m_scrollList.GetItem(num);
+					return (ClanWarLeagueSearchItem)m_scrollList.GetItem(i);
 				}
 			}
 		}

@@ -162,14 +162,14 @@ public class ClanWarReportInfoItem : UIListItemContainer, IAutoReference
     /// </summary>
     public void SetTroopInfo(string json, ClanWarReportInfoItem.TROOPS_TYPE type)
     {
-        Vector3 vector;
+        Vector3 vAnchor;
         if (type == ClanWarReportInfoItem.TROOPS_TYPE.ALLY)
         {
-            vector = new Vector3(-19.29777f, -6.610886f, -2f);
+            vAnchor = new Vector3(-19.29777f, -6.610886f, -2f);
         }
         else
         {
-            vector = new Vector3(18.15433f, -6.610886f, -2f);
+            vAnchor = new Vector3(18.15433f, -6.610886f, -2f);
         }
         EnemyType[] enemyTypesList = DorvenexUtility.GetEnemyTypesList();
         ArmyData armyData = new ArmyData();
@@ -185,25 +185,25 @@ public class ClanWarReportInfoItem : UIListItemContainer, IAutoReference
         this.m_AllyUnits = new TroopsIcon[enemyTypesList.Length];
         if (allArmy.Length > 0)
         {
-            int num = 0;
+            int iIconIndex = 0;
             for (int i = 0; i < allArmy.Length; i++)
             {
                 // The template is switched on before cloning so clones start active, then switched
                 // off after the loop.
                 this.m_pTroopIcon.gameObject.SetActive(true);
-                GameObject gameObject = UnityEngine.Object.Instantiate(this.m_pTroopIcon.gameObject) as GameObject;
-                gameObject.transform.parent = base.transform;
-                gameObject.transform.localScale = Vector3.one;
-                if (gameObject != null)
+                GameObject pIconObject = UnityEngine.Object.Instantiate(this.m_pTroopIcon.gameObject) as GameObject;
+                pIconObject.transform.parent = base.transform;
+                pIconObject.transform.localScale = Vector3.one;
+                if (pIconObject != null)
                 {
                     int iCount = (int)allArmy[i].m_iCount;
-                    TroopsIcon component = gameObject.GetComponent<TroopsIcon>();
-                    base.MakeChild(component.gameObject);
-                    component.SetArmyInfo(allArmy[i]);
-                    this.m_AllyUnits[num++] = component;
+                    TroopsIcon pTroopIcon = pIconObject.GetComponent<TroopsIcon>();
+                    base.MakeChild(pTroopIcon.gameObject);
+                    pTroopIcon.SetArmyInfo(allArmy[i]);
+                    this.m_AllyUnits[iIconIndex++] = pTroopIcon;
                 }
             }
-            num = 0;
+            iIconIndex = 0;
             for (int j = 0; j < this.m_AllyUnits.Length; j++)
             {
                 if (this.m_AllyUnits[j] != null)
@@ -213,13 +213,13 @@ public class ClanWarReportInfoItem : UIListItemContainer, IAutoReference
                     {
                         // Ally icons step 20 units left from their anchor and enemy icons 20 units
                         // right; e.g. the third ally icon sits at x = -19.29777 - 40.
-                        this.m_AllyUnits[j].transform.localPosition = vector + new Vector3((float)(-20 * num), 0f, 0f);
+                        this.m_AllyUnits[j].transform.localPosition = vAnchor + new Vector3((float)(-20 * iIconIndex), 0f, 0f);
                     }
                     else
                     {
-                        this.m_AllyUnits[j].transform.localPosition = vector - new Vector3((float)(-20 * num), 0f, 0f);
+                        this.m_AllyUnits[j].transform.localPosition = vAnchor - new Vector3((float)(-20 * iIconIndex), 0f, 0f);
                     }
-                    num++;
+                    iIconIndex++;
                 }
             }
             this.m_pTroopIcon.gameObject.SetActive(false);
@@ -421,20 +421,20 @@ public class ClanWarReportInfoItem : UIListItemContainer, IAutoReference
             this.SetTroopInfo(jsonObjectHelper.GetString("enemy_troops", null), ClanWarReportInfoItem.TROOPS_TYPE.ENEMY);
             if (this.m_btnWatchReplay != null)
             {
-                bool flag = false;
+                bool bReplayEnabled = false;
                 if (WebServiceHandler.GetInstance().m_ServerDefs != null)
                 {
-                    flag = WebServiceHandler.GetInstance().m_ServerDefs.IsReplayEnabledWatch();
+                    bReplayEnabled = WebServiceHandler.GetInstance().m_ServerDefs.IsReplayEnabledWatch();
                 }
-                if (flag)
+                if (bReplayEnabled)
                 {
-                    string @string = jsonObjectHelper.GetString("replay_path", string.Empty);
+                    string sReplayPath = jsonObjectHelper.GetString("replay_path", string.Empty);
                     // Only the "native.v3" replay format enables the button; other formats keep it
                     // visible but disabled.
-                    if (@string == "native.v3")
+                    if (sReplayPath == "native.v3")
                     {
-                        int @int = jsonObjectHelper.GetInt("id", -1);
-                        this.SetReplay(@int);
+                        int iReplayId = jsonObjectHelper.GetInt("id", -1);
+                        this.SetReplay(iReplayId);
                         this.m_btnWatchReplay.SetControlEnabled(true);
                     }
                     else
@@ -442,7 +442,7 @@ public class ClanWarReportInfoItem : UIListItemContainer, IAutoReference
                         this.m_btnWatchReplay.SetControlEnabled(false);
                     }
                 }
-                this.m_btnWatchReplay.gameObject.SetActive(flag);
+                this.m_btnWatchReplay.gameObject.SetActive(bReplayEnabled);
             }
         }
     }

@@ -353,7 +353,7 @@ public class ClanWarResultLoserScreen : MonoBehaviour
 		m_pClanInfo.m_imgClanIcon = ClanIconFactory.GetInstance().SpawnClanIcon(1, ClanInfoController.Instance.ClanBadgePath, m_pClanInfo.m_imgClanIcon);
 	}
 
-    IEnumerator _PopulateMembers(ArrayList list)
+    IEnumerator _PopulateMembers(ArrayList vMembers)
     {
         // Waiting one frame lets the screen finish setting up before rows are spawned.
         yield return null;
@@ -364,7 +364,7 @@ public class ClanWarResultLoserScreen : MonoBehaviour
         VelsaniaTimingChecker pTimer = new VelsaniaTimingChecker(10);
 
 
-        foreach (Hashtable member in list)
+        foreach (Hashtable member in vMembers)
         {
 
             if (pTimer.MayEndFrame(true))

@@ -97,9 +97,9 @@ public class ClanWarScores : MonoBehaviour
 		ArrayList jsonUserList = returnJson.ToArray("war_scores");
 		List<Hashtable> vUserList = new List<Hashtable>();
 
-		foreach (object obj in jsonUserList)
+		foreach (object pEntry in jsonUserList)
 		{
-			Hashtable pHash = obj as Hashtable;
+			Hashtable pHash = pEntry as Hashtable;
 			vUserList.Add(pHash);
 		}
 

@@ -246,14 +246,14 @@ public class ClanWarScreen : AutoReferenceMonoBehaviour
 			return;
 		}
 		GameObject original = DorvenexBundles.Load<GameObject>(DorvenexBundles.BUNDLES.Popups, "ClanWarLeagueSearch");
-		GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(original);
-		ClanWarLeagueSearch component = gameObject.GetComponent<ClanWarLeagueSearch>();
-		if (component != null)
+		GameObject pSearchObject = (GameObject)UnityEngine.Object.Instantiate(original);
+		ClanWarLeagueSearch pLeagueSearch = pSearchObject.GetComponent<ClanWarLeagueSearch>();
+		if (pLeagueSearch != null)
 		{
-			component.transform.parent = base.transform;
-			component.transform.localScale = Vector3.one;
-			component.transform.localPosition = Vector3.zero;
-			m_ClanWarLeagueSearch = component;
+			pLeagueSearch.transform.parent = base.transform;
+			pLeagueSearch.transform.localScale = Vector3.one;
+			pLeagueSearch.transform.localPosition = Vector3.zero;
+			m_ClanWarLeagueSearch = pLeagueSearch;
 			m_ClanWarLeagueSearch.Open();
 		}
 	}

@@ -473,15 +473,15 @@ public class CollectResourceBalloon : BaseSceneIcon
     {
         if (pAnim.GetSubject() != null && pAnim.GetSubject() is GameObject)
         {
-            GameObject obj = pAnim.GetSubject() as GameObject;
+            GameObject pIcon = pAnim.GetSubject() as GameObject;
 
             // The resource is credited to the HUD only when the icon arrives, using the amount it
             // carried in Data.
-            DorvenexPools.GetCollectResourceIconPool().Despawn(obj, 0.5f);
-            EZAnimator.instance.Stop(obj, EZAnimation.ANIM_TYPE.Position);
+            DorvenexPools.GetCollectResourceIconPool().Despawn(pIcon, 0.5f);
+            EZAnimator.instance.Stop(pIcon, EZAnimation.ANIM_TYPE.Position);
             AnimateScale.Do(GetResourceTarget(), EZAnimation.ANIM_MODE.FromTo, 1.2f * Vector3.one, Vector3.one, EZAnimation.linear, 0.1F);
 
-            ResourceIcon pImg = obj.GetComponent<ResourceIcon>();
+            ResourceIcon pImg = pIcon.GetComponent<ResourceIcon>();
             if (pImg != null)
             {
                 int iResource = (int)pImg.Data;

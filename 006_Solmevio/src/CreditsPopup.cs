@@ -67,86 +67,86 @@ public class CreditsPopup : BeltaroFullPopup
 			TextAsset textAsset = (TextAsset)Resources.Load("Credits/credits", typeof(TextAsset));
 			if (textAsset != null)
 			{
-				string text = textAsset.text;
-				int num = 0;
-				int num2 = 0;
+				string sCredits = textAsset.text;
+				int iStart = 0;
+				int iEnd = 0;
 				string pDivision = string.Empty;
-				string text2 = string.Empty;
-				string empty = string.Empty;
+				string sLine = string.Empty;
+				string sPosition = string.Empty;
 				string pSide = string.Empty;
-				string empty2 = string.Empty;
-				int num3 = 999;
+				string sName = string.Empty;
+				int iStepsLeft = 999;
 				// Both the outer and inner loops share this countdown, so at most about 990
 				// iterations run in total across all divisions; it bounds parsing of a malformed
 				// file rather than counting anything.
-				while (num3-- > 9)
+				while (iStepsLeft-- > 9)
 				{
 					// Each division header is expected as ";_DIVISION=<name>", then ";_LINE=<n>",
 					// then ";_SIDE=<side>" ending the line; every "=" is stripped from the
 					// captured values.
-					num = text.IndexOf(";_DIVISION", num);
-					if (num == -1)
+					iStart = sCredits.IndexOf(";_DIVISION", iStart);
+					if (iStart == -1)
 					{
 						break;
 					}
-					num += ";_DIVISION".Length;
-					num2 = text.IndexOf(";_LINE=", num);
+					iStart += ";_DIVISION".Length;
+					iEnd = sCredits.IndexOf(";_LINE=", iStart);
 					// If ";_LINE=" is missing, the length becomes negative and Substring throws,
 					// so a header without a line number aborts the whole build.
-					pDivision = text.Substring(num, num2 - num).Replace("=", string.Empty).Trim();
-					num = text.IndexOf(";_LINE=", num2) + ";_LINE=".Length;
-					num2 = text.IndexOf(";_SIDE=", num);
-					text2 = text.Substring(num, num2 - num).Replace("=", string.Empty).Trim();
-					num = text.IndexOf(";_SIDE=", num2) + ";_SIDE=".Length;
-					num2 = text.IndexOf('\n', num);
-					pSide = text.Substring(num, num2 - num).Replace("=", string.Empty).Trim();
-					IDictionary<string, string> dictionary = new Dictionary<string, string>();
-					while (num3-- > 9)
+					pDivision = sCredits.Substring(iStart, iEnd - iStart).Replace("=", string.Empty).Trim();
+					iStart = sCredits.IndexOf(";_LINE=", iEnd) + ";_LINE=".Length;
+					iEnd = sCredits.IndexOf(";_SIDE=", iStart);
+					sLine = sCredits.Substring(iStart, iEnd - iStart).Replace("=", string.Empty).Trim();
+					iStart = sCredits.IndexOf(";_SIDE=", iEnd) + ";_SIDE=".Length;
+					iEnd = sCredits.IndexOf('\n', iStart);
+					pSide = sCredits.Substring(iStart, iEnd - iStart).Replace("=", string.Empty).Trim();
+					IDictionary<string, string> dicNames = new Dictionary<string, string>();
+					while (iStepsLeft-- > 9)
 					{
 						// Skips the newline plus ";_POSITION=" by length alone instead of
 						// searching, so each entry line must start exactly with ";_POSITION="
 						// right after the previous newline.
-						num = num2 + ";_POSITION=".Length + 1;
-						if (num > text.Length)
+						iStart = iEnd + ";_POSITION=".Length + 1;
+						if (iStart > sCredits.Length)
 						{
-							num = text.Length;
+							iStart = sCredits.Length;
 							break;
 						}
-						num2 = text.IndexOf(";_TEXT=", num);
-						if (num2 == -1)
+						iEnd = sCredits.IndexOf(";_TEXT=", iStart);
+						if (iEnd == -1)
 						{
 							break;
 						}
-						empty = text.Substring(num, num2 - num).Replace("=", string.Empty).Trim();
-						num = text.IndexOf(";_TEXT=", num2) + ";_TEXT=".Length;
-						num2 = text.IndexOf('\n', num);
+						sPosition = sCredits.Substring(iStart, iEnd - iStart).Replace("=", string.Empty).Trim();
+						iStart = sCredits.IndexOf(";_TEXT=", iEnd) + ";_TEXT=".Length;
+						iEnd = sCredits.IndexOf('\n', iStart);
 						// The last entry of the file may lack a trailing newline; then the rest of
 						// the text is taken and parsing stops after adding it.
-						if (num2 == -1)
+						if (iEnd == -1)
 						{
-							empty2 = text.Substring(num).Replace("=", string.Empty).Trim();
+							sName = sCredits.Substring(iStart).Replace("=", string.Empty).Trim();
 						}
 						else
 						{
-							empty2 = text.Substring(num, num2 - num).Replace("=", string.Empty).Trim();
+							sName = sCredits.Substring(iStart, iEnd - iStart).Replace("=", string.Empty).Trim();
 						}
 						// Keyed by the name text, so a name repeated within one division throws on
 						// Add.
-						dictionary.Add(empty2, empty);
-						if (num2 == -1)
+						dicNames.Add(sName, sPosition);
+						if (iEnd == -1)
 						{
 							break;
 						}
 						// The next division must start one or two characters after the newline,
 						// which allows both "\n" and "\r\n" line endings; a blank line in between
 						// would be parsed as another entry.
-						if (text.IndexOf(";_DIVISION", num2) == num2 + 1 || text.IndexOf(";_DIVISION", num2) == num2 + 2)
+						if (sCredits.IndexOf(";_DIVISION", iEnd) == iEnd + 1 || sCredits.IndexOf(";_DIVISION", iEnd) == iEnd + 2)
 						{
 							break;
 						}
 					}
 					// int.Parse throws if the line value is not an integer.
-					this.BuildDivision(pDivision, int.Parse(text2), pSide, dictionary);
+					this.BuildDivision(pDivision, int.Parse(sLine), pSide, dicNames);
 				}
 			}
 		}
@@ -158,18 +158,18 @@ public class CreditsPopup : BeltaroFullPopup
 		/// </summary>
 		private void BuildDivision(string pDivision, int pLine, string pSide, IDictionary<string, string> pNames)
 		{
-			GameObject gameObject = new GameObject(pDivision);
-			gameObject.transform.parent = this.m_creditsRootObject;
-			float num = this.distanceXOfCenter;
+			GameObject pGoDivision = new GameObject(pDivision);
+			pGoDivision.transform.parent = this.m_creditsRootObject;
+			float fX = this.distanceXOfCenter;
 			if (pSide.ToLower().Trim() == "left")
 			{
-				num *= -1f;
+				fX *= -1f;
 			}
 			else if (pSide.ToLower().Trim() == "middle")
 			{
-				num = 0f;
+				fX = 0f;
 			}
-			float x = 0f;
+			float fY = 0f;
 			// A first division, or one with a lower line number than the previous, falls back to y
 			// = 0.
 			if (this.lastDivisionLinePos != 0 && this.lastDivisionLinePos < pLine)
@@ -177,36 +177,36 @@ public class CreditsPopup : BeltaroFullPopup
 				// Example: previous at y = 0 with 3 names, label spacing 1 and paragraph spacing
 				// 30 gives 0 - (3 + 1*10*3 + 30) = -63. The factor 10 matches the division's scale
 				// of 10.
-				x = this.lastDivisionYpos + -1f * ((float)this.lastDivisionLines + this.distanceBetweenLabels * 10f * (float)this.lastDivisionLines + this.distanceBetweenParagraphs);
+				fY = this.lastDivisionYpos + -1f * ((float)this.lastDivisionLines + this.distanceBetweenLabels * 10f * (float)this.lastDivisionLines + this.distanceBetweenParagraphs);
 			}
 			else if (this.lastDivisionLinePos == pLine)
 			{
-				x = this.lastDivisionYpos;
+				fY = this.lastDivisionYpos;
 			}
-			gameObject.transform.localPosition = new Vector3(num, x, 0f);
-			gameObject.transform.localScale = new Vector3(10f, 10f, 10f);
-			this.lastDivisionYpos = gameObject.transform.localPosition.y;
+			pGoDivision.transform.localPosition = new Vector3(fX, fY, 0f);
+			pGoDivision.transform.localScale = new Vector3(10f, 10f, 10f);
+			this.lastDivisionYpos = pGoDivision.transform.localPosition.y;
 			// Only the most recently built division is remembered, so same-line divisions must be
 			// listed next to each other for the next line to be placed below them.
 			this.lastDivisionLines = pNames.Count;
 			this.lastDivisionLinePos = pLine;
-			this.createLabel(gameObject, "Title", pDivision, new Vector3(0f, 0f, 0f), Color.yellow);
+			this.createLabel(pGoDivision, "Title", pDivision, new Vector3(0f, 0f, 0f), Color.yellow);
 			foreach (KeyValuePair<string, string> pName in pNames)
 			{
 				// Each name is placed by its position value times the label spacing; a position
 				// that cannot be read becomes 0, which puts the name on the title.
-				this.createLabel(gameObject, pName.Key + "-Label", pName.Key, new Vector3(0f, -1f * this.distanceBetweenLabels * pName.Value.ToFloat(0f), 0f), Color.white);
+				this.createLabel(pGoDivision, pName.Key + "-Label", pName.Key, new Vector3(0f, -1f * this.distanceBetweenLabels * pName.Value.ToFloat(0f), 0f), Color.white);
 			}
 		}
 
 		private void createLabel(GameObject pGoDivision, string pGoName, string pText, Vector3 pPos, Color pColor)
 		{
-			GameObject gameObject = new GameObject(pGoName);
-			gameObject.transform.parent = pGoDivision.transform;
-			gameObject.transform.localPosition = pPos;
-			gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
-			gameObject.layer = LayerMask.NameToLayer("GUI");
-			SpriteText spriteText = gameObject.AddComponent<SpriteText>();
+			GameObject pGoLabel = new GameObject(pGoName);
+			pGoLabel.transform.parent = pGoDivision.transform;
+			pGoLabel.transform.localPosition = pPos;
+			pGoLabel.transform.localScale = new Vector3(1f, 1f, 1f);
+			pGoLabel.layer = LayerMask.NameToLayer("GUI");
+			SpriteText spriteText = pGoLabel.AddComponent<SpriteText>();
 			spriteText.text = pText;
 			spriteText.SetCharacterSize(this.creditsCharacterSize);
 			spriteText.lineSpacing = 2.1f;
@@ -380,16 +380,16 @@ public class CreditsPopup : BeltaroFullPopup
 		// Find throws if no "Mover" object exists, even though the children of the scroll list are
 		// searched afterward.
 		goMover = GameObject.Find("Mover").GetComponent<Transform>();
-		Transform[] componentsInChildren = m_scrollList.GetComponentsInChildren<Transform>();
-		foreach (Transform transform in componentsInChildren)
+		Transform[] vTransforms = m_scrollList.GetComponentsInChildren<Transform>();
+		foreach (Transform tChild in vTransforms)
 		{
-			if (transform.gameObject.name == "Mover")
+			if (tChild.gameObject.name == "Mover")
 			{
-				goMover = transform;
+				goMover = tChild;
 			}
 		}
-		GameObject gameObject = new GameObject("Model Parent");
-		m_tModelParent = gameObject.GetComponent<Transform>();
+		GameObject pModelParent = new GameObject("Model Parent");
+		m_tModelParent = pModelParent.GetComponent<Transform>();
 		m_tModelParent.parent = m_pSpawnPointWaypoint;
 		m_tModelParent.localScale = Vector3.one;
 		m_tModelParent.localPosition = Vector3.zero;
@@ -465,24 +465,24 @@ public class CreditsPopup : BeltaroFullPopup
 						{
 							m_labels[i].SetColorAlpha(0f);
 						}
-						float num = m_labels[i].color.a - 0.05f;
-						if (num < 0f)
+						float fAlpha = m_labels[i].color.a - 0.05f;
+						if (fAlpha < 0f)
 						{
-							num = 0f;
+							fAlpha = 0f;
 						}
-						m_labels[i].SetColorAlpha(num);
+						m_labels[i].SetColorAlpha(fAlpha);
 					}
 				}
 				else if (y > limitBottomPos && y < limitTopPos)
 				{
 					if (a < 1f)
 					{
-						float num2 = m_labels[i].color.a + 0.05f;
-						if (num2 > 1f)
+						float fAlpha = m_labels[i].color.a + 0.05f;
+						if (fAlpha > 1f)
 						{
-							num2 = 1f;
+							fAlpha = 1f;
 						}
-						m_labels[i].SetColorAlpha(num2);
+						m_labels[i].SetColorAlpha(fAlpha);
 					}
 				}
 				else if (m_scrollList.ScrollPosition >= 1f && !m_scrollList.IsDragging)
@@ -501,7 +501,7 @@ public class CreditsPopup : BeltaroFullPopup
 		}
 		for (int i = 0; i < units.Length; i++)
 		{
-			if (!(units[i] == null))
+			if (units[i] != null)
 			{
 				float x = units[i].transform.localPosition.x;
 				float z = units[i].transform.localPosition.z;
@@ -602,23 +602,23 @@ public class CreditsPopup : BeltaroFullPopup
 
 	private void SetViewPort()
 	{
-		if (!(m_pViewPortCam != null))
+		if (m_pViewPortCam == null)
 		{
 			return;
 		}
 		Rect pixelRect = default(Rect);
-		float num = Screen.width;
-		float num2 = Screen.height;
-		float num3 = num / num2;
-		Vector3 vector = UIManager.instance.rayCamera.WorldToScreenPoint(new Vector3(m_PortFrame.gameObject.GetComponent<Renderer>().bounds.min.x, m_PortFrame.gameObject.GetComponent<Renderer>().bounds.max.y, 0f));
-		Vector3 vector2 = UIManager.instance.rayCamera.WorldToScreenPoint(new Vector3(m_PortFrame.gameObject.GetComponent<Renderer>().bounds.max.x, m_PortFrame.gameObject.GetComponent<Renderer>().bounds.min.y, 0f));
+		float fScreenWidth = Screen.width;
+		float fScreenHeight = Screen.height;
+		float fAspect = fScreenWidth / fScreenHeight;
+		Vector3 topLeft = UIManager.instance.rayCamera.WorldToScreenPoint(new Vector3(m_PortFrame.gameObject.GetComponent<Renderer>().bounds.min.x, m_PortFrame.gameObject.GetComponent<Renderer>().bounds.max.y, 0f));
+		Vector3 bottomRight = UIManager.instance.rayCamera.WorldToScreenPoint(new Vector3(m_PortFrame.gameObject.GetComponent<Renderer>().bounds.max.x, m_PortFrame.gameObject.GetComponent<Renderer>().bounds.min.y, 0f));
 		// Converts the frame's corners from bottom-up screen space into a top-down rect, leaving 3
 		// px off the width.
-		Rect rect = new Rect(vector.x, (float)Screen.height - vector.y, vector2.x - vector.x - 3f, vector.y - vector2.y);
+		Rect rect = new Rect(topLeft.x, (float)Screen.height - topLeft.y, bottomRight.x - topLeft.x - 3f, topLeft.y - bottomRight.y);
 		pixelRect.x = rect.x * m_fRate + 2f;
 		// Flips back to the camera's bottom-up pixel coordinates, insetting by 2 px so the frame
 		// border stays visible.
-		pixelRect.y = num2 - rect.height - rect.y + 2f;
+		pixelRect.y = fScreenHeight - rect.height - rect.y + 2f;
 		pixelRect.width = rect.width - 2f;
 		pixelRect.height = rect.height - 2f;
 		m_pViewPortCam.pixelRect = pixelRect;
@@ -634,7 +634,7 @@ public class CreditsPopup : BeltaroFullPopup
 		{
 			for (int i = 0; i < units.Length; i++)
 			{
-				if (!(units[i] == null))
+				if (units[i] != null)
 				{
 					UnityEngine.Object.Destroy(units[i]);
 					units[i] = null;

@@ -112,8 +112,8 @@ public class DonationFloatMenuItem : MonoBehaviour, IContainerItem, IPoolObject
                 this.m_btnInput.SetSize(imgSize);
                 if (this.m_btnInput.GetComponent<BoxCollider>() != null)
                 {
-                    BoxCollider component = this.m_btnInput.GetComponent<BoxCollider>();
-                    component.size = imgSize;
+                    BoxCollider pCollider = this.m_btnInput.GetComponent<BoxCollider>();
+                    pCollider.size = imgSize;
                 }
             }
         }
@@ -130,7 +130,7 @@ public class DonationFloatMenuItem : MonoBehaviour, IContainerItem, IPoolObject
     /// </summary>
     public void SetUnitCount(int i)
     {
-        if (!(this.m_lblCount != null))
+        if (this.m_lblCount == null)
         {
             return;
         }

@@ -22,9 +22,9 @@ public class DorvenexPanelManager : UIPanelManager
     /// </summary>
     public static DorvenexPanelManager GetInstance( )
     {
-        UnityEngine.Object obj = GameObject.FindObjectOfType( typeof( DorvenexPanelManager ) );
-        if( obj is DorvenexPanelManager )
-            return obj as DorvenexPanelManager;
+        UnityEngine.Object pFound = GameObject.FindObjectOfType( typeof( DorvenexPanelManager ) );
+        if( pFound is DorvenexPanelManager )
+            return pFound as DorvenexPanelManager;
         return null;
     }
 

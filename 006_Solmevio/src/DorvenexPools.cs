@@ -9,24 +9,22 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetCollectResourceBalloonPool()
 	{
-		SpawnPool m_collectResourceBalloon;
+		SpawnPool pool;
 		
 		// The key must match the pool name registered with PoolManager exactly; a mismatch leads
 		// to a null pool.
-		m_collectResourceBalloon = PoolManager.Pools.GetPool<SpawnPool>("CollectResourceBalloonPool");
-		return m_collectResourceBalloon;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("CollectResourceBalloonPool");
+		return pool;
 	}
 
 	public static CollectResourceBalloon SpawnCollectResourceBalloon()
 	{
 		SpawnPool pool;
-		CollectResourceBalloon obj;
 		
 		pool = GetCollectResourceBalloonPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<CollectResourceBalloon>();
-			return obj;
+			return pool.Spawn<CollectResourceBalloon>();
 		}
 		
 		return null;
@@ -34,22 +32,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetCollectResourceIconPool()
 	{
-		SpawnPool m_collectResourceIcon;
+		SpawnPool pool;
 		
-		m_collectResourceIcon = PoolManager.Pools.GetPool<SpawnPool>("CollectResourceIconPool");
-		return m_collectResourceIcon;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("CollectResourceIconPool");
+		return pool;
 	}
 
 	public static ResourceIcon SpawnCollectResourceIcon()
 	{
 		SpawnPool pool;
-		ResourceIcon obj;
 		
 		pool = GetCollectResourceIconPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<ResourceIcon>();
-			return obj;
+			return pool.Spawn<ResourceIcon>();
 		}
 		
 		return null;
@@ -66,13 +62,11 @@ public abstract class DorvenexPools
 	public static ObjectProgressIcon SpawnObjectProgressIcon()
 	{
 		SpawnPool pool;
-		ObjectProgressIcon obj;
 		
 		pool = GetObjectProgressIconPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<ObjectProgressIcon>();
-			return obj;
+			return pool.Spawn<ObjectProgressIcon>();
 		}
 		
 		return null;
@@ -80,22 +74,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetGameTextInfoShadowPool()
 	{
-		SpawnPool m_gameTextInfoShadow;
+		SpawnPool pool;
 		
-		m_gameTextInfoShadow = PoolManager.Pools.GetPool<SpawnPool>("GameTextInfoShadowPool");
-		return m_gameTextInfoShadow;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("GameTextInfoShadowPool");
+		return pool;
 	}
 	
 	public static SpriteRoot SpawnGameTextInfoShadow()
 	{
 		SpawnPool pool;
-		SpriteRoot obj;
 		
 		pool = GetGameTextInfoShadowPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<SpriteRoot>();
-			return obj;
+			return pool.Spawn<SpriteRoot>();
 		}
 		
 		return null;
@@ -103,22 +95,20 @@ public abstract class DorvenexPools
 	
 	public static SpawnPool GetChatItemViewPool()
 	{
-		SpawnPool m_chatItemViewPool;
+		SpawnPool pool;
 		
-		m_chatItemViewPool = PoolManager.Pools.GetPool<SpawnPool>("ChatItemViewPool");
-		return m_chatItemViewPool;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("ChatItemViewPool");
+		return pool;
 	}
 
 	public static ChatItemView SpawnChatItemView()
 	{
 		SpawnPool pool;
-		ChatItemView obj;
 		
 		pool = GetChatItemViewPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<ChatItemView>();
-			return obj;
+			return pool.Spawn<ChatItemView>();
 		}
 		
 		return null;
@@ -126,22 +116,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetClanChatItemViewPool()
 	{
-		SpawnPool m_clanChatItemViewPool;
+		SpawnPool pool;
 		
-		m_clanChatItemViewPool = PoolManager.Pools.GetPool<SpawnPool>("ClanChatItemViewPool");
-		return m_clanChatItemViewPool;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("ClanChatItemViewPool");
+		return pool;
 	}
 
 	public static ClanChatItemView SpawnClanChatItemView()
 	{
 		SpawnPool pool;
-		ClanChatItemView obj;
 		
 		pool = GetClanChatItemViewPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<ClanChatItemView>();
-			return obj;
+			return pool.Spawn<ClanChatItemView>();
 		}
 		
 		return null;
@@ -149,22 +137,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetTutorialArrowPool()
 	{
-		SpawnPool m_tutorialArrowPool;
+		SpawnPool pool;
 		
-		m_tutorialArrowPool = PoolManager.Pools.GetPool<SpawnPool>("TutorialArrowPool");
-		return m_tutorialArrowPool;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("TutorialArrowPool");
+		return pool;
 	}
 
 	public static TutorialArrow SpawnTutorialArrow()
 	{
 		SpawnPool pool;
-		TutorialArrow obj;
 		
 		pool = GetTutorialArrowPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<TutorialArrow>();
-			return obj;
+			return pool.Spawn<TutorialArrow>();
 		}
 		
 		return null;
@@ -182,13 +168,11 @@ public abstract class DorvenexPools
 	public static HealthBarView SpawnHealthBar()
 	{
 		SpawnPool pool;
-		HealthBarView obj;
 		
 		pool = GetHealthBarPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<HealthBarView>();
-			return obj;
+			return pool.Spawn<HealthBarView>();
 		}
 		
 		return null;
@@ -196,24 +180,22 @@ public abstract class DorvenexPools
 	
 	public static SpawnPool GetNotifyIconPool()
 	{
-		SpawnPool m_notifyIcon;
+		SpawnPool pool;
 		
 		// The plain notify icon, the tired hero icon and the empty icon are spawned from three
 		// separate pools but share the BuildNotifyIcon component type.
-		m_notifyIcon = PoolManager.Pools.GetPool<SpawnPool>("BuildingNotifyIconPool");
-		return m_notifyIcon;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("BuildingNotifyIconPool");
+		return pool;
 	}
 
 	public static BuildNotifyIcon SpawnNotifyIcon()
 	{
 		SpawnPool pool;
-		BuildNotifyIcon obj;
 		
 		pool = GetNotifyIconPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<BuildNotifyIcon>();
-			return obj;
+			return pool.Spawn<BuildNotifyIcon>();
 		}
 		
 		return null;
@@ -221,22 +203,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetNotifyTiredIconPool()
 	{
-		SpawnPool m_notifyIcon;
+		SpawnPool pool;
 		
-		m_notifyIcon = PoolManager.Pools.GetPool<SpawnPool>("BuildingNotifyIconTiredHeroPool");
-		return m_notifyIcon;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("BuildingNotifyIconTiredHeroPool");
+		return pool;
 	}
 
 	public static BuildNotifyIcon SpawnNotifyTiredIcon()
 	{
 		SpawnPool pool;
-		BuildNotifyIcon obj;
 		
 		pool = GetNotifyTiredIconPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<BuildNotifyIcon>();
-			return obj;
+			return pool.Spawn<BuildNotifyIcon>();
 		}
 		
 		return null;
@@ -244,22 +224,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetNanoBotsFactoryTrainingEffectPool()
 	{
-		SpawnPool m_NanoBotsFactoryTrainingEffect;
+		SpawnPool pool;
 		
-		m_NanoBotsFactoryTrainingEffect = PoolManager.Pools.GetPool<SpawnPool>("NanoBotsFactoryTrainingEffectPool");
-		return m_NanoBotsFactoryTrainingEffect;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("NanoBotsFactoryTrainingEffectPool");
+		return pool;
 	}
 
 	public static UnityEngine.Transform SpawnNanoBotsFactoryTrainingEffect()
 	{
 		SpawnPool pool;
-		UnityEngine.Transform obj;
 		
 		pool = GetNanoBotsFactoryTrainingEffectPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<UnityEngine.Transform>();
-			return obj;
+			return pool.Spawn<UnityEngine.Transform>();
 		}
 		
 		return null;
@@ -267,22 +245,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetIconEmptyPool()
 	{
-		SpawnPool m_notifyIcon;
+		SpawnPool pool;
 		
-		m_notifyIcon = PoolManager.Pools.GetPool<SpawnPool>("NotifyIconEmptyPool");
-		return m_notifyIcon;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("NotifyIconEmptyPool");
+		return pool;
 	}
 
 	public static BuildNotifyIcon SpawnIconEmpty()
 	{
 		SpawnPool pool;
-		BuildNotifyIcon obj;
 		
 		pool = GetIconEmptyPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<BuildNotifyIcon>();
-			return obj;
+			return pool.Spawn<BuildNotifyIcon>();
 		}
 		
 		return null;
@@ -290,22 +266,20 @@ public abstract class DorvenexPools
 
 	public static SpawnPool GetDefensorFactoryBalloonPool()
 	{
-		SpawnPool m_defensorFactoryBalloon;
+		SpawnPool pool;
 		
-		m_defensorFactoryBalloon = PoolManager.Pools.GetPool<SpawnPool>("DefensorFactoryBalloonPool");
-		return m_defensorFactoryBalloon;
+		pool = PoolManager.Pools.GetPool<SpawnPool>("DefensorFactoryBalloonPool");
+		return pool;
 	}
 
 	public static DefensorFactoryBalloon SpawnDefensorFactoryBalloon()
 	{
 		SpawnPool pool;
-		DefensorFactoryBalloon obj;
 		
 		pool = GetDefensorFactoryBalloonPool();
 		if (pool != null)
 		{
-			obj = pool.Spawn<DefensorFactoryBalloon>();
-			return obj;
+			return pool.Spawn<DefensorFactoryBalloon>();
 		}
 		
 		return null;

@@ -129,12 +129,12 @@ public class ErrorExceptionHandler : MonoBehaviour  {
 			return;
 		}
 
-		string text =  System.DateTime.Now.ToString() + " - " +
+		string sEntry =  System.DateTime.Now.ToString() + " - " +
 						"type[" + type + "] "+
 									"cond[" + condition + "] " +
 						"stack: " + stackTrace;
 		
-		Append(text);
+		Append(sEntry);
 	}
 
 	public static void AppendLog(string stackTrace)
@@ -144,9 +144,9 @@ public class ErrorExceptionHandler : MonoBehaviour  {
 			return;
 		}
 
-		string text = ">> " + stackTrace;
+		string sEntry = ">> " + stackTrace;
 
-		Append(text);
+		Append(sEntry);
 	}
 
 	/// <summary>

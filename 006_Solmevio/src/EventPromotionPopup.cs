@@ -132,30 +132,30 @@ public class EventPromotionPopup : DorvenexPopupBase
         if (pData != null)
         {
             this.SetContentVisible(true);
-            bool flag;
+            bool bHasEvent;
             if (pData.HasEvent())
             {
                 if (this.m_pEventPromotionDataView != null)
                 {
                     this.m_pEventPromotionDataView.SetData(pData);
                 }
-                flag = true;
+                bHasEvent = true;
             }
             else
             {
-                flag = false;
+                bHasEvent = false;
             }
             if (this.m_pContentRunning != null)
             {
-                this.m_pContentRunning.SetActive(flag);
+                this.m_pContentRunning.SetActive(bHasEvent);
             }
             if (this.m_pContentNothing != null)
             {
-                this.m_pContentNothing.SetActive(!flag);
+                this.m_pContentNothing.SetActive(!bHasEvent);
             }
             // Keeps the previous selection by index, clamped to the new list: e.g. index 4 with 3
             // items selects item 2. With nothing selected before, the first item is chosen.
-            if (flag && this.m_pEventPromotionDataView != null)
+            if (bHasEvent && this.m_pEventPromotionDataView != null)
             {
                 int index;
                 if (this.GetSelectedEventItem() == null)
@@ -254,9 +254,9 @@ public class EventPromotionPopup : DorvenexPopupBase
             this.m_iSelectedIndex = -1;
             this.m_pEventPromotionDataView.ForEachListItem(delegate(EventPromotionItemDataView pItemView, int iIndex)
             {
-                bool flag = pItemView.GetItemData() != null && pItemView.GetItemData().GetPromotionId() == promotionId;
-                pItemView.SetSelected(flag);
-                if (flag)
+                bool bSelected = pItemView.GetItemData() != null && pItemView.GetItemData().GetPromotionId() == promotionId;
+                pItemView.SetSelected(bSelected);
+                if (bSelected)
                 {
                     this.m_iSelectedIndex = iIndex;
                 }

@@ -268,7 +268,7 @@ public class FSM_GotoTargetAction : FSM_BaseAction
         {
             // If a waypoint was reached during the asynchronous search, the index is bumped one
             // past the nearest point of the new path.
-            bool bAddIDXAfter = !(m_iIdxBeforeRepath == m_iCurrentWaypointIndex);
+            bool bAddIDXAfter = m_iIdxBeforeRepath != m_iCurrentWaypointIndex;
             if(m_pTarget != null)
             {
                 m_vLastPosition = m_pTarget.Position;

@@ -25,11 +25,11 @@ public class FindMatchBoostedEffect : MonoBehaviour
 	protected void Start()
 	{
 		// Includes inactive children so that parts hidden at start still fade.
-		Component[] componentsInChildren = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
-		this.m_vImgHeroBoosted = new IColorable[(int)componentsInChildren.Length];
-		for (int i = 0; i < (int)componentsInChildren.Length; i++)
+		Component[] vComponents = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
+		this.m_vImgHeroBoosted = new IColorable[vComponents.Length];
+		for (int i = 0; i < vComponents.Length; i++)
 		{
-			this.m_vImgHeroBoosted[i] = (IColorable)componentsInChildren[i];
+			this.m_vImgHeroBoosted[i] = (IColorable)vComponents[i];
 		}
 	}
 
@@ -92,7 +92,7 @@ public class FindMatchBoostedEffect : MonoBehaviour
 		{
 			yield return null;
 		}
-		for (int i = 0; i < (int)this.m_vImgHeroBoosted.Length; i++)
+		for (int i = 0; i < this.m_vImgHeroBoosted.Length; i++)
 		{
 			if (this.m_vImgHeroBoosted[i] != null)
 			{
@@ -103,14 +103,14 @@ public class FindMatchBoostedEffect : MonoBehaviour
 		{
 			// Each cycle fades to full alpha over 7 s, then to 0.8 over 3 s. m_fTimeScale 2 halves
 			// both, and a value of 0 makes them infinite.
-			float single = 7f;
-			single = single / this.m_fTimeScale;
-			VelsaniaFade.DoAlpha(this.m_vImgHeroBoosted, EZAnimation.ANIM_MODE.To, 1f, EZAnimation.linear, single, 0f, null, null);
-			yield return new WaitForSeconds(single);
-			single = 3f;
-			single = single / this.m_fTimeScale;
-			VelsaniaFade.DoAlpha(this.m_vImgHeroBoosted, EZAnimation.ANIM_MODE.To, 0.8f, EZAnimation.linear, single, 0f, null, null);
-			yield return new WaitForSeconds(single);
+			float fDuration = 7f;
+			fDuration = fDuration / this.m_fTimeScale;
+			VelsaniaFade.DoAlpha(this.m_vImgHeroBoosted, EZAnimation.ANIM_MODE.To, 1f, EZAnimation.linear, fDuration, 0f, null, null);
+			yield return new WaitForSeconds(fDuration);
+			fDuration = 3f;
+			fDuration = fDuration / this.m_fTimeScale;
+			VelsaniaFade.DoAlpha(this.m_vImgHeroBoosted, EZAnimation.ANIM_MODE.To, 0.8f, EZAnimation.linear, fDuration, 0f, null, null);
+			yield return new WaitForSeconds(fDuration);
 		}
 	}
 
@@ -118,22 +118,22 @@ public class FindMatchBoostedEffect : MonoBehaviour
 	{
 		// Both passes rotate to -15 degrees on z over 15 s. The first starts after a 2 s delay and
 		// the second after a 5 s delay, all divided by m_fTimeScale.
-		Vector3 vector3 = new Vector3(0f, 0f, -15f);
-		float single;
-		float single1;
+		Vector3 vTargetAngles = new Vector3(0f, 0f, -15f);
+		float fDuration;
+		float fDelay;
 		base.transform.localEulerAngles = Vector3.zero;
 		while (true)
 		{
-			single = 15f;
-			single1 = 2f;
-			single = single / this.m_fTimeScale;
-			single1 = single1 / this.m_fTimeScale;
-			AnimateRotationEuler.Do(base.transform.gameObject, EZAnimation.ANIM_MODE.FromTo, vector3, EZAnimation.sinusOut, single, single1, null, null);
-			yield return new WaitForSeconds(single + single1);
-			single1 = 5f;
-			single1 = single1 / this.m_fTimeScale;
-			AnimateRotationEuler.Do(base.transform.gameObject, EZAnimation.ANIM_MODE.FromTo, vector3, EZAnimation.sinusOut, single, single1, null, null);
-			yield return new WaitForSeconds(single + single1);
+			fDuration = 15f;
+			fDelay = 2f;
+			fDuration = fDuration / this.m_fTimeScale;
+			fDelay = fDelay / this.m_fTimeScale;
+			AnimateRotationEuler.Do(base.transform.gameObject, EZAnimation.ANIM_MODE.FromTo, vTargetAngles, EZAnimation.sinusOut, fDuration, fDelay, null, null);
+			yield return new WaitForSeconds(fDuration + fDelay);
+			fDelay = 5f;
+			fDelay = fDelay / this.m_fTimeScale;
+			AnimateRotationEuler.Do(base.transform.gameObject, EZAnimation.ANIM_MODE.FromTo, vTargetAngles, EZAnimation.sinusOut, fDuration, fDelay, null, null);
+			yield return new WaitForSeconds(fDuration + fDelay);
 		}
 	}
 
@@ -145,16 +145,16 @@ public class FindMatchBoostedEffect : MonoBehaviour
 		base.transform.localScale = Vector3.one * 0.4f;
 		while (true)
 		{
-			float single = 3f;
-			Vector3 vector3 = boostViewScale;
-			single = single / this.m_fTimeScale;
-			AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.To, vector3, EZAnimation.linear, single, 0f, null, null);
-			yield return new WaitForSeconds(single);
-			single = 2f;
-			vector3 = boostViewScale * 0.9f;
-			single = single / this.m_fTimeScale;
-			AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.To, vector3, EZAnimation.linear, single, 0f, null, null);
-			yield return new WaitForSeconds(single);
+			float fDuration = 3f;
+			Vector3 vTargetScale = boostViewScale;
+			fDuration = fDuration / this.m_fTimeScale;
+			AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.To, vTargetScale, EZAnimation.linear, fDuration, 0f, null, null);
+			yield return new WaitForSeconds(fDuration);
+			fDuration = 2f;
+			vTargetScale = boostViewScale * 0.9f;
+			fDuration = fDuration / this.m_fTimeScale;
+			AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.To, vTargetScale, EZAnimation.linear, fDuration, 0f, null, null);
+			yield return new WaitForSeconds(fDuration);
 		}
 	}
 

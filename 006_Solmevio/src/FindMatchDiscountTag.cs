@@ -35,14 +35,14 @@ public class FindMatchDiscountTag : UISimpleSprite
 
 	public void AnimateShow()
 	{
-		Component[] componentsInChildren = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
-		IColorable[] colorableArray = new IColorable[(int)componentsInChildren.Length];
-		for (int i = 0; i < (int)componentsInChildren.Length; i++)
+		Component[] vComponents = base.gameObject.GetComponentsInChildren(typeof(IColorable), true);
+		IColorable[] vColorables = new IColorable[vComponents.Length];
+		for (int i = 0; i < vComponents.Length; i++)
 		{
-			colorableArray[i] = (IColorable)componentsInChildren[i];
+			vColorables[i] = (IColorable)vComponents[i];
 		}
-		float single = 0.2f;
-		VelsaniaFade.DoAlpha(colorableArray, EZAnimation.ANIM_MODE.By, 0f, 1f, EZAnimation.linear, single, 0f, null, null);
-		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.By, new Vector3(1.6f, 1.6f, 1f), Vector3.one, EZAnimation.backOut, single * 2f, 0f, null, null);
+		float fDuration = 0.2f;
+		VelsaniaFade.DoAlpha(vColorables, EZAnimation.ANIM_MODE.By, 0f, 1f, EZAnimation.linear, fDuration, 0f, null, null);
+		AnimateScale.Do(base.gameObject, EZAnimation.ANIM_MODE.By, new Vector3(1.6f, 1.6f, 1f), Vector3.one, EZAnimation.backOut, fDuration * 2f, 0f, null, null);
 	}
 }

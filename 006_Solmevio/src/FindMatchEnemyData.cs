@@ -73,7 +73,7 @@ public class FindMatchEnemyData : IJsonObject
 			this.m_iNanoAmount = data.GetInt("player_nano", -1);
 			this.m_iTrophyAmount = data.GetInt("player_trophy", -1);
 			this.m_bAtWar = data.GetBool("guild_at_war", false);
-			this.m_iStatus = data.GetLong("status", (long)-1);
+			this.m_iStatus = data.GetLong("status", -1L);
 			// aux_time is read as an int and widened to long.
 			this.m_iAuxTime = (long)data.GetInt("aux_time", -1);
 			this.m_iPlayerLevel = data.GetInt("player_level", -1);
@@ -125,27 +125,27 @@ public class FindMatchEnemyData : IJsonObject
 	/// </summary>
 	public int GetStealableNano()
 	{
-		int num = Mathf.RoundToInt((float)this.GetNanoAmount() * Defs.BUILDINGS_STEAL_PERCENT_OIL);
-		int num1 = Player.GetInstance().GetData().GetLevel();
+		int iStealable = Mathf.RoundToInt((float)this.GetNanoAmount() * Defs.BUILDINGS_STEAL_PERCENT_OIL);
+		int iPlayerLevel = Player.GetInstance().GetData().GetLevel();
 		// Indexed by the local player's level, so the table must cover every reachable level.
-		int item = Defs.BUILDINGS_MAX_STEAL_OIL[num1];
-		if (item <= 0)
+		int iMaxSteal = Defs.BUILDINGS_MAX_STEAL_OIL[iPlayerLevel];
+		if (iMaxSteal <= 0)
 		{
-			return num;
+			return iStealable;
 		}
-		return (num <= item ? num : item);
+		return (iStealable <= iMaxSteal ? iStealable : iMaxSteal);
 	}
 
 	public int GetStealableThorium()
 	{
-		int num = Mathf.RoundToInt((float)this.GetThoriumAmount() * Defs.BUILDINGS_STEAL_PERCENT_THORIUM);
-		int num1 = Player.GetInstance().GetData().GetLevel();
-		int item = Defs.BUILDINGS_MAX_STEAL_THORIUM[num1];
-		if (item <= 0)
+		int iStealable = Mathf.RoundToInt((float)this.GetThoriumAmount() * Defs.BUILDINGS_STEAL_PERCENT_THORIUM);
+		int iPlayerLevel = Player.GetInstance().GetData().GetLevel();
+		int iMaxSteal = Defs.BUILDINGS_MAX_STEAL_THORIUM[iPlayerLevel];
+		if (iMaxSteal <= 0)
 		{
-			return num;
+			return iStealable;
 		}
-		return (num <= item ? num : item);
+		return (iStealable <= iMaxSteal ? iStealable : iMaxSteal);
 	}
 
 	public int GetThoriumAmount()
@@ -189,7 +189,7 @@ public class FindMatchEnemyData : IJsonObject
 		{
 			return this.m_iStatus >= -1L;
 		}
-		return this.m_iStatus >= (long)0;
+		return this.m_iStatus >= 0L;
 	}
 
 	public int GetMaxTrophy()
@@ -232,36 +232,36 @@ public class FindMatchEnemyData : IJsonObject
 	/// </summary>
 	public string StatusToString()
 	{
-		string str = string.Empty;
+		string sStatus = string.Empty;
 		switch (this.m_iStatus)
 		{
 			case -1L:
 			{
-				str = Lokaki.GetText(0x361);
+				sStatus = Lokaki.GetText(0x361);
 				break;
 			}
 			case -2L:
 			{
-				str = Lokaki.GetText(0x363);
+				sStatus = Lokaki.GetText(0x363);
 				break;
 			}
 			case -3L:
 			{
-				str = Lokaki.GetText(7);
+				sStatus = Lokaki.GetText(7);
 				break;
 			}
 			case -4L:
 			{
-				str = Lokaki.GetText(0x4e9).Replace("<Value>", DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(this.m_iAuxTime), false, 0, false));
+				sStatus = Lokaki.GetText(0x4e9).Replace("<Value>", DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(this.m_iAuxTime), false, 0, false));
 				break;
 			}
 			default:
 			{
-				str = Lokaki.GetText(0x364).Replace("<Value>", DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(this.m_iStatus), false, 0, false));
+				sStatus = Lokaki.GetText(0x364).Replace("<Value>", DorvenexUtility.ToDateFormat(DorvenexUtility.SecondsToTick(this.m_iStatus), false, 0, false));
 				break;
 			}
 		}
-		return str;
+		return sStatus;
 	}
 
 	public string ToJson()

@@ -105,13 +105,13 @@ public class FindMatchEnemyViewItem : UIListItemContainer, IAutoReference, IPool
 	{
 		if (this.GetData() != null)
 		{
-			string str1 = string.Concat("EnemiesIgnoreList", Player.GetInstance().GetData().GetId());
-			List<int> nums = new List<int>(PlayerPrefsX.GetIntArray(str1));
-			if (!nums.Contains(this.GetData().GetPlayerId()))
+			string sIgnoreListKey = string.Concat("EnemiesIgnoreList", Player.GetInstance().GetData().GetId());
+			List<int> vIgnoredIds = new List<int>(PlayerPrefsX.GetIntArray(sIgnoreListKey));
+			if (!vIgnoredIds.Contains(this.GetData().GetPlayerId()))
 			{
-				nums.Add(this.GetData().GetPlayerId());
+				vIgnoredIds.Add(this.GetData().GetPlayerId());
 			}
-			PlayerPrefsX.SetIntArray(str1, nums.ToArray());
+			PlayerPrefsX.SetIntArray(sIgnoreListKey, vIgnoredIds.ToArray());
 			FindMatchPopup popup = UIPopupManager.GetPopup<FindMatchPopup>(true);
 			if (popup != null)
 			{
@@ -141,8 +141,7 @@ public class FindMatchEnemyViewItem : UIListItemContainer, IAutoReference, IPool
 			this.m_labelGuildName.Text = pData.GetClanName();
 			if (this.m_labelPlayerLevel != null)
 			{
-				string str = Lokaki.GetText(0x6a0).Replace("<Value>", DorvenexUtility.ToLevelFormat(pData.GetPlayerLevel(), -1));
-				this.m_labelPlayerLevel.Text = str;
+				this.m_labelPlayerLevel.Text = Lokaki.GetText(0x6a0).Replace("<Value>", DorvenexUtility.ToLevelFormat(pData.GetPlayerLevel(), -1));
 				if (this.m_pAlignerPlayerName != null)
 				{
 					this.m_pAlignerPlayerName.UpdatePosition();
@@ -160,8 +159,8 @@ public class FindMatchEnemyViewItem : UIListItemContainer, IAutoReference, IPool
 				this.m_labelNanoAmount.Text = UtilityScript.ThousandFormat((long)pData.GetStealableNano(), false);
 			}
 			this.m_labelPlayerStatus.Text = pData.StatusToString();
-			SpriteText[] spriteTextArray = new SpriteText[] { this.m_labelPlayerName, this.m_labelGuildName, this.m_labelTrophyAmount, this.m_labelThoriumAmount, this.m_labelNanoAmount, this.m_labelPlayerStatus };
-			int num = 0;
+			SpriteText[] vLabels = new SpriteText[] { this.m_labelPlayerName, this.m_labelGuildName, this.m_labelTrophyAmount, this.m_labelThoriumAmount, this.m_labelNanoAmount, this.m_labelPlayerStatus };
+			int iStyleIndex = 0;
 			Color textColor = Color.white;
 			// Unavailable rows are greyed. Style index 0 or 1 matches available or unavailable.
 			if (pData.IsAvailable())
@@ -169,7 +168,7 @@ public class FindMatchEnemyViewItem : UIListItemContainer, IAutoReference, IPool
 				this.m_imgBackground.Color = Color.white;
 				this.m_spriteDisabledIcon.gameObject.SetActive(false);
 				this.m_spriteEnabeldIcon.gameObject.SetActive(true);
-				num = 0;
+				iStyleIndex = 0;
 				textColor = Color.white;
 			}
 			else
@@ -177,24 +176,24 @@ public class FindMatchEnemyViewItem : UIListItemContainer, IAutoReference, IPool
 				this.m_imgBackground.Color = Color.gray;
 				this.m_spriteDisabledIcon.gameObject.SetActive(true);
 				this.m_spriteEnabeldIcon.gameObject.SetActive(false);
-				num = 1;
+				iStyleIndex = 1;
 				textColor = Color.gray;
 			}
-			for (int i = 0; i < (int)spriteTextArray.Length; i++)
+			for (int i = 0; i < vLabels.Length; i++)
 			{
-				if (spriteTextArray[i] != null)
+				if (vLabels[i] != null)
 				{
-					if (spriteTextArray[i].HasStyleName())
+					if (vLabels[i].HasStyleName())
 					{
-						spriteTextArray[i].ApplyStyleIndex(num);
+						vLabels[i].ApplyStyleIndex(iStyleIndex);
 					}
-					else if (spriteTextArray[i] == this.m_labelTrophyAmount && num == 0)
+					else if (vLabels[i] == this.m_labelTrophyAmount && iStyleIndex == 0)
 					{
 						this.m_labelTrophyAmount.Color = Defs.GUI_LIGHT_YELLOW_COLOR;
 					}
 					else
 					{
-						spriteTextArray[i].Color = textColor;
+						vLabels[i].Color = textColor;
 					}
 				}
 			}
