@@ -153,26 +153,26 @@ public class ClanWarLeagueSearch : MonoBehaviour
 		base.gameObject.SetActive(true);
 		if (m_pClanWarLeagueItemPool == null && m_pClanWarLeagueItem != null)
 		{
-			ManagedSpawnPool pool = PoolManager.GetInstance().GetPool<ManagedSpawnPool>("ClanWarLeagueSearchItemPool");
-			if (pool == null)
+			ManagedSpawnPool pItemPool = PoolManager.GetInstance().GetPool<ManagedSpawnPool>("ClanWarLeagueSearchItemPool");
+			if (pItemPool == null)
 			{
 				m_pClanWarLeagueItemPool = SpawnPool.Create<ManagedSpawnPool>(m_pClanWarLeagueItem, "ClanWarLeagueSearchItemPool");
 			}
 			else
 			{
-				m_pClanWarLeagueItemPool = pool;
+				m_pClanWarLeagueItemPool = pItemPool;
 			}
 		}
 		if (m_pClanWarLeagueTopBadgePool == null && m_pClanTopBadgeItem != null)
 		{
-			ManagedSpawnPool pool2 = PoolManager.GetInstance().GetPool<ManagedSpawnPool>("ClanWarTopBadgeItemPool");
-			if (pool2 == null)
+			ManagedSpawnPool pBadgePool = PoolManager.GetInstance().GetPool<ManagedSpawnPool>("ClanWarTopBadgeItemPool");
+			if (pBadgePool == null)
 			{
 				m_pClanWarLeagueTopBadgePool = SpawnPool.Create<ManagedSpawnPool>(m_pClanTopBadgeItem, "ClanWarTopBadgeItemPool");
 			}
 			else
 			{
-				m_pClanWarLeagueTopBadgePool = pool2;
+				m_pClanWarLeagueTopBadgePool = pBadgePool;
 			}
 		}
 		InitFloatMenu();
@@ -608,9 +608,9 @@ public class ClanWarLeagueSearch : MonoBehaviour
 			else if (result.CompareTo("NOT_ENOUGH_MEMBERS") == 0)
 			{
 				int minWarMembers = WebServiceHandler.GetInstance().m_ServerDefs.GetMinWarMembers();
-				GenericPopup genericPopup2 = GenericPopup.Spawn();
-				string sMessage2 = Lokaki.GetText(1081).Replace("<value>", minWarMembers.ToString());
-				genericPopup2.ShowConfirm(sMessage2, null, string.Empty);
+				GenericPopup genericPopup = GenericPopup.Spawn();
+				string sMessage = Lokaki.GetText(1081).Replace("<value>", minWarMembers.ToString());
+				genericPopup.ShowConfirm(sMessage, null, string.Empty);
 			}
 		}
 		else
@@ -1087,10 +1087,10 @@ public class ClanWarLeagueSearch : MonoBehaviour
 			m_scrollList.RemoveItem(iIndex, bDestroy);
 			if (m_pClanWarLeagueItemPool != null && m_scrollList.GetItem(iIndex) != null)
 			{
-				ClanWarLeagueSearchItem clanWarLeagueSearchItem2 = m_scrollList.GetItem(iIndex) as ClanWarLeagueSearchItem;
-				clanWarLeagueSearchItem2.transform.localPosition = Vector3.zero;
-				m_pClanWarLeagueItemPool.Despawn(clanWarLeagueSearchItem2.gameObject);
-				clanWarLeagueSearchItem2.SetOnEnable(null);
+				ClanWarLeagueSearchItem pFollowingItem = m_scrollList.GetItem(iIndex) as ClanWarLeagueSearchItem;
+				pFollowingItem.transform.localPosition = Vector3.zero;
+				m_pClanWarLeagueItemPool.Despawn(pFollowingItem.gameObject);
+				pFollowingItem.SetOnEnable(null);
 			}
 			m_scrollList.RemoveItem(iIndex, bDestroy);
 		}
