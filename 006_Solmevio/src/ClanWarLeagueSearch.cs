@@ -975,19 +975,19 @@ public class ClanWarLeagueSearch : MonoBehaviour
 	private IEnumerator InsertTopBadge(int iClanPosition, LoadListDirection eDirection)
 	{
 		ClanWarLeagueTopBadgeItem pItem;
-		if (iClanPosition == 1)
+		if (iClanPosition == TOP06_BADGE_POSITION)
 		{
 			pItem = CreateTopBadge(BadgeType.TOP06);
 		}
-		else if (iClanPosition == 7)
+		else if (iClanPosition == TOP12_BADGE_POSITION)
 		{
 			pItem = CreateTopBadge(BadgeType.TOP12);
 		}
-		else if (iClanPosition == 13)
+		else if (iClanPosition == TOP24_BADGE_POSITION)
 		{
 			pItem = CreateTopBadge(BadgeType.TOP24);
 		}
-		else if (iClanPosition == 25)
+		else if (iClanPosition == OTHERS_BADGE_POSITION)
 		{
 			pItem = CreateTopBadge(BadgeType.OTHERS);
 		}
@@ -1018,7 +1018,7 @@ public class ClanWarLeagueSearch : MonoBehaviour
 		// Badges mark the first rows of the top 6, top 12 and top 24 groups and the rest of the
 		// league, at positions 1, 7, 13 and 25. Search results are not contiguous ranks, so they
 		// get no badges.
-		if (iClanPosition == 1 || iClanPosition == 7 || iClanPosition == 13 || iClanPosition == 25)
+		if (iClanPosition == TOP06_BADGE_POSITION || iClanPosition == TOP12_BADGE_POSITION || iClanPosition == TOP24_BADGE_POSITION || iClanPosition == OTHERS_BADGE_POSITION)
 		{
 			if (!m_bIsSearchingClans)
 			{
