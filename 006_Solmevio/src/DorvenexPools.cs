@@ -370,7 +370,7 @@ public abstract class DorvenexPools
 			if (null != prefabParticle)
 			{
 				// Preloading is switched on only when a positive preload count is given.
-				pool = SpawnPool.Create(prefabParticle, sPoolName, (iPreload > 0) ? true : false, iPreload, iLimit);
+				pool = SpawnPool.Create(prefabParticle, sPoolName, iPreload > 0, iPreload, iLimit);
 				pool.Start();
 			}
 		}

@@ -161,7 +161,7 @@ public class FindMatchBoostedEffect : MonoBehaviour
 	protected Vector3 GetBoostViewScale(HeroType eHero)
 	{
 		// A view scale of 0 turns off the per-hero scale and offset.
-		if ((double)this.m_fViewScale == 0)
+		if (this.m_fViewScale == 0f)
 		{
 			return Vector3.one;
 		}
@@ -174,7 +174,7 @@ public class FindMatchBoostedEffect : MonoBehaviour
 
 	protected virtual Vector3 GetBoostViewOffset(HeroType eHero)
 	{
-		if ((double)this.m_fViewScale == 0)
+		if (this.m_fViewScale == 0f)
 		{
 			return Vector3.zero;
 		}

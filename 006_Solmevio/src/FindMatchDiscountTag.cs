@@ -26,7 +26,7 @@ public class FindMatchDiscountTag : UISimpleSprite
 	public void SetVisible(bool bVisible, bool bAnimate = false)
 	{
 		// Only animates when asked and when the visibility actually changes.
-		if ((!bAnimate ? false : base.gameObject.activeSelf != bVisible))
+		if (bAnimate && base.gameObject.activeSelf != bVisible)
 		{
 			this.AnimateShow();
 		}
