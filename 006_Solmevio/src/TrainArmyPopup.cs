@@ -194,8 +194,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     this.transform.localScale = new Vector3(0.001f, 0.001f, 0.001f);
     // The popup slides down 10 units while it grows. OnShow runs when the position animation ends,
     // not the scale one.
-    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition + new Vector3(0.0f, 10f), localPosition, new EZAnimation.Interpolator(EZAnimation.backOut), this.GetShowAnimDur(), 0.0f, (EZAnimation.CompletionDelegate) null, new EZAnimation.CompletionDelegate(this.OnShow));
-    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, this.transform.localScale, Vector3.one, new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition + new Vector3(0.0f, 10f), localPosition, new EZAnimation.Interpolator(EZAnimation.backOut), this.GetShowAnimDur(), 0.0f, null, new EZAnimation.CompletionDelegate(this.OnShow));
+    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, this.transform.localScale, Vector3.one, new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), null, null);
   }
 
   protected override void DoHideAnimation()
@@ -209,8 +209,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
     Vector3 localPosition = this.transform.localPosition;
     // This mirrors the show animation: it rises 10 units and shrinks to 0.001, and OnHide fires
     // when the position animation ends.
-    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition + new Vector3(0.0f, 10f), new EZAnimation.Interpolator(EZAnimation.backIn), this.GetHideAnimDur(), 0.0f, (EZAnimation.CompletionDelegate) null, new EZAnimation.CompletionDelegate(this.OnHide));
-    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.one, new Vector3(0.001f, 0.001f, 0.001f), new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+    AnimatePosition.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, localPosition, localPosition + new Vector3(0.0f, 10f), new EZAnimation.Interpolator(EZAnimation.backIn), this.GetHideAnimDur(), 0.0f, null, new EZAnimation.CompletionDelegate(this.OnHide));
+    AnimateScale.Do(this.gameObject, EZAnimation.ANIM_MODE.FromTo, Vector3.one, new Vector3(0.001f, 0.001f, 0.001f), new EZAnimation.Interpolator(EZAnimation.linear), 0.0f, this.GetDefaultAnimDelay(), null, null);
   }
 
   protected override float GetHideAnimDur()
@@ -497,7 +497,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     if (!this.m_pFactory.IsTraining())
       return;
-    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, (Transform) null);
+    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, null);
     int iCashPrice1 = 0;
     int iTotalTimeLeft;
     bool bEqualToZero;
@@ -517,7 +517,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     if (!this.m_pFactory.IsTraining())
       return;
-    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, (Transform) null);
+    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, null);
     bool bEqualToZero;
     ArmyData.ArmyInfo[] infoArray = this.m_pFactory.CalcFinishAll(out bEqualToZero);
     if (!bEqualToZero)
@@ -622,7 +622,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   private void OnClickNextFactory()
   {
-    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, (Transform) null);
+    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, null);
     // The index is taken from the list each time, not from the stored field, so it stays correct
     // if the list changed. Bounds are clamped later in UpdateNavigateArrowsVisibility.
     this.m_iCurrentFactoryIndex = this.m_lAvaiableFactories.IndexOf((BaseBuilding) this.m_pFactory);
@@ -632,7 +632,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   private void OnClickPreviousFactory()
   {
-    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, (Transform) null);
+    VelsaniaAudioList.GetInstance().Play("Click_Positive", 0.0f, null);
     this.m_iCurrentFactoryIndex = this.m_lAvaiableFactories.IndexOf((BaseBuilding) this.m_pFactory);
     --this.m_iCurrentFactoryIndex;
     this.DoTransitionAnimation(DorvenexPopupBase.TRANSITION_DIRECTION.RIGHT, new CommonDefs.SimpleCommand(this.UpdateCurrentFactory));
@@ -731,9 +731,9 @@ public class TrainArmyPopup : DorvenexResourcesPopup
         (IColorable) this.m_labelErrorMessage,
         (IColorable) this.m_spriteErrorBackground
       };
-      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 0.0f, 1f, new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 0.0f, 1f, new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, null, null);
       yield return new WaitForSeconds(2f);
-      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 1f, 0.0f, new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, (EZAnimation.CompletionDelegate) null, (EZAnimation.CompletionDelegate) null);
+      VelsaniaFade.DoAlpha(colorables, EZAnimation.ANIM_MODE.FromTo, 1f, 0.0f, new EZAnimation.Interpolator(EZAnimation.expOut), 0.5f, 0.0f, null, null);
       yield return new WaitForSeconds(1f);
       this.HideErrorMessage();
     }
@@ -749,7 +749,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
   {
     // This returns null when there is no factory or nothing is training, otherwise the task in
     // production.
-    return this.m_pFactory == null || !this.m_pFactory.IsTraining() ? (NanoBotsFactory.TrainingArmyInfo) null : this.m_pFactory.GetTrainingArmyInfo()[0];
+    return this.m_pFactory == null || !this.m_pFactory.IsTraining() ? null : this.m_pFactory.GetTrainingArmyInfo()[0];
   }
 
   protected void TutorialCheck()
@@ -832,16 +832,16 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       if (this.m_vItemRefs[index] != null)
         this.m_vItemRefs[index].DespawnAll();
     }
-    if ((bool) (UnityEngine.Object) this.m_UIList)
+    if (this.m_UIList != null)
       this.m_UIList.ClearList(true);
     this.m_UIList = null;
-    if ((bool) (UnityEngine.Object) this.m_UIBuldingList)
+    if (this.m_UIBuldingList != null)
       this.m_UIBuldingList.ClearList(true);
     this.m_UIBuldingList = null;
     for (int index = 0; index < this.m_vItemRefs.Length; ++index)
     {
       if (this.m_vItemRefs[index] != null)
-        UnityEngine.Object.Destroy((UnityEngine.Object) ((Component) this.m_vItemRefs[index]).gameObject);
+        UnityEngine.Object.Destroy(this.m_vItemRefs[index].gameObject);
     }
     this.m_vItemRefs = (ManagedSpawnPool[]) null;
     this.m_workingGroup = null;
@@ -966,7 +966,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
 
   protected void UpdateOverallState()
   {
-    if ((bool) (UnityEngine.Object) this.m_labelMaxCamp)
+    if (this.m_labelMaxCamp != null)
     {
       int totalSpace = SceneBuildingInfo.GetArmyData().GetTotalSpace();
       int maxBotsCapacity = BuildingsInfoManager.GetInstance().GetMaxBotsCapacity();
@@ -1050,8 +1050,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       GenericPopup genericPopup = GenericPopup.Spawn();
       if (genericPopup == null)
         return;
-      genericPopup.ShowYesCancel(Lokaki.GetText(1098), sDescription, new CommonDefs.SimpleCommand(this.RequestAdToFinishNow), (CommonDefs.SimpleCommand) null, string.Empty, string.Empty);
-      CommonDefs.SimpleCommand onCloseDelegate = (CommonDefs.SimpleCommand) (() => this.m_pConfirmWatchAdsFinishNowPopup = (GenericPopup) null);
+      genericPopup.ShowYesCancel(Lokaki.GetText(1098), sDescription, new CommonDefs.SimpleCommand(this.RequestAdToFinishNow), null, string.Empty, string.Empty);
+      CommonDefs.SimpleCommand onCloseDelegate = () => this.m_pConfirmWatchAdsFinishNowPopup = null;
       genericPopup.SetOnCloseDelegate(onCloseDelegate);
       this.m_pConfirmWatchAdsFinishNowPopup = genericPopup;
     }
@@ -1069,8 +1069,8 @@ public class TrainArmyPopup : DorvenexResourcesPopup
       GenericPopup genericPopup = GenericPopup.Spawn();
       if (genericPopup == null)
         return;
-      genericPopup.ShowMessage(Lokaki.GetText(268), message, (CommonDefs.SimpleCommand) null, string.Empty);
-      CommonDefs.SimpleCommand onCloseDelegate = (CommonDefs.SimpleCommand) (() => this.m_pAdsUnavailablePopup = (GenericPopup) null);
+      genericPopup.ShowMessage(Lokaki.GetText(268), message, null, string.Empty);
+      CommonDefs.SimpleCommand onCloseDelegate = () => this.m_pAdsUnavailablePopup = null;
       genericPopup.SetOnCloseDelegate(onCloseDelegate);
       this.m_pAdsUnavailablePopup = genericPopup;
     }
