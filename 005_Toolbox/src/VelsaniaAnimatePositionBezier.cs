@@ -189,7 +189,7 @@ public class VelsaniaAnimatePositionBezier : EZAnimation
 		StartCommon();
 		// Any translate-bezier animation already running on this object is stopped before this one
 		// is queued.
-		EZAnimator.instance.Stop( m_pSubject, type, mode == ANIM_MODE.By ? true : false );
+		EZAnimator.instance.Stop( m_pSubject, type, mode == ANIM_MODE.By );
 		
 		// FromTo with no delay jumps to the start now, so no frame shows the old position.
 		if (mode == ANIM_MODE.FromTo && delay == 0.0f)

@@ -224,7 +224,7 @@ public abstract class BaseBuilding : BaseUnity, IJsonObject, IPoolObject, IProgr
 			SetStaticShadow();
         }
 
-        bool bShouldFillTile = IsInvencible() || !GameModeChanger.IsFighting() ? true : false;
+        bool bShouldFillTile = IsInvencible() || !GameModeChanger.IsFighting();
 		BoxCollider col = GetGameObject().GetComponent<BoxCollider>();
         Vector3 vSize = col.size;
         // A barrier fills its whole 5-unit tile in management mode or when invincible; in battle

@@ -59,7 +59,7 @@ public class BuildingModelTrap : BuildingModelAnimated
                 // Odd integer parts turn the light on and even ones turn it off, so animating from
                 // 0 to N flips the light once per whole number crossed. For example, 0 to 5 gives
                 // five flips and ends with the light on.
-                bool b = (i % 2 == 0) ? false : true;
+                bool b = i % 2 != 0;
                 // The light material is only touched, and the audio only played, when the on/off
                 // state actually changes, not on every interpolated value.
                 if (m_bLatestValue != b)

@@ -419,7 +419,7 @@ public class ChooseNickPopup : DorvenexPopupBase
 
 	protected bool IsShowingError()
 	{
-		return this.m_fieldName.gameObject.activeSelf ? false : true;
+		return !this.m_fieldName.gameObject.activeSelf;
 	}
 
 	/// <summary>

@@ -207,7 +207,7 @@ public static class IAHelper
         GameObject pNpc = GameObject.CreatePrimitive(PrimitiveType.Sphere);
         // The collider is removed right away so the debug sphere never takes part in physics
         // queries, including ones made this frame.
-        UnityEngine.Object.DestroyImmediate( ((UnityEngine.Object)pNpc.collider) );
+        UnityEngine.Object.DestroyImmediate( pNpc.collider );
 
         pNpc.transform.localScale = new UnityEngine.Vector3(fRange, fRange, fRange);
         pNpc.transform.position = pPos;
@@ -232,7 +232,7 @@ public static class IAHelper
         pObj.name = "IAHelper.Cube";
         pObj.transform.position = vPosition;
         pObj.transform.localScale = vScale;
-        UnityEngine.Object.Destroy(((UnityEngine.Object)pObj.collider));
+        UnityEngine.Object.Destroy(pObj.collider);
         pObj.renderer.material.color = pColor;
 
         return pObj;

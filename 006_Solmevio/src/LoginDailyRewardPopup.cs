@@ -231,7 +231,7 @@ public class LoginDailyRewardPopup : BaseLoginRewardPopup
                     // with no group selected.
                     if (m_iRewardDay == iDay)
                     {
-                        bConfirmable = pRewardData.GetRewardType() == LoginRewardData.TYPE.Choice ? false : true; // 항상 confirm 가능한 choice가 아닐 때 confirm 버튼 활성화
+                        bConfirmable = pRewardData.GetRewardType() != LoginRewardData.TYPE.Choice; // 항상 confirm 가능한 choice가 아닐 때 confirm 버튼 활성화
                         SetSelectedGroup(m_iSelectedGroup, false);
                     }
                     else
@@ -361,7 +361,7 @@ public class LoginDailyRewardPopup : BaseLoginRewardPopup
                         vRewards[1] = pRewardData.GetRewards(vGroups[1]);
                     }
                     // Choice buttons can only be pressed on the claimable day.
-                    bool bInteractable = (m_iRewardDay == iDay ? true : false);
+                    bool bInteractable = m_iRewardDay == iDay;
                     for (int i = 0; i < m_vRewardItemChoice.Length; i++)
                     {
                         RewardItemView pRewardView = m_vRewardItemChoice[i];

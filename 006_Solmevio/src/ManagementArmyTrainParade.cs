@@ -219,7 +219,7 @@ public class ManagementArmyTrainParade
 
 		Vector3 vOriginPos = m_pOwner.transform.position;
 
-		var pResult = (BaseBuilding)null;
+		BaseBuilding pResult = null;
 
 		for(int i=0;i<lBuildings.Count; i++)
 		{

@@ -142,7 +142,7 @@ public class OfferItemData
         m_bShowChancesRibbon = false;
         if (pNode.Attributes["showChancesRibbon"] != null)
         {
-            m_bShowChancesRibbon = pNode.Attributes["showChancesRibbon"].Value == "true" ? true : false;
+            m_bShowChancesRibbon = pNode.Attributes["showChancesRibbon"].Value == "true";
         }
 
         m_fTime = pNode.Attributes["time"].Value.ToFloat();

@@ -146,7 +146,7 @@ public class OfferRequisitesDataClass
     {
         // Only "0" means "not converted". Any other non-empty value means converted.
         if (Converted == null || Converted == string.Empty) return true;
-        bool bDestinationConverted = Converted == "0" ? false : true;
+        bool bDestinationConverted = Converted != "0";
         return bDestinationConverted == Player.GetInstance().GetData().IsConverted();
     }
 

@@ -47,7 +47,7 @@ public class ShieldCooldownData : JsonObjectData
     {
         long iRemainTick = this.GetRemainingTick();
 
-        return (iRemainTick > 0) ? true : false;
+        return iRemainTick > 0;
     }
     
     /** Gets remained IN TICK. */

@@ -169,7 +169,7 @@ public class StanceChangerModel : BaseUnityModel
 			iIndex = 1;
 		}
 		
-		bool bMental = eStance == StanceChanger.STANCE.Mental ? true : false;
+		bool bMental = eStance == StanceChanger.STANCE.Mental;
 		
 		if(m_pFxMentalLoop != null)
 		{
@@ -183,7 +183,7 @@ public class StanceChangerModel : BaseUnityModel
 		// others hidden.
 		for(int i=0;i< m_vStanceMeshes.Length;++i)
 		{
-			bool bActive = i == iIndex ? true : false;
+			bool bActive = i == iIndex;
 			
 			Transform[] vMeshSelected = (Transform[])m_vStanceMeshes[i];
 			for(int j=0;j<vMeshSelected.Length;++j)

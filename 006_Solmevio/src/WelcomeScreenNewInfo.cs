@@ -79,7 +79,7 @@ public class WelcomeScreenNewInfo
     {
         // Any action other than DoNothing counts, including OpenDetails, which currently does
         // nothing when run.
-        return (m_eAction == ACTION.DoNothing) ? false : true;
+        return m_eAction != ACTION.DoNothing;
     }
 
     /** Executes action of this welcome screen info. */
