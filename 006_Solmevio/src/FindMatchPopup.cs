@@ -1097,10 +1097,10 @@ public class FindMatchPopup : HeroesSkinPopup
 			{
 				m_pHeroIconSprite.SetTexture(textureForHeroPortrait);
 				m_pHeroIcon = m_pHeroIconSprite.gameObject;
-				Transform transform = m_pHeroIconSprite.transform;
-				transform.parent = m_tHeroImageParent;
-				transform.localScale = Vector3.one;
-				transform.localPosition = Vector3.zero;
+				Transform tHeroIcon = m_pHeroIconSprite.transform;
+				tHeroIcon.parent = m_tHeroImageParent;
+				tHeroIcon.localScale = Vector3.one;
+				tHeroIcon.localPosition = Vector3.zero;
 			}
 		}
 		HeroInfo heroInfo = null;
@@ -1335,10 +1335,10 @@ public class FindMatchPopup : HeroesSkinPopup
 				m_pSelectedItemEnemy.RemoveChild(m_imgSelectedEnemy.gameObject);
 			}
 			m_imgSelectedEnemy.gameObject.SetActive(true);
-			Transform transform = m_imgSelectedEnemy.transform;
-			transform.parent = pItemView.transform;
-			transform.localPosition = new Vector3(0f, 0f, -2f);
-			transform.localScale = Vector3.one;
+			Transform tSelectedEnemy = m_imgSelectedEnemy.transform;
+			tSelectedEnemy.parent = pItemView.transform;
+			tSelectedEnemy.localPosition = new Vector3(0f, 0f, -2f);
+			tSelectedEnemy.localScale = Vector3.one;
 			pItemView.AddChild(m_imgSelectedEnemy.gameObject);
 			if (m_imgSelectedEnemy.IsHidden())
 			{

@@ -406,7 +406,7 @@ public class TrainArmyPopup : DorvenexResourcesPopup
           this.m_vTrainingItens[index] = this.m_pItemRefMini.Spawn<TrainPopupItem>();
           TrainPopupItem trainingItem = this.m_vTrainingItens[index];
           trainingItem.m_TrainPopupRef = this;
-          Transform transform = trainingItem.transform;
+          Transform tItem = trainingItem.transform;
           trainingItem.HideNotBuldingElements();
           trainingItem.SetUnitBuldingAmount(Lokaki.GetText(371).Replace("<Amount>", trainingArmyInfo[index].GetRemainingAmount().ToString()));
           trainingItem.SetItemID((int) trainingArmyInfo[index].m_eEnemyType);
@@ -418,9 +418,9 @@ public class TrainArmyPopup : DorvenexResourcesPopup
           if (index == 0)
           {
             trainingItem.Start();
-            transform.parent = this.m_producingSpot.transform;
-            transform.localPosition = Vector3.zero;
-            transform.localScale = Vector3.one;
+            tItem.parent = this.m_producingSpot.transform;
+            tItem.localPosition = Vector3.zero;
+            tItem.localScale = Vector3.one;
             this.m_pCurrentProducingUnit = trainingItem;
           }
           else

@@ -297,9 +297,9 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 			SingletonClass<VeteranSystemController>.GetInstance().RequestGraduate(m_pPlayerProgressData.GetId());
 			if (m_buttonGraduate != null)
 			{
-				Transform transform = m_buttonGraduate.GetTransform();
+				Transform tGraduate = m_buttonGraduate.GetTransform();
 				m_buttonGraduate.gameObject.SetActive(value: false);
-				LoadingUtility.InitSprite("VeteranPopupSectionVeteran.OnClickGraduate", transform, transform.localPosition);
+				LoadingUtility.InitSprite("VeteranPopupSectionVeteran.OnClickGraduate", tGraduate, tGraduate.localPosition);
 				LoadingUtility.SetVisible("VeteranPopupSectionVeteran.OnClickGraduate", isVisible: true);
 			}
 		}
@@ -311,9 +311,9 @@ public class VeteranPopupSectionVeteran : VeteranPopupSectionBase
 		SingletonClass<VeteranSystemController>.GetInstance().RequestCollectReward();
 		if (m_buttonCollectRankup != null)
 		{
-			Transform transform = m_buttonCollectRankup.GetTransform();
+			Transform tCollect = m_buttonCollectRankup.GetTransform();
 			m_buttonCollectRankup.gameObject.SetActive(value: false);
-			LoadingUtility.InitSprite("VeteranPopupSectionVeteran.OnClickCollect", transform, transform.localPosition);
+			LoadingUtility.InitSprite("VeteranPopupSectionVeteran.OnClickCollect", tCollect, tCollect.localPosition);
 			LoadingUtility.SetVisible("VeteranPopupSectionVeteran.OnClickCollect", isVisible: true);
 		}
 	}
