@@ -590,7 +590,7 @@ public class AntHillQueen : BaseUnity, IBulletShooter, IProgressObject
 	public virtual SpawnPool GetCurrentBulletPool()
 	{
 		if (m_pCurrentBulletPool == null) {
-			m_pCurrentBulletPool = DorvenexPools.GetBulletPrefab("AnthillBullet",0,0);
+			m_pCurrentBulletPool = DorvenexPools.GetBulletPool("AnthillBullet",0,0);
 			
 			if (m_pCurrentBulletPool == null) {
 				var pBulletPrefab = ResourceDefs.GetBulletPrefab("AnthillBullet");

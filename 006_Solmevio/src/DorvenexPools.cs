@@ -379,10 +379,10 @@ public abstract class DorvenexPools
 	}
 
 	/// <summary>
-	/// Same lookup and create pattern as GetPoolParticle, but it loads a bullet prefab and returns
-	/// the pool, not the prefab. A null name is not guarded here.
+	/// Same lookup and create pattern as GetPoolParticle, for a bullet prefab. A null name is not
+	/// guarded here.
 	/// </summary>
-	public static SpawnPool GetBulletPrefab(string sName, int iPreload = 0, int iLimit = 0)
+	public static SpawnPool GetBulletPool(string sName, int iPreload = 0, int iLimit = 0)
 	{
 		string sPoolName = sName + "Pool";
 		sPoolName.Replace("_Metal", string.Empty);
