@@ -167,7 +167,7 @@ public class TutorialBattleFullScale : TutorialBattleBase
 	}
 
 	/// <summary>
-	/// Despite the name, the loop ends once no unit in the list is still alive, that is when all
+	/// The loop ends once no unit in the list is still alive, that is when all
 	/// defenders are dead. An empty list ends it at once.
 	/// </summary>
 	private IEnumerator WaitDestroyDefenders()
@@ -177,12 +177,12 @@ public class TutorialBattleFullScale : TutorialBattleBase
 		int iAmount = pList.Count;
 		while (true)
 		{
-			bool bAllAlive = false;
+			bool bAnyAlive = false;
 			foreach (BaseUnity pUnit in pList)
 				if (pUnit.IsAlive())
-					bAllAlive = true;
+					bAnyAlive = true;
 
-			if (!bAllAlive)
+			if (!bAnyAlive)
 				break;
 
 			yield return null;
