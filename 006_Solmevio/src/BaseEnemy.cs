@@ -698,7 +698,7 @@ public class BaseEnemy : BaseCharacter, IPoolObject, IControllerInputReceiver
     public override float ApplyDamage(BaseUnity pTarget, float fDamage, Vector3 pHitPoint, DamageType eDamageType,
         ATTACK_TYPE eAttackType)
     {
-        if (m_EnemyType == EnemyType.ENEMY_THIEF && pTarget != (BaseBuilding) null && pTarget is BaseBuilding)
+        if (m_EnemyType == EnemyType.ENEMY_THIEF && pTarget != null && pTarget is BaseBuilding)
         {
             BaseBuilding pResourceBuilding = (BaseBuilding) pTarget;
             if (pResourceBuilding.CanStoreResources())

@@ -127,7 +127,7 @@ public class ClanIconFactory {
 		if (spool != null) {
 			Texture2D txr = GetClanIcon(iType, sIconName);
 			if(txr != null){
-				clanIcon = spool.Spawn<ClanIcon>((Vector3?) null, (Quaternion?) null, (Transform) null);
+				clanIcon = spool.Spawn<ClanIcon>();
 
 				if (clanIcon != null)
 				{
@@ -208,7 +208,7 @@ public class ClanIconFactory {
 			
 			Texture2D txr = Resources.Load(sRootPath + sIconName) as Texture2D;
 			if(txr != null){
-				clanIcon = spool.Spawn<ClanIcon>((Vector3?) null, (Quaternion?) null, (Transform) null);
+				clanIcon = spool.Spawn<ClanIcon>();
 				
 				if (clanIcon != null)
 				{
@@ -220,7 +220,7 @@ public class ClanIconFactory {
 				// is returned.
 				txr = Resources.Load(sRootPath + "league_wood") as Texture2D;
 				if(txr != null){
-					clanIcon = spool.Spawn<ClanIcon>((Vector3?) null, (Quaternion?) null, (Transform) null);
+					clanIcon = spool.Spawn<ClanIcon>();
 					
 					if (clanIcon != null)
 					{
@@ -270,7 +270,7 @@ public class ClanIconFactory {
 			
 			Texture2D txr = Resources.Load(sRootPath + sIconName) as Texture2D;
 			if(txr != null){
-				clanIcon = spool.Spawn<ClanIcon>((Vector3?) null, (Quaternion?) null, (Transform) null);
+				clanIcon = spool.Spawn<ClanIcon>();
 				
 				if (clanIcon != null)
 				{
@@ -281,7 +281,7 @@ public class ClanIconFactory {
 				// "none" in the same folder serves as the fallback patent texture.
 				txr = Resources.Load(sRootPath + "none") as Texture2D;
 				if(txr != null){
-					clanIcon = spool.Spawn<ClanIcon>((Vector3?) null, (Quaternion?) null, (Transform) null);
+					clanIcon = spool.Spawn<ClanIcon>();
 					
 					if (clanIcon != null)
 					{

@@ -147,7 +147,7 @@ public class uScriptAct_SpawnEnemyGroup
 			if (pool != null)
 			{
 				// Null position, rotation and parent leave placement to the pool.
-				GameObject pSpawned = pool.Spawn(new Vector3?(), new Quaternion?(), (Transform)null);
+				GameObject pSpawned = pool.Spawn();
 				if (pSpawned != null)
 				{
 					pEnemy = pSpawned.GetComponentInChildren<BaseEnemy>();
