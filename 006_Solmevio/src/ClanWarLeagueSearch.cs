@@ -215,8 +215,8 @@ public class ClanWarLeagueSearch : MonoBehaviour
 	{
 		CloseFloatMenu();
 		m_pFloatMenu.Init(Lokaki.GetText(190), Lokaki.GetText(455), string.Empty, true, true);
-		m_pFloatMenu.SetButtonColor(1, "ButtonConfirm");
-		m_pFloatMenu.SetButtonColor(2, "ButtonCancel");
+		m_pFloatMenu.SetButtonStyle(1, "ButtonConfirm");
+		m_pFloatMenu.SetButtonStyle(2, "ButtonCancel");
 		m_pFloatMenu.SetInputDelegates(OnClickDetails, OnClickWar);
 		m_scrollList.SetInputDelegate(HideFloatMenu);
 		m_textFieldSearch.SetInputDelegate(HideFloatMenu);

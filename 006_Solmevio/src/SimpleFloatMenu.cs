@@ -67,9 +67,9 @@ public class SimpleFloatMenu : MonoBehaviour
 		}
 	}
 	/// <summary>
-	/// Despite the name, this applies a named style instead of a color.
+	/// Applies a named style to the button.
 	/// </summary>
-	public void SetButtonColor(int iBtnIndex, string sStyle)
+	public void SetButtonStyle(int iBtnIndex, string sStyle)
 	{
 		switch(iBtnIndex)
 		{
