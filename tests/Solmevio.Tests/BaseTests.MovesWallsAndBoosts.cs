@@ -61,8 +61,9 @@ namespace Solmevio.Tests
 			RunUntil(() => !UIPopupManager.GetPopup<ShoppingPopup>().IsOpen() && ManagementInputReceiver.GetInstance().IsNewTower(), 200);
 			Frames(5);
 			BaseBuilding pWall = ManagementInputReceiver.GetInstance().GetSelectedBuilding();
-			// Ground for the row (and its turn) that the trash spawned at random on arrival leaves free.
-			Drag(pWall.transform.position, new[] { 40f, 60f, 80f }.Select(z => new Vector3(-40f, 0f, z)).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v + new Vector3(7.5f, 0f, 0f), 3) == null));
+			// Ground for the row, which grows to the left of the first wall, and its turn, that the trash
+			// spawned at random on arrival leaves free: a trash beside the row would turn it.
+			Drag(pWall.transform.position, new[] { 40f, 60f, 80f }.Select(z => new Vector3(-40f, 0f, z)).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v - new Vector3(7.5f, 0f, 0f), 3) == null));
 
 			// Each confirmed wall is paid and built at once; the next is offered beside it, selected.
 			for (int i = 0; i < 3; i++)
