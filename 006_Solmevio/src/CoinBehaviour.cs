@@ -133,7 +133,10 @@ public class CoinBehaviour : MonoBehaviour, IPoolObject
 	public static void SpawnCoin(TeamType	eDroppedTeam, Vector3 pPos)
 	{
 		GameObject	pCoinGO	= Resources.Load("Prefabs/Props/ThoriumCoin") as GameObject;
-		Instantiate(pCoinGO, pPos, Quaternion.identity);
+		SpawnPool	pPool	= PoolManager.Pools.GetPool<SpawnPool>(pCoinGO.name + "Pool");
+		if (pPool == null)
+			pPool = SpawnPool.Create(pCoinGO);
+		pPool.Spawn<CoinBehaviour>(pPos, Quaternion.identity).Initialize(eDroppedTeam, UnityEngine.Random.Range(5, 15));
 	}
 
 

@@ -568,5 +568,24 @@ namespace Solmevio.Tests
 			Assert.True(iBattleExperience > 0);
 			Assert.Equal(iExperience + 2 * iBattleExperience, pHero.GetExperience());
 		}
+
+		/// <summary>
+		/// A thorium coin that the spawn helper drops for the other team where the player's hero
+		/// stands goes to the hero and pays the player its thorium.
+		/// </summary>
+		[Fact]
+		public void ACoinDroppedWhereTheHeroStandsPaysThePlayerItsThorium()
+		{
+			BootNewPlayer();
+			BootNewPlayer();
+			// The coin's prefab carries its script, which the blank placeholder lacks.
+			((GameObject)Resources.Load("Prefabs/Props/ThoriumCoin")).AddComponent<CoinBehaviour>();
+			BaseHero pHero = DropHero();
+			int iThorium = Player.GetInstance().GetData().GetThorium();
+
+			CoinBehaviour.SpawnCoin(TeamType.TEAM_2, pHero.GetPosition());
+			RunUntil(() => Player.GetInstance().GetData().GetThorium() > iThorium, 60);
+			Assert.InRange(Player.GetInstance().GetData().GetThorium() - iThorium, 5, 14);
+		}
 	}
 }
