@@ -123,5 +123,22 @@ namespace Solmevio.Tests
 			Assert.True(pNano.HasBoost());
 			Assert.Equal(iCash - pNano.GetUnitData().GetPriceCash(), Data().GetCash());
 		}
+
+		[Fact]
+		public void WallPiecesMergeOntoAContainerThatHasAMeshFilterButNoRendererYet()
+		{
+			GameObject pPiece = new GameObject("Model");
+			pPiece.transform.parent = new GameObject("Barrier1").transform;
+			pPiece.tag = "Barrier_";
+			pPiece.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			Material pMaterial = new Material((Shader)null);
+			pPiece.AddComponent<MeshRenderer>().sharedMaterial = pMaterial;
+			GameObject pContainer = new GameObject("World");
+			pContainer.AddComponent<MeshFilter>();
+			Optimization.BarrierManager pManager = Optimization.BarrierManager.GetInstance(pContainer);
+			pManager.Destroy();
+			Assert.Same(pMaterial, pContainer.GetComponent<MeshRenderer>().sharedMaterial);
+		}
+
 	}
 }

@@ -28,13 +28,11 @@ namespace Optimization
 
       m_pCombinedMesh = CombinedMesh.GenerateCombinedMesh ( m_pBarriersBkp, m_pCallback );
 
-      // The renderer is added only when the filter was missing too, so a container with a filter
-      // but no renderer keeps lacking one.
       if ( m_pContainer.GetComponent <MeshFilter> () == null ) {
         m_pContainer.AddComponent <MeshFilter> ();
-        if ( m_pContainer.GetComponent <MeshRenderer> () == null ) {
-          m_pContainer.AddComponent <MeshRenderer> ();
-        }
+      }
+      if ( m_pContainer.GetComponent <MeshRenderer> () == null ) {
+        m_pContainer.AddComponent <MeshRenderer> ();
       }
 
       m_pContainer.transform.GetComponent <MeshFilter> ().mesh = m_pCombinedMesh.m_pMesh;
