@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -140,5 +141,28 @@ namespace Solmevio.Tests
 			Assert.Same(pMaterial, pContainer.GetComponent<MeshRenderer>().sharedMaterial);
 		}
 
+		[Fact]
+		public void AWallMeshWithMoreVerticesThanTheOneWithMostTrianglesKeepsItsSlotInTheMergedMesh()
+		{
+			// Barrier1 has the most triangle indices; Barrier2 has more vertices.
+			Vector3[] vFour = { new Vector3(1f, 0f, 0f), new Vector3(2f, 0f, 0f), new Vector3(3f, 0f, 0f), new Vector3(4f, 0f, 0f) };
+			Mesh pMany = new Mesh();
+			pMany.vertices = new[] { Vector3.up, Vector3.forward, Vector3.right };
+			pMany.triangles = new[] { 0, 1, 2, 0, 2, 1 };
+			Mesh pWide = new Mesh();
+			pWide.vertices = vFour;
+			pWide.triangles = new[] { 0, 1, 3 };
+			DorvenexBundles.Load<GameObject>(DorvenexBundles.BUNDLES.Buildings, "Barrier1").GetComponent<MeshFilter>().sharedMesh = pMany;
+			DorvenexBundles.Load<GameObject>(DorvenexBundles.BUNDLES.Buildings, "Barrier2").GetComponent<MeshFilter>().sharedMesh = pWide;
+			Optimization.SubMeshesBuffer pBuffer = new Optimization.SubMeshesBuffer("Barrier_");
+			Optimization.SubMeshArray<GameObject> pArray = new Optimization.SubMeshArray<GameObject>(2, pBuffer, new GameObject("Walls").AddComponent<MeshFilter>(), new Bounds());
+			var vPieces = new Dictionary<Mesh, List<Optimization.SubMeshPair<GameObject>>>();
+			vPieces[pWide] = new List<Optimization.SubMeshPair<GameObject>> { new Optimization.SubMeshPair<GameObject> { key = new GameObject("Wall1"), transform = Matrix4x4.identity } };
+			vPieces[pMany] = new List<Optimization.SubMeshPair<GameObject>> { new Optimization.SubMeshPair<GameObject> { key = new GameObject("Wall2"), transform = Matrix4x4.identity } };
+			Mesh pMerged = pArray.Insert(vPieces);
+			Assert.Equal(vFour, pMerged.vertices.Take(4));
+			Assert.Equal(new[] { 0, 1, 3 }, pMerged.triangles.Take(3));
+			Assert.Equal(Vector3.up, pMerged.vertices[pMerged.triangles[pMerged.triangles.Length / 2]]);
+		}
 	}
 }

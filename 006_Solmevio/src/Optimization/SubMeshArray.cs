@@ -40,6 +40,14 @@ namespace Optimization
             // ---------------------------------------------
             m_pSubMeshesBuffer = pSubMeshesBuffer;
             m_pSubMeshReference = m_pSubMeshesBuffer.BiggestMesh;
+            // The biggest mesh has the most triangle indices; a slot also takes the most
+            // vertices, normals and UVs of any mesh, so no mesh overflows into the next slot.
+            foreach (SubMesh pSubMesh in m_pSubMeshesBuffer.SubMeshesDictionary.Values)
+            {
+                m_pSubMeshReference.numVertices = Mathf.Max(m_pSubMeshReference.numVertices, pSubMesh.numVertices);
+                m_pSubMeshReference.numNormals = Mathf.Max(m_pSubMeshReference.numNormals, pSubMesh.numNormals);
+                m_pSubMeshReference.numUVs = Mathf.Max(m_pSubMeshReference.numUVs, pSubMesh.numUVs);
+            }
             m_pSubMeshData = new SubMeshData();
             // Smaller meshes leave the tail of their slot at default zeros. Unused triangle
             // entries of 0,0,0 are degenerate and draw nothing.

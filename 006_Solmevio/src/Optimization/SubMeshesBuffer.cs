@@ -6,7 +6,7 @@ namespace Optimization
 {
     /// <summary>
     /// Caches the barrier prefab meshes keyed by their shared Mesh. Also keeps the mesh with the
-    /// most triangle indices, which sets the slot size for SubMeshArray.
+    /// most triangle indices, which sets the slot's triangle size for SubMeshArray.
     /// </summary>
     public class SubMeshesBuffer
     {
