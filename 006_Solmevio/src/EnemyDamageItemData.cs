@@ -75,6 +75,7 @@ public class EnemyDamageItemData : MonoBehaviour
             if (m_spriteCopperMedal != null) m_spriteCopperMedal.gameObject.SetActive(false);
             if (m_spriteSilverMedal != null) m_spriteSilverMedal.gameObject.SetActive(false);
             if (m_spriteGoldMedal != null)   m_spriteGoldMedal.gameObject.SetActive(false);
+            m_DmgLevel = EnemyDamageLevel.None;
             // Cleanup
             for (int i = 0; i < m_vMedalTrailFX.Length; ++i)
             {
@@ -99,8 +100,8 @@ public class EnemyDamageItemData : MonoBehaviour
             }
         }
 
-        // Skips the animation when the level is unchanged. With gold held, m_DmgLevel stays Gold,
-        // so even None returns here after the cleanup.
+        // Skips the animation when the level is unchanged. None has reset m_DmgLevel above, even
+        // from gold, so it returns here after the cleanup.
         if (m_DmgLevel == eDmg) return;
 
         int index = 0;

@@ -469,6 +469,20 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AMedalClearedForTheNextReplayShowsAgainWhenItIsEarnedAgain()
+		{
+			EnemyDamageItemData pDamage = new GameObject("EnemyDamage").AddComponent<EnemyDamageItemData>();
+			EnginePlayer.FillPlaceholderFields(pDamage, 2);
+			// A replay clears the medals, its attack earns gold; the next replay does the same.
+			pDamage.SetMedal(EnemyDamageItemData.EnemyDamageLevel.None);
+			pDamage.SetMedal(EnemyDamageItemData.EnemyDamageLevel.Gold);
+			pDamage.SetMedal(EnemyDamageItemData.EnemyDamageLevel.None);
+			Assert.False(Field<UISimpleSprite>(pDamage, "m_spriteGoldMedal").gameObject.activeSelf);
+			pDamage.SetMedal(EnemyDamageItemData.EnemyDamageLevel.Gold);
+			Assert.True(Field<UISimpleSprite>(pDamage, "m_spriteGoldMedal").gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void TheMainHallsQueenStrikesAnAttackerAtHand()
 		{
 			BootNewPlayer();
