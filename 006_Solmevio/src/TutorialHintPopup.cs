@@ -75,6 +75,9 @@ public class TutorialHintPopup : UIPopup
             float fDur = GetShowAnimDur();
             if(bVisible)
             {
+                // A deactivation still pending from a close is dropped, so it cannot hide the popup
+                // opened again.
+                Scheduler.CancelManagedCommand("TutorialHintPopup.Hide." + GetInstanceID());
                 gameObject.SetActive(true);
                 gameObject.SetActive(true);
             }
@@ -83,7 +86,7 @@ public class TutorialHintPopup : UIPopup
                 // Swapping turns the 0-to-1 fade into 1-to-0 for hiding; the object is deactivated
                 // once the fade ends.
                 UtilityScript.Swap(ref fFrom, ref fTo);
-                Scheduler.ActiveObject(gameObject, false, fDur);
+                Scheduler.ManagedExecute("TutorialHintPopup.Hide." + GetInstanceID(), delegate() { if(this != null) gameObject.SetActive(false); }, fDur);
             }    
             VelsaniaFade.DoAlpha(GetSpritesMessage(), EZAnimation.ANIM_MODE.FromTo, fFrom, fTo, EZAnimation.linear, fDur);
         }

@@ -344,6 +344,18 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void ATutorialHintShownAgainWhileItsMessageFadesOutStaysShown()
+		{
+			TutorialHintPopup pHint = new GameObject("TutorialHintPopup").AddComponent<TutorialHintPopup>();
+			pHint.SetMessageVisible(true, true);
+			pHint.Finish();
+			EnginePlayer.Step();
+			pHint.SetMessageVisible(true, true);
+			Run(30);
+			Assert.True(pHint.gameObject.activeSelf);
+		}
+
+		[Fact]
 		public void AnAttackOnThePlayerIsInItsAttackLogWithItsReplayWhichLoadsForWatching()
 		{
 			BootToBase();
