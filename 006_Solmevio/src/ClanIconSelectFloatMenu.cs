@@ -95,11 +95,10 @@ public class ClanIconSelectFloatMenu : MonoBehaviour
 		if(m_pSelectedClanIcon.GetTexture() != null)
 		{
 			// The blank texture is set first so the sprite sees a changed texture when the new one
-			// is applied; a sprite with no texture yet is left untouched, though the menu still
-			// closes.
+			// is applied; a sprite with no texture yet takes the new one at once.
 			m_pSelectedClanIcon.SetTexture(new Texture2D(0, 0));
-			m_pSelectedClanIcon.SetTexture(pAssetTextureRef);
 		}
+		m_pSelectedClanIcon.SetTexture(pAssetTextureRef);
 		
 		Close();
 	}

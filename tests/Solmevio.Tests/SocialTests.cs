@@ -238,6 +238,13 @@ namespace Solmevio.Tests
 			Assert.Contains("Welcome", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			Assert.Contains(Player.GetInstance().GetData().GetName() + " joined the clan.", ChatMessages(CHAT_ITEM_TYPE.Clan));
 			pMember.Leave();
+
+			// A badge picked for a sprite that shows none yet is shown on it, and the badges close.
+			SimpleSprite pBadge = new GameObject("Badge").AddComponent<SimpleSprite>();
+			pMenu.m_FloatIconSelectMenu.Open(pBadge);
+			pMenu.m_FloatIconSelectMenu.SetIcon("Textures/GUI/ClanBadge/tex128/clan_icon02");
+			Assert.NotNull(pBadge.GetTexture());
+			Assert.False(pMenu.m_FloatIconSelectMenu.IsOpen());
 		}
 
 		[Fact]
