@@ -193,9 +193,9 @@ public class TopFriendsScreen : TopPlayersScreen
 				TopPlayersListItem pItem = m_ItensPool.Spawn(Vector3.zero, null).GetComponent<TopPlayersListItem>();
 				m_scrollList.AddItem(pItem);
 				ParseJsonToItem(jsonObj, ref pItem);
-				// The rank shown is the position in the loaded list, starting at zero, not among
+				// The rank shown is the position in the loaded list, starting at one, not among
 				// matches.
-				pItem.SetRanking(i);
+				pItem.SetRanking(i + 1);
 			}
 			if (pTimer.MayEndFrame())
 			{

@@ -662,6 +662,12 @@ namespace Solmevio.Tests
 			UIScrollList pFriends = Field<UIScrollList>(Field<TopPlayersScreen>(pBoard, "m_TopFriends"), "m_scrollList");
 			RunUntilReal(() => pFriends.Count == 2, 10f);
 			Assert.Equal(new[] { "Buddy", Player.GetInstance().GetData().GetName() }, Rows<TopPlayersListItem>(pFriends, "m_lblName"));
+			// A search by name keeps the friend's rank among the friends.
+			TopPlayersScreen pFriendsScreen = Field<TopPlayersScreen>(pBoard, "m_TopFriends");
+			Field<UITextField>(pFriendsScreen, "m_txtFieldSearch").Text = "Buddy";
+			TapControl(Field<UIButton>(pFriendsScreen, "m_btnSearch"));
+			RunUntilReal(() => pFriends.Count == 1, 10f);
+			Assert.Equal(new[] { "1" }, Rows<TopPlayersListItem>(pFriends, "m_lblRanking"));
 
 			// New clans start in the lowest league: its icon is tapped.
 			Press(vTabs[1]);
