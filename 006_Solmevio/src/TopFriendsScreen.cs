@@ -46,9 +46,9 @@ public class TopFriendsScreen : TopPlayersScreen
 		// what it had.
 		if (passed == 0)
 		{
-			m_btnSearch.blockInput = false;
 			if (m_btnSearch != null)
 			{
+				m_btnSearch.blockInput = false;
 				m_btnSearch.SetControlState(UIButton.CONTROL_STATE.NORMAL);
 			}
 			return;

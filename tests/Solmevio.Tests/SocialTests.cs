@@ -668,6 +668,10 @@ namespace Solmevio.Tests
 			TapControl(Field<UIButton>(pFriendsScreen, "m_btnSearch"));
 			RunUntilReal(() => pFriends.Count == 1, 10f);
 			Assert.Equal(new[] { "1" }, Rows<TopPlayersListItem>(pFriends, "m_lblRanking"));
+			// A failed request on a friends screen that has no search button leaves the list as it is.
+			typeof(TopPlayersScreen).GetField("m_btnSearch", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pFriendsScreen, null);
+			GameTest.Tap(pFriendsScreen, "OnRequestFriendsResponse", 0, "requestFriendLeaderboard", "", null);
+			Assert.Equal(1, pFriends.Count);
 
 			// New clans start in the lowest league: its icon is tapped.
 			Press(vTabs[1]);
