@@ -115,8 +115,7 @@ public class VipData : BaseXMLData
 		// Merging takes the maximum of the number values and sums the worker earn. The display
 		// fields come from the higher rank, and a tie takes them from the other data.
 		VipData pMerged = new VipData();
-		// CopyFrom does not copy the rank, so with no other data the merged rank stays at its
-		// default.
+		// CopyFrom copies the rank too, so with no other data the merged data keeps this rank.
 		pMerged.CopyFrom(this);	// CopyCat (I DID IT!)
 		if(pAnother != null){
 			pMerged.m_iRank = UnityEngine.Mathf.Max(m_iRank,pAnother.m_iRank);
@@ -149,6 +148,7 @@ public class VipData : BaseXMLData
 	}
 
 	public void CopyFrom(VipData pAnother){
+		m_iRank = pAnother.m_iRank;
 		m_fMinPurchase = pAnother.m_fMinPurchase;			//!< Self Explanatory
 		m_fCashBonusFactor = pAnother.m_fCashBonusFactor;		//!< Self Explanatory
 		

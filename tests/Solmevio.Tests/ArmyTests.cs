@@ -453,6 +453,8 @@ namespace Solmevio.Tests
 			Assert.Equal(new[] { 1, 2, 3 }, System.Array.ConvertAll(vColumns, o => o.GetVipData().GetRank()));
 			Assert.Equal(new[] { 5f, 20f, 50f }, System.Array.ConvertAll(vColumns, o => o.GetVipData().GetMinPurchase()));
 			Assert.Equal(1, vColumns[2].GetVipData().GetWorkerEarn());
+			// A rank merged with no other keeps its rank.
+			Assert.Equal(3, vColumns[2].GetVipData().CreateMergeData(null).GetRank());
 			Assert.DoesNotContain(vColumns, Highlighted);
 			Assert.Equal(0f, Field<float>(pPopup, "m_fSpentValue"));
 
