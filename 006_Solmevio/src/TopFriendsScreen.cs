@@ -61,6 +61,11 @@ public class TopFriendsScreen : TopPlayersScreen
 		{
 			m_vPlayersList.Add(item);
 		}
+		// The search button blocked by an empty search takes input again.
+		if (m_btnSearch != null)
+		{
+			m_btnSearch.blockInput = false;
+		}
 		// Stopping first prevents two population passes from filling the scroll list at once.
 		StopCoroutine("PopulateScrollList");
 		StartCoroutine("PopulateScrollList");

@@ -662,8 +662,12 @@ namespace Solmevio.Tests
 			UIScrollList pFriends = Field<UIScrollList>(Field<TopPlayersScreen>(pBoard, "m_TopFriends"), "m_scrollList");
 			RunUntilReal(() => pFriends.Count == 2, 10f);
 			Assert.Equal(new[] { "Buddy", Player.GetInstance().GetData().GetName() }, Rows<TopPlayersListItem>(pFriends, "m_lblName"));
-			// A search by name keeps the friend's rank among the friends.
+			// An empty search reloads the friends; a search by name then keeps the friend's rank
+			// among the friends.
 			TopPlayersScreen pFriendsScreen = Field<TopPlayersScreen>(pBoard, "m_TopFriends");
+			Field<UITextField>(pFriendsScreen, "m_txtFieldSearch").Text = "";
+			TapControl(Field<UIButton>(pFriendsScreen, "m_btnSearch"));
+			RunUntilReal(() => pFriends.Count == 2, 10f);
 			Field<UITextField>(pFriendsScreen, "m_txtFieldSearch").Text = "Buddy";
 			TapControl(Field<UIButton>(pFriendsScreen, "m_btnSearch"));
 			RunUntilReal(() => pFriends.Count == 1, 10f);
