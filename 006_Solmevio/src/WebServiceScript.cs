@@ -108,8 +108,10 @@ public class WebServiceScript: MonoBehaviour
 				HTTPManager.KeepAliveDefaultValue 	= jsonObj.GetBool("KeepAliveDefaultValue", false);
 				HTTPManager.MaxConnectionIdleTime 	= TimeSpan.FromSeconds(jsonObj.GetInt("MaxConnectionIdleTime", -1));
 				HTTPManager.IsCachingDisabled 		= jsonObj.GetBool("IsCachingDisabled", false);
-				// byte.Parse throws if the key is absent or the value is not in 0–255.
-				HTTPManager.MaxConnectionPerServer 	= byte.Parse(jsonObj.GetString("MaxConnectionPerServer", null));
+				// An absent key or a value outside 0–255 keeps the current connection limit.
+				byte bMaxConnectionPerServer;
+				if(byte.TryParse(jsonObj.GetString("MaxConnectionPerServer", null), out bMaxConnectionPerServer))
+					HTTPManager.MaxConnectionPerServer 	= bMaxConnectionPerServer;
 			}
 		}
 	}

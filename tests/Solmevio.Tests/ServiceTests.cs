@@ -35,5 +35,22 @@ namespace Solmevio.Tests
 			Assert.Equal(QuabeBex.AvailableStore.Samsung, RenrenorConfigReader.GetStore());
 			Assert.Equal(Defs.Publisher_e.Z2, RenrenorConfigReader.GetPublisher());
 		}
+
+		[Fact]
+		public void AWebServiceConfigWithoutAConnectionLimitSetsTheRestAndKeepsTheLimit()
+		{
+			WebServiceScript.Clear();
+			WebServiceScript.SetWSEngine("BestHttp");
+			try
+			{
+				WebServiceScript.SetWSConfig("{\"ConnectTimeout\":20,\"RequestTimeout\":60,\"KeepAliveDefaultValue\":true,\"MaxConnectionIdleTime\":30}");
+				Assert.Equal(System.TimeSpan.FromSeconds(60), BestHTTP.HTTPManager.RequestTimeout);
+				Assert.Equal(4, BestHTTP.HTTPManager.MaxConnectionPerServer);
+			}
+			finally
+			{
+				WebServiceScript.Clear();
+			}
+		}
 	}
 }
