@@ -45,8 +45,8 @@ public class PromotionEventsButton : ManagementMenuEventIcon, IContainerItem
 
             if (SingletonClass<PromotionsManager>.GetInstance().SalesEndDate.HasValue)
             {
-                // Passes the end date's raw ticks as the starting time left.
-                SetEventTimer(SingletonClass<PromotionsManager>.GetInstance().SalesEndDate.Value.Ticks);
+                // The time left starts as the ticks from server time now to the end date.
+                SetEventTimer(SingletonClass<PromotionsManager>.GetInstance().SalesEndDate.Value.Ticks - DorvenexUtility.GetServerTime());
             }
 
             SetEventIcon();

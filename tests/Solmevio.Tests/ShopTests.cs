@@ -497,5 +497,25 @@ namespace Solmevio.Tests
 			Assert.Null(pMissing.GetTexture());
 			Assert.Equal(3, pAfter.GetTexture().width);
 		}
+
+		[Fact]
+		public void ATimedPromotionsMenuIconCountsDownTheTimeLeftToItsEnd()
+		{
+			BootToBase();
+			try
+			{
+				PromotionsManager.GetInstance().LoadJson("{\"ab_category\":\"SALES\",\"start_date\":\"" + (DorvenexUtility.GetServerTimeUnix() - 60)
+					+ "\",\"end_date\":\"" + (DorvenexUtility.GetServerTimeUnix() + 3600) + "\",\"json_data\":\"{\\\"banner_action\\\":\\\"OPEN_BANK\\\"}\"}");
+				GameObject pIcon = (GameObject)Object.Instantiate(Field<PromotionEventsButton>(PanelControllerBase.GetPanel<ManagementMenu>(), "m_pPromotionEventsButton").gameObject);
+				pIcon.SetActive(true);
+				EnginePlayer.Step();
+				long lTimeLeft = Field<long>(pIcon.GetComponent<PromotionEventsButton>(), "m_lTimeLeft");
+				Assert.InRange(lTimeLeft, System.TimeSpan.FromMinutes(59).Ticks, System.TimeSpan.FromHours(1).Ticks);
+			}
+			finally
+			{
+				SingletonClass<PromotionsManager>.m_pInstance = null;
+			}
+		}
 	}
 }
