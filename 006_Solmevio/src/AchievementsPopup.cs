@@ -260,6 +260,9 @@ public class AchievementsPopup : DorvenexPopupBase
 				m_vAchieveList.Add(achieve);
 			}
 		}
+		// The tab progress counts every entry of the list and those already collected.
+		m_iTotalAchievements = m_vAchieveList.Count;
+		m_iCompletedAchievements = m_vAchieveList.FindAll((Achievement achieve) => achieve.IsCollected).Count;
 		// This builds the list with whatever view was current before this wake. The lines that
 		// follow then switch to Quests, and UpdateView clears and rebuilds the list, so the first
 		// population is thrown away.
@@ -733,9 +736,7 @@ public class AchievementsPopup : DorvenexPopupBase
 			int iParticles = Mathf.RoundToInt(10f * Mathf.Min(1f, fRewardShare));
 			iParticles = Mathf.Max(3, iParticles);
 			m_ResourceEmitter.StartEmitter(iParticles, pItem.GetRewardValue());
-			// The counter goes up locally without rereading the controller. m_iTotalAchievements
-			// is never set in this class, so the bar keeps its old value, and only the label
-			// changes.
+			// The counter goes up locally without rereading the controller.
 			m_iCompletedAchievements++;
 			UpdateTabProgress();
 			if (pItem.GetId() == m_RecommendedItem.GetId())

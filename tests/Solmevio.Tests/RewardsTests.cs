@@ -111,6 +111,9 @@ namespace Solmevio.Tests
 			Field<UIButton>(pRow, "m_btnCollect").InvokeAction();
 			RunUntilReal(() => pFactory.IsCollected);
 			Assert.Equal(iCash + pFactory.RewardValue, Data.GetCash());
+			// The tab's progress counts the collected entries over all of them.
+			Achievement[] vAll = AchieveController.GetInstance().AchievementList.Where(a => a != null).ToArray();
+			Assert.Equal(vAll.Count(a => a.IsCollected) + "/" + vAll.Length, Field<SpriteText>(pPopup, "m_lblProgressStatus").Text);
 
 			// A second collect of it is refused by the server and gives nothing.
 			Assert.Equal(0, Answer(h => WebServiceHandler.GetInstance().CollectAchievementReward(1, h)));
