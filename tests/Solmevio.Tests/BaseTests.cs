@@ -656,5 +656,19 @@ namespace Solmevio.Tests
 			Restart();
 			Assert.Equal(iTrash - 1, BuildingsInfoManager.GetInstance().GetBuildingCount(BUILDING_TYPE.Trash));
 		}
+
+		[Fact]
+		public void TheLocalSaveKeepsTheBuildsSaveThatWaitsForTheServer()
+		{
+			Arrive();
+			// A server that turns the local save on (LS 1).
+			System.Text.Json.Nodes.JsonObject pDefs = GameServer.GameData.ServerDefs();
+			pDefs["LS"] = 1;
+			WebServiceHandler pHandler = WebServiceHandler.GetInstance();
+			pHandler.m_ServerDefs = new ServerDefs(pDefs.ToJsonString());
+			pHandler.GetSyncServerHelper().PushSave(WebServiceHandler.SaveType_e.Builds, SceneBuildingInfo.SaveBuildings(GameWorld.GetUnitsManager().GetBuildingsArray()), 1000f);
+			pHandler.SaveLocal();
+			Assert.True(pHandler.GetSyncServerHelper().GetPendingData((int)WebServiceHandler.SaveType_e.Builds).bNeedSave);
+		}
 	}
 }
