@@ -314,6 +314,7 @@ public class TroopsManager : BaseMonoBehaviour, IControllerInputReceiver, ITrigg
 
     public virtual void OnInputContinue () 
     {
+        if ( !m_bEnabled ) { return; }
         if ( UIManager.HasInstance() && UIManager.instance.IsInputLocked() ) { return; }
 
         m_callSpawn = true;

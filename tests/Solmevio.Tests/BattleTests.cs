@@ -202,6 +202,20 @@ namespace Solmevio.Tests
 			Assert.Equal(3, GameWorld.GetUnitsManager().GetEnemies().Count);
 			Assert.Equal("2", pBeetles.m_lblTroopCount.Text);
 
+			// With the drops turned off (as a replay turns them), a touch held on the ground drops
+			// nothing and leaves the camera its input.
+			TroopsManager.GetInstance().SetEnabled(false);
+			Vector3 vHeld = GameWorld.GetInstance().GetMainCamera().GetCamera().WorldToScreenPoint(new Vector3(-40f, 0f, 60f));
+			for (int i = 0; i <= 20; i++)
+			{
+				EnginePlayer.Touches = new[] { new Touch { fingerId = 0, position = vHeld, phase = i == 0 ? TouchPhase.Began : i == 20 ? TouchPhase.Ended : TouchPhase.Stationary } };
+				EnginePlayer.Step();
+			}
+			EnginePlayer.Touches = new Touch[0];
+			TroopsManager.GetInstance().SetEnabled(true);
+			Assert.Equal(3, GameWorld.GetUnitsManager().GetEnemies().Count);
+			Assert.Contains(Field<CameraInputReceiver>(TroopsManager.GetInstance(), "m_pCameraInputReceiver"), Field<System.Collections.Generic.List<IControllerInputReceiver>>(Field<BaseController>(TroopsManager.GetInstance(), "m_inputController"), "m_pInputReceiver"));
+
 			// Once the hero strikes, its ground shake is tapped: it goes off and cools down.
 			BaseSkill pShake = pHero.GetSkills().First(s => s.GetSkillType() == SkillType.GROUND_SHAKE);
 			RunUntil(() => AliveBuildings() < 6 || pHero.IsAnimatingAttack(), 1500);
