@@ -238,25 +238,22 @@ public class BaseCamera : BaseMonoBehaviour, IFloatValue
         // Height scales with zoom: 24% of a max height of 50 is 12.
         float newHeight = m_fMaxCameraHeight * GetNormalizedZoomPercentual();
 
-        // Below the minimum height, the camera position is not updated on this call.
+        // Below the minimum height, the camera stays at the minimum height.
         if (newHeight < m_fMinCameraHeight)
         {
             newHeight = m_fMinCameraHeight;
         }
+        positionDiff.y = newHeight;
+        positionDiff +=  (m_pTargetDirection * GetZoomPercentual() * m_fCameraAngleFactor);
+        
+        if (m_UseSmooth)
+        {
+            // The lerp factor is m_smoothFactor * deltaTime, which Lerp caps at 1.
+            GetTransform().position = Vector3.Lerp(GetTransform().position, positionDiff, GetMovementSpeed());
+        }
         else
         {
-            positionDiff.y = newHeight;
-            positionDiff +=  (m_pTargetDirection * GetZoomPercentual() * m_fCameraAngleFactor);
-        
-            if (m_UseSmooth)
-            {
-                // The lerp factor is m_smoothFactor * deltaTime, which Lerp caps at 1.
-                GetTransform().position = Vector3.Lerp(GetTransform().position, positionDiff, GetMovementSpeed());
-            }
-            else
-            {
-                GetTransform().position = positionDiff;
-            }
+            GetTransform().position = positionDiff;
         }
     }
  

@@ -670,5 +670,21 @@ namespace Solmevio.Tests
 			pHandler.SaveLocal();
 			Assert.True(pHandler.GetSyncServerHelper().GetPendingData((int)WebServiceHandler.SaveType_e.Builds).bNeedSave);
 		}
+
+		[Fact]
+		public void TheCameraZoomedInAsFarAsItGoesStillFollowsTheGroundItIsMovedTo()
+		{
+			Arrive();
+			// A pinch in to the end of the zoom, held: the camera comes down to its lowest height.
+			BaseCamera pCamera = GameWorld.GetInstance().GetMainCamera();
+			pCamera.ZoomCamera(50f);
+			Frames(2);
+			Assert.Equal(pCamera.m_fMinCameraHeight, pCamera.GetTransform().position.y, 1);
+			// A drag on the ground moves the camera with its target.
+			Vector3 vBefore = pCamera.GetTransform().position - pCamera.m_TargetToFollow.position;
+			Drag(pCamera.m_TargetToFollow.position + new Vector3(10f, 0f, 0f), pCamera.m_TargetToFollow.position - new Vector3(10f, 0f, 0f));
+			Frames(30);
+			Assert.Equal(vBefore.x, (pCamera.GetTransform().position - pCamera.m_TargetToFollow.position).x, 1);
+		}
 	}
 }
