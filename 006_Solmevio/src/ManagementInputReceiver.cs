@@ -417,8 +417,8 @@ public class ManagementInputReceiver : BaseInputReceiver
                             if (HasSelectedBuilding() == true)
                             {
                                 // A building is added to a multi-selection only while the current
-                                // placement is valid.
-                                if (m_bMayPlace == true)
+                                // placement is valid; a tap on empty ground adds nothing.
+                                if (m_bMayPlace == true && pCurrentBuilding != null)
                                 {
                                     BaseBuilding[] pCurSelected = GetSelectedBuildingAll();
                                     SetSelectedBuilding(UtilityScript.Merge(pCurSelected, new BaseBuilding[] { pCurrentBuilding }));

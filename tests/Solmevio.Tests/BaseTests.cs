@@ -672,6 +672,20 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void AddingToASelectionATapOnTheGroundAddsNothing()
+		{
+			Arrive();
+			ManagementInputReceiver pInput = ManagementInputReceiver.GetInstance();
+			BaseBuilding pHall = BuildingsInfoManager.GetInstance().GetFirstBuilding(BUILDING_TYPE.MainHall);
+			Select(pHall);
+			typeof(ManagementInputReceiver).GetField("_sp_m_bAddSelection", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pInput, true);
+			// Ground near the hall that the trash spawned at random on arrival leaves free.
+			Vector3 vGround = Enumerable.Range(0, 16).Select(i => pHall.transform.position + Quaternion.Euler(0f, 22.5f * i, 0f) * new Vector3(0f, 0f, 30f)).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v, 3) == null);
+			Drag(vGround, vGround);
+			Assert.Equal(new[] { pHall }, pInput.GetSelectedBuildingAll());
+		}
+
+		[Fact]
 		public void TheCameraZoomedInAsFarAsItGoesStillFollowsTheGroundItIsMovedTo()
 		{
 			Arrive();
