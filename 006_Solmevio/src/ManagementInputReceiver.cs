@@ -825,7 +825,7 @@ public class ManagementInputReceiver : BaseInputReceiver
 
             // The barrier hook fires only for multi-building deselects and only checks the first
             // element's type.
-            if (bSelected == false && vBuildings[0] != null && vBuildings[0].IsBarrier() && vBuildings.Length > 1)
+            if (bSelected == false && vBuildings.Length > 1 && vBuildings[0] != null && vBuildings[0].IsBarrier())
             {
                 Optimizer.GetInstance().A_BarrierHasBeenDeselected(vBuildings);
             }

@@ -672,7 +672,7 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
-		public void AddingToASelectionATapOnTheGroundAddsNothing()
+		public void AddingToASelectionATapOnTheGroundAddsNothingAndASelectionEmptiedIsLetGo()
 		{
 			Arrive();
 			ManagementInputReceiver pInput = ManagementInputReceiver.GetInstance();
@@ -683,6 +683,11 @@ namespace Solmevio.Tests
 			Vector3 vGround = Enumerable.Range(0, 16).Select(i => pHall.transform.position + Quaternion.Euler(0f, 22.5f * i, 0f) * new Vector3(0f, 0f, 30f)).First(v => BuildingsTileManager.GetInstance().GetTileBuilding(v, 3) == null);
 			Drag(vGround, vGround);
 			Assert.Equal(new[] { pHall }, pInput.GetSelectedBuildingAll());
+
+			// The last building taken out of the selection, then the selection let go.
+			pInput.SetSelectedBuilding(new BaseBuilding[0]);
+			pInput.SetSelectedBuilding(null);
+			Assert.False(pInput.HasSelectedBuilding());
 		}
 
 		[Fact]
