@@ -136,7 +136,7 @@ public class VelsaniaAnimatePositionBezier : EZAnimation
 
 		if (parms.mode == ANIM_MODE.FromTo)
 		{
-			Start(sub, parms.mode, parms.vec, parms.vec2, GetInterpolator(parms.easing), parms.duration,
+			Start(sub, parms.mode, parms.vec, parms.vec2, Vector3.zero, GetInterpolator(parms.easing), parms.duration,
 					parms.delay, null, parms.transition.OnAnimEnd);
 		}
 		else

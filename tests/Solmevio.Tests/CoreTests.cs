@@ -64,6 +64,16 @@ namespace Solmevio.Tests
 		}
 
 		[Fact]
+		public void ABezierMoveFromTransitionParametersGoesFromItsStartToItsEnd()
+		{
+			GameObject pObject = new GameObject("Moved");
+			AnimParams pParams = new AnimParams { mode = EZAnimation.ANIM_MODE.FromTo, vec = new Vector3(1f, 0f, 0f), vec2 = new Vector3(5f, 0f, 0f), duration = 0.5f, transition = new EZTransition() };
+			Assert.True(new VelsaniaAnimatePositionBezier().Start(pObject, pParams));
+			Assert.Equal(new Vector3(1f, 0f, 0f), pObject.transform.localPosition);
+			RunUntil(() => pObject.transform.localPosition == new Vector3(5f, 0f, 0f), 60);
+		}
+
+		[Fact]
 		public void SchedulerRunsCommandsInTimeOrderAndSkipsCancelledOnes()
 		{
 			List<string> vRan = new List<string>();
