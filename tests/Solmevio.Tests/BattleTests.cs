@@ -609,6 +609,8 @@ namespace Solmevio.Tests
 			// The coin's prefab carries its script, which the blank placeholder lacks.
 			((GameObject)Resources.Load("Prefabs/Props/ThoriumCoin")).AddComponent<CoinBehaviour>();
 			BaseHero pHero = DropHero();
+			// The battle's first save is back: the server's player save it brings does not undo the coin's pay.
+			RunUntil(() => BattleInspector.GetInstance().GetBattleLog().GetId() != 0, 300);
 			int iThorium = Player.GetInstance().GetData().GetThorium();
 
 			CoinBehaviour.SpawnCoin(TeamType.TEAM_2, pHero.GetPosition());
